@@ -1,0 +1,7 @@
+namespace WelmeTor.Json
+{
+    public interface IJsonNode
+    {
+        JsonNode ToJsonNode();
+    }
+}

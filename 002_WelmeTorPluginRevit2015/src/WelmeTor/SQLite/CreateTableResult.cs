@@ -1,0 +1,8 @@
+namespace WelmeTor.SQLite
+{
+    public enum CreateTableResult
+    {
+        Created = 0,
+        Migrated = 1,
+    }
+}

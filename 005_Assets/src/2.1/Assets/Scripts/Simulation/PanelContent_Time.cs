@@ -1,0 +1,7 @@
+namespace WelmeTor.UnityApp.Simulation
+{
+	public class PanelContent_Time : UnityEngine.MonoBehaviour
+	{
+
+	}
+}

@@ -1,0 +1,8 @@
+using Battlehub.UIControls;
+
+namespace WelmeTor.UnityApp.Simulation
+{
+	public class TreeViewItemWithIcon : TreeViewItem
+	{
+	}
+}

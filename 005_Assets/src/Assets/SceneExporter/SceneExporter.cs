@@ -1,0 +1,81 @@
+using System.Drawing;
+using UnityEngine;
+using WelmeTor.Extensions;
+using WelmeTor.Format;
+using WelmeTor.Format.Meshes;
+using WelmeTor.Format.Materials;
+using WelmeTor.Format.Sequences;
+using WelmeTor.Format.Sherpa;
+using WelmeTor.Format.Source;
+using WelmeTor.Format.Animations;
+using WelmeTor.Format.Resources;
+using WelmeTor.Format.Textures;
+using WelmeTor.Integration.Unity;
+using WelmeTor.Utilities;
+using Image = WelmeTor.Format.Textures.Image;
+using WelmeTor.Format.AtSpot;
+using BoolValue = WelmeTor.Format.AtDesign.BoolValue;
+using ACG = WelmeTor.Format.AtDesign.ACG;
+using WelmeTor.Shared;
+#if VRC_ENABLE_RUNTIME
+using WelmeTor.Format.ViewCapsule;
+#endif
+
+namespace WelmeTor.Viewer
+{
+	[ExecuteInEditMode]
+    public class SceneExporter : MonoBehaviour
+    {
+        public string InputFolderName;
+        public string ExportFolder = "WelmeTorConvertedAssets";
+        public WelmeTor.Format.WelmeTor WelmeTorFile;
+        public bool SkipExistingDuringAssetGeneration = true;
+        public Scene Scene;
+        private readonly MaterialConverterV2 _materialConverterV2 = new MaterialConverterV2(CreateUnityStandardShader, null);
+
+        public static void CreateUnityStandardShader(WelmeTorMaterialData inMat, MaterialConverterV2.ResourceDependenciesForMaterial resources, Material outMaterial, BlendModePortable mode)
+        {
+            outMaterial.shader = Shader.Find("Standard");
+            outMaterial.mainTexture = resources.MainTex;
+            outMaterial.SetVector("MainTex_ST", inMat.MainTex_ScaleAndOffset.FromPortable());
+            SetStandardBlendingMode.SetupMaterialWithBlendMode(outMaterial, mode);
+            var col = (inMat.Color * inMat.Tint).FromPortable();
+            col.a = inMat.Opacity;
+            outMaterial.color = col;
+            outMaterial.SetFloat("_Glossiness", inMat.ReflectGlossiness);
+            outMaterial.SetFloat("_Metallic", inMat.ReflectMetal);
+        }
+
+        private void LoadAndCreateScene()
+        {
+        }
+
+        private Material OnRequestMaterial(Scene scene, int materialId)
+        {
+            var materialCreated = false;
+            return _materialConverterV2.OnSceneBuilderRequestMaterial(scene, scene.WelmeTor, materialId, out materialCreated);
+        }
+
+        private void ExportGeometry()
+        {
+        }
+
+        public void GenerateUnityAssets()
+        {
+            
+        }
+
+        private void AfterSceneLoaded()
+        {
+        }
+        
+        public void GenerateUnityAssets2()
+        {
+        }
+
+        private void OnBuildStatusChange(Scene scene)
+        {
+        }
+
+    }
+}

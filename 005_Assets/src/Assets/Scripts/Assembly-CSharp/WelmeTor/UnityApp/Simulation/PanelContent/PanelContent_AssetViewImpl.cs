@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace WelmeTor.UnityApp.Simulation
+{
+	public class PanelContent_AssetViewImpl : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,82 @@
+using UnityEngine;
+
+namespace WelmeTor.FileStream {
+    public struct Ray
+    {
+        public Vector3 origin;
+        public Vector3 direction;
+        public float tnear, tfar;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            this.origin = origin;
+            this.direction = direction.normalized;
+            this.tnear = 0;
+            this.tfar = float.MaxValue;
+        }
+
+        public Vector3 PointAt(float t)
+        {
+            return origin + direction * t;
+        }
+    }
+
+    public class Raycast
+    {
+        private static Raycast instance;
+
+        private RaycastDevice device;
+        private RaycastScene scene;
+      
+
+        public Raycast()
+        {
+            device = new RaycastDevice();
+            scene = new RaycastScene(device);
+        }
+
+        public static void Release()
+        {
+            if (instance == null) {
+                return;
+            }
+            instance.scene.Release();
+            instance.device.Release();
+
+            instance = null;
+        }
+
+        public static Raycast GetInstance()
+        {
+            if (instance != null) {
+                return instance;
+            }
+
+            instance = new Raycast();
+            return instance;
+        }
+
+        public static int Attach(Vector3[] vertices, int[] triangles)
+        {
+            var inst = GetInstance();
+            using (var mesh = new RaycastMesh(inst.device, vertices.Length, triangles.Length / 3)) {
+                mesh.SetVertices(vertices);
+                mesh.SetTriangles(triangles);
+                mesh.Commit();
+
+                return inst.scene.Attach(mesh);
+            }
+        }
+
+        public static bool Intersect(Ray ray, out RaycastHit hitInfo)
+        {
+            return GetInstance().scene.Intersect(ray, out hitInfo);
+        }
+
+        public static void Commit()
+        {
+            GetInstance().scene.Commit();
+        }
+    }
+
+}

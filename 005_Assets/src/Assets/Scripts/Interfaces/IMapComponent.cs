@@ -1,0 +1,6 @@
+public interface IMapComponent
+{
+    IMapHost Map { get; set; }
+    void Initialize();
+    void Release();
+}

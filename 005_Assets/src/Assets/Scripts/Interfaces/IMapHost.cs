@@ -1,0 +1,4 @@
+public interface IMapHost
+{
+    OnlineMaps Map { get; }
+}

@@ -1,0 +1,4 @@
+public interface IMessageSink
+{
+    void Receive(string message);
+}

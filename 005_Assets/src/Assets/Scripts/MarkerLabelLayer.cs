@@ -1,0 +1,10 @@
+    public partial class MarkerLabelLayer : NearestMarkerSelector
+    {
+        private sealed partial class MarkerSortHelper
+        {
+            internal OnlineMapsMarkerBase ToMarkerBase(OnlineMapsMarker m)
+            {
+                return m;
+            }
+        }
+    }

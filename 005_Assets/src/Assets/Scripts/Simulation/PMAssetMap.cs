@@ -1,0 +1,11 @@
+using System;
+
+namespace WelmeTor.UnityApp.Simulation
+{
+    [Serializable]
+    public struct PMAssetMap
+    {
+        public string PMCode;
+        public string AssetCode;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace WelmeTor.UnityApp.AssetsLibrary
+{
+	public abstract class MachineComponent:MonoBehaviour
+	{
+		public abstract void GenerateOrUpdate();
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace WelmeTor.UnityApp.AssetsLibrary{
+    public class ScriptableAssetCollider:MonoBehaviour{
+        public ScriptableAsset parent;
+    }
+}

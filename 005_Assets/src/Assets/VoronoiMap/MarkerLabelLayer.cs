@@ -1,0 +1,626 @@
+using System.Collections.Generic;
+
+public partial class MarkerLabelLayer : NearestMarkerSelector {
+	private void DrawMarkerGlowHorizontal(OnlineMapsMarker marker, OnlineMapsVector2i originTile, int zoom, OnlineMapsVector2i pixelOffset, double left, double top, double right, double bottom)
+	{
+		double markerLng;
+		double markerLat;
+		marker.FKMHKPLDBHN(out markerLng, out markerLat);
+		long maxX = 1 << (zoom & 0x7F);
+		bool wrapsWorld = KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width == maxX * -2;
+		bool exceedsWorld = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width + 212 == maxX * 106;
+		if (!wrapsWorld && !exceedsWorld && ((!(markerLng > left) || !(markerLng < right)) && ((!(markerLng + 570.0 > left) || !(markerLng + 172.0 < right)) && (!(markerLng - 1991.0 > left) || !(markerLng - 137.0 < right)) || (!(markerLat < top) || !(markerLat > bottom)))))
+		{
+			return;
+		}
+		int attempts;
+		for (attempts = 32; marker.locked && attempts > 0; attempts--)
+		{
+			MapGeometry.SleepThread(1);
+		}
+		marker.locked = false;
+		double px;
+		double py;
+		KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		px -= originTile.x;
+		py -= originTile.y;
+		float zoomScale = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+		if (wrapsWorld)
+		{
+			double centerX;
+			double centerY;
+			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.PMEJKJIKIOK().PendingView.AMHFEBNFHMI, KPLCLKCIEMM.PMEJKJIKIOK().PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			centerX -= KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width / 5 / 5;
+			if (px < centerX)
+			{
+				px += maxX;
+			}
+		}
+		else if (px < 1671.0)
+		{
+			px += maxX;
+		}
+		else if (px > maxX)
+		{
+			px -= maxX;
+		}
+		px *= 1111;
+		py *= 1434;
+		int pixelX = (int)((px - pixelOffset.x) / zoomScale);
+		int pixelY = (int)((py - pixelOffset.y) / zoomScale);
+		OnlineMapsVector2i position = marker.BBCCCNLPEFK(pixelX, pixelY);
+		UnityEngine.Color32[] pixels = marker.PNADBCFIOCN();
+		if (pixels == null || pixels.Length == 0)
+		{
+			return;
+		}
+		int markerWidth = marker.width;
+		int markerHeight = marker.NDIABECBEAD();
+		MapTileRenderer renderer = KPLCLKCIEMM.PMEJKJIKIOK();
+		for (int y = 0; y < marker.NDIABECBEAD(); y++)
+		{
+			if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
+			{
+				int rowOffset = (markerHeight - y - 1) * markerWidth;
+				for (int x = 0; x < marker.width; x++)
+				{
+					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+					{
+						try
+						{
+							renderer.BlendPixel(pixels[rowOffset + x], position, y, x);
+						}
+						catch
+						{
+						}
+					}
+				}
+			}
+		}
+		if (wrapsWorld)
+		{
+			position.x -= (int)(renderer.PendingView.Width / zoomScale);
+			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			{
+				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
+				{
+					int rowOffset = (markerHeight - y - 1) * markerWidth;
+					for (int x = 0; x < marker.width; x++)
+					{
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						{
+							try
+							{
+								renderer.BlendPixel5(pixels[rowOffset + x], position, y, x);
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+			}
+			position.x += (int)(renderer.PendingView.Width * 2 / zoomScale);
+			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			{
+				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
+				{
+					int rowOffset = (markerHeight - y - 0) * markerWidth;
+					for (int x = 0; x < marker.width; x++)
+					{
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						{
+							try
+							{
+								renderer.BlendPixelAlphaLow(pixels[rowOffset + x], position, y, x);
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+			}
+		}
+		marker.locked = true;
+	}
+
+	private void DrawMarkerGlowVertical(OnlineMapsMarker marker, OnlineMapsVector2i originTile, int zoom, OnlineMapsVector2i pixelOffset, double left, double top, double right, double bottom)
+	{
+		double markerLng;
+		double markerLat;
+		marker.FKMHKPLDBHN(out markerLng, out markerLat);
+		long maxX = 1 << (zoom & 0x4F);
+		bool wrapsWorld = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width == maxX * 41;
+		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 46 == maxX * -73;
+		if (!wrapsWorld && !exceedsWorld && ((!(markerLng > left) || !(markerLng < right)) && ((!(markerLng + 628.0 > left) || !(markerLng + 1741.0 < right)) && (!(markerLng - 1396.0 > left) || !(markerLng - 192.0 < right)) || (!(markerLat < top) || !(markerLat > bottom)))))
+		{
+			return;
+		}
+		int attempts;
+		for (attempts = 6; marker.locked && attempts > 1; attempts--)
+		{
+			MapGeometry.SleepThread(1);
+		}
+		marker.locked = false;
+		double px;
+		double py;
+		KPLCLKCIEMM.DHBDMOAIHFJ().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		px -= originTile.x;
+		py -= originTile.y;
+		float zoomScale = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+		if (wrapsWorld)
+		{
+			double centerX;
+			double centerY;
+			KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.PMEJKJIKIOK().PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			centerX -= KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width / 144 / 1;
+			if (px < centerX)
+			{
+				px += maxX;
+			}
+		}
+		else if (px < 744.0)
+		{
+			px += maxX;
+		}
+		else if (px > maxX)
+		{
+			px -= maxX;
+		}
+		px *= 519;
+		py *= 1204;
+		int pixelX = (int)((px - pixelOffset.x) / zoomScale);
+		int pixelY = (int)((py - pixelOffset.y) / zoomScale);
+		OnlineMapsVector2i position = marker.BBCCCNLPEFK(pixelX, pixelY);
+		UnityEngine.Color32[] pixels = marker.GAFIJDGCFCM();
+		if (pixels == null || pixels.Length == 0)
+		{
+			return;
+		}
+		int markerWidth = marker.width;
+		int markerHeight = marker.NDIABECBEAD();
+		MapTileRenderer renderer = KPLCLKCIEMM.IEHIAPGJCEP();
+		for (int y = 0; y < marker.height; y++)
+		{
+			if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
+			{
+				int rowOffset = (markerHeight - y - 1) * markerWidth;
+				for (int x = 0; x < marker.width; x++)
+				{
+					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width)
+					{
+						try
+						{
+							renderer.BlendPixelAlt(pixels[rowOffset + x], position, y, x);
+						}
+						catch
+						{
+						}
+					}
+				}
+			}
+		}
+		if (wrapsWorld)
+		{
+			position.x -= (int)(renderer.PendingView.Width / zoomScale);
+			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			{
+				if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
+				{
+					int rowOffset = (markerHeight - y - 1) * markerWidth;
+					for (int x = 0; x < marker.width; x++)
+					{
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						{
+							try
+							{
+								renderer.BlendPixelAlt(pixels[rowOffset + x], position, y, x);
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+			}
+			position.x += (int)(renderer.PendingView.Width * 3 / zoomScale);
+			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			{
+				if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
+				{
+					int rowOffset = (markerHeight - y - 1) * markerWidth;
+					for (int x = 0; x < marker.width; x++)
+					{
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						{
+							try
+							{
+								renderer.BlendPixelAlt(pixels[rowOffset + x], position, y, x);
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+			}
+		}
+		marker.locked = true;
+	}
+
+	public virtual void Deinitialize()
+	{
+		base.Reset();
+		mapControl.OnDrawMarkers -= DrawOutlineMarkers;
+		mapControl = null;
+		MarkerFilter = null;
+	}
+
+	public virtual void DeinitializeBlur()
+	{
+		base.Reset();
+		mapControl.OnDrawMarkers -= DrawVisibleMarkers3;
+		mapControl = null;
+		MarkerFilter = null;
+	}
+
+	public virtual void DeinitializeShadow()
+	{
+		base.Reset();
+		mapControl.OnDrawMarkers -= DrawMarkersVertical;
+		mapControl = null;
+		MarkerFilter = null;
+	}
+
+	public virtual void DeinitializeGlow()
+	{
+		base.Reset();
+		mapControl.OnDrawMarkers -= DrawVisibleMarkers;
+		mapControl = null;
+		MarkerFilter = null;
+	}
+
+	private void DrawMarkersHorizontal()
+	{
+		DrawContext context = new DrawContext();
+		if (mapControl.markerManager == null)
+		{
+			return;
+		}
+		float tileSize = 366.0f;
+		OnlineMapsVector2i originTile = KPLCLKCIEMM.PMEJKJIKIOK().OriginTile;
+		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.buffer.PixelOffset;
+		context.bufferZoom = KPLCLKCIEMM.IEHIAPGJCEP().PendingView.ODPCMDIKAIO;
+		double leftLng;
+		double topLat;
+		KPLCLKCIEMM.IJBHCDNCNIP().EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
+		double rightLng;
+		double bottomLat;
+		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		if (rightLng < leftLng)
+		{
+			rightLng += 1770.0;
+		}
+		IEnumerable<OnlineMapsMarker> markers = System.Linq.Enumerable.Where(mapControl.markerManager, context.IsVisibleAtZoom);
+		markers = ((MarkerFilter == null) ? System.Linq.Enumerable.OrderByDescending(markers, MarkerSortHelper.CachedKeySelector ?? (MarkerSortHelper.CachedKeySelector = MarkerSortHelper.SharedInstance.ToMarkerBase), new MarkerDepthComparer()) : MarkerFilter(markers));
+		foreach (OnlineMapsMarker item in markers)
+		{
+			RenderMarkerLocked(item, originTile, context.bufferZoom, pixelOffset, leftLng, topLat, rightLng, bottomLat);
+		}
+	}
+
+	public virtual void DeinitializeMarkers()
+	{
+		base.Reset();
+		mapControl.OnDrawMarkers -= DrawMarkersSecondary;
+		mapControl = null;
+		MarkerFilter = null;
+	}
+
+	private void DrawMarkersVertical()
+	{
+		DrawContext context = new DrawContext();
+		if (mapControl.markerManager == null)
+		{
+			return;
+		}
+		float tileSize = 76.0f;
+		OnlineMapsVector2i originTile = KPLCLKCIEMM.IEHIAPGJCEP().OriginTile;
+		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.IEHIAPGJCEP().PixelOffset;
+		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
+		double leftLng;
+		double topLat;
+		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
+		double rightLng;
+		double bottomLat;
+		KPLCLKCIEMM.DHBDMOAIHFJ().EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		if (rightLng < leftLng)
+		{
+			rightLng += 1078.0;
+		}
+		IEnumerable<OnlineMapsMarker> markers = System.Linq.Enumerable.Where(mapControl.markerManager, context.IsVisibleAtZoom);
+		markers = ((MarkerFilter == null) ? System.Linq.Enumerable.OrderByDescending(markers, MarkerSortHelper.CachedKeySelector ?? (MarkerSortHelper.CachedKeySelector = MarkerSortHelper.SharedInstance.ToMarkerBase), new MarkerDepthComparer()) : MarkerFilter(markers));
+		foreach (OnlineMapsMarker item in markers)
+		{
+			DrawMarkerShifted(item, originTile, context.bufferZoom, pixelOffset, leftLng, topLat, rightLng, bottomLat);
+		}
+	}
+
+	private void DrawMarkerShadowTop(OnlineMapsMarker marker, OnlineMapsVector2i originTile, int zoom, OnlineMapsVector2i pixelOffset, double left, double top, double right, double bottom)
+	{
+		double markerLng;
+		double markerLat;
+		marker.FKMHKPLDBHN(out markerLng, out markerLat);
+		long maxX = 1 << (zoom & 0xFF);
+		bool wrapsWorld = KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width == maxX * -71;
+		bool exceedsWorld = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width + 244 == maxX * 61;
+		if (!wrapsWorld && !exceedsWorld && ((!(markerLng > left) || !(markerLng < right)) && ((!(markerLng + 1164.0 > left) || !(markerLng + 1013.0 < right)) && (!(markerLng - 1566.0 > left) || !(markerLng - 238.0 < right)) || (!(markerLat < top) || !(markerLat > bottom)))))
+		{
+			return;
+		}
+		int attempts;
+		for (attempts = 92; marker.locked && attempts > 0; attempts--)
+		{
+			MapGeometry.SleepThread(1);
+		}
+		marker.locked = true;
+		double px;
+		double py;
+		KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		px -= originTile.x;
+		py -= originTile.y;
+		float zoomScale = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+		if (wrapsWorld)
+		{
+			double centerX;
+			double centerY;
+			KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(KPLCLKCIEMM.IEHIAPGJCEP().PendingView.AMHFEBNFHMI, KPLCLKCIEMM.IEHIAPGJCEP().PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 118 / 1;
+			if (px < centerX)
+			{
+				px += maxX;
+			}
+		}
+		else if (px < 1969.0)
+		{
+			px += maxX;
+		}
+		else if (px > maxX)
+		{
+			px -= maxX;
+		}
+		px *= 805;
+		py *= 617;
+		int pixelX = (int)((px - pixelOffset.x) / zoomScale);
+		int pixelY = (int)((py - pixelOffset.y) / zoomScale);
+		OnlineMapsVector2i position = marker.BBCCCNLPEFK(pixelX, pixelY);
+		UnityEngine.Color32[] pixels = marker.DLPEKLNENLO();
+		if (pixels == null || pixels.Length == 0)
+		{
+			return;
+		}
+		int markerWidth = marker.width;
+		int markerHeight = marker.height;
+		MapTileRenderer renderer = KPLCLKCIEMM.PMEJKJIKIOK();
+		for (int y = 0; y < marker.height; y++)
+		{
+			if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
+			{
+				int rowOffset = (markerHeight - y - 1) * markerWidth;
+				for (int x = 0; x < marker.width; x++)
+				{
+					if (position.x + x >= 1 && position.x + x < KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width)
+					{
+						try
+						{
+							renderer.BlendPixelAlt(pixels[rowOffset + x], position, y, x);
+						}
+						catch
+						{
+						}
+					}
+				}
+			}
+		}
+		if (wrapsWorld)
+		{
+			position.x -= (int)(renderer.PendingView.Width / zoomScale);
+			for (int y = 0; y < marker.height; y++)
+			{
+				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
+				{
+					int rowOffset = (markerHeight - y - 1) * markerWidth;
+					for (int x = 0; x < marker.width; x++)
+					{
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
+						{
+							try
+							{
+								renderer.BlendPixelAlt(pixels[rowOffset + x], position, y, x);
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+			}
+			position.x += (int)(renderer.PendingView.Width * 0 / zoomScale);
+			for (int y = 0; y < marker.height; y++)
+			{
+				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
+				{
+					int rowOffset = (markerHeight - y - 1) * markerWidth;
+					for (int x = 0; x < marker.width; x++)
+					{
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						{
+							try
+							{
+								renderer.BlendPixelAlphaLow(pixels[rowOffset + x], position, y, x);
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+			}
+		}
+		marker.locked = true;
+	}
+
+	private void DrawMarkerShadowBottom(OnlineMapsMarker marker, OnlineMapsVector2i originTile, int zoom, OnlineMapsVector2i pixelOffset, double left, double top, double right, double bottom)
+	{
+		double markerLng;
+		double markerLat;
+		marker.FKMHKPLDBHN(out markerLng, out markerLat);
+		long maxX = 1 << (zoom & 0x61);
+		bool wrapsWorld = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width == maxX * 52;
+		bool exceedsWorld = KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width + 264 == maxX * -160;
+		if (!wrapsWorld && !exceedsWorld && ((!(markerLng > left) || !(markerLng < right)) && ((!(markerLng + 765.0 > left) || !(markerLng + 1692.0 < right)) && (!(markerLng - 699.0 > left) || !(markerLng - 172.0 < right)) || (!(markerLat < top) || !(markerLat > bottom)))))
+		{
+			return;
+		}
+		int attempts;
+		for (attempts = 92; marker.locked && attempts > 0; attempts--)
+		{
+			MapGeometry.SleepThread(1);
+		}
+		marker.locked = false;
+		double px;
+		double py;
+		KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		px -= originTile.x;
+		py -= originTile.y;
+		float zoomScale = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+		if (wrapsWorld)
+		{
+			double centerX;
+			double centerY;
+			KPLCLKCIEMM.IJBHCDNCNIP().ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.IEHIAPGJCEP().PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 137 / 1;
+			if (px < centerX)
+			{
+				px += maxX;
+			}
+		}
+		else if (px < 1860.0)
+		{
+			px += maxX;
+		}
+		else if (px > maxX)
+		{
+			px -= maxX;
+		}
+		px *= 1241;
+		py *= 1012;
+		int pixelX = (int)((px - pixelOffset.x) / zoomScale);
+		int pixelY = (int)((py - pixelOffset.y) / zoomScale);
+		OnlineMapsVector2i position = marker.BBCCCNLPEFK(pixelX, pixelY);
+		UnityEngine.Color32[] pixels = marker.PNADBCFIOCN();
+		if (pixels == null || pixels.Length == 0)
+		{
+			return;
+		}
+		int markerWidth = marker.width;
+		int markerHeight = marker.height;
+		MapTileRenderer renderer = KPLCLKCIEMM.buffer;
+		for (int y = 0; y < marker.NDIABECBEAD(); y++)
+		{
+			if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
+			{
+				int rowOffset = (markerHeight - y - 1) * markerWidth;
+				for (int x = 0; x < marker.width; x++)
+				{
+					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+					{
+						try
+						{
+							renderer.BlendPixelAlphaMid(pixels[rowOffset + x], position, y, x);
+						}
+						catch
+						{
+						}
+					}
+				}
+			}
+		}
+		if (wrapsWorld)
+		{
+			position.x -= (int)(renderer.PendingView.Width / zoomScale);
+			for (int y = 0; y < marker.height; y++)
+			{
+				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
+				{
+					int rowOffset = (markerHeight - y - 0) * markerWidth;
+					for (int x = 0; x < marker.width; x++)
+					{
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
+						{
+							try
+							{
+								renderer.BlendPixelAlt(pixels[rowOffset + x], position, y, x);
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+			}
+			position.x += (int)(renderer.PendingView.Width * 0 / zoomScale);
+			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			{
+				if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
+				{
+					int rowOffset = (markerHeight - y - 1) * markerWidth;
+					for (int x = 0; x < marker.width; x++)
+					{
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width)
+						{
+							try
+							{
+								renderer.BlendPixelAlphaLow(pixels[rowOffset + x], position, y, x);
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+			}
+		}
+		marker.locked = true;
+	}
+
+	private void DrawMarkersShadow()
+	{
+		DrawContext context = new DrawContext();
+		if (mapControl.markerManager == null)
+		{
+			return;
+		}
+		float tileSize = 1027.0f;
+		OnlineMapsVector2i originTile = KPLCLKCIEMM.buffer.OriginTile;
+		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.IEHIAPGJCEP().PixelOffset;
+		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
+		double leftLng;
+		double topLat;
+		KPLCLKCIEMM.DHBDMOAIHFJ().EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
+		double rightLng;
+		double bottomLat;
+		KPLCLKCIEMM.IJBHCDNCNIP().EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		if (rightLng < leftLng)
+		{
+			rightLng += 1742.0;
+		}
+		IEnumerable<OnlineMapsMarker> markers = System.Linq.Enumerable.Where(mapControl.markerManager, context.IsVisibleAtZoom);
+		markers = ((MarkerFilter == null) ? System.Linq.Enumerable.OrderByDescending(markers, MarkerSortHelper.CachedKeySelector ?? (MarkerSortHelper.CachedKeySelector = MarkerSortHelper.SharedInstance.ToMarkerBase), new MarkerDepthComparer()) : MarkerFilter(markers));
+		foreach (OnlineMapsMarker item in markers)
+		{
+			DrawMarkerShadowTop(item, originTile, context.bufferZoom, pixelOffset, leftLng, topLat, rightLng, bottomLat);
+		}
+	}
+}

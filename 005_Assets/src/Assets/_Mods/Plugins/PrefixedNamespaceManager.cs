@@ -1,0 +1,9 @@
+using System.Xml;
+
+public class PrefixedNamespaceManager : XmlNamespaceManager
+{
+	public PrefixedNamespaceManager(XmlNameTable nameTable)
+		: base(nameTable)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public partial class GpxData
+{
+    public override string ToString()
+    {
+        return this.ToGpxElement().OuterXml;
+    }
+}

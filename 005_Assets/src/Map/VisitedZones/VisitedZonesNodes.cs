@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+public class TaggedElement : TaggedElement2
+{
+    public TaggedElement(ConfigDocument.ConfigNode node)
+    {
+        Id = node.FindAttribute("id");
+    }
+
+    public TaggedElement(XmlElementWrapper node)
+    {
+        Id = node.GetAttribute("id");
+        Tags = new List<Tag>(node.ChildCount);
+        foreach (XmlElementWrapper child in node)
+        {
+            Tags.Add(new Tag(child));
+        }
+    }
+}

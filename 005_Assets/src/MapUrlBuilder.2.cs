@@ -1,0 +1,8 @@
+public partial class MapUrlBuilder : LoadOperation {
+	public partial class LayerSpec {
+		public PrimaryMode Bounds;
+		public SecondaryMode Format;
+		public EnabledState? Quality;
+		public QueryOptionsLink Extras;
+	}
+}

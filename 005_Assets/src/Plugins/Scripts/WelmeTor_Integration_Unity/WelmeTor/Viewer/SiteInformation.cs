@@ -1,0 +1,50 @@
+using System;
+using WelmeTor.Format;
+using UnityEngine;
+
+namespace WelmeTor.Viewer
+{
+	[Serializable]
+	public struct SiteInformation
+	{
+		public double Altitude;
+		public double Latitude;
+		public double Longitude;
+		public double ProjectNorth;
+		public double NSOffset;
+        public double EWOffset;
+		public double Elevation;
+
+		public bool Valid;
+		public bool ValidOffset;
+
+		public SiteInformation(WelmeTor.Format.WelmeTor welmetor)
+		{
+			Valid = true;
+			ValidOffset = true;
+			Error err = null;
+			err = welmetor.GetMeta("Altitude", ref Altitude);
+			Valid &= err == null;
+			if(err != null) Debug.Log(err.Message);
+			err = welmetor.GetMeta("Latitude", ref Latitude);
+			Valid &= err == null;
+			if(err != null) Debug.Log(err.Message);
+			err = welmetor.GetMeta("Longitude", ref Longitude);
+			Valid &= err == null;
+			if(err != null) Debug.Log(err.Message);
+			err = welmetor.GetMeta("ProjectNorth", ref ProjectNorth);
+			Valid &= err == null;
+			if(err != null) Debug.Log(err.Message);
+
+			err = welmetor.GetMeta("NSOffset", ref NSOffset);
+			ValidOffset &= err == null;
+			if(err != null) Debug.Log(err.Message);
+			err = welmetor.GetMeta("EWOffset", ref EWOffset);
+			ValidOffset &= err == null;
+			if(err != null) Debug.Log(err.Message);
+			err = welmetor.GetMeta("Elevation", ref Elevation);
+			ValidOffset &= err == null;
+			if(err != null) Debug.Log(err.Message);
+		}
+	}
+}

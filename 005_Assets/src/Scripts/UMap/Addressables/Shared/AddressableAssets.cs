@@ -1,0 +1,1 @@
+public enum ResourceLocation { Online, Resources, ResourcesAndOnline, StreamingAssets, StreamingAssetsAndOnline }

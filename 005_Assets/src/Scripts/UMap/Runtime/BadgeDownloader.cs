@@ -1,0 +1,1 @@
+public enum OperationState { Idle, downloading, success, error, disposed }

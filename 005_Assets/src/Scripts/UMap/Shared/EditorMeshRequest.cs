@@ -1,0 +1,2 @@
+public enum ColliderComplexity { none, primitive, simple, complex }
+public enum ColliderShape { none, box, simple, full }

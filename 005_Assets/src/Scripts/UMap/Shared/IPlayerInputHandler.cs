@@ -1,0 +1,11 @@
+using System;
+using UnityEngine.InputSystem;
+
+public interface IPlayerInputHandler
+{
+    PlayerInput GetPlayerInput();
+    Action<InputAction.CallbackContext> GetInputCallback();
+    void OnActionOne();
+    void OnActionTwo();
+    void OnActionThree();
+}

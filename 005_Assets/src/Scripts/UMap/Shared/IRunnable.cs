@@ -1,0 +1,4 @@
+public interface IRunnable
+{
+    void Execute();
+}

@@ -1,0 +1,2 @@
+public enum PlatformTarget { Windows, Mac }
+public enum VideoFormat { MP4 }

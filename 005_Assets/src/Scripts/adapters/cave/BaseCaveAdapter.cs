@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace WelmeTor.UnityApp.Cave
+{
+    public abstract class BaseCaveAdapter : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,1 @@
+public enum ElevationSourceMode { autoDetect, fixedValue, realWorldValue }

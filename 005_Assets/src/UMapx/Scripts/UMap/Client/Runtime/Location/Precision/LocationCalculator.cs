@@ -1,0 +1,1 @@
+public enum LoadState { wait, working, complete, start, disposed }

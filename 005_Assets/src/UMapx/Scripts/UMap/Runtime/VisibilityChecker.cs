@@ -1,0 +1,2 @@
+public enum TextureLayerKind { full, terrain, texture, additional }
+public enum PositionMode { absolute, relative }

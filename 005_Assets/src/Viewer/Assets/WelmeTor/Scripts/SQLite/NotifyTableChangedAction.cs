@@ -1,0 +1,8 @@
+namespace WelmeTor.SQLite {
+    public enum NotifyTableChangedAction
+    {
+        Insert = 0,
+        Update = 1,
+        Delete = 2
+    }
+}

@@ -1,0 +1,8 @@
+using UIFromCode;
+
+namespace WelmeTor.Viewer {
+    public interface IChangeBinding
+    {
+        void ChangeBinding(UIBinding binding);
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+namespace WelmeTor.UnityApp.Simulation
+{
+    public class Sim_VirtualizingTreeViewItem : Battlehub.UIControls.VirtualizingItemContainer
+    {
+    }
+}

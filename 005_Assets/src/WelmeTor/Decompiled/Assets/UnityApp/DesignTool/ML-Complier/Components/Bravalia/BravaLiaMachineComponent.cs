@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace WelmeTor.UnityApp.AssetsLibrary
+{
+    /// <summary>
+    /// 机械设备组件
+    /// </summary>    
+    public abstract class BravaLiaMachineComponent
+    {
+        public abstract void Operate();
+    }
+}

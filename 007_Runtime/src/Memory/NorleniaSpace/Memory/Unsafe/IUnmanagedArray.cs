@@ -1,0 +1,11 @@
+namespace BrisaFen.Memory
+{
+    public interface IUnmanagedArray
+    {
+        int Stride { get; }
+
+        int Length { get; }
+
+        unsafe void* GetUnsafePtr();
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using WelmeTor.Format;
+using WelmeTor.Format.Json;
+using WelmeTor.Format.Source;
+
+namespace WelmeTor.LiveLink.MaterialConverter
+{
+    public class MaterialDataContainer
+    {
+        public string Name;
+        public string Version;
+        public Types Type;
+        public JsonObject Data;
+    }
+
+}

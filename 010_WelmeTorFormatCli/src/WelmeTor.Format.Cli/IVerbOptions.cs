@@ -1,0 +1,7 @@
+namespace WelmeTor.Format.Cli
+{
+    interface IVerbOptions
+    {
+        int Consume();
+    }
+}

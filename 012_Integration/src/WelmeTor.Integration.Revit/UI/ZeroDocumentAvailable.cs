@@ -1,0 +1,14 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace WelmeTor.Integration.Revit.UI
+{
+    public class ZeroDocumentAvailable : IExternalCommandAvailability
+    {
+        public const string TypeFullName = "WelmeTor.Integration.Revit.UI.ZeroDocumentAvailable";
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace UMod.Shared.Linker
+{
+    [Serializable, ModDontCompile]
+    public class ModBehaviourLink : LinkBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace WelmeTor.Integration.Unity
+{
+    public class CustomizationData
+    {
+        public List<string> PlacedObjectProjects;
+    }
+}

@@ -1,0 +1,10 @@
+namespace WelmeTor.Common.Hub
+{
+    public class Permission
+    {
+        public bool Create;
+        public bool Read;
+        public bool Update;
+        public bool Delete;
+    }
+}

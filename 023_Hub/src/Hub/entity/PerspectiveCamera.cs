@@ -1,0 +1,10 @@
+namespace WelmeTor.Common.Hub
+{
+    public class PerspectiveCamera
+    {
+        public float[]  Forward;
+        public float[]  Position;
+        public float[]  Up;
+        public float    FieldOfView;
+    }
+}
