@@ -1,9 +1,10 @@
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using WelmeTor.Format.Resources.Geometry;
 using WelmeTor.Format;
-using WelmeTor.Format.Source;
-using WelmeTor.Format.SQLite;
+using static WelmeTor.Format.Source;
+using SQLite;
 
 namespace WelmeTor.LiveLink
 {
@@ -23,7 +24,7 @@ namespace WelmeTor.LiveLink
 
 		public int Cull = 2;
 		[JsonConverter(typeof(StringEnumConverter))]
-		public MaterialConverter.BlendModePortable Mode;
+		public Format.Resources.BlendModePortable Mode;
 		public bool IsAnimatedWater = false;
 		public bool SwitchToCutoutWithAlphaIfTransparentTexture = false;
 		public float SpecularAmount = 0;
@@ -91,15 +92,15 @@ namespace WelmeTor.LiveLink
 
 		public Material() 
 		{
-			Init(MaterialConverter.BlendModePortable.Opaque);
+			Init(Format.Resources.BlendModePortable.Opaque);
 		}
 
-		public Material(MaterialConverter.BlendModePortable mode = MaterialConverter.BlendModePortable.Opaque)
+		public Material(Format.Resources.BlendModePortable mode = Format.Resources.BlendModePortable.Opaque)
 		{
 			Init(mode);
 		}
 
-		public void Init(MaterialConverter.BlendModePortable mode = MaterialConverter.BlendModePortable.Opaque)
+		public void Init(Format.Resources.BlendModePortable mode = Format.Resources.BlendModePortable.Opaque)
 		{
 			Id = Guid.NewGuid();
 			Name = DefaultName;

@@ -1,4 +1,5 @@
 using System;
+using WelmeTor.Format.Resources.Geometry;
 
 namespace WelmeTor.LiveLink
 {

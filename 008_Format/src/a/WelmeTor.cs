@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 
 using WelmeTor.Format.Resources;
 using WelmeTor.Format.Resources.Geometry;
-using WelmeTor.Format.SQLite;
+using SQLite;
 
 namespace WelmeTor.Format {
     public class WelmeTor : IDisposable {
@@ -75,7 +75,7 @@ namespace WelmeTor.Format {
 
         public static DirectoryInfo TempFolderDirectoryInfo => new DirectoryInfo(Path.Combine(new DirectoryInfo(Path.GetTempPath()).Parent.FullName, "welmetor"));
 
-        public static DirectoryInfo LocalLowDirectoryInfo => new DirectoryInfo(Path.Combine(Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, @"LocalLow\WelmeTor"));
+        public static DirectoryInfo LocalLowDirectoryInfo => new DirectoryInfo(Path.Combine(Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "LocalLow", "WelmeTor"));
 
         public static DirectoryInfo DocumentDirectoryInfo => new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "WelmeTor"));
 
@@ -158,7 +158,7 @@ namespace WelmeTor.Format {
         }
 
         private Error PathChunksCombine(out string result, string containingDirectory, params string[] pathChunks) {
-            result = string.Join(@"\", pathChunks);
+            result = Path.Combine(pathChunks);
             result = Path.Combine(containingDirectory, result);
             return IsValidPath(result) ? null : new FilePathError(result);
         }
@@ -244,7 +244,7 @@ namespace WelmeTor.Format {
             if (error != null)
                 return error;
 
-            using (var fileStream = new FileStream(filePath, FileMode.Create)) using (BinaryWriter binaryWriter = new BinaryWriter(fileStream)) document.WriteData(binaryWriter, false);
+            using (var fileStream = new System.IO.FileStream(filePath, FileMode.Create)) using (BinaryWriter binaryWriter = new BinaryWriter(fileStream)) document.WriteData(binaryWriter, false);
 
             return null;
         }
@@ -255,7 +255,7 @@ namespace WelmeTor.Format {
             if (error != null)
                 return error;
 
-            using (var fileStream = new FileStream(filePath, FileMode.Open)) using (BinaryReader binaryReader = new BinaryReader(fileStream)) document.GetData(binaryReader, false);
+            using (var fileStream = new System.IO.FileStream(filePath, FileMode.Open)) using (BinaryReader binaryReader = new BinaryReader(fileStream)) document.GetData(binaryReader, false);
 
             return null;
         }

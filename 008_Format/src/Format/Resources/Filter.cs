@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using WelmeTor.LiveLink;
-using WelmeTor.Format.Json;
+using WelmeTor.Format.Resources.Geometry;
+using WelmeTor.Json;
 using System;
 using System.Collections.Generic;
 using WelmeTor.Format.Formatter;

@@ -1,8 +1,9 @@
 using System;
 using System.IO;
 using WelmeTor.Format.Formatter;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using WelmeTor.LiveLink;
+using WelmeTor.Format.Resources.Geometry;
 
 
 namespace WelmeTor.Format.Resources
@@ -41,7 +42,7 @@ namespace WelmeTor.Format.Resources
             t.CutOutColorInputName = reader.ReadUTF8String();
         }
 
-        public static void WriteData(this Material m, System.IO.BinaryWriter writer, bool isPipe = false)
+        public static void WriteData(this LiveLink.Material m, System.IO.BinaryWriter writer, bool isPipe = false)
         {
             writer.WriteUTF8String(m.Name);
             writer.Write((int)m.MaterialSource);
@@ -80,11 +81,11 @@ namespace WelmeTor.Format.Resources
                 m.BumpMap.WriteData(writer, isPipe);
         }
         
-        public static void GetData(this Material m, System.IO.BinaryReader reader, bool isPipe = false)
+        public static void GetData(this LiveLink.Material m, System.IO.BinaryReader reader, bool isPipe = false)
         {
             m.Name = reader.ReadUTF8String();
             m.MaterialSource = (Source.Types)reader.ReadInt32();
-            m.Mode = (LiveLink.MaterialConverter.BlendModePortable)reader.ReadInt32();
+            m.Mode = (BlendModePortable)reader.ReadInt32();
             m.IsAnimatedWater = reader.ReadBoolean();
             m.SwitchToCutoutWithAlphaIfTransparentTexture = reader.ReadBoolean();
             m.SpecularAmount = reader.ReadSingle();

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using WelmeTor.LiveLink;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 
 namespace WelmeTor.Format.Resources
 {
@@ -12,7 +12,7 @@ namespace WelmeTor.Format.Resources
         [JsonProperty] public int Id;
         [JsonProperty] public Source Source;
         [JsonProperty] public string Version;
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public Material StandardData;
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public LiveLink.Material StandardData;
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public JsonObject Data;
 
         protected MaterialJson()

@@ -1,7 +1,7 @@
 using System;
 using WelmeTor.Format;
-using WelmeTor.Format.Json;
-using WelmeTor.Format.Source;
+using WelmeTor.Json;
+using static WelmeTor.Format.Source;
 
 namespace WelmeTor.LiveLink.MaterialConverter
 {

@@ -1,8 +1,8 @@
 using System;
 using WelmeTor.Format.Formatter;
-using WelmeTor.Format.SQLite;
+using SQLite;
 using WelmeTor.LiveLink;
-using WelmeTor.LiveLink.MaterialConverter;
+using global::WelmeTor.LiveLink.MaterialConverter;
 using Newtonsoft.Json;
 
 namespace WelmeTor.Format.Resources
@@ -57,7 +57,7 @@ namespace WelmeTor.Format.Resources
 
         // Dis-loaded Material; convert the serialized data to Standard
 
-        public WelmeTor.LiveLink.Material GetStandardData(int materialId = -1)
+        public global::WelmeTor.LiveLink.Material GetStandardData(int materialId = -1)
         {
             if (StandardData == null)
             {
@@ -82,7 +82,7 @@ namespace WelmeTor.Format.Resources
 
         public void GetData(System.IO.BinaryReader reader, bool isPipe = false)
         {
-            StandardData = new WelmeTor.LiveLink.Material();
+            StandardData = new global::WelmeTor.LiveLink.Material();
             StandardData.GetData(reader, isPipe);
         }
     }

@@ -4,7 +4,7 @@ using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using WelmeTor.Format.Formatter;
-using WelmeTor.Format.SQLite;
+using SQLite;
 using static WelmeTor.Format.Source;
 
 namespace WelmeTor.Format
@@ -83,7 +83,7 @@ namespace WelmeTor.Format
         {
             FileName = reader.ReadUTF8String();
             GUID = new Guid(reader.ReadBytes(16)).ToString();
-            Source.Type = WelmeTor.Format.Source.GetSourceType(reader.ReadUTF8String());
+            Source.Type = global::WelmeTor.Format.Source.GetSourceType(reader.ReadUTF8String());
             Source.Version = reader.ReadUTF8String();
             Version = reader.ReadUTF8String();
             CreatedTime = reader.ReadUTF8String();

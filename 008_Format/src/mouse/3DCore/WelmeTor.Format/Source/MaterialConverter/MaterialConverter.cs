@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using WelmeTor.Format.Resources.Geometry;
 using WelmeTor.Format.Util;
+using BlendModePortable = WelmeTor.Format.Resources.BlendModePortable;
 
 namespace WelmeTor.LiveLink.MaterialConverter
 {
@@ -256,7 +257,7 @@ namespace WelmeTor.LiveLink.MaterialConverter
                         JsonArray arr = m[name].AsArray;
                         if (arr.Count == 3)
                         {
-                            var col = arr.AsVector3;
+                            Vector3 col = arr.AsVector3;
                             ret = new Color(
                                 Pow(col.X * premul, 1 / gamma),
                                 Pow(col.Y * premul, 1 / gamma),
@@ -266,7 +267,7 @@ namespace WelmeTor.LiveLink.MaterialConverter
                         }
                         else
                         {
-                            var col = arr.AsVector4;
+                            Vector4 col = arr.AsVector4;
                             ret = new Color(
                                 Pow(col.X * premul, 1 / gamma),
                                 Pow(col.Y * premul, 1 / gamma),
@@ -299,7 +300,7 @@ namespace WelmeTor.LiveLink.MaterialConverter
                         JsonArray arr = m[name].AsArray;
                         if (arr.Count == 3)
                         {
-                            var v = arr.AsVector3;
+                            Vector3 v = arr.AsVector3;
                             ret = new Vector3(
                                 v.X, v.Y, v.Z
                                 );
@@ -332,7 +333,7 @@ namespace WelmeTor.LiveLink.MaterialConverter
                         {
                             if (m[name]["Value"].AsArray.Count == 3)
                             {
-                                var col = m[name]["Value"].AsArray.AsVector3;
+                                Vector3 col = m[name]["Value"].AsArray.AsVector3;
                                 ret = new Color(
                                     Pow(col.X, 1 / 2.2f),
                                     Pow(col.Y, 1 / 2.2f),
@@ -342,7 +343,7 @@ namespace WelmeTor.LiveLink.MaterialConverter
                             }
                             else
                             {
-                                var col = m[name]["Value"].AsArray.AsVector4;
+                                Vector4 col = m[name]["Value"].AsArray.AsVector4;
                                 ret = new Color(
                                     Pow(col.X, 1 / 2.2f),
                                     Pow(col.Y, 1 / 2.2f),
