@@ -509,7 +509,7 @@ namespace WelmeTor.Format.Cli
 
                 try
                 {
-                    v.GetMetas(ref metaMap);
+                    v.GetMetas(out metaMap);
 
                     foreach (var pair in metaMap)
                     {
@@ -614,7 +614,7 @@ namespace WelmeTor.Format.Cli
                     continue;
                 }
 
-                v.GetManifests(ref manifests);
+                v.GetManifests(out manifests);
 
                 if (manifests.Count > 0)
                 {
@@ -643,7 +643,7 @@ namespace WelmeTor.Format.Cli
                     });
                 }
 
-                v.GetBackendTables(ref backends);
+                v.GetBackendTables(out backends);
 
                 if (backends.Count > 0)
                 {
@@ -680,7 +680,7 @@ namespace WelmeTor.Format.Cli
                     }
                 }
 
-                error = v.GetMaterials(ref materialTables);
+                error = v.GetMaterials(out materialTables);
 
                 if (error != null)
                 {
@@ -746,7 +746,7 @@ namespace WelmeTor.Format.Cli
 
                 welmeTor.AddMaterials(materialTables);
                 // Selection Data Model
-                error = v.GetProperties(ref properties);
+                error = v.GetProperties(out properties);
 
                 if (error != null)
                 {
@@ -886,7 +886,7 @@ namespace WelmeTor.Format.Cli
                 }
 
                 prevMeshesCount = mergedDoc.Meshes.Count();
-                error = v.GetViewports(ref viewports);
+                error = v.GetViewports(out viewports);
 
                 if (error != null)
                 {
@@ -926,7 +926,7 @@ namespace WelmeTor.Format.Cli
                     Console.WriteLine("Viewport error. " + e);
                 }
 
-                error = v.GetGridLines(ref gridLines);
+                error = v.GetGridLines(out gridLines);
 
                 if (null == error)
                 {
@@ -939,7 +939,7 @@ namespace WelmeTor.Format.Cli
                     }
                 }
 
-                error = v.GetLevels(ref levels);
+                error = v.GetLevels(out levels);
                 
                 if (null == error)
                 {

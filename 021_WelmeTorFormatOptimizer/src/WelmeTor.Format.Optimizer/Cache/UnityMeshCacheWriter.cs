@@ -105,10 +105,10 @@ namespace WelmeTor.Format.Optimizer.Cache
                     writer.Write(meshInstance.GroupId);
 
                     Vector3 translation = default(Vector3), rotation = default(Vector3), scale = default(Vector3), up = default(Vector3);
-                    meshInstance.Transform.ExtractPosition(ref translation);
-                    meshInstance.Transform.ExtractLookRotation(ref rotation, ref up);
+                    meshInstance.Transform.ExtractPosition(out translation);
+                    meshInstance.Transform.ExtractLookRotation(out rotation, out up);
 
-                    meshInstance.Transform.ExtractScale(ref scale);
+                    meshInstance.Transform.ExtractScale(out scale);
 
                     writer.Write(translation.X);
                     writer.Write(translation.Y);
