@@ -344,7 +344,7 @@ namespace WelmeTor.Format.Cli
 
                 foreach (var welmetor in welmetors)
                 {
-                    welmetor.Close(commit: false);
+                    welmetor.Close(save: false);
                 }
 
                 return code;

@@ -6,10 +6,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using WelmeTor.Format;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using WelmeTor.Format.Resources;
 using WelmeTor.Format.Resources.Geometry;
-using WelmeTor.Format.SQLite;
+using SQLite;
 using WelmeTor.Format.Util;
 using CommandLine;
 

@@ -45,7 +45,7 @@ namespace WelmeTor.Format.Cli
             }
 
             {
-                Console.WriteLine("MeshID, Category, VertexCount， FaceCount, GroupID");
+                Console.WriteLine("MeshID, Category, VertexCount, FaceCount, GroupID");
 
                 for(int i = 0; i < docs.Meshes.Count; ++i)
                 {
