@@ -135,8 +135,10 @@ namespace WelmeTor.Format.Cli.Tests
             var dir = Projects.Make("Site");
             var guid = Open(dir).Manifest.GUID;
             var output = Projects.TempDir();
-            // cut away what lies beyond x = 5: the second instance (x 10..11) goes, the first (x 0..1) stays
-            Assert.Equal(0, Run("section", dir, "[{\"Location\":[5,0,0],\"Direction\":[1,0,0]}]", "-o", output).Code);
+            // an instance goes when one plane has it wholly on the side its Direction points to: the second (x 10..11) goes,
+            // the first (x 0..1), which the first plane crosses and the second plane leaves behind it, stays
+            var planes = "[{\"Location\":[0.5,0,0],\"Direction\":[1,0,0]},{\"Location\":[-5,0,0],\"Direction\":[-1,0,0]}]";
+            Assert.Equal(0, Run("section", dir, planes, "-o", output).Code);
 
             var project = Open(output);
             Assert.Equal("Site Sectioned", project.Manifest.FileName);

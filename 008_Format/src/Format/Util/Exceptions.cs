@@ -9,7 +9,7 @@ namespace WelmeTor.Format.Util
     {
         public enum SourceType
         {
-            Revit, Navisworks, PLUGIN_RHINO, Integration, ManagedDll, SQLite,
+            Revit, Navisworks, PLUGIN_RHINO, Integration, ManagedDll, SQLite, UnityClient,
         }
 
         [JsonObject(MemberSerialization.OptOut)]
@@ -31,16 +31,19 @@ namespace WelmeTor.Format.Util
             public string StackTrace;
         }
 
-        public static void Write(SourceType source, string name, string message, string stackTrace, int statusCode = 500)
+        public static void Write(SourceType source, string name, string message, string stackTrace, int statusCode = 500, string version = null)
         {
-            Write(new Data()
+            var data = new Data()
             {
                 SourceType = source,
                 Name = name,
                 Message = message,
                 StatusCode = statusCode,
                 StackTrace = stackTrace,
-            });
+            };
+            if (version != null)
+                data.Version = version;
+            Write(data);
         }
 
         public static void Write(Data data)
