@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using Ionic.Zip;
@@ -76,6 +78,10 @@ namespace WelmeTor.Format.Cli.Tests
             Directory.CreateDirectory(Path.Combine(dir, "settings", "customization"));
             File.WriteAllText(Path.Combine(dir, "settings", "customization", "logo.txt"), "logo");
             Assert.Equal(0, Run("optimize", dir).Code);
+            var texture = Path.Combine(dir, "assets", "wide.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(texture));
+            using (var image = new Bitmap(5000, 2))
+                image.Save(texture, ImageFormat.Png);
 
             var plain = Path.Combine(Projects.TempDir(), "plain.welmetor");
             Assert.Equal(0, Run("package", dir, "-o", plain).Code);
@@ -88,7 +94,10 @@ namespace WelmeTor.Format.Cli.Tests
                     return z.Entries.Where(e => !e.IsDirectory).Select(e => e.FileName).ToArray();
             }
 
-            Assert.Equal(new[] { "data.vrc", "geometry.vrc", "manifest.json" }, Entries(plain).OrderBy(n => n));
+            Assert.Equal(new[] { "assets/wide.png", "data.vrc", "geometry.vrc", "manifest.json" }, Entries(plain).OrderBy(n => n));
+            // textures past 4096 pixels are scaled down before they are packed
+            using (var image = Image.FromFile(texture))
+                Assert.Equal(4096, image.Width);
             var entries = Entries(full);
             Assert.Contains("session/notes.txt", entries);
             Assert.Contains("settings/customization/logo.txt", entries);
