@@ -238,7 +238,7 @@ namespace WelmeTor.BIM
 
 		internal void AddId(BimDataType type, Guid guid)
 		{
-			if (guid == Guid.Empty || type == BimDataType.Undefined) return;
+			if (guid == Guid.Empty || type == BimDataType.None) return;
 			if (BimDataIds.Find(b => b.Type == type && b.Id == guid).Id == Guid.Empty)
 			{
 				BimDataIds.Add(new BimDataWrapper() { Id = guid, Type = type });

@@ -965,7 +965,7 @@ namespace WelmeTor.FileStream.MaterialConverter
 
             if (transparencyThing != null)
             {
-                outMaterial.Cull = (int)CullType.None;
+                outMaterial.Cull = (int)CullMode.Off;
                 outMaterial.MainTex = new Texture(transparencyThing.imageName, true, hasTransparencyMap ? Texture.TextureType.Transparency : Texture.TextureType.Cutout,
                     (colorThing != null ? colorThing.imageName : "")); // Guessing true here
                 if (!string.IsNullOrEmpty(transparencyThing.fileName))
@@ -1488,8 +1488,8 @@ namespace WelmeTor.FileStream.MaterialConverter
 
                 outMaterial.Mode = (BlendModePortable)(
                     outMaterial.Opacity != 1 ?
-                    BlendMode.Fade :
-                    tex_transparent == "" ? BlendMode.Opaque : BlendMode.CutoutWithAlpha);
+                    BlendModePortable.Fade :
+                    tex_transparent == "" ? BlendModePortable.Opaque : BlendModePortable.CutoutWithAlpha);
                 outMaterial.ConceptualColor = outMaterial.Color;
             }
             catch (Exception ex)

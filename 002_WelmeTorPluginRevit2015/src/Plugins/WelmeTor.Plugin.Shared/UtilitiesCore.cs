@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
-using WelmeTor.BIM.RPC;
+using static WelmeTor.BIM.RPC;
 using WelmeTor.Json;
 using WelmeTor.WebEvents;
 

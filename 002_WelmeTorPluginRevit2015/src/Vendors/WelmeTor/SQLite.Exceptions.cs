@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SQLite3 = global::SQLite.SQLite3;
+using TableMapping = global::SQLite.TableMapping;
 
 namespace WelmeTor.SQLite
 {

@@ -11,7 +11,8 @@ namespace WelmeTor.FileStream
       Normal,
       Bump,
       Cutout,
-      CutoutInv
+      CutoutInv,
+      Transparency
     }
 
     public const string DefaultName = "<Unnamed>";

@@ -91,7 +91,7 @@ namespace WelmeTor.FileStream
 
     public bool TryGet(Guid id, out TriangleMesh mesh)
     {
-      if (TryGet(id, out var entry))
+      if (TryGet(id, out TriangleMeshEntry entry))
       {
         return TryGet(entry, out mesh);
       }

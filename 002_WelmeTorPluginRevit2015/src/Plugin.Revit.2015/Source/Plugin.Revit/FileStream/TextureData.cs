@@ -39,30 +39,6 @@ namespace WelmeTor.FileStream
     }
   }
 
-  public enum BatchAction
-  {
-    AddOrUpdateMesh,
-    DeleteMesh,
-
-    AddOrUpdateMaterial,
-    DeleteMaterial,
-
-    AddOrUpdatePropertySet,
-    DeletePropertySet,
-
-    AddOrUpdateCollection,
-    DeleteCollection,
-
-    AddOrUpdateTexture,
-    DeleteTexture,
-
-    AddOrUpdateElement,
-    DeleteElement,
-
-    AddOrUpdateGridLine,
-    DeleteGridLine
-  }
-
   public class Batch
   {
     public readonly BatchAction Action;

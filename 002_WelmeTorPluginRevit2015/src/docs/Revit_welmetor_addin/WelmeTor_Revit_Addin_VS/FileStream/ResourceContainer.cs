@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using WelmeTor.BIM;
-using WelmeTor.FileStream.Resources;
+using static WelmeTor.FileStream.Resources;
 
 namespace WelmeTor.FileStream
 {

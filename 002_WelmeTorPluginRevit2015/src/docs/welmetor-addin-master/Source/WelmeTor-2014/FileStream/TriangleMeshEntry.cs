@@ -11,7 +11,15 @@ namespace WelmeTor.FileStream
         public Guid MaterialId { get; set; }
         public Guid ElementId { get; set; }
 
+        [global::SQLite.Ignore]
         public Transform Transform { get; set; } = new Transform();
+
+        // the table keeps the transform as its 16 floats, row by row
+        public byte[] TransformData
+        {
+            get { var bytes = new byte[64]; for (var i = 0; i < 16; i++) BitConverter.GetBytes(Transform[i]).CopyTo(bytes, i * 4); return bytes; }
+            set { for (var i = 0; i < 16; i++) Transform[i] = BitConverter.ToSingle(value, i * 4); }
+        }
 
         public TriangleMeshInstance()
             : this(Guid.Empty, Guid.Empty, Guid.Empty) { }
