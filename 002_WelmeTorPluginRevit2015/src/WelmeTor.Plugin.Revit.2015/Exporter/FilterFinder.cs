@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using WelmeTor.BIM;
 using WelmeTor.FileStream;
-using Logger = WelmeTor.Plugin.Revit.Exporter.Logger;
+using Logger = WelmeTor.Logger;
 
 namespace WelmeTor.Plugin.Revit.Exporter
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.Utility;
+using Autodesk.Revit.DB.Visual;
 using WelmeTor.Json;
 using WelmeTor.Plugin.Revit.Utility;
 
@@ -61,7 +61,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
             var newMaterialId = material.Id.IntegerValue;
             var materialName = material.Name;
             var materialVersion = "2015";
-            var rawJson = WelmeTor.FileStream.MaterialConverter.MaterialConverter.GenerateRawJson(FileStream.MaterialConverter.SourceType.Revit, newMaterialId, materialName, materialVersion, rawData);
+            var rawJson = WelmeTor.FileStream.MaterialConverter.MaterialConverter.GenerateRawJson(SourceType.Revit, newMaterialId, materialName, materialVersion, rawData);
 
             try
             {
@@ -69,7 +69,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
                 {
                     Name = material.Name,
                     Version = "2015",
-                    Type = FileStream.MaterialConverter.SourceType.Revit,
+                    Type = SourceType.Revit,
                     Data = data
                 };
                 var standardMaterial = FileStream.MaterialConverter.MaterialConverter.ConvertMaterialContainerToMaterial(materialDataContainer, newMaterialId, rawJson, ExportDataHolder.ProjectGuid);
@@ -82,8 +82,8 @@ namespace WelmeTor.Plugin.Revit.Exporter
 
                 if (ExportDataHolder.LiveLinkUpdater.IsUpdateInProgress)
                 {
-                    var suppressLogState = FileStream.Utils.Logger.ForceSuppressLog;
-                    FileStream.Utils.Logger.ForceSuppressLog = false;
+                    var suppressLogState = Logger.ForceSuppressLog;
+                    Logger.ForceSuppressLog = false;
                     ExportDataHolder.LiveLinkUpdater.MaterialUpdateList.Add(standardMaterial);
                     if (ExportDataHolder.LiveLinkUpdater.IsElementIdInElementCreate(material.Id))
                     {
@@ -94,7 +94,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
                         ExportDataHolder.LiveLinkUpdater.ElementIdUpdateList.Remove(material.Id);
                     }
 
-                    FileStream.Utils.Logger.ForceSuppressLog = suppressLogState;
+                    Logger.ForceSuppressLog = suppressLogState;
                 }
             }
             catch (Exception)
@@ -162,14 +162,14 @@ namespace WelmeTor.Plugin.Revit.Exporter
             var newMaterialId = node.MaterialId.IntegerValue;
             var materialName = material != null ? material.Name : node.NodeName;
             var materialVersion = "2015";
-            var rawJson = WelmeTor.FileStream.MaterialConverter.MaterialConverter.GenerateRawJson(FileStream.MaterialConverter.SourceType.Revit, newMaterialId, materialName, materialVersion, rawData);
+            var rawJson = WelmeTor.FileStream.MaterialConverter.MaterialConverter.GenerateRawJson(SourceType.Revit, newMaterialId, materialName, materialVersion, rawData);
 
             try
             {
                 var materialDataContainer = new FileStream.MaterialConverter.MaterialDataContainer()
                 {
                     Name = material != null ? material.Name : node.NodeName,
-                    Type = FileStream.MaterialConverter.SourceType.Revit,
+                    Type = SourceType.Revit,
                     Data = data
                 };
                 var standardMaterial = FileStream.MaterialConverter.MaterialConverter.ConvertMaterialContainerToMaterial(materialDataContainer, node.MaterialId.IntegerValue, null, ExportDataHolder.ProjectGuid);
@@ -183,8 +183,8 @@ namespace WelmeTor.Plugin.Revit.Exporter
 
                 if (ExportDataHolder.LiveLinkUpdater.IsUpdateInProgress)
                 {
-                    var suppressLogState = FileStream.Utils.Logger.ForceSuppressLog;
-                    FileStream.Utils.Logger.ForceSuppressLog = false;
+                    var suppressLogState = Logger.ForceSuppressLog;
+                    Logger.ForceSuppressLog = false;
                     ExportDataHolder.LiveLinkUpdater.MaterialUpdateList.Add(standardMaterial);
                     if (ExportDataHolder.LiveLinkUpdater.IsElementIdInElementCreate(node.MaterialId))
                     {
@@ -195,7 +195,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
                         ExportDataHolder.LiveLinkUpdater.ElementIdUpdateList.Remove(node.MaterialId);
                     }
 
-                    FileStream.Utils.Logger.ForceSuppressLog = suppressLogState;
+                    Logger.ForceSuppressLog = suppressLogState;
                 }
             }
             catch (Exception)

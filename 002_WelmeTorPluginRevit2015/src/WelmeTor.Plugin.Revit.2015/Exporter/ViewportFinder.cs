@@ -3,7 +3,7 @@ using Autodesk.Revit.DB;
 using WelmeTor.BIM;
 using WelmeTor.Plugin.Revit.Exporter;
 using WelmeTor.Plugin.Revit.Utility;
-using Logger = WelmeTor.Plugin.Revit.Exporter.Logger;
+using Logger = WelmeTor.Logger;
 
 namespace WelmeTor.Plugin.Revit.Exporter
 {

@@ -1,6 +1,5 @@
 namespace WelmeTor.Plugin.Revit.Command
 {
-    using UI = WelmeTor.Plugin.Revit.Command.UI;
     using Autodesk.Revit.Attributes;
     using Autodesk.Revit.DB;
     using Autodesk.Revit.UI;

@@ -13,9 +13,7 @@ using Application = System.Windows.Forms.Application;
 
 namespace WelmeTor.Plugin.Revit.Command
 {
-    using UI = WelmeTor.Plugin.Revit.Command.UI;
     using WelmeTor.Plugin.Revit.Exporter;
-    using WelmeTor.Plugin.Revit.Exporter.View;
 
     [Transaction(TransactionMode.Manual)]
     public class Export : IExternalCommand
@@ -61,7 +59,7 @@ namespace WelmeTor.Plugin.Revit.Command
                 var thread = new Thread(() =>
                {
                    exportSettings.ExportingForm.ShowDialog();
-                   Application.Run();
+                   System.Windows.Forms.Application.Run();
                });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();

@@ -9,6 +9,7 @@ using WelmeTor.Plugin.Revit.Exporter;
 using WelmeTor.Plugin.Revit.Utility;
 using View = Autodesk.Revit.DB.View;
 using Material = Autodesk.Revit.DB.Material;
+using Element = Autodesk.Revit.DB.Element;
 
 namespace WelmeTor.Plugin.Revit.Extension
 {
@@ -352,16 +353,16 @@ namespace WelmeTor.Plugin.Revit.Extension
 
             var meshCreateGuids = ExportDataHolder.LiveLinkUpdater.MeshInstanceCreateList.Distinct().ToList();
             if (meshCreateGuids.Count > 0)
-                batches.Add(new Batch(BatchAction.CreateTriangleMesh, meshCreateGuids.ToArray()));
+                batches.Add(new Batch(BatchAction.AddTriangleMeshInstance, meshCreateGuids.ToArray()));
 
             var meshUpdateGuids = ExportDataHolder.LiveLinkUpdater.MeshInstanceUpdateList.Distinct().ToList();
             if (meshUpdateGuids.Count > 0)
-                batches.Add(new Batch(BatchAction.UpdateTriangleMesh, meshUpdateGuids.ToArray()));
+                batches.Add(new Batch(BatchAction.UpdateTriangleMeshInstance, meshUpdateGuids.ToArray()));
 
             var meshDeleteGuids = ExportDataHolder.LiveLinkUpdater.MeshInstanceDeleteList.Distinct().ToList();
             if (meshDeleteGuids.Count > 0)
             {
-                batches.Add(new Batch(BatchAction.DeleteTriangleMesh, meshDeleteGuids.ToArray()));
+                batches.Add(new Batch(BatchAction.DeleteTriangleMeshInstance, meshDeleteGuids.ToArray()));
                 try
                 {
                     ExportDataHolder.Pipe.Delete(meshDeleteGuids.Select(id => new TriangleMeshInstance { Id = id }));
@@ -373,20 +374,20 @@ namespace WelmeTor.Plugin.Revit.Extension
 
             var materialUpdateGuids = ExportDataHolder.LiveLinkUpdater.MaterialUpdateList.Distinct().ToList();
             if (materialUpdateGuids.Count > 0)
-                batches.Add(new Batch(BatchAction.CreateOrUpdateMaterial, materialUpdateGuids.Select(m => m.Id).ToArray()));
+                batches.Add(new Batch(BatchAction.UpdateMaterial, materialUpdateGuids.Select(m => m.Id).ToArray()));
 
             var bimDataCreateList = ExportDataHolder.LiveLinkUpdater.BimDataCreateList.Distinct().ToList();
             if (bimDataCreateList.Count > 0)
-                batches.Add(new Batch(BatchAction.CreateOrUpdateBim, bimDataCreateList.ToArray()));
+                batches.Add(new Batch(BatchAction.AddBimData, bimDataCreateList.ToArray()));
 
             var bimDataUpdateList = ExportDataHolder.LiveLinkUpdater.BimDataUpdateList.Distinct().ToList();
             if (bimDataUpdateList.Count > 0)
-                batches.Add(new Batch(BatchAction.CreateOrUpdateBim, bimDataUpdateList.ToArray()));
+                batches.Add(new Batch(BatchAction.UpdateBimData, bimDataUpdateList.ToArray()));
 
             var bimDataDeleteList = ExportDataHolder.LiveLinkUpdater.BimDataDeleteList.Distinct().ToList();
             if (bimDataDeleteList.Count > 0)
             {
-                batches.Add(new Batch(BatchAction.DeleteBim, bimDataDeleteList.ToArray()));
+                batches.Add(new Batch(BatchAction.DeleteBimData, bimDataDeleteList.ToArray()));
                 try
                 {
                     ExportDataHolder.Pipe.Delete(bimDataDeleteList.Select(id => new BimData { Id = id }));

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.Enumerations;
-using Autodesk.Revit.Utility;
+using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.UI;
 using WelmeTor.BIM;
 using static WelmeTor.BIM.RPC;
@@ -17,11 +16,8 @@ using static WelmeTor.Plugin.Revit.Utility.ConvertUtility;
 using static WelmeTor.Plugin.Revit.Utility.DocumentUtility;
 using Autodesk.Revit.Exceptions;
 using System.Collections.Concurrent;
-using WelmeTor.Plugin.Revit.Extensions;
 using System.Linq;
-using WelmeTor.BIM.Interface;
 using Newtonsoft.Json;
-using PlugIn;
 using System.Runtime.CompilerServices;
 
 namespace WelmeTor.Plugin.Revit.Exporter
@@ -389,9 +385,9 @@ namespace WelmeTor.Plugin.Revit.Exporter
             _propertyFinder.AddFamily(typeElement, element.GetTypeId(), out typeId);
             Guid id;
             _propertyFinder.AddProperty(element, elementId, out id);
-            glTFData.AddId(WelmeTor.BIM.BimDataType.Family, typeId);
-            glTFData.AddId(WelmeTor.BIM.BimDataType.Property, id);
-            glTFData.AddId(WelmeTor.BIM.BimDataType.Level, Utils.GetBimDataHashedGuid(WelmeTor.BIM.BimDataType.Level, documentGuid, element.LevelId.ToString()));
+            glTFData.AddId(BimDataType.Family, typeId);
+            glTFData.AddId(BimDataType.Property, id);
+            glTFData.AddId(BimDataType.Level, Utils.GetBimDataHashedGuid(BimDataType.Level, documentGuid, element.LevelId.ToString()));
 
             if (ExportDataHolder.LiveLinkUpdater.IsUpdateInProgress)
             {
@@ -489,7 +485,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
                         Id = instanceId,
                         MeshId = mesh.Id,
                         MaterialId = materialGuid,
-                        Transform = WelmeTor.FileStream.Transform.Identity,
+                        Transform = WelmeTor.FileStream.Transform.identity,
                         ElementId = elementGuid
                     };
 
@@ -697,6 +693,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
             _realTransformStack.Pop();
             _transformStack.Pop();
         }
+        public RenderNodeAction OnFaceBegin(FaceNode node) => RenderNodeAction.Proceed;
         public void OnFaceEnd(FaceNode node) {
             ExportDataHolder.TwoSidedFace = false;
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using WelmeTor.Plugin.Revit.Utility;
 using WelmeTor.FileStream;
+using Transform = Autodesk.Revit.DB.Transform;
 namespace WelmeTor.Plugin.Revit.Exporter
 {
     internal static class MeshConverter

@@ -4,6 +4,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using WelmeTor.Plugin.Revit.Utility;
 using WelmeTor.FileStream;
+using Transform = Autodesk.Revit.DB.Transform;
 namespace WelmeTor.Plugin.Revit.Exporter
 {
     internal class SymbolConverter

@@ -6,7 +6,7 @@ using Autodesk.Revit.DB.Architecture;
 
 namespace WelmeTor.Plugin.Revit.Utility
 {
-    internal class DocumentUtility
+    internal static class DocumentUtility
     {
         /// <summary>
         /// Find a given appearance asset from the document and list of linked documents
@@ -32,7 +32,7 @@ namespace WelmeTor.Plugin.Revit.Utility
         /// <summary>
         /// Find a given element from the document and list of linked documents
         /// </summary>
-        public static Element? FindElement(Document document, List<Document>? linkedDocuments, ElementId elementId)
+        public static Element? FindElement(this Document document, List<Document>? linkedDocuments, ElementId elementId)
         {
             if (elementId == ElementId.InvalidElementId)
                 return null;
@@ -85,7 +85,7 @@ namespace WelmeTor.Plugin.Revit.Utility
         /// <summary>
         /// Create a new model space Outline from a bounding box. 
         /// </summary>
-        public static Outline CreateOutlineFromSectionBox(BoundingBoxXYZ sectionBox)
+        public static Outline CreateOutlineFromSectionBox(this BoundingBoxXYZ sectionBox)
         {
             XYZ min = sectionBox.Min;
             XYZ max = sectionBox.Max;
@@ -142,7 +142,7 @@ namespace WelmeTor.Plugin.Revit.Utility
             return linkedDocumentCollection;
         }
 
-        public static bool IsElementHidden(Element element, View3D view)
+        public static bool IsElementHidden(this Element element, View3D view)
         {
             if (element == null)
                 return true;

@@ -5,8 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Autodesk.Revit.UI;
 using WelmeTor.Plugin.Revit.Properties;
-using WelmeTor.Utils;
-using WelmeTor.Utils.Extensions;
+using static WelmeTor.Utils;
 
 namespace WelmeTor.Plugin.Revit.Command.UI
 {

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using WelmeTor.Plugin.Revit.Properties;
-using WelmeTor.Utils.Extensions;
 
 namespace WelmeTor.Plugin.Revit.Command.UI
 {

@@ -7,19 +7,19 @@ using WelmeTor.FileStream;
 
 namespace WelmeTor.Plugin.Revit.Utility
 {
-    public class ConvertUtility
+    public static class ConvertUtility
     {
-        public static Vector2 ToVector2(UV uv)
+        public static Vector2 ToVector2(this UV uv)
         {
             return new Vector2((float)uv.U, (float)uv.V);
         }
 
-        public static Vector3 ToVector3(XYZ xyz)
+        public static Vector3 ToVector3(this XYZ xyz)
         {
             return new Vector3((float)xyz.X, (float)xyz.Z, (float)xyz.Y);
         }
 
-        public static Vector3 ToMeterVector3(XYZ xyz)
+        public static Vector3 ToMeterVector3(this XYZ xyz)
         {
             return new Vector3(
                 (float)xyz.X * 0.3048f, 
@@ -27,7 +27,7 @@ namespace WelmeTor.Plugin.Revit.Utility
                 (float)xyz.Y * 0.3048f);
         }
 
-        public static WelmeTor.FileStream.Transform ToTransform(Autodesk.Revit.DB.Transform transform)
+        public static WelmeTor.FileStream.Transform ToTransform(this Autodesk.Revit.DB.Transform transform)
         {
             XYZ[] width4Vector = 
             {
