@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.Space.
+namespace UnityEngine
+{
+    public enum Space
+    {
+        World,
+        Self
+    }
+}
