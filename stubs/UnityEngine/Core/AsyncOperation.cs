@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine.AsyncOperation: work that is done at once in the stand-in; coroutines may yield it.
+// Stand-in for UnityEngine.AsyncOperation: work done at once or on a worker thread; coroutines may yield it
+// and async code may await it.
 using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -14,14 +17,27 @@ namespace UnityEngine
 
         public event Action<AsyncOperation> completed
         {
-            add { if (isDone) value(this); else m_Completed += value; }
-            remove => m_Completed -= value;
+            add { lock (this) { if (!isDone) { m_Completed += value; return; } } value(this); }
+            remove { lock (this) m_Completed -= value; }
+        }
+
+        /// <summary>Lets async code await the operation (UniTask's await of an AsyncOperation).</summary>
+        public TaskAwaiter GetAwaiter()
+        {
+            var done = new TaskCompletionSource<bool>();
+            completed += _ => done.TrySetResult(true);
+            return ((Task)done.Task).GetAwaiter();
         }
 
         internal void Complete()
         {
-            isDone = true;
-            m_Completed?.Invoke(this);
+            Action<AsyncOperation> completed;
+            lock (this)
+            {
+                isDone = true;
+                completed = m_Completed;
+            }
+            completed?.Invoke(this);
         }
     }
 }

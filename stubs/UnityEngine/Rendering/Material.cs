@@ -61,6 +61,8 @@ namespace UnityEngine
         public Texture GetTexture(int nameID) => Get<Texture>(nameID, null);
 
         public void SetTextureScale(string name, Vector2 value) => m_Values[Shader.PropertyToID(name + "_ST.scale")] = value;
+        public void SetTextureScale(int nameID, Vector2 value) => SetTextureScale(Shader.IdToName(nameID), value);
+        public void SetTextureOffset(int nameID, Vector2 value) => SetTextureOffset(Shader.IdToName(nameID), value);
         public Vector2 GetTextureScale(string name) => Get(Shader.PropertyToID(name + "_ST.scale"), Vector2.one);
         public void SetTextureOffset(string name, Vector2 value) => m_Values[Shader.PropertyToID(name + "_ST.offset")] = value;
         public Vector2 GetTextureOffset(string name) => Get(Shader.PropertyToID(name + "_ST.offset"), Vector2.zero);

@@ -1,0 +1,92 @@
+// Stand-in for UnityEngine.Networking.UnityWebRequest: a real HTTP request (HttpWebRequest) run off the main thread;
+// the AsyncOperation that SendWebRequest returns is done when the answer is in.
+using System;
+using System.IO;
+using System.Net;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequest : IDisposable
+    {
+        private readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
+        private byte[] m_Body;
+        private string m_ContentType;
+
+        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; downloadHandler = new DownloadHandlerBuffer(); }
+
+        public string url { get; set; }
+        public string method { get; set; }
+        public long responseCode { get; private set; }
+        public string error { get; private set; }
+        public bool isDone { get; private set; }
+        public Result result { get; private set; } = Result.InProgress;
+        public bool isNetworkError => result == Result.ConnectionError;
+        public bool isHttpError => result == Result.ProtocolError;
+        public int timeout { get; set; }
+        public DownloadHandler downloadHandler { get; set; }
+
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+
+        public static UnityWebRequest Get(string url) => new UnityWebRequest(url, "GET");
+
+        public static UnityWebRequest Post(string url, WWWForm formData) =>
+            new UnityWebRequest(url, "POST") { m_Body = formData.data, m_ContentType = "application/x-www-form-urlencoded" };
+
+        public static UnityWebRequest Post(string url, string postData) =>
+            new UnityWebRequest(url, "POST") { m_Body = System.Text.Encoding.UTF8.GetBytes(postData), m_ContentType = "application/x-www-form-urlencoded" };
+
+        public void SetRequestHeader(string name, string value) => m_Headers[name] = value;
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            var operation = new UnityWebRequestAsyncOperation(this) { isDone = false };
+            Task.Run(() => Send()).ContinueWith(_ => operation.Complete());
+            return operation;
+        }
+
+        private void Send()
+        {
+            try
+            {
+                var request = (HttpWebRequest)WebRequest.Create(url);
+                request.Method = method;
+                if (timeout > 0) request.Timeout = timeout * 1000;
+                foreach (var header in m_Headers) request.Headers[header.Key] = header.Value;
+                if (m_Body != null)
+                {
+                    request.ContentType = m_ContentType;
+                    using (var body = request.GetRequestStream()) body.Write(m_Body, 0, m_Body.Length);
+                }
+                using (var response = (HttpWebResponse)request.GetResponse()) Read(response);
+                result = Result.Success;
+            }
+            catch (WebException e) when (e.Response is HttpWebResponse response)
+            {
+                using (response) Read(response);
+                error = "HTTP/1.1 " + responseCode + " " + response.StatusDescription;
+                result = Result.ProtocolError;
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                result = Result.ConnectionError;
+            }
+            isDone = true;
+        }
+
+        private void Read(HttpWebResponse response)
+        {
+            responseCode = (long)response.StatusCode;
+            using (var stream = response.GetResponseStream())
+            using (var memory = new MemoryStream())
+            {
+                stream.CopyTo(memory);
+                downloadHandler.m_Data = memory.ToArray();
+            }
+        }
+
+        public void Dispose() { }
+    }
+}
