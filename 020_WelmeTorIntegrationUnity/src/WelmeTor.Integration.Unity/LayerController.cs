@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WelmeTor.Format.Resources.Sequences;
 using UnityEngine;
 
 namespace WelmeTor.Integration.Unity

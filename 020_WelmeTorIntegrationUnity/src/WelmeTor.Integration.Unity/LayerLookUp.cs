@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using WelmeTor.Format;
 using WelmeTor.Format.Resources;
-using WelmeTor.Format.Resources.Sequences;
 
 namespace WelmeTor.Integration.Unity
 {
@@ -144,7 +143,7 @@ namespace WelmeTor.Integration.Unity
 				var projectId = new Guid(reader.ReadBytes(16));
 			   
 				var manifest = new Manifest(null);
-				manifest.GetData(reader, loadThumbnail: false);
+				manifest.GetData(reader, false);
 			   
 				_ProjectIdToProjectHolderMap[projectId] = new ProjectHolder(manifest);
 			}

@@ -31,15 +31,15 @@ namespace WelmeTor.Integration.Unity
             }
             else
             {
-                stream = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                stream = new System.IO.FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
             }
             _binaryReader = new BinaryReader(stream);
             var fileInfo1 = new FileInfo(Path.Combine(welmetor.ContainingDirectory.FullName, "VertexLookUp.vrc.cache"));
-            _vertexLookupReader = new BinaryReader(new FileStream(fileInfo1.FullName, FileMode.Open, FileAccess.Read, FileShare.Read));
+            _vertexLookupReader = new BinaryReader(new System.IO.FileStream(fileInfo1.FullName, FileMode.Open, FileAccess.Read, FileShare.Read));
             var layerLookupCache = new FileInfo(Path.Combine(welmetor.ContainingDirectory.FullName, "LayerLookUp.vrc.cache"));
             if (layerLookupCache.Exists)
             {
-                _layerLookupReader = new BinaryReader(new FileStream(layerLookupCache.FullName, FileMode.Open, FileAccess.Read, FileShare.Read));
+                _layerLookupReader = new BinaryReader(new System.IO.FileStream(layerLookupCache.FullName, FileMode.Open, FileAccess.Read, FileShare.Read));
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Newtonsoft.Json;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 
 namespace WelmeTor.Integration.Unity
 {

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Win32;
+using Registry = Microsoft.Win32.Registry;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WelmeTor.Format;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 
 namespace WelmeTor.Integration.Unity
 {

@@ -1,5 +1,3 @@
-using WelmeTor.Format.Resources.Assets.Containers;
-using WelmeTor.Format.Resources.Geometry;
 using UnityEngine;
 
 namespace WelmeTor.Integration.Unity

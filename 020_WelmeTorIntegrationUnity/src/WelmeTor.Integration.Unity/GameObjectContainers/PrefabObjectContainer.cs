@@ -1,5 +1,6 @@
 using WelmeTor.Format.Resources.Geometry;
 using UnityEngine;
+using Vector3 = UnityEngine.Vector3;
 
 namespace WelmeTor.Integration.Unity
 {

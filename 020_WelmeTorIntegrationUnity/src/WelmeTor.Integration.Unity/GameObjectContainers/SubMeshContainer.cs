@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using WelmeTor.Format.Helpers;
-using WelmeTor.Format.Resources.Geometry;
 using UnityEngine;
 
 namespace WelmeTor.Integration.Unity

@@ -1,6 +1,6 @@
 using System.IO;
 using WelmeTor.Format;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 
 namespace WelmeTor.Integration.Unity.CommandLine
 {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 
 namespace WelmeTor.Integration.Unity
 {

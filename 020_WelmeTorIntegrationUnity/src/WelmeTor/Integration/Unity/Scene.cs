@@ -6,6 +6,8 @@ using UnityEngine;
 using WelmeTor.Format;
 using WelmeTor.Format.Resources;
 using WelmeTor.Integration.Unity.CielaSpike;
+using Debug = UnityEngine.Debug;
+using Material = UnityEngine.Material;
 using Object = UnityEngine.Object;
 using Viewport = WelmeTor.Format.Resources.Viewport;
 
@@ -136,7 +138,7 @@ namespace WelmeTor.Integration.Unity
 			SetStatusProgress(BuildStatuses.Idle, 100, null);
 		}
 
-		internal void SetStatusProgress(BuildStatuses buildStatus, int progress, string message)
+		internal void SetStatusProgress(BuildStatuses buildStatus, int progress, string message = null)
 		{
 			if (progress > 100)
 			{
@@ -452,7 +454,7 @@ namespace WelmeTor.Integration.Unity
 						if(PrefabVehicles == null || PrefabVehicles.Length == 0) { return null; }
 						go = Instantiate(PrefabVehicles[index % PrefabVehicles.Length], pos, Quaternion.identity, PrefabMesh.transform);
 						break;
-					case Format.Resources.Geometry.Prefab.PrefabTypes.Person:
+					case Format.Resources.Geometry.Prefab.PrefabTypes.People:
 						if(PrefabPeoples == null || PrefabPeoples.Length == 0) { return null; }
 						go = Instantiate(PrefabPeoples[index % PrefabPeoples.Length], pos, Quaternion.identity, PrefabMesh.transform);
 						break;
