@@ -29,6 +29,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
             this.View3D = view3D;
             LineCount = 0;
             ExportDataHolder.IsLiveLink = isLiveLink;
+            ExportDataHolder.View = view3D;
             Document = view3D.Document;
             LinkedDocuments = DocumentUtility.FindLinkedDocuments(Document);
             this.ExportLibraryDirectory = library ?? Utils.DefaultData.ImportLibraryDirectoryInfo;

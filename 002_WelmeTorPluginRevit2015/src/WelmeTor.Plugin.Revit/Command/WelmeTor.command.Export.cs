@@ -75,8 +75,7 @@ namespace WelmeTor.Plugin.Revit.Command
                 try
                 {
                     var myLauncherFileInfo = Utils.DefaultData.LauncherFileInfo;
-                    if (myLauncherFileInfo != null && myLauncherFileInfo.Exists)
-                        Process.Start(new ProcessStartInfo(myLauncherFileInfo.FullName)
+                    Process.Start(new ProcessStartInfo(myLauncherFileInfo.FullName)
                         {
                             WorkingDirectory = myLauncherFileInfo.Directory.FullName
                         });

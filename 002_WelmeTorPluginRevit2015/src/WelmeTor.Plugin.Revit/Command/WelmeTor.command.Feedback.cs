@@ -9,7 +9,9 @@ namespace WelmeTor.Plugin.Revit.Command
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            System.Diagnostics.Process.Start("https://www.vendor.example/contact-us/");
+            const string url = "https://www.vendor.example/contact-us/";
+            try { System.Diagnostics.Process.Start(url); }
+            catch (System.ComponentModel.Win32Exception) { TaskDialog.Show("Feedback", $"No program here opens links: please open {url}"); }
             return Result.Succeeded;
         }
     }

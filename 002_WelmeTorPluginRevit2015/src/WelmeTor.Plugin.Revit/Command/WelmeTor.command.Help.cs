@@ -19,7 +19,8 @@ namespace WelmeTor.Plugin.Revit.Command
         
         private static void OpenLink()
         {
-            System.Diagnostics.Process.Start(HelpURL);
+            try { System.Diagnostics.Process.Start(HelpURL); }
+            catch (System.ComponentModel.Win32Exception) { TaskDialog.Show("Help", $"No program here opens links: please open {HelpURL}"); }
         }
         
         public static void OpenHelp(object sender, System.EventArgs e)

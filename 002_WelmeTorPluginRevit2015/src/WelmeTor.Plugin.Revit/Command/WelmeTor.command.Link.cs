@@ -35,14 +35,15 @@ namespace WelmeTor.Plugin.Revit.Command
             var document = commandData.Application.ActiveUIDocument.Document;
             ExportDataHolder.ClearAllData();
             ExportDataHolder.IsLiveLink = true;
+            View3D view;
             using (var form = new UI.ViewPicker(document.Title, document.GetView3Ds().ToList()))
             {
                 if (form.ShowDialog() != DialogResult.OK) return Result.Cancelled;
-                ExportDataHolder.View = form.SelectedView3D;
+                view = form.SelectedView3D;
             }
 
-            var exportSettings = new ExportSettings(commandData, ExportDataHolder.View, null, true);
-            new CustomExporter(document, new ExportContext(exportSettings)) { ShouldStopOnError = false }.Export(ExportDataHolder.View);
+            var exportSettings = new ExportSettings(commandData, view, null, true);
+            new CustomExporter(document, new ExportContext(exportSettings)) { ShouldStopOnError = false }.Export(view);
             ExportDataHolder.Pipe.StartServer();
 
             _updater = new WelmeTorUpdater(commandData.Application.ActiveAddInId);

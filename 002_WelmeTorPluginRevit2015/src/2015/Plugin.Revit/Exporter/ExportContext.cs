@@ -409,6 +409,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
                     ExportDataHolder.LiveLinkUpdater.BimDataUpdateList.Add(glTFData.Id);
                     ExportDataHolder.LiveLinkUpdater.ElementIdBimDataUpdateList.Remove(elementId);
                 }
+                ExportDataHolder.LiveLinkUpdater.BimDataDeleteList.Remove(glTFData.Id);
 
                 Logger.ForceSuppressLog = lastState;
 
