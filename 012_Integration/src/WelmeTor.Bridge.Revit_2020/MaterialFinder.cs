@@ -3,7 +3,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
 using WelmeTor.Format;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using WelmeTor.Format.Resources;
 using WelmeTor.Integration.Revit.Utility;
 
@@ -71,7 +71,7 @@ namespace WelmeTor.Integration.Revit.Exporter
 				Id = node.MaterialId.IntegerValue,
 				Source = new Format.Source
 				{
-					Type = Format.Source.Types.BuiltIn,
+					Type = Format.Source.Types.Revit,
 					Version = "2020"
 				},
 				Data = data
@@ -132,7 +132,7 @@ namespace WelmeTor.Integration.Revit.Exporter
 				Id = nodeId,
 				Source = new Format.Source
 				{
-					Type = Format.Source.Types.BuiltIn,
+					Type = Format.Source.Types.Revit,
 					Version = "2020"
 				},
 				Data = data

@@ -17,6 +17,7 @@ namespace Autodesk.Revit.ApplicationServices
         public string VersionNumber => "2021";
         public string VersionName => "Autodesk Revit 2021 (stand-in)";
 
+        public IList<Asset> GetAssets(AssetType assetType) => new List<Asset>(get_Assets(assetType));
         public AssetSet get_Assets(AssetType assetType) => new AssetSet(assetType == AssetType.Appearance ? LibraryAssets : new List<Asset>());
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;

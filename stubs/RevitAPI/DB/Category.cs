@@ -19,6 +19,8 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
         public string Name { get; }
         public bool HasMaterialQuantities { get; }
+        public CategoryType CategoryType => Id.IntegerValue == (int)BuiltInCategory.OST_Grids || Id.IntegerValue == (int)BuiltInCategory.OST_Levels ? CategoryType.Annotation : CategoryType.Model;
+        public bool get_AllowsVisibilityControl(View view) => CategoryType == CategoryType.Model;
 
         public static Category GetCategory(Document document, BuiltInCategory category)
         {

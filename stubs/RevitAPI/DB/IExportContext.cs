@@ -22,7 +22,6 @@ namespace Autodesk.Revit.DB
         void OnFaceEnd(FaceNode node);
         void OnRPC(RPCNode node);
         void OnLight(LightNode node);
-        void OnDaylightPortal(DaylightPortalNode node);
         void OnMaterial(MaterialNode node);
         void OnPolymesh(PolymeshTopology node);
     }

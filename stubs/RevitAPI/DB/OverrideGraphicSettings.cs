@@ -10,6 +10,14 @@ namespace Autodesk.Revit.DB
         public Color ProjectionFillColor { get; private set; } = Color.InvalidColorValue;
         public bool IsProjectionFillPatternVisible { get; private set; } = true;
         public int Transparency { get; private set; }
+        // Revit 2020's names: the projection fill is the surface foreground pattern; the cut and line colours are not overridden here.
+        public Color SurfaceForegroundPatternColor => ProjectionFillColor;
+        public bool IsSurfaceForegroundPatternVisible => IsProjectionFillPatternVisible;
+        public Color SurfaceBackgroundPatternColor => Color.InvalidColorValue;
+        public Color CutForegroundPatternColor => Color.InvalidColorValue;
+        public Color CutBackgroundPatternColor => Color.InvalidColorValue;
+        public Color CutLineColor => Color.InvalidColorValue;
+        public Color ProjectionLineColor => Color.InvalidColorValue;
 
         public OverrideGraphicSettings SetProjectionFillColor(Color color) { ProjectionFillColor = color; return this; }
         public OverrideGraphicSettings SetProjectionFillPatternVisible(bool visible) { IsProjectionFillPatternVisible = visible; return this; }

@@ -22,5 +22,6 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetCategories() => _categories.ToList();
         public IList<FilterRule> GetRules() => _rules.ToList();
+        public ElementFilter GetElementFilter() => _rules.Count == 0 ? null : new ElementParameterFilter(_rules);
     }
 }

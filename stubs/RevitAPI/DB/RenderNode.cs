@@ -49,6 +49,8 @@ namespace Autodesk.Revit.DB
         internal LightNode(FamilySymbol symbol, Transform transform) { _symbolId = symbol.Id; _transform = transform; NodeName = symbol.Name; }
         public ElementId GetSymbolId() => _symbolId;
         public Transform GetTransform() => _transform;
+        /// <summary>Stand-in: the light's asset is named after its family type and holds no properties.</summary>
+        public Visual.Asset GetAsset() => new Visual.Asset(NodeName);
     }
 
     public class DaylightPortalNode : RenderNode

@@ -11,6 +11,7 @@ namespace Autodesk.Revit.DB
         private readonly List<ElementId> _filters = new List<ElementId>();
         private readonly Dictionary<ElementId, OverrideGraphicSettings> _overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
         private readonly Dictionary<ElementId, bool> _visibility = new Dictionary<ElementId, bool>();
+        private readonly List<ElementId> _hiddenCategories = new List<ElementId>();
 
         public View(Document document) : base(document) { Category = Category.GetCategory(document, BuiltInCategory.OST_Views); }
 
@@ -29,5 +30,7 @@ namespace Autodesk.Revit.DB
         public void SetFilterOverrides(ElementId filterId, OverrideGraphicSettings settings) => _overrides[filterId] = settings;
         public bool GetFilterVisibility(ElementId filterId) => !_visibility.TryGetValue(filterId, out var v) || v;
         public void SetFilterVisibility(ElementId filterId, bool visible) => _visibility[filterId] = visible;
+        public bool GetCategoryHidden(ElementId categoryId) => _hiddenCategories.Contains(categoryId);
+        public void SetCategoryHidden(ElementId categoryId, bool hide) { _hiddenCategories.Remove(categoryId); if (hide) _hiddenCategories.Add(categoryId); }
     }
 }

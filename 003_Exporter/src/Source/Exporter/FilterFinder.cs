@@ -2,7 +2,7 @@ using Autodesk.Revit.DB;
 using System.Collections.Generic;
 using System;
 using System.IO;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using WelmeTor.Format.Resources;
 using View = Autodesk.Revit.DB.View;
 using Path = System.IO.Path;

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
-using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.UI;
 
@@ -22,6 +21,8 @@ using Material = WelmeTor.Format.Resources.Material;
 using Mesh = WelmeTor.Format.Resources.Geometry.Mesh;
 using Face = WelmeTor.Format.Resources.Geometry.Face;
 using Level = Autodesk.Revit.DB.Level;
+using Document = Autodesk.Revit.DB.Document;
+using Transform = Autodesk.Revit.DB.Transform;
 
 namespace WelmeTor.Integration.Revit.Exporter
 {
@@ -117,7 +118,7 @@ namespace WelmeTor.Integration.Revit.Exporter
 
             LogWriter(0, new[] {"[Start] New Revit file"});
             var report = WelmeTor.Format.WelmeTor.NewRevit(REVIT_CURRENT_VERSION,
-                string.Format("{0} [{1}]", Path.GetFileNameWithoutExtension(ExportSettings.Document.PathName), ExportSettings.View3D.Name), cacheFullPath, ref _welmetor);
+                string.Format("{0} [{1}]", Path.GetFileNameWithoutExtension(ExportSettings.Document.PathName), ExportSettings.View3D.Name), cacheFullPath, out _welmetor);
             if (report != null)
             {
                 TaskDialog.Show("Error", "Cannot start WelmeTor right now. Please re-install WelmeTor and try again.");
@@ -423,7 +424,7 @@ namespace WelmeTor.Integration.Revit.Exporter
 
             if (category.Contains("Trees")) type = Prefab.PrefabTypes.Tree;
             if (category.Contains("Shrubs") || category.Contains("Plants")) type = Prefab.PrefabTypes.Shrub;
-            if (category.Contains("Auto")) type = Prefab.PrefabTypes.Automobile;
+            if (category.Contains("Auto")) type = Prefab.PrefabTypes.Vehicle;
             if (category.Contains("People")) type = Prefab.PrefabTypes.People;
 
             if (type == 0)

@@ -8,6 +8,7 @@ using WelmeTor.Format.Resources.Geometry;
 using WelmeTor.Integration.Revit.Utility;
 using Plane = WelmeTor.Format.Resources.Geometry.Plane;
 using Viewport = WelmeTor.Format.Resources.Viewport;
+using Transform = Autodesk.Revit.DB.Transform;
 
 namespace WelmeTor.Integration.Revit.Exporter
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using WelmeTor.Integration.Revit.Command.UI;
+using WelmeTor.Plugin.Revit.Command.UI;
 using WelmeTor.Integration.Revit.Utility;
 using WelmeTor.Format;
 using DocumentFile = WelmeTor.Format.Resources.Geometry.Document;

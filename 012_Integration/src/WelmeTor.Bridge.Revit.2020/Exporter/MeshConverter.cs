@@ -5,6 +5,7 @@ using WelmeTor.Integration.Revit.Utility;
 using WelmeTor.Format.Resources.Geometry;
 using Mesh = WelmeTor.Format.Resources.Geometry.Mesh;
 using Face = WelmeTor.Format.Resources.Geometry.Face;
+using Transform = Autodesk.Revit.DB.Transform;
 
 namespace WelmeTor.Integration.Revit.Exporter
 {

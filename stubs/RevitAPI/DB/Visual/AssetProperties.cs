@@ -15,6 +15,7 @@ namespace Autodesk.Revit.DB.Visual
         public AssetProperty this[int index] => _properties[index];
         public AssetProperty this[string name] => _properties.FirstOrDefault(p => p.Name == name);
         public AssetProperty FindByName(string name) => this[name];
+        public AssetProperty Get(int index) => this[index];
 
         /// <summary>Stand-in: adds a property.</summary>
         public void Add(AssetProperty property) => _properties.Add(property);

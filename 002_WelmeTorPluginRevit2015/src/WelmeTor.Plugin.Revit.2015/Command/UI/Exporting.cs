@@ -92,6 +92,12 @@ namespace WelmeTor.Plugin.Revit.Command.UI
             this.statusLabel.Text = string.Format(this._statusFormat, _meshCount, _instanceCount);
         }
 
+        public void GetCount(out int meshCount, out int instanceCount)
+        {
+            meshCount = this._meshCount;
+            instanceCount = this._instanceCount;
+        }
+
         #endregion
 
         #region Windows Form Designer generated code

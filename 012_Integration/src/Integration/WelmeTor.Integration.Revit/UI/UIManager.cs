@@ -10,6 +10,7 @@ using Autodesk.Revit.UI;
 
 using ImageSource = System.Windows.Media.ImageSource;
 using BitmapImage = System.Windows.Media.Imaging.BitmapImage;
+using Document = Autodesk.Revit.DB.Document;
 using WelmeTor.Integration.Revit.Command;
 using WelmeTor.Integration.Revit.Extension;
 using WelmeTor.Format.Resources.Geometry;

@@ -4,24 +4,24 @@ using RVT = Autodesk.Revit.DB;
 
 namespace WelmeTor.Integration.Revit.Utility
 {
-    public class ConvertUtility
+    public static class ConvertUtility
     {
-        public static Vector2 ToVector2(RVT.UV uv)
+        public static Vector2 ToVector2(this RVT.UV uv)
         {
             return new Vector2((float)uv.U, (float)uv.V);
         }
 
-        public static Vector3 ToVector3(RVT.XYZ xyz)
+        public static Vector3 ToVector3(this RVT.XYZ xyz)
         {
             return new Vector3((float)xyz.X, (float)xyz.Z, (float)xyz.Y);
         }
 
-        public static Vector3 ToMeterVector3(RVT.XYZ xyz)
+        public static Vector3 ToMeterVector3(this RVT.XYZ xyz)
         {
             return new Vector3((float)xyz.X * 0.3048f, (float)xyz.Z * 0.3048f, (float)xyz.Y * 0.3048f);
         }
 
-        public static Transform ToTransform(RVT.Transform transform)
+        public static Transform ToTransform(this RVT.Transform transform)
         {
             RVT.XYZ[] v = new RVT.XYZ[] { transform.BasisX, transform.BasisY, transform.BasisZ, new RVT.XYZ(transform.Origin.X * 0.30480000376701355, transform.Origin.Y * 0.30480000376701355, transform.Origin.Z * 0.30480000376701355) };
 

@@ -6,6 +6,8 @@ using WelmeTor.Format.Util;
 
 namespace WelmeTor.Integration.Revit.Command
 {
+    using UI = WelmeTor.Plugin.Revit.Command.UI;
+
     [Transaction(TransactionMode.ReadOnly)]
 	public class About : Autodesk.Revit.UI.IExternalCommand
     {

@@ -414,7 +414,7 @@ namespace WelmeTor.Integration.Revit.Exporter
         private void AddNewMeshInstance(MeshTemp temp)
         {
             _layerFinder.AddLayer(temp.Mesh.Category, temp.Mesh.ProjectId, temp.MeshIndex, temp.Mesh.Instances.Count);//Set which id will be in layer with mesh index and instance index.
-            temp.Mesh.Instances.Add(new MeshInstance(temp.ElementId.IntegerValue, ToTransform(temp.Transform)));
+            temp.Mesh.Instances.Add(new MeshInstance(temp.ElementId.IntegerValue, temp.Transform.ToTransform()));
             ExportContext.LogWriter(2, new string[] { $"[AddNewMeshInstance] Mesh instance created for [ElementId:", temp.ElementId.IntegerValue + "", "/MeshIndex:", temp.MeshIndex + "", "/InstanceIndex:", (temp.Mesh.Instances.Count - 1) + "", "]" });
             _exportSettings.ExportingForm.AddInstance();
         }

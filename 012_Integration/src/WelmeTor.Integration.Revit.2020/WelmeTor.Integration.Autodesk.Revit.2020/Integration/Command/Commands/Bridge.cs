@@ -17,6 +17,8 @@ using Ionic.Zip;
 
 namespace WelmeTor.Integration.Revit.Command
 {
+    using UI = WelmeTor.Plugin.Revit.Command.UI;
+
     [Transaction(TransactionMode.ReadOnly)]
 	public class Bridge : IExternalCommand
 	{
