@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -7,16 +8,18 @@ namespace RevitHost
     /// <summary>
     /// Answers the add-in's dialogs as a user would: once a list dialog has loaded, it selects the row whose text
     /// is the given choice and presses the dialog's button; a message dialog (About) it closes when asked to.
-    /// Dialogs it is not asked to answer wait for the user.
+    /// A save dialog it answers with the given file. Dialogs it is not asked to answer wait for the user.
     /// </summary>
     public class DialogDriver : IDisposable
     {
         private readonly string _choice;
         private readonly bool _closeMessages;
+        private readonly string _save;
         private readonly Timer _timer = new Timer { Interval = 200 };
 
-        public DialogDriver(string choice, bool closeMessages)
+        public DialogDriver(string choice, bool closeMessages, string save = null)
         {
+            _save = save;
             _choice = choice;
             _closeMessages = closeMessages;
             _timer.Tick += (s, e) => Answer();
@@ -27,6 +30,14 @@ namespace RevitHost
         {
             foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
             {
+                var saveButton = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save");
+                if (saveButton != null && _save != null)
+                {
+                    Console.WriteLine($"[dialog] {form.Text}: {_save}");
+                    form.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.GetFullPath(_save);
+                    saveButton.PerformClick();
+                    continue;
+                }
                 var list = form.Controls.OfType<ListView>().FirstOrDefault();
                 var button = form.Controls.OfType<Button>().FirstOrDefault(b => b.Name == "exportButton" || b.Name == "closeButton");
                 if (button == null) continue;

@@ -16,6 +16,8 @@ namespace RevitHost
     /// commands as Revit runs them from the ribbon (the ribbon itself is WPF, which Mono lacks).
     /// Usage: RevitHost.exe export|link|about|feedback|help [--view "3D view name"] [--close]
     /// (--view chooses the view in the view picker, --close closes the About dialog; else they wait for the user)
+    /// With --integration it loads the 003/012 add-in WelmeTor.Integration.Revit.dll instead, starts it (its ribbon)
+    /// and runs bridge|about|feedback|help; --save "file.welmetor" answers Bridge's save dialog.
     /// </summary>
     public static class Program
     {
@@ -27,24 +29,32 @@ namespace RevitHost
             if (args.Length == 0)
             {
                 Console.WriteLine("usage: RevitHost.exe export|link|about|feedback|help [--view \"3D view name\"] [--close]");
+                Console.WriteLine("       RevitHost.exe --integration bridge|about|feedback|help [--view \"3D view name\"] [--save \"file.welmetor\"] [--close]");
                 return 2;
             }
             var view = args.SkipWhile(a => a != "--view").Skip(1).FirstOrDefault();
+            var save = args.SkipWhile(a => a != "--save").Skip(1).FirstOrDefault();
+            var integration = args.Contains("--integration");
+            args = args.Where(a => a != "--integration").ToArray();
             var application = new RevitApplication();
             var workDirectory = Path.Combine(Path.GetTempPath(), "revithost");
             Directory.CreateDirectory(workDirectory);
             var document = SampleModel.Create(application, workDirectory);
             var uiApplication = new UIApplication(application) { ActiveUIDocument = new UIDocument(document), ActiveAddInId = AddInId };
-            var addIn = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WelmeTor.Plugin.Revit.dll"));
+            var addIn = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, integration ? "WelmeTor.Integration.Revit.dll" : "WelmeTor.Plugin.Revit.dll"));
             Console.WriteLine($"[host] opened {document.Title} ({new FilteredElementCollector(document).GetElementCount()} elements), add-in {addIn.GetName().Name} {addIn.GetName().Version}");
+            if (integration && !IntegrationHost.Start(addIn, application, AddInId)) return 1;
 
             int code;
-            using (new DialogDriver(view, args.Contains("--close")))
+            using (new DialogDriver(view, args.Contains("--close"), save))
             {
                 switch (args[0])
                 {
                     case "export":
                         code = Export(addIn, uiApplication);
+                        break;
+                    case "bridge":
+                        code = IntegrationHost.Bridge(addIn, uiApplication, save);
                         break;
                     case "link":
                         code = LiveLink(addIn, uiApplication, document);
@@ -68,7 +78,7 @@ namespace RevitHost
         /// <summary>Runs a command the way Revit does: a failure is reported, not thrown.</summary>
         public static Result Run(Assembly addIn, string name, UIApplication uiApplication)
         {
-            var command = (IExternalCommand)Activator.CreateInstance(addIn.GetType("WelmeTor.Plugin.Revit.Command." + name, true));
+            var command = (IExternalCommand)Activator.CreateInstance(addIn.GetType(addIn.GetName().Name + ".Command." + name, true));
             var message = "";
             Result result;
             try

@@ -59,6 +59,11 @@ namespace RevitHost
             upper.Name = "Level 2 only";
             upper.SetSectionBox(new BoundingBoxXYZ { Min = new XYZ(-1, -1, 10), Max = new XYZ(31, 21, 21) });
             document.ActiveView = view;
+
+            // a view filter of the 3D view: the north wall, shown red
+            var north = ParameterFilterElement.Create(document, "North wall", new List<ElementId> { new ElementId(BuiltInCategory.OST_Walls) }, new List<FilterRule> { new FilterStringRule("Comments", "North") });
+            view.AddFilter(north.Id);
+            view.SetFilterOverrides(north.Id, new OverrideGraphicSettings().SetProjectionFillColor(new Color(255, 0, 0)));
             return document;
         }
 

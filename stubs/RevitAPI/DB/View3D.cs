@@ -15,7 +15,18 @@ namespace Autodesk.Revit.DB
         public bool IsSectionBoxActive { get; set; }
         public bool IsPerspective { get; set; }
 
-        public BoundingBoxXYZ GetSectionBox() => _sectionBox;
+        /// <summary>Without a section box set, Revit's box holds the whole model: here the extents of the document's elements.</summary>
+        public BoundingBoxXYZ GetSectionBox()
+        {
+            if (_sectionBox != null) return _sectionBox;
+            var boxes = Document.Elements.Where(e => !(e is View)).Select(e => e.get_BoundingBox(this)).Where(b => b != null).ToList();
+            if (boxes.Count == 0) return new BoundingBoxXYZ();
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
+                Max = new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z)),
+            };
+        }
         public void SetSectionBox(BoundingBoxXYZ box) { _sectionBox = box; IsSectionBoxActive = box != null; }
 
         public ViewOrientation3D GetOrientation() => _orientation;

@@ -25,6 +25,9 @@ namespace Autodesk.Revit.UI
             _tabs[tabName] = new List<RibbonPanel>();
         }
 
+        /// <summary>Stand-in: the tabs that the add-ins made, which Revit shows.</summary>
+        public List<string> GetRibbonTabNames() => _tabs.Keys.ToList();
+
         public List<RibbonPanel> GetRibbonPanels(string tabName)
         {
             if (!_tabs.TryGetValue(tabName, out var panels)) throw new Exceptions.ArgumentException("There is no tab " + tabName + ".");
