@@ -57,7 +57,7 @@ namespace RevitHost
             var view = View3D.CreateIsometric(document, ElementId.InvalidElementId);
             var upper = View3D.CreateIsometric(document, ElementId.InvalidElementId);
             upper.Name = "Level 2 only";
-            upper.SetSectionBox(new BoundingBoxXYZ { Min = new XYZ(-1, -1, 10), Max = new XYZ(31, 21, 21) });
+            upper.SetSectionBox(new BoundingBoxXYZ { Min = new XYZ(-1, -1, 10.5), Max = new XYZ(31, 21, 21) });
             document.ActiveView = view;
             return document;
         }
