@@ -85,7 +85,7 @@ namespace WelmeTor.Plugin.Revit.Tests
                     exporting.AddMesh();
                     exporting.AddInstance();
                     exporting.AddInstance();
-                    exporting.Application_ProgressChanged(null, new Autodesk.Revit.DB.Events.ProgressChangedEventArgs("Exporting", 5, 0, 10));
+                    exporting.Application_ProgressChanged(null, new Autodesk.Revit.DB.Events.ProgressChangedEventArgs(5, 10));
                     labels.AddRange(exporting.Controls.OfType<Label>().Select(l => l.Text));
                     exporting.Controls.OfType<Button>().Single().PerformClick();
                 };

@@ -14,15 +14,10 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>Stand-in: the appearance assets of the material library.</summary>
         public List<Asset> LibraryAssets { get; } = new List<Asset>();
 
-        public string VersionNumber => "2021";
-        public string VersionName => "Autodesk Revit 2021 (stand-in)";
-
         public AssetSet get_Assets(AssetType assetType) => new AssetSet(assetType == AssetType.Appearance ? LibraryAssets : new List<Asset>());
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
-        public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
-        public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
 
         internal void RaiseProgressChanged(ProgressChangedEventArgs e) => ProgressChanged?.Invoke(this, e);
         internal void RaiseDocumentChanged(DocumentChangedEventArgs e) => DocumentChanged?.Invoke(this, e);

@@ -12,7 +12,6 @@ namespace Autodesk.Revit.DB
         public AppearanceAssetElement(Document document) : base(document) { }
 
         public Visual.Asset GetRenderingAsset() => _asset;
-        public void SetRenderingAsset(Visual.Asset asset) { _asset = asset; Document.MarkModified(this, false); }
 
         public static AppearanceAssetElement Create(Document document, string name, Visual.Asset asset)
         {

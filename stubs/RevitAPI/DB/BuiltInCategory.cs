@@ -11,18 +11,12 @@ namespace Autodesk.Revit.DB
         OST_Walls = -2000011,
         OST_Doors = -2000023,
         OST_Floors = -2000032,
-        OST_Roofs = -2000035,
-        OST_Windows = -2000014,
-        OST_GenericModel = -2000151,
         OST_Grids = -2000220,
         OST_Levels = -2000240,
         OST_Views = -2000279,
         OST_Materials = -2000700,
-        OST_Entourage = -2001370,
-        OST_Planting = -2001360,
         OST_LightingFixtures = -2001120,
         OST_RvtLinks = -2001352,
         OST_Rooms = -2000160,
-        OST_Furniture = -2000080,
     }
 }

@@ -8,8 +8,6 @@ namespace Autodesk.Revit.DB
     public class CategorySet : IEnumerable<Category>
     {
         private readonly List<Category> _items = new List<Category>();
-        public int Size => _items.Count;
-        public bool Insert(Category item) { if (_items.Contains(item)) return false; _items.Add(item); return true; }
         public IEnumerator<Category> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }

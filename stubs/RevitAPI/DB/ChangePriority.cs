@@ -9,18 +9,6 @@ namespace Autodesk.Revit.DB
     {
         FloorsRoofsStructuralWalls = 0,
         GridsLevelsReferencePlanes = 1,
-        Structure = 2,
-        Annotations = 3,
-        Views = 4,
-        DoorsOpeningsWindows = 5,
-        RoomsSpacesZones = 6,
-        MEPAccessoriesFittingsSegmentsWires = 7,
-        MEPCalculations = 8,
-        MEPFixtures = 9,
-        MEPSystems = 10,
-        InteriorWalls = 11,
-        Mass = 12,
-        FreeStandingComponents = 13,
         Rendering = 14,
     }
 }

@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
         internal static readonly ChangeType Geometry = new ChangeType("Geometry");
         internal static readonly ChangeType ElementAddition = new ChangeType("ElementAddition");
         internal static readonly ChangeType ElementDeletion = new ChangeType("ElementDeletion");
-        internal static readonly ChangeType Parameter = new ChangeType("Parameter");
 
         private readonly string _name;
         private ChangeType(string name) { _name = name; }

@@ -14,7 +14,6 @@ namespace Autodesk.Revit.DB
         internal readonly List<ElementId> Added = new List<ElementId>();
         internal readonly List<ElementId> Modified = new List<ElementId>();
         internal readonly List<ElementId> GeometryChanged = new List<ElementId>();
-        internal readonly Dictionary<ElementId, Element> Deleted = new Dictionary<ElementId, Element>();
 
         /// <summary>Stand-in: Revit opens documents from files; the host example builds them in memory.</summary>
         public Document(ApplicationServices.Application application, string pathName)
@@ -32,25 +31,11 @@ namespace Autodesk.Revit.DB
         public Guid Guid { get; } = Guid.NewGuid();
         /// <summary>Stand-in documents are not workshared.</summary>
         public Guid WorksharingCentralGUID => throw new Exceptions.InvalidOperationException("The document is not workshared.");
-        public bool IsLinked => Application.Documents.Any(d => d != this && d._order.OfType<RevitLinkInstance>().Any(l => l.GetLinkDocument() == this));
         public View ActiveView { get; set; }
         public ProjectLocation ActiveProjectLocation { get; set; }
-        internal bool IsModifiable { get; set; }
         internal IEnumerable<Element> Elements => _order;
 
         public Element GetElement(ElementId id) => id != null && _elements.TryGetValue(id, out var e) ? e : null;
-        public Element GetElement(string uniqueId) => _order.FirstOrDefault(e => e.UniqueId == uniqueId);
-
-        public ICollection<ElementId> Delete(ElementId id)
-        {
-            var element = GetElement(id);
-            if (element == null) return new List<ElementId>();
-            _elements.Remove(id);
-            _order.Remove(element);
-            Added.Remove(id);
-            Deleted[id] = element;
-            return new List<ElementId> { id };
-        }
 
         internal void AddElement(Element element)
         {
@@ -72,7 +57,6 @@ namespace Autodesk.Revit.DB
             Added.Clear();
             Modified.Clear();
             GeometryChanged.Clear();
-            Deleted.Clear();
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Autodesk.Revit.DB
     /// A model element. Revit computes an element's geometry; here the host sets it (Geometry), and
     /// get_Geometry hands it out. Constructing an element adds it to its document.
     /// </summary>
-    public class Element : IDisposable
+    public class Element
     {
         private ElementId _typeId = ElementId.InvalidElementId;
 
@@ -26,7 +26,6 @@ namespace Autodesk.Revit.DB
         public Category Category { get; set; }
         public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
         public ParameterSet Parameters { get; } = new ParameterSet();
-        public bool IsValidObject => Document.GetElement(Id) == this;
 
         /// <summary>Stand-in: the geometry Revit would compute for the element.</summary>
         public GeometryElement Geometry { get; set; }
@@ -56,8 +55,5 @@ namespace Autodesk.Revit.DB
         public static ChangeType GetChangeTypeGeometry() => ChangeType.Geometry;
         public static ChangeType GetChangeTypeElementAddition() => ChangeType.ElementAddition;
         public static ChangeType GetChangeTypeElementDeletion() => ChangeType.ElementDeletion;
-        public static ChangeType GetChangeTypeParameter(ElementId parameterId) => ChangeType.Parameter;
-
-        public void Dispose() { }
     }
 }

@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId(int id) { IntegerValue = id; }
         public ElementId(BuiltInCategory category) : this((int)category) { }
-        public ElementId(BuiltInParameter parameter) : this((int)parameter) { }
 
         public int IntegerValue { get; }
 

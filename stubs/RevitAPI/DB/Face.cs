@@ -14,13 +14,12 @@ namespace Autodesk.Revit.DB
         }
 
         public ElementId MaterialElementId { get; }
-        public bool IsTwoSided { get; set; }
 
         /// <summary>Stand-in: the triangulation Revit computes for export.</summary>
         public PolymeshTopology Polymesh { get; }
 
         internal Face GetTransformed(Transform t) => new Face(MaterialElementId, new PolymeshTopology(
             Polymesh.GetPoints().Select(t.OfPoint).ToList(), Polymesh.GetNormals().Select(n => t.OfVector(n).Normalize()).ToList(),
-            Polymesh.GetUVs(), Polymesh.GetFacets(), Polymesh.DistributionOfNormals)) { IsTwoSided = IsTwoSided };
+            Polymesh.GetUVs(), Polymesh.GetFacets(), Polymesh.DistributionOfNormals));
     }
 }

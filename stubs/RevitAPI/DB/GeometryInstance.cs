@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         public Transform Transform { get; }
 
         public GeometryElement GetSymbolGeometry() => Symbol.Geometry ?? new GeometryElement();
-        public GeometryElement GetInstanceGeometry() => GetSymbolGeometry().GetTransformed(Transform);
 
         internal override IEnumerable<XYZ> GetPoints(Transform transform) => GetSymbolGeometry().GetPoints(transform.Multiply(Transform));
         internal override GeometryObject Transformed(Transform transform) => new GeometryInstance(Symbol, transform.Multiply(Transform));

@@ -15,8 +15,6 @@ namespace Autodesk.Revit.DB
         public static Line CreateBound(XYZ start, XYZ end) => new Line(start, end);
 
         public XYZ Origin => _start;
-        public XYZ Direction => (_end - _start).Normalize();
-        public double Length => _start.DistanceTo(_end);
 
         public override XYZ GetEndPoint(int index) => index == 0 ? _start : _end;
 

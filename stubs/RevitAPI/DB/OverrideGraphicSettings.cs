@@ -7,12 +7,8 @@ namespace Autodesk.Revit.DB
 {
     public class OverrideGraphicSettings
     {
-        public Color ProjectionFillColor { get; private set; } = Color.InvalidColorValue;
-        public bool IsProjectionFillPatternVisible { get; private set; } = true;
-        public int Transparency { get; private set; }
-
-        public OverrideGraphicSettings SetProjectionFillColor(Color color) { ProjectionFillColor = color; return this; }
-        public OverrideGraphicSettings SetProjectionFillPatternVisible(bool visible) { IsProjectionFillPatternVisible = visible; return this; }
-        public OverrideGraphicSettings SetSurfaceTransparency(int transparency) { Transparency = transparency; return this; }
+        public Color ProjectionFillColor { get; } = Color.InvalidColorValue;
+        public bool IsProjectionFillPatternVisible { get; } = true;
+        public int Transparency { get; }
     }
 }

@@ -24,8 +24,6 @@ namespace Autodesk.Revit.DB
         public Definition Definition { get; }
         public ElementId Id { get; }
         public StorageType StorageType { get; }
-        public bool HasValue => _value != null;
-        public bool IsReadOnly => false;
 
         public int AsInteger() => _value is int i ? i : 0;
         public double AsDouble() => _value is double d ? d : 0;

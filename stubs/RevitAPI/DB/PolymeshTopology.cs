@@ -22,10 +22,6 @@ namespace Autodesk.Revit.DB
         }
 
         public DistributionOfNormals DistributionOfNormals { get; }
-        public int NumberOfPoints => _points.Count;
-        public int NumberOfNormals => _normals.Count;
-        public int NumberOfUVs => _uvs.Count;
-        public int NumberOfFacets => _facets.Count;
 
         public IList<XYZ> GetPoints() => _points;
         public IList<XYZ> GetNormals() => _normals;

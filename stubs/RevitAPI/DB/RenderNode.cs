@@ -12,8 +12,7 @@ namespace Autodesk.Revit.DB
 
     public class ViewNode : RenderNode
     {
-        internal ViewNode(View3D view) { ViewId = view.Id; NodeName = view.Name; }
-        public ElementId ViewId { get; }
+        internal ViewNode(View3D view) { NodeName = view.Name; }
         public int LevelOfDetail { get; set; } = -1;
     }
 
@@ -30,25 +29,16 @@ namespace Autodesk.Revit.DB
     {
         private readonly RevitLinkInstance _link;
         internal LinkNode(RevitLinkInstance link) { _link = link; NodeName = link.Name; }
-        public ElementId GetSymbolId() => _link.GetTypeId();
-        public Document GetDocument() => _link.GetLinkDocument();
         public Transform GetTransform() => _link.GetTotalTransform();
     }
 
     public class FaceNode : RenderNode
     {
-        private readonly Face _face;
-        internal FaceNode(Face face) { _face = face; }
-        public Face GetFace() => _face;
     }
 
     public class LightNode : RenderNode
     {
-        private readonly ElementId _symbolId;
-        private readonly Transform _transform;
-        internal LightNode(FamilySymbol symbol, Transform transform) { _symbolId = symbol.Id; _transform = transform; NodeName = symbol.Name; }
-        public ElementId GetSymbolId() => _symbolId;
-        public Transform GetTransform() => _transform;
+        internal LightNode(FamilySymbol symbol) { NodeName = symbol.Name; }
     }
 
     public class DaylightPortalNode : RenderNode

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
+    public enum TransactionStatus { Uninitialized, Started, Committed }
 
     public class Transaction : IDisposable
     {
@@ -23,27 +23,18 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Start()
         {
             _document.ClearChanges();
-            _document.IsModifiable = true;
             return Status = TransactionStatus.Started;
         }
 
         public TransactionStatus Commit()
         {
-            _document.IsModifiable = false;
             var added = _document.Added.ToList();
             var modified = _document.Modified.ToList();
             var geometry = _document.GeometryChanged.ToList();
-            var deleted = _document.Deleted.ToDictionary(p => p.Key, p => p.Value);
             _document.ClearChanges();
-            UpdaterRegistry.RunUpdaters(_document, added, modified, geometry, deleted);
-            _document.Application.RaiseDocumentChanged(new Events.DocumentChangedEventArgs(_document, added, modified, deleted.Keys.ToList(), Name));
+            UpdaterRegistry.RunUpdaters(_document, added, modified, geometry);
+            _document.Application.RaiseDocumentChanged(new Events.DocumentChangedEventArgs(_document));
             return Status = TransactionStatus.Committed;
-        }
-
-        public TransactionStatus RollBack()
-        {
-            _document.IsModifiable = false;
-            return Status = TransactionStatus.RolledBack;
         }
 
         public void Dispose() { }

@@ -23,6 +23,5 @@ namespace Autodesk.Revit.DB
         }
 
         public static double ConvertToInternalUnits(double value, DisplayUnitType unit) => value * FeetPer(unit);
-        public static double ConvertFromInternalUnits(double value, DisplayUnitType unit) => value / FeetPer(unit);
     }
 }

@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
         private readonly Guid _guid;
         public UpdaterId(AddInId addInId, Guid guid) { _addInId = addInId; _guid = guid; }
         public Guid GetGUID() => _guid;
-        public AddInId GetAddInId() => _addInId;
         public override bool Equals(object obj) => obj is UpdaterId other && other._guid == _guid;
         public override int GetHashCode() => _guid.GetHashCode();
     }

@@ -26,8 +26,6 @@ namespace Autodesk.Revit.DB
             _triggers[id] = new List<Trigger>();
         }
 
-        public static bool IsUpdaterRegistered(UpdaterId id) => _updaters.ContainsKey(id);
-
         public static void UnregisterUpdater(UpdaterId id)
         {
             _updaters.Remove(id);
@@ -40,7 +38,7 @@ namespace Autodesk.Revit.DB
             triggers.Add(new Trigger { Filter = filter, ChangeType = changeType });
         }
 
-        internal static void RunUpdaters(Document document, List<ElementId> added, List<ElementId> modified, List<ElementId> geometry, Dictionary<ElementId, Element> deleted)
+        internal static void RunUpdaters(Document document, List<ElementId> added, List<ElementId> modified, List<ElementId> geometry)
         {
             foreach (var pair in _updaters.OrderBy(p => p.Value.GetChangePriority()).ToList())
             {
@@ -49,9 +47,8 @@ namespace Autodesk.Revit.DB
                 var a = added.Where(id => Watches(document.GetElement(id), ChangeType.ElementAddition)).ToList();
                 var m = modified.Where(id => Watches(document.GetElement(id), ChangeType.Any)
                     || geometry.Contains(id) && Watches(document.GetElement(id), ChangeType.Geometry)).ToList();
-                var d = deleted.Where(p => Watches(p.Value, ChangeType.ElementDeletion)).Select(p => p.Key).ToList();
-                if (a.Count + m.Count + d.Count > 0)
-                    pair.Value.Execute(new UpdaterData(document, a, m, d, geometry));
+                if (a.Count + m.Count > 0)
+                    pair.Value.Execute(new UpdaterData(document, a, m, geometry));
             }
         }
     }

@@ -19,15 +19,11 @@ namespace Autodesk.Revit.DB
         public virtual bool CanBePrinted => !IsTemplate;
 
         public void HideElements(ICollection<ElementId> ids) => _hidden.AddRange(ids.Where(id => !_hidden.Contains(id)));
-        public void UnhideElements(ICollection<ElementId> ids) => _hidden.RemoveAll(ids.Contains);
         internal bool IsElementHidden(ElementId id) => _hidden.Contains(id);
 
         public ICollection<ElementId> GetFilters() => _filters.ToList();
-        public void AddFilter(ElementId filterId) { if (!_filters.Contains(filterId)) _filters.Add(filterId); }
         public bool IsFilterApplied(ElementId filterId) => _filters.Contains(filterId);
         public OverrideGraphicSettings GetFilterOverrides(ElementId filterId) => _overrides.TryGetValue(filterId, out var o) ? o : new OverrideGraphicSettings();
-        public void SetFilterOverrides(ElementId filterId, OverrideGraphicSettings settings) => _overrides[filterId] = settings;
         public bool GetFilterVisibility(ElementId filterId) => !_visibility.TryGetValue(filterId, out var v) || v;
-        public void SetFilterVisibility(ElementId filterId, bool visible) => _visibility[filterId] = visible;
     }
 }

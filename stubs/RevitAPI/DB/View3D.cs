@@ -13,13 +13,11 @@ namespace Autodesk.Revit.DB
         public View3D(Document document) : base(document) { }
 
         public bool IsSectionBoxActive { get; set; }
-        public bool IsPerspective { get; set; }
 
         public BoundingBoxXYZ GetSectionBox() => _sectionBox;
         public void SetSectionBox(BoundingBoxXYZ box) { _sectionBox = box; IsSectionBoxActive = box != null; }
 
         public ViewOrientation3D GetOrientation() => _orientation;
-        public void SetOrientation(ViewOrientation3D orientation) => _orientation = orientation;
 
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId) => new View3D(document) { Name = "{3D}" };
     }

@@ -7,7 +7,6 @@ namespace Autodesk.Revit.DB
 {
     public class XYZ
     {
-        public XYZ() : this(0, 0, 0) { }
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
 
         public double X { get; }
@@ -24,11 +23,6 @@ namespace Autodesk.Revit.DB
         public XYZ Negate() => new XYZ(-X, -Y, -Z);
         public double DotProduct(XYZ v) => X * v.X + Y * v.Y + Z * v.Z;
         public XYZ CrossProduct(XYZ v) => new XYZ(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
-        public XYZ Add(XYZ v) => this + v;
-        public XYZ Subtract(XYZ v) => this - v;
-        public XYZ Multiply(double f) => this * f;
-        public double DistanceTo(XYZ p) => (this - p).GetLength();
-        public bool IsAlmostEqualTo(XYZ v) => DistanceTo(v) < 1e-9;
 
         /// <summary>Angle in [0, 2pi) from this vector to <paramref name="right"/>, both projected on the plane of <paramref name="normal"/>.</summary>
         public double AngleOnPlaneTo(XYZ right, XYZ normal)

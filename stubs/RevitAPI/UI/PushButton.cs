@@ -6,14 +6,9 @@ namespace Autodesk.Revit.UI
     {
         internal PushButton(PushButtonData data) : base(data.Name, data.Text)
         {
-            ClassName = data.ClassName;
-            AssemblyName = data.AssemblyName;
             AvailabilityClassName = data.AvailabilityClassName;
-            ToolTip = data.ToolTip;
         }
 
-        public string ClassName { get; }
-        public string AssemblyName { get; }
         public string AvailabilityClassName { get; set; }
     }
 }

@@ -7,6 +7,5 @@ namespace Autodesk.Revit.UI
         internal RibbonButton(string name, string text) : base(name, text) { }
 
         public System.Windows.Media.ImageSource LargeImage { get; set; }
-        public System.Windows.Media.ImageSource Image { get; set; }
     }
 }

@@ -19,6 +19,5 @@ namespace Autodesk.Revit.UI
         public bool Visible { get; set; } = true;
 
         public void SetContextualHelp(ContextualHelp help) => _help = help;
-        public ContextualHelp GetContextualHelp() => _help;
     }
 }

@@ -7,7 +7,6 @@ namespace Autodesk.Revit.UI
         protected RibbonItemData(string name) { Name = name; }
         public string Name { get; }
         public string Text { get; set; }
-        public string ToolTip { get; set; }
         internal abstract RibbonItem CreateItem();
     }
 }

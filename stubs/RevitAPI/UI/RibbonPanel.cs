@@ -13,8 +13,6 @@ namespace Autodesk.Revit.UI
         internal RibbonPanel(string name) { Name = name; }
 
         public string Name { get; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
 
         public IList<RibbonItem> GetItems() => _items.ToList();
 

@@ -10,15 +10,6 @@ namespace Autodesk.Revit.UI
     {
         private readonly Dictionary<string, List<RibbonPanel>> _tabs = new Dictionary<string, List<RibbonPanel>>();
 
-        public UIControlledApplication(ApplicationServices.Application application, AddInId addInId)
-        {
-            ControlledApplication = application;
-            ActiveAddInId = addInId;
-        }
-
-        public ApplicationServices.Application ControlledApplication { get; }
-        public AddInId ActiveAddInId { get; }
-
         public void CreateRibbonTab(string tabName)
         {
             if (_tabs.ContainsKey(tabName)) throw new Exceptions.ArgumentException("The tab " + tabName + " exists already.");

@@ -11,6 +11,5 @@ namespace Autodesk.Revit.UI
         public UIDocument(Document document) { Document = document; }
 
         public Document Document { get; }
-        public View ActiveView { get => Document.ActiveView; set => Document.ActiveView = value; }
     }
 }

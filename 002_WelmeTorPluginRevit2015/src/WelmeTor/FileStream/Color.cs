@@ -25,7 +25,6 @@ namespace WelmeTor.FileStream
 
         public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
         public static Color operator *(float f, Color c) => new Color(f * c.r, f * c.g, f * c.b, f * c.a);
-        public static Color operator *(Color c, float f) => f * c;
 
         public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
     }

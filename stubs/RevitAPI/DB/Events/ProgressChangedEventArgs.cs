@@ -7,17 +7,13 @@ namespace Autodesk.Revit.DB.Events
 {
     public class ProgressChangedEventArgs : EventArgs
     {
-        public ProgressChangedEventArgs(string caption, int position, int lowerRange, int upperRange)
+        public ProgressChangedEventArgs(int position, int upperRange)
         {
-            Caption = caption;
             Position = position;
-            LowerRange = lowerRange;
             UpperRange = upperRange;
         }
 
-        public string Caption { get; }
         public int Position { get; }
-        public int LowerRange { get; }
         public int UpperRange { get; }
     }
 }

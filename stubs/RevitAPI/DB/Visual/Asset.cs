@@ -9,6 +9,5 @@ namespace Autodesk.Revit.DB.Visual
     {
         public Asset(string name, string libraryName = "") : base(name) { LibraryName = libraryName; }
         public string LibraryName { get; }
-        public string Title { get; set; }
     }
 }

@@ -14,7 +14,6 @@ namespace Autodesk.Revit.DB.Visual
         public int Size => _properties.Count;
         public AssetProperty this[int index] => _properties[index];
         public AssetProperty this[string name] => _properties.FirstOrDefault(p => p.Name == name);
-        public AssetProperty FindByName(string name) => this[name];
 
         /// <summary>Stand-in: adds a property.</summary>
         public void Add(AssetProperty property) => _properties.Add(property);

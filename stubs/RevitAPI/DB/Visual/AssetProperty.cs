@@ -12,10 +12,8 @@ namespace Autodesk.Revit.DB.Visual
         public AssetProperty(string name) { Name = name; }
 
         public string Name { get; }
-        public int NumberOfConnectedProperties => _connected.Count;
 
         public IList<AssetProperty> GetAllConnectedProperties() => _connected.ToList();
-        public AssetProperty GetConnectedProperty(int index) => _connected[index];
 
         /// <summary>Stand-in: connects an asset (a bitmap, a pattern...) to this property.</summary>
         public void AddConnectedAsset(Asset asset) => _connected.Add(asset);

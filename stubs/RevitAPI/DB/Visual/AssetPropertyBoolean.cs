@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyBoolean : AssetProperty
     {
         public AssetPropertyBoolean(string name, bool value) : base(name) { Value = value; }
-        public bool Value { get; set; }
+        public bool Value { get; }
     }
 }

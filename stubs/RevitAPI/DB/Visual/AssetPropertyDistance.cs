@@ -12,7 +12,7 @@ namespace Autodesk.Revit.DB.Visual
             DisplayUnitType = displayUnitType;
         }
 
-        public double Value { get; set; }
+        public double Value { get; }
         public DisplayUnitType DisplayUnitType { get; }
     }
 }

@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyDouble : AssetProperty
     {
         public AssetPropertyDouble(string name, double value) : base(name) { Value = value; }
-        public double Value { get; set; }
+        public double Value { get; }
     }
 }

@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyEnum : AssetProperty
     {
         public AssetPropertyEnum(string name, int value) : base(name) { Value = value; }
-        public int Value { get; set; }
+        public int Value { get; }
     }
 }

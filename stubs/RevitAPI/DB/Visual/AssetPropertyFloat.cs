@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyFloat : AssetProperty
     {
         public AssetPropertyFloat(string name, float value) : base(name) { Value = value; }
-        public float Value { get; set; }
+        public float Value { get; }
     }
 }

@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyInt64 : AssetProperty
     {
         public AssetPropertyInt64(string name, long value) : base(name) { Value = value; }
-        public long Value { get; set; }
+        public long Value { get; }
     }
 }

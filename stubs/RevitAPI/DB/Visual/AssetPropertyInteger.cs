@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyInteger : AssetProperty
     {
         public AssetPropertyInteger(string name, int value) : base(name) { Value = value; }
-        public int Value { get; set; }
+        public int Value { get; }
     }
 }

@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyString : AssetProperty
     {
         public AssetPropertyString(string name, string value) : base(name) { Value = value; }
-        public string Value { get; set; }
+        public string Value { get; }
     }
 }

@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyTime : AssetProperty
     {
         public AssetPropertyTime(string name, DateTime value) : base(name) { Value = value; }
-        public DateTime Value { get; set; }
+        public DateTime Value { get; }
     }
 }

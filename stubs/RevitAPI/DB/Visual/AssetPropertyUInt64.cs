@@ -8,6 +8,6 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyUInt64 : AssetProperty
     {
         public AssetPropertyUInt64(string name, ulong value) : base(name) { Value = value; }
-        public ulong Value { get; set; }
+        public ulong Value { get; }
     }
 }

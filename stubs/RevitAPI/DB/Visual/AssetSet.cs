@@ -9,7 +9,6 @@ namespace Autodesk.Revit.DB.Visual
     {
         private readonly List<Asset> _items;
         public AssetSet(IEnumerable<Asset> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
         public IEnumerator<Asset> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
