@@ -5,7 +5,6 @@ using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Ionic.Zip;
-using RevitApplication = Autodesk.Revit.ApplicationServices.Application;
 
 namespace RevitHost
 {
@@ -15,9 +14,9 @@ namespace RevitHost
     /// </summary>
     public static class IntegrationHost
     {
-        public static bool Start(Assembly addIn, RevitApplication application, AddInId addInId)
+        public static bool Start(Assembly addIn)
         {
-            var controlled = new UIControlledApplication(application, addInId);
+            var controlled = new UIControlledApplication();
             foreach (var type in addIn.GetTypes().Where(t => typeof(IExternalApplication).IsAssignableFrom(t) && !t.IsAbstract))
             {
                 var result = ((IExternalApplication)Activator.CreateInstance(type)).OnStartup(controlled);

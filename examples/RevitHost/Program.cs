@@ -43,7 +43,7 @@ namespace RevitHost
             var uiApplication = new UIApplication(application) { ActiveUIDocument = new UIDocument(document), ActiveAddInId = AddInId };
             var addIn = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, integration ? "WelmeTor.Integration.Revit.dll" : "WelmeTor.Plugin.Revit.dll"));
             Console.WriteLine($"[host] opened {document.Title} ({new FilteredElementCollector(document).GetElementCount()} elements), add-in {addIn.GetName().Name} {addIn.GetName().Version}");
-            if (integration && !IntegrationHost.Start(addIn, application, AddInId)) return 1;
+            if (integration && !IntegrationHost.Start(addIn)) return 1;
 
             int code;
             using (new DialogDriver(view, args.Contains("--close"), save))

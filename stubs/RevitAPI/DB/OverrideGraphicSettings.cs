@@ -8,8 +8,8 @@ namespace Autodesk.Revit.DB
     public class OverrideGraphicSettings
     {
         public Color ProjectionFillColor { get; private set; } = Color.InvalidColorValue;
-        public bool IsProjectionFillPatternVisible { get; private set; } = true;
-        public int Transparency { get; private set; }
+        public bool IsProjectionFillPatternVisible { get; } = true;
+        public int Transparency { get; }
         // Revit 2020's names: the projection fill is the surface foreground pattern; the cut and line colours are not overridden here.
         public Color SurfaceForegroundPatternColor => ProjectionFillColor;
         public bool IsSurfaceForegroundPatternVisible => IsProjectionFillPatternVisible;
@@ -20,7 +20,5 @@ namespace Autodesk.Revit.DB
         public Color ProjectionLineColor => Color.InvalidColorValue;
 
         public OverrideGraphicSettings SetProjectionFillColor(Color color) { ProjectionFillColor = color; return this; }
-        public OverrideGraphicSettings SetProjectionFillPatternVisible(bool visible) { IsProjectionFillPatternVisible = visible; return this; }
-        public OverrideGraphicSettings SetSurfaceTransparency(int transparency) { Transparency = transparency; return this; }
     }
 }

@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
         private readonly List<ElementId> _filters = new List<ElementId>();
         private readonly Dictionary<ElementId, OverrideGraphicSettings> _overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
         private readonly Dictionary<ElementId, bool> _visibility = new Dictionary<ElementId, bool>();
-        private readonly List<ElementId> _hiddenCategories = new List<ElementId>();
 
         public View(Document document) : base(document) { Category = Category.GetCategory(document, BuiltInCategory.OST_Views); }
 
@@ -20,17 +19,15 @@ namespace Autodesk.Revit.DB
         public virtual bool CanBePrinted => !IsTemplate;
 
         public void HideElements(ICollection<ElementId> ids) => _hidden.AddRange(ids.Where(id => !_hidden.Contains(id)));
-        public void UnhideElements(ICollection<ElementId> ids) => _hidden.RemoveAll(ids.Contains);
         internal bool IsElementHidden(ElementId id) => _hidden.Contains(id);
 
         public ICollection<ElementId> GetFilters() => _filters.ToList();
-        public void AddFilter(ElementId filterId) { if (!_filters.Contains(filterId)) _filters.Add(filterId); }
         public bool IsFilterApplied(ElementId filterId) => _filters.Contains(filterId);
         public OverrideGraphicSettings GetFilterOverrides(ElementId filterId) => _overrides.TryGetValue(filterId, out var o) ? o : new OverrideGraphicSettings();
-        public void SetFilterOverrides(ElementId filterId, OverrideGraphicSettings settings) => _overrides[filterId] = settings;
         public bool GetFilterVisibility(ElementId filterId) => !_visibility.TryGetValue(filterId, out var v) || v;
-        public void SetFilterVisibility(ElementId filterId, bool visible) => _visibility[filterId] = visible;
-        public bool GetCategoryHidden(ElementId categoryId) => _hiddenCategories.Contains(categoryId);
-        public void SetCategoryHidden(ElementId categoryId, bool hide) { _hiddenCategories.Remove(categoryId); if (hide) _hiddenCategories.Add(categoryId); }
+        /// <summary>Stand-in: no category is hidden in a view (the host hides elements).</summary>
+        public bool GetCategoryHidden(ElementId categoryId) => false;
+        public void AddFilter(ElementId filterId) { if (!_filters.Contains(filterId)) _filters.Add(filterId); }
+        public void SetFilterOverrides(ElementId filterId, OverrideGraphicSettings settings) => _overrides[filterId] = settings;
     }
 }
