@@ -1173,7 +1173,7 @@ namespace WelmeTor.Common.IMF
             }
 
             if (transparencyTexture != null) {
-                outMaterial.Cull = ShaderLabCullMode.Off;
+                outMaterial.Cull = (int)CullMode.Off;
 
                 outMaterial.MainTex = new Texture(
                     transparencyTexture.imageName,

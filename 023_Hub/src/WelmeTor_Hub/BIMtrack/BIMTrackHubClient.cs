@@ -1,5 +1,3 @@
-using WelmeTor.Common.Journal;
-using WelmeTor.Common.Utility;
 using System.Net.Http;
 using System.IO.Compression;
 using ICSharpCode.SharpZipLib.Zip;

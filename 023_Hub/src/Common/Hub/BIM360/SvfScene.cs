@@ -64,7 +64,7 @@ namespace WelmeTor.Common.Hub.BIM360
             return _fragments.Length;
         }
 
-        public override (Vec3 Position, Vec3 Target, Vec3 Up) GetDefaultView()
+        public override (Vec3 eye, Vec3 forward, Vec3 up) GetDefaultView()
         {
             return _defaultView;
         }

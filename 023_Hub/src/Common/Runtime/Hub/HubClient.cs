@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http.Headers;
 using System.Threading;
+using WelmeTor.FileStream;
 
 namespace WelmeTor.Common.Hub
 {

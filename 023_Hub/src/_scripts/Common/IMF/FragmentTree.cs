@@ -200,6 +200,7 @@ namespace WelmeTor.Common.IMF
             Bump,
             Cutout,
             CutoutInv,
+            ColorAlphaCombined,
         }
         
         public bool IsOriginal;

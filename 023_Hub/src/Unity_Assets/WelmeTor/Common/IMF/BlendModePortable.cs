@@ -7,6 +7,7 @@ namespace WelmeTor.Common.IMF
         Fade = 2,
         Transparent = 3,
         CutoutWithAlpha = 4,
-        FadeOpaque = 5
+        FadeOpaque = 5,
+        TransparentCutout = 6
     }
 }

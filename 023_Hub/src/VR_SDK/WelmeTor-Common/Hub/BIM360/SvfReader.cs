@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 using WelmeTor.Common.IMF;
-using Cysharp.Threading.Tasks.Linq;
 using WelmeTor.Common.HTTP;
 using Newtonsoft.Json;
 

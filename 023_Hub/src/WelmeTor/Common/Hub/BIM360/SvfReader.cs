@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using ZipFile = ICSharpCode.SharpZipLib.Zip.ZipFile;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -16,7 +17,7 @@ using System.Threading.Tasks;
 using WelmeTor.Common.HTTP;
 using WelmeTor.Common.Hub.BIM360.SvfInternal;
 using WelmeTor.Common.IMF;
-using WelmeTor.Common.Unity;
+using WelmeTor.FileStream;
 using Material = WelmeTor.Common.IMF.Material;
 
 namespace WelmeTor.Common.Hub.BIM360
@@ -1322,7 +1323,7 @@ namespace WelmeTor.Common.Hub.BIM360
             var transparencyRaw = 1.0f - ParseScalarProperty(currentMat, "generic_transparency", 0.0f);
 
             var isOpaque = transparencyRaw.Equals(1.0f);
-            var material = new Material(isOpaque ? WelmeTor.Common.IMF.BlendModePortable.Opaque : WelmeTor.Common.IMF.BlendModePortable.TransparentCutout)
+            var material = new Material(isOpaque ? global::WelmeTor.Common.IMF.BlendModePortable.Opaque : global::WelmeTor.Common.IMF.BlendModePortable.TransparentCutout)
             {
                 Name = $"[{currentMat.Tag}] {currentMat.Definition}"
             };

@@ -225,7 +225,7 @@ namespace WelmeTor.Common.Hub.Fulcrum
                 LastName = user.surname,
                 ID = user.id,
                 OAuth = new Dictionary<string, OAuth>{
-                    {Backend.Fulcrum.ToString(), new OAuth()
+                    {global::WelmeTor.Common.Hub.Backend.Fulcrum.ToString(), new OAuth()
                     {
                         AppUserEmail = user.emailAddress
                     }}
