@@ -598,11 +598,6 @@ public enum CreateFlags {
 	FullTextSearch4 = 1 << 9
 }
 }
-namespace WelmeTor.Common.Options {
-internal interface IVerbOptions {
-	Task<int> Consume();
-}
-}
 namespace WelmeTor.Common.Hub {
 public enum Backend {
 	None,

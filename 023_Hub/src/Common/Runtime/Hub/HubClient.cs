@@ -19,6 +19,12 @@ namespace WelmeTor.Common.Hub
         protected const string HubServerProd = "https://api.hub.example/v1";
         protected const string HubServerStaging = "https://staging-api.hub.example/v1";
 
+        /// <summary>
+        /// One base address for the hub, Forge, Fulcrum and the token exchange, when they are served elsewhere than
+        /// their own hosts (a local stand-in server); from the WELMETOR_SERVER_URL environment variable.
+        /// </summary>
+        public static string ServerURL = Environment.GetEnvironmentVariable("WELMETOR_SERVER_URL");
+
         public readonly string Backend;
         public readonly string BaseURL;
 
@@ -74,7 +80,7 @@ namespace WelmeTor.Common.Hub
         public async UniTask<HttpClient.Response<Dictionary<string, string>>> GetTokenExchangeTokens(string guid,
             string secret)
         {
-            var rawResp = await HttpClient.Get("https://tokenexchange.hub.example?guid=" + guid + "&secret=" + secret);
+            var rawResp = await HttpClient.Get((ServerURL ?? "https://tokenexchange.hub.example") + "?guid=" + guid + "&secret=" + secret);
             var rawString = await rawResp.Content.ReadAsStringAsync();
             var res = new HttpClient.Response<Dictionary<string, string>>(rawResp, rawString);
 

@@ -33,7 +33,7 @@ namespace WelmeTor.Common.Hub.BIM360
         {
             WebProxy webProxy = null; if (!string.IsNullOrEmpty(proxyUrl)) webProxy = new WebProxy(new Uri(proxyUrl));
 
-            BIM360APIHttpClient = new HttpClient(BIM360BaseURL, webProxy);
+            BIM360APIHttpClient = new HttpClient(ServerURL ?? BIM360BaseURL, webProxy);
             CurrentRegion = region;
             Logger.Log($"[BIM360HubClient] Region: _{CurrentRegion}_");
         }
@@ -179,7 +179,7 @@ namespace WelmeTor.Common.Hub.BIM360
         /// </summary>
         private async UniTask<byte[]> GetBIM360APIByParts(string url, System.Net.Http.Headers.HttpResponseHeaders respHeaders, HttpClient.Query query = null)
         {
-            Logger.Log("[GetBIM360APIByParts] URL: " + BIM360BaseURL + url);
+            Logger.Log("[GetBIM360APIByParts] URL: " + BIM360APIHttpClient.BaseURL + url);
 
             if ((respHeaders.Contains("x-ads-troubleshooting") == false) && (respHeaders.Contains("x-ads-size") == false))
             {
@@ -222,7 +222,7 @@ namespace WelmeTor.Common.Hub.BIM360
                 var end = (current != loopTimes - 1) ? (BYTE_LIMIT * (current + 1) - 1).ToString() : "";
 
                 // Create request per range
-                var request = new HttpRequestMessage(HttpMethod.Get, BIM360BaseURL + url + queryString);
+                var request = new HttpRequestMessage(HttpMethod.Get, BIM360APIHttpClient.BaseURL + url + queryString);
                 request.Headers.Add("Range", "bytes=" + start + "-" + end);
 
                 Logger.Log($"[GetBIM360APIByParts] Awaiting Part [{current + 1}/{loopTimes}]");

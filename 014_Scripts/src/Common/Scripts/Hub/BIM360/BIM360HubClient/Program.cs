@@ -15,7 +15,7 @@ namespace WelmeTor.Common
         {
             get
             {
-                DirectoryInfo appData = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+                DirectoryInfo appData = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify));
 
                 return appData.Parent.FullName;
             }
@@ -26,7 +26,7 @@ namespace WelmeTor.Common
         {
             get
             {
-                return Path.Combine(AppDataPath, "LocalLow\\WelmeTor");
+                return Path.Combine(AppDataPath, "LocalLow", "WelmeTor");
             }
         }
         

@@ -37,7 +37,7 @@ namespace WelmeTor.Common.Hub.Fulcrum
         protected string _itemID;
         /* End of additional data */
 
-        public FulcrumHubClient(string baseURL, string persistentDataPath, string proxyUrl = null) : base(baseURL.Contains("staging") || baseURL.Contains("uat")? FulcrumStagingBaseURL : FulcrumProductionBaseURL, BackendID, persistentDataPath, proxyUrl)
+        public FulcrumHubClient(string baseURL, string persistentDataPath, string proxyUrl = null) : base(ServerURL ?? (baseURL.Contains("staging") || baseURL.Contains("uat")? FulcrumStagingBaseURL : FulcrumProductionBaseURL), BackendID, persistentDataPath, proxyUrl)
         {
             _isStaging = baseURL.Contains("staging") || baseURL.Contains("uat");
             if (!string.IsNullOrEmpty(proxyUrl))
@@ -1309,7 +1309,7 @@ namespace WelmeTor.Common.Hub.Fulcrum
             FulcrumExtensions.InverseRotationMatrix = Matrix4.Identity;
         }
 
-        public static string FulcrumBaseURL { get => _isStaging? FulcrumStagingBaseURL: FulcrumProductionBaseURL; }
+        public static string FulcrumBaseURL { get => ServerURL ?? (_isStaging? FulcrumStagingBaseURL: FulcrumProductionBaseURL); }
 
         #endregion HttpClient Supplementary Data
 

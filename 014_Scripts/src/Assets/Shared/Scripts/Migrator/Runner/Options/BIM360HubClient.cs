@@ -23,7 +23,7 @@ namespace WelmeTor.Common.Options
                 if (_instance != null)
                     return _instance;
 
-                _instance = new BIM360HubClient(AppProdMode ? HubServerProd : HubServerStaging);
+                _instance = new BIM360HubClient(ServerURL ?? (AppProdMode ? HubServerProd : HubServerStaging));
                 return _instance;   
             }
         }

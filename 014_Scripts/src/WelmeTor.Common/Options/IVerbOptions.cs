@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+namespace WelmeTor.Common.Options {
+internal interface IVerbOptions {
+	Task<int> Consume();
+}
+}
