@@ -34,6 +34,7 @@ namespace WelmeTor.HubServer
         readonly Dictionary<string, List<JObject>> _collections = new Dictionary<string, List<JObject>>();
         readonly Dictionary<string, byte[]> _uploads = new Dictionary<string, byte[]>();
         readonly Dictionary<string, JObject> _redirects = new Dictionary<string, JObject>();
+        readonly Dictionary<string, string> _exchanges = new Dictionary<string, string>();
         int _nextId = 1;
 
         public HubServer(int port, string dataPath, string credential = "demo", string password = "demo")
@@ -134,6 +135,7 @@ namespace WelmeTor.HubServer
             if (r.Method == "POST" && r.Path == "/auth/login") return Login(r.Json);
             if (r.Method == "POST" && r.Path == "/auth/refresh") return RefreshTokens((string)r.Json["RefreshToken"]);
             if (r.Method == "GET" && r.Path.StartsWith("/files/")) return ServeFile(r.Path.Substring("/files/".Length));
+            if (r.Method == "GET" && r.Path == "/" && r.Query.TryGetValue("guid", out var guid)) return ExchangeTokens(guid, r.Query.TryGetValue("secret", out var s) ? s : null);
             if (r.Path.StartsWith("/api/") || r.Path.StartsWith("/bcf/")) return RouteFulcrum(r);
 
             if ((m = Regex.Match(r.Path, "^/modelderivative/v2(?:/regions/eu)?/designdata/([^/]+)/(.*)$")).Success)
@@ -149,6 +151,12 @@ namespace WelmeTor.HubServer
             }
             if (r.Method == "GET" && r.Path == "/user")
                 return Reply.Json(new JObject { ["FirstName"] = _credential, ["LastName"] = "", ["ID"] = 1, ["OAuth"] = new JObject { ["WelmeTor"] = new JObject { ["UserID"] = 1, ["AppUserEmail"] = _credential } } });
+            if (r.Method == "POST" && r.Path == "/tokenexchange")
+            {
+                var exchange = new JObject { ["guid"] = Guid.NewGuid().ToString(), ["secret"] = Guid.NewGuid().ToString("N") };
+                _exchanges[(string)exchange["guid"]] = (string)exchange["secret"];
+                return Reply.Json(exchange);
+            }
             if (r.Method == "GET" && r.Path == "/oauth/bim360/token")
             {
                 var token = "forge-" + Guid.NewGuid().ToString("N");
@@ -192,6 +200,17 @@ namespace WelmeTor.HubServer
             _accessTokens[token] = DateTime.UtcNow + TokenLifetime;
             var payload = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { jti })));
             return Reply.Json(new JObject { ["Token"] = token, ["RefreshToken"] = "rt." + payload + ".stub" });
+        }
+
+        // The token exchange: a signed-in page (POST /tokenexchange) leaves a guid and secret that the app trades once for tokens.
+        Reply ExchangeTokens(string guid, string secret)
+        {
+            if (secret == null || !_exchanges.TryGetValue(guid, out var expected) || expected != secret) return Reply.Error(401, "Unknown token exchange");
+            _exchanges.Remove(guid);
+            var jti = Guid.NewGuid().ToString("N");
+            _refreshTokenIds.Add(jti);
+            var tokens = JObject.Parse(Encoding.UTF8.GetString(IssueTokens(jti).Body));
+            return Reply.Json(new JObject { ["token"] = tokens["Token"], ["refreshToken"] = tokens["RefreshToken"] });
         }
 
         static string RefreshTokenId(string refreshToken)

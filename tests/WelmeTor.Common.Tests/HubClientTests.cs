@@ -48,6 +48,13 @@ namespace WelmeTor.Common.Tests
             var refresh = await client.Refresh();
             Assert.True(refresh.Results);
 
+            // The token exchange: a guid and secret left by a signed-in page are traded once for tokens
+            var exchange = JObject.Parse(await (await client.Post("/tokenexchange", new JObject())).Content.ReadAsStringAsync());
+            var exchanged = new WelmeTorHubClient(_server.BaseURL, _server.NewFolder("hub"));
+            Assert.Null((await exchanged.GetTokenExchangeTokens((string)exchange["guid"], (string)exchange["secret"])).ErrorMessage);
+            Assert.Equal(ServerFixture.User, (await exchanged.GetUser()).Results.FirstName);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await exchanged.GetTokenExchangeTokens((string)exchange["guid"], (string)exchange["secret"])).StatusCode);
+
             var refreshToken = client.RefreshToken;
             await client.Logout();
             Assert.False(client.IsLoggedIn());
