@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
+using Newtonsoft.Json;
 using WelmeTor.Common.Hub.BIM360;
 using WelmeTor.Common.Hub.WelmeTor;
 using WelmeTor.Common.IMF;
@@ -66,6 +67,9 @@ namespace WelmeTor.Common.Tests
             await scene.SaveAsLegacyFormat(legacy, "1.0");
             var read = await new ModelReader(legacy).Read();
             AssertBox(read);
+            // The material's colours go through the material JSON and come back whole
+            Assert.Equal(JsonConvert.SerializeObject(material.Color), JsonConvert.SerializeObject(read.Materials.Values.Single().Color));
+            Assert.NotEqual(material.Color.R, material.Color.G);
 
             // The same model as a .welmetor that the hub serves
             var models = Path.Combine(_server.DataPath, "models");
