@@ -22,7 +22,7 @@ namespace WelmeTor.Common.IMF
             A = a;
         }
 
-        /// <summary>Luminance of the colour (the weights of sRGB).</summary>
+        /// <summary>Luminance of the colour (Rec. 601 luma weights).</summary>
         public float Grayscale => 0.299f * R + 0.587f * G + 0.114f * B;
 
         public static Color operator *(Color a, Color b) => new Color(a.R * b.R, a.G * b.G, a.B * b.B, a.A * b.A);
