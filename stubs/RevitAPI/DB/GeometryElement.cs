@@ -12,7 +12,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Stand-in: the host composes an element's geometry.</summary>
         public void Add(GeometryObject item) => _items.Add(item);
         /// <summary>Stand-in: the host's geometry is an element's own.</summary>
-        public bool IsElementGeometry { get; internal set; } = true;
+        public bool IsElementGeometry => true;
 
         public IEnumerator<GeometryObject> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
