@@ -9,11 +9,22 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
 
-        public int GetPersistentEventCount() => 0;
+        internal readonly List<KeyValuePair<Object, string>> m_PersistentCalls = new List<KeyValuePair<Object, string>>();
+
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
+        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].Key;
+        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].Value;
+
+        /// <summary>A call that the scene file holds (the editor's UnityEventTools.AddPersistentListener).</summary>
+        public void AddPersistentListener(Object target, string methodName) => m_PersistentCalls.Add(new KeyValuePair<Object, string>(target, methodName));
         public void RemoveAllListeners() => m_Listeners.Clear();
 
         internal void InvokeAll(params object[] args)
         {
+            foreach (var call in m_PersistentCalls.ToArray())
+            {
+                if (Object.IsAlive(call.Key)) call.Key.GetType().GetMethod(call.Value, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Array.ConvertAll(args, a => a.GetType()), null)?.Invoke(call.Key, args);
+            }
             foreach (var listener in m_Listeners.ToArray()) listener.DynamicInvoke(args);
         }
     }
