@@ -27,7 +27,7 @@ public class VRRiftDK2CameraManager : MonoBehaviour
     {
        InitRenderPlugin();
        
-       m_OculusDK2Driver = MiddleVR.VRKernel.GetObject("OculusRiftDK2 Tracker Driver");
+       m_OculusDK2Driver = QuaviTra.VRKernel.GetObject("OculusRiftDK2 Tracker Driver");
        m_DistortionMaterial = Resources.Load("VRRiftDK2DistortionMesh", typeof(Material)) as Material;
        if(m_DistortionMaterial == null)
            MVRTools.Log(2, "[X] VRRiftDK2CameraManager: Could not find VRRiftDK2DistortionMesh in resources.");
@@ -65,7 +65,7 @@ public class VRRiftDK2CameraManager : MonoBehaviour
             return;
         }
 
-        if(MiddleVR.VRKernel.GetFrame() > 0)
+        if(QuaviTra.VRKernel.GetFrame() > 0)
         {
             if (m_BlackTex == null)
            {
@@ -122,7 +122,7 @@ public class VRRiftDK2CameraManager : MonoBehaviour
         vrProperty initProp = m_OculusDK2Driver.GetProperty("IsInitialized");
         if ((initProp != null) && (initProp.GetBool()))
         {
-           if(MiddleVR.VRKernel.GetFrame() > 0)
+           if(QuaviTra.VRKernel.GetFrame() > 0)
            {
                if(m_BlackTex != null)
                {

@@ -19,7 +19,7 @@ public class VRRiftDistortionMesh
         
     public VRRiftDistortionMesh()
     {
-       m_OculusDK2Driver = MiddleVR.VRKernel.GetObject("OculusRiftDK2 Tracker Driver");
+       m_OculusDK2Driver = QuaviTra.VRKernel.GetObject("OculusRiftDK2 Tracker Driver");
     }
 
     public void GenerateDistortionMesh(bool iIsRightEye)

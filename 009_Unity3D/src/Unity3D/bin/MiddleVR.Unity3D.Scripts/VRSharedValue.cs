@@ -30,7 +30,7 @@ public class VRSharedValue<T>
 
         set
         {
-            if (!MiddleVR.VRClusterMgr.IsClient())
+            if (!QuaviTra.VRClusterMgr.IsClient())
             {
                using (MemoryStream lMemoryStream = new MemoryStream())
                {

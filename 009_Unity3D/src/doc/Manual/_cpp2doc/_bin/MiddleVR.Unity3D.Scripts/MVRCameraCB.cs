@@ -24,7 +24,7 @@ public class MVRCameraCB : MonoBehaviour {
         {
             if (Camera == null)
             {
-                Camera = MiddleVR.VRDisplayMgr.GetCamera(name);
+                Camera = QuaviTra.VRDisplayMgr.GetCamera(name);
             }
 
             int lCameraId = -1;

@@ -154,7 +154,7 @@ public class MVRRenderTextureTransmitter : MonoBehaviour
 
     protected void OnDestroy()
     {
-        vrDisplayManager lVRDisplayMgr = MiddleVR.VRDisplayMgr;
+        vrDisplayManager lVRDisplayMgr = QuaviTra.VRDisplayMgr;
         if(lVRDisplayMgr != null)
         {
             VRGraphicsRenderer lRenderer = (VRGraphicsRenderer)lVRDisplayMgr.GetGraphicsRenderer();
@@ -187,7 +187,7 @@ public class MVRRenderTextureTransmitter : MonoBehaviour
         System.IntPtr lRenderTextureHandle = m_CameraRenderTexture.GetNativeTexturePtr();
         
         bool lSuccess = false;
-        vrDisplayManager lVRDisplayMgr = MiddleVR.VRDisplayMgr;
+        vrDisplayManager lVRDisplayMgr = QuaviTra.VRDisplayMgr;
         if(lVRDisplayMgr != null)
         {
             VRGraphicsRenderer lRenderer = (VRGraphicsRenderer)lVRDisplayMgr.GetGraphicsRenderer();
