@@ -22,7 +22,7 @@ namespace BrisaFen.Memory
             Array.Clear(array, 0, array.Length);
         }
 
-        public static void Resize<T>(ref NativeArray<T> array, int size) where T : struct
+        public static void Resize<T>(this ref NativeArray<T> array, int size) where T : struct
         {
             if(!array.IsCreated) throw new ArgumentNullException();
             if(size <= 0) throw new ArgumentOutOfRangeException();
@@ -64,7 +64,7 @@ namespace BrisaFen.Memory
             }
         }
         
-        public static unsafe void Copy(IUnmanagedArray source, IUnmanagedArray destination, int count)
+        public static unsafe void Copy(this IUnmanagedArray source, IUnmanagedArray destination, int count)
         {
             if (count > source.Length || count > destination.Length) throw new IndexOutOfRangeException();
             if (source.Stride != destination.Stride) throw new ArgumentException();
@@ -100,7 +100,7 @@ namespace BrisaFen.Memory
             CopyToFast<T>(new NativeSlice<T>(source, sourceOffset, count), new NativeSlice<T>(destination, destinationOffset, count));
         }
 
-        public static void Copy<T>(NativeArray<T> source, int sourceOffset,  T[] destination, int destinationOffset, int count) where T : struct
+        public static void Copy<T>(this NativeArray<T> source, int sourceOffset,  T[] destination, int destinationOffset, int count) where T : struct
         {
             if (!source.IsCreated) throw new ArgumentNullException();
             
