@@ -73,6 +73,8 @@ namespace BrisaFen.Rendering.Nature
             }
         }
 
+        internal ref Tile this[int x, int z] => ref _tiles[x, z];
+
         internal Bounds WorldBounds { get; private set; }
         internal bool IsDisposed { get; private set; }
 

@@ -108,7 +108,7 @@ namespace BrisaFen.Rendering.Nature
         }
 
         internal void Build(TerrainRect rect, TerrainData terrainData, CellStreamer streamer, StreamSettings streamSettings, BuildSettings buildSettings, 
-            TaskScheduler.ScheduleOrder order)
+            TaskScheduler.ScheduleOrder order = TaskScheduler.ScheduleOrder.FIFO)
         {
             ProfilerSampleScope.Begin("Create Build List");
             _buildList.Clear();
@@ -127,14 +127,14 @@ namespace BrisaFen.Rendering.Nature
             ProfilerSampleScope.End();
             ProfilerSampleScope.Begin("Add Cells to Build Queue");
             _buildQueue.Clear();
-            _buildQueue.AddRange(_buildList, keysAreUnique:true);
+            _buildQueue.AddRange(_buildList, overrideExisting: false);
             _buildList.Clear();
             ProfilerSampleScope.End();
             BuildFromQueue(streamer, streamSettings, order);
         }
 
         internal void BuildAll(TerrainData terrainData, CellStreamer streamer, StreamSettings streamSettings, BuildSettings 
-            buildSettings, TaskScheduler.ScheduleOrder order)
+            buildSettings, TaskScheduler.ScheduleOrder order = TaskScheduler.ScheduleOrder.FIFO)
         {
             ProfilerSampleScope.Begin("Create Build List");
             _buildList.Clear();
@@ -153,7 +153,7 @@ namespace BrisaFen.Rendering.Nature
             ProfilerSampleScope.End();
             ProfilerSampleScope.Begin("Add Cells to Build Queue");
             _buildQueue.Clear();
-            _buildQueue.AddRange(_buildList, keysAreUnique:true);
+            _buildQueue.AddRange(_buildList, overrideExisting: false);
             _buildList.Clear();
             ProfilerSampleScope.End();
             BuildFromQueue(streamer, streamSettings, order);
@@ -175,7 +175,7 @@ namespace BrisaFen.Rendering.Nature
             ProfilerSampleScope.End();
             ProfilerSampleScope.Begin("Add Cells to Build Queue");
             _buildQueue.Clear();
-            _buildQueue.AddRange(_buildList, keysAreUnique:true);
+            _buildQueue.AddRange(_buildList, overrideExisting: false);
             _buildList.Clear();
             ProfilerSampleScope.End();
             BuildFromQueue(streamer, streamSettings, order);

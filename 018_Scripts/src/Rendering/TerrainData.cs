@@ -277,13 +277,13 @@ namespace BrisaFen.Rendering.Nature
 				(Rect) rect, null, callback));
 		}
 
-		public void RequestDetailmap(int layer, int cellHash, in DetailmapRect rect, Action<int[,]> callback)
+		public void RequestDetailmap(int layer, int cellHash, in DetailmapRect rect, Action<int[,]> callback = null)
 		{
 			Streamer.RequestDetailmap(new TerrainDataStreamer.LoadRequest<int[,]>(Terrain, DetailmapsVersion, layer, cellHash,
 				(Rect) rect, _onReceivedDetailmap, callback));
 		}
 
-		public void RequestHeightmap(int cellHash, in HeightmapRect rect, System.Action<float[,]> callback)
+		public void RequestHeightmap(int cellHash, in HeightmapRect rect, System.Action<float[,]> callback = null)
 		{
 			Streamer.RequestHeightMap(new TerrainDataStreamer.LoadRequest<float[,]>(Terrain, HeightmapVersion, -1, cellHash,
 				(Rect) rect, _onReceivedHeightmap, callback));

@@ -52,6 +52,11 @@ namespace Unity.Collections
             }
         }
 
+        public static bool operator ==(NativeArray<T> left, NativeArray<T> right) => left.m_Buffer == right.m_Buffer && left.m_Offset == right.m_Offset && left.m_Length == right.m_Length;
+        public static bool operator !=(NativeArray<T> left, NativeArray<T> right) => !(left == right);
+        public override bool Equals(object obj) => obj is NativeArray<T> other && this == other;
+        public override int GetHashCode() => (m_Buffer?.GetHashCode() ?? 0) ^ m_Offset ^ (m_Length << 16);
+
         public NativeArray<U> Reinterpret<U>() where U : struct
         {
             var bytes = m_Length * Unsafe.SizeOf<T>();

@@ -159,6 +159,25 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A primitive with its MeshFilter, MeshRenderer (the default material) and MeshCollider; the stand-in builds the Quad (1 x 1 about the origin, facing -z).</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            if (type != PrimitiveType.Quad) throw new NotSupportedException("The stand-in builds only the Quad primitive.");
+            var mesh = new Mesh
+            {
+                name = "Quad",
+                vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) },
+                normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
+                uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) },
+                triangles = new[] { 0, 3, 1, 3, 0, 2 }
+            };
+            mesh.RecalculateBounds();
+            var go = new GameObject(type.ToString(), typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
+            go.GetComponent<MeshFilter>().sharedMesh = mesh;
+            go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
+            return go;
+        }
+
         public static GameObject Find(string name)
         {
             if (name.Contains("/"))

@@ -70,6 +70,7 @@ namespace UnityEngine
             Updated?.Invoke();
             StepCoroutines(false);
             CallEach(behaviours, "LateUpdate");
+            foreach (var camera in Camera.allCameras) camera.Render();
             StepCoroutines(true);
             RunDestroys();
         }

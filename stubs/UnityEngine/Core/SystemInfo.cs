@@ -26,5 +26,11 @@ namespace UnityEngine
         public static int graphicsMemorySize => 0;
         public static int graphicsShaderLevel => 50;
         public static bool supportsRayTracing => false;
+        public static UnityEngine.Rendering.GraphicsDeviceType graphicsDeviceType => UnityEngine.Rendering.GraphicsDeviceType.Null;
+        public static string graphicsDeviceVendor => "Null";
+        public static int graphicsDeviceVendorID => 0;
+        public static bool graphicsMultiThreaded => false;
+        public static bool supportsComputeShaders => false;
+        public static bool supportsInstancing => true;
     }
 }

@@ -52,6 +52,24 @@ namespace UnityEngine
         public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Math.Abs(t - length); }
         public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
         public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
+        /// <summary>Perlin's improved gradient noise in [0, 1] (0.5 at whole coordinates).</summary>
+        public static float PerlinNoise(float x, float y)
+        {
+            int xi = (int)Math.Floor(x) & 255, yi = (int)Math.Floor(y) & 255;
+            float xf = x - (float)Math.Floor(x), yf = y - (float)Math.Floor(y);
+            float u = xf * xf * xf * (xf * (xf * 6 - 15) + 10), v = yf * yf * yf * (yf * (yf * 6 - 15) + 10);
+            Func<int, float, float, float> grad = (h, gx, gy) => ((h & 1) == 0 ? gx : -gx) + ((h & 2) == 0 ? gy : -gy);
+            Func<int, int> p = i => s_Permutation[i & 255];
+            var n00 = grad(p(p(xi) + yi), xf, yf);
+            var n10 = grad(p(p(xi + 1) + yi), xf - 1, yf);
+            var n01 = grad(p(p(xi) + yi + 1), xf, yf - 1);
+            var n11 = grad(p(p(xi + 1) + yi + 1), xf - 1, yf - 1);
+            var n = Lerp(Lerp(n00, n10, u), Lerp(n01, n11, u), v);
+            return Clamp01(n * 0.5f + 0.5f);
+        }
+
+        private static readonly int[] s_Permutation = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 256), i => (i * 151 + 13) & 255));
+
         public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
         public static int NextPowerOfTwo(int value) { var p = 1; while (p < value) p <<= 1; return p; }
         public static float DeltaAngle(float current, float target) { var d = Repeat(target - current, 360f); if (d > 180f) d -= 360f; return d; }

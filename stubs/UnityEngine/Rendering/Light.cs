@@ -10,5 +10,6 @@ namespace UnityEngine
         public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
+        public LightBakingOutput bakingOutput { get; set; }
     }
 }

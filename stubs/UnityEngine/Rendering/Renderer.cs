@@ -16,6 +16,9 @@ namespace UnityEngine
         public int lightmapIndex { get; set; } = -1;
         public int sortingOrder { get; set; }
         public bool allowOcclusionWhenDynamic { get; set; } = true;
+        public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
+
+        public void GetSharedMaterials(System.Collections.Generic.List<Material> materials) { materials.Clear(); materials.AddRange(m_SharedMaterials); }
 
         public Material sharedMaterial
         {

@@ -12,6 +12,7 @@ namespace UnityEngine.SceneManagement
         public string path => name;
         public bool isLoaded => true;
         public bool IsValid() => name != null;
+        public int handle => name == null ? 0 : name.GetHashCode() | 1;
         public int rootCount => GetRootGameObjects().Length;
 
         public GameObject[] GetRootGameObjects() =>

@@ -159,7 +159,7 @@ namespace BrisaFen.Rendering
                     bits[i + 1] = ' ';
                 }
             }
-            return new string(bits.Reverse().ToArray());
+            return new string(bits.AsEnumerable().Reverse().ToArray());
         }
 
         private static string PrintBits(ushort num)
@@ -173,7 +173,7 @@ namespace BrisaFen.Rendering
                 bool bit = (bytes[byteIndex] & (1 << bitIndex)) != 0;
                 bits[i] = bit ? '1' : '0';
             }
-            return new string(bits.Reverse().ToArray());
+            return new string(bits.AsEnumerable().Reverse().ToArray());
         }                        
     }    
 }

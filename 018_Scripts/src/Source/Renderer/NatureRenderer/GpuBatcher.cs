@@ -164,7 +164,7 @@ namespace BrisaFen.Rendering {
       Result.SetCounterValue(0);
       ResultSplit.SetCounterValue(0);
 
-      _groups = MemoryPool.Shared.AllocArray<BatchAdd>(batchSize, fillWithZeros: false, cleanArray: true);
+      _groups = MemoryPool.Shared.AllocArray<BatchAdd>(batchSize, clear: false, exact: true);
       _groupIndex = 0;
 
       _commandBuffer.Clear();

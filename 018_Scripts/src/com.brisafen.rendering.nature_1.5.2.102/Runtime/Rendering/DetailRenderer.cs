@@ -5,7 +5,6 @@ using System.Threading;
 using UnityEngine;
 using BrisaFen.Memory;
 using BrisaFen.Rendering.Nature.Profiling;
-using BrisaFen.Rendering.ShaderX;
 using BrisaFen.Threading;
 
 namespace BrisaFen.Rendering.Nature

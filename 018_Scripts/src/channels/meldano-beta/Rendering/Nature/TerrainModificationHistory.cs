@@ -56,7 +56,7 @@ namespace BrisaFen.Rendering.Nature
 			return changed ? new HeightmapRect(minX,minZ,Mathf.Max(maxX-minX,1),Mathf.Max(maxZ-minZ,1)) : new HeightmapRect(-1,-1,0,0);
 		}
 
-		internal DetailmapRect GetModifiedDetailmapRect( DetailmapRect bounds, bool exact )
+		internal DetailmapRect GetModifiedDetailmapRect( DetailmapRect bounds, bool exact = false )
 		{
 			int minX = int.MaxValue;
 			int minZ = int.MaxValue;

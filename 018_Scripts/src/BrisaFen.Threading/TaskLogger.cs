@@ -1,0 +1,9 @@
+namespace BrisaFen.Threading
+{
+    /// <summary>
+    /// Where a task reports what it did; the default logger reports nothing.
+    /// </summary>
+    public struct TaskLogger
+    {
+    }
+}

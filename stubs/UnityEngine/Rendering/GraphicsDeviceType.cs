@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.Rendering.GraphicsDeviceType (the stand-in's device is Null).
+namespace UnityEngine.Rendering
+{
+    public enum GraphicsDeviceType
+    {
+        Direct3D11 = 2,
+        Null = 4,
+        OpenGLES2 = 8,
+        OpenGLES3 = 11,
+        PlayStation4 = 13,
+        Metal = 16,
+        OpenGLCore = 17,
+        Direct3D12 = 18,
+        Vulkan = 21,
+        Switch = 22,
+        PlayStation5 = 25
+    }
+}

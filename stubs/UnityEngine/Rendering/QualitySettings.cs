@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.QualitySettings: the quality values the project reads.
+namespace UnityEngine
+{
+    public static class QualitySettings
+    {
+        public static float lodBias { get; set; } = 1f;
+    }
+}

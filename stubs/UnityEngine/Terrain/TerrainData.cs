@@ -1,0 +1,106 @@
+// Stand-in for UnityEngine.TerrainData: the heightmap (heights 0..1 of size.y), the detail layers (an instance count per
+// texel, one layer per detail prototype) and the alphamaps (one full layer), read and written as the engine does:
+// arrays are [y, x] (row = z).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class TerrainData : Object
+    {
+        private float[,] m_Heights = new float[33, 33];
+        private int[][,] m_DetailLayers = new int[0][,];
+        private DetailPrototype[] m_DetailPrototypes = new DetailPrototype[0];
+        private int m_DetailResolution = 1024;
+
+        public Vector3 size { get; set; } = new Vector3(1000, 600, 1000);
+        public int heightmapResolution
+        {
+            get => m_Heights.GetLength(0);
+            set => m_Heights = new float[value, value];
+        }
+        public Vector3 heightmapScale => new Vector3(size.x / (heightmapResolution - 1), size.y, size.z / (heightmapResolution - 1));
+        public Bounds bounds => new Bounds(size * 0.5f, size);
+        public int detailResolution => m_DetailResolution;
+        public int detailResolutionPerPatch { get; private set; } = 32;
+        public int detailWidth => m_DetailResolution;
+        public int detailHeight => m_DetailResolution;
+        public int alphamapResolution { get; set; } = 16;
+        public int alphamapLayers => 1;
+
+        public DetailPrototype[] detailPrototypes
+        {
+            get => (DetailPrototype[])m_DetailPrototypes.Clone();
+            set
+            {
+                m_DetailPrototypes = (DetailPrototype[])(value ?? new DetailPrototype[0]).Clone();
+                var layers = new int[m_DetailPrototypes.Length][,];
+                for (var i = 0; i < layers.Length; i++)
+                    layers[i] = i < m_DetailLayers.Length ? m_DetailLayers[i] : new int[m_DetailResolution, m_DetailResolution];
+                m_DetailLayers = layers;
+            }
+        }
+
+        public void SetDetailResolution(int detailResolution, int resolutionPerPatch)
+        {
+            m_DetailResolution = detailResolution;
+            detailResolutionPerPatch = resolutionPerPatch;
+            for (var i = 0; i < m_DetailLayers.Length; i++) m_DetailLayers[i] = new int[detailResolution, detailResolution];
+        }
+
+        public float[,] GetHeights(int xBase, int yBase, int width, int height) => Copy(m_Heights, xBase, yBase, width, height);
+
+        public void SetHeights(int xBase, int yBase, float[,] heights) => Paste(m_Heights, xBase, yBase, heights);
+
+        public float GetHeight(int x, int y) => m_Heights[y, x] * size.y;
+
+        public int[,] GetDetailLayer(int xBase, int yBase, int width, int height, int layer) => Copy(m_DetailLayers[layer], xBase, yBase, width, height);
+
+        public void SetDetailLayer(int xBase, int yBase, int layer, int[,] details) => Paste(m_DetailLayers[layer], xBase, yBase, details);
+
+        /// <summary>The layers that have at least one instance in the area.</summary>
+        public int[] GetSupportedLayers(int xBase, int yBase, int totalWidth, int totalHeight)
+        {
+            var result = new List<int>();
+            for (var layer = 0; layer < m_DetailLayers.Length; layer++)
+            {
+                var map = m_DetailLayers[layer];
+                var found = false;
+                for (var y = Math.Max(0, yBase); y < Math.Min(yBase + totalHeight, m_DetailResolution) && !found; y++)
+                    for (var x = Math.Max(0, xBase); x < Math.Min(xBase + totalWidth, m_DetailResolution) && !found; x++)
+                        found = map[y, x] > 0;
+                if (found) result.Add(layer);
+            }
+            return result.ToArray();
+        }
+
+        public float[,,] GetAlphamaps(int x, int y, int width, int height)
+        {
+            var maps = new float[height, width, alphamapLayers];
+            for (var j = 0; j < height; j++)
+                for (var i = 0; i < width; i++)
+                    maps[j, i, 0] = 1f;
+            return maps;
+        }
+
+        public Texture2D GetAlphamapTexture(int index) => new Texture2D(alphamapResolution, alphamapResolution) { name = "SplatAlpha " + index };
+
+        private static T[,] Copy<T>(T[,] source, int xBase, int yBase, int width, int height)
+        {
+            if (xBase < 0 || yBase < 0 || xBase + width > source.GetLength(1) || yBase + height > source.GetLength(0))
+                throw new ArgumentException("Trying to access out-of-bounds terrain data.");
+            var result = new T[height, width];
+            for (var y = 0; y < height; y++)
+                for (var x = 0; x < width; x++)
+                    result[y, x] = source[yBase + y, xBase + x];
+            return result;
+        }
+
+        private static void Paste<T>(T[,] target, int xBase, int yBase, T[,] values)
+        {
+            for (var y = 0; y < values.GetLength(0); y++)
+                for (var x = 0; x < values.GetLength(1); x++)
+                    target[yBase + y, xBase + x] = values[y, x];
+        }
+    }
+}
