@@ -58,6 +58,7 @@ namespace BrisaFen.Rendering.Nature
 			_heightmapRequests.Clear();
 			_detailmapRequests.Clear();
 			_alphamapRequests.Clear();
+			lock( _supportedLayerRequests ) _supportedLayerRequests.Clear();
 		}
 
 
