@@ -9,7 +9,7 @@ namespace UnityPlayer.Parts
 {
     /// <summary>
     /// 018 the nature renderer: a 128 x 128 m terrain with two detail layers (grass clumps placed by their
-    /// TerrainDetailSettings, on a checkerboard of 16 m squares; ferns, two a texel in a circle), a NatureRenderer
+    /// TerrainDetailSettings, on a checkerboard of 16 m squares; grass from a texture, two blades a texel in a circle), a NatureRenderer
     /// on it and a main camera above. The renderer streams the grid's cells; each frame's camera pre-cull renders them.
     /// Once instances are drawn, the part clears the clumps of one quarter and calls Refresh, then Restart, then
     /// SetFloatingOrigin (--origin=X,Z), printing the draw calls after each.
@@ -86,14 +86,14 @@ namespace UnityPlayer.Parts
             Console.WriteLine("  renderer: {0}", _renderer[Camera.main]?.Diagnostics);
         }
 
-        /// <summary>A detail prefab: a quad mesh with its material (and the TerrainDetailSettings that places it, if asked).</summary>
-        private static GameObject Prefab(string name, bool settings)
+        /// <summary>A detail prefab: a quad mesh with its material and the TerrainDetailSettings that places it.</summary>
+        private static GameObject Prefab(string name)
         {
             var prefab = GameObject.CreatePrimitive(PrimitiveType.Quad);
             prefab.name = name;
             prefab.GetComponent<MeshFilter>().sharedMesh.name = name;
             prefab.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Nature Shaders/Grass")) { name = name };
-            if (settings) prefab.AddComponent<TerrainDetailSettings>();
+            prefab.AddComponent<TerrainDetailSettings>();
             return prefab;
         }
 
@@ -110,8 +110,8 @@ namespace UnityPlayer.Parts
 
             data.detailPrototypes = new[]
             {
-                new DetailPrototype { prototype = Prefab("Grass Clump", true), usePrototypeMesh = true, minWidth = 0.5f, maxWidth = 1f, minHeight = 0.5f, maxHeight = 1f },
-                new DetailPrototype { prototype = Prefab("Fern", false), usePrototypeMesh = true }
+                new DetailPrototype { prototype = Prefab("Grass Clump"), usePrototypeMesh = true, minWidth = 0.5f, maxWidth = 1f, minHeight = 0.5f, maxHeight = 1f },
+                new DetailPrototype { prototypeTexture = new Texture2D(8, 8) { name = "Grass" } }
             };
             var clumps = new int[DetailResolution, DetailResolution];
             var blades = new int[DetailResolution, DetailResolution];

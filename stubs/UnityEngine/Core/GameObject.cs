@@ -112,7 +112,9 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var found = new List<Component>();
-            CollectInChildren(type, includeInactive, found);
+            // As in the engine, the object itself is always searched; includeInactive decides which children are.
+            found.AddRange(m_Components.Where(c => type.IsInstanceOfType(c) && IsAlive(c)));
+            foreach (var child in m_Transform.Children) child.gameObject.CollectInChildren(type, includeInactive, found);
             return found.ToArray();
         }
 
