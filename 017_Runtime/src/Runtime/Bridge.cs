@@ -66,7 +66,7 @@ namespace WelmeTor.UnityApp.Bridge
         {
             string bridgeGeometryPath = BridgeNative.CsReadGeometryPath(_handle);
             if (!File.Exists(bridgeGeometryPath)) return -1;
-            using (FileStream fs = File.OpenRead(bridgeGeometryPath))
+            using (System.IO.FileStream fs = File.OpenRead(bridgeGeometryPath))
             using (BinaryReader br = new BinaryReader(fs))
             {
                 return br.ReadInt32();
@@ -78,7 +78,7 @@ namespace WelmeTor.UnityApp.Bridge
             var modelInfo = new BridgeModelInfo();
             string bridgeGeometryPath = BridgeNative.CsReadGeometryPath(_handle);
             if (!File.Exists(bridgeGeometryPath)) yield break;
-            using (FileStream fs = File.OpenRead(bridgeGeometryPath))
+            using (System.IO.FileStream fs = File.OpenRead(bridgeGeometryPath))
             using (BinaryReader br = new BinaryReader(fs))
             {
                 int meshes = br.ReadInt32();

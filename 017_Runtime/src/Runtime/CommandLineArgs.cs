@@ -1,4 +1,5 @@
 using System.IO;
+using WelmeTor.UnityApp.Bridge;
 
 namespace WelmeTor.UnityApp.Common
 {
@@ -7,6 +8,8 @@ namespace WelmeTor.UnityApp.Common
         public static readonly bool IsMultiUser;
         public static readonly string FolderName;
         public static readonly string ServerAddress;
+        // Base address of the analytics and IP/weather services (--welmetor-analytics-address); none by default.
+        public static readonly string AnalyticsAddress;
         public static readonly string UserName;
         public static readonly Language PreferredLanguage;
 
@@ -14,6 +17,7 @@ namespace WelmeTor.UnityApp.Common
         {
             FolderName = string.Empty;
             ServerAddress = string.Empty;
+            AnalyticsAddress = string.Empty;
             UserName = string.Empty;
             PreferredLanguage = Language.Default;
 
@@ -40,6 +44,9 @@ namespace WelmeTor.UnityApp.Common
                             continue;
                         case "--welmetor-server-address":
                             ServerAddress = val;
+                            continue;
+                        case "--welmetor-analytics-address":
+                            AnalyticsAddress = val.TrimEnd('/');
                             continue;
                         case "--welmetor-user-name":
                             UserName = val;

@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.Material: a shader and the values set on its properties and keywords.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,10 +11,16 @@ namespace UnityEngine
         private HashSet<string> m_Keywords = new HashSet<string>();
         private Dictionary<string, string> m_Tags = new Dictionary<string, string>();
 
-        public Material(Shader shader) { this.shader = shader; name = string.Empty; }
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = string.Empty;
+            foreach (var property in shader.Properties) m_Values[Shader.PropertyToID(property.Key)] = property.Value;
+        }
 
         public Material(Material source)
         {
+            if (source == null) throw new ArgumentNullException(nameof(source));
             name = source.name;
             CopyPropertiesFromMaterial(source);
         }

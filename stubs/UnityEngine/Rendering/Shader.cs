@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Shader: shaders are named handles (no GPU here); property names map to ids; global values are kept.
+// Stand-in for UnityEngine.Shader: shaders are named handles (no GPU here); property names map to ids; global values
+// are kept. The built-in Standard and Unlit shaders declare their properties (with defaults); other shaders declare none.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,7 +11,25 @@ namespace UnityEngine
         private static readonly List<string> s_Names = new List<string>();
         internal static readonly Dictionary<int, object> s_Globals = new Dictionary<int, object>();
 
+        private static readonly Dictionary<string, object> s_Standard = new Dictionary<string, object>
+        {
+            { "_Color", Color.white }, { "_MainTex", null }, { "_Cutoff", 0.5f }, { "_Glossiness", 0.5f }, { "_Metallic", 0f },
+            { "_MetallicGlossMap", null }, { "_BumpScale", 1f }, { "_BumpMap", null }, { "_OcclusionStrength", 1f },
+            { "_OcclusionMap", null }, { "_EmissionColor", Color.black }, { "_EmissionMap", null }
+        };
+
+        private static readonly Dictionary<string, Dictionary<string, object>> s_BuiltIn = new Dictionary<string, Dictionary<string, object>>
+        {
+            { "Standard", s_Standard },
+            { "Unlit/Color", new Dictionary<string, object> { { "_Color", Color.white } } },
+            { "Unlit/Texture", new Dictionary<string, object> { { "_MainTex", null } } }
+        };
+
         private Shader(string shaderName) { name = shaderName; }
+
+        /// <summary>The properties the shader declares, with their default values.</summary>
+        internal IEnumerable<KeyValuePair<string, object>> Properties =>
+            s_BuiltIn.TryGetValue(name, out var properties) ? properties : new Dictionary<string, object>();
 
         public bool isSupported => true;
         public int renderQueue { get; set; } = 2000;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using WelmeTor.UnityApp.Bridge;
+using WelmeTor.UnityApp.Common;
 
 namespace WelmeTor.UnityApp.Bridge
 {

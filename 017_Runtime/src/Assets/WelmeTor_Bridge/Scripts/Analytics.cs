@@ -4,6 +4,7 @@ using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using WelmeTor.UnityApp.Common;
 
 namespace WelmeTor.UnityApp.Bridge
 {
@@ -54,7 +55,7 @@ namespace WelmeTor.UnityApp.Bridge
                 var form = GetForm();
     
                 using var www =
-                    UnityWebRequest.Post("https://api.mingdao.com/workflow/hooks/YOUR_LAUNCH_HOOK_ID",
+                    UnityWebRequest.Post(CommandLineArgs.AnalyticsAddress + "/workflow/hooks/YOUR_LAUNCH_HOOK_ID",
                         form);
                 await www.SendWebRequest();
     
@@ -73,7 +74,7 @@ namespace WelmeTor.UnityApp.Bridge
                 form.AddField("time", seconds.ToString(CultureInfo.InvariantCulture));
     
                 using var www =
-                    UnityWebRequest.Post("https://api.mingdao.com/workflow/hooks/YOUR_PHOTO_TAKE_HOOK_ID",
+                    UnityWebRequest.Post(CommandLineArgs.AnalyticsAddress + "/workflow/hooks/YOUR_PHOTO_TAKE_HOOK_ID",
                         form);
                 await www.SendWebRequest();
     
@@ -88,7 +89,7 @@ namespace WelmeTor.UnityApp.Bridge
     
                 var form = GetForm();
                 using var www =
-                    UnityWebRequest.Post("https://api.mingdao.com/workflow/hooks/YOUR_ABOUT_PAGE_HOOK_ID",
+                    UnityWebRequest.Post(CommandLineArgs.AnalyticsAddress + "/workflow/hooks/YOUR_ABOUT_PAGE_HOOK_ID",
                         form);
                 await www.SendWebRequest();
     

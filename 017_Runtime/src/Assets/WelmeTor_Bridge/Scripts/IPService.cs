@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using WelmeTor.UnityApp.Bridge;
+using WelmeTor.UnityApp.Common;
 
 namespace WelmeTor.UnityApp.Bridge
 {
@@ -17,7 +18,7 @@ namespace WelmeTor.UnityApp.Bridge
     
         public static async UniTask<NetworkInformation> GetNetworkInformation()
         {
-            using var www = UnityWebRequest.Get(url: "https://api.ip138.com/ip/?datatype=text");
+            using var www = UnityWebRequest.Get(url: CommandLineArgs.AnalyticsAddress + "/ip/?datatype=text");
             www.SetRequestHeader("token", RequestIPToken);
             await www.SendWebRequest();
     
@@ -26,7 +27,7 @@ namespace WelmeTor.UnityApp.Bridge
             try
             {
                 var answer = System.Text.RegularExpressions.Regex.Replace(www.downloadHandler.text, @"\s+", " ")
-                    .Split(' ', StringSplitOptions.RemoveEmptyEntries).ToArray();
+                    .Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToArray();
     
                 var networkInformation = new NetworkInformation
                 {
@@ -51,7 +52,7 @@ namespace WelmeTor.UnityApp.Bridge
         
         public static async UniTask<WeatherInformation> GetWeatherInformation()
         {
-            using var www = UnityWebRequest.Get(url: "https://api.ip138.com/weather/?style=3");
+            using var www = UnityWebRequest.Get(url: CommandLineArgs.AnalyticsAddress + "/weather/?style=3");
             www.SetRequestHeader("token", RequestWeatherToken);
             await www.SendWebRequest();
     

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Xml;
 using UnityEngine;
+using WelmeTor.Integration.Unity.CielaSpike;
 using WelmeTor.UnityApp.BridgeVeldeVo;
 
 namespace WelmeTor.UnityApp.Bridge
@@ -288,7 +289,7 @@ namespace WelmeTor.UnityApp.Bridge
         /// <param name="filePath"></param>
         public void SerializeFrom(string filePath)
         {
-            using var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+            using var fs = new System.IO.FileStream(filePath, FileMode.Open, FileAccess.Read);
             using var br = new BinaryReader(fs);
 
             // 識別情報
@@ -349,7 +350,7 @@ namespace WelmeTor.UnityApp.Bridge
         /// <param name="filePath"></param>
         public void SerializeTo(string filePath)
         {
-            using var fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
+            using var fs = new System.IO.FileStream(filePath, FileMode.Create, FileAccess.Write);
             using var bw = new BinaryWriter(fs);
 
             SerializationHelper.WriteUTF8String(bw, "--BridgeVeldeVo--");
