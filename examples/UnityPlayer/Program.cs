@@ -25,7 +25,7 @@ namespace UnityPlayer
                 Console.Error.WriteLine("parts: " + string.Join(", ", parts.Keys.OrderBy(k => k)));
                 return 2;
             }
-            var maxFrames = int.Parse(Arg(args, "--frames") ?? "20000");
+            var maxFrames = int.Parse(Arg(args, "--frames") ?? "5000");
             var dataPath = Arg(args, "--data-path");
             if (dataPath != null) Application.dataPath = System.IO.Path.GetFullPath(dataPath);
 

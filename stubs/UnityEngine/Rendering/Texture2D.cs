@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Texture2D: pixels held in memory, bottom row first as in the engine.
+// Stand-in for UnityEngine.Texture2D: pixels held in memory as float colours (so half/float formats keep their
+// values), bottom row first as in the engine.
 using System;
 using System.Linq;
 
@@ -6,7 +7,7 @@ namespace UnityEngine
 {
     public sealed class Texture2D : Texture
     {
-        internal Color32[] m_Pixels;
+        internal Color[] m_Pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -16,7 +17,7 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             format = textureFormat;
-            m_Pixels = Enumerable.Repeat(new Color32(255, 255, 255, 255), width * height).ToArray();
+            m_Pixels = Enumerable.Repeat(Color.white, width * height).ToArray();
         }
 
         public TextureFormat format { get; private set; }
@@ -31,11 +32,11 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) => m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color; }
         public Color GetPixelBilinear(float u, float v) => GetPixel((int)(Mathf.Repeat(u, 1f) * width), (int)(Mathf.Repeat(v, 1f) * height));
-        public Color[] GetPixels() => m_Pixels.Select(c => (Color)c).ToArray();
-        public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
-        public void SetPixels(Color[] colors) => m_Pixels = colors.Select(c => (Color32)c).ToArray();
-        public void SetPixels32(Color32[] colors) => m_Pixels = (Color32[])colors.Clone();
-        public byte[] GetRawTextureData() => m_Pixels.SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
+        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
+        public Color32[] GetPixels32() => m_Pixels.Select(c => (Color32)c).ToArray();
+        public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
+        public void SetPixels32(Color32[] colors) => m_Pixels = colors.Select(c => (Color)c).ToArray();
+        public byte[] GetRawTextureData() => GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool Resize(int width, int height) => Reinitialize(width, height);
@@ -43,7 +44,7 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            m_Pixels = new Color32[width * height];
+            m_Pixels = new Color[width * height];
             return true;
         }
 
@@ -52,7 +53,7 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             format = TextureFormat.RGBA32;
-            m_Pixels = new Color32[width * height];
+            m_Pixels = new Color[width * height];
             for (var y = 0; y < height; y++)
             {
                 for (var x = 0; x < width; x++)
