@@ -29,7 +29,7 @@ namespace UnityPlayer.Parts
             var materialImporter = ScriptableObject.CreateInstance<DefaultMaterialImporter>();
             foreach (var field in new[] { "buildInOpaque", "buildInTransparent", "buildInWater" })
             {
-                var template = new Material(Shader.Find("Standard")) { name = field };
+                var template = new Material(Shader.Find("Standard")) { name = field, renderQueue = field == "buildInTransparent" ? 3000 : 2000 };
                 typeof(MaterialImporter).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(materialImporter, template);
             }
             importer.modelImportSettings = ScriptableObject.CreateInstance<BridgeModelImportSettings>();

@@ -5,15 +5,14 @@ namespace WelmeTor.UnityApp.Bridge
     /// <summary>
     /// Turns a BridgeCylinder (a pipe: a polyline with a radius) into a mesh group: a tube of 12 sides around each
     /// segment, in world coordinates, with one identity instance that keeps the cylinder's VeldeVo type and id.
+    /// Its mesh id is -1 - the cylinder's VeldeVo vector id (negative, so it names no mesh of the model).
     /// </summary>
     public static class CylinderToMesh
     {
         private const int Sides = 12;
-        private static int _nextMeshId = -1;
-
         public static BridgeSingleMaterialMeshGroup ConvertToBridgeMesh(BridgeCylinder cylinder)
         {
-            var meshId = _nextMeshId--;
+            var meshId = -1 - cylinder.VeldeVoVectorId;
             var group = new BridgeSingleMaterialMeshGroup(meshId, cylinder.MaterialId);
             var mesh = group.SingleMaterialMesh;
             var points = cylinder.Points;

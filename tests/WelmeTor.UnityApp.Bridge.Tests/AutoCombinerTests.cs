@@ -1,0 +1,45 @@
+using System.Linq;
+using UnityEngine;
+using WelmeTor.UnityApp.Bridge;
+using Xunit;
+
+public class AutoCombinerTests
+{
+    private static GameObject Instance(Mesh mesh, Material[] materials, Vector3 position)
+    {
+        var go = new GameObject("instance");
+        go.AddComponent<MeshFilter>().sharedMesh = mesh;
+        go.AddComponent<MeshRenderer>().sharedMaterials = materials;
+        go.transform.position = position;
+        go.AddComponent<AutoCombineRenderProxy>();
+        return go;
+    }
+
+    [Fact]
+    public void RenderersOfOneMaterialAreDrawnAsOneCombinedMeshUntilTheyGoAway()
+    {
+        Engine.NewScene();
+        var combiner = new GameObject("AutoCombiner", typeof(AutoCombiner));
+        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }, subMeshCount = 2 };
+        mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+        mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
+        mesh.RecalculateNormals();
+        var red = new Material(Shader.Find("Standard")) { name = "red" };
+        var blue = new Material(Shader.Find("Standard")) { name = "blue" };
+        var a = Instance(mesh, new[] { red, blue }, Vector3.zero);
+        var b = Instance(mesh, new[] { red, blue }, new Vector3(5, 0, 0));
+        PlayerLoop.RunFrame();
+
+        var combined = combiner.GetComponentsInChildren<MeshFilter>().ToDictionary(f => f.name, f => f.sharedMesh);
+        Assert.Equal(new[] { "blue", "red" }, combined.Keys.OrderBy(k => k).ToArray());
+        Assert.Equal(6, combined["red"].vertexCount);
+        Assert.Equal(6, combined["red"].triangles.Length);
+        Assert.Equal(new Vector3(3, 0.5f, 0), combined["red"].bounds.center);
+        Assert.Contains(new Vector3(6, 1, 0), combined["blue"].vertices);
+        Assert.False(a.GetComponent<MeshRenderer>().enabled);
+
+        Object.DestroyImmediate(b);
+        PlayerLoop.RunFrame();
+        Assert.Equal(3, combiner.GetComponentsInChildren<MeshFilter>().First(f => f.name == "red").sharedMesh.vertexCount);
+    }
+}
