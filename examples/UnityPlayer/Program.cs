@@ -30,7 +30,15 @@ namespace UnityPlayer
             if (dataPath != null) Application.dataPath = System.IO.Path.GetFullPath(dataPath);
 
             PlayerLoop.Initialize();
-            part.Start(args);
+            try
+            {
+                part.Start(args);
+            }
+            catch (ArgumentException e)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
             var frame = 0;
             var done = false;
             while (!done && frame < maxFrames)
