@@ -34,7 +34,7 @@ namespace UnityPlayer
             {
                 part.Start(args);
             }
-            catch (ArgumentException e)
+            catch (Exception e) when (e is ArgumentException || e is System.IO.IOException)
             {
                 Console.Error.WriteLine(e.Message);
                 return 1;
