@@ -24,7 +24,7 @@ public class BridgeImportTests
         PlayerLoop.RunFrames(100, () => ended[0]);
         Assert.True(ended[0]);
 
-        Assert.Equal(new[] { "0_0", "0_1", "1_0", "2_0" }, model.GetComponentsInChildren<MeshFilter>().Select(f => f.name).ToArray());
+        Assert.Equal(new[] { "0_0", "0_1", "1_0", "2_0", "3_0" }, model.GetComponentsInChildren<MeshFilter>().Select(f => f.name).ToArray());
         var box = model.transform.Find("0_1");
         Assert.Equal(24, box.GetComponent<MeshFilter>().sharedMesh.vertexCount);
         Assert.Equal(2, box.GetComponent<MeshFilter>().sharedMesh.subMeshCount);
@@ -50,6 +50,11 @@ public class BridgeImportTests
         Assert.Equal(new Color(0.6f, 0.8f, 0.9f, 0.4f), glass.color);
         Assert.Equal(3000, glass.renderQueue);
         Assert.Equal(2000, materials[0].renderQueue);
+        // Water schema: the water template as it is (its albedo is not set from the JSON).
+        var water = model.transform.Find("3_0").GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal("PondWater_5", water.name);
+        Assert.Equal(Color.white, water.color);
+        Assert.Equal(2001, water.renderQueue);
     }
 
     [Fact]

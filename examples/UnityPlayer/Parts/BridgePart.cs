@@ -9,7 +9,8 @@ namespace UnityPlayer.Parts
     /// 017 Bridge runtime import: the scene holds an AutoCombiner and the model GameObject with BridgeRuntimeImporter
     /// (run on demand) and WelmeTorModelImporter, which imports the folder given by --welmetor-folder-name=DIR when it
     /// wakes. Their serialized fields are filled first, as the engine does when it loads a scene: the Default Material
-    /// Importer asset with blank Standard-shader templates (the art is not here), and the import events.
+    /// Importer asset with blank Standard-shader templates (the art is not here; they differ only by render queue:
+    /// opaque 2000, water 2001, transparent 3000), and the import events.
     /// The part is done a frame after OnImportEnd (so that the AutoCombiner has combined the new renderers).
     /// </summary>
     public class BridgePart : IPart
@@ -29,7 +30,7 @@ namespace UnityPlayer.Parts
             var materialImporter = ScriptableObject.CreateInstance<DefaultMaterialImporter>();
             foreach (var field in new[] { "buildInOpaque", "buildInTransparent", "buildInWater" })
             {
-                var template = new Material(Shader.Find("Standard")) { name = field, renderQueue = field == "buildInTransparent" ? 3000 : 2000 };
+                var template = new Material(Shader.Find("Standard")) { name = field, renderQueue = field == "buildInTransparent" ? 3000 : field == "buildInWater" ? 2001 : 2000 };
                 typeof(MaterialImporter).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(materialImporter, template);
             }
             importer.modelImportSettings = ScriptableObject.CreateInstance<BridgeModelImportSettings>();
