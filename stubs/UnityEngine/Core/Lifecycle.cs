@@ -38,6 +38,13 @@ namespace UnityEngine
             if (result is IEnumerator routine && target is MonoBehaviour behaviour) behaviour.StartCoroutine(routine);
         }
 
+        /// <summary>Calls a message method that takes these arguments (e.g. OnRenderImage(source, destination)).</summary>
+        internal static void Call(Object target, string name, params object[] args)
+        {
+            var method = Find(target.GetType(), name, args.Length);
+            if (method != null) Invoke(target, method, args);
+        }
+
         internal static bool Send(Object target, string name, object value)
         {
             var method = Find(target.GetType(), name, 1);

@@ -71,6 +71,9 @@ namespace UnityEngine
             StepCoroutines(false);
             CallEach(behaviours, "LateUpdate");
             foreach (var camera in Camera.allCameras) camera.Render();
+            Event.current = new Event(EventType.Repaint);
+            CallEach(behaviours, "OnGUI");
+            Event.current = null;
             StepCoroutines(true);
             RunDestroys();
         }

@@ -1,14 +1,21 @@
-// Stand-in for UnityEngine.Resources: the player here is built without a Resources folder (no assets), so Load
-// finds nothing and returns null, as the engine does for a missing asset.
+// Stand-in for UnityEngine.Resources: the player here is built without a Resources folder (no assets); a part
+// registers a blank placeholder for a missing resource that its scripts load (Register), else Load finds nothing and
+// returns null, as the engine does for a missing asset.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
-        public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => null;
+        private static readonly Dictionary<string, Object> s_Placeholders = new Dictionary<string, Object>();
+
+        public static void Register(string path, Object placeholder) => s_Placeholders[path] = placeholder;
+
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static Object Load(string path, Type systemTypeInstance) =>
+            s_Placeholders.TryGetValue(path, out var placeholder) && systemTypeInstance.IsInstanceOfType(placeholder) ? placeholder : null;
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
         public static void UnloadAsset(Object assetToUnload) { }

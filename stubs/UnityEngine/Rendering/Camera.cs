@@ -19,6 +19,12 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public CameraType cameraType { get; set; } = CameraType.Game;
+        /// <summary>The part of the screen (or target texture) drawn into, 0..1.</summary>
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+        public RenderTexture targetTexture { get; set; }
+        public int eventMask { get; set; } = -1;
+        public bool useOcclusionCulling { get; set; } = true;
+        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
         /// <summary>The scene the camera draws; the default (handle 0) is every scene.</summary>
         public SceneManagement.Scene scene { get; set; }
 
@@ -41,7 +47,17 @@ namespace UnityEngine
 
         public Matrix4x4 cullingMatrix => projectionMatrix * worldToCameraMatrix;
 
-        /// <summary>Renders the camera: the stand-in draws nothing, it calls the onPreCull callbacks (the player loop renders each enabled camera after LateUpdate).</summary>
-        public void Render() => onPreCull?.Invoke(this);
+        /// <summary>Renders the camera: the stand-in draws nothing, it calls the onPreCull callbacks (the player loop renders each enabled camera after LateUpdate),
+        /// then sends the camera's GameObject OnPreCull, OnPreRender, OnRenderImage (the camera's image, then its target: null is the screen) and OnPostRender.</summary>
+        public void Render()
+        {
+            onPreCull?.Invoke(this);
+            var behaviours = GetComponents<MonoBehaviour>().Where(b => b.m_Started && b.isActiveAndEnabled).ToList();
+            foreach (var b in behaviours) Lifecycle.Call(b, "OnPreCull");
+            foreach (var b in behaviours) Lifecycle.Call(b, "OnPreRender");
+            var source = new RenderTexture(targetTexture != null ? targetTexture.width : Screen.width, targetTexture != null ? targetTexture.height : Screen.height, 24);
+            foreach (var b in behaviours) Lifecycle.Call(b, "OnRenderImage", source, targetTexture);
+            foreach (var b in behaviours) Lifecycle.Call(b, "OnPostRender");
+        }
     }
 }

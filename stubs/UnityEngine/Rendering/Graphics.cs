@@ -52,6 +52,15 @@ namespace UnityEngine
 
         public static void ExecuteCommandBuffer(CommandBuffer buffer) => buffer.Execute();
 
+        /// <summary>Copies a texture into a render texture (null: the screen); nothing is drawn.</summary>
+        public static void Blit(Texture source, RenderTexture dest) { }
+
+        /// <summary>Draws a texture on the screen in pixel coordinates; nothing is drawn.</summary>
+        public static void DrawTexture(Rect screenRect, Texture texture, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
+
+        /// <summary>Draws a mesh at once with the material pass set last (Material.SetPass); recorded like the other draws.</summary>
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) => Record(new DrawCall { Mesh = mesh, Material = Material.s_ActivePass, Matrices = new[] { matrix } });
+
         private static void Record(DrawCall draw)
         {
             lock (s_Draws) s_Draws.Add(draw);

@@ -60,6 +60,19 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => m_Values[nameID] = value;
         public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
+        public void SetMatrix(string name, Matrix4x4 value) => m_Values[Shader.PropertyToID(name)] = value;
+        public Matrix4x4 GetMatrix(string name) => m_Values.TryGetValue(Shader.PropertyToID(name), out var v) && v is Matrix4x4 m ? m : Matrix4x4.identity;
+
+        /// <summary>A stand-in shader has one pass; SetPass makes this material the one the next immediate draw (Graphics.DrawMeshNow) uses.</summary>
+        public int passCount => 1;
+        internal static Material s_ActivePass;
+        public bool SetPass(int pass)
+        {
+            if (pass < 0 || pass >= passCount) return false;
+            s_ActivePass = this;
+            return true;
+        }
+
         public Vector4 GetVector(int nameID) => m_Values.TryGetValue(nameID, out var v) ? v is Color c ? (Vector4)c : v is Vector4 x ? x : Vector4.zero : Vector4.zero;
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
