@@ -1,4 +1,4 @@
-// Stand-in for MiddleVR's vrDisplayManager (SWIG wrapper of the native display manager): the stand-in kernel's cameras, viewports and render textures, and the graphics renderer.
+// Stand-in for MiddleVR's vrDisplayManager (SWIG wrapper of the native display manager): the stand-in kernel's cameras and viewports, and the graphics renderer.
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -13,15 +13,9 @@ public class vrDisplayManager
 
     public vrCamera GetCamera(string iCameraName) => MiddleVR.VRStandIn.Cameras.FirstOrDefault(c => c.GetName() == iCameraName);
 
-    public uint GetCamerasNb() => (uint)MiddleVR.VRStandIn.Cameras.Count;
-
-    public vrCamera GetCameraByIndex(uint iIndex) => MiddleVR.VRStandIn.Cameras[(int)iIndex];
-
     public uint GetViewportsNb() => (uint)MiddleVR.VRStandIn.Viewports.Count;
 
     public vrViewport GetViewportByIndex(uint iIndex) => MiddleVR.VRStandIn.Viewports[(int)iIndex];
-
-    public vrRenderTexture GetRenderTexture(string iName) => MiddleVR.VRStandIn.GetRenderTexture(iName);
 
     public int GetGraphicsRenderer() => (int)MiddleVR.VRStandIn.GraphicsRenderer;
 }

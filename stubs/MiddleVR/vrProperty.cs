@@ -10,10 +10,6 @@ public class vrProperty
         m_Value = iValue;
     }
 
-    public string GetName() => m_Name;
-    public vrValue GetValue() => m_Value;
-    public void SetValue(vrValue iValue) => m_Value = iValue;
-
     public bool GetBool() => m_Value.GetBool();
     public void SetBool(bool iValue) => m_Value = new vrValue(iValue);
     public uint GetArraySize() => m_Value.GetArraySize();

@@ -20,6 +20,4 @@ public class vrQuat
     public float w() => m_W;
 
     public void Set(float iX, float iY, float iZ, float iW) { m_X = iX; m_Y = iY; m_Z = iZ; m_W = iW; }
-
-    public override string ToString() => string.Format("({0}, {1}, {2}, {3})", m_X, m_Y, m_Z, m_W);
 }

@@ -4,11 +4,7 @@ using System;
 
 public class vrRenderTexture
 {
-    private readonly string m_Name;
-
-    internal vrRenderTexture(string iName) { m_Name = iName; }
-
-    public string GetName() => m_Name;
+    internal vrRenderTexture() { }
 
     public uint OpenGLTextureId { get; private set; }
     public IntPtr Direct3D9Texture { get; private set; }

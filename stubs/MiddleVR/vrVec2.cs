@@ -17,6 +17,4 @@ public class vrVec2
     public float y() => m_Y;
 
     public void Set(float iX, float iY) { m_X = iX; m_Y = iY; }
-
-    public override string ToString() => string.Format("({0}, {1})", m_X, m_Y);
 }

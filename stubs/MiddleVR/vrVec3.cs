@@ -19,6 +19,4 @@ public class vrVec3
     public float z() => m_Z;
 
     public void Set(float iX, float iY, float iZ) { m_X = iX; m_Y = iY; m_Z = iZ; }
-
-    public override string ToString() => string.Format("({0}, {1}, {2})", m_X, m_Y, m_Z);
 }

@@ -11,7 +11,7 @@ public class RenderingTests
         PlayerLoop.Initialize();
         QuaviTra.VRInitialize();
         var eye = VRStandIn.AddCamera("TransmitterEye");
-        var texture = VRStandIn.AddRenderTexture("EyeTexture");
+        var texture = VRStandIn.AddRenderTexture();
         var go = new GameObject("TransmitterEye", typeof(Camera));
         var camera = go.GetComponent<Camera>();
         var transmitter = go.AddComponent<MVRRenderTextureTransmitter>();

@@ -1,6 +1,6 @@
 // Stand-in for the MiddleVR native library's state (the SDK's kernel is native code that is not present here): one
 // in-memory kernel per process with its frame counter, the objects and properties its drivers publish, the display
-// manager's cameras, viewports and render textures, the cluster role and the queued cluster commands. What a MiddleVR
+// manager's cameras and viewports, the cluster role and the queued cluster commands. What a MiddleVR
 // configuration file would declare, the program (or a test) adds through AddObject, AddCamera, AddViewport, AddRenderTexture.
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,6 @@ namespace MiddleVR
         private static readonly Dictionary<string, vrObject> objects = new Dictionary<string, vrObject>();
         private static readonly List<vrCamera> cameras = new List<vrCamera>();
         private static readonly List<vrViewport> viewports = new List<vrViewport>();
-        private static readonly List<vrRenderTexture> renderTextures = new List<vrRenderTexture>();
         private static readonly List<KeyValuePair<vrCommand, vrValue>> pendingCommands = new List<KeyValuePair<vrCommand, vrValue>>();
         private static readonly object kernelState = new object();
 
@@ -43,7 +42,6 @@ namespace MiddleVR
             objects.Clear();
             cameras.Clear();
             viewports.Clear();
-            renderTextures.Clear();
             pendingCommands.Clear();
             Frame = 0;
         }
@@ -88,14 +86,7 @@ namespace MiddleVR
 
         internal static IList<vrViewport> Viewports => viewports;
 
-        public static vrRenderTexture AddRenderTexture(string name)
-        {
-            var texture = new vrRenderTexture(name);
-            renderTextures.Add(texture);
-            return texture;
-        }
-
-        internal static vrRenderTexture GetRenderTexture(string name) => renderTextures.FirstOrDefault(t => t.GetName() == name);
+        public static vrRenderTexture AddRenderTexture() => new vrRenderTexture();
 
         /// <summary>A pointer standing for a managed value handed to the (absent) native side.</summary>
         internal static IntPtr Pointer(object value) => value == null ? IntPtr.Zero : GCHandle.ToIntPtr(GCHandle.Alloc(value, GCHandleType.Weak));

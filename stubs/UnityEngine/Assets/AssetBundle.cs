@@ -44,7 +44,6 @@ namespace UnityEngine
 
         public string[] GetAllAssetNames() => m_Entries.Keys.Where(k => !k.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).ToArray();
         public string[] GetAllScenePaths() => m_Entries.Keys.Where(k => k.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).ToArray();
-        public bool Contains(string name) => m_Entries.ContainsKey(name);
 
         public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
 
