@@ -23,7 +23,7 @@ namespace UnityEngine.Events
         {
             foreach (var call in m_PersistentCalls.ToArray())
             {
-                if (Object.IsAlive(call.Key)) call.Key.GetType().GetMethod(call.Value, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Array.ConvertAll(args, a => a.GetType()), null)?.Invoke(call.Key, args);
+                if (Object.IsAlive(call.Key)) Lifecycle.Call(call.Key, call.Value, args);
             }
             foreach (var listener in m_Listeners.ToArray()) listener.DynamicInvoke(args);
         }
