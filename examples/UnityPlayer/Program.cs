@@ -25,12 +25,20 @@ namespace UnityPlayer
                 Console.Error.WriteLine("parts: " + string.Join(", ", parts.Keys.OrderBy(k => k)));
                 return 2;
             }
-            var maxFrames = int.Parse(Arg(args, "--frames") ?? "20000");
+            var maxFrames = int.Parse(Arg(args, "--frames") ?? "5000");
             var dataPath = Arg(args, "--data-path");
             if (dataPath != null) Application.dataPath = System.IO.Path.GetFullPath(dataPath);
 
             PlayerLoop.Initialize();
-            part.Start(args);
+            try
+            {
+                part.Start(args);
+            }
+            catch (Exception e) when (e is ArgumentException || e is System.IO.IOException)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
             var frame = 0;
             var done = false;
             while (!done && frame < maxFrames)

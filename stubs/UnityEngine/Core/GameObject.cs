@@ -112,7 +112,9 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var found = new List<Component>();
-            CollectInChildren(type, includeInactive, found);
+            // As in the engine, the object itself is always searched; includeInactive decides which children are.
+            found.AddRange(m_Components.Where(c => type.IsInstanceOfType(c) && IsAlive(c)));
+            foreach (var child in m_Transform.Children) child.gameObject.CollectInChildren(type, includeInactive, found);
             return found.ToArray();
         }
 
@@ -157,6 +159,25 @@ namespace UnityEngine
             {
                 Lifecycle.Send(behaviour, methodName, parameter);
             }
+        }
+
+        /// <summary>A primitive with its MeshFilter, MeshRenderer (the default material) and MeshCollider; the stand-in builds the Quad (1 x 1 about the origin, facing -z).</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            if (type != PrimitiveType.Quad) throw new NotSupportedException("The stand-in builds only the Quad primitive.");
+            var mesh = new Mesh
+            {
+                name = "Quad",
+                vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) },
+                normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
+                uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) },
+                triangles = new[] { 0, 3, 1, 3, 0, 2 }
+            };
+            mesh.RecalculateBounds();
+            var go = new GameObject(type.ToString(), typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
+            go.GetComponent<MeshFilter>().sharedMesh = mesh;
+            go.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
+            return go;
         }
 
         public static GameObject Find(string name)

@@ -70,6 +70,10 @@ namespace UnityEngine
             Updated?.Invoke();
             StepCoroutines(false);
             CallEach(behaviours, "LateUpdate");
+            foreach (var camera in Camera.allCameras) camera.Render();
+            Event.current = new Event(EventType.Repaint);
+            CallEach(behaviours, "OnGUI");
+            Event.current = null;
             StepCoroutines(true);
             RunDestroys();
         }
