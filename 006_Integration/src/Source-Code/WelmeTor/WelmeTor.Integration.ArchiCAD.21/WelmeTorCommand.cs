@@ -100,6 +100,7 @@ namespace ArchiCAD
 
                 ViewPicker vp = new ViewPicker(GetFileName(mode));
                 vp.ShowDialog(new WinWrapper(ArchiCAD.Registry.GetApplication().MainWindow.Hwnd));
+                CollaborationFileExportService.CreateFile(mode, GetFileName(mode));
             }
         }
 
@@ -107,11 +108,11 @@ namespace ArchiCAD
         {
             if (mode != 2) 
             {
-                return Path.GetDirectoryName( ArchiCAD.Registry.GetApplication().OpenedProjectPath) + "\\" + Path.GetFileNameWithoutExtension(ArchiCAD.Registry.GetApplication().OpenedProjectPath) + ".3ds";
+                return Path.Combine(Path.GetDirectoryName( ArchiCAD.Registry.GetApplication().OpenedProjectPath), Path.GetFileNameWithoutExtension(ArchiCAD.Registry.GetApplication().OpenedProjectPath) + ".3ds");
             }
             else
             {
-                return Path.GetDirectoryName(ArchiCAD.Registry.GetApplication().OpenedProjectPath) + "\\" + Path.GetFileNameWithoutExtension(ArchiCAD.Registry.GetApplication().OpenedProjectPath) + ".3mf";
+                return Path.Combine(Path.GetDirectoryName(ArchiCAD.Registry.GetApplication().OpenedProjectPath), Path.GetFileNameWithoutExtension(ArchiCAD.Registry.GetApplication().OpenedProjectPath) + ".3mf");
             }
         }
 
