@@ -18,7 +18,7 @@ namespace WelmeTor.Examples
             { "ViewPicker", "exportButton" },
             { "LibraryPicker", "exportButton" },
             { "VerifyActivationForm", "closeButton" },
-            { "About", "okButton" },
+            { "Exporting", null },
         };
 
         /// <summary>The dialogs seen, with the text of their labels.</summary>
@@ -46,14 +46,29 @@ namespace WelmeTor.Examples
                 foreach (Control c in AllControls(form))
                     if (c is ListView list && list.Items.Count > 0) list.Items[0].Selected = true;
                 string button;
+                Button b = null;
                 if (Buttons.TryGetValue(form.Name, out button))
                 {
-                    Control[] found = form.Controls.Find(button, true);
-                    if (found.Length > 0 && found[0] is Button b)
+                    Control[] found = button == null ? new Control[0] : form.Controls.Find(button, true);
+                    b = found.Length > 0 ? found[0] as Button : null;
+                }
+                else
+                {
+                    // A message box (Mono draws its text itself): its OK button, else the window's close box.
+                    var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    if (text != null) Console.WriteLine("[dialog] message: " + text.GetValue(form));
+                    foreach (Control c in AllControls(form))
+                        if (c is Button ok && ok.Text.Replace("&", "") == "OK") b = ok;
+                    if (b == null)
                     {
-                        Console.WriteLine("[dialog] " + form.Name + ": clicks " + b.Text);
-                        b.PerformClick();
+                        Console.WriteLine("[dialog] " + form.Name + ": closes the window");
+                        form.Close();
                     }
+                }
+                if (b != null)
+                {
+                    Console.WriteLine("[dialog] " + form.Name + ": clicks " + b.Text);
+                    b.PerformClick();
                 }
             }
         }

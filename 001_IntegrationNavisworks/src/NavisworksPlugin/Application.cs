@@ -12,11 +12,11 @@ using System.Security.AccessControl;
 using System.Threading;
 using System.Windows.Forms;
 using WelmeTor.Format;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using WelmeTor.Format.Resources;
 using WelmeTor.Format.Resources.Geometry;
 using WelmeTor.Format.Util;
-using WelmeTor.Integration.Navisworks.UI;
+using ArchiCADUI;
 using Microsoft.Win32;
 using Autodesk.Navisworks.Api.ComApi;
 using System.Globalization;
@@ -415,7 +415,7 @@ namespace WelmeTor.Integration.Navisworks
             }
             try
             {
-                using (FileStream fp = new FileStream(Path.Combine(genDir, "geometry.vrc"), FileMode.CreateNew))
+                using (System.IO.FileStream fp = new System.IO.FileStream(Path.Combine(genDir, "geometry.vrc"), FileMode.CreateNew))
                 using (BinaryWriter fs = new BinaryWriter(fp))
                 {
                     currentDocument.WriteData(fs, false);
@@ -1182,7 +1182,7 @@ namespace WelmeTor.Integration.Navisworks
                     }
                     if (!layers.ContainsKey(currentLayer))
                     {
-                        layers[currentLayer] = new Layer(currentLayer);
+                        layers[currentLayer] = new Layer(currentLayer, true);
                     }
                     layers[currentLayer].AddMeshInstance(instanceMap[currentMesh], currentMesh.Instances.Count - 1);
                     ExportProperties(pair.Key.GetUserFilteredPropertyCategories(), modelInstanceId, resourceIdForFile, nameForFile, currentMesh.Category, parametersForFile);

@@ -62,6 +62,7 @@ namespace ArchiCADUI
 
         private void cancelButton_Click( object sender, EventArgs e )
         {
+            DialogResult = DialogResult.Abort;
             SetInstance( null );
             Close();
         }
