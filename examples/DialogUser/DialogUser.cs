@@ -19,6 +19,7 @@ namespace WelmeTor.Examples
             { "LibraryPicker", "exportButton" },
             { "VerifyActivationForm", "closeButton" },
             { "Exporting", null },
+            { "About", "closeButton" },
         };
 
         /// <summary>The dialogs seen, with the text of their labels.</summary>
@@ -56,7 +57,11 @@ namespace WelmeTor.Examples
                 {
                     // A message box (Mono draws its text itself): its OK button, else the window's close box.
                     var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                    if (text != null) Console.WriteLine("[dialog] message: " + text.GetValue(form));
+                    if (text != null)
+                    {
+                        Console.WriteLine("[dialog] message: " + text.GetValue(form));
+                        Seen.Add("message: " + text.GetValue(form));
+                    }
                     foreach (Control c in AllControls(form))
                         if (c is Button ok && ok.Text.Replace("&", "") == "OK") b = ok;
                     if (b == null)

@@ -9,7 +9,7 @@ using Autodesk.Navisworks.Api;
 using Autodesk.Navisworks.Api.Interop.ComApi;
 using WelmeTor.Examples;
 using NavisApplication = Autodesk.Navisworks.Api.Application;
-using Plugin = WelmeTor.Integration.Navisworks.Application;
+using WelmeTorPlugin = WelmeTor.Integration.Navisworks.Application;
 
 namespace WelmeTor.Examples.NavisworksHost
 {
@@ -19,7 +19,7 @@ namespace WelmeTor.Examples.NavisworksHost
         public static int Main(string[] args)
         {
             NavisApplication.ActiveDocument = OpenOffice();
-            var plugin = new Plugin();
+            var plugin = new WelmeTorPlugin();
             using (new DialogUser())
                 foreach (string command in args.Length > 0 ? args : new[] { "Export", "Feedback", "About" })
                     RunCommand(plugin, command);
@@ -28,7 +28,7 @@ namespace WelmeTor.Examples.NavisworksHost
         }
 
         /// <summary>A ribbon button's click: Navisworks calls the plug-in's command handler and reports a failure.</summary>
-        public static int RunCommand(Plugin plugin, string command)
+        public static int RunCommand(WelmeTorPlugin plugin, string command)
         {
             Console.WriteLine("Ribbon: WelmeTor > " + command);
             try

@@ -17,6 +17,7 @@ using WelmeTor.Format.Resources;
 using WelmeTor.Format.Resources.Geometry;
 using WelmeTor.Format.Util;
 using ArchiCADUI;
+using About = WelmeTor.Plugin.Revit.Command.UI.About;
 using Microsoft.Win32;
 using Autodesk.Navisworks.Api.ComApi;
 using System.Globalization;

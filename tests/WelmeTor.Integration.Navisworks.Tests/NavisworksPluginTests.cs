@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using WelmeTor.Examples;
+using WelmeTor.Format;
+using WelmeTor.Format.Resources;
+using WelmeTor.Integration.Tests;
+using Xunit;
+using Host = WelmeTor.Examples.NavisworksHost.Program;
+using NavisApplication = Autodesk.Navisworks.Api.Application;
+using WelmeTorPlugin = WelmeTor.Integration.Navisworks.Application;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WelmeTor.Integration.Navisworks.Tests
+{
+    public class NavisworksPluginTests : IDisposable
+    {
+        private readonly string home = HostTestSupport.NewHome();
+        private readonly WelmeTorPlugin plugin = new WelmeTorPlugin();
+
+        public NavisworksPluginTests()
+        {
+            NavisApplication.ActiveDocument = Host.OpenOffice();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(home, true);
+        }
+
+        [Fact]
+        public void ExportWritesAProjectThatStatisticsReadsBack()
+        {
+            using (var user = new DialogUser())
+            {
+                Assert.Equal(0, Host.RunCommand(plugin, "Export"));
+                Assert.Contains(user.Seen, s => s.StartsWith("ViewPicker:"));
+            }
+            string project = Host.NewestProject();
+
+            // The wall and the column (two instances); the hidden item, the room and the roof beyond the section plane are left out.
+            string statistics = HostTestSupport.Cli("statistics", project);
+            string[] rows = statistics.Split('\n').Where(l => l.Contains(", ")).ToArray();
+            Assert.True(rows.Length == 4, project + ": " + statistics);
+            Assert.Equal("MeshID, Category, VertexCount, FaceCount, GroupID", rows[0].Trim());
+            Assert.Equal(new[] { "0, Basic Wall, 24, 12, 1", "1, , 24, 12, 2", "1, , 24, 12, 3" }, rows.Skip(1).Select(r => r.Trim()));
+
+            Assert.Null(Format.WelmeTor.Open(new DirectoryInfo(project), out Format.WelmeTor welmetor));
+            using (welmetor)
+            {
+                Assert.Equal("Office [Entrance]", welmetor.Manifest.FileName);
+                welmetor.GetViewports(out List<Viewport> viewports);
+                Assert.Equal(new[] { "Entrance", "Top", "Overview" }, viewports.Select(v => v.Name));
+                welmetor.GetMaterials(out List<Material> materials);
+                Assert.Equal(3, materials.Count);
+                welmetor.GetProperties(out List<Property> properties);
+                Assert.Equal(3, properties.Count);
+                Assert.Equal("1001", properties.Single(p => p.Category == "Basic Wall").ResourceId);
+                welmetor.GetLayers(out List<Layer> layers);
+                Assert.Equal(3, layers.Sum(l => l.MeshInstances.Values.Sum(i => i.Count)));
+                welmetor.GetMetas(out Dictionary<string, string> metas);
+                Assert.Equal(0.001, double.Parse(metas["ModelUnit"], System.Globalization.CultureInfo.InvariantCulture), 6);
+                Assert.Contains("\"Location\"", metas["Default Section"]);
+                Assert.Contains("TransformMatrix", metas.Keys);
+            }
+        }
+
+        [Fact]
+        public void FeedbackAsksTheSystemToOpenTheContactPage()
+        {
+            // No program here opens web pages: the system says so.
+            Assert.Throws<System.ComponentModel.Win32Exception>(() => plugin.ExecuteCommand("Feedback"));
+        }
+
+        [Fact]
+        public void AboutShowsTheAboutDialog()
+        {
+            using (var user = new DialogUser())
+            {
+                Assert.Equal(0, plugin.ExecuteCommand("About"));
+                Assert.Contains(user.Seen, s => s.StartsWith("About:") && s.Contains("Version"));
+            }
+        }
+    }
+}
