@@ -12,6 +12,7 @@ using Rhino.Commands;
 using Rhino.FileIO;
 using Rhino.PlugIns;
 using Rhino.Render;
+using UI = ArchiCADUI;
 
 namespace WelmeTor
 {
@@ -894,24 +895,24 @@ namespace WelmeTor
                 Id = matId,
                 Source = new Format.Source()
                 {
-                    Type = Format.Source.Types.PLUGIN_RHINO
+                    Type = Format.Source.Types.Rhino
                 },
-                Data = new Format.Json.JsonObject()
+                Data = new Json.JsonObject()
                 {
-                    ["AmbientColor"] = new Format.Json.JsonArray { new Format.Json.JsonValue((float)material.AmbientColor.R), new Format.Json.JsonValue((float)material.AmbientColor.G), new Format.Json.JsonValue((float)material.AmbientColor.B), new Format.Json.JsonValue((float)material.AmbientColor.A) },
-                    ["DiffuseColor"] = new Format.Json.JsonArray { new Format.Json.JsonValue((float)material.DiffuseColor.R), new Format.Json.JsonValue((float)material.DiffuseColor.G), new Format.Json.JsonValue((float)material.DiffuseColor.B), new Format.Json.JsonValue((float)material.DiffuseColor.A) },
-                    ["SpecularColor"] = new Format.Json.JsonArray { new Format.Json.JsonValue((float)material.SpecularColor.R), new Format.Json.JsonValue((float)material.SpecularColor.G), new Format.Json.JsonValue((float)material.SpecularColor.B), new Format.Json.JsonValue((float)material.SpecularColor.A) },
-                    ["EmissionColor"] = new Format.Json.JsonArray { new Format.Json.JsonValue((float)material.EmissionColor.R), new Format.Json.JsonValue((float)material.EmissionColor.G), new Format.Json.JsonValue((float)material.EmissionColor.B), new Format.Json.JsonValue((float)material.EmissionColor.A) },
-                    ["ReflectionColor"] = new Format.Json.JsonArray { new Format.Json.JsonValue((float)material.ReflectionColor.R), new Format.Json.JsonValue((float)material.ReflectionColor.G), new Format.Json.JsonValue((float)material.ReflectionColor.B), new Format.Json.JsonValue((float)material.ReflectionColor.A) },
-                    ["TransparentColor"] = new Format.Json.JsonArray { new Format.Json.JsonValue((float)material.TransparentColor.R), new Format.Json.JsonValue((float)material.TransparentColor.G), new Format.Json.JsonValue((float)material.TransparentColor.B), new Format.Json.JsonValue((float)material.TransparentColor.A) },
-                    ["PreviewColor"] = new Format.Json.JsonArray { new Format.Json.JsonValue((float)material.PreviewColor.R), new Format.Json.JsonValue((float)material.PreviewColor.G), new Format.Json.JsonValue((float)material.PreviewColor.B), new Format.Json.JsonValue((float)material.PreviewColor.A) },
-                    ["FresnelIndexOfRefraction"] = new Format.Json.JsonValue((float)material.FresnelIndexOfRefraction),
-                    ["FresnelReflections"] = new Format.Json.JsonValue(material.FresnelReflections),
-                    ["Reflectivity"] = new Format.Json.JsonValue((float)material.Reflectivity),
-                    ["RefractionGlossiness"] = new Format.Json.JsonValue((float)material.RefractionGlossiness),
-                    ["Shine"] = new Format.Json.JsonValue((float)material.Shine),
-                    ["Transparency"] = new Format.Json.JsonValue((float)material.Transparency),
-                    ["Textures"] = new Format.Json.JsonObject(),
+                    ["AmbientColor"] = new Json.JsonArray { new Json.JsonValue((float)material.AmbientColor.R), new Json.JsonValue((float)material.AmbientColor.G), new Json.JsonValue((float)material.AmbientColor.B), new Json.JsonValue((float)material.AmbientColor.A) },
+                    ["DiffuseColor"] = new Json.JsonArray { new Json.JsonValue((float)material.DiffuseColor.R), new Json.JsonValue((float)material.DiffuseColor.G), new Json.JsonValue((float)material.DiffuseColor.B), new Json.JsonValue((float)material.DiffuseColor.A) },
+                    ["SpecularColor"] = new Json.JsonArray { new Json.JsonValue((float)material.SpecularColor.R), new Json.JsonValue((float)material.SpecularColor.G), new Json.JsonValue((float)material.SpecularColor.B), new Json.JsonValue((float)material.SpecularColor.A) },
+                    ["EmissionColor"] = new Json.JsonArray { new Json.JsonValue((float)material.EmissionColor.R), new Json.JsonValue((float)material.EmissionColor.G), new Json.JsonValue((float)material.EmissionColor.B), new Json.JsonValue((float)material.EmissionColor.A) },
+                    ["ReflectionColor"] = new Json.JsonArray { new Json.JsonValue((float)material.ReflectionColor.R), new Json.JsonValue((float)material.ReflectionColor.G), new Json.JsonValue((float)material.ReflectionColor.B), new Json.JsonValue((float)material.ReflectionColor.A) },
+                    ["TransparentColor"] = new Json.JsonArray { new Json.JsonValue((float)material.TransparentColor.R), new Json.JsonValue((float)material.TransparentColor.G), new Json.JsonValue((float)material.TransparentColor.B), new Json.JsonValue((float)material.TransparentColor.A) },
+                    ["PreviewColor"] = new Json.JsonArray { new Json.JsonValue((float)material.PreviewColor.R), new Json.JsonValue((float)material.PreviewColor.G), new Json.JsonValue((float)material.PreviewColor.B), new Json.JsonValue((float)material.PreviewColor.A) },
+                    ["FresnelIndexOfRefraction"] = new Json.JsonValue((float)material.FresnelIndexOfRefraction),
+                    ["FresnelReflections"] = new Json.JsonValue(material.FresnelReflections),
+                    ["Reflectivity"] = new Json.JsonValue((float)material.Reflectivity),
+                    ["RefractionGlossiness"] = new Json.JsonValue((float)material.RefractionGlossiness),
+                    ["Shine"] = new Json.JsonValue((float)material.Shine),
+                    ["Transparency"] = new Json.JsonValue((float)material.Transparency),
+                    ["Textures"] = new Json.JsonObject(),
                 }
             };
 
@@ -927,7 +928,7 @@ namespace WelmeTor
                     if (tex.Enabled)
                     {
                         string texType = tex.TextureType.ToString();
-                        data.Data["Textures"][texType] = new Format.Json.JsonObject();
+                        data.Data["Textures"][texType] = new Json.JsonObject();
                         FileReference fileReference = tex.FileReference;
                         string rhinoTexturePath = fileReference.FullPath;
                         if (fileReference.FullPathStatus == FileReferenceStatus.FileNotFound)
@@ -942,27 +943,27 @@ namespace WelmeTor
                             {
                                 _textureDict[relativePath] = rhinoTexturePath;
                             }
-                            data.Data["Textures"][texType]["Filename"] = new Format.Json.JsonValue(relativePath);
-                            data.Data["Textures"][texType]["TextureCombineMode"] = new Format.Json.JsonValue(tex.TextureCombineMode.ToString());
+                            data.Data["Textures"][texType]["Filename"] = new Json.JsonValue(relativePath);
+                            data.Data["Textures"][texType]["TextureCombineMode"] = new Json.JsonValue(tex.TextureCombineMode.ToString());
                             tex.GetAlphaBlendValues(out double alphaConstant, out double alpha0, out double alpha1, out double alpha2, out double alpha3);
-                            data.Data["Textures"][texType]["AlphaConstant"] = new Format.Json.JsonValue((float)alphaConstant);
-                            data.Data["Textures"][texType]["Alpha0"] = new Format.Json.JsonValue((float)alpha0);
-                            data.Data["Textures"][texType]["Alpha1"] = new Format.Json.JsonValue((float)alpha1);
-                            data.Data["Textures"][texType]["Alpha2"] = new Format.Json.JsonValue((float)alpha2);
-                            data.Data["Textures"][texType]["Alpha3"] = new Format.Json.JsonValue((float)alpha3);
-                            data.Data["Textures"][texType]["WrapU"] = new Format.Json.JsonValue(tex.WrapU.ToString());
-                            data.Data["Textures"][texType]["WrapV"] = new Format.Json.JsonValue(tex.WrapV.ToString());
-                            data.Data["Textures"][texType]["WrapW"] = new Format.Json.JsonValue(tex.WrapW.ToString());
+                            data.Data["Textures"][texType]["AlphaConstant"] = new Json.JsonValue((float)alphaConstant);
+                            data.Data["Textures"][texType]["Alpha0"] = new Json.JsonValue((float)alpha0);
+                            data.Data["Textures"][texType]["Alpha1"] = new Json.JsonValue((float)alpha1);
+                            data.Data["Textures"][texType]["Alpha2"] = new Json.JsonValue((float)alpha2);
+                            data.Data["Textures"][texType]["Alpha3"] = new Json.JsonValue((float)alpha3);
+                            data.Data["Textures"][texType]["WrapU"] = new Json.JsonValue(tex.WrapU.ToString());
+                            data.Data["Textures"][texType]["WrapV"] = new Json.JsonValue(tex.WrapV.ToString());
+                            data.Data["Textures"][texType]["WrapW"] = new Json.JsonValue(tex.WrapW.ToString());
                             Transform rhinoUVW = tex.UvwTransform;
                             if (rhinoUVW.IsValid && tex.ApplyUvwTransform)
                             {
                                 matrix.AssignLogger(log);
                                 matrix.AssignTransform(rhinoUVW);
-                                data.Data["Textures"][texType]["RotationAngle"] = new Format.Json.JsonValue((float)matrix.RotationAngle);
-                                data.Data["Textures"][texType]["U-Offset"] = new Format.Json.JsonValue((float)matrix.UOffset);
-                                data.Data["Textures"][texType]["V-Offset"] = new Format.Json.JsonValue((float)matrix.VOffset);
-                                data.Data["Textures"][texType]["U-Repeat"] = new Format.Json.JsonValue((float)matrix.URepeatScale);
-                                data.Data["Textures"][texType]["V-Repeat"] = new Format.Json.JsonValue((float)matrix.VRepeatScale);
+                                data.Data["Textures"][texType]["RotationAngle"] = new Json.JsonValue((float)matrix.RotationAngle);
+                                data.Data["Textures"][texType]["U-Offset"] = new Json.JsonValue((float)matrix.UOffset);
+                                data.Data["Textures"][texType]["V-Offset"] = new Json.JsonValue((float)matrix.VOffset);
+                                data.Data["Textures"][texType]["U-Repeat"] = new Json.JsonValue((float)matrix.URepeatScale);
+                                data.Data["Textures"][texType]["V-Repeat"] = new Json.JsonValue((float)matrix.VRepeatScale);
                             }
                         }
                     }
@@ -1065,7 +1066,7 @@ namespace WelmeTor
 
             Format.Error error;
             Format.WelmeTor welmetor = null;
-            error = Format.WelmeTor.NewRhino(Rhino.RhinoApp.Version.ToString(), _projectName, new DirectoryInfo(dir), ref welmetor);
+            error = Format.WelmeTor.NewRhino(Rhino.RhinoApp.Version.ToString(), _projectName, new DirectoryInfo(dir), out welmetor);
             if (error != null)
             {
                 return WriteFileResult.Failure;
@@ -1141,7 +1142,7 @@ namespace WelmeTor
                         if (_layerMatToColorMap.ContainsKey(material.Index))
                         {
                             System.Drawing.Color layerColor = _layerMatToColorMap[material.Index];
-                            materialJson.Data["LayerShadedColor"] = new Format.Json.JsonArray() { new Format.Json.JsonValue((float)layerColor.R), new Format.Json.JsonValue((float)layerColor.G), new Format.Json.JsonValue((float)layerColor.B), new Format.Json.JsonValue((float)layerColor.A) };
+                            materialJson.Data["LayerShadedColor"] = new Json.JsonArray() { new Json.JsonValue((float)layerColor.R), new Json.JsonValue((float)layerColor.G), new Json.JsonValue((float)layerColor.B), new Json.JsonValue((float)layerColor.A) };
                         }
                         ConsolidatedMaterialsList.Add(materialJson);
                     }
@@ -1372,7 +1373,7 @@ namespace WelmeTor
                 }
                 else
                 {
-                    directory = Path.Combine(AppDataPath, WelmeTorLibraryRelativeLocation);
+                    directory = Format.WelmeTor.LibraryDirectoryInfo.FullName;
                 }
             }
 
@@ -1449,10 +1450,10 @@ namespace WelmeTor
         {
             Result r = Result.Success;
 
+            ExportForm = new UI.Exporting(doc.Name);
             System.Threading.Thread thread = new System.Threading.Thread(
                 () =>
                 {
-                    ExportForm = new UI.Exporting(doc.Name);
                     ExportForm.ShowDialog();
                     System.Windows.Forms.Application.Run();
                 });

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Rhino;
+using Rhino.Commands;
+using Rhino.Geometry;
+using WelmeTor.Examples;
+using WelmeTor.Format.Resources;
+using WelmeTor.Integration.Tests;
+using Xunit;
+using Host = WelmeTor.Examples.RhinoHost.Program;
+
+namespace WelmeTor.Integration.Rhino.Tests
+{
+    public class RhinoPluginTests : IDisposable
+    {
+        private readonly string home = HostTestSupport.NewHome();
+
+        public void Dispose()
+        {
+            Directory.Delete(home, true);
+        }
+
+        [Fact]
+        public void ExportCommandWritesAProjectThatStatisticsReadsBack()
+        {
+            RhinoDoc doc = RhinoDoc.ActiveDoc = Host.OpenHouse(Path.Combine(home, "house"));
+            Host.LoadPlugIn();
+            using (new DialogUser())
+                Assert.Equal(Result.Success, RhinoApp.RunCommand("WelmeTorExport"));
+            string project = Host.NewestProject();
+
+            // The wall, the window, and the chair block's mesh placed twice.
+            string statistics = HostTestSupport.Cli("statistics", project);
+            string[] rows = statistics.Split('\n').Where(l => l.Contains(", ")).Select(l => l.Trim()).ToArray();
+            Assert.True(rows.Length == 5, statistics);
+            Assert.Equal(new[] { "0, Uncategorized, 24, 12, 0", "1, Uncategorized, 24, 12, 1", "2, Uncategorized, 24, 12, 2", "2, Uncategorized, 24, 12, 2" }, rows.Skip(1).ToArray());
+
+            Assert.Null(Format.WelmeTor.Open(new DirectoryInfo(project), out Format.WelmeTor welmetor));
+            using (welmetor)
+            {
+                welmetor.GetMaterials(out List<Material> materials);
+                Assert.Equal(new[] { "Default", "Brick", "Glass", "Oak" }, materials.Select(m => m.Name));
+                Assert.Null(welmetor.GetAsset(out byte[] texture, materials[1].Data["Textures"]["Bitmap"]["Filename"].AsStringValue));
+                Assert.NotEmpty(texture);
+                welmetor.GetLayers(out List<Format.Resources.Layer> layers);
+                Assert.Equal(new[] { "Walls", "Furniture" }, layers.Select(l => l.Name));
+                Assert.Equal(new[] { 0, 1 }, layers[1].MeshInstances[2]);
+                welmetor.GetViewports(out List<Viewport> viewports);
+                Viewport front = viewports.Single(v => v.Name == "Front");
+                Assert.Equal(new[] { 2.5f, 1.6f, -8f }, new[] { front.WorldPosition.X, front.WorldPosition.Y, front.WorldPosition.Z });
+                welmetor.GetProperties(out List<Property> properties);
+                Assert.Equal(new[] { "South wall", "Window", "Chair 1", "Chair 2" }, properties.Select(p => p.Name));
+            }
+
+            // The model is back in its own units.
+            Assert.Equal(UnitSystem.Millimeters, doc.ModelUnitSystem);
+            Assert.Equal(5000f, doc.Objects[0].GetMeshes(MeshType.Any)[0].Vertices.Max(v => v.X));
+        }
+    }
+}
