@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using Autodesk.Navisworks.Api;
 using Autodesk.Navisworks.Api.Interop.ComApi;
+using Autodesk.Navisworks.Api.Plugins;
 using WelmeTor.Examples;
 using NavisApplication = Autodesk.Navisworks.Api.Application;
 using WelmeTorPlugin = WelmeTor.Integration.Navisworks.Application;
@@ -21,10 +22,21 @@ namespace WelmeTor.Examples.NavisworksHost
             NavisApplication.ActiveDocument = OpenOffice();
             var plugin = new WelmeTorPlugin();
             using (new DialogUser())
-                foreach (string command in args.Length > 0 ? args : new[] { "Export", "Feedback", "About" })
+                foreach (string command in args.Length > 0 ? args : RibbonCommands())
                     RunCommand(plugin, command);
             Environment.Exit(0);
             return 0;
+        }
+
+        /// <summary>What Navisworks reads from the plug-in's attributes to build its ribbon tab: the command ids.</summary>
+        public static string[] RibbonCommands()
+        {
+            var plugin = (PluginAttribute)Attribute.GetCustomAttribute(typeof(WelmeTorPlugin), typeof(PluginAttribute));
+            var commands = (CommandAttribute[])Attribute.GetCustomAttributes(typeof(WelmeTorPlugin), typeof(CommandAttribute));
+            Console.WriteLine("Plug-in " + plugin.Name + " (" + plugin.DeveloperId + "), ribbon tab " + plugin.DisplayName + ":");
+            foreach (CommandAttribute command in commands)
+                Console.WriteLine("  " + command.Id + ": " + command.ToolTip);
+            return commands.Select(c => c.Id).ToArray();
         }
 
         /// <summary>A ribbon button's click: Navisworks calls the plug-in's command handler and reports a failure.</summary>
@@ -40,7 +52,8 @@ namespace WelmeTor.Examples.NavisworksHost
             }
             catch (Exception e)
             {
-                Console.WriteLine("Navisworks: the command " + command + " failed: " + e.GetType().Name + ": " + e.Message);
+                Console.WriteLine("Navisworks: the command " + command + " failed: " + e.GetType().Name + ": " + e.Message
+                    + (e is System.ComponentModel.Win32Exception ? " (it asked the system to open a web page; no program here opens one)" : ""));
                 return -1;
             }
         }

@@ -16,9 +16,8 @@ using WelmeTorPlugin = WelmeTor.Integration.Navisworks.Application;
 
 namespace WelmeTor.Integration.Navisworks.Tests
 {
-    public class NavisworksPluginTests : IDisposable
+    public class NavisworksPluginTests
     {
-        private readonly string home = HostTestSupport.NewHome();
         private readonly WelmeTorPlugin plugin = new WelmeTorPlugin();
 
         public NavisworksPluginTests()
@@ -26,20 +25,15 @@ namespace WelmeTor.Integration.Navisworks.Tests
             NavisApplication.ActiveDocument = Host.OpenOffice();
         }
 
-        public void Dispose()
-        {
-            Directory.Delete(home, true);
-        }
-
         [Fact]
         public void ExportWritesAProjectThatStatisticsReadsBack()
         {
+            string project;
             using (var user = new DialogUser())
             {
-                Assert.Equal(0, Host.RunCommand(plugin, "Export"));
+                project = HostTestSupport.NewProject(() => Assert.Equal(0, Host.RunCommand(plugin, "Export")));
                 Assert.Contains(user.Seen, s => s.StartsWith("ViewPicker:"));
             }
-            string project = Host.NewestProject();
 
             // The wall and the column (two instances); the hidden item, the room and the roof beyond the section plane are left out.
             string statistics = HostTestSupport.Cli("statistics", project);
@@ -66,6 +60,20 @@ namespace WelmeTor.Integration.Navisworks.Tests
                 Assert.Contains("\"Location\"", metas["Default Section"]);
                 Assert.Contains("TransformMatrix", metas.Keys);
             }
+        }
+
+        [Fact]
+        public void ASectionBoxKeepsOnlyWhatItEncloses()
+        {
+            // No plane is enabled: the oriented box's six planes cut; the box holds the wall only.
+            NavisApplication.ActiveDocument.ActiveView.ClippingPlanes = "{\"Type\":\"ClipPlaneSet\",\"Version\":1,\"Planes\":[{\"Normal\":[0,0,1],\"Distance\":0,\"Enabled\":false}],"
+                + "\"OrientedBox\":{\"Type\":\"OrientedBox3D\",\"Version\":1,\"Box\":[[-100,-100,-100],[4100,300,3100]],\"Rotation\":[0,0,0]},\"Enabled\":true}";
+            string project;
+            using (new DialogUser())
+                project = HostTestSupport.NewProject(() => Assert.Equal(0, Host.RunCommand(plugin, "Export")));
+
+            string statistics = HostTestSupport.Cli("statistics", project);
+            Assert.Equal(new[] { "0, Basic Wall, 24, 12, 1" }, statistics.Split('\n').Where(l => l.Contains(", ")).Skip(1).Select(l => l.Trim()));
         }
 
         [Fact]

@@ -13,23 +13,18 @@ using Host = WelmeTor.Examples.RhinoHost.Program;
 
 namespace WelmeTor.Integration.Rhino.Tests
 {
-    public class RhinoPluginTests : IDisposable
+    public class RhinoPluginTests
     {
-        private readonly string home = HostTestSupport.NewHome();
-
-        public void Dispose()
-        {
-            Directory.Delete(home, true);
-        }
+        private readonly string home = HostTestSupport.Home;
 
         [Fact]
         public void ExportCommandWritesAProjectThatStatisticsReadsBack()
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc = Host.OpenHouse(Path.Combine(home, "house"));
             Host.LoadPlugIn();
+            string project;
             using (new DialogUser())
-                Assert.Equal(Result.Success, RhinoApp.RunCommand("WelmeTorExport"));
-            string project = Host.NewestProject();
+                project = HostTestSupport.NewProject(() => Assert.Equal(Result.Success, RhinoApp.RunCommand("WelmeTorExport")));
 
             // The wall, the window, and the chair block's mesh placed twice.
             string statistics = HostTestSupport.Cli("statistics", project);
