@@ -47,11 +47,32 @@ namespace WelmeTor.Integration.Rhino.Tests
                 Assert.Equal(new[] { 2.5f, 1.6f, -8f }, new[] { front.WorldPosition.X, front.WorldPosition.Y, front.WorldPosition.Z });
                 welmetor.GetProperties(out List<Property> properties);
                 Assert.Equal(new[] { "South wall", "Window", "Chair 1", "Chair 2" }, properties.Select(p => p.Name));
+                Assert.True(properties[0].TryGetParameter("User Strings", "FireRating", out string rating));
+                Assert.Equal("EI60", rating);
+
+                // The wall takes its layer's material (Brick), the window its own (Glass), the chair the default.
+                welmetor.GetGeometry(out Format.Resources.Geometry.Document geometry);
+                Assert.Equal(new[] { 1, 2, 0 }, geometry.Meshes.Select(m => m.FacesByMaterial.Keys.Single()));
             }
 
             // The model is back in its own units.
             Assert.Equal(UnitSystem.Millimeters, doc.ModelUnitSystem);
             Assert.Equal(5000f, doc.Objects[0].GetMeshes(MeshType.Any)[0].Vertices.Max(v => v.X));
+        }
+
+        [Fact]
+        public void AnUnsavedModelIsNamedAfterTheLastFileRead()
+        {
+            RhinoDoc.ActiveDoc = Host.OpenHouse(Path.Combine(home, "unsaved"));
+            RhinoDoc.ActiveDoc.Name = "";
+            Host.LoadPlugIn();
+            string project;
+            using (new DialogUser())
+                project = HostTestSupport.NewProject(() => Assert.Equal(Result.Success, RhinoApp.RunCommand("WelmeTorExport")));
+
+            Assert.Null(Format.WelmeTor.Open(new DirectoryInfo(project), out Format.WelmeTor welmetor));
+            using (welmetor)
+                Assert.Equal("House", welmetor.Manifest.FileName);
         }
     }
 }
