@@ -7,7 +7,7 @@ using Logger = WelmeTor.Logger;
 
 namespace WelmeTor.Plugin.Revit.Exporter
 {
-    internal class PropertyFinder
+    public class PropertyFinder
     {
         private readonly Dictionary<ElementId, Guid> _familyIds = new Dictionary<ElementId, Guid>();
         private readonly Dictionary<ElementId, Guid> _propertyIds = new Dictionary<ElementId, Guid>();
@@ -156,7 +156,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
 
         private static readonly Dictionary<string, string> _groupCultures = new Dictionary<string, string>();
 
-        private static string GetPropertyGroup(Parameter parameter)
+        public static string GetPropertyGroup(Parameter parameter)
         {
             var group = parameter.Definition.ParameterGroup.ToString();
             // remove PG_ prefix in the case we don't have an invalid group
@@ -175,7 +175,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
             return cultureGroup;
         }
 
-        public bool GetValue(Parameter para, out string value)
+        public static bool GetValue(Parameter para, out string value)
         {
             switch (para.StorageType)
             {

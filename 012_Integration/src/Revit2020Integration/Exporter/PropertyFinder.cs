@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using WelmeTor.Format.Resources;
 using WelmeTor.Integration.Revit.Utility;
+using RevitPropertyFinder = WelmeTor.Plugin.Revit.Exporter.PropertyFinder;
 
 namespace WelmeTor.Integration.Revit.Exporter
 {
@@ -15,7 +15,6 @@ namespace WelmeTor.Integration.Revit.Exporter
     internal class PropertyFinder
     {
         private readonly Dictionary<int, Property> _properties = new Dictionary<int, Property>();
-        private static readonly Dictionary<string, string> _groupCultures = new Dictionary<string, string>();
 
         /**
          * Copy found properties to WelmeTor instance.
@@ -85,50 +84,15 @@ namespace WelmeTor.Integration.Revit.Exporter
                     continue;
                 }
 
-                if (!GetValue(parameter, out var value) || string.IsNullOrWhiteSpace(value))
+                if (!RevitPropertyFinder.GetValue(parameter, out var value) || string.IsNullOrWhiteSpace(value))
                 {
                     continue;
                 }
 
-                property.AddParameter(GetPropertyGroup(parameter), parameter.Definition.Name, value);
+                property.AddParameter(RevitPropertyFinder.GetPropertyGroup(parameter), parameter.Definition.Name, value);
             }
 
             return property;
-        }
-
-        private static string GetPropertyGroup(Parameter parameter)
-        {
-            // remove PG_ prefix
-            var group = parameter.Definition.ParameterGroup.ToString().Substring(3);
-            if (!_groupCultures.TryGetValue(group, out var cultureGroup))
-            {
-                cultureGroup = new CultureInfo("en-US", false).TextInfo.ToTitleCase(group.Replace('_', ' ').ToLower());
-                _groupCultures.Add(group, cultureGroup);
-            }
-
-            return cultureGroup;
-        }
-
-        private static bool GetValue(Parameter para, out string value)
-        {
-            switch (para.StorageType)
-            {
-                case StorageType.Integer:
-                    value = para.Definition.ParameterType == ParameterType.YesNo
-                        ? (para.AsInteger() != 0).ToString()
-                        : para.AsValueString();
-                    return true;
-                case StorageType.Double:
-                case StorageType.ElementId:
-                    value = para.AsValueString();
-                    return true;
-                case StorageType.String:
-                    value = para.AsString();
-                    return true;
-                default:
-                    value = null;
-                    return false;
-            }
         }
     }
 }
