@@ -28,11 +28,14 @@ namespace BrisaFen.Rendering.Nature.Tests
             Graphics.ClearDraws();
         }
 
-        /// <summary>Runs frames until the builds are done and the same draws came three frames running; returns the last frame's draws.</summary>
+        // A built cell reaches the draws some frames later (the render threads prepare it for the next frame).
+        private const int SettleFrames = 10;
+
+        /// <summary>Runs frames until the builds are done and the same draws came SettleFrames frames running; returns the last frame's draws.</summary>
         private Graphics.DrawCall[] RunUntilSettled()
         {
             int last = -1, stable = 0;
-            for (var frame = 0; frame < 2000 && stable < 3; frame++)
+            for (var frame = 0; frame < 2000 && stable < SettleFrames; frame++)
             {
                 Graphics.ClearDraws();
                 PlayerLoop.RunFrame();
@@ -41,7 +44,7 @@ namespace BrisaFen.Rendering.Nature.Tests
                 last = instances;
                 System.Threading.Thread.Sleep(1);
             }
-            Assert.Equal(3, stable);
+            Assert.Equal(SettleFrames, stable);
             return Graphics.Draws.ToArray();
         }
 

@@ -25,6 +25,10 @@ namespace UnityPlayer.Parts
         private int _lastInstances = -1;
         private int _stableFrames;
 
+        // A built cell reaches the draws some frames later: the render threads prepare it for the next frame, and that
+        // frame's draws are read in the update after it. Under load that takes more than a few frames.
+        private const int SettleFrames = 10;
+
         public string Name => "NatureRenderer";
 
         public void Start(string[] args)
@@ -42,7 +46,7 @@ namespace UnityPlayer.Parts
             var instances = Graphics.Draws.Sum(d => d.Matrices?.Length ?? 0);
             _stableFrames = instances > 0 && instances == _lastInstances && _renderer.GetPendingBuildTaskCount() == 0 ? _stableFrames + 1 : 0;
             _lastInstances = instances;
-            if (_stableFrames == 3)
+            if (_stableFrames == SettleFrames)
             {
                 Print(frame);
                 switch (_step++)
