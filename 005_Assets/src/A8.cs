@@ -74,28 +74,6 @@ public partial class GpxDocument {
     }
 
     public partial class ControlParams {
-        public double? Latitude;
-        public DateTime? ExpiresAt;
-        public double? Bearing;
-        public string ApiKey;
-        public string Comment;
-        public string City;
-        public string Source;
-        public List<GpxDocument.GpxLink> Contributors;
-        public string Rotation;
-        public string Delimiter;
-        public string Extensions2;
-        public uint? Precision;
-        public double? Altitude;
-        public double? FogDensity;
-        public double? PositionDop;
-        public double? Distance;
-        public XmlNodeWrapper Extensions;
-        double latitude;
-        double longitude;
-        double? ageOfDgpsData;
-        short? dgpsStationId;
-
         public double Longitude() {
             return longitude;
         }

@@ -6,7 +6,7 @@ using System.Text;
 using UnityEngine;
 
 // ReSharper disable InconsistentNaming
-public static class GeoUtils
+public static partial class GeoUtils
 {
     public const float EarthRadiusKm = 6371;
     public const int EarthCircumferenceKm = 40075;

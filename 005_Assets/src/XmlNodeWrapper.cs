@@ -5,7 +5,7 @@ using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
 
-public class XmlNodeWrapper : IEnumerable
+public partial class XmlNodeWrapper : IEnumerable
 {
 	XmlDocument document;
 	XmlElement element;

@@ -124,7 +124,7 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
     /// <summary>
     /// A value indicating whether this instance contains elevation data.
     /// </summary>
-    public override bool DPHOAEIBMOG => elevationData != null;
+    public bool DPHOAEIBMOG => elevationData != null;
 
     /// <summary>
     /// Gets the scaled value of elevation for the specified point.
@@ -302,7 +302,7 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
     /// <summary>
     /// Calculates the height range of the loaded data.
     /// </summary>
-    protected override void FLBBOLIFNIB()
+    protected void FLBBOLIFNIB()
     {
         minValue = 32767;
         maxValue = -32768;

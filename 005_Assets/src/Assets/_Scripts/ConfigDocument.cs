@@ -5,8 +5,6 @@ using UnityEngine;
 
 public partial class ConfigDocument : LoadOperation
 {
-	//先声明了一个 string 类型的私有静态字段 OverpassUrl，用于保存当前的下载地址基址。
-	private static string OverpassUrl;
 	public static void SelectTileLayer(MapLocaleSetting setting)
 	{
 		//根据传入的枚举值重写静态字段 OverpassUrl（下载接口基础地址）

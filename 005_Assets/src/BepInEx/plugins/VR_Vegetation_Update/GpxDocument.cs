@@ -5,12 +5,6 @@ using System.IO;
 
   public partial class GpxDocument
 {
-    public ExtraParams DocumentMetadata;
-    public List<ControlParams> ControlParamList;
-    public List<ElevationParams> ElevationParamList;
-    public List<GpxTrack> DepthTestList;
-    public XmlNodeWrapper Extensions;
-    public string Resolution, Creator;
     public virtual string CacheKey()
     {
         return BuildStyleNode().GetOuterXmlText();

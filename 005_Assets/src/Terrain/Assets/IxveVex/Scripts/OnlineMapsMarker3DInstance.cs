@@ -10,52 +10,52 @@ public class OnlineMapsMarker3DInstance : OnlineMapsMarkerInstanceBase
         set { marker3D = value as OnlineMapsMarker3D; }
     }
 
-    public override OnlineMapsMarkerBase GetMarker()
+    public OnlineMapsMarkerBase GetMarker()
     {
         return marker3D;
     }
 
-    public override OnlineMapsMarkerBase GetMarkerAlt()
+    public OnlineMapsMarkerBase GetMarkerAlt()
     {
         return marker3D;
     }
 
-    public override OnlineMapsMarkerBase GetMarkerOverride()
+    public OnlineMapsMarkerBase GetMarkerOverride()
     {
         return marker3D;
     }
 
-    public override OnlineMapsMarkerBase GetMarkerSecondary()
+    public OnlineMapsMarkerBase GetMarkerSecondary()
     {
         return marker3D;
     }
 
-    public override OnlineMapsMarkerBase GetMarkerTertiary()
+    public OnlineMapsMarkerBase GetMarkerTertiary()
     {
         return marker3D;
     }
 
-    public override void SetMarkerFromBase(OnlineMapsMarkerBase m)
+    public void SetMarkerFromBase(OnlineMapsMarkerBase m)
     {
         marker3D = m as OnlineMapsMarker3D;
     }
 
-    public override void SetMarkerFromHost(OnlineMapsMarkerBase m)
+    public void SetMarkerFromHost(OnlineMapsMarkerBase m)
     {
         marker3D = m as OnlineMapsMarker3D;
     }
 
-    public override void SetMarkerFromParent(OnlineMapsMarkerBase m)
+    public void SetMarkerFromParent(OnlineMapsMarkerBase m)
     {
         marker3D = m as OnlineMapsMarker3D;
     }
 
-    public override void SetMarkerFromChild(OnlineMapsMarkerBase m)
+    public void SetMarkerFromChild(OnlineMapsMarkerBase m)
     {
         marker3D = m as OnlineMapsMarker3D;
     }
 
-    public override void SetMarkerFromSource(OnlineMapsMarkerBase m)
+    public void SetMarkerFromSource(OnlineMapsMarkerBase m)
     {
         marker3D = m as OnlineMapsMarker3D;
     }

@@ -4,7 +4,7 @@ using UnityEngine;
 using System.Security.Cryptography;
 
 using System.Windows.Forms;
-using Ookii.Dialogs;
+
 using Path = System.IO.Path;
 public partial class ConfigDocument : LoadOperation
 {

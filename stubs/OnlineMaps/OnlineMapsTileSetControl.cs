@@ -1,0 +1,4 @@
+// Stand-in for the Online Maps core's tileset control (absent from the repository).
+public partial class OnlineMapsTileSetControl : OnlineMapsControlBaseDynamicMesh
+{
+}

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.GUIStyle: the look of an IMGUI element.
+namespace UnityEngine
+{
+    public class GUIStyle
+    {
+    }
+}

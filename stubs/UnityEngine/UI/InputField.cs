@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.UI.InputField (uGUI).
+namespace UnityEngine.UI
+{
+    public class InputField : MonoBehaviour
+    {
+    }
+}

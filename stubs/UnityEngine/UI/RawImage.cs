@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.UI.RawImage (uGUI).
+namespace UnityEngine.UI
+{
+    public class RawImage : MonoBehaviour
+    {
+    }
+}
