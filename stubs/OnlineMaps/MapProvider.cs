@@ -88,9 +88,9 @@ public partial class MapProvider
                 switch (m.Value)
                 {
                     case "{services}": return OnlineMaps.servicesUrl;
-                    case "{zoom}": return tile.zoom.ToString();
-                    case "{x}": return tile.x.ToString();
-                    case "{y}": return tile.y.ToString();
+                    case "{zoom}": return tile.Zoom.ToString();
+                    case "{x}": return tile.X.ToString();
+                    case "{y}": return tile.Y.ToString();
                 }
                 return m.Value;
             });
