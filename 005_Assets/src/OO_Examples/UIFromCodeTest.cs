@@ -35,7 +35,7 @@ public class UIFromCodeTest : MonoBehaviour {
 			return;
 		}
 
-		_panel = UIFromCode.UISystem.CreateSidePanel(isLeft: isLeft, width, null);
+		_panel = UIFromCode.UISystem.CreateSidePanel(leftSide: isLeft, width, null);
 	
 		// Override, as an optional parameter
 		if (overridePrefix != "" ) {

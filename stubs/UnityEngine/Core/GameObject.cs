@@ -79,6 +79,7 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (componentType == typeof(Transform)) return null;
+            if (componentType == typeof(RectTransform)) return m_Transform as RectTransform ?? UseRectTransform();
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (var t in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
@@ -87,6 +88,7 @@ namespace UnityEngine
                 }
             }
             var component = (Component)Activator.CreateInstance(componentType, true);
+            if (component is MonoBehaviour) Lifecycle.InitSerializedFields(component);
             component.Attach(this);
             m_Components.Add(component);
             if (component is Behaviour behaviour && activeInHierarchy) behaviour.OnBecameActive();
@@ -94,6 +96,17 @@ namespace UnityEngine
         }
 
         internal void RemoveComponent(Component component) => m_Components.Remove(component);
+
+        /// <summary>A UI object's RectTransform takes the place of its Transform, keeping its place in the hierarchy.</summary>
+        private RectTransform UseRectTransform()
+        {
+            var rect = new RectTransform();
+            rect.Attach(this);
+            m_Transform.ReplaceWith(rect);
+            m_Components[m_Components.IndexOf(m_Transform)] = rect;
+            m_Transform = rect;
+            return rect;
+        }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => type.IsInstanceOfType(c) && IsAlive(c));
@@ -229,6 +242,7 @@ namespace UnityEngine
         private GameObject CloneInactive(Transform parent, Dictionary<Object, Object> map)
         {
             var copy = new GameObject(name, true) { m_ActiveSelf = m_ActiveSelf, tag = tag, layer = layer, isStatic = isStatic };
+            if (m_Transform is RectTransform rect) rect.CopyRectTo(copy.UseRectTransform());
             map[this] = copy;
             map[m_Transform] = copy.m_Transform;
             copy.m_Transform.SetParentInternal(parent);

@@ -85,5 +85,87 @@ namespace UnityEngine
                 }
             }
         }
+
+        /// <summary>The serializer's rule: a field is saved with the scene or prefab when it is public (and not readonly)
+        /// or [SerializeField], not [NonSerialized], and of a type the engine saves.</summary>
+        private static bool IsSerialized(FieldInfo field) =>
+            !field.IsStatic && !field.IsNotSerialized && (field.IsPublic && !field.IsInitOnly || field.IsDefined(typeof(SerializeField), false))
+            && Saves(field.FieldType);
+
+        private static bool Saves(Type type)
+        {
+            if (type.IsArray) return type.GetArrayRank() == 1 && Saves(type.GetElementType());
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Saves(type.GetGenericArguments()[0]);
+            if (type.IsValueType || type == typeof(string) || typeof(Object).IsAssignableFrom(type)) return true;
+            return IsSerializableClass(type);
+        }
+
+        private static bool IsSerializableClass(Type type) =>
+            type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type)
+            && type != typeof(string) && !(type.Namespace ?? "").StartsWith("System") && type.GetConstructor(Flags & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null;
+
+        /// <summary>AddComponent: as the engine's serializer, a saved field of a serializable class, array or list is never null.</summary>
+        internal static void InitSerializedFields(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(Flags))
+                {
+                    if (!IsSerialized(field) || field.GetValue(target) != null) continue;
+                    var type = field.FieldType;
+                    if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
+                    else if (IsSerializableClass(type))
+                    {
+                        var value = Activator.CreateInstance(type, true);
+                        InitSerializedFields(value, depth + 1);
+                        field.SetValue(target, value);
+                    }
+                }
+            }
+        }
+
+        /// <summary>Instantiate: the copy's saved fields are copied (serializable classes, arrays and lists deeply); the
+        /// others take the values that a new instance starts with, as the engine's copy does.</summary>
+        internal static void CopySerializedFields(object original, object copy)
+        {
+            var fresh = Activator.CreateInstance(original.GetType(), true);
+            for (var t = original.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(Flags))
+                {
+                    field.SetValue(copy, IsSerialized(field) ? DeepCopy(field.GetValue(original)) : field.GetValue(fresh));
+                }
+            }
+        }
+
+        private static object DeepCopy(object value)
+        {
+            if (value == null) return null;
+            var type = value.GetType();
+            if (value is Array array)
+            {
+                var copy = (Array)array.Clone();
+                for (var i = 0; i < copy.Length; i++) copy.SetValue(DeepCopy(copy.GetValue(i)), i);
+                return copy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (var item in (IList)value) list.Add(DeepCopy(item));
+                return list;
+            }
+            if (!IsSerializableClass(type)) return value;
+            var result = Activator.CreateInstance(type, true);
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(Flags))
+                {
+                    if (IsSerialized(field)) field.SetValue(result, DeepCopy(field.GetValue(value)));
+                }
+            }
+            return result;
+        }
     }
 }

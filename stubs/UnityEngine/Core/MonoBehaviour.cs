@@ -47,6 +47,15 @@ namespace UnityEngine
 
         public static void print(object message) => Debug.Log(message);
 
+        /// <summary>As the engine's Instantiate: the copy's serialized fields are copied (serializable classes deeply),
+        /// the others keep the values a new instance starts with.</summary>
+        internal override Component CloneComponent(GameObject owner)
+        {
+            var copy = base.CloneComponent(owner);
+            Lifecycle.CopySerializedFields(this, copy);
+            return copy;
+        }
+
         internal override void DestroyComponent(bool wasActive)
         {
             StopAllCoroutines();

@@ -89,6 +89,20 @@ namespace UnityEngine
             p?.m_Children.Add(this);
         }
 
+        /// <summary>Puts another transform (a RectTransform) in this one's place: same parent slot, children and local values.</summary>
+        internal void ReplaceWith(Transform other)
+        {
+            other.localPosition = localPosition;
+            other.localRotation = localRotation;
+            other.localScale = localScale;
+            other.m_Parent = m_Parent;
+            if (m_Parent != null) m_Parent.m_Children[m_Parent.m_Children.IndexOf(this)] = other;
+            m_Parent = null;
+            foreach (var child in m_Children) child.m_Parent = other;
+            other.m_Children.AddRange(m_Children);
+            m_Children.Clear();
+        }
+
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
         public Transform GetChild(int index) => m_Children[index];

@@ -1,0 +1,14 @@
+// Stand-in for Com.TheFallenGames.OSA.Core.IOSA: an OSA list view, which scrolls by the drags handed to it.
+using UnityEngine.EventSystems;
+
+namespace Com.TheFallenGames.OSA.Core
+{
+    public interface IOSA
+    {
+        void OnBeginDrag(PointerEventData eventData);
+
+        void OnDrag(PointerEventData eventData);
+
+        void OnEndDrag(PointerEventData eventData);
+    }
+}

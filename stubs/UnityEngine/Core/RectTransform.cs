@@ -1,0 +1,46 @@
+// Stand-in for UnityEngine.RectTransform: a UI object's transform with its anchors, pivot, size and offsets
+// (offsets follow the engine's relations to anchoredPosition, sizeDelta and pivot).
+namespace UnityEngine
+{
+    public sealed class RectTransform : Transform
+    {
+        internal RectTransform() { }
+
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchoredPosition { get; set; }
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
+            set
+            {
+                var offset = value - offsetMin;
+                sizeDelta -= offset;
+                anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+            set
+            {
+                var offset = value - offsetMax;
+                sizeDelta += offset;
+                anchoredPosition += Vector2.Scale(offset, pivot);
+            }
+        }
+
+        internal void CopyRectTo(RectTransform copy)
+        {
+            copy.anchorMin = anchorMin;
+            copy.anchorMax = anchorMax;
+            copy.anchoredPosition = anchoredPosition;
+            copy.sizeDelta = sizeDelta;
+            copy.pivot = pivot;
+        }
+    }
+}

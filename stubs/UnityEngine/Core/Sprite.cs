@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.Sprite: an area of a texture, as the UI's Image shows it.
+namespace UnityEngine
+{
+    public sealed class Sprite : Object
+    {
+        private Sprite() { }
+
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
+            new Sprite { texture = texture, rect = rect, pivot = pivot };
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.UI.Graphic: a UI element drawn in a color (no drawing here).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour
+    {
+        [SerializeField] private Color m_Color = Color.white;
+
+        public virtual Color color { get => m_Color; set => m_Color = value; }
+        public RectTransform rectTransform => (RectTransform)transform;
+    }
+}
