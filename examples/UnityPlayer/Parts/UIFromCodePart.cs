@@ -32,6 +32,12 @@ namespace UnityPlayer.Parts
         {
             _slider = float.Parse(Program.Arg(args, "--slider") ?? "0.8", CultureInfo.InvariantCulture);
             _text = Program.Arg(args, "--text") ?? "Ada";
+            CreateScene();
+        }
+
+        /// <summary>The scene: the placeholders, the "UI" ReactiveStruct, a canvas with UIFromCodeTest.</summary>
+        public static void CreateScene()
+        {
             RegisterPlaceholders();
 
             var values = new GameObject("UI (ReactiveStruct)");
@@ -79,7 +85,7 @@ namespace UnityPlayer.Parts
             Object.FindObjectsOfType<VRUIButtonBinding>().FirstOrDefault(b => b.TextComponent != null && b.TextComponent.text == text);
 
         /// <summary>A left click as the event system sends it: press, release and click, to the handlers from the target up.</summary>
-        private static void Click(GameObject target)
+        public static void Click(GameObject target)
         {
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = target };
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
@@ -113,7 +119,7 @@ namespace UnityPlayer.Parts
 
         /// <summary>The prefabs that UIContext loads from Resources/UIFromCode and the icons from Resources/UI Graphics:
         /// scene assets, so plain placeholders under an inactive root (as assets, they run no scripts).</summary>
-        private static void RegisterPlaceholders()
+        public static void RegisterPlaceholders()
         {
             var assets = new GameObject("UIFromCode prefabs (placeholders)");
             assets.SetActive(false);
