@@ -1,7 +1,9 @@
-// Stand-in for UnityEngine.Canvas: the root of a uGUI hierarchy.
+// Stand-in for UnityEngine.Canvas: the root of a UI; holds its render mode.
 namespace UnityEngine
 {
-    public class Canvas : Behaviour
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
     {
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
     }
 }
