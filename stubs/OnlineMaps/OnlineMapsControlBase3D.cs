@@ -1,4 +1,26 @@
-// Stand-in for the Online Maps core's 3D control base (absent from the repository).
+// Stand-in for the Online Maps core's 3D control base (absent from the repository): a map shown in the scene, seen by
+// a camera, with 3D markers and elevations.
+using System;
+using UnityEngine;
+
 public abstract partial class OnlineMapsControlBase3D : OnlineMapsControlBase
 {
+    public static new OnlineMapsControlBase3D instance { get { return _instance as OnlineMapsControlBase3D; } }
+
+    public Camera activeCamera;
+    public Collider cl;
+    public MeshFilter meshFilter;
+    public OnlineMapsMarker3DManager marker3DManager;
+    public OnlineMapsElevationManagerBase elevationManager;
+    public Action OnUpdate3DMarkers;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        activeCamera = Camera.main;
+        cl = GetComponent<Collider>();
+        meshFilter = GetComponent<MeshFilter>();
+        marker3DManager = GetComponent<OnlineMapsMarker3DManager>();
+        elevationManager = GetComponent<OnlineMapsElevationManagerBase>();
+    }
 }

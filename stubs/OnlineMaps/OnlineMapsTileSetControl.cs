@@ -1,4 +1,18 @@
-// Stand-in for the Online Maps core's tileset control (absent from the repository).
+// Stand-in for the Online Maps core's tileset control (absent from the repository): the map drawn as a mesh of tiles.
+using UnityEngine;
+
 public partial class OnlineMapsTileSetControl : OnlineMapsControlBaseDynamicMesh
 {
+    public static new OnlineMapsTileSetControl instance { get { return _instance as OnlineMapsTileSetControl; } }
+
+    public bool compressTextures = true;
+    public bool checkScreenSizeForWheelZoom;
+
+    public void Resize(int width, int height, bool changeSizeInScene = true)
+    {
+        map.width = width;
+        map.height = height;
+        if (changeSizeInScene) sizeInScene = new Vector2(width, height);
+        map.Redraw();
+    }
 }
