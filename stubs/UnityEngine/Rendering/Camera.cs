@@ -28,6 +28,15 @@ namespace UnityEngine
         /// <summary>The scene the camera draws; the default (handle 0) is every scene.</summary>
         public SceneManagement.Scene scene { get; set; }
 
+        /// <summary>The ray from the camera through a screen point (pixels of the screen).</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Matrix4x4 inv = (projectionMatrix * worldToCameraMatrix).inverse;
+            float x = position.x / Screen.width * 2 - 1, y = position.y / Screen.height * 2 - 1;
+            Vector3 near = inv.MultiplyPoint(new Vector3(x, y, -1)), far = inv.MultiplyPoint(new Vector3(x, y, 1));
+            return new Ray(near, far - near);
+        }
+
         public delegate void CameraCallback(Camera cam);
         public static CameraCallback onPreCull;
 

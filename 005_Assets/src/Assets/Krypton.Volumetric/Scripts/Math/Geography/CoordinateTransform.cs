@@ -1,4 +1,4 @@
-public abstract class CoordinateTransform
+public abstract partial class CoordinateTransform
 {
     public const double DegreesToRadians = 0.017453292519943295;
 

@@ -1,0 +1,13 @@
+// The projection's grid (tile) conversions under the names that the Online Maps scripts call them.
+public abstract partial class CoordinateTransform
+{
+    public void CoordinatesToTile(double lng, double lat, int zoom, out double tx, out double ty)
+    {
+        ToGridCoordinates(lng, lat, zoom, out tx, out ty);
+    }
+
+    public void TileToCoordinates(double tx, double ty, int zoom, out double lng, out double lat)
+    {
+        FromGridCoordinates(tx, ty, zoom, out lng, out lat);
+    }
+}
