@@ -1,9 +1,28 @@
-// Stand-in for the Online Maps core's elevation manager base (absent from the repository).
+// Stand-in for the Online Maps core's elevation manager base (absent from the repository): the map and control it
+// serves, the range of the loaded elevations, their scale and the events of an elevation request.
+using System;
 using UnityEngine;
 
 public abstract partial class OnlineMapsElevationManagerBase : MonoBehaviour
 {
-    protected virtual void Start() { }
+    public static Action OnElevationRequested;
+    public static Action OnElevationUpdated;
+    public static Action<string> OnElevationFails;
+
+    public OnlineMaps map;
+    public OnlineMapsControlBaseDynamicMesh control;
+    public float scale = 1;
+    public ValueBound bottomMode = ValueBound.Zero;
+    public OnlineMapsRange zoomRange = new OnlineMapsRange(11, 20);
+    public short minValue;
+    public short maxValue;
+
+    protected virtual void Start()
+    {
+        map = GetComponent<OnlineMaps>();
+        control = GetComponent<OnlineMapsControlBaseDynamicMesh>();
+    }
+
     protected virtual void Update() { }
     protected virtual void OnEnable() { }
     protected virtual void OnDestroy() { }
