@@ -4,7 +4,7 @@ using UnityEngine;
 /// Point (Legacy .NET) replacement
 /// </summary>
 [System.Serializable]
-public class OnlineMapsVector2i
+public partial class OnlineMapsVector2i
 {
     public int x;
 

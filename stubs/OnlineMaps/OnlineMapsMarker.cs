@@ -1,5 +1,6 @@
 // Stand-in for the Online Maps core's 2D marker (absent from the repository): a texture placed on the map at its
 // position, aligned by its anchor, scaled and rotated.
+using System;
 using UnityEngine;
 
 public partial class OnlineMapsMarker : OnlineMapsMarkerBase
@@ -76,4 +77,57 @@ public partial class OnlineMapsMarker : OnlineMapsMarkerBase
         OnlineMapsVector2i offset = GetAlignOffset();
         return new OnlineMapsVector2i(px - offset.x, py - offset.y);
     }
+
+    public Action<OnlineMapsMarkerBase> OnLongPress;
+
+    /// <summary>The marker's alignment as a pivot (0..1 of its size).</summary>
+    public Pivot anchor { get { return new Pivot(align); } }
+    public Pivot pivot { get { return anchor; } }
+
+    public class Pivot
+    {
+        private readonly AnchorPosition align;
+        public Pivot(AnchorPosition align) { this.align = align; }
+        public Vector2 PixelPosition() { return OnlineMapsVector2i.GetAlignVector(align); }
+        public Vector2 JOPFPALDIOM() { return PixelPosition(); }
+    }
+
+    /// <summary>Whether the marker lies in the map's view.</summary>
+    public bool inMapView { get { return OnlineMaps.instance != null && OnlineMaps.instance.InMapView(longitude, latitude); } }
+    public bool IsEnabled() { return enabled; }
+    public float Colatitude { get { return 90 - (float)latitude; } }
+    public double GetDepth() { return -latitude; }
+
+    public AnchorPosition GetAlign() { return align; }
+    public OnlineMapsVector2i GetSize() { return new OnlineMapsVector2i(width, height); }
+    public OnlineMapsVector2i GetPixelSize() { return GetSize(); }
+    public OnlineMapsVector2i GetPositionOnTexture() { return GetSize(); }
+    public float GetScaleFactor() { return scale; }
+    public Color32[] GetMarkerColors() { return colors; }
+    public Color32[] GetPixelColors() { return colors; }
+    public Color32[] GetTextureColors32() { return colors; }
+    public Color32[] GetColorsAlt() { return colors; }
+    public void ReadPosition(out double lng, out double lat) { GetPosition(out lng, out lat); }
+    public void SetTextureScale(Texture2D newTexture, Color32[] newColors) { RefreshTexture(newTexture, newColors); }
+    public void SetupSize() { InitSize(); }
+
+    // The names that the scripts kept from the obfuscated build, for the members above.
+    public float DNFABFOMBNI() { return scale; }
+    public int NDIABECBEAD() { return height; }
+    public void PEBIMGFANGK() { Init(); }
+    public OnlineMapsVector2i BBCCCNLPEFK(int px, int py) { return GetPosition(px, py); }
+    public AnchorPosition MEJDLNGGNNF() { return align; }
+    public AnchorPosition FLKHHJDFOKP() { return align; }
+    public AnchorPosition BLKHBIHIGKN() { return align; }
+    public void OLLLDIDLECH(out double lng, out double lat) { GetPosition(out lng, out lat); }
+    public void AIBAGLAFDCH(out double lng, out double lat) { GetPosition(out lng, out lat); }
+    public void DFKCEJJJJKI(out double lng, out double lat) { GetPosition(out lng, out lat); }
+    public void KOFBEFGFBGL(out double lng, out double lat) { GetPosition(out lng, out lat); }
+    public Color32[] DLPEKLNENLO() { return colors; }
+    public Color32[] GAFIJDGCFCM() { return colors; }
+    public Color32[] PNADBCFIOCN() { return colors; }
+    public bool BANBPBPHIKN(Vector2 coords, int zoom) { return enabled && range.IsWithinBounds(zoom); }
+    public float HHEBEIMNHGB() { return range.min; }
+    public OnlineMapsRange CectEJJMLDP() { return range; }
+    public OnlineMapsRange EPJDKBJJACP() { return range; }
 }

@@ -52,6 +52,11 @@ public abstract partial class OnlineMapsMarkerBase : IDisposable
         lat = latitude;
     }
 
+    public void FKMHKPLDBHN(out double lng, out double lat)
+    {
+        GetPosition(out lng, out lat);
+    }
+
     public void GetCoordinates(out double lng, out double lat)
     {
         GetPosition(out lng, out lat);

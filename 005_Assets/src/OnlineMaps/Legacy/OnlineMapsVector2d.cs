@@ -5,7 +5,7 @@ using UnityEngine;
 /// 2D vector with double precision
 /// </summary>
 [Serializable]
-public struct OnlineMapsVector2d
+public partial struct OnlineMapsVector2d
 {
     /// <summary>
     /// X or Longitude
