@@ -177,6 +177,65 @@ public partial class OnlineMaps : MonoBehaviour
     public CoordinateTransform GetCurrentProjection() { return projection; }
     public MapProvider.MapType GetActiveType() { return activeType; }
 
+    public Action OnLateUpdateBefore;
+    public float tileSize { get { return GeoUtils.TileSize; } }
+    public float zoomDiv { get { return zoomCoof; } }
+
+    /// <summary>The view's corners in tiles at the map's zoom.</summary>
+    public void GetTileCorners(out double tlx, out double tly, out double brx, out double bry)
+    {
+        double tx, ty;
+        GetTilePosition(out tx, out ty);
+        double hx = width / 2.0 / GeoUtils.TileSize * zoomCoof, hy = height / 2.0 / GeoUtils.TileSize * zoomCoof;
+        tlx = tx - hx;
+        tly = ty - hy;
+        brx = tx + hx;
+        bry = ty + hy;
+    }
+
+    /// <summary>The view's bounds.</summary>
+    public Bounds2 bounds
+    {
+        get
+        {
+            double tlx, tly, brx, bry;
+            GetCorners(out tlx, out tly, out brx, out bry);
+            return new Bounds2(tlx, bry, brx - tlx, tly - bry);
+        }
+    }
+
+    public void SetTexture(Texture2D texture) { if (control != null) control.SetTexture(texture); }
+
+    /// <summary>Asks the map services whether they answer, and calls back with the result.</summary>
+    public void CheckServerConnection(Action<bool> callback)
+    {
+        DownloadRequest request = new DownloadRequest(servicesUrl + "/status");
+        request.OnCompleted += r => callback(!r.HasFailure);
+    }
+
+    public void GetPositionAlt(out double lng, out double lat) { GetPosition(out lng, out lat); }
+    public MapTileRenderer GetBufferCopy() { return buffer; }
+    public OnlineMaps GetInteractiveView() { return this; }
+    public OnlineMaps GetBufferedView() { return this; }
+    public OnlineMaps GetBufferedInteractiveView() { return this; }
+    public CoordinateTransform GetProjection2() { return projection; }
+    public CoordinateTransform GetProjection3() { return projection; }
+    public CoordinateTransform GetProjectionAlt() { return projection; }
+    public CoordinateTransform GetProjectionCopy() { return projection; }
+    public CoordinateTransform GetProjectionInstance() { return projection; }
+    public CoordinateTransform ResolveProjection() { return projection; }
+
+    // The names that the scripts kept from the obfuscated build, for the members above.
+    public OnlineMapsControlBase AMBDDLDGNBM() { return control; }
+    public MapProvider.MapType EKBJFFBJLDM() { return activeType; }
+    public CoordinateTransform DHBDMOAIHFJ() { return projection; }
+    public CoordinateTransform IJBHCDNCNIP() { return projection; }
+    public CoordinateTransform JIIEGANGAEN() { return projection; }
+    public MapTileRenderer IEHIAPGJCEP() { return buffer; }
+    public MapTileRenderer PMEJKJIKIOK() { return buffer; }
+    public float MAEHCIOOJBB() { return floatZoom; }
+    public void IHIBPFHLHLN(Vector2 value) { position = value; }
+
     /// <summary>The drawing element under a screen position, if any.</summary>
     public DrawingElement GetDrawingElement(Vector2 screenPosition)
     {

@@ -10,4 +10,24 @@ public abstract partial class CoordinateTransform
     {
         FromGridCoordinates(tx, ty, zoom, out lng, out lat);
     }
+
+    public void TileToCoords(double tx, double ty, int zoom, out double lng, out double lat)
+    {
+        FromGridCoordinates(tx, ty, zoom, out lng, out lat);
+    }
+
+    public void LatLongToTile(double lng, double lat, int zoom, out double tx, out double ty)
+    {
+        ToGridCoordinates(lng, lat, zoom, out tx, out ty);
+    }
+
+    public void ELCFLOLEPEI(double lng, double lat, int zoom, out double tx, out double ty)
+    {
+        ToGridCoordinates(lng, lat, zoom, out tx, out ty);
+    }
+
+    public void EEANDLHMKDA(double tx, double ty, int zoom, out double lng, out double lat)
+    {
+        FromGridCoordinates(tx, ty, zoom, out lng, out lat);
+    }
 }

@@ -1,0 +1,52 @@
+// The renderer's and its render state's members under the names their callers use (several kept from the
+// obfuscated build).
+using UnityEngine;
+
+public partial class MapTileRenderer
+{
+    public RenderState renderState { get { return PendingView; } }
+    public RenderState LCJDAFNJOEF { get { return PendingView; } }
+    public int zoom { get { return PendingView.ZoomLevel; } }
+    public int width { get { return Width; } }
+    public int height { get { return Height; } }
+    public float tileSize { get { return PendingView.TileSize; } }
+    public Rect rect { get { return new Rect(0, 0, Width, Height); } }
+
+    public void ApplyTile(MapTile tile) { EnqueueTile(tile); }
+    public void ApplyTexture(MapTile tile) { EnqueueTile(tile); }
+    public void OFCGNJNNLBN(MapTile tile) { EnqueueTile(tile); }
+    public void BlendPixelAlt(Color color, OnlineMapsVector2i position, int y, int x) { BlendPixel3(color, position, y, x); }
+    public void BlendPixelAlphaLow(Color color, OnlineMapsVector2i position, int y, int x) { BlendPixel3(color, position, y, x); }
+    public void BlendPixelAlphaMid(Color color, OnlineMapsVector2i position, int y, int x) { BlendPixel4(color, position, y, x); }
+    public void BlendPixelAlphaHigh(Color color, OnlineMapsVector2i position, int y, int x) { BlendPixel5(color, position, y, x); }
+
+    public partial struct RenderState
+    {
+        /// <summary>The horizontal pixel offset of the view in the buffer.</summary>
+        public double MGEBNOKKDIK;
+
+        public int Zoom { get { return ZoomLevel; } }
+        public int ODPCMDIKAIO { get { return ZoomLevel; } }
+        public float OLMJHNAEHGE { get { return ZoomScale; } }
+        public double TileX { get { return Longitude; } }
+        public double TileY { get { return Latitude; } }
+        public double AMHFEBNFHMI { get { return Longitude; } }
+        public double JCIGOBPONEH { get { return Latitude; } }
+        public float TileSize { get { return GeoUtils.TileSize * ZoomScale; } }
+        public float zoomScale { get { return ZoomScale; } }
+        public float FloatZoom { get { return GetZoom(); } set { SetZoomLevel(value); } }
+
+        public float GetFloatZoom() { return GetZoom(); }
+        public float ReadFloatZoom() { return GetZoom(); }
+        public float KBFMFLFIOCN() { return GetZoom(); }
+        public float GetZoomFactor() { return GetZoom(); }
+        public void SetFloatZoom(float value) { SetZoomLevel(value); }
+        public void UpdateFloatZoom(float value) { SetZoomLevel(value); }
+        public void SetZoom(float value) { SetZoomLevel(value); }
+        public void ApplyZoom(float value) { SetZoomLevel(value); }
+        public void ApplyZoomAlt(float value) { SetZoomLevel(value); }
+        public void ApplyFloatZoom(float value) { SetZoomLevel(value); }
+        public void EDIEKIHLOKO(float value) { SetZoomLevel(value); }
+        public void CLMNFLFMNAP(float value) { SetZoomLevel(value); }
+    }
+}
