@@ -178,6 +178,7 @@ public partial class OnlineMaps : MonoBehaviour
     public MapProvider.MapType GetActiveType() { return activeType; }
 
     public Action OnLateUpdateBefore;
+    public bool needRedraw;
     public float tileSize { get { return GeoUtils.TileSize; } }
     public float zoomDiv { get { return zoomCoof; } }
 
@@ -292,6 +293,7 @@ public partial class OnlineMaps : MonoBehaviour
 
     protected virtual void Update()
     {
+        if (needRedraw) { needRedraw = false; Redraw(); }
         if (tileManager != null) tileManager.ProcessLoadQueue();
     }
 }

@@ -12,10 +12,18 @@ public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBe
 
     public static T instance { get { return _instance; } }
 
+    public OnlineMaps map;
+    public OnlineMaps Instance { get { return map; } }
+    public OnlineMaps MapInstance { get { return map; } }
+
     public IEnumerator<U> GetEnumerator() { return items.GetEnumerator(); }
     IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
-    protected virtual void OnEnable() { _instance = (T)this; }
+    protected virtual void OnEnable()
+    {
+        _instance = (T)this;
+        if (map == null) map = GetComponent<OnlineMaps>();
+    }
     protected virtual void OnDisable() { }
     protected virtual void Start() { }
     protected virtual void Update() { }

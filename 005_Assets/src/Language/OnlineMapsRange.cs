@@ -4,7 +4,7 @@ using System;
 /// Class which represents an interval.
 /// </summary>
 [Serializable]
-public class OnlineMapsRange
+public partial class OnlineMapsRange
 {
     public float max = float.MaxValue;
     public float maxLimit = 20.999f;
