@@ -1,6 +1,6 @@
 public partial class GpxDocument
 {
-    public class EmailAddress
+    public partial class EmailAddress
     {
         public string First; // id
         public string Second; // domain
