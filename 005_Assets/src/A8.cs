@@ -41,7 +41,7 @@ public partial class GpxDocument {
         }
     }
 
-    public class GpxTrackSegment {
+    public partial class GpxTrackSegment {
         public List<GpxDocument.ControlParams> Points;
         public XmlNodeWrapper Extensions;
 
