@@ -1,9 +1,62 @@
-// Stand-in for the Online Maps core's building base (absent from the repository).
+// Stand-in for the Online Maps core's building base (absent from the repository): a building made from an OSM way,
+// with its id, centre and bounds, its pointer events, and the shared lists and materials that the builders fill
+// (the scripts call them by the names kept from the obfuscated build).
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public abstract partial class OnlineMapsBuildingBase : MonoBehaviour
 {
     public enum RoofShape { Flat, Dome }
 
+    /// <summary>Shared vertices, uvs, triangles and roof indices of the building being built.</summary>
+    public static List<Vector3> PJGBPBDPDIN = new List<Vector3>();
+    public static List<Vector3> GIPJJMFNNIH = new List<Vector3>();
+    public static List<Vector2> CDGJEEHIMIF = new List<Vector2>();
+    public static List<int> HAPGGNDPKKF = new List<int>();
+    public static List<int> MEPNLAALCJE;
+    public static List<int> roofIndices;
+    /// <summary>The default shader and the default wall and roof materials.</summary>
+    public static Shader MGFLEGLFPKG;
+    public static Material AFHPBOGLMKH;
+    public static Material FHDLOGJOEDK;
+
+    public string id;
+    public Vector2 centerCoordinates;
+    public Bounds boundsCoords;
+    public Vector2 initialSizeInScene;
+    public float initialZoom;
+    public List<GeoNode> nodes;
+    public Way way;
+    public Collider AEFHJDNAGFI;
+    public bool BFIBACJPGII;
+    public OnlineMapsBuildings BGMOKHIKMGO;
+
+    public Action<OnlineMapsBuildingBase> OnClick;
+    public Action<OnlineMapsBuildingBase> OnPress;
+    public Action<OnlineMapsBuildingBase> OnRelease;
+
     public virtual void Dispose() { }
+
+    /// <summary>The game object of a new building under the buildings' container.</summary>
+    public static GameObject HADKIKLBFIJ(OnlineMapsBuildings container, string id)
+    {
+        GameObject go = new GameObject(id);
+        go.transform.parent = container.transform;
+        return go;
+    }
+
+    /// <summary>Reads a height ("12", "12 m", "40'") into height; false if the tag holds none.</summary>
+    public static bool JODJGNLEFNC(string tag, ref float height)
+    {
+        if (string.IsNullOrEmpty(tag)) return false;
+        string t = tag.Trim().Replace(",", ".");
+        float factor = 1;
+        if (t.EndsWith("m")) t = t.Substring(0, t.Length - 1).Trim();
+        else if (t.EndsWith("'")) { t = t.Substring(0, t.Length - 1).Trim(); factor = 0.3048f; }
+        float v;
+        if (!float.TryParse(t, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v)) return false;
+        height = v * factor;
+        return true;
+    }
 }
