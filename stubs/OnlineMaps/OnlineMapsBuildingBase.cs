@@ -36,7 +36,26 @@ public abstract partial class OnlineMapsBuildingBase : MonoBehaviour
     public Action<OnlineMapsBuildingBase> OnPress;
     public Action<OnlineMapsBuildingBase> OnRelease;
 
+    /// <summary>The length of the building's outline, in scene units.</summary>
+    protected float perimeter;
+
     public virtual void Dispose() { }
+
+    /// <summary>Whether the way is not a building to make (no building tag, or building=no).</summary>
+    protected static bool FOPAFNKNMDG(Way way)
+    {
+        string building = way.GetTagValue("building");
+        return string.IsNullOrEmpty(building) && !way.HasAnyKey("building:part") || building == "no";
+    }
+
+    /// <summary>The nodes as points over the map's mesh, relative to the control.</summary>
+    protected static List<Vector3> JKJJMIKFLOD(List<GeoNode> nodes, OnlineMapsBuildings container)
+    {
+        List<Vector3> points = new List<Vector3>(nodes.Count);
+        OnlineMapsControlBaseDynamicMesh control = container.control;
+        foreach (GeoNode node in nodes) points.Add(control.GetWorldPosition(node.Longitude, node.Latitude) - control.transform.position);
+        return points;
+    }
 
     /// <summary>The game object of a new building under the buildings' container.</summary>
     public static GameObject HADKIKLBFIJ(OnlineMapsBuildings container, string id)

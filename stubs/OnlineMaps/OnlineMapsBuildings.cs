@@ -16,6 +16,8 @@ public partial class OnlineMapsBuildings : MonoBehaviour
     public bool useHeightTag = true;
     public bool generateColliders = true;
     public float levelHeight = 4;
+    public float minHeight = 4;
+    public OnlineMapsRange levelsRange = new OnlineMapsRange(1, 10);
     public Dictionary<string, OnlineMapsBuildingBase> buildings = new Dictionary<string, OnlineMapsBuildingBase>();
 
     public Action<OnlineMapsBuildingBase> OnBuildingCreated;

@@ -17,6 +17,14 @@ public abstract partial class OnlineMapsElevationManagerBase : MonoBehaviour
     public short minValue;
     public short maxValue;
 
+    /// <summary>The scale of the elevations over the view's corners, from the active elevation manager.</summary>
+    public static float GetBestElevationYScale(double tlx, double tly, double brx, double bry)
+    {
+        OnlineMapsControlBase3D control = OnlineMapsControlBase3D.instance;
+        OnlineMapsElevationManagerBase manager = control != null ? control.elevationManager : null;
+        return manager != null && manager.enabled ? manager.scale : 1;
+    }
+
     protected virtual void Start()
     {
         map = GetComponent<OnlineMaps>();

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 using UnityEngine;
-public abstract class TaggedElement2
+public abstract partial class TaggedElement2
 {
 	public string Id;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class GeoNode : TaggedElement2
+public partial class GeoNode : TaggedElement2
 {
 
 	public readonly float Latitude;

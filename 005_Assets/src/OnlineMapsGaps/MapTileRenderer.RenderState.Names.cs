@@ -6,6 +6,8 @@ public partial class MapTileRenderer
 {
     public RenderState renderState { get { return PendingView; } }
     public RenderState LCJDAFNJOEF { get { return PendingView; } }
+    public RenderState NJEHPPKBDLD { get { return PendingView; } }
+    public void HICEHNGIDLB(out double left, out double top, out double right, out double bottom) { GetExpandedBounds(out left, out top, out right, out bottom); }
     public int zoom { get { return PendingView.ZoomLevel; } }
     public int width { get { return Width; } }
     public int height { get { return Height; } }
@@ -34,6 +36,7 @@ public partial class MapTileRenderer
         public double JCIGOBPONEH { get { return Latitude; } }
         public float TileSize { get { return GeoUtils.TileSize * ZoomScale; } }
         public float zoomScale { get { return ZoomScale; } }
+        public float HLOBANEMCJA { get { return GetZoom(); } }
         public float FloatZoom { get { return GetZoom(); } set { SetZoomLevel(value); } }
 
         public float GetFloatZoom() { return GetZoom(); }
