@@ -22,13 +22,14 @@ public partial class XmlNodeWrapper
     public string ReadSelfValue() { return GetValue(); }
     public T ReadSelfValue<T>() { return GetValue<T>(); }
     public string ReadSelfText() { return GetValue(); }
+    public T ReadValueOrDefault<T>(string name) { return ReadValueOrDefault(name, default(T)); }
     public string ReadStringValue(string name) { return ReadString(name); }
     public T ReadStringValue<T>(string name) { return ReadString<T>(name); }
     public XmlNodeWrapper SelectValue(string xpath, XmlNamespaceManager namespaceManager = null) { return SelectChild(xpath, namespaceManager); }
     public T SelectValue<T>(string xpath, XmlNamespaceManager namespaceManager = null) { return SelectChild<T>(xpath, namespaceManager); }
-    public XmlElementList FindNodes(string xpath, XmlNamespaceManager namespaceManager = null) { return SelectNodeCollection(xpath, namespaceManager); }
-    public XmlElementList SelectNodeList(string xpath, XmlNamespaceManager namespaceManager = null) { return SelectNodeCollection(xpath, namespaceManager); }
-    public XmlElementList SelectNodes2(string xpath, XmlNamespaceManager namespaceManager = null) { return SelectNodeCollection(xpath, namespaceManager); }
+    public ElementCollection FindNodes(string xpath, XmlNamespaceManager namespaceManager = null) { return new ElementCollection(element == null ? null : element.SelectNodes(xpath, namespaceManager)); }
+    public ElementCollection SelectNodeList(string xpath, XmlNamespaceManager namespaceManager = null) { return new ElementCollection(element == null ? null : element.SelectNodes(xpath, namespaceManager)); }
+    public ElementCollection SelectNodes2(string xpath, XmlNamespaceManager namespaceManager = null) { return new ElementCollection(element == null ? null : element.SelectNodes(xpath, namespaceManager)); }
     public ExtendedNamespaceManager CreateNamespaceScope(string prefix = null) { return CreateNamespaceResolver(prefix); }
 
     public XmlNodeWrapper ChildByName(string name) { return GetChild(name); }

@@ -3,7 +3,7 @@ using System.Text;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-public class PlacePhotoRequest2 : AsyncOperationBase
+public partial class PlacePhotoRequest2 : AsyncOperationBase
 {
     public Action<Texture2D> TextureReady;
     public Action<PlacePhotoRequest2> Failed;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.XPath;
 
-public class ElementCollection : IEnumerable
+public partial class ElementCollection : IEnumerable
 {
 	private readonly XmlNodeList nodes;
 
