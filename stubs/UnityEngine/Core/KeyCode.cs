@@ -5,6 +5,18 @@ namespace UnityEngine
     {
         None = 0,
         Return = 13,
-        Escape = 27
+        Escape = 27,
+        A = 97,
+        D = 100,
+        M = 109,
+        N = 110,
+        P = 112,
+        S = 115,
+        W = 119,
+        Z = 122,
+        KeypadEnter = 271,
+        RightArrow = 275,
+        LeftArrow = 276,
+        LeftShift = 304
     }
 }
