@@ -28,6 +28,16 @@ namespace UnityEngine
         /// <summary>The scene the camera draws; the default (handle 0) is every scene.</summary>
         public SceneManagement.Scene scene { get; set; }
 
+        /// <summary>The screen position (pixels; z: the distance in front of the camera) of a world point.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 view = worldToCameraMatrix.MultiplyPoint(position);
+            Vector3 clip = projectionMatrix.MultiplyPoint(view);
+            return new Vector3((clip.x + 1) / 2 * Screen.width, (clip.y + 1) / 2 * Screen.height, -view.z);
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);
+
         /// <summary>The ray from the camera through a screen point (pixels of the screen).</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {

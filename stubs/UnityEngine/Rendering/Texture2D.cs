@@ -38,6 +38,7 @@ namespace UnityEngine
         public void SetPixels32(Color32[] colors) => m_Pixels = colors.Select(c => (Color)c).ToArray();
         public byte[] GetRawTextureData() => GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
         public void Apply() { }
+        public void Compress(bool highQuality) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool Resize(int width, int height) => Reinitialize(width, height);
         public bool Reinitialize(int width, int height)

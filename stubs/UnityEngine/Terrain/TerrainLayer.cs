@@ -3,5 +3,7 @@ namespace UnityEngine
 {
     public class TerrainLayer : Object
     {
+        public Texture2D diffuseTexture { get; set; }
+        public Vector2 tileSize { get; set; } = new Vector2(15, 15);
     }
 }
