@@ -41,7 +41,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
     /// <summary>
     /// Marker with its altitude, used to sort the markers.
     /// </summary>
-    internal class MarkerSortEntry
+    internal partial class MarkerSortEntry
     {
         public OnlineMapsMarker Marker;
         public float Altitude;

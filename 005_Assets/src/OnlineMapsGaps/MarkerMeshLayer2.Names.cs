@@ -1,0 +1,77 @@
+// The marker mesh layer's quads and sort entries under the many names its fragments call their members, and the
+// cache of its sort delegates (the compiler's lambda cache, which the decompiled fragments name SortDelegates).
+using System;
+using UnityEngine;
+
+public partial class MarkerMeshLayer2
+{
+    internal partial class MarkerQuad
+    {
+        public bool ContainsPoint01(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint02(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint04(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint07(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint12(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint15(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint17(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint19(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint20(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint22(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint24(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public bool ContainsPoint29(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
+        public void ClearState02() { ClearState01(); }
+        public void ClearState04() { ClearState01(); }
+        public void ClearState09() { ClearState01(); }
+        public void ClearState11() { ClearState01(); }
+        public void ClearState12() { ClearState01(); }
+        public void ClearState14() { ClearState01(); }
+        public void ClearState15() { ClearState01(); }
+        public void ClearState16() { ClearState01(); }
+        public void ClearState20() { ClearState01(); }
+        public void ClearState24() { ClearState01(); }
+        public void ClearState25() { ClearState01(); }
+        public void ClearState27() { ClearState01(); }
+        public void ClearState28() { ClearState01(); }
+        public void ClearState29() { ClearState01(); }
+        public void ClearState30() { ClearState01(); }
+        public void ClearState32() { ClearState01(); }
+        public void ClearState36() { ClearState01(); }
+        public void ClearState38() { ClearState01(); }
+    }
+
+    internal partial class MarkerSortEntry
+    {
+        public void ClearMarkerRef03() { ClearMarkerRef12(); }
+        public void ClearMarkerRef11() { ClearMarkerRef12(); }
+        public void ClearMarkerRef18() { ClearMarkerRef12(); }
+        public void ClearMarkerRef19() { ClearMarkerRef12(); }
+        public void ClearMarkerRef23() { ClearMarkerRef12(); }
+        public void ClearMarkerRef24() { ClearMarkerRef12(); }
+        public void ClearMarkerRef26() { ClearMarkerRef12(); }
+        public void ClearMarkerRef30() { ClearMarkerRef12(); }
+        public void ClearMarkerRef31() { ClearMarkerRef12(); }
+        public void ClearMarkerRef33() { ClearMarkerRef12(); }
+        public void ClearMarkerRef34() { ClearMarkerRef12(); }
+        public void ClearMarkerRef37() { ClearMarkerRef12(); }
+        public void ClearMarkerRef39() { ClearMarkerRef12(); }
+        public void ClearMarkerRef43() { ClearMarkerRef12(); }
+        public void ClearMarkerRef45() { ClearMarkerRef12(); }
+        public void ClearMarkerRef46() { ClearMarkerRef12(); }
+        public void ClearMarkerRef48() { ClearMarkerRef12(); }
+        public void ClearMarkerRef50() { ClearMarkerRef12(); }
+        public void ClearMarkerRef54() { ClearMarkerRef12(); }
+        public void ClearMarkerRef55() { ClearMarkerRef12(); }
+    }
+
+    private sealed class SortDelegates
+    {
+        public static readonly SortDelegates Instance = new SortDelegates();
+        public static Func<OnlineMapsMarker, OnlineMapsMarker> SelectMarker;
+        public static Func<OnlineMapsMarker, float> ColatitudeSelector;
+        public static Func<MarkerSortEntry, float> AltitudeSelector;
+
+        public OnlineMapsMarker Identity(OnlineMapsMarker marker) { return marker; }
+        public float GetColatitude(OnlineMapsMarker marker) { return marker.Colatitude; }
+        public float GetAltitude(MarkerSortEntry entry) { return entry.Altitude; }
+    }
+}
