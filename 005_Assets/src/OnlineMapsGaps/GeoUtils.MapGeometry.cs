@@ -1,4 +1,5 @@
-// The map utilities under the names that the Online Maps scripts call them (MapGeometry, joined to GeoUtils).
+// The map utilities under the names that the Online Maps scripts call them (MapGeometry and OnlineMapsUtils, joined
+// to GeoUtils).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +10,14 @@ using UnityEngine;
 public static partial class GeoUtils
 {
     public static readonly NumberFormatInfo InvariantNumberFormat = NumberFormatInfo.InvariantInfo;
+
+    /// <summary>Half the world's width in degrees of longitude.</summary>
+    public const int halfWorldWidth = 180;
+    public const int tileSize = TileSize;
+    /// <summary>The tile size, under the name that the marker layer kept from the obfuscated build.</summary>
+    public const int GDEBABEBFCI = TileSize;
+    public const int maxVerticesInMesh = 65000;
+    public const int maxVerticesPerTile = 65000;
     public static readonly CultureInfo InvariantCulture = CultureInfo.InvariantCulture;
 
     public static string PersistentPath { get { return Application.persistentDataPath; } }

@@ -5,6 +5,9 @@ using UnityEngine;
 
 public partial class MarkerMeshLayer2
 {
+    /// <summary>The first capacity of the layer's lists.</summary>
+    private const int arrayCapacityScopes = 16;
+
     internal partial class MarkerQuad
     {
         public bool ContainsPoint01(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
