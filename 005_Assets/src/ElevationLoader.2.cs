@@ -354,7 +354,7 @@ public partial class ElevationLoader : LoadOperation {
             return "MP4";
         }
 
-        public virtual void AppendQ(StringBuilder builder) {
+        public override void AppendQ(StringBuilder builder) {
             base.AppendInstructions(builder);
             builder.Append("OnComplete").Append(Index);
         }
@@ -373,7 +373,7 @@ public partial class ElevationLoader : LoadOperation {
             return "F6";
         }
 
-        protected virtual string ProductPageLabel() {
+        protected override string ProductPageLabel() {
             return "{0}%  {1}...";
         }
 
@@ -381,12 +381,12 @@ public partial class ElevationLoader : LoadOperation {
             return "beijing";
         }
 
-        public virtual void AppendZ(StringBuilder builder) {
+        public override void AppendZ(StringBuilder builder) {
             base.AppendCoordinateList(builder);
             builder.Append("WindStrength").Append(Index);
         }
 
-        public virtual void AppendDayGreyMobile(StringBuilder builder) {
+        public override void AppendDayGreyMobile(StringBuilder builder) {
             base.AppendVdop(builder);
             builder.Append("Tokyo").Append(Index);
         }
@@ -404,7 +404,7 @@ public partial class ElevationLoader : LoadOperation {
             return ",";
         }
 
-        public virtual void AppendCoordinateList(StringBuilder builder) {
+        public override void AppendCoordinateList(StringBuilder builder) {
             base.AppendEncodedDeltas(builder);
             builder.Append("0").Append(Index);
         }
@@ -414,7 +414,7 @@ public partial class ElevationLoader : LoadOperation {
             builder.Append("&sig=").Append(Index);
         }
 
-        protected virtual string RectParameter() {
+        protected override string RectParameter() {
             return "f7e5";
         }
 
@@ -423,7 +423,7 @@ public partial class ElevationLoader : LoadOperation {
             builder.Append("x").Append(Index);
         }
 
-        public virtual void AppendTiandituTiles(StringBuilder builder) {
+        public override void AppendTiandituTiles(StringBuilder builder) {
             base.AppendParameters(builder);
             builder.Append(")").Append(Index);
         }
@@ -445,12 +445,12 @@ public partial class ElevationLoader : LoadOperation {
             return "]";
         }
 
-        public virtual void AppendCoordinates(StringBuilder builder) {
+        public override void AppendCoordinates(StringBuilder builder) {
             base.AppendElevationData(builder);
             builder.Append("\"data\":[").Append(Index);
         }
 
-        protected virtual string TrackSegmentKey() {
+        protected override string TrackSegmentKey() {
             return "grid?format=json&key=";
         }
 
@@ -459,7 +459,7 @@ public partial class ElevationLoader : LoadOperation {
             builder.Append("}").Append(Index);
         }
 
-        protected virtual string DirectionsPath() {
+        protected override string DirectionsPath() {
             return "blue";
         }
 
@@ -480,7 +480,7 @@ public partial class ElevationLoader : LoadOperation {
             return "https://mt{rnd0-3}.googleapis.com/vt/lyrs=y&hl={lng}&x={x}&y={y}&z={zoom}";
         }
 
-        public virtual void AppendInstructionsOff(StringBuilder builder) {
+        public override void AppendInstructionsOff(StringBuilder builder) {
             base.AppendEncodedDeltas(builder);
             builder.Append("viewportsexport").Append(Index);
         }
@@ -495,7 +495,7 @@ public partial class ElevationLoader : LoadOperation {
             builder.Append("x").Append(Index);
         }
 
-        public virtual void AppendDeparture(StringBuilder builder) {
+        public override void AppendDeparture(StringBuilder builder) {
             base.AppendDeparture(builder);
             builder.Append("Z").Append(Index);
         }

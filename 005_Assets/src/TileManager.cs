@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// This class is responsible for loading and unloading tiles.
 /// </summary>
-public class TileManager
+public partial class TileManager
 {
     /// <summary>
     /// If set, it is called instead of starting the load of a tile.
