@@ -9,6 +9,20 @@ public abstract partial class OnlineMapsElevationManagerBase : MonoBehaviour
     public static Action OnElevationUpdated;
     public static Action<string> OnElevationFails;
 
+    protected static OnlineMapsElevationManagerBase _instance;
+
+    /// <summary>The active elevation manager.</summary>
+    public static OnlineMapsElevationManagerBase instance { get { return _instance; } }
+
+    /// <summary>Whether an elevation manager is active.</summary>
+    public static bool isRunning { get { return _instance != null && _instance.enabled; } }
+
+    /// <summary>The elevation from the active manager at a point of the map's mesh; 0 without one.</summary>
+    public static float GetElevation(double x, double z, float yScale, double tlx, double tly, double brx, double bry)
+    {
+        return isRunning ? _instance.GetElevationValue(x, z, yScale, tlx, tly, brx, bry) : 0;
+    }
+
     public OnlineMaps map;
     public OnlineMapsControlBaseDynamicMesh control;
     public float scale = 1;
@@ -32,7 +46,7 @@ public abstract partial class OnlineMapsElevationManagerBase : MonoBehaviour
     }
 
     protected virtual void Update() { }
-    protected virtual void OnEnable() { }
+    protected virtual void OnEnable() { _instance = this; }
     protected virtual void OnDestroy() { }
     public virtual void CancelCurrentElevationRequest() { }
     public virtual void RequestNewElevationData() { }

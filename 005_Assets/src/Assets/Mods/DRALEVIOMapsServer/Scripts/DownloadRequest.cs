@@ -6,7 +6,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class DownloadRequest : CustomYieldInstruction, IDisposable
+public partial class DownloadRequest : CustomYieldInstruction, IDisposable
 {
 
     private static MonoBehaviour coroutineInvoker
