@@ -194,6 +194,19 @@ public partial class OnlineMaps : MonoBehaviour
         bry = ty + hy;
     }
 
+    /// <summary>The view's corners in tiles at a zoom.</summary>
+    public void GetTileCorners(out double tlx, out double tly, out double brx, out double bry, int atZoom)
+    {
+        GetTileCorners(out tlx, out tly, out brx, out bry);
+        double f = Math.Pow(2, atZoom - zoom);
+        tlx *= f; tly *= f; brx *= f; bry *= f;
+    }
+
+    public void GetTilePosition(out double tx, out double ty, int atZoom)
+    {
+        projection.ToGridCoordinates(longitude, latitude, atZoom, out tx, out ty);
+    }
+
     /// <summary>The view's bounds.</summary>
     public Bounds2 bounds
     {

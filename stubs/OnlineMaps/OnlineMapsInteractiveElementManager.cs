@@ -1,5 +1,5 @@
 // Stand-in for the Online Maps core's manager of interactive elements (absent from the repository): holds the items
-// and their map.
+// (markers, drawing elements) of its map, adds and removes them and asks the map to redraw.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,7 +8,7 @@ public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBe
     where T : OnlineMapsInteractiveElementManager<T, U>
 {
     protected static T _instance;
-    public List<U> items = new List<U>();
+    protected List<U> _items = new List<U>();
 
     public static T instance { get { return _instance; } }
 
@@ -16,14 +16,55 @@ public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBe
     public OnlineMaps Instance { get { return map; } }
     public OnlineMaps MapInstance { get { return map; } }
 
-    public IEnumerator<U> GetEnumerator() { return items.GetEnumerator(); }
+    /// <summary>The manager's map control (the marker drawers name it cb).</summary>
+    public OnlineMapsControlBase cb { get { return map != null ? map.control : null; } }
+
+    public List<U> items { get { return _items; } }
+    public int Count { get { return _items.Count; } }
+    public int CountItems() { return _items.Count; }
+
+    public IEnumerator<U> GetEnumerator() { return _items.GetEnumerator(); }
     IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+    public static U AddItem(U item) { return _instance != null ? _instance.Add(item) : item; }
+    public static void RemoveItem(U item, bool dispose = true) { if (_instance != null) _instance.Remove(item, dispose); }
+    public static void RemoveAllItems(bool dispose = true) { if (_instance != null) _instance.RemoveAll(dispose); }
+
+    public virtual U Add(U item)
+    {
+        _items.Add(item);
+        SetManager(item);
+        Redraw();
+        return item;
+    }
+
+    public void Remove(U item, bool dispose = true)
+    {
+        if (!_items.Remove(item)) return;
+        if (dispose && item is System.IDisposable) ((System.IDisposable)item).Dispose();
+        Redraw();
+    }
+
+    public void RemoveAll(bool dispose = true)
+    {
+        if (dispose) foreach (U item in _items) if (item is System.IDisposable) ((System.IDisposable)item).Dispose();
+        _items.Clear();
+        Redraw();
+    }
+
+    protected virtual void SetManager(U item) { }
+
+    public void Redraw()
+    {
+        if (map != null) map.Redraw();
+    }
 
     protected virtual void OnEnable()
     {
         _instance = (T)this;
         if (map == null) map = GetComponent<OnlineMaps>();
     }
+
     protected virtual void OnDisable() { }
     protected virtual void Start() { }
     protected virtual void Update() { }

@@ -5,7 +5,6 @@ using UnityEngine;
 
 public partial class OnlineMapsMarker : OnlineMapsMarkerBase
 {
-    public OnlineMapsMarkerManager manager;
     public Texture2D texture;
     public AnchorPosition align = AnchorPosition.Bottom;
     public Color32[] colors;

@@ -15,6 +15,22 @@ public abstract partial class OnlineMapsMarkerBase : IDisposable
     public Action<OnlineMapsMarkerBase> OnDrawTooltip;
     public Action<OnlineMapsMarkerBase> OnInitComplete;
     public Action<OnlineMapsMarkerBase> OnPositionChanged;
+    public Action<OnlineMapsMarkerBase> OnEnabledChange;
+    public Action<OnlineMapsMarkerBase> OnDrag;
+
+    /// <summary>The manager that holds the marker (OnlineMapsMarkerManager or OnlineMapsMarker3DManager).</summary>
+    public object manager;
+
+    /// <summary>The map of the marker's manager, else the map of the scene.</summary>
+    protected OnlineMaps map
+    {
+        get
+        {
+            Component m = manager as Component;
+            OnlineMaps result = m != null ? m.GetComponent<OnlineMaps>() : null;
+            return result != null ? result : OnlineMaps.instance;
+        }
+    }
 
     public string label = "";
     public float scale = 1;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Class describes methods for working with markers
 /// </summary>
 [Serializable]
-public class OnlineMapsMarker3D : OnlineMapsMarkerBase
+public partial class OnlineMapsMarker3D : OnlineMapsMarkerBase
 {
     #region NestedTypes
 
