@@ -16,6 +16,13 @@ public abstract partial class OnlineMapsControlBaseDynamicMesh : OnlineMapsContr
     public Vector3 positionOffset;
     public Action OnMeshUpdated;
 
+    /// <summary>Rebuilds the map's mesh (here: the map redraws and the mesh listeners are told).</summary>
+    public void UpdateControl()
+    {
+        if (map != null) map.Redraw();
+        if (OnMeshUpdated != null) OnMeshUpdated();
+    }
+
     /// <summary>The scene position of a coordinate over the mesh spanning the corners (tlx, tly)-(brx, bry).</summary>
     public Vector3 GetWorldPositionWithElevation(double lng, double lat, double tlx, double tly, double brx, double bry)
     {

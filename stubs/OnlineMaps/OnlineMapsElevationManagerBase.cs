@@ -23,8 +23,43 @@ public abstract partial class OnlineMapsElevationManagerBase : MonoBehaviour
         return isRunning ? _instance.GetElevationValue(x, z, yScale, tlx, tly, brx, bry) : 0;
     }
 
+    /// <summary>Called with the corners (longitude, latitude) of an area whose elevations are wanted, when the scene
+    /// gives them itself instead of the web service.</summary>
+    public static Action<double, double, double, double> OnGetElevation;
+
     public OnlineMaps map;
     public OnlineMapsControlBaseDynamicMesh control;
+
+    /// <summary>The map's tile position (integer) when the elevations were last requested.</summary>
+    protected OnlineMapsVector2i lastTilePosition = new OnlineMapsVector2i(-1, -1);
+    protected OnlineMapsVector2i mapCenterPoint = new OnlineMapsVector2i(-1, -1);
+
+    /// <summary>The map's top-left tile (integer) now.</summary>
+    protected OnlineMapsVector2i tilePosition
+    {
+        get
+        {
+            double tlx, tly, brx, bry;
+            map.GetTileCorners(out tlx, out tly, out brx, out bry);
+            return new OnlineMapsVector2i((int)tlx, (int)tly);
+        }
+    }
+
+    protected OnlineMapsVector2i centerPosition { get { return tilePosition; } }
+
+    // The names that the elevation managers use for the members above (several kept from the obfuscated build).
+    protected OnlineMaps MapControl { get { return map; } }
+    protected OnlineMapsControlBaseDynamicMesh ControlUpdater { get { return control; } }
+    protected Vector2 sizeInScene { get { return control.sizeInScene; } }
+    protected Vector2 IPDHIECNDCO { get { return control.sizeInScene; } }
+    protected OnlineMapsVector2i IGNKJOKMPOL { get { return lastTilePosition; } }
+    protected OnlineMapsVector2i IDICAGOFLEM { get { return tilePosition; } }
+
+    /// <summary>Takes the loaded elevations: their range, then the map redraws.</summary>
+    protected void UpdateData()
+    {
+        UpdateElevationRange();
+    }
     public float scale = 1;
     public ValueBound bottomMode = ValueBound.Zero;
     public OnlineMapsRange zoomRange = new OnlineMapsRange(11, 20);
