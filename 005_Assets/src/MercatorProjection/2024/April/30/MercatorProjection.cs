@@ -6,7 +6,7 @@ using System;
 /// Converts WGS84 lat lon to grid coordinates at a given zoom level and back.
 /// Latitudes are limited to -85 / 85 to avoid the singularities at the poles.
 /// </summary>
-public class MercatorProjection : CoordinateTransform
+public partial class MercatorProjection : CoordinateTransform
 {
     public const double QuarterPi = Math.PI / 4;
 
