@@ -8,7 +8,7 @@ public partial class GpxData
     {
         public Author(XmlElementWrapper element)
         {
-            foreach (var node in element)
+            foreach (XmlElementWrapper node in element)
             {
                 if (node.ElementName == "name")
                 {
@@ -66,7 +66,7 @@ public partial class GpxData
 
         public GpxRoute(XmlElementWrapper element) : this()
         {
-            foreach (var node in element)
+            foreach (XmlElementWrapper node in element)
             {
                 if (node.ElementName == "name")
                 {
