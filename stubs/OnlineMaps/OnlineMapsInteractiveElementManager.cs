@@ -16,8 +16,8 @@ public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBe
     public OnlineMaps Instance { get { return map; } }
     public OnlineMaps MapInstance { get { return map; } }
 
-    /// <summary>The manager's map control (the marker drawers name it cb).</summary>
-    public OnlineMapsControlBase cb { get { return map != null ? map.control : null; } }
+    /// <summary>The manager's map (the marker drawers name it cb).</summary>
+    public OnlineMaps cb { get { return map; } }
 
     public List<U> items { get { return _items; } }
     public int Count { get { return _items.Count; } }

@@ -14,10 +14,12 @@ public partial class OnlineMapsMarker : OnlineMapsMarkerBase
 
     public OnlineMapsMarker() { }
 
-    /// <summary>Reads the texture's size and pixels.</summary>
-    public void Init()
+    /// <summary>Reads the texture's size and pixels (or takes the given size).</summary>
+    public void Init(int? width = null, int? height = null)
     {
         InitSize();
+        if (width.HasValue) this.width = width.Value;
+        if (height.HasValue) this.height = height.Value;
         if (OnInitComplete != null) OnInitComplete(this);
     }
 
@@ -113,7 +115,7 @@ public partial class OnlineMapsMarker : OnlineMapsMarkerBase
     // The names that the scripts kept from the obfuscated build, for the members above.
     public float DNFABFOMBNI() { return scale; }
     public int NDIABECBEAD() { return height; }
-    public void PEBIMGFANGK() { Init(); }
+    public void PEBIMGFANGK(int? width = null, int? height = null) { Init(width, height); }
     public OnlineMapsVector2i BBCCCNLPEFK(int px, int py) { return GetPosition(px, py); }
     public AnchorPosition MEJDLNGGNNF() { return align; }
     public AnchorPosition FLKHHJDFOKP() { return align; }

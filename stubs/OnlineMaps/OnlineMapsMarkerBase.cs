@@ -68,6 +68,8 @@ public abstract partial class OnlineMapsMarkerBase : IDisposable
         lat = latitude;
     }
 
+    public Vector2 GetPosition() { return position; }
+
     public void FKMHKPLDBHN(out double lng, out double lat)
     {
         GetPosition(out lng, out lat);

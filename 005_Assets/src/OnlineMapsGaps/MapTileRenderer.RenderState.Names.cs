@@ -24,8 +24,15 @@ public partial class MapTileRenderer
 
     public partial struct RenderState
     {
-        /// <summary>The horizontal pixel offset of the view in the buffer.</summary>
-        public double MGEBNOKKDIK;
+        public int MGEBNOKKDIK { get { return Width; } }
+        public int PMDPIIIKIDC { get { return Height; } }
+        public int width { get { return Width; } }
+        public int height { get { return Height; } }
+        public int zoom { get { return ZoomLevel; } }
+        public int IntZoom { get { return ZoomLevel; } }
+        public float zoomFactor { get { return ZoomScale; } }
+        public float ZoomFactor { get { return ZoomScale; } }
+        public Rect rect { get { return new Rect(0, 0, Width, Height); } }
 
         public int Zoom { get { return ZoomLevel; } }
         public int ODPCMDIKAIO { get { return ZoomLevel; } }

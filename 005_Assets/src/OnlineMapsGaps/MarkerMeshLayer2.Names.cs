@@ -1,12 +1,43 @@
 // The marker mesh layer's quads and sort entries under the many names its fragments call their members, and the
 // cache of its sort delegates (the compiler's lambda cache, which the decompiled fragments name SortDelegates).
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public partial class MarkerMeshLayer2
 {
     /// <summary>The first capacity of the layer's lists.</summary>
     private const int arrayCapacityScopes = 16;
+
+    /// <summary>Markers in one mesh: four vertices each, within a mesh's 65000 vertices.</summary>
+    private const int maxMarkersPerMesh = 16250;
+
+    /// <summary>The highest elevation of the map, scaled (the height of the markers' bounds).</summary>
+    private float ElevMax { get { return HasActiveElevationManager ? ElevationManager.maxValue * ElevationManager.scale : 0; } }
+
+    private OnlineMapsElevationManagerBase ElevationSampler { get { return ElevationManager; } }
+
+    private void BuildQuadMeshLayoutA(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
+    private void BuildQuadMeshLayoutB(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
+    private void BuildQuadMeshLayoutC(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
+    private void BuildQuadMeshLayoutD(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
+
+    /// <summary>The view that the markers are rebuilt for (the compiler's closure, which the decompiled fragments name
+    /// RebuildContext): its corners, zoom, and whether a marker shows in it.</summary>
+    private sealed class RebuildContext
+    {
+        public MarkerMeshLayer2 Owner;
+        public double LeftLng, TopLat, RightLng, BottomLat;
+        public int Zoom;
+
+        public bool IsVisible(OnlineMapsMarker marker)
+        {
+            if (!marker.enabled || !marker.range.IsWithinBounds(Zoom)) return false;
+            double lng, lat;
+            marker.GetPosition(out lng, out lat);
+            return lat <= TopLat && lat >= BottomLat && (LeftLng <= RightLng ? lng >= LeftLng && lng <= RightLng : lng >= LeftLng || lng <= RightLng);
+        }
+    }
 
     internal partial class MarkerQuad
     {
@@ -70,11 +101,11 @@ public partial class MarkerMeshLayer2
     {
         public static readonly SortDelegates Instance = new SortDelegates();
         public static Func<OnlineMapsMarker, OnlineMapsMarker> SelectMarker;
-        public static Func<OnlineMapsMarker, float> ColatitudeSelector;
+        public static Func<OnlineMapsMarker, double> ColatitudeSelector;
         public static Func<MarkerSortEntry, float> AltitudeSelector;
 
         public OnlineMapsMarker Identity(OnlineMapsMarker marker) { return marker; }
-        public float GetColatitude(OnlineMapsMarker marker) { return marker.Colatitude; }
+        public double GetColatitude(OnlineMapsMarker marker) { return marker.Colatitude; }
         public float GetAltitude(MarkerSortEntry entry) { return entry.Altitude; }
     }
 }

@@ -148,7 +148,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 if (!bounds.Intersects(new Bounds(centerMarker, sizeMarker))) continue;
             }
 
-            float yOffset = elevated ? OnlineMapsElevationManagerBase.GetElevationValue((mx1 + mx2) / 2, (mz1 + mz2) / 2, bestElevationYScale, tlx, tly, brx, bry) : 0;
+            float yOffset = elevated ? OnlineMapsElevationManagerBase.GetElevation((mx1 + mx2) / 2, (mz1 + mz2) / 2, bestElevationYScale, tlx, tly, brx, bry) : 0;
             float addY = heighted ? heights[index] : 0.001f;
 
             tl.y = tr.y = br.y = bl.y = yOffset + addY;
@@ -358,7 +358,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 if (!bounds.Intersects(new Bounds(centerMarker, sizeMarker))) continue;
             }
 
-            float yOffset = elevated ? OnlineMapsElevationManagerBase.GetElevationValue((mx1 + mx2) / 2, (mz1 + mz2) / 2, bestElevationYScale, tlx, tly, brx, bry) : 0;
+            float yOffset = elevated ? OnlineMapsElevationManagerBase.GetElevation((mx1 + mx2) / 2, (mz1 + mz2) / 2, bestElevationYScale, tlx, tly, brx, bry) : 0;
             float addY = heighted ? heights[index] : 0.001f;
 
             tl.y = tr.y = br.y = bl.y = yOffset + addY;

@@ -10,7 +10,7 @@ using UnityEngine;
 /// <summary>
 /// Базовый класс для всех тайлов
 /// </summary>
-public abstract class MapTile
+public abstract partial class MapTile
 {
     /// <summary>
     /// Вызывается, когда все тайлы загружены или завершились ошибкой
