@@ -275,7 +275,12 @@ public enum MapLocaleSetting
     main2,
     french,
     taiwan,
-    tormeNia
+    tormeNia,
+    primary,
+    secondary,
+    tertiary,
+    custom,
+    kumiSystems = tormeNia
 }
 
 public enum TooltipTrigger
