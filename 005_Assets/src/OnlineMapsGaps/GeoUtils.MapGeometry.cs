@@ -18,6 +18,8 @@ public static partial class GeoUtils
     public const int GDEBABEBFCI = TileSize;
     public const int maxVerticesInMesh = 65000;
     public const int maxVerticesPerTile = 65000;
+    /// <summary>The world's width in degrees of longitude (a view that crosses the antimeridian adds it).</summary>
+    public const int tileCount = 360;
     public static readonly CultureInfo InvariantCulture = CultureInfo.InvariantCulture;
 
     public static string PersistentPath { get { return Application.persistentDataPath; } }
@@ -85,6 +87,19 @@ public static partial class GeoUtils
     public static bool IsPointInPolygonFlat(List<Vector3> polygon, float x, float z)
     {
         return IsPointInPolygon(polygon, x, z);
+    }
+
+    /// <summary>Whether (x, y) lies in the polygon given as pairs of numbers.</summary>
+    public static bool IsPointInPolygonFlat(double[] polygon, double x, double y)
+    {
+        bool inside = false;
+        int n = polygon.Length / 2;
+        for (int i = 0, j = n - 1; i < n; j = i++)
+        {
+            double xi = polygon[i * 2], yi = polygon[i * 2 + 1], xj = polygon[j * 2], yj = polygon[j * 2 + 1];
+            if ((yi > y) != (yj > y) && x < (xj - xi) * (y - yi) / (yj - yi) + xi) inside = !inside;
+        }
+        return inside;
     }
 
     public static bool IsPointInPolygonEnumerable(IEnumerable points, double x, double y)
