@@ -32,6 +32,15 @@ public abstract partial class OnlineMapsControlBase : MonoBehaviour
     public static Vector2 inputPosition;
     public static int touchCount;
 
+    /// <summary>The drawing elements of the map.</summary>
+    public OnlineMapsDrawingElementManager drawingElementManager { get { return OnlineMapsDrawingElementManager.instance; } }
+
+    /// <summary>A new raster tile of the map (registered with its tile manager).</summary>
+    public MapTile CreateTile(int x, int y, int zoom, bool background = true)
+    {
+        return new MapTile2(x, y, zoom, map);
+    }
+
     public Vector2 GetInputPosition()
     {
         return OnGetInputPosition != null ? OnGetInputPosition() : inputPosition;

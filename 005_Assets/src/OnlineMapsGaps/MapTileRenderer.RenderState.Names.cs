@@ -1,5 +1,6 @@
 // The renderer's and its render state's members under the names their callers use (several kept from the
 // obfuscated build).
+using System.Collections.Generic;
 using UnityEngine;
 
 public partial class MapTileRenderer
@@ -13,6 +14,26 @@ public partial class MapTileRenderer
     public int height { get { return Height; } }
     public float tileSize { get { return PendingView.TileSize; } }
     public Rect rect { get { return new Rect(0, 0, Width, Height); } }
+
+    // The renderer's steps under the names its other fragments call them.
+    private List<MapTile> ResolveParentTiles(List<MapTile> tiles, int zoom) { return ResolveParentTiles3(tiles, zoom); }
+    private Rect CopyTileToCanvasFromControl(MapTile tile, int? offsetX) { return CopyTileToCanvas2(tile, offsetX); }
+    private Rect CopyControlTile(MapTile tile, int? offsetX) { return CopyTileToCanvas2(tile, offsetX); }
+    private Rect DrawTileToCanvas(MapTile tile, int? offsetX) { return CopyTileToCanvas2(tile, offsetX); }
+    private Rect CopyMapTile(MapTile tile, int? offsetX) { return CopyTileToCanvas2(tile, offsetX); }
+    private Rect CopyCoarseTile(MapTile tile) { return CopyTileToCanvas2(tile); }
+    private bool CopyTilePixelsFallback(MapTile tile, int x, int y, int size, int sx, int sy) { return CopyTilePixelsFromAncestor(tile, x, y, size, sx, sy); }
+    private bool CopyParentPixels(MapTile tile, int x, int y, int size, int sx, int sy) { return TryCopyFromAncestor(tile, x, y, size, sx, sy); }
+    private bool CopyParentPixelsLocked(MapTile tile, int x, int y, int size, int sx, int sy) { return TryCopyFromAncestor(tile, x, y, size, sx, sy); }
+    private void OnChildTileReady(MapTile2 tile) { OnTileReady(tile); }
+    private void FlushPendingTiles2() { FlushPendingTiles(); }
+    private void RefreshView() { ComputeViewOffset(); }
+    private void UpdateOffset() { UpdatePixelOffset(); }
+    private void RecalculateOffsetDirect() { UpdatePixelOffset(); }
+    private void UpdateOutputPixels() { CopyPixelsToOutput(); }
+    private void CopyCanvasToOutput() { CopyPixelsToOutput(); }
+    private void RebuildMapTiles() { RenderTiles(); }
+    private void RebuildMapTilesLocked() { RenderTiles(); }
 
     public void ApplyTile(MapTile tile) { EnqueueTile(tile); }
     public void ApplyTexture(MapTile tile) { EnqueueTile(tile); }

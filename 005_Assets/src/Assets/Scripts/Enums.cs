@@ -90,7 +90,8 @@ public enum LoadState2
     loading,
     loaded,
     error,
-    disposed
+    disposed,
+    scheduled = loading
 }
 
 public enum LogSeverity

@@ -2,7 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
-public class MapTile2 : MapTile
+public partial class MapTile2 : MapTile
 {
 	public static Color32[] EmptyPixels;
 	public static Texture2D PlaceholderTexture;

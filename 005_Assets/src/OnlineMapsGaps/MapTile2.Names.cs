@@ -1,0 +1,8 @@
+// The raster tile's pixels under the names the renderer calls them.
+using UnityEngine;
+
+public partial class MapTile2
+{
+    public Color32[] GetPixels() { return GetDisplayPixels(); }
+    public Color32[] EJGNMKGKOCA() { return GetDisplayPixels(); }
+}
