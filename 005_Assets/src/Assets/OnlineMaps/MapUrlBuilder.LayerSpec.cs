@@ -32,7 +32,8 @@ public partial class MapUrlBuilder : LoadOperation
         {
             enabled,
             disabled,
-            defaults
+            defaults,
+            unknown = defaults
         }
 
         /// <summary>
