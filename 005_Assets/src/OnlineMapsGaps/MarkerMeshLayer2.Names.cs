@@ -17,6 +17,7 @@ public partial class MarkerMeshLayer2
 
     private OnlineMapsElevationManagerBase ElevationSampler { get { return ElevationManager; } }
 
+    private void UpdateMeshSubmeshes(int batch, List<Texture> textures, List<List<int>> indexes, int markerIndex) { CommitBatchMeshes(batch, textures, indexes, markerIndex); }
     private void BuildQuadMeshLayoutA(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
     private void BuildQuadMeshLayoutB(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
     private void BuildQuadMeshLayoutC(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }

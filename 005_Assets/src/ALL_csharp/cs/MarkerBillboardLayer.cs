@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class MarkerBillboardLayer : MarkerMeshLayer
+public partial class MarkerBillboardLayer : MarkerMeshLayer
 {
     public MarkerBillboardLayer(OnlineMapsControlBaseDynamicMesh control)
     {
@@ -125,7 +125,7 @@ public class MarkerBillboardLayer : MarkerMeshLayer
         }
         if (this.MarkerObjects != null)
         {
-            GameObject[] markerObjects = this.MarkerObjects;
+            GameObject[] markerObjects = this.MarkerObjects.ToArray();
             for (int i = 0; i < markerObjects.Length; i++)
             {
                 MapGeometry.SafeDestroy(markerObjects[i]);

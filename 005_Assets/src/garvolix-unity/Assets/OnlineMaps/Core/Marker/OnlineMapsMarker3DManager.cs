@@ -20,13 +20,13 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         Map.GetCorners(out tlx, out tly, out brx, out bry);
         if (brx < tlx) brx += 360;
 
-        int zoom = Map.GetBuffer().RenderState.IntZoom;
+        int zoom = Map.GetBuffer().renderState.IntZoom;
         int mapWidth = 1 << zoom;
         double mapMinX, mapMinY;
         Map.projection.CoordinatesToTile(tlx, tly, zoom, out mapMinX, out mapMinY);
         float bestElevationYScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
-        float markerTileScaleX = -DynamicMeshControl.sizeInScene.x / Map.GetBuffer().RenderState.Width;
-        float markerTileScaleY = DynamicMeshControl.sizeInScene.y / Map.GetBuffer().RenderState.Height;
+        float markerTileScaleX = -DynamicMeshControl.sizeInScene.x / Map.GetBuffer().renderState.Width;
+        float markerTileScaleY = DynamicMeshControl.sizeInScene.y / Map.GetBuffer().renderState.Height;
 
         if (markerQuads != null)
         {
@@ -93,7 +93,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             mesh.Clear();
         }
 
-        float zoomFactor = Map.GetBuffer().RenderState.ZoomFactor;
+        float zoomFactor = Map.GetBuffer().renderState.ZoomFactor;
 
         // Create marker vertices.
         Matrix4x4 m4x4 = new Matrix4x4();
