@@ -20,6 +20,9 @@ public abstract partial class DrawingElement
     public GameObject gameObject;
 
     public Action<DrawingElement> OnClick;
+    public Action<DrawingElement> OnDestroyed;
+    /// <summary>Called for every element that the tooltip layer releases.</summary>
+    public static Action<DrawingElement> AnyElementAction;
 
     /// <summary>The view's corners (longitude and latitude) when the mesh was last made.</summary>
     protected double ViewLeft, ViewTop, ViewRight, ViewBottom;

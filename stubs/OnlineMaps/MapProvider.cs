@@ -9,6 +9,7 @@ public partial class MapProvider
     public string id;
     public string title;
     public MapType[] types;
+    public string Id { get { return id; } }
 
     public MapProvider(string id, string title, params MapType[] types)
     {
@@ -80,6 +81,9 @@ public partial class MapProvider
         }
 
         public string fullID { get { return provider.id + "." + id; } }
+        public string FullId { get { return fullID; } }
+        public string Id { get { return id; } }
+        public MapProvider Provider { get { return provider; } }
 
         public string ExpandBraceWordTokens(MapTile tile)
         {

@@ -2,4 +2,7 @@
 public abstract partial class MarkerDrawerBase
 {
     public virtual void Reset() { }
+
+    /// <summary>The map whose markers the drawer draws.</summary>
+    protected OnlineMaps MapControl { get { return OnlineMaps.instance; } }
 }

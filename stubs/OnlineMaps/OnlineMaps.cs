@@ -138,6 +138,13 @@ public partial class OnlineMaps : MonoBehaviour
         projection.ToGridCoordinates(longitude, latitude, zoom, out tx, out ty);
     }
 
+    public void SetTilePosition(double tx, double ty, int atZoom)
+    {
+        double lng, lat;
+        projection.FromGridCoordinates(tx, ty, atZoom, out lng, out lat);
+        SetPosition(lng, lat);
+    }
+
     public void SetTilePosition(double tx, double ty)
     {
         double lng, lat;

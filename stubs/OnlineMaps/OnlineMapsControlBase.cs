@@ -18,6 +18,12 @@ public abstract partial class OnlineMapsControlBase : MonoBehaviour
     public bool allowUserControl = true;
     public bool allowZoom = true;
 
+    public bool mipmapForTiles;
+    /// <summary>The marker that the user drags (set by the scripts on a long press).</summary>
+    public OnlineMapsMarkerBase dragMarker;
+    /// <summary>The drawer of the 2D markers, when a script replaces the default one.</summary>
+    public object markerDrawer;
+
     public Action OnDrawMarkers;
     public Action OnMapPress;
     public Action OnMapRelease;
@@ -52,6 +58,22 @@ public abstract partial class OnlineMapsControlBase : MonoBehaviour
     }
 
     public void UpdateLastPosition() { }
+
+    /// <summary>Tells the map's listeners that the pointer went down / up on it (as a press on the map itself).</summary>
+    public void InvokeBasePress() { if (OnMapPress != null) OnMapPress(); }
+    public void InvokeBaseRelease() { if (OnMapRelease != null) OnMapRelease(); }
+
+    /// <summary>The coordinate under the input position (or under a screen position).</summary>
+    public Vector2 GetCoords() { return GetCoords(GetInputPosition()); }
+
+    public Vector2 GetCoords(Vector2 position)
+    {
+        double lng, lat;
+        GetCoords(position, out lng, out lat);
+        return new Vector2((float)lng, (float)lat);
+    }
+
+    public bool GetCoords(out double lng, out double lat) { return GetCoords(GetInputPosition(), out lng, out lat); }
 
     /// <summary>Changes the zoom by delta, keeping the coordinate under the screen point in place.</summary>
     public void ZoomOnPoint(float delta, Vector2 screenPoint)

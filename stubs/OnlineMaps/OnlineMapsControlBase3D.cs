@@ -14,6 +14,14 @@ public abstract partial class OnlineMapsControlBase3D : OnlineMapsControlBase
     public OnlineMapsElevationManagerBase elevationManager;
     public Action OnUpdate3DMarkers;
 
+    /// <summary>The screen position of a coordinate.</summary>
+    public void GetPosition(double lng, double lat, out double x, out double y)
+    {
+        Vector2 p = GetScreenPosition(lng, lat);
+        x = p.x;
+        y = p.y;
+    }
+
     protected override void Awake()
     {
         base.Awake();

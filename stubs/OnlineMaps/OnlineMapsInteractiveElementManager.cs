@@ -21,7 +21,7 @@ public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBe
 
     public List<U> items { get { return _items; } }
     public int Count { get { return _items.Count; } }
-    public int CountItems() { return _items.Count; }
+    public static int CountItems { get { return _instance != null ? _instance._items.Count : 0; } }
 
     public IEnumerator<U> GetEnumerator() { return _items.GetEnumerator(); }
     IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

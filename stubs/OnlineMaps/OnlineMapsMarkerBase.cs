@@ -38,6 +38,14 @@ public abstract partial class OnlineMapsMarkerBase : IDisposable
     public bool locked;
     public OnlineMapsRange range = new OnlineMapsRange();
     public object customData;
+    private readonly System.Collections.Generic.Dictionary<string, object> customFields = new System.Collections.Generic.Dictionary<string, object>();
+
+    /// <summary>The marker's custom fields by name.</summary>
+    public object this[string key]
+    {
+        get { object v; return customFields.TryGetValue(key, out v) ? v : null; }
+        set { customFields[key] = value; }
+    }
     public int order;
     public float positionAltitude;
 

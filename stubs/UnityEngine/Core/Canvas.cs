@@ -6,5 +6,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
+        public float scaleFactor { get; set; } = 1f;
     }
 }

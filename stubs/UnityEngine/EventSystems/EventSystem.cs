@@ -9,6 +9,9 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
+        /// <summary>The UI objects under the pointer: nothing is drawn here, so no UI is hit.</summary>
+        public void RaycastAll(PointerEventData eventData, System.Collections.Generic.List<RaycastResult> raycastResults) => raycastResults.Clear();
+
         private void OnEnable() => current = this;
 
         private void OnDisable()

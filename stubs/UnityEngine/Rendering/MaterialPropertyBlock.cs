@@ -13,6 +13,7 @@ namespace UnityEngine
         public void Clear() => m_Values.Clear();
 
         public void SetFloat(string name, float value) => m_Values[Shader.PropertyToID(name)] = value;
+        public void SetTexture(string name, Texture value) => m_Values[Shader.PropertyToID(name)] = value;
         public void SetVector(string name, Vector4 value) => m_Values[Shader.PropertyToID(name)] = value;
         public void SetBuffer(string name, ComputeBuffer value) => m_Values[Shader.PropertyToID(name)] = value;
         public void SetFloatArray(string name, float[] values) => m_Values[Shader.PropertyToID(name)] = (float[])values.Clone();
