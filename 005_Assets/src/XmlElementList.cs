@@ -2,7 +2,7 @@ using System.Collections;
 using System.Xml;
 
 #nullable disable
-public class XmlElementList : IEnumerable
+public partial class XmlElementList : IEnumerable
 {
   private readonly XmlNodeList nodeList;
 

@@ -9,6 +9,8 @@ public partial class MapProvider
     public string id;
     public string title;
     public MapType[] types;
+    /// <summary>The provider's settings (an access token...), as a tree.</summary>
+    public TreeNode[] extraFields;
     public string Id { get { return id; } }
 
     public MapProvider(string id, string title, params MapType[] types)

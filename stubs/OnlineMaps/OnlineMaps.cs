@@ -164,7 +164,10 @@ public partial class OnlineMaps : MonoBehaviour
 
     public Vector2 topLeftPosition { get { double a, b, c, d; GetCorners(out a, out b, out c, out d); return new Vector2((float)a, (float)b); } }
     public Vector2 bottomRightPosition { get { double a, b, c, d; GetCorners(out a, out b, out c, out d); return new Vector2((float)c, (float)d); } }
-    public Vector2 GetTopLeftPosition() { return topLeftPosition; }
+    /// <summary>The view (the marker layer reads its size as mapWidth and mapHeight).</summary>
+    public OnlineMaps GetTopLeftPosition() { return this; }
+    public int mapWidth { get { return width; } }
+    public int mapHeight { get { return height; } }
     public Vector2 GetBottomRightPosition() { return bottomRightPosition; }
 
     /// <summary>Whether a coordinate lies in the view.</summary>

@@ -19,6 +19,8 @@ public abstract partial class OnlineMapsControlBase : MonoBehaviour
     public bool allowZoom = true;
 
     public bool mipmapForTiles;
+    /// <summary>The renderer that shows the map's texture (texture and 3D controls).</summary>
+    public Renderer rendererInstance;
     /// <summary>The marker that the user drags (set by the scripts on a long press).</summary>
     public OnlineMapsMarkerBase dragMarker;
     /// <summary>The drawer of the 2D markers, when a script replaces the default one.</summary>

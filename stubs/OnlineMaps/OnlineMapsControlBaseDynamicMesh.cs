@@ -32,6 +32,8 @@ public abstract partial class OnlineMapsControlBaseDynamicMesh : OnlineMapsContr
         return transform.position + transform.rotation * new Vector3((float)(-px * sizeInScene.x), y, (float)(pz * sizeInScene.y));
     }
 
+    public Vector3 GetWorldPosition(Vector2 coordinates) { return GetWorldPosition(coordinates.x, coordinates.y); }
+
     public Vector3 GetWorldPosition(double lng, double lat)
     {
         double tlx, tly, brx, bry;

@@ -20,6 +20,7 @@ public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBe
     public OnlineMaps cb { get { return map; } }
 
     public List<U> items { get { return _items; } }
+    public U this[int index] { get { return _items[index]; } }
     public int Count { get { return _items.Count; } }
     public static int CountItems { get { return _instance != null ? _instance._items.Count : 0; } }
 

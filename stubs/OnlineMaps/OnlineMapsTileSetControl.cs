@@ -8,6 +8,12 @@ public partial class OnlineMapsTileSetControl : OnlineMapsControlBaseDynamicMesh
     public bool compressTextures = true;
     public bool checkScreenSizeForWheelZoom;
 
+    public void Resize(int width, int height, float sizeX, float sizeY)
+    {
+        Resize(width, height, false);
+        sizeInScene = new Vector2(sizeX, sizeY);
+    }
+
     public void Resize(int width, int height, bool changeSizeInScene = true)
     {
         map.width = width;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Reflection;
-public class NodeSet : JsonNode2
+public partial class NodeSet : JsonNode2
 {
 	//------------------------------------------------------------------------------
 	// List

@@ -28,9 +28,7 @@ public class DirectionsResponse
     {
         string encoded = node.IsDetached ? null : node.ReadString("points");
         if (string.IsNullOrEmpty(encoded)) return new OnlineMapsVector2d[0];
-        List<OnlineMapsVector2d> points = new List<OnlineMapsVector2d>();
-        foreach (UnityEngine.Vector2 p in GeoUtils.DecodePolylineVector2d(encoded)) points.Add(OnlineMapsVector2d.FromVectorFull(p));
-        return points.ToArray();
+        return GeoUtils.DecodePolylineVector2d(encoded);
     }
 
     public class DirectionsRoute

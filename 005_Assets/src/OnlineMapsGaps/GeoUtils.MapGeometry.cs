@@ -185,9 +185,9 @@ public static partial class GeoUtils
         if (names.Count > 0) builder.Append("&").Append(key).Append("=").Append(string.Join(",", names.ToArray()));
     }
 
-    public static Vector2[] DecodePolylineVector2d(string encoded)
+    public static OnlineMapsVector2d[] DecodePolylineVector2d(string encoded)
     {
-        List<Vector2> points = new List<Vector2>();
+        List<OnlineMapsVector2d> points = new List<OnlineMapsVector2d>();
         int index = 0, lat = 0, lng = 0;
         while (index < encoded.Length)
         {
@@ -203,7 +203,7 @@ public static partial class GeoUtils
                 int d = (result & 1) != 0 ? ~(result >> 1) : result >> 1;
                 if (k == 0) lat += d; else lng += d;
             }
-            points.Add(new Vector2(lng / 1e5f, lat / 1e5f));
+            points.Add(new OnlineMapsVector2d(lng / 1e5, lat / 1e5));
         }
         return points.ToArray();
     }

@@ -30,6 +30,7 @@ public partial class MarkerMeshLayer2
         public MarkerMeshLayer2 Owner;
         public double LeftLng, TopLat, RightLng, BottomLat;
         public int Zoom;
+        public int zoom { get { return Zoom; } set { Zoom = value; } }
 
         public bool IsVisible(OnlineMapsMarker marker)
         {

@@ -2,6 +2,7 @@
 public partial class OnlineMapsRange
 {
     public bool InRange(float value) { return IsWithinBounds(value); }
+    public bool Contains(float value) { return IsWithinBounds(value); }
     public bool IsInRange(float value) { return IsWithinBounds(value); }
     public bool IsWithinLimits(float value) { return IsWithinBounds(value); }
     public bool AHCDACBMBEN(float value) { return IsWithinBounds(value); }

@@ -9,6 +9,7 @@ public partial class TileManager
     public List<MapTile> GetTiles() { return GetAllTiles(); }
     public List<MapTile> IBLDEGCCLMD() { return GetAllTiles(); }
     public bool GetTile(int zoom, int x, int y, out MapTile tile) { return TryFindTile(zoom, x, y, out tile); }
+    public MapTile GetTile(int zoom, int x, int y) { return FindTile(zoom, x, y); }
     public void JDILGPGBGFO() { ReleaseDisposedTiles(); }
     public void ReleaseAll() { ClearTileLists(); }
     public void Dispose() { DisposeCache(); }

@@ -1,4 +1,4 @@
-public class RouteResult
+public partial class RouteResult
 {
     public int Code;
     public string Status;
@@ -20,7 +20,7 @@ public class RouteResult
         public string[] Lanes;
         public StepTiming Timing;
     }
-    public class Coordinate
+    public partial class Coordinate
     {
         public double Latitude;
         public double Longitude;

@@ -1,1 +1,1 @@
-public enum PivotBoundsMode { pivot, bounds }
+public enum PivotBoundsMode { pivot, bounds, notChecking, tilesetBoundary = bounds }
