@@ -21,6 +21,12 @@ public abstract partial class DrawingElement
 
     public Action<DrawingElement> OnClick;
     public Action<DrawingElement> OnDestroyed;
+    public Action<DrawingElement> OnInitialized;
+    public Action<DrawingElement> OnHidden;
+    public Action<DrawingElement> OnClicked;
+    public Action<DrawingElement> OnUpdated;
+    /// <summary>The text of the element's tooltip.</summary>
+    public string Description;
     /// <summary>Called for every element that the tooltip layer releases.</summary>
     public static Action<DrawingElement> AnyElementAction;
 

@@ -166,6 +166,8 @@ public partial class OnlineMaps : MonoBehaviour
     public Vector2 bottomRightPosition { get { double a, b, c, d; GetCorners(out a, out b, out c, out d); return new Vector2((float)c, (float)d); } }
     /// <summary>The view (the marker layer reads its size as mapWidth and mapHeight).</summary>
     public OnlineMaps GetTopLeftPosition() { return this; }
+    public void GetTopLeftPosition(out double lng, out double lat) { double a, b; GetCorners(out lng, out lat, out a, out b); }
+    public void GetBottomRightPosition(out double lng, out double lat) { double a, b; GetCorners(out a, out b, out lng, out lat); }
     public int mapWidth { get { return width; } }
     public int mapHeight { get { return height; } }
     public Vector2 GetBottomRightPosition() { return bottomRightPosition; }

@@ -16,6 +16,9 @@ public abstract partial class OnlineMapsControlBaseDynamicMesh : OnlineMapsContr
     public Vector3 positionOffset;
     public Action OnMeshUpdated;
 
+    /// <summary>Whether the pointer is over a UI element (nothing is drawn here: never).</summary>
+    public bool IsCursorOnUIElement(Vector2 position) { return false; }
+
     /// <summary>Rebuilds the map's mesh (here: the map redraws and the mesh listeners are told).</summary>
     public void UpdateControl()
     {

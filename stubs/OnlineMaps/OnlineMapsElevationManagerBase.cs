@@ -74,6 +74,9 @@ public abstract partial class OnlineMapsElevationManagerBase : MonoBehaviour
         return manager != null && manager.enabled ? manager.scale : 1;
     }
 
+    /// <summary>The highest loaded elevation, scaled.</summary>
+    public float GetMaxElevation(float yScale) { return maxValue * yScale; }
+
     protected virtual void Start()
     {
         map = GetComponent<OnlineMaps>();

@@ -26,7 +26,11 @@ public abstract partial class OnlineMapsLocationServiceGenericBase<T> : MonoBeha
     protected float _speed;
     public float speed { get { return _speed; } }
 
-    protected abstract JsonNode2 SaveSettings();
+    /// <summary>The service's settings as JSON (the subclass appends its own).</summary>
+    protected virtual JsonNode2 SaveSettings()
+    {
+        return JsonReader.WrapNode(new { useGPSEmulator, emulatorPosition = new { emulatorPosition.x, emulatorPosition.y }, emulatorCompass, maxPositionCount });
+    }
     protected abstract void GetLastLocation(out float lng, out float lat);
     public abstract bool IsLocationServiceRunning();
     public abstract bool TryStartLocationService();

@@ -1,4 +1,5 @@
 // Stand-in for the Online Maps core's tileset control (absent from the repository): the map drawn as a mesh of tiles.
+using System;
 using UnityEngine;
 
 public partial class OnlineMapsTileSetControl : OnlineMapsControlBaseDynamicMesh
@@ -7,6 +8,8 @@ public partial class OnlineMapsTileSetControl : OnlineMapsControlBaseDynamicMesh
 
     public bool compressTextures = true;
     public bool checkScreenSizeForWheelZoom;
+    public Action OnSmoothZoomBegin;
+    public Action OnSmoothZoomFinish;
 
     public void Resize(int width, int height, float sizeX, float sizeY)
     {

@@ -28,7 +28,7 @@ public class DirectionsResponse
     {
         string encoded = node.IsDetached ? null : node.ReadString("points");
         if (string.IsNullOrEmpty(encoded)) return new OnlineMapsVector2d[0];
-        return GeoUtils.DecodePolylineVector2d(encoded);
+        return GeoUtils.DecodePolylineVector2d(encoded).ToArray();
     }
 
     public class DirectionsRoute

@@ -185,7 +185,7 @@ public static partial class GeoUtils
         if (names.Count > 0) builder.Append("&").Append(key).Append("=").Append(string.Join(",", names.ToArray()));
     }
 
-    public static OnlineMapsVector2d[] DecodePolylineVector2d(string encoded)
+    public static List<OnlineMapsVector2d> DecodePolylineVector2d(string encoded)
     {
         List<OnlineMapsVector2d> points = new List<OnlineMapsVector2d>();
         int index = 0, lat = 0, lng = 0;
@@ -205,6 +205,6 @@ public static partial class GeoUtils
             }
             points.Add(new OnlineMapsVector2d(lng / 1e5, lat / 1e5));
         }
-        return points.ToArray();
+        return points;
     }
 }

@@ -25,6 +25,8 @@ public partial class MapTileRenderer
     private bool CopyTilePixelsFallback(MapTile tile, int x, int y, int size, int sx, int sy) { return CopyTilePixelsFromAncestor(tile, x, y, size, sx, sy); }
     private bool CopyParentPixels(MapTile tile, int x, int y, int size, int sx, int sy) { return TryCopyFromAncestor(tile, x, y, size, sx, sy); }
     private bool CopyParentPixelsLocked(MapTile tile, int x, int y, int size, int sx, int sy) { return TryCopyFromAncestor(tile, x, y, size, sx, sy); }
+    private void AddVisibleTileAt(int zoom, OnlineMapsVector2i origin, int maxY, List<MapTile> tiles, int y, int tileX) { RequestTileAtLevel(zoom, origin, maxY, tiles, y, tileX); }
+    private void RequestTileAtLevelAlt(int zoom, OnlineMapsVector2i origin, int maxY, List<MapTile> tiles, int y, int tileX) { RequestTileAtLevel(zoom, origin, maxY, tiles, y, tileX); }
     private void OnChildTileReady(MapTile2 tile) { OnTileReady(tile); }
     private void FlushPendingTiles2() { FlushPendingTiles(); }
     private void RefreshView() { ComputeViewOffset(); }

@@ -30,7 +30,13 @@ public partial class XmlNodeWrapper
     public ElementCollection FindNodes(string xpath, XmlNamespaceManager namespaceManager = null) { return new ElementCollection(element == null ? null : element.SelectNodes(xpath, namespaceManager)); }
     public ElementCollection SelectNodeList(string xpath, XmlNamespaceManager namespaceManager = null) { return new ElementCollection(element == null ? null : element.SelectNodes(xpath, namespaceManager)); }
     public ElementCollection SelectNodes2(string xpath, XmlNamespaceManager namespaceManager = null) { return new ElementCollection(element == null ? null : element.SelectNodes(xpath, namespaceManager)); }
-    public ExtendedNamespaceManager CreateNamespaceScope(string prefix = null) { return CreateNamespaceResolver(prefix); }
+    public PrefixedNamespaceManager CreateNamespaceScope(string prefix = null)
+    {
+        PrefixedNamespaceManager manager = new PrefixedNamespaceManager(OwnerDocument.NameTable);
+        if (prefix == null) prefix = RawElement.GetPrefixOfNamespace(RawElement.NamespaceURI);
+        manager.AddNamespace(prefix, RawElement.NamespaceURI);
+        return manager;
+    }
 
     public XmlNodeWrapper ChildByName(string name) { return GetChild(name); }
     public XmlNodeWrapper GetChildByKey(string name) { return GetChild(name); }

@@ -13,7 +13,10 @@ namespace UnityEngine
             hitInfo = default(RaycastHit);
             float distance;
             if (!bounds.IntersectRay(ray, out distance) || distance > maxDistance) return false;
-            hitInfo = new RaycastHit { collider = this, point = ray.GetPoint(distance), distance = distance, normal = Vector3.up };
+            Vector3 point = ray.GetPoint(distance);
+            Bounds b = bounds;
+            Vector2 uv = new Vector2(b.size.x > 0 ? (point.x - b.min.x) / b.size.x : 0, b.size.z > 0 ? (point.z - b.min.z) / b.size.z : 0);
+            hitInfo = new RaycastHit { collider = this, point = point, distance = distance, normal = Vector3.up, textureCoord = uv };
             return true;
         }
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-public class MapServiceRequest : LoadOperation
+public partial class MapServiceRequest : LoadOperation
 {
     private const string Endpoint = "https://api.what3words.com/v2/";
 

@@ -1,4 +1,4 @@
-public class MapSearchService : LoadOperation
+public partial class MapSearchService : LoadOperation
 {
 	public abstract class RequestBase
 	{

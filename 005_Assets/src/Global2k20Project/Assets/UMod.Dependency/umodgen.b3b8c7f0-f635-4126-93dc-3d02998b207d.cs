@@ -1,12 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
 
-public class GeoDataset
+public partial class GeoDataset
 {
 	public GeometryNode[] Features;
 	public double[] Weights;
 
-	public class GeometryNode
+	public partial class GeometryNode
 	{
 		public BoundingBox Bounds;
 		public string Kind;

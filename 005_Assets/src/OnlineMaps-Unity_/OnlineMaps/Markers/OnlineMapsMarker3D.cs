@@ -17,6 +17,7 @@ public partial class OnlineMapsMarker3D : OnlineMapsMarkerBase
         scene, //в масштабе сцены
         realWorld, //в масштабе реального мира
         meters, //в метрах
+        screen,
     }
 
     #endregion

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Object that stores information about the requested data.
 /// </summary>
-public abstract class AsyncOperationBase
+public abstract partial class AsyncOperationBase
 {
     /// <summary>
     /// Occurs when async operation has failed
