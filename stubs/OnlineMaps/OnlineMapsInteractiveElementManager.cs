@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBehaviour, IEnumerable<U>
+public abstract partial class OnlineMapsInteractiveElementManager<T, U> : OnlineMapsInteractiveElementManagerBase, IEnumerable<U>
     where T : OnlineMapsInteractiveElementManager<T, U>
 {
     protected static T _instance;
@@ -12,12 +12,6 @@ public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBe
 
     public static T instance { get { return _instance; } }
 
-    public OnlineMaps map;
-    public OnlineMaps Instance { get { return map; } }
-    public OnlineMaps MapInstance { get { return map; } }
-
-    /// <summary>The manager's map (the marker drawers name it cb).</summary>
-    public OnlineMaps cb { get { return map; } }
 
     public List<U> items { get { return _items; } }
     public U this[int index] { get { return _items[index]; } }
@@ -55,10 +49,6 @@ public abstract partial class OnlineMapsInteractiveElementManager<T, U> : MonoBe
 
     protected virtual void SetManager(U item) { }
 
-    public void Redraw()
-    {
-        if (map != null) map.Redraw();
-    }
 
     protected virtual void OnEnable()
     {

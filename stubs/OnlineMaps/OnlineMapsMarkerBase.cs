@@ -19,15 +19,14 @@ public abstract partial class OnlineMapsMarkerBase : IDisposable
     public Action<OnlineMapsMarkerBase> OnDrag;
 
     /// <summary>The manager that holds the marker (OnlineMapsMarkerManager or OnlineMapsMarker3DManager).</summary>
-    public object manager;
+    public OnlineMapsInteractiveElementManagerBase manager;
 
     /// <summary>The map of the marker's manager, else the map of the scene.</summary>
     protected OnlineMaps map
     {
         get
         {
-            Component m = manager as Component;
-            OnlineMaps result = m != null ? m.GetComponent<OnlineMaps>() : null;
+            OnlineMaps result = manager != null ? manager.map : null;
             return result != null ? result : OnlineMaps.instance;
         }
     }

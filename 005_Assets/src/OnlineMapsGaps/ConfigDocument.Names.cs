@@ -3,6 +3,12 @@ using System.Collections.Generic;
 
 public partial class ConfigDocument
 {
+    /// <summary>The Overpass request of a query, under the name the OSM example calls it.</summary>
+    public static ConfigDocument FromJsonText(string query)
+    {
+        return CreateOverpassRequest(query);
+    }
+
     private static void ParseListedDocument(string response, out List<GeoNode> nodes, out List<Way> ways, out List<Relation> relations, out List<TaggedElement> areas)
     {
         ParseOsmElements(response, out nodes, out ways, out relations, out areas);

@@ -22,6 +22,11 @@ public abstract partial class CoordinateTransform
         ToGridCoordinates(lng, lat, OnlineMaps.instance.zoom, out tx, out ty);
     }
 
+    public void GetPosition(double lng, double lat, int zoom, out double tx, out double ty)
+    {
+        ToGridCoordinates(lng, lat, zoom, out tx, out ty);
+    }
+
     public void GetTileRect(double tx, double ty, int zoom, out double lng, out double lat)
     {
         FromGridCoordinates(tx, ty, zoom, out lng, out lat);

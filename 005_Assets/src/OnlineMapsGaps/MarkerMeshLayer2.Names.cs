@@ -17,6 +17,9 @@ public partial class MarkerMeshLayer2
 
     private OnlineMapsElevationManagerBase ElevationSampler { get { return ElevationManager; } }
 
+    /// <summary>The projection that places the view's centre (one fragment names it center).</summary>
+    private CoordinateTransform center { get { return Map.projection; } }
+
     private void UpdateMeshSubmeshes(int batch, List<Texture> textures, List<List<int>> indexes, int markerIndex) { CommitBatchMeshes(batch, textures, indexes, markerIndex); }
     private void BuildQuadMeshLayoutA(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
     private void BuildQuadMeshLayoutB(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }

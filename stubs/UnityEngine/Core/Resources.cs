@@ -17,6 +17,7 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance) =>
             s_Placeholders.TryGetValue(path, out var placeholder) && systemTypeInstance.IsInstanceOfType(placeholder) ? placeholder : null;
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+        public static ResourceRequest LoadAsync(string path) => new ResourceRequest { asset = Load(path) };
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
