@@ -1,0 +1,8 @@
+// Stand-in for ClipperLib.PolyFillType.
+namespace ClipperLib
+{
+    public enum PolyFillType
+    {
+        pftEvenOdd, pftNonZero, pftPositive, pftNegative
+    }
+}

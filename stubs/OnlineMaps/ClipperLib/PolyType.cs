@@ -1,0 +1,8 @@
+// Stand-in for ClipperLib.PolyType.
+namespace ClipperLib
+{
+    public enum PolyType
+    {
+        ptSubject, ptClip
+    }
+}
