@@ -9,8 +9,28 @@ using UnityEngine;
 
 public partial class OnlineMaps : MonoBehaviour
 {
-    /// <summary>The base address of the map web services (tiles, geocoding, places, directions, elevation).</summary>
-    public static string servicesUrl = "http://127.0.0.1:8080";
+    private static string _servicesUrl;
+
+    /// <summary>
+    /// The base address of the map web services (tiles, geocoding, places, directions, elevation). When it is set, every
+    /// download of the scripts (DownloadRequest) goes to it: the request's path and query are kept, its scheme and host
+    /// replaced (DownloadRequest.UrlRewriter).
+    /// </summary>
+    public static string servicesUrl
+    {
+        get { return _servicesUrl; }
+        set
+        {
+            _servicesUrl = string.IsNullOrEmpty(value) ? null : value.TrimEnd('/');
+            DownloadRequest.UrlRewriter = _servicesUrl == null ? null : (Func<string, string>)ToServices;
+        }
+    }
+
+    private static string ToServices(string url)
+    {
+        Uri uri;
+        return Uri.TryCreate(url, UriKind.Absolute, out uri) ? _servicesUrl + uri.PathAndQuery : url;
+    }
 
     public static bool isPlaying = true;
     public static Action<OnlineMaps> OnPreloadTiles;

@@ -38,6 +38,9 @@ namespace UnityEngine.Networking
 
         public static string EscapeURL(string s) => Uri.EscapeDataString(s);
 
+        /// <summary>The requests that got an answer (or failed), in order: what a host shows of the network.</summary>
+        public static readonly List<UnityWebRequest> Answered = new List<UnityWebRequest>();
+
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         public static UnityWebRequest Get(string url) => new UnityWebRequest(url, "GET");
@@ -85,6 +88,7 @@ namespace UnityEngine.Networking
                 error = e.Message;
                 result = Result.ConnectionError;
             }
+            lock (Answered) Answered.Add(this);
             isDone = true;
         }
 

@@ -1,0 +1,166 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Networking;
+using Object = UnityEngine.Object;
+
+namespace UnityPlayer.Parts
+{
+    /// <summary>
+    /// 005 Online Maps: the scene of an Online Maps example, as its Unity scene holds it: a camera and the map on a plane
+    /// (OnlineMaps, its texture control, the marker, 3D marker and drawing managers), then the example named by
+    /// --example=ClassName (an Online Maps example or demo). The map's web services are those of --services=URL (the
+    /// map-services stand-in server), the map starts at --lng, --lat, --zoom; --field=NAME=VALUE sets the example's
+    /// fields as the scene's inspector would. The user's actions: --click=X,Y clicks the map at a screen position,
+    /// --button=TEXT presses an IMGUI button. The part runs until the requests have settled, then prints the map's
+    /// state: position, zoom, markers, drawing elements, tiles, and the requests answered with what they returned.
+    /// </summary>
+    public class OnlineMapsPart : IPart
+    {
+        private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
+        private string[] _clicks = new string[0];
+        private int _answered = -1;
+        private int _stableSince;
+
+        public string Name => "OnlineMaps";
+
+        public void Start(string[] args)
+        {
+            var exampleName = Program.Arg(args, "--example") ?? throw new ArgumentException("--example=ClassName is required");
+            var exampleType = typeof(OnlineMaps).Assembly.GetTypes()
+                .FirstOrDefault(t => t.Name == exampleName && typeof(MonoBehaviour).IsAssignableFrom(t))
+                ?? throw new ArgumentException("No example or demo named " + exampleName);
+            OnlineMaps.servicesUrl = Program.Arg(args, "--services");
+            _clicks = (Program.Arg(args, "--click") ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var button in args.Where(a => a.StartsWith("--button=")).Select(a => a.Substring(9))) GUI.Press(button);
+
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.transform.position = new Vector3(-512, 700, 512);
+            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+
+            var map = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            map.name = "Map";
+            map.transform.localScale = new Vector3(1024, 1024, 1);
+            Object.Destroy(map.GetComponent<MeshCollider>());
+            map.AddComponent<BoxCollider>().size = new Vector3(1, 1, 0.01f);
+            var onlineMaps = map.AddComponent<OnlineMaps>();
+            map.AddComponent<OnlineMapsMarkerManager>();
+            map.AddComponent<OnlineMapsMarker3DManager>();
+            map.AddComponent<OnlineMapsDrawingElementManager>();
+            map.AddComponent<OnlineMapsTextureControl>();
+            onlineMaps.SetPositionAndZoom(Number(args, "--lng", 151.2093), Number(args, "--lat", -33.8688), (float)Number(args, "--zoom", 15));
+
+            var example = new GameObject(exampleName).AddComponent(exampleType);
+            foreach (var field in args.Where(a => a.StartsWith("--field=")).Select(a => a.Substring(8)))
+            {
+                var eq = field.IndexOf('=');
+                if (eq < 1) throw new ArgumentException("--field=NAME=VALUE expected: " + field);
+                SetMember(example, field.Substring(0, eq), field.Substring(eq + 1));
+            }
+            Console.WriteLine("Scene of {0}: map at {1} zoom {2}, services {3}", exampleName, Position(onlineMaps), onlineMaps.floatZoom, OnlineMaps.servicesUrl ?? "(none)");
+        }
+
+        private static double Number(string[] args, string name, double fallback)
+        {
+            var text = Program.Arg(args, name);
+            return text == null ? fallback : double.Parse(text, Invariant);
+        }
+
+        /// <summary>Sets a public field or property of the example from text, as the inspector would.</summary>
+        private static void SetMember(Component example, string name, string value)
+        {
+            var type = example.GetType();
+            var field = type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            var property = field == null ? type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance) : null;
+            var memberType = field?.FieldType ?? property?.PropertyType ?? throw new ArgumentException(type.Name + " has no field " + name);
+            object converted;
+            if (memberType == typeof(Vector2))
+            {
+                var p = value.Split(',');
+                converted = new Vector2(float.Parse(p[0], Invariant), float.Parse(p[1], Invariant));
+            }
+            else if (memberType.IsEnum) converted = Enum.Parse(memberType, value);
+            else converted = Convert.ChangeType(value, memberType, Invariant);
+            if (field != null) field.SetValue(example, converted);
+            else property.SetValue(example, converted, null);
+        }
+
+        public bool Update(int frame)
+        {
+            if (frame == 3)
+            {
+                foreach (var click in _clicks)
+                {
+                    var p = click.Split(',');
+                    var position = new Vector2(float.Parse(p[0], Invariant), float.Parse(p[1], Invariant));
+                    OnlineMapsControlBase.inputPosition = position;
+                    var control = OnlineMapsControlBase.instance;
+                    Console.WriteLine("Click at {0} ({1})", position, control.GetCoords(position));
+                    control.OnMapPress?.Invoke();
+                    control.OnMapRelease?.Invoke();
+                    control.OnMapClick?.Invoke();
+                }
+            }
+            int answered;
+            lock (UnityWebRequest.Answered) answered = UnityWebRequest.Answered.Count;
+            if (answered != _answered)
+            {
+                _answered = answered;
+                _stableSince = frame;
+            }
+            if (frame < 30 || frame - _stableSince < 40) return false;
+            PrintMap();
+            return true;
+        }
+
+        private static string Position(OnlineMaps map)
+        {
+            map.GetPosition(out var lng, out var lat);
+            return string.Format(Invariant, "({0:0.000000}, {1:0.000000})", lng, lat);
+        }
+
+        /// <summary>The map's state: position and zoom, markers, drawing elements, tiles, requests answered.</summary>
+        public static void PrintMap()
+        {
+            var map = OnlineMaps.instance;
+            map.GetCorners(out var tlx, out var tly, out var brx, out var bry);
+            Console.WriteLine("Map: position {0}, zoom {1}, view ({2:0.0000}, {3:0.0000}) - ({4:0.0000}, {5:0.0000}), {6} redraws",
+                Position(map), map.floatZoom.ToString(Invariant), tlx, tly, brx, bry, map.redrawCount);
+            var markers = OnlineMapsMarkerManager.instance?.items.ToList() ?? new System.Collections.Generic.List<OnlineMapsMarker>();
+            Console.WriteLine("Markers: {0}", markers.Count);
+            foreach (var m in markers)
+            {
+                m.GetPosition(out var lng, out var lat);
+                Console.WriteLine(string.Format(Invariant, "  '{0}' at ({1:0.000000}, {2:0.000000}) scale {3} {4}{5}", m.label, lng, lat, m.scale,
+                    m.enabled ? "enabled" : "disabled", m.texture != null ? " texture " + m.texture.width + "x" + m.texture.height : ""));
+            }
+            var markers3D = OnlineMapsMarker3DManager.instance?.items.ToList();
+            if (markers3D != null && markers3D.Count > 0) Console.WriteLine("3D markers: {0}", markers3D.Count);
+            var elements = OnlineMapsDrawingElementManager.instance?.items.ToList() ?? new System.Collections.Generic.List<DrawingElement>();
+            Console.WriteLine("Drawing elements: {0}", elements.Count);
+            foreach (var e in elements)
+                Console.WriteLine("  {0}{1}{2}", e.GetType().Name, string.IsNullOrEmpty(e.name) ? "" : " '" + e.name + "'", string.IsNullOrEmpty(e.Description) ? "" : " \"" + e.Description + "\"");
+            var tiles = map.tileManager.GetAllTiles();
+            Console.WriteLine("Tiles: {0} ({1})", tiles.Count,
+                string.Join(", ", tiles.GroupBy(t => t.State).Select(g => g.Count() + " " + g.Key)));
+            UnityWebRequest[] requests;
+            lock (UnityWebRequest.Answered) requests = UnityWebRequest.Answered.ToArray();
+            Console.WriteLine("Requests answered: {0}", requests.Length);
+            foreach (var group in requests.GroupBy(r => r.url.Contains("/tiles/") ? "tiles" : r.url))
+            {
+                var r = group.First();
+                if (group.Key == "tiles")
+                {
+                    Console.WriteLine("  {0} tile requests, {1} with code 200, {2} bytes", group.Count(), group.Count(x => x.responseCode == 200), group.Sum(x => x.downloadHandler.data.Length));
+                    continue;
+                }
+                var text = r.downloadHandler.text.Replace("\r", "").Replace("\n", " ");
+                Console.WriteLine("  {0} {1} -> {2}, {3} bytes: {4}", r.method, r.url, r.responseCode, r.downloadHandler.data.Length, text.Length > 300 ? text.Substring(0, 300) + "..." : text);
+            }
+            if (GUI.labels.Count > 0) Console.WriteLine("GUI labels: " + string.Join(" | ", GUI.labels.Distinct()));
+        }
+    }
+}
