@@ -149,8 +149,12 @@ public partial class OnlineMaps : MonoBehaviour
 
     public void SetPositionAndZoom(double lng, double lat, float z = 0)
     {
+        if (z > 0 && Math.Abs(Mathf.Clamp(z, 1, 20) - _zoom) > float.Epsilon)
+        {
+            _zoom = Mathf.Clamp(z, 1, 20);
+            if (OnChangeZoom != null) OnChangeZoom();
+        }
         SetPosition(lng, lat);
-        if (z > 0) floatZoom = z;
     }
 
     public void GetTilePosition(out double tx, out double ty)

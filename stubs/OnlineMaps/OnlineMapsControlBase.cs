@@ -149,6 +149,7 @@ public abstract partial class OnlineMapsControlBase : MonoBehaviour
     {
         _instance = this;
         map = GetComponent<OnlineMaps>();
+        if (map != null) map.control = this;
         markerManager = GetComponent<OnlineMapsMarkerManager>();
     }
 }

@@ -14,7 +14,7 @@ namespace UnityPlayer.Parts
     /// --example=ClassName (an Online Maps example or demo). The map's web services are those of --services=URL (the
     /// map-services stand-in server), the map starts at --lng, --lat, --zoom; --field=NAME=VALUE sets the example's
     /// fields as the scene's inspector would. The user's actions: --click=X,Y clicks the map at a screen position,
-    /// --button=TEXT presses an IMGUI button. The part runs until the requests have settled, then prints the map's
+    /// --button=TEXT presses an IMGUI button. The part runs until no request has been answered for two seconds, then prints the map's
     /// state: position, zoom, markers, drawing elements, tiles, and the requests answered with what they returned.
     /// </summary>
     public class OnlineMapsPart : IPart
@@ -22,7 +22,7 @@ namespace UnityPlayer.Parts
         private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
         private string[] _clicks = new string[0];
         private int _answered = -1;
-        private int _stableSince;
+        private readonly System.Diagnostics.Stopwatch _stable = System.Diagnostics.Stopwatch.StartNew();
 
         public string Name => "OnlineMaps";
 
@@ -109,9 +109,10 @@ namespace UnityPlayer.Parts
             if (answered != _answered)
             {
                 _answered = answered;
-                _stableSince = frame;
+                _stable.Restart();
             }
-            if (frame < 30 || frame - _stableSince < 40) return false;
+            // Settled: no request answered for two seconds (the web requests run on worker threads).
+            if (frame < 30 || _stable.ElapsedMilliseconds < 2000) return false;
             PrintMap();
             return true;
         }
