@@ -79,7 +79,7 @@ namespace WelmeTor.MapServices
                 else if (path.StartsWith("/tiles/")) Send(context, "image/png", Tile(path, q["size"]));
                 else if (path.EndsWith("/geocode/xml")) SendXml(context, Geocode(q["address"], q["latlng"]));
                 else if (path.EndsWith("/place/autocomplete/xml")) SendXml(context, Autocomplete(q["input"]));
-                else if (path.Contains("/place/") && path.EndsWith("/xml")) SendXml(context, PlaceSearch(q["query"] ?? q["keyword"] ?? q["name"], q["location"], q["radius"]));
+                else if (path.Contains("/place/") && path.EndsWith("/xml")) SendXml(context, PlaceSearch(q["query"] ?? q["keyword"] ?? q["name"], q["types"] ?? q["type"], q["location"], q["radius"]));
                 else if (path.EndsWith("/directions/xml")) SendXml(context, Directions(q["origin"], q["destination"]));
                 else if (path.EndsWith("/elevation/xml")) SendXml(context, Elevation(q["locations"]));
                 else
@@ -191,11 +191,12 @@ namespace WelmeTor.MapServices
             return xml.Append("</GeocodeResponse>").ToString();
         }
 
-        /// <summary>Google Places search's XML: the places matching the query, within the radius of the location if
-        /// one is given.</summary>
-        public string PlaceSearch(string query, string location, string radius)
+        /// <summary>Google Places search's XML: the places matching the query and of one of the types (a|b), within the
+        /// radius of the location if one is given, nearest first.</summary>
+        public string PlaceSearch(string query, string types, string location, string radius)
         {
             IEnumerable<Place> found = string.IsNullOrEmpty(query) ? Places : Matching(query);
+            if (!string.IsNullOrEmpty(types)) found = found.Where(p => p.Types.Intersect(types.Split('|')).Any());
             if (TryLatLng(location, out double lat, out double lng))
             {
                 double r = radius != null ? double.Parse(radius, Invariant) : 50000;

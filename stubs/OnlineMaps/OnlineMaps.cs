@@ -337,6 +337,12 @@ public partial class OnlineMaps : MonoBehaviour
 
     protected virtual void Start()
     {
+        if (control == null) control = GetComponent<OnlineMapsControlBase>();
+        if (control != null && control.resultIsTexture && control.activeTexture == null)
+        {
+            // A texture control shows the map in a texture of the map's size.
+            control.SetTexture(new Texture2D(width, height) { name = "Map" });
+        }
         Redraw();
     }
 

@@ -151,5 +151,6 @@ public abstract partial class OnlineMapsControlBase : MonoBehaviour
         map = GetComponent<OnlineMaps>();
         if (map != null) map.control = this;
         markerManager = GetComponent<OnlineMapsMarkerManager>();
+        rendererInstance = GetComponent<Renderer>();
     }
 }

@@ -38,14 +38,16 @@ namespace UnityPlayer.Parts
 
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
             camera.AddComponent<Camera>();
-            camera.transform.position = new Vector3(-512, 700, 512);
+            // The camera looks down at the map's plane and sees all of it (1024 units at a 60 degree field of view).
+            camera.transform.position = new Vector3(0, 887, 0);
             camera.transform.rotation = Quaternion.Euler(90, 0, 0);
 
             var map = GameObject.CreatePrimitive(PrimitiveType.Quad);
             map.name = "Map";
+            map.transform.rotation = Quaternion.Euler(90, 0, 0);
             map.transform.localScale = new Vector3(1024, 1024, 1);
-            Object.Destroy(map.GetComponent<MeshCollider>());
-            map.AddComponent<BoxCollider>().size = new Vector3(1, 1, 0.01f);
+            Object.DestroyImmediate(map.GetComponent<MeshCollider>());
+            map.AddComponent<BoxCollider>().size = new Vector3(1024, 0.01f, 1024);
             var onlineMaps = map.AddComponent<OnlineMaps>();
             map.AddComponent<OnlineMapsMarkerManager>();
             map.AddComponent<OnlineMapsMarker3DManager>();
@@ -98,7 +100,8 @@ namespace UnityPlayer.Parts
                     var position = new Vector2(float.Parse(p[0], Invariant), float.Parse(p[1], Invariant));
                     OnlineMapsControlBase.inputPosition = position;
                     var control = OnlineMapsControlBase.instance;
-                    Console.WriteLine("Click at {0} ({1})", position, control.GetCoords(position));
+                    var coords = control.GetCoords(position);
+                    Console.WriteLine(string.Format(Invariant, "Click at ({0}, {1}): ({2:0.000000}, {3:0.000000})", position.x, position.y, coords.x, coords.y));
                     control.OnMapPress?.Invoke();
                     control.OnMapRelease?.Invoke();
                     control.OnMapClick?.Invoke();
