@@ -146,7 +146,11 @@ namespace UnityPlayer.Parts
             var elements = OnlineMapsDrawingElementManager.instance?.items.ToList() ?? new System.Collections.Generic.List<DrawingElement>();
             Console.WriteLine("Drawing elements: {0}", elements.Count);
             foreach (var e in elements)
-                Console.WriteLine("  {0}{1}{2}", e.GetType().Name, string.IsNullOrEmpty(e.name) ? "" : " '" + e.name + "'", string.IsNullOrEmpty(e.Description) ? "" : " \"" + e.Description + "\"");
+            {
+                var points = e.GetType().GetProperty("Points")?.GetValue(e, null) as System.Collections.IEnumerable;
+                Console.WriteLine("  {0}{1}{2}{3}", e.GetType().Name, string.IsNullOrEmpty(e.name) ? "" : " '" + e.name + "'",
+                    string.IsNullOrEmpty(e.Description) ? "" : " \"" + e.Description + "\"", points == null ? "" : ", " + points.Cast<object>().Count() + " points");
+            }
             var tiles = map.tileManager.GetAllTiles();
             Console.WriteLine("Tiles: {0} ({1})", tiles.Count,
                 string.Join(", ", tiles.GroupBy(t => t.State).Select(g => g.Count() + " " + g.Key)));

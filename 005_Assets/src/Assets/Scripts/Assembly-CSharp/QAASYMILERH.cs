@@ -20,7 +20,7 @@ public partial class GpxData
 			bool flag3 = this.Author != null;
 			if (flag3)
 			{
-				this.Author.WriteNameEmailLink(node);
+				this.Author.WriteNameEmailLink(node.AddEmptyChild("author"));
 			}
 			bool flag4 = this.Copyright != null;
 			if (flag4)
