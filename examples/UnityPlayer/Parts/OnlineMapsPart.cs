@@ -33,6 +33,8 @@ namespace UnityPlayer.Parts
                 .FirstOrDefault(t => t.Name == exampleName && typeof(MonoBehaviour).IsAssignableFrom(t))
                 ?? throw new ArgumentException("No example or demo named " + exampleName);
             OnlineMaps.servicesUrl = Program.Arg(args, "--services");
+            lock (UnityWebRequest.Answered) UnityWebRequest.Answered.Clear();
+            GUI.labels.Clear();
             _clicks = (Program.Arg(args, "--click") ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var button in args.Where(a => a.StartsWith("--button=")).Select(a => a.Substring(9))) GUI.Press(button);
 
