@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The rules the jobs rest on: GPX reading and writing, the services' answers parsed, URLs, tile math, JSON.</summary>
+public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
+{
+    private readonly MapServicesFixture services;
+
+    public OnlineMapsRulesTests(MapServicesFixture services)
+    {
+        this.services = services;
+    }
+
+    private static string SampleGpx => File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "test.gpx"));
+
+    [Fact]
+    public void GpxReadsWaypointsAndTracksAndWritesWhatItRead()
+    {
+        var gpx = GpxData.LoadGpx(SampleGpx);
+        Assert.Equal("WelmeTor", gpx.Creator);
+        Assert.Equal(new[] { "Opera House", "Circular Quay" }, gpx.ColorEntries.Select(w => w.Name));
+        Assert.Equal(-33.8567844, gpx.ColorEntries[0].Latitude, 7);
+        Assert.Equal(151.2152967, gpx.ColorEntries[0].Longitude, 7);
+        Assert.Equal(12.5, gpx.ColorEntries[0].Elevation);
+        Assert.Equal(3, gpx.LabelEntries.Single().Segments.Single().Points.Count);
+
+        var written = gpx.ToString();
+        Assert.Equal(written, GpxData.LoadGpx(written).ToString());
+    }
+
+    [Fact]
+    public void GpxClampsCoordinatesAndReadsNothingFromWhatIsNotGpx()
+    {
+        var point = new GpxData.Waypoint(190, 95);
+        Assert.Equal(-170, point.Longitude, 6);
+        Assert.Equal(90, point.Latitude, 6);
+
+        var gpx = GpxData.LoadGpx("this is not XML");
+        Assert.Empty(gpx.ColorEntries);
+        Assert.Empty(gpx.LabelEntries);
+    }
+
+    [Fact]
+    public void GeocodingAnswersAreReadAndAnAnswerWithoutResultsGivesNone()
+    {
+        var results = MapRequest.ParseGeocodeStatusResults(services.Server.Geocode("Opera House", null));
+        var opera = results.Single();
+        Assert.Equal("Bennelong Point, Sydney NSW 2000, Australia", opera.formattedAddress);
+        Assert.Equal("Sydney Opera House", opera.name);
+        Assert.Equal(151.2152967f, opera.coordinates.x, 5);
+        Assert.Equal(-33.8567844f, opera.coordinates.y, 5);
+        Assert.True(opera.northeast.y > opera.southwest.y);
+
+        Assert.Null(MapRequest.ParseGeocodeStatusResults(services.Server.Geocode("Atlantis", null)));
+        Assert.Null(MapRequest.ParseGeocodeStatusResults("<html>Service unavailable</html>"));
+    }
+
+    [Fact]
+    public void PlacesAnswersAreReadAndAFailedSearchGivesNone()
+    {
+        var places = PlacesSearch.ParsePlaces(services.Server.PlaceSearch(null, "museum", "48.86,2.33", "5000"));
+        var louvre = places.Single();
+        Assert.Equal("Louvre Museum", louvre.Name);
+        Assert.Contains("museum", louvre.Types);
+        Assert.Equal(2.337644f, louvre.Location.x, 5);
+
+        Assert.Null(PlacesSearch.ParsePlaces(services.Server.PlaceSearch("zoo", null, null, null)));
+    }
+
+    [Fact]
+    public void DirectionsAnswersGiveTheRoutesStepsAndDecodedPolylines()
+    {
+        var response = MapRequest2.TryWrapPlain(services.Server.Directions("-33.86,151.21", "Opera House"));
+        var route = response.routes.Single();
+        var steps = route.legs.Single().steps;
+        Assert.Equal(4, steps.Length);
+        Assert.Equal(151.21, steps[0].startLocation.x, 6);
+        Assert.Equal(-33.8567844, steps[3].endLocation.y, 6);
+        Assert.Equal(5, route.points.Length);
+        Assert.Equal(-33.86, route.points[0].y, 5);
+        Assert.Equal(151.2152967, route.points[4].x, 5);
+
+        Assert.Empty(MapRequest2.TryWrapPlain(services.Server.Directions("Atlantis", "Opera House")).routes);
+    }
+
+    [Fact]
+    public void RequestsGoToTheServicesAddressWithTheirPathAndQuery()
+    {
+        PlayerLoop.Initialize();
+        OnlineMaps.servicesUrl = services.Url + "/";
+        var rewrite = DownloadRequest.UrlRewriter;
+        string sent = null;
+        DownloadRequest.UrlRewriter = url => sent = rewrite(url);
+        try
+        {
+            new MapRequest2("k", new Vector2(151.25f, -33.75f), "Hollywood").BuildDirectionsUrl();
+            Assert.Equal(services.Url + "/maps/api/directions/xml?sensor=false&origin=-33.75,151.25&destination=Hollywood&key=k", sent);
+            ElevationRequest.CreateFromPointSingle(new Vector2(2.5f, 48.25f), "k", null, null);
+            Assert.Equal(services.Url + "/maps/api/elevation/xml?locations=48.25,2.5&key=k", sent);
+        }
+        finally
+        {
+            OnlineMaps.servicesUrl = null;
+            foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null)) UnityEngine.Object.DestroyImmediate(root.gameObject);
+        }
+        Assert.Null(DownloadRequest.UrlRewriter);
+    }
+
+    [Fact]
+    public void WebMercatorTilesAndQuadKeys()
+    {
+        var projection = new MercatorProjection();
+        projection.CoordinatesToTile(0, 0, 1, out var tx, out var ty);
+        Assert.Equal(1, tx, 6);
+        Assert.Equal(1, ty, 6);
+        projection.CoordinatesToTile(-180, 85.0511287798, 3, out tx, out ty);
+        Assert.Equal(0, tx, 6);
+        Assert.Equal(0, ty, 6);
+        projection.CoordinatesToTile(151.2093, -33.8688, 15, out tx, out ty);
+        projection.TileToCoordinates(tx, ty, 15, out var lng, out var lat);
+        Assert.Equal(151.2093, lng, 6);
+        Assert.Equal(-33.8688, lat, 6);
+        Assert.Equal("213", GeoUtils.ToQuadKey(3, 5, 3));
+        var points = GeoUtils.DecodePolylineVector2d("_p~iF~ps|U_ulLnnqC_mqNvxq`@");
+        Assert.Equal(new[] { -120.2, -120.95, -126.453 }, points.Select(p => Math.Round(p.x, 3)));
+        Assert.Equal(new[] { 38.5, 40.7, 43.252 }, points.Select(p => Math.Round(p.y, 3)));
+    }
+
+    [Fact]
+    public void JsonIsDeserializedByNameAndAliasAndWhatIsNotJsonGivesNothing()
+    {
+        var document = JsonReader.Deserialize<Document>("{\"statusCode\":200,\"resourceSets\":[{\"resources\":[{\"elevations\":[12,15,-3],\"zoomLevel\":14}]}]}");
+        Assert.Equal(200, document.StatusCode);
+        Assert.Equal(new[] { 12, 15, -3 }, document.ResourceSets[0].Resources[0].Elevations);
+        Assert.Equal(14, document.ResourceSets[0].Resources[0].ZoomLevel);
+        Assert.Null(JsonReader.Deserialize<Document>("{\"statusCode\":200,"));
+        Assert.Null(JsonReader.ParseNodeC("<xml/>"));
+    }
+}
