@@ -49,9 +49,16 @@ public static partial class GeoUtils
         return Math.Atan2(y2 - y1, x2 - x1) * Mathf.Rad2Deg;
     }
 
-    public static float HeadingRadians(Vector2 from, Vector2 to, float offset)
+    /// <summary>The direction from one point to another in radians, plus an offset in degrees.</summary>
+    public static float HeadingRadians(Vector2 from, Vector2 to, float offsetDegrees)
     {
-        return Mathf.Atan2(to.y - from.y, to.x - from.x) * Mathf.Rad2Deg + offset;
+        return Mathf.Atan2(to.y - from.y, to.x - from.x) + offsetDegrees * Mathf.Deg2Rad;
+    }
+
+    /// <summary>The direction in the scene's ground plane (x, z) in radians, plus an offset in degrees.</summary>
+    public static float HeadingRadians(Vector3 from, Vector3 to, float offsetDegrees)
+    {
+        return Mathf.Atan2(to.z - from.z, to.x - from.x) + offsetDegrees * Mathf.Deg2Rad;
     }
 
     public static Vector2 GeoDistanceVector(Vector2 from, Vector2 to)

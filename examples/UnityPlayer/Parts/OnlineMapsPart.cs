@@ -54,7 +54,9 @@ namespace UnityPlayer.Parts
             map.AddComponent<OnlineMapsMarkerManager>();
             map.AddComponent<OnlineMapsMarker3DManager>();
             map.AddComponent<OnlineMapsDrawingElementManager>();
-            map.AddComponent<OnlineMapsTextureControl>();
+            // The control: the texture control, or the tileset control (--control=tileset) that the tileset examples need.
+            if (Program.Arg(args, "--control") == "tileset") map.AddComponent<OnlineMapsTileSetControl>().resultIsTexture = false;
+            else map.AddComponent<OnlineMapsTextureControl>();
             onlineMaps.SetPositionAndZoom(Number(args, "--lng", 151.2093), Number(args, "--lat", -33.8688), (float)Number(args, "--zoom", 15));
 
             var example = new GameObject(exampleName).AddComponent(exampleType);
