@@ -84,7 +84,7 @@ public abstract partial class DrawingElement
     private static List<Vector2> ToBufferPixels(IEnumerable points, Vector2 bufferPosition, float zoom, int bufferHeight, bool invertY)
     {
         List<Vector2> result = new List<Vector2>();
-        CoordinateTransform projection = OnlineMaps.instance != null ? OnlineMaps.instance.projection : new MercatorProjection();
+        CoordinateTransform projection = OnlineMaps.instance != null ? OnlineMaps.instance.projection : new MercatorProjection2();
         foreach (Vector2 p in ReadPoints(points))
         {
             double tx, ty;

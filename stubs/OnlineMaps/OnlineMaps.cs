@@ -66,7 +66,8 @@ public partial class OnlineMaps : MonoBehaviour
 
     public MapTileRenderer buffer;
     public TileManager tileManager;
-    public CoordinateTransform projection = new MercatorProjection();
+    /// <summary>Web Mercator (spherical), the projection of the map tiles.</summary>
+    public CoordinateTransform projection = new MercatorProjection2();
     public OnlineMapsControlBase control;
 
     private MapProvider.MapType _activeType;

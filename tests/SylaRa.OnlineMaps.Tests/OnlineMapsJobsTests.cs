@@ -82,7 +82,10 @@ public class OnlineMapsJobsTests : IClassFixture<MapServicesFixture>
     public void AClickFindsTheNameOfTheNearestPlace()
     {
         var text = services.RunPart("--example=FindLocationNameExample", "--field=googleAPIKey=demo", "--click=1100,600");
-        Assert.Matches(@"/maps/api/geocode/xml\?sensor=false&key=demo&latlng=-33\.86676\d*,151\.21499\d* -> 200", text);
+        var click = Numbers(text, @"Click at \(1100, 600\): \(" + Number + ", " + Number + @"\)");
+        var asked = Numbers(text, @"/maps/api/geocode/xml\?sensor=false&key=demo&latlng=" + Number + "," + Number + " -> 200");
+        Assert.Equal(click[1], asked[0], 4);
+        Assert.Equal(click[0], asked[1], 4);
         Assert.Contains("\nMrs Macquaries Rd, Sydney NSW 2000, Australia\n", text.Replace("\r", ""));
     }
 

@@ -112,15 +112,18 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     [Fact]
     public void WebMercatorTilesAndQuadKeys()
     {
-        var projection = new MercatorProjection();
+        // Web Mercator as the map uses it: tile coordinates of a pixel's centre (half a pixel of 256 added).
+        var projection = OnlineMaps.instance?.projection ?? new MercatorProjection2();
         projection.CoordinatesToTile(0, 0, 1, out var tx, out var ty);
-        Assert.Equal(1, tx, 6);
-        Assert.Equal(1, ty, 6);
+        Assert.Equal(1 + 0.5 / 256, tx, 9);
+        Assert.Equal(1 + 0.5 / 256, ty, 9);
         projection.CoordinatesToTile(-180, 85.0511287798, 3, out tx, out ty);
-        Assert.Equal(0, tx, 6);
-        Assert.Equal(0, ty, 6);
+        Assert.Equal(0.5 / 256, tx, 6);
+        Assert.Equal(0.5 / 256, ty, 6);
         projection.CoordinatesToTile(151.2093, -33.8688, 15, out tx, out ty);
-        projection.TileToCoordinates(tx, ty, 15, out var lng, out var lat);
+        Assert.Equal(30147, Math.Floor(tx));
+        Assert.Equal(19663, Math.Floor(ty));
+        projection.TileToCoordinates(tx - 0.5 / 256, ty - 0.5 / 256, 15, out var lng, out var lat);
         Assert.Equal(151.2093, lng, 6);
         Assert.Equal(-33.8688, lat, 6);
         Assert.Equal("213", GeoUtils.ToQuadKey(3, 5, 3));
