@@ -12,7 +12,8 @@ namespace UnityPlayer.Parts
     /// 005 Online Maps: the scene of an Online Maps example, as its Unity scene holds it: a camera and the map on a plane
     /// (OnlineMaps, its texture control, the marker, 3D marker and drawing managers), then the example named by
     /// --example=ClassName (an Online Maps example or demo). The map's web services are those of --services=URL (the
-    /// map-services stand-in server), the map starts at --lng, --lat, --zoom; --field=NAME=VALUE sets the example's
+    /// map-services stand-in server), the map starts at --lng, --lat, --zoom; --add=TypeName,... adds other components of the map (buildings, location
+    /// service, camera orbit, an elevation manager) that an example needs; --field=NAME=VALUE sets the example's
     /// fields as the scene's inspector would. The user's actions: --click=X,Y clicks the map at a screen position,
     /// --button=TEXT presses an IMGUI button. The part runs until no request has been answered for two seconds, then prints the map's
     /// state: position, zoom, markers, drawing elements, tiles, and the requests answered with what they returned.
@@ -57,9 +58,18 @@ namespace UnityPlayer.Parts
             // The control: the texture control, or the tileset control (--control=tileset) that the tileset examples need.
             if (Program.Arg(args, "--control") == "tileset") map.AddComponent<OnlineMapsTileSetControl>().resultIsTexture = false;
             else map.AddComponent<OnlineMapsTextureControl>();
+            // Other components of the map that an example needs (buildings, location service, camera orbit, an
+            // elevation manager...): --add=TypeName[,TypeName...]
+            foreach (var name in (Program.Arg(args, "--add") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var type = typeof(OnlineMaps).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
+                    ?? throw new ArgumentException("No Online Maps component named " + name);
+                map.AddComponent(type);
+            }
             onlineMaps.SetPositionAndZoom(Number(args, "--lng", 151.2093), Number(args, "--lat", -33.8688), (float)Number(args, "--zoom", 15));
 
             var example = new GameObject(exampleName).AddComponent(exampleType);
+            AddPlaceholders(example);
             foreach (var field in args.Where(a => a.StartsWith("--field=")).Select(a => a.Substring(8)))
             {
                 var eq = field.IndexOf('=');
@@ -67,6 +77,44 @@ namespace UnityPlayer.Parts
                 SetMember(example, field.Substring(0, eq), field.Substring(eq + 1));
             }
             Console.WriteLine("Scene of {0}: map at {1} zoom {2}, services {3}", exampleName, Position(onlineMaps), onlineMaps.floatZoom, OnlineMaps.servicesUrl ?? "(none)");
+        }
+
+        /// <summary>
+        /// The scene assets that the example's inspector would hold (textures, materials, shaders, prefabs, UI objects)
+        /// are not written: each such field left empty gets a plain placeholder, a blank texture, a material of the
+        /// Standard shader, an inactive GameObject, or a GameObject with the component the field asks for.
+        /// </summary>
+        private static void AddPlaceholders(Component example)
+        {
+            var holder = new GameObject(example.GetType().Name + " placeholders");
+            foreach (var field in example.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+            {
+                if (!field.IsPublic && field.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+                if (field.GetValue(example) as Object != null) continue;
+                object placeholder = null;
+                var type = field.FieldType;
+                if (type == typeof(Texture2D) || type == typeof(Texture)) placeholder = new Texture2D(32, 32) { name = field.Name };
+                else if (type == typeof(Material)) placeholder = new Material(Shader.Find("Standard")) { name = field.Name };
+                else if (type == typeof(Shader)) placeholder = Shader.Find("Standard");
+                else if (type == typeof(GameObject))
+                {
+                    var prefab = new GameObject(field.Name);
+                    prefab.transform.parent = holder.transform;
+                    prefab.SetActive(false);
+                    placeholder = prefab;
+                }
+                else if (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(OnlineMaps).Assembly)
+                {
+                    placeholder = Object.FindObjectOfType(type);
+                }
+                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
+                {
+                    var go = new GameObject(field.Name);
+                    go.transform.parent = holder.transform;
+                    placeholder = go.GetComponent(type) ?? go.AddComponent(type);
+                }
+                if (placeholder != null) field.SetValue(example, placeholder);
+            }
         }
 
         private static double Number(string[] args, string name, double fallback)
