@@ -16,6 +16,12 @@ namespace ArchiCADUI
                 Close();
             }
 
+            //** Until the form's own thread has made its window, the labels are left to it (the counts are kept).
+            if ( !Created )
+            {
+                return;
+            }
+
             int now = Module1.clock();
 
             float interval = ( now - _lastUpdateTime ) / 1000f;
@@ -25,8 +31,19 @@ namespace ArchiCADUI
             }
 
             _lastUpdateTime = now;
-            progressLabel.Text = string.Format( "{0}%", _progress );
-            statusLabel.Text = string.Format( _statusFormat, _meshCount, _instanceCount );
+            MethodInvoker show = () =>
+            {
+                progressLabel.Text = string.Format( "{0}%", _progress );
+                statusLabel.Text = string.Format( _statusFormat, _meshCount, _instanceCount );
+            };
+            if ( InvokeRequired )
+            {
+                Invoke( show );
+            }
+            else
+            {
+                show();
+            }
         }
 
         public void SetProgress( double progress )
