@@ -17,6 +17,24 @@ namespace ArchiCADUI
             statusLabel.Text = string.Format(_statusFormat, _meshCount, _instanceCount);
         }
 
+        //** The exporters close the form from their export thread: the close reaches it on its own thread, once that
+        //** thread has made its window (a form the user cancelled is closed already).
+        public new void Close()
+        {
+            while (!IsHandleCreated && !IsDisposed && DialogResult == DialogResult.None)
+            {
+                System.Threading.Thread.Sleep(10);
+            }
+            if (IsHandleCreated && InvokeRequired)
+            {
+                Invoke((MethodInvoker)base.Close);
+            }
+            else
+            {
+                base.Close();
+            }
+        }
+
         public bool IsCancelled
         {
             get { return DialogResult == DialogResult.Abort; }
