@@ -26,6 +26,20 @@ namespace UnityEngine.Networking
         public bool isHttpError => result == Result.ProtocolError;
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
+        public UploadHandler uploadHandler { get; set; }
+        public ulong downloadedBytes => (ulong)downloadHandler.m_Data.Length;
+
+        public const string kHttpVerbGET = "GET";
+        public const string kHttpVerbPOST = "POST";
+
+        private readonly Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
+        public Dictionary<string, string> GetResponseHeaders() => m_ResponseHeaders;
+        public string GetResponseHeader(string name) => m_ResponseHeaders.TryGetValue(name, out var v) ? v : null;
+
+        public static string EscapeURL(string s) => Uri.EscapeDataString(s);
+
+        /// <summary>The requests that got an answer (or failed), in order: what a host shows of the network.</summary>
+        public static readonly List<UnityWebRequest> Answered = new List<UnityWebRequest>();
 
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -54,6 +68,7 @@ namespace UnityEngine.Networking
                 request.Method = method;
                 if (timeout > 0) request.Timeout = timeout * 1000;
                 foreach (var header in m_Headers) request.Headers[header.Key] = header.Value;
+                if (m_Body == null && uploadHandler != null) { m_Body = uploadHandler.data; m_ContentType = uploadHandler.contentType; }
                 if (m_Body != null)
                 {
                     request.ContentType = m_ContentType;
@@ -73,12 +88,14 @@ namespace UnityEngine.Networking
                 error = e.Message;
                 result = Result.ConnectionError;
             }
+            lock (Answered) Answered.Add(this);
             isDone = true;
         }
 
         private void Read(HttpWebResponse response)
         {
             responseCode = (long)response.StatusCode;
+            foreach (string key in response.Headers.AllKeys) m_ResponseHeaders[key] = response.Headers[key];
             using (var stream = response.GetResponseStream())
             using (var memory = new MemoryStream())
             {

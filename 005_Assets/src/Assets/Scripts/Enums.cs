@@ -90,7 +90,8 @@ public enum LoadState2
     loading,
     loaded,
     error,
-    disposed
+    disposed,
+    scheduled = loading
 }
 
 public enum LogSeverity
@@ -275,7 +276,12 @@ public enum MapLocaleSetting
     main2,
     french,
     taiwan,
-    tormeNia
+    tormeNia,
+    primary,
+    secondary,
+    tertiary,
+    custom,
+    kumiSystems = tormeNia
 }
 
 public enum TooltipTrigger

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Class describes methods for working with markers
 /// </summary>
 [Serializable]
-public class OnlineMapsMarker3D : OnlineMapsMarkerBase
+public partial class OnlineMapsMarker3D : OnlineMapsMarkerBase
 {
     #region NestedTypes
 
@@ -17,6 +17,7 @@ public class OnlineMapsMarker3D : OnlineMapsMarkerBase
         scene, //в масштабе сцены
         realWorld, //в масштабе реального мира
         meters, //в метрах
+        screen,
     }
 
     #endregion
