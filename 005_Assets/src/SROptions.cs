@@ -207,32 +207,32 @@ public class SROptions : INotifyPropertyChanged
 
     public void ShowSimulateUi()
     {
-        VeldeVoCallback.Instance.StartInputSetupRoutineB(true);
+        VeldeVoCallback.Instance.SetVeldeVoMode(true);
     }
 
     public void EnableSimulateUi()
     {
-        VeldeVoCallback.Instance.StartInputSetupRoutineB(true);
+        VeldeVoCallback.Instance.SetVeldeVoMode(true);
     }
 
     public void DisableSimulateUi()
     {
-        VeldeVoCallback.Instance.StartInputSetupRoutineB(false);
+        VeldeVoCallback.Instance.SetVeldeVoMode(false);
     }
 
     public void HideSimulateUi()
     {
-        VeldeVoCallback.Instance.StartInputSetupRoutineB(false);
+        VeldeVoCallback.Instance.SetVeldeVoMode(false);
     }
 
     public void TurnOffSimulateUi()
     {
-        VeldeVoCallback.Instance.StartInputSetupRoutineB(false);
+        VeldeVoCallback.Instance.SetVeldeVoMode(false);
     }
 
     public void SuspendSimulateUi()
     {
-        VeldeVoCallback.Instance.StartInputSetupRoutineB(false);
+        VeldeVoCallback.Instance.SetVeldeVoMode(false);
     }
 
     public void MNPCKEELPFI_Placeholder_Removed()

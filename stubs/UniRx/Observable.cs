@@ -22,6 +22,18 @@ namespace UniRx
         public static IObservable<T> Merge<T>(this IObservable<T> first, params IObservable<T>[] seconds) =>
             Rx.Merge(first, Rx.Merge(seconds));
 
+        /// <summary>The frame count, on each frame of the player loop.</summary>
+        public static IObservable<long> EveryUpdate() => Rx.Create<long>(o =>
+        {
+            Action onFrame = () => o.OnNext(UnityEngine.Time.frameCount);
+            UnityEngine.PlayerLoop.Updated += onFrame;
+            return () => UnityEngine.PlayerLoop.Updated -= onFrame;
+        });
+
+        public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.Where(source, predicate);
+
+        public static IObservable<System.Collections.Generic.IList<T>> Buffer<T, TClosing>(this IObservable<T> source, IObservable<TClosing> closings) => Rx.Buffer(source, closings);
+
         public static IObservable<T> Throttle<T>(this IObservable<T> source, TimeSpan dueTime) => Rx.Throttle(source, dueTime, Scheduler.MainThread);
     }
 }

@@ -25,7 +25,7 @@ public class RangeEditor_Time : RangeEditorWithIcon
 		{
 			return;
 		}
-		string[] parts = value.Split(":");
+		string[] parts = value.Split(':');
 		int hours;
 		int minutes;
 		if (!int.TryParse(parts[0], out hours) || !int.TryParse(parts[1], out minutes))

@@ -20,10 +20,8 @@ using Color = UnityEngine.Color;
 
 using Random = UnityEngine.Random;
 using Mesh = UnityEngine.Mesh;
-using WelmeTor.UnityApp.Interface;
 using WelmeTor.UnityApp.BridgeVeldeVo;
-using WelmeTor.UnityApp.Core;
-using SimulateSDK;
+using static SimulateSDK;
 
 namespace WelmeTor.UnityApp.Simulation
 {
@@ -159,7 +157,7 @@ namespace WelmeTor.UnityApp.Simulation
             yield return new WaitForEndOfFrame();
 
             Sim_SceneComponentInput componentInput = FindObjectOfType<Sim_SceneComponentInput>();
-            sceneComponent = componentInput.sceneComponent;
+            sceneComponent = componentInput.SceneComponent;
 
             componentInput.FreeButton = pmCameraMode ? MouseButton.LeftMouse : MouseButton.RightMouse;
             componentInput.OrbitButton = pmCameraMode ? MouseButton.LeftMouse : MouseButton.RightMouse;

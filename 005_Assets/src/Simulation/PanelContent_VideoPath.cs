@@ -363,7 +363,7 @@ namespace WelmeTor.UnityApp.Simulation
                 sliderProgress = progress;
                 playbackProgress = progress;
                 VideoNodeData data = CurrentData.Nodes.First.Value;
-                VideoNodeData.RestoreCameraPose03(sceneInput.GHMNIINBGPE, data.cameraTransformValues, data, data, progress);
+                VideoNodeData.RestoreCameraPose03(sceneInput.SceneComponent, data.cameraTransformValues, data, data, progress);
                 return;
             }
 
@@ -381,7 +381,7 @@ namespace WelmeTor.UnityApp.Simulation
 
             Vector3 camPos = CurrentData.CameraPath.Interpolate(tf, Space.Self);
             Vector3 targPos = CurrentData.TargetPath.Interpolate(tf, Space.Self);
-            VideoNodeData.BlendTargetEnvironment17(sceneInput.GHMNIINBGPE, camPos, targPos, fromNode, toNode, localF);
+            VideoNodeData.BlendTargetEnvironment17(sceneInput.SceneComponent, camPos, targPos, fromNode, toNode, localF);
 
         }
 

@@ -229,7 +229,7 @@ public class SceneNode
 	public void SetActiveOverlay(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorTitled(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public string FetchTypeLabel() => VeldeVoCallback.Instance.bridgeVeldeVo.GetComTypeName(nodeId);
@@ -239,7 +239,7 @@ public class SceneNode
 	public void SetActiveFocus(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorFramed(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public string ReadTypeLabel() => VeldeVoCallback.Instance.bridgeVeldeVo.GetComTypeName(nodeId);
@@ -247,7 +247,7 @@ public class SceneNode
 	public void SetActiveHover(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorFromTree(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public void AssignObjectParent(int id, GameObject obj)
@@ -337,13 +337,13 @@ public class SceneNode
 	public void SetActivePreview(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorDotted(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public void SetActiveFocusMode(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorFramed(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public string LookupTypeLabel() => VeldeVoCallback.Instance.bridgeVeldeVo.GetComTypeName(nodeId);
@@ -409,13 +409,13 @@ public class SceneNode
 	public void SetActiveFloat(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorPlain(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public void SetActiveDocked(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorBounded(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public void PlaceObjectTo(int id, GameObject obj)
@@ -545,7 +545,7 @@ public class SceneNode
 	public void SetActiveDockedMode(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorBounded(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public bool IsRenderActive() => SceneObject.gameObject.activeSelf;
@@ -611,7 +611,7 @@ public class SceneNode
 	public void SetActiveOverlayMode(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorTitled(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public bool IsInstanceActive() => SceneObject.gameObject.activeSelf;
@@ -623,7 +623,7 @@ public class SceneNode
 	public void SetActiveHoverMode(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorFromTree(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public void LinkObjectUnder(int id, GameObject obj)
@@ -677,7 +677,7 @@ public class SceneNode
 	public void SetActiveOverlayLayer(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorTitled(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public bool HasLinkedChildren() => Children != null && Children.Any();
@@ -701,7 +701,7 @@ public class SceneNode
 	public void SetActiveTrail(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemEnabledColor(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public void HangObjectTo(int id, GameObject obj)
@@ -753,7 +753,7 @@ public class SceneNode
 	public void SetActiveDockedLayer(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorBounded(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public bool HasKeyedChildren() => Children != null && Children.Any();
@@ -763,19 +763,19 @@ public class SceneNode
 	public void SetActiveBounded(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorLabeled(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public void SetActiveOverlayView(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorTitled(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public void SetActivePreviewMode(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorDotted(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public string FetchComTypeName() => VeldeVoCallback.Instance.bridgeVeldeVo.GetComTypeName(nodeId);
@@ -811,7 +811,7 @@ public class SceneNode
 	public void SetActiveFocusView(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorFramed(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public string QueryComTypeName() => VeldeVoCallback.Instance.bridgeVeldeVo.GetComTypeName(nodeId);
@@ -819,7 +819,7 @@ public class SceneNode
 	public void SetActiveOverlayPanel(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemColorTitled(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public string ResolveComTypeName() => VeldeVoCallback.Instance.bridgeVeldeVo.GetComTypeName(nodeId);
@@ -853,7 +853,7 @@ public class SceneNode
 	public void SetActiveTrailMode(bool value)
 	{
 		SceneObject.gameObject.SetActive(value);
-		PMLayerViewImpl.Instance.SetItemEnabledColor(this, value);
+		PMLayerViewImpl.Instance.NodifyActive(this, value);
 	}
 
 	public IEnumerable<SceneNode> CollectChildList() => Children.Values;

@@ -9,6 +9,7 @@ namespace UnityEngine
         public RectOffset margin { get; set; } = new RectOffset();
         public RectOffset border { get; set; } = new RectOffset();
         public TextAnchor alignment { get; set; }
+        public FontStyle fontStyle { get; set; }
         public bool wordWrap { get; set; }
         public bool richText { get; set; }
         public bool stretchWidth { get; set; }

@@ -6,6 +6,19 @@ namespace UnityEngine
     {
         internal RectTransform() { }
 
+        public enum Edge { Left, Right, Top, Bottom }
+
+        /// <summary>Anchors the rect to one edge of its parent, inset from it, with the given size along that axis.</summary>
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            bool horizontal = edge == Edge.Left || edge == Edge.Right;
+            float anchor = edge == Edge.Right || edge == Edge.Top ? 1f : 0f;
+            Vector2 min = anchorMin, max = anchorMax;
+            if (horizontal) { min.x = anchor; max.x = anchor; } else { min.y = anchor; max.y = anchor; }
+            anchorMin = min;
+            anchorMax = max;
+        }
+
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get; set; }

@@ -8,6 +8,7 @@ namespace UnityEngine
         French = 14,
         German = 15,
         Japanese = 22,
+        Portuguese = 28,
         Unknown = 42
     }
 }

@@ -6,6 +6,15 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
 
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, normal);
+            float ndot = -Vector3.Dot(ray.origin, normal) - distance;
+            if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
+
         public Plane(Vector3 inNormal, float d)
         {
             normal = inNormal.normalized;

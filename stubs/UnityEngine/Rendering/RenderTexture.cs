@@ -19,6 +19,13 @@ namespace UnityEngine
 
         public static RenderTexture active { get; set; }
 
+        /// <summary>The colour the texture holds (nothing draws into it here).</summary>
+        public Color clearColor { get; set; } = Color.black;
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
+
+        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
+
         public int depth { get; set; }
 
         public bool IsCreated() => m_Handle != IntPtr.Zero;

@@ -35,6 +35,23 @@ namespace UnityEngine
         public Color[] GetPixels() => (Color[])m_Pixels.Clone();
         public Color32[] GetPixels32() => m_Pixels.Select(c => (Color32)c).ToArray();
         public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++)
+                    if (x + i < width && y + j < height) m_Pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
+        }
+
+        /// <summary>Reads the active render target (blank: no renderer) into the texture.</summary>
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+        {
+            RenderTexture rt = RenderTexture.active;
+            Color c = rt != null ? rt.clearColor : Color.black;
+            for (int j = 0; j < (int)source.height; j++)
+                for (int i = 0; i < (int)source.width; i++)
+                    if (destX + i < width && destY + j < height) m_Pixels[(destY + j) * width + destX + i] = c;
+        }
         public void SetPixels32(Color32[] colors) => m_Pixels = colors.Select(c => (Color)c).ToArray();
         public byte[] GetRawTextureData() => GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
         public void Apply() { }

@@ -1,7 +1,5 @@
 using Battlehub.RTCommon;
-using Battlehub.RTEditor.Models;
 using Battlehub.RTEditor.Views;
-using Battlehub.RTSaveLoad2;
 
 using UnityEngine;
 using UnityEngine.UI;

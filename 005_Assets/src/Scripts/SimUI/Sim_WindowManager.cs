@@ -311,7 +311,7 @@ namespace WelmeTor.UnityApp.Simulation
                 return null;
             }
 
-            string[] parts = args.Split("_", StringSplitOptions.None);
+            string[] parts = args.Split(new[] { "_" }, StringSplitOptions.None);
             tab.name = "Tab " + parts[0];
             tab.Text = LocalizationExtensions.Localize(parts[0], null);
             tab.IconText = HexCodec.HexToString(parts[1]);

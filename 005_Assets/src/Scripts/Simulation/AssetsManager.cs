@@ -9,7 +9,6 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.AddressableAssets.ResourceLocators;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using WelmeTor.UnityApp.AssetsLibrary;
-using WelmeTor.UnityApp.Utility;
 using Object = UnityEngine.Object;
 
 namespace WelmeTor.UnityApp.Simulation

@@ -120,7 +120,7 @@ namespace WelmeTor.UnityApp.Simulation
 
             var tex = await CaptureTextureAsync(resolution, true);
 
-            await File.WriteAllBytesAsync(filePath, tex.EncodeToPNG());
+            File.WriteAllBytes(filePath, tex.EncodeToPNG());
             DestroyImmediate(tex);
 
             sw.Stop();

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Battlehub.UIControls.TooltipControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 
+using Battlehub.UIControls.TooltipControl;
 namespace WelmeTor.UnityApp.Simulation
 {
     public class Sim_Tooltip : MonoBehaviour, IPointerEnterHandler, IEventSystemHandler, IPointerExitHandler,
@@ -98,7 +98,7 @@ namespace WelmeTor.UnityApp.Simulation
 
         private static IEnumerable<string> SplitToLines(string text, int maximumLineLength)
         {
-            var words = text.Split(' ', StringSplitOptions.None).Concat(new[] { "" }).ToList();
+            var words = text.Split(new[] { ' ' }, StringSplitOptions.None).Concat(new[] { "" }).ToList();
             return words.Skip(1).Aggregate(words.Take(1).ToList(),
                 (a, w) =>
                 {

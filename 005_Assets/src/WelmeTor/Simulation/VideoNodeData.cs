@@ -26,7 +26,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			name = Guid.NewGuid().ToString();
 			SaveJpgSnapshot(texture, cameraTransform);
-			File.WriteAllBytesAsync(Path.Combine(PanelContent_Video.ProjectVideosDir, name + ".jpg"), screenshot.EncodeToPNG());
+			File.WriteAllBytes(Path.Combine(PanelContent_Video.ProjectVideosDir, name + ".jpg"), screenshot.EncodeToPNG());
 		}
 		
 		public void SaveJpgSnapshot(Texture2D texture, Transform cameraTransform)
@@ -42,7 +42,7 @@ namespace WelmeTor.UnityApp.Simulation
 			cloudSpeed = EnviorSettings.Instance.CloudSpeed;
 			windStrength = EnviorSettings.Instance.WindPower;
 			cloudPreset = EnviorSettings.Instance.CloudPreset;
-			File.WriteAllBytesAsync(Path.Combine(PanelContent_Video.ProjectVideosDir, name + ".jpg"), screenshot.EncodeToPNG());
+			File.WriteAllBytes(Path.Combine(PanelContent_Video.ProjectVideosDir, name + ".jpg"), screenshot.EncodeToPNG());
 		}
 
 		public static void RestoreCameraPose03(Sim_SceneComponent sceneComponent, TransformValue transformValue, VideoNodeData fromNode, VideoNodeData toNode, float t)

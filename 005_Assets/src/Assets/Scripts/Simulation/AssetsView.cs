@@ -3,7 +3,6 @@ using Battlehub.RTEditor.Views;
 using UnityEngine;
 using Battlehub.RTCommon;
 using Battlehub.UIControls;
-using Battlehub.UIControls.MenuControl;
 
 namespace WelmeTor.UnityApp.Simulation
 {

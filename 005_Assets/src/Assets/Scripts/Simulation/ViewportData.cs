@@ -33,7 +33,7 @@ namespace WelmeTor.UnityApp.Simulation
             TextureExtensions.ResizeTexture(e, 320, (int)(320f / e.width * e.height));
             screenshot = e;
             cameraTransformValues = a;
-            File.WriteAllBytesAsync(Path.Combine(PanelContent_Viewport.ViewportsDirectory, name + ".jpg"), screenshot.EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(PanelContent_Viewport.ViewportsDirectory, name + ".jpg"), screenshot.EncodeToPNG());
         }
     }
 }

@@ -26,7 +26,7 @@ namespace WelmeTor.UnityApp.Simulation {
 
 		public event EventHandler<ViewportEventArgs> ViewportRemoved;
 
-		public override bool SelectionState {     
+		public virtual bool SelectionState {     
 			get { return IsSelected; }
 			set {
 				buttons.SetActive(value);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
-using BrisaFen.Rendering.Nature;
 using TheVegetationEngine;
 using RaindropFX;
 using Expanse;

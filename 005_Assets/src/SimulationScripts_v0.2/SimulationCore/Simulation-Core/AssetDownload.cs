@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using WelmeTor.UnityApp.AssetsLibrary;
-using WelmeTor.UnityApp.Experiences;
-using WelmeTor.UnityApp.MainApp;
 
 /*
  * 1) click button

@@ -4,7 +4,6 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using WelmeTor.UnityApp.Application;
 
 namespace WelmeTor.UnityApp.Simulation
 {

@@ -28,7 +28,7 @@ namespace WelmeTor.UnityApp.Simulation
             Sim_SceneComponentInput sim = FindObjectOfType<Sim_SceneComponentInput>();
             if (sim != null)
             {
-                sim.userAssets.FocusUserAssetsContainer();
+                sim.SceneComponent.FocusUserAssetsContainer();
             }
             LoadingManager.Instance.Close();
         }

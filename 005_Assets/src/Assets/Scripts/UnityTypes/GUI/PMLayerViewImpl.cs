@@ -23,8 +23,8 @@ namespace WelmeTor.UnityApp.Simulation
 				return;
 			}
 			isSelectionChanging = true;
-			items = items ?? new CatalogItem[0];
-			var selectedItems = items.OfType<CatalogItem>().ToArray();
+			items = items ?? new SceneNode[0];
+			var selectedItems = items.OfType<SceneNode>().ToArray();
 			treeView.SelectedItems = selectedItems;
 			isSelectionChanging = false;
 		}
@@ -60,7 +60,7 @@ namespace WelmeTor.UnityApp.Simulation
 			RefreshTree();
 		}
 
-		public virtual void NodifyActive(CatalogItem item, bool isActive)
+		public virtual void NodifyActive(SceneNode item, bool isActive)
 		{
 			var treeViewItem = treeView.GetTreeViewItem(item);
 			if (treeViewItem == null)
@@ -81,21 +81,21 @@ namespace WelmeTor.UnityApp.Simulation
 
 		private void OnItemExpanding(object sender, VirtualizingItemExpandingArgs e)
 		{
-			var item = (CatalogItem)e.Item;
-			if (item.HasChildMap())
+			var item = (SceneNode)e.Item;
+			if (item.HasChildEntries())
 			{
-				e.Children = item.CollectChildEntries();
+				e.Children = item.EnumerateChildren();
 				ApplySelection(treeView.SelectedItems);
 			}
 			else
 			{
-				e.Children = new CatalogItem[0];
+				e.Children = new SceneNode[0];
 			}
 		}
 
 		private void OnItemDataBinding(object sender, VirtualizingTreeViewItemDataBindingArgs e)
 		{
-			var item = (CatalogItem)e.Item;
+			var item = (SceneNode)e.Item;
 			if (item == null)
 			{
 				return;
@@ -105,9 +105,9 @@ namespace WelmeTor.UnityApp.Simulation
 			label.text = item.ComTypeName;
 			label.color = item.IsActive ? view.enabledItemColor : view.disabledItemColor;
 
-			e.ItemPresenter.GetComponentsInChildren<BoolEditor>(true).FirstOrDefault().Init(item, Strong.PropertyInfo((CatalogItem x) => x.IsActive, null), "");
+			e.ItemPresenter.GetComponentsInChildren<BoolEditor>(true).FirstOrDefault().Init(item, Strong.PropertyInfo((SceneNode x) => x.IsActive, null), "");
 			e.CanEdit = false;
-			e.HasChildren = item.HasChildMap();
+			e.HasChildren = item.HasChildEntries();
 			e.CanDrag = false;
 		}
 	}

@@ -1,7 +1,5 @@
-using SimulateUIFramework.Patterns.Singleton;
 
 using UnityEngine;
-using SimulateUITween;
 using Battlehub.RTEditor.Views;
 using UnityEngine.Events;
 using UnityEngine.UI;

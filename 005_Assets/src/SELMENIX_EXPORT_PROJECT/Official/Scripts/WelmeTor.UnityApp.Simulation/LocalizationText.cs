@@ -35,7 +35,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsZagat().language.Subscribe(OnCaptionLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnCaptionLanguageChanged);
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsNumber().language.Subscribe(OnDescriptionLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnDescriptionLanguageChanged);
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsCorner().language.Subscribe(OnCaptionLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnCaptionLanguageChanged);
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsAmpersand().language.Subscribe(OnTooltipLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnTooltipLanguageChanged);
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsCorner().language.Subscribe(OnHelpLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnHelpLanguageChanged);
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsAmpersand().language.Subscribe(OnLabelLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnLabelLanguageChanged);
 			}
 		}
 
@@ -158,7 +158,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsNumber().language.Subscribe(OnNoticeLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnNoticeLanguageChanged);
 			}
 		}
 
@@ -166,7 +166,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsLocationType().language.Subscribe(OnHelpLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnHelpLanguageChanged);
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsAmpersand().language.Subscribe(OnFooterLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnFooterLanguageChanged);
 			}
 		}
 
@@ -211,7 +211,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsMap().language.Subscribe(OnStatusLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnStatusLanguageChanged);
 			}
 		}
 
@@ -219,7 +219,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsMap().language.Subscribe(OnCategoryLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnCategoryLanguageChanged);
 			}
 		}
 
@@ -232,7 +232,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsZagat().language.Subscribe(OnTooltipLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnTooltipLanguageChanged);
 			}
 		}
 
@@ -240,7 +240,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsLocationType().language.Subscribe(OnLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnLanguageChanged);
 			}
 		}
 
@@ -253,7 +253,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsTokyo().language.Subscribe(OnLabelLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnLabelLanguageChanged);
 			}
 		}
 
@@ -261,7 +261,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsNumber().language.Subscribe(OnNoticeLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnNoticeLanguageChanged);
 			}
 		}
 
@@ -274,7 +274,7 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 			if (localizationSubscription == null)
 			{
-				localizationSubscription = GlobalSettings.GetGlobalSettingsTokyo().language.Subscribe(OnHelpLanguageChanged);
+				localizationSubscription = GlobalSettings.GetGlobalSettingsDefault().language.Subscribe(OnHelpLanguageChanged);
 			}
 		}
 	}

@@ -26,6 +26,11 @@ namespace WelmeTor.UnityApp.Simulation
             FilePath = Path.Combine(new string[1] { System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory) });
         }
 
+        protected override string GetExportPath()
+        {
+            return MapRequests.GetTextResponseSingle(LocalizationExtensions.Localize("Export Viewports", null), "", "", null);
+        }
+
         public void Init(List<ViewportData> viewports)
         {
 

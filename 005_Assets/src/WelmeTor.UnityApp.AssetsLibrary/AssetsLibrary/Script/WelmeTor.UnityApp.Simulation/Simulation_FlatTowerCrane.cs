@@ -1,15 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
-using WelmeTor.BaseType;
 using WelmeTor.UnityApp.AssetsLibrary;
-using WelmeTor.UnityApp.UnityVisual;
 using WelmeTor;
-using com.welmetor.ContentExchange.DMP;
-using WelmeTor.BaseType.Indices;
 using DG.Tweening;
-using WelmeTor.UnityApp.UnityVisual.Component.Ladder;
 using WelmeTor.UnityApp.Simulation;
-using WelmeTor.UnityApp.Core;
 
 namespace WelmeTor.UnityApp.Simulation
 {

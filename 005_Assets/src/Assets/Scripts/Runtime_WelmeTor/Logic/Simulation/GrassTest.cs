@@ -4,7 +4,6 @@ using System.Collections;
 using System;
 using WelmeTor.UnityApp.AssetsLibrary;
 using WelmeTor.UnityApp.Bridge;
-using WelmeTor.UnityApp.Units;
 
 namespace WelmeTor.UnityApp.Simulation
 {

@@ -9,25 +9,25 @@ namespace WelmeTor.UnityApp.Simulation
 	/// </summary>
 	public class PanelContent_Models : PanelContent_Asset
 	{
-		protected override void OnModelSelectionChanged1(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged1(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void RegisterModelsPanel1()
+		protected virtual void RegisterModelsPanel1()
 		{
 			base.Awake();
 			IOC.Register(this);
 		}
 
-		protected override void OnModelSelectionChanged2(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged2(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void OnModelSelectionChanged3(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged3(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void OnModelSelectionChanged4(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged4(object sender, SelectionChangedArgs args)
 		{
 		}
 
@@ -37,33 +37,33 @@ namespace WelmeTor.UnityApp.Simulation
 			IOC.Register(this);
 		}
 
-		protected override void OnModelSelectionChanged5(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged5(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void RegisterModelsPanel2()
+		protected virtual void RegisterModelsPanel2()
 		{
 			base.Awake();
 			IOC.Register(this);
 		}
 
-		protected override void OnModelSelectionChanged6(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged6(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void OnModelSelectionChanged7(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged7(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void OnModelSelectionChanged8(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged8(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void OnModelSelectionChanged9(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged9(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void OnModelSelectionChanged10(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged10(object sender, SelectionChangedArgs args)
 		{
 		}
 
@@ -71,39 +71,39 @@ namespace WelmeTor.UnityApp.Simulation
 		{
 		}
 
-		protected override void OnModelSelectionChanged12(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged12(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void OnModelSelectionChanged13(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged13(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void RegisterModelsPanel3()
-		{
-			base.Awake();
-			IOC.Register(this);
-		}
-
-		protected override void OnModelSelectionChanged14(object sender, SelectionChangedArgs args)
-		{
-		}
-
-		protected override void RegisterModelsPanel4()
+		protected virtual void RegisterModelsPanel3()
 		{
 			base.Awake();
 			IOC.Register(this);
 		}
 
-		protected override void OnModelSelectionChanged15(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged14(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void OnModelSelectionChanged16(object sender, SelectionChangedArgs args)
+		protected virtual void RegisterModelsPanel4()
+		{
+			base.Awake();
+			IOC.Register(this);
+		}
+
+		protected virtual void OnModelSelectionChanged15(object sender, SelectionChangedArgs args)
 		{
 		}
 
-		protected override void RegisterModelsPanel5()
+		protected virtual void OnModelSelectionChanged16(object sender, SelectionChangedArgs args)
+		{
+		}
+
+		protected virtual void RegisterModelsPanel5()
 		{
 			base.Awake();
 			IOC.Register(this);
@@ -111,13 +111,13 @@ namespace WelmeTor.UnityApp.Simulation
 		public PanelContent_Models()
 		{
 		}
-		protected override void RegisterModelsPanel6()
+		protected virtual void RegisterModelsPanel6()
 		{
 			base.Awake();
 			IOC.Register(this);
 		}
 
-		protected override void OnModelSelectionChanged17(object sender, SelectionChangedArgs args)
+		protected virtual void OnModelSelectionChanged17(object sender, SelectionChangedArgs args)
 		{
 		}
 	}

@@ -16,37 +16,37 @@ namespace WelmeTor.UnityApp.Simulation
             { m_closeButton.onClick.AddListener(() => parentToggle.isOn = false); }
         }
 
-        protected override void OnOpenShowParent()
+        protected virtual void OnOpenShowParent()
         {
             base.Start();
             if (parentToggle != null)
             { m_closeButton.onClick.AddListener(() => parentToggle.isOn = true); }
         }
-        protected override void OnOpenHideParent()
+        protected virtual void OnOpenHideParent()
         {
             base.Start();
             if (parentToggle != null)
             { m_closeButton.onClick.AddListener(() => parentToggle.isOn = false); }
         }
-        protected override void OnFocusShowParent()
+        protected virtual void OnFocusShowParent()
         {
             base.Start();
             if (parentToggle != null)
             { m_closeButton.onClick.AddListener(() => parentToggle.isOn = true); }
         }
-        protected override void OnSelectShowParent()
+        protected virtual void OnSelectShowParent()
         {
             base.Start();
             if (parentToggle != null)
             { m_closeButton.onClick.AddListener(() => parentToggle.isOn = true); }
         }
-        protected override void OnDeselectHideParent()
+        protected virtual void OnDeselectHideParent()
         {
             base.Start();
             if (parentToggle != null)
             { m_closeButton.onClick.AddListener(() => parentToggle.isOn = false); }
         }
-        protected override void OnEnableShowParent()
+        protected virtual void OnEnableShowParent()
         {
             base.Start();
             if (parentToggle != null)

@@ -2,7 +2,6 @@ using Battlehub.RTEditor;
 using Battlehub.RTEditor.Views;
 using Battlehub.UIControls;
 using Battlehub.UIControls.DockPanels;
-using Battlehub.UIControls.MenuControl;
 using Battlehub.Utils;
 using DG.Tweening;
 using System;
@@ -13,8 +12,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WelmeTor.UnityApp.AssetsLibrary;
-using WelmeTor.UnityApp.Library;
-using WelmeTor.UnityApp.Library.Media;
 
 namespace WelmeTor.UnityApp.Simulation
 {

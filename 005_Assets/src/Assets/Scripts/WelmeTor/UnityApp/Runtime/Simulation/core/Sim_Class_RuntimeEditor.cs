@@ -1,6 +1,5 @@
 using Battlehub.RTCommon;
 using Battlehub.RTEditor;
-using Battlehub.RTSL.Storage;
 
 
 using System.Collections.Generic;
@@ -8,14 +7,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
-using Battlehub.RTCommon.EventHandling;
-using Battlehub.RTCommon.UndoRedo;
-using Battlehub.RTSL.Interface;
 using Battlehub.UIControls;
-using Battlehub.RTCommon.DependencyInjection;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Battlehub.RTSL.Serialization;
 
 namespace WelmeTor.UnityApp.Simulation
 {
@@ -204,7 +198,7 @@ namespace WelmeTor.UnityApp.Simulation
             base.ActivateWindow(window);
             if (window != null)
             {
-                windowManager.ShowWindow(window.transform);
+                windowManager.ActivateWindow(window.transform);
                 window.EnableRaycasts();
             }
             else

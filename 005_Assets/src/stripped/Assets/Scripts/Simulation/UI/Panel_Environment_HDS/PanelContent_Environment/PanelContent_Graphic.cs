@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Rendering;
-using WelmeTor.UnityApp.Et;
 
 namespace WelmeTor.UnityApp.Simulation
 {

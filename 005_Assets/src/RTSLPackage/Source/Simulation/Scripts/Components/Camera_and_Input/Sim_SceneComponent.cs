@@ -1,0 +1,43 @@
+using Battlehub.RTCommon;
+using Battlehub.RTHandles;
+using UnityEngine;
+
+namespace WelmeTor.UnityApp.Simulation
+{
+    /// <summary>The simulator's scene window component: the scene camera that the input (Sim_SceneComponentInput)
+    /// orbits, pans and moves, and that exports and video paths set to a pose.</summary>
+    public class Sim_SceneComponent : RuntimeSceneComponent
+    {
+        protected override void Awake()
+        {
+            base.Awake();
+            IOC.Register<Sim_SceneComponent>(this);
+        }
+
+        public void ForceSetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            Transform cam = CameraTransform;
+            cam.position = position;
+            cam.rotation = rotation;
+            Pivot = position + rotation * Vector3.forward * OrbitDistance;
+        }
+
+        /// <summary>Moves the camera to a pose (at once: duration is the time a transition would take).</summary>
+        public void ForceSetTargetPositionAndRotation(Vector3 position, Quaternion rotation, float duration = 0f) => ForceSetPositionAndRotation(position, rotation);
+
+        public void ForceSetPositionAndTarget(Vector3 position, Vector3 target)
+        {
+            Transform cam = CameraTransform;
+            cam.position = position;
+            cam.LookAt(target);
+            Pivot = target;
+        }
+
+        /// <summary>Turns the camera to the imported model (the user assets' container).</summary>
+        public void FocusUserAssetsContainer()
+        {
+            Transform container = Sim_RuntimeManager.UserAssetsContainer;
+            if (container != null) ForceSetPositionAndTarget(CameraTransform.position, container.position);
+        }
+    }
+}

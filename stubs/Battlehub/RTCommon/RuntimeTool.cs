@@ -1,0 +1,14 @@
+// Stand-in for Battlehub's RuntimeTool.
+namespace Battlehub.RTCommon
+{
+    public enum RuntimeTool
+    {
+        None,
+        Move,
+        Rotate,
+        Scale,
+        View,
+        Rect,
+        Custom,
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for Battlehub's FocusMode.
+namespace Battlehub.RTHandles
+{
+    public enum FocusMode
+    {
+        Default,
+        Selected,
+        AllSelected,
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for Battlehub's VirtualizingItemContainer.
+namespace Battlehub.UIControls
+{
+    public class VirtualizingItemContainer : ItemContainer
+    {
+    }
+}
