@@ -9,6 +9,8 @@ namespace Battlehub.RTEditor
         [SerializeField]
         private SliderOverride m_slider;
 
+        private bool updatingSlider;
+
         public float Min = 0f;
         public float Max = 1f;
 
@@ -16,7 +18,7 @@ namespace Battlehub.RTEditor
         {
             if (m_slider == null) m_slider = new GameObject("Slider", typeof(RectTransform)).AddComponent<SliderOverride>();
             base.AwakeOverride();
-            m_slider.onValueChanged.AddListener(v => SetValue(v));
+            m_slider.onValueChanged.AddListener(v => { if (!updatingSlider) SetValue(v); });
         }
 
         public override void SetValue(float value, int index = -1) { base.SetValue(Mathf.Clamp(value, Min, Max), index); }
@@ -25,9 +27,11 @@ namespace Battlehub.RTEditor
         {
             base.SetInputField(value);
             if (m_slider == null) return;
+            updatingSlider = true;
             m_slider.minValue = Min;
             m_slider.maxValue = Max;
             m_slider.SetValueWithoutNotify(value);
+            updatingSlider = false;
         }
     }
 }

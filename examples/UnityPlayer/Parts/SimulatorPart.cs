@@ -1,0 +1,388 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using Battlehub.RTCommon;
+using Battlehub.RTEditor;
+using Expanse;
+using TheVegetationEngine;
+using UMod;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.HighDefinition;
+using UnityEngine.VFX;
+using WelmeTor.UnityApp.Simulation;
+using Object = UnityEngine.Object;
+
+namespace UnityPlayer.Parts
+{
+    /// <summary>
+    /// 005 simulator. The scene holds AppLoader, which loads DIR/SimulateApp.vrc (--welmetor-folder-name=DIR; the part
+    /// writes that package first when it is missing: a zip of a mod folder whose bundle holds the "SimulateApp"
+    /// prefab's placeholder) and instantiates the prefab; then what that prefab and the scene hold: the runtime editor
+    /// (Sim_RuntimeEditor, Sim_WindowManager with the scene window, Sim_RuntimeManager), the sky, volumes and lights that
+    /// VolumeManager and EnviorSettings drive, the SDK (SimulateSDKImpl), the UI managers and the panels. Serialized
+    /// fields left empty get plain placeholders (UI controls, editors). The user's actions come as arguments; each
+    /// prints what it changed:
+    ///   --select=NAME [--rename=NEW] [--active=false]     select a scene object, edit it in the inspector
+    ///   --time=HH:MM --rain=0..1 --snow=0..1 --wind=0..1 --city=N   the environment panel's editors
+    ///   --sdk-rain=0..1 --sdk-snow=0..1                    the same through the Simulate SDK
+    /// </summary>
+    public class SimulatorPart : IPart
+    {
+        private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
+        private string[] _args;
+        private GameObject _app;
+        private int _doneAt = -1;
+
+        public string Name => "Simulator";
+
+        public void Start(string[] args)
+        {
+            _args = args;
+            string folder = Program.Arg(args, "--welmetor-folder-name");
+            if (string.IsNullOrEmpty(folder)) throw new ArgumentException("--welmetor-folder-name=DIR is required");
+            folder = Path.GetFullPath(folder);
+            string package = Path.Combine(folder, "SimulateApp.vrc");
+            if (!File.Exists(package)) WritePackage(package);
+
+            // The project's resources: the global settings asset (the language of the UI).
+            Resources.Register("Global Settings", ScriptableObject.CreateInstance<GlobalSettings>());
+            BuildEngineScene();
+            _app = BuildSimulateApp();
+
+            var loader = new GameObject("AppLoader");
+            loader.AddComponent<AppLoader>();
+        }
+
+        public bool Update(int frame)
+        {
+            if (frame == 2)
+            {
+                Report("start", () =>
+                {
+                    var rte = IOC.Resolve<IRTE>();
+                    Console.WriteLine("IOC: IRTE = {0}, Sim_RuntimeManager = {1}", rte?.GetType().Name, IOC.Resolve<Sim_RuntimeManager>() != null);
+                    Console.WriteLine("Windows: {0}; active: {1}", string.Join(", ", rte.Windows.Select(w => w.name)), rte.ActiveWindow?.name);
+                    var wm = Object.FindObjectOfType<Sim_WindowManager>();
+                    Console.WriteLine("Window manager layout: {0}", string.Join(", ", wm.m_windows.Select(p => p.Key + " x" + p.Value.Count)));
+                });
+                RunJobs();
+                _doneAt = frame + 30;
+            }
+            return _doneAt > 0 && frame >= _doneAt;
+        }
+
+        private void RunJobs()
+        {
+            string select = Program.Arg(_args, "--select");
+            if (select != null) Report("select and inspect", () => SelectAndInspect(select));
+            if (new[] { "--time", "--rain", "--snow", "--wind", "--city" }.Any(a => Program.Arg(_args, a) != null))
+                Report("environment panel", EditEnvironment);
+            if (Program.Arg(_args, "--sdk-rain") != null || Program.Arg(_args, "--sdk-snow") != null)
+                Report("simulate SDK", SdkWeather);
+        }
+
+        private static void Report(string job, Action action)
+        {
+            Console.WriteLine("== " + job);
+            action();
+        }
+
+        // ---- jobs
+
+        private void SelectAndInspect(string name)
+        {
+            SceneGameObject target = Object.FindObjectsOfType<SceneGameObject>(true).FirstOrDefault(s => s.name == name)
+                ?? throw new ArgumentException("no scene object named " + name);
+            IRTE rte = IOC.Resolve<IRTE>();
+            rte.Selection.activeObject = target.gameObject;
+            SelectionState.SelectedSceneObject.Value = target;
+            Console.WriteLine("Selected: {0} (selection: {1}; SelectionState: {2})", target.name,
+                string.Join(", ", rte.Selection.gameObjects.Select(g => g.name)), SelectionState.SelectedSceneObject.Value?.name);
+
+            // The inspector opens on the selection.
+            var inspector = new GameObject("Inspector", typeof(RectTransform));
+            inspector.SetActive(false);
+            var editor = inspector.AddComponent<Sim_GameObjectEditor>();
+            AddPlaceholders(editor);
+            inspector.SetActive(true);
+            var nameField = Field<TMPro.TMP_InputField>(editor, "InputName");
+            var activeEditor = Field<BoolEditor>(editor, "IsActiveEditor");
+            Console.WriteLine("Inspector: name '{0}', active {1}", nameField.text, activeEditor.GetValue());
+            string rename = Program.Arg(_args, "--rename");
+            if (rename != null)
+            {
+                nameField.text = rename;
+                nameField.onEndEdit.Invoke(rename);
+                Console.WriteLine("Renamed: object is now '{0}'", target.name);
+            }
+            string active = Program.Arg(_args, "--active");
+            if (active != null)
+            {
+                activeEditor.SetValue(bool.Parse(active));
+                Console.WriteLine("Active: {0} (activeSelf {1})", activeEditor.GetValue(), target.gameObject.activeSelf);
+            }
+        }
+
+        private void EditEnvironment()
+        {
+            var panel = Object.FindObjectOfType<PanelContent_Envior>(true);
+            var env = EnviorSettings.Instance;
+            var vm = VolumeManager.Instance;
+            PrintEnvironment("before", env, vm);
+            string time = Program.Arg(_args, "--time");
+            if (time != null)
+            {
+                DateTime t = DateTime.ParseExact(time, "HH:mm", Invariant);
+                float value = env.GetValueFromDateTime(new DateTime(2018, 1, 1, t.Hour, t.Minute, 0));
+                panel.timeOfDay.SetValue(value);
+            }
+            SetRange(panel.rain, "--rain");
+            SetRange(panel.snow, "--snow");
+            SetRange(panel.wind, "--wind");
+            string city = Program.Arg(_args, "--city");
+            if (city != null)
+            {
+                panel.presetDropdown.Select(int.Parse(city, Invariant));
+                Console.WriteLine("City preset: {0}", panel.presetDropdown.SelectedText);
+            }
+            PrintEnvironment("after", env, vm);
+        }
+
+        private void SetRange(RangeEditor editor, string arg)
+        {
+            string value = Program.Arg(_args, arg);
+            if (value != null) editor.SetValue(float.Parse(value, Invariant));
+        }
+
+        private void SdkWeather()
+        {
+            var sdk = SimulateSDK.GetInstance();
+            int raised = 0;
+            sdk.onRainStrengthValueChange.AddListener(() => raised++);
+            sdk.onSnowStrengthValueChange.AddListener(() => raised++);
+            string rain = Program.Arg(_args, "--sdk-rain"), snow = Program.Arg(_args, "--sdk-snow");
+            if (rain != null) sdk.SetRainStrength(float.Parse(rain, Invariant));
+            if (snow != null) sdk.SetSnowStrength(float.Parse(snow, Invariant));
+            Console.WriteLine("SDK change events raised: {0}", raised);
+            PrintEnvironment("after SDK", EnviorSettings.Instance, VolumeManager.Instance);
+        }
+
+        private static void PrintEnvironment(string when, EnviorSettings env, VolumeManager vm)
+        {
+            TimeValue t = vm.dateTimeController.m_timeLocal;
+            Console.WriteLine("Environment {0}: sky time {1:0000}-{2:00}-{3:00} {4:00}:{5:00}, lat {6:0.##} lon {7:0.##}, rain {8:0.##} (rain VFX {9}, rate {10:0}, lens drops {11}), snow {12:0.##} (snow VFX {13}, rate {14:0}), wind {15:0.##}, cloud coverage {16:0.###}, fog {17:0.##}",
+                when, t.year, t.month, t.day, t.hour, t.minute, vm.dateTimeController.m_latitude, vm.dateTimeController.m_longitude,
+                env.RainIntensity, vm.rainVFX.gameObject.activeSelf, vm.rainVFX.GetFloat("Rate"), vm.raindropFX.active,
+                env.SnowIntensity, vm.snowVFX.gameObject.activeSelf, vm.snowVFX.GetFloat("Rate"), env.WindPower,
+                vm.proceduralCloudVolume.m_coverageIntensity, vm.weatherFog.m_density);
+        }
+
+        // ---- the package
+
+        /// <summary>Writes SimulateApp.vrc: a zip of the mod folder "SimulateApp" (mod.info, and mod.bundle holding the
+        /// "SimulateApp" prefab's placeholder, which names the components the real prefab holds).</summary>
+        private static void WritePackage(string package)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(package));
+            using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
+            {
+                using (var writer = new BinaryWriter(zip.CreateEntry("SimulateApp/" + ModDirectory.InfoFile).Open()))
+                {
+                    writer.Write("SimulateApp"); // mod.info: the mod's name and version, as UMod's ModNameInfo writes them
+                    writer.Write("1.0.0");
+                }
+                var bundle = new MemoryStream();
+                using (var inner = new ZipArchive(bundle, ZipArchiveMode.Create, true))
+                using (var writer = new StreamWriter(inner.CreateEntry("SimulateApp").Open()))
+                    writer.Write("prefab SimulateApp: Sim_RuntimeEditor, Sim_WindowManager, Sim_RuntimeManager, VolumeManager, EnviorSettings, SimulateSDKImpl, UIManager, panels");
+                using (var stream = zip.CreateEntry("SimulateApp/" + ModDirectory.BundleFile).Open())
+                    stream.Write(bundle.ToArray(), 0, (int)bundle.Length);
+            }
+            Console.WriteLine("Wrote " + package);
+        }
+
+        // ---- what the scene holds
+
+        private static void BuildEngineScene()
+        {
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            cam.AddComponent<HDAdditionalCameraData>();
+            cam.transform.position = new Vector3(0, 10, -30);
+
+            var expanse = new GameObject("Expanse");
+            expanse.AddComponent<DateTimeController>();
+            expanse.AddComponent<ProceduralCloudVolume>();
+            Child(expanse, "Weather Fog").AddComponent<AtmosphereLayer>();
+            foreach (string body in new[] { "Sun", "Moon" })
+            {
+                GameObject root = Child(expanse, body);
+                GameObject deferred = Child(root, "Directional Light");
+                deferred.AddComponent<Light>();
+                deferred.AddComponent<HDAdditionalLightData>();
+                if (body == "Sun") deferred.AddComponent<LensFlareComponentSRP>();
+                GameObject forward = Child(root, "Directional Light (Forward)");
+                forward.AddComponent<Light>();
+                forward.AddComponent<HDAdditionalLightData>();
+            }
+
+            var tve = new GameObject("TVE Manager");
+            tve.SetActive(false);
+            TVEManager manager = tve.AddComponent<TVEManager>();
+            manager.globalControl = Child(tve, "Global Control").AddComponent<TVEGlobalControl>();
+            manager.globalMotion = Child(tve, "Global Motion").AddComponent<TVEGlobalMotion>();
+            tve.SetActive(true);
+
+            // The model: a few scene objects of the imported building.
+            var model = new GameObject("Model");
+            foreach (string name in new[] { "Wall_01", "Column_01", "Slab_01" })
+                Child(model, name).AddComponent<SceneGameObject>();
+        }
+
+        private GameObject BuildSimulateApp()
+        {
+            var app = new GameObject("SimulateApp (scene)");
+            app.SetActive(false);
+
+            // Volumes and effects that VolumeManager reads.
+            var volumes = new Dictionary<string, Volume>();
+            foreach (string v in new[] { "lightingVolume", "postVolume", "shadowVolume", "rainDropVolume", "forwardSkyVolume" })
+            {
+                Volume volume = Child(app, v).AddComponent<Volume>();
+                volume.profile = ScriptableObject.CreateInstance<VolumeProfile>();
+                volumes[v] = volume;
+            }
+            volumes["postVolume"].profile.Add<WhiteBalance>();
+            volumes["postVolume"].profile.Add<ColorAdjustments>();
+            volumes["lightingVolume"].profile.Add<GlobalIllumination>();
+            volumes["lightingVolume"].profile.Add<ScreenSpaceReflection>();
+            volumes["shadowVolume"].profile.Add<HDShadowSettings>();
+            volumes["forwardSkyVolume"].profile.Add<VisualEnvironment>();
+            volumes["rainDropVolume"].profile.Add<RaindropFX.RaindropFX_GPU>();
+
+            GameObject runtime = Child(app, "RuntimeEditor");
+            runtime.AddComponent<RuntimeObjects>();
+            runtime.AddComponent<RTEAppearance>();
+            // Sim_RuntimeEditor runs first (its DefaultExecutionOrder is -92): it registers IRTE, which the others resolve.
+            runtime.AddComponent<Sim_RuntimeEditor>();
+            var windowManager = runtime.AddComponent<Sim_WindowManager>();
+            var runtimeManager = runtime.AddComponent<Sim_RuntimeManager>();
+            runtimeManager.assetsContainer = Child(app, "Assets").transform;
+            runtimeManager.userAssetsContainer = GameObject.Find("Model").transform;
+            runtimeManager.templateContainer = Child(app, "Templates").transform;
+
+            // The scene window's content prefab: the camera window with the scene component and its input.
+            GameObject sceneContent = new GameObject("Scene Window", typeof(RectTransform));
+            sceneContent.SetActive(false);
+            sceneContent.AddComponent<RuntimeCameraWindow>().Camera = Camera.main;
+            sceneContent.AddComponent<Sim_SceneComponent>();
+            sceneContent.AddComponent<Sim_SceneComponentInput>();
+            SetField(windowManager, "m_sceneWindow", new WindowDescriptor { ContentPrefab = sceneContent, Header = "Scene", Args = "Scene_f1b2", MaxWindows = 1 });
+            SetField(windowManager, "m_customWindows", new CustomWindowDescriptor[0]);
+            GameObject uiRoot = Child(app, "UI Root", true);
+            SetField(windowManager, "m_uiRoot", uiRoot.transform);
+            windowManager.m_rightLayoutRoot = Child(Child(app, "Right Side", true), "Right Layout", true).transform;
+            SetField(windowManager, "m_componentsRoot", Child(app, "Components").transform);
+
+            GameObject instancer = Child(app, "InstancerManager");
+            instancer.AddComponent<GPUInstancer.GPUInstancerPrefabManager>();
+            instancer.AddComponent<GPUInstancer.GPUInstancerGUIInfo>();
+            instancer.AddComponent<InstancerManager>();
+
+            GameObject environment = Child(app, "Environment");
+            VolumeManager volumeManager = environment.AddComponent<VolumeManager>();
+            foreach (var p in volumes) typeof(VolumeManager).GetField(p.Key).SetValue(volumeManager, p.Value);
+            volumeManager.editor = runtimeManager;
+            SetField(volumeManager, "expanseRoot", GameObject.Find("Expanse"));
+            volumeManager.snowVFX = Child(environment, "Snow VFX").AddComponent<VisualEffect>();
+            volumeManager.rainVFX = Child(environment, "Rain VFX").AddComponent<VisualEffect>();
+            EnviorSettings settings = environment.AddComponent<EnviorSettings>();
+            settings.volumeManager = volumeManager;
+            var cloud = ScriptableObject.CreateInstance<Sim_UniversalCloudLayer>();
+            cloud.universalCloud = ScriptableObject.CreateInstance<UniversalCloudLayer>();
+            cloud.universalCloud.name = "Cumulus";
+            cloud.universalCloud.coverageIntensity = 0.35f;
+            settings.cloudPresets = new[] { cloud };
+
+            GameObject sdk = Child(app, "SimulateSDK");
+            sdk.AddComponent<SimulateSDKImpl>().simulateUIComponents = new GameObject[0];
+
+            GameObject managers = Child(app, "UI Managers", true);
+            managers.AddComponent<UIManager>();
+            managers.AddComponent<LoadingManager>();
+            managers.AddComponent<MessageManager>();
+            managers.AddComponent<CommandManager>();
+
+            GameObject panels = Child(app, "Panels", true);
+            Child(panels, "Environment", true).AddComponent<PanelContent_Envior>();
+
+            foreach (MonoBehaviour behaviour in app.GetComponentsInChildren<MonoBehaviour>(true)) AddPlaceholders(behaviour);
+            app.SetActive(true);
+            return app;
+        }
+
+        // ---- placeholders
+
+        private static GameObject Child(GameObject parent, string name, bool ui = false)
+        {
+            var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            FieldInfo field = null;
+            for (Type t = target.GetType(); field == null && t != null; t = t.BaseType)
+                field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            field.SetValue(target, value);
+        }
+
+        private static T Field<T>(object target, string name) where T : class
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null) return field.GetValue(target) as T;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Serialized fields of UI controls and property editors that the prefab's inspector would hold and that are
+        /// empty get a blank child object with that component (filled the same way), as the prefab's children are.
+        /// </summary>
+        private static void AddPlaceholders(Component owner, int depth = 0)
+        {
+            if (depth > 3) return;
+            for (Type t = owner.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+                    Type type = field.FieldType;
+                    if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type == typeof(Transform)) continue;
+                    if (field.GetValue(owner) as Object != null) continue;
+                    string ns = type.Namespace ?? "";
+                    bool ui = ns.StartsWith("UnityEngine.UI") || ns.StartsWith("TMPro") || ns.StartsWith("Battlehub.UIControls")
+                        || typeof(Battlehub.RTEditor.PropertyEditor<float>).Assembly == type.Assembly && type.Name.EndsWith("Editor")
+                        || type.Name.EndsWith("EditorWithIcon") || type.Name.EndsWith("EditorWithIconAndImage") || type == typeof(RectTransform);
+                    if (!ui) continue;
+                    var go = new GameObject(field.Name, typeof(RectTransform));
+                    go.SetActive(false);
+                    go.transform.SetParent(owner.transform, false);
+                    Component c = type == typeof(RectTransform) ? go.GetComponent<RectTransform>() : go.AddComponent(type);
+                    AddPlaceholders(c, depth + 1);
+                    field.SetValue(owner, c);
+                    go.SetActive(true);
+                }
+            }
+        }
+    }
+}
