@@ -13,14 +13,5 @@ namespace DG.Tweening
 
         internal abstract bool IsComplete { get; }
 
-        public void Kill(bool complete = false)
-        {
-            if (complete) Advance(float.MaxValue);
-            killed = true;
-        }
-
-        public bool IsActive() => !killed;
-
-        public bool IsPlaying() => !killed && isPlaying && !IsComplete;
     }
 }

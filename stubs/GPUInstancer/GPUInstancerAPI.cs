@@ -22,7 +22,7 @@ namespace GPUInstancer
             {
                 GPUInstancerPrefab prefab = go.GetComponent<GPUInstancerPrefab>() ?? go.AddComponent<GPUInstancerPrefab>();
                 prefab.prefabPrototype = prototype;
-                manager.instances[prototype].Add(prefab);
+                if (!manager.instances[prototype].Contains(prefab)) manager.instances[prototype].Add(prefab); // an instance is drawn once
             }
         }
 

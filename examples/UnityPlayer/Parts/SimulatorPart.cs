@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using Battlehub.RTCommon;
 using Battlehub.RTEditor;
+using WelmeTor.UnityApp.AssetsLibrary;
 using Expanse;
 using TheVegetationEngine;
 using UMod;
@@ -30,6 +31,8 @@ namespace UnityPlayer.Parts
     ///   --select=NAME [--rename=NEW] [--active=false]     select a scene object, edit it in the inspector
     ///   --time=HH:MM --rain=0..1 --snow=0..1 --wind=0..1 --city=N   the environment panel's editors
     ///   --sdk-rain=0..1 --sdk-snow=0..1                    the same through the Simulate SDK
+    ///   --place=N [--animate]                               place the assets library's tower crane N times in the
+    ///                                                       scene window (instanced on the GPU past 6), play its animation
     /// </summary>
     public class SimulatorPart : IPart
     {
@@ -37,6 +40,7 @@ namespace UnityPlayer.Parts
         private string[] _args;
         private GameObject _app;
         private int _doneAt = -1;
+        private FlatTowerCrane _crane;
 
         public string Name => "Simulator";
 
@@ -60,6 +64,10 @@ namespace UnityPlayer.Parts
 
         public bool Update(int frame)
         {
+            if (_crane != null && frame == _doneAt)
+                Report("crane animation", () => Console.WriteLine("After {0} frames: upper part turned to {1:0.#} deg, car at {2:0.##}, hook at {3:0.##}; playing {4}",
+                    frame - 2, _crane.upperMainComponent.upperMain.localEulerAngles.y, _crane.upperMainComponent.carBone.localPosition.x,
+                    _crane.upperMainComponent.hookBone.localPosition.y, _crane.upperMainComponent.playAnimation));
             if (frame == 2)
             {
                 Report("start", () =>
@@ -84,6 +92,8 @@ namespace UnityPlayer.Parts
                 Report("environment panel", EditEnvironment);
             if (Program.Arg(_args, "--sdk-rain") != null || Program.Arg(_args, "--sdk-snow") != null)
                 Report("simulate SDK", SdkWeather);
+            string place = Program.Arg(_args, "--place");
+            if (place != null) Report("assets library: place and instance", () => PlaceAsset(int.Parse(place, Invariant)));
         }
 
         private static void Report(string job, Action action)
@@ -170,6 +180,38 @@ namespace UnityPlayer.Parts
             if (snow != null) sdk.SetSnowStrength(float.Parse(snow, Invariant));
             Console.WriteLine("SDK change events raised: {0}", raised);
             PrintEnvironment("after SDK", EnviorSettings.Instance, VolumeManager.Instance);
+        }
+
+        private void PlaceAsset(int count)
+        {
+            // The library: the catalogue loaded at start; the crane's template names the prefab's address.
+            AssetsManager assets = AssetsManager.Instance;
+            Console.WriteLine("Library: {0} categories, catalogs {1}; materials {2}", assets.localAssetCatalog.categories.Count,
+                string.Join(", ", assets.assetCatalogManager.allCatagories.Select(c => c.name)), string.Join(", ", assets.assetsByName.Keys));
+            ModelTemplate template = ScriptableObject.CreateInstance<ModelTemplate>();
+            template.label = "Flat Tower Crane";
+            template.assetPath = "Assets/Library/FlatTowerCrane.prefab";
+            GameObject prefab = assets.LoadAsset<GameObject>(template);
+            Console.WriteLine("Loaded '{0}' from {1}", prefab.name, template.assetPath);
+
+            var view = Object.FindObjectOfType<Sim_SceneViewImpl>();
+            for (int i = 0; i < count; i++)
+            {
+                view.OnAssetGameObjectLoaded(prefab);
+                view.OnPointerEnter();
+                Field<GameObject>(view, "previewObject").transform.position = new Vector3(i * 15, 0, 40); // where the pointer is
+                view.OnPointerUp();
+            }
+            view.OnCancel();
+            var placed = Sim_RuntimeManager.AssetsContainer.GetComponentsInChildren<SceneGameObjectInstancer>();
+            Console.WriteLine("Placed {0}: {1}", placed.Length, string.Join(", ", placed.Select(p => p.name + " at " + p.transform.position)));
+            var manager = InstancerManager.Instance.prefabManager;
+            foreach (var prototype in manager.prototypeList.OfType<GPUInstancer.GPUInstancerPrefabPrototype>())
+                Console.WriteLine("GPU prototype '{0}': {1} instances, max distance {2}", prototype.name, manager.instances[prototype].Count, prototype.maxDistance);
+            _crane = placed.First().GetComponent<FlatTowerCrane>();
+            Console.WriteLine("Crane: {0} columns ({1:0.#} m high), jib of {2} elements ({3:0.#} m)", _crane.columnsComponent.columns.Count, _crane.heightActual,
+                _crane.upperMainComponent.elements.Count, _crane.aimLongActual);
+            if (_args.Contains("--animate")) _crane.playAnmition = true;
         }
 
         private static void PrintEnvironment(string when, EnviorSettings env, VolumeManager vm)
@@ -283,6 +325,8 @@ namespace UnityPlayer.Parts
             sceneContent.AddComponent<RuntimeCameraWindow>().Camera = Camera.main;
             sceneContent.AddComponent<Sim_SceneComponent>();
             sceneContent.AddComponent<Sim_SceneComponentInput>();
+            sceneContent.AddComponent<Sim_SceneView>();
+            sceneContent.AddComponent<Sim_SceneViewImpl>();
             SetField(windowManager, "m_sceneWindow", new WindowDescriptor { ContentPrefab = sceneContent, Header = "Scene", Args = "Scene_f1b2", MaxWindows = 1 });
             SetField(windowManager, "m_customWindows", new CustomWindowDescriptor[0]);
             GameObject uiRoot = Child(app, "UI Root", true);
@@ -310,10 +354,26 @@ namespace UnityPlayer.Parts
             cloud.universalCloud.coverageIntensity = 0.35f;
             settings.cloudPresets = new[] { cloud };
 
+            // The assets library: its catalogue in Addressables (as the content build holds it) and the crane's prefab.
+            var local = ScriptableObject.CreateInstance<SimAssetCategory>();
+            local.categories = new List<WelmeTor.UnityApp.AssetsLibrary.AssetCategory> { new WelmeTor.UnityApp.AssetsLibrary.AssetCategory { label = "Machines" } };
+            UnityEngine.AddressableAssets.Addressables.Register("LocalModelCategory", local);
+            var catalogs = ScriptableObject.CreateInstance<AssetCatalogManager>();
+            catalogs.allCatagories = new List<NewAssetCatalog> { new NewAssetCatalog { name = "Materials" }, new NewAssetCatalog { name = "Concrete" } };
+            UnityEngine.AddressableAssets.Addressables.Register("CatalogManager", catalogs);
+            var concrete = ScriptableObject.CreateInstance<WelmeTor.UnityApp.AssetsLibrary.AssetMaterial>();
+            concrete.label = "Concrete C30";
+            concrete.mainCategory = "Materials";
+            concrete.subCategory = "Concrete";
+            UnityEngine.AddressableAssets.Addressables.Register("MaterialAsset", concrete);
+            UnityEngine.AddressableAssets.Addressables.Register("Assets/Library/FlatTowerCrane.prefab", CranePrefab());
+            Child(app, "AssetsManager").AddComponent<AssetsManager>();
+
             GameObject sdk = Child(app, "SimulateSDK");
             sdk.AddComponent<SimulateSDKImpl>().simulateUIComponents = new GameObject[0];
 
             GameObject managers = Child(app, "UI Managers", true);
+            managers.transform.SetSiblingIndex(0); // LoadingManager wakes before AssetsManager, which opens it
             managers.AddComponent<UIManager>();
             managers.AddComponent<LoadingManager>();
             managers.AddComponent<MessageManager>();
@@ -325,6 +385,43 @@ namespace UnityPlayer.Parts
             foreach (MonoBehaviour behaviour in app.GetComponentsInChildren<MonoBehaviour>(true)) AddPlaceholders(behaviour);
             app.SetActive(true);
             return app;
+        }
+
+        /// <summary>The tower crane's prefab (under an inactive holder, as an asset is outside the scene): the crane with
+        /// its mast (column pieces) and upper part (jib pieces, car and hook bones), blank pieces of geometry.</summary>
+        private static GameObject CranePrefab()
+        {
+            var holder = new GameObject("Library Prefabs");
+            holder.SetActive(false);
+            GameObject Piece(string name, params string[] children)
+            {
+                GameObject piece = GameObject.CreatePrimitive(PrimitiveType.Quad);
+                piece.name = name;
+                piece.transform.SetParent(holder.transform, false);
+                foreach (string c in children) Child(piece, c);
+                return piece;
+            }
+            GameObject main = Piece("CraneUpper", "BindingPoint", "CarBone", "HookBone");
+            GameObject crane = Child(holder, "FlatTowerCrane");
+            crane.SetActive(false);
+            FlatTowerCrane component = crane.AddComponent<FlatTowerCrane>();
+            MachineColumnsComponent columns = crane.AddComponent<MachineColumnsComponent>();
+            columns.parent = component;
+            columns.columnPrefab = Piece("Column");
+            columns.columnHeight = 4f;
+            FlatTowerCraneUpperComponent upper = crane.AddComponent<FlatTowerCraneUpperComponent>();
+            upper.parent = component;
+            upper.mainPrefab = main;
+            upper.aimElementPrefab = Piece("JibElement", "RopePoint");
+            upper.aimEndPrefab = Piece("JibEnd");
+            upper.aimElementLong = 5f;
+            upper.speed = 200f;
+            component.columnsComponent = columns;
+            component.upperMainComponent = upper;
+            component.heightExpected = 40f;
+            component.aimLongExpected = 30f;
+            crane.SetActive(true);
+            return crane;
         }
 
         // ---- placeholders
@@ -355,8 +452,9 @@ namespace UnityPlayer.Parts
         }
 
         /// <summary>
-        /// Serialized fields of UI controls and property editors that the prefab's inspector would hold and that are
-        /// empty get a blank child object with that component (filled the same way), as the prefab's children are.
+        /// Serialized fields of UI controls, property editors and child objects that the prefab's inspector would hold
+        /// and that are empty get a blank child object (with that component, filled the same way), as the prefab's
+        /// children are.
         /// </summary>
         private static void AddPlaceholders(Component owner, int depth = 0)
         {
@@ -367,6 +465,14 @@ namespace UnityPlayer.Parts
                 {
                     if (!field.IsPublic && field.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
                     Type type = field.FieldType;
+                    if (type == typeof(GameObject) && field.GetValue(owner) as Object == null)
+                    {
+                        var blank = new GameObject(field.Name, typeof(RectTransform));
+                        blank.SetActive(false);
+                        blank.transform.SetParent(owner.transform, false);
+                        field.SetValue(owner, blank);
+                        continue;
+                    }
                     if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type == typeof(Transform)) continue;
                     if (field.GetValue(owner) as Object != null) continue;
                     string ns = type.Namespace ?? "";
