@@ -33,13 +33,16 @@ namespace UnityPlayer.Parts
     ///   --sdk-rain=0..1 --sdk-snow=0..1                    the same through the Simulate SDK
     ///   --place=N [--animate]                               place the assets library's tower crane N times in the
     ///                                                       scene window (instanced on the GPU past 6), play its animation
+    ///   --video-path=N                                      make a video path of N nodes (camera poses), play it
+    ///   --quick-shot --export-viewports --export-video      export a quick shot, two viewports, the path's frames
+    ///                                                       (into DIR/Exports)
     /// </summary>
     public class SimulatorPart : IPart
     {
         private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
         private string[] _args;
         private GameObject _app;
-        private int _doneAt = -1;
+        private readonly List<IEnumerator<object>> _jobs = new List<IEnumerator<object>>();
         private FlatTowerCrane _crane;
 
         public string Name => "Simulator";
@@ -47,6 +50,7 @@ namespace UnityPlayer.Parts
         public void Start(string[] args)
         {
             _args = args;
+            Time.captureFramerate = 30; // frames at a steady 30 fps, as when capturing
             string folder = Program.Arg(args, "--welmetor-folder-name");
             if (string.IsNullOrEmpty(folder)) throw new ArgumentException("--welmetor-folder-name=DIR is required");
             folder = Path.GetFullPath(folder);
@@ -64,10 +68,6 @@ namespace UnityPlayer.Parts
 
         public bool Update(int frame)
         {
-            if (_crane != null && frame == _doneAt)
-                Report("crane animation", () => Console.WriteLine("After {0} frames: upper part turned to {1:0.#} deg, car at {2:0.##}, hook at {3:0.##}; playing {4}",
-                    frame - 2, _crane.upperMainComponent.upperMain.localEulerAngles.y, _crane.upperMainComponent.carBone.localPosition.x,
-                    _crane.upperMainComponent.hookBone.localPosition.y, _crane.upperMainComponent.playAnimation));
             if (frame == 2)
             {
                 Report("start", () =>
@@ -78,22 +78,46 @@ namespace UnityPlayer.Parts
                     var wm = Object.FindObjectOfType<Sim_WindowManager>();
                     Console.WriteLine("Window manager layout: {0}", string.Join(", ", wm.m_windows.Select(p => p.Key + " x" + p.Value.Count)));
                 });
-                RunJobs();
-                _doneAt = frame + 30;
+                _jobs.AddRange(Jobs());
             }
-            return _doneAt > 0 && frame >= _doneAt;
+            // One job at a time; a job that waits for frames yields (one step a frame).
+            while (frame > 2 && _jobs.Count > 0 && !_jobs[0].MoveNext()) _jobs.RemoveAt(0);
+            return frame > 2 && _jobs.Count == 0;
         }
 
-        private void RunJobs()
+        private IEnumerable<IEnumerator<object>> Jobs()
         {
             string select = Program.Arg(_args, "--select");
-            if (select != null) Report("select and inspect", () => SelectAndInspect(select));
+            if (select != null) yield return Job("select and inspect", () => SelectAndInspect(select));
             if (new[] { "--time", "--rain", "--snow", "--wind", "--city" }.Any(a => Program.Arg(_args, a) != null))
-                Report("environment panel", EditEnvironment);
+                yield return Job("environment panel", EditEnvironment);
             if (Program.Arg(_args, "--sdk-rain") != null || Program.Arg(_args, "--sdk-snow") != null)
-                Report("simulate SDK", SdkWeather);
+                yield return Job("simulate SDK", SdkWeather);
             string place = Program.Arg(_args, "--place");
-            if (place != null) Report("assets library: place and instance", () => PlaceAsset(int.Parse(place, Invariant)));
+            if (place != null)
+            {
+                yield return Job("assets library: place and instance", () => PlaceAsset(int.Parse(place, Invariant)));
+                if (_args.Contains("--animate")) yield return CraneAnimation();
+            }
+            string nodes = Program.Arg(_args, "--video-path");
+            if (nodes != null) yield return VideoPath(int.Parse(nodes, Invariant));
+            if (_args.Contains("--quick-shot")) yield return QuickShot();
+            if (_args.Contains("--export-viewports")) yield return ExportViewports();
+            if (_args.Contains("--export-video")) yield return ExportVideo();
+        }
+
+        private static IEnumerator<object> Job(string name, Action action)
+        {
+            Report(name, action);
+            yield break;
+        }
+
+        private IEnumerator<object> CraneAnimation()
+        {
+            for (int i = 0; i < 30; i++) yield return null;
+            Report("crane animation", () => Console.WriteLine("After 30 frames: upper part turned to {0:0.#} deg, car at {1:0.##}, hook at {2:0.##}; playing {3}",
+                _crane.upperMainComponent.upperMain.localEulerAngles.y, _crane.upperMainComponent.carBone.localPosition.x,
+                _crane.upperMainComponent.hookBone.localPosition.y, _crane.upperMainComponent.playAnimation));
         }
 
         private static void Report(string job, Action action)
@@ -214,6 +238,105 @@ namespace UnityPlayer.Parts
             if (_args.Contains("--animate")) _crane.playAnmition = true;
         }
 
+        private IEnumerator<object> VideoPath(int count)
+        {
+            Console.WriteLine("== video path");
+            Transform cam = Camera.main.transform;
+            var video = Object.FindObjectOfType<PanelContent_Video>(true);
+            video.gameObject.SetActive(true);
+            PanelContent_VideoPath path = video.videoPathUI;
+            path.gameObject.SetActive(true);
+            cam.SetPositionAndRotation(new Vector3(0, 10, -30), Quaternion.identity);
+            path.DataBinding(new VideoPathData(2f)); // a new path adds its first node at the camera
+            for (int i = 1; i <= count; i++)
+            {
+                while (path.CurrentData.Nodes.Count < i || ScreenshotUtility.Instance.isWorking) yield return null;
+                if (i == count) break;
+                cam.SetPositionAndRotation(new Vector3(20 * i, 10 + 5 * i, -30 + 10 * i), Quaternion.Euler(10, -20 * i, 0)); // the user moves the camera
+                video.Capture();
+            }
+            while (path.CurrentData.Nodes.Count < count || ScreenshotUtility.Instance.isWorking) yield return null;
+            Console.WriteLine("Nodes: {0}", string.Join("; ", path.CurrentData.Nodes.Select(n => n.cameraTransformValues.position + " (" + n.screenshot.width + "x" + n.screenshot.height + " shot)")));
+            Console.WriteLine("Camera path: {0} control points, {1:0.#} m long; tree shows {2} nodes; saved {3}", path.CurrentData.CameraPath.ControlPointCount,
+                path.CurrentData.CameraPath.Length, path.treeView.ItemsCount, Path.Combine(PanelContent_Video.ProjectVideosDir, "videos.json"));
+            path.Play();
+            var seen = new List<string>();
+            while (!path.IsAtEnd)
+            {
+                if (Time.frameCount % 15 == 0) seen.Add(string.Format(Invariant, "{0:0.00}: {1}", path.PlaybackProgress, cam.position));
+                yield return null;
+            }
+            Console.WriteLine("Played {0:0.#} s: camera at {1}", path.CurrentData.Duration, string.Join(", ", seen));
+        }
+
+        private IEnumerator<object> QuickShot()
+        {
+            Console.WriteLine("== quick shot");
+            MapRequestClient.DefaultFolder = ExportFolder();
+            var panel = Object.FindObjectOfType<PanelContent_QuickShot>(true);
+            panel.gameObject.SetActive(true);
+            yield return null; // Start
+            Field<UnityEngine.UI.Button>(panel, "takeButton").onClick.Invoke();
+            yield return null;
+            while (ScreenshotUtility.Instance.isWorking) yield return null;
+            yield return null;
+            PrintFiles(MapRequestClient.DefaultFolder, "*.jpg");
+        }
+
+        private IEnumerator<object> ExportViewports()
+        {
+            Console.WriteLine("== export viewports");
+            var panel = Object.FindObjectOfType<PanelContent_ExportViewports>(true);
+            panel.gameObject.SetActive(true);
+            yield return null; // Start
+            panel.resolutionEditor.Select((int)ScreenResolution.HD_1280x720);
+            string folder = Path.Combine(ExportFolder(), "Viewports");
+            Directory.CreateDirectory(folder);
+            panel.filePathEditor.SetValue(folder); // the user types the folder
+            var views = new List<ViewportData>
+            {
+                new ViewportData { name = "North", cameraTransformValues = new TransformValue(new Vector3(0, 20, -60), Quaternion.identity, Vector3.one) },
+                new ViewportData { name = "Aerial", cameraTransformValues = new TransformValue(new Vector3(0, 120, 0), Quaternion.Euler(90, 0, 0), Vector3.one) },
+            };
+            panel.Init(views);
+            panel.exportButton.onClick.Invoke();
+            while (panel != null && panel.gameObject != null && panel.isActiveAndEnabled && Directory.GetFiles(folder).Length < views.Count) yield return null;
+            while (ScreenshotUtility.Instance.isWorking) yield return null;
+            PrintFiles(folder, "*.jpg");
+            Console.WriteLine("Camera left at {0}", Camera.main.transform.position);
+        }
+
+        private IEnumerator<object> ExportVideo()
+        {
+            Console.WriteLine("== export video");
+            var panel = Object.FindObjectOfType<PanelContent_ExportVideo>(true);
+            panel.gameObject.SetActive(true);
+            yield return null; // Start
+            panel.resolutionEditor.Select((int)ScreenResolution.HD_1280x720);
+            string folder = Path.Combine(ExportFolder(), "Video");
+            panel.filePathEditor.SetValue(Path.Combine(folder, "walkthrough.mp4"));
+            panel.exportButton.onClick.Invoke();
+            var capture = Object.FindObjectOfType<RenderHeads.Media.AVProMovieCapture.CaptureFromCamera>();
+            yield return null;
+            while (capture.IsCapturing()) yield return null;
+            Console.WriteLine("Captured {0} frames at {1} fps, {2}", capture.CapturedFrameCount, capture.FrameRate, capture.CameraRenderResolution);
+            PrintFiles(folder, "*.png", 3);
+        }
+
+        private string ExportFolder()
+        {
+            string folder = Path.Combine(Path.GetFullPath(Program.Arg(_args, "--welmetor-folder-name")), "Exports");
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        private static void PrintFiles(string folder, string pattern, int show = 10)
+        {
+            string[] files = Directory.Exists(folder) ? Directory.GetFiles(folder, pattern).OrderBy(f => f).ToArray() : new string[0];
+            Console.WriteLine("{0} file(s) in {1}: {2}{3}", files.Length, folder,
+                string.Join(", ", files.Take(show).Select(f => Path.GetFileName(f) + " (" + new FileInfo(f).Length + " bytes)")), files.Length > show ? ", ..." : "");
+        }
+
         private static void PrintEnvironment(string when, EnviorSettings env, VolumeManager vm)
         {
             TimeValue t = vm.dateTimeController.m_timeLocal;
@@ -328,7 +451,6 @@ namespace UnityPlayer.Parts
             sceneContent.AddComponent<Sim_SceneView>();
             sceneContent.AddComponent<Sim_SceneViewImpl>();
             SetField(windowManager, "m_sceneWindow", new WindowDescriptor { ContentPrefab = sceneContent, Header = "Scene", Args = "Scene_f1b2", MaxWindows = 1 });
-            SetField(windowManager, "m_customWindows", new CustomWindowDescriptor[0]);
             GameObject uiRoot = Child(app, "UI Root", true);
             SetField(windowManager, "m_uiRoot", uiRoot.transform);
             windowManager.m_rightLayoutRoot = Child(Child(app, "Right Side", true), "Right Layout", true).transform;
@@ -381,6 +503,41 @@ namespace UnityPlayer.Parts
 
             GameObject panels = Child(app, "Panels", true);
             Child(panels, "Environment", true).AddComponent<PanelContent_Envior>();
+            new GameObject("CurvyCameraPaths");
+            Child(app, "ScreenshotUtility").AddComponent<ScreenshotUtility>().addLogo = false;
+            GameObject videoMode = Child(app, "Video Mode", true);
+            videoMode.AddComponent<VideoMode>();
+            videoMode.SetActive(false);
+            // The video panels, closed until opened: the paths list and the path editor, whose tree shows each node
+            // with the node item prefab.
+            GameObject videoPanel = Child(panels, "Video", true);
+            videoPanel.SetActive(false);
+            var video = videoPanel.AddComponent<PanelContent_Video>();
+            GameObject pathPanel = Child(videoPanel, "Video Path", true);
+            pathPanel.SetActive(false);
+            video.videoPathUI = pathPanel.AddComponent<PanelContent_VideoPath>();
+            GameObject nodeItem = Child(app, "VideoNode Item", true);
+            nodeItem.SetActive(false);
+            nodeItem.AddComponent<UnityEngine.UI.Toggle>();
+            GameObject preview = Child(nodeItem, "Preview", true);
+            preview.AddComponent<UnityEngine.UI.RawImage>();
+            preview.AddComponent<UnityEngine.UI.AspectRatioFitter>();
+            AddPlaceholders(nodeItem.AddComponent<TreeViewItem_VideoNode>());
+            AddPlaceholders(video.videoPathUI);
+            video.videoPathUI.treeView.ItemContainerPrefab = nodeItem;
+            // The export dialogs (each in its window, as the window manager opens them).
+            foreach (Type dialog in new[] { typeof(PanelContent_QuickShot), typeof(PanelContent_ExportViewports), typeof(PanelContent_ExportVideo) })
+            {
+                GameObject window = Child(panels, dialog.Name + " Window", true);
+                GameObject content = Child(window, dialog.Name, true);
+                content.SetActive(false);
+                content.AddComponent(dialog);
+            }
+            Camera.main.gameObject.AddComponent<RenderHeads.Media.AVProMovieCapture.CaptureFromCamera>();
+            GameObject renderWindow = new GameObject("Video Render", typeof(RectTransform));
+            renderWindow.SetActive(false);
+            AddPlaceholders(renderWindow.AddComponent<VideoRenderWindow>());
+            SetField(windowManager, "m_customWindows", new[] { new CustomWindowDescriptor { TypeName = "videorender", Descriptor = new WindowDescriptor { ContentPrefab = renderWindow, Header = "Render", Args = "Render_f03d", MaxWindows = 1 } } });
 
             foreach (MonoBehaviour behaviour in app.GetComponentsInChildren<MonoBehaviour>(true)) AddPlaceholders(behaviour);
             app.SetActive(true);
@@ -476,14 +633,15 @@ namespace UnityPlayer.Parts
                     if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type == typeof(Transform)) continue;
                     if (field.GetValue(owner) as Object != null) continue;
                     string ns = type.Namespace ?? "";
-                    bool ui = ns.StartsWith("UnityEngine.UI") || ns.StartsWith("TMPro") || ns.StartsWith("Battlehub.UIControls")
-                        || typeof(Battlehub.RTEditor.PropertyEditor<float>).Assembly == type.Assembly && type.Name.EndsWith("Editor")
-                        || type.Name.EndsWith("EditorWithIcon") || type.Name.EndsWith("EditorWithIconAndImage") || type == typeof(RectTransform);
+                    bool editor = false;
+                    for (Type b = type; b != null && !editor; b = b.BaseType) editor = b.IsGenericType && b.GetGenericTypeDefinition() == typeof(PropertyEditor<>);
+                    bool ui = editor || ns.StartsWith("UnityEngine.UI") || ns.StartsWith("TMPro") || ns.StartsWith("Battlehub.UIControls") || type == typeof(RectTransform);
                     if (!ui) continue;
                     var go = new GameObject(field.Name, typeof(RectTransform));
                     go.SetActive(false);
                     go.transform.SetParent(owner.transform, false);
                     Component c = type == typeof(RectTransform) ? go.GetComponent<RectTransform>() : go.AddComponent(type);
+                    if (c is UnityEngine.UI.Button) go.AddComponent<TMPro.TextMeshProUGUI>(); // the button's icon text
                     AddPlaceholders(c, depth + 1);
                     field.SetValue(owner, c);
                     go.SetActive(true);
