@@ -4,7 +4,7 @@ using System.Linq;
 
 /// <summary>
 /// The client that MapRequests sends its requests to: the host's file dialogs. Execute(title, folder, name, filters)
-/// answers a save dialog accepted as offered: the folder (the Desktop when none is given), the name and the first
+/// answers a save dialog accepted as offered: the folder (DefaultFolder when none is given), the name and the first
 /// filter's extension; with no filter it answers the folder itself. The other requests have no host here: they
 /// answer nothing.
 /// </summary>
@@ -18,7 +18,7 @@ public class MapRequestClient : IRemoteCallService
         string folder = string.IsNullOrEmpty(method) ? DefaultFolder : method;
         string extension = arguments?.Where(a => a.Tags != null).SelectMany(a => a.Tags).FirstOrDefault();
         if (string.IsNullOrEmpty(command) && extension == null) return folder;
-        return Path.Combine(folder, (command ?? "") + (extension ?? ""));
+        return Path.Combine(folder, (command ?? "") + (extension == null ? "" : "." + extension.TrimStart('.')));
     }
 
     public string[] Invoke(string target, string method, TaggedText[] arguments, bool option) => new string[0];
