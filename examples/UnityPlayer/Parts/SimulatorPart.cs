@@ -36,6 +36,7 @@ namespace UnityPlayer.Parts
     ///   --video-path=N                                      make a video path of N nodes (camera poses), play it
     ///   --quick-shot --export-viewports --export-video      export a quick shot, two viewports, the path's frames
     ///                                                       (into DIR/Exports)
+    ///   --veldevo-mode --save-project                       SROptions: VeldeVo camera mode, save the project (.vrc)
     /// </summary>
     public class SimulatorPart : IPart
     {
@@ -44,6 +45,7 @@ namespace UnityPlayer.Parts
         private GameObject _app;
         private readonly List<IEnumerator<object>> _jobs = new List<IEnumerator<object>>();
         private FlatTowerCrane _crane;
+        private GameObject _bridgeModel;
 
         public string Name => "Simulator";
 
@@ -64,6 +66,8 @@ namespace UnityPlayer.Parts
 
             var loader = new GameObject("AppLoader");
             loader.AddComponent<AppLoader>();
+            _bridgeModel.SetActive(true);
+            SROptions.OnStartup(); // [RuntimeInitializeOnLoadMethod]: the debug options register when the scene has loaded
         }
 
         public bool Update(int frame)
@@ -77,6 +81,7 @@ namespace UnityPlayer.Parts
                     Console.WriteLine("Windows: {0}; active: {1}", string.Join(", ", rte.Windows.Select(w => w.name)), rte.ActiveWindow?.name);
                     var wm = Object.FindObjectOfType<Sim_WindowManager>();
                     Console.WriteLine("Window manager layout: {0}", string.Join(", ", wm.m_windows.Select(p => p.Key + " x" + p.Value.Count)));
+                    Console.WriteLine("SRDebugger options: {0}", string.Join(", ", SRF.Service.SRServiceManager.GetService<SRDebugger.Internal.InternalOptionsRegistry>().Containers.Select(c => c.GetType().Name)));
                 });
                 _jobs.AddRange(Jobs());
             }
@@ -87,6 +92,9 @@ namespace UnityPlayer.Parts
 
         private IEnumerable<IEnumerator<object>> Jobs()
         {
+            yield return ModelImport();
+            if (_args.Contains("--veldevo-mode")) yield return VeldeVoMode();
+            if (_args.Contains("--save-project")) yield return Job("project save", SaveProject);
             string select = Program.Arg(_args, "--select");
             if (select != null) yield return Job("select and inspect", () => SelectAndInspect(select));
             if (new[] { "--time", "--rain", "--snow", "--wind", "--city" }.Any(a => Program.Arg(_args, a) != null))
@@ -238,6 +246,35 @@ namespace UnityPlayer.Parts
             if (_args.Contains("--animate")) _crane.playAnmition = true;
         }
 
+        private IEnumerator<object> ModelImport()
+        {
+            var importer = Object.FindObjectOfType<WelmeTor.UnityApp.Bridge.BridgeRuntimeImporter>();
+            bool ended = false;
+            importer.OnImportEnd.AddListener(() => ended = true);
+            for (int i = 0; i < 600 && !ended && importer.transform.childCount == 0; i++) yield return null;
+            yield return null;
+            Report("Bridge model", () => Console.WriteLine("Imported into '{0}': {1} objects, {2} renderers; camera turned to the model (facing {3}); loading screen shown {4}",
+                importer.name, importer.GetComponentsInChildren<Transform>().Length - 1, importer.GetComponentsInChildren<Renderer>().Length,
+                Camera.main.transform.forward, LoadingManager.Instance.loading.activeSelf));
+        }
+
+        private IEnumerator<object> VeldeVoMode()
+        {
+            Console.WriteLine("== VeldeVo mode (SROptions)");
+            var input = Object.FindObjectOfType<Sim_SceneComponentInput>();
+            Console.WriteLine("Before: free {0}, orbit {1}, up {2}, can select {3}, grid {4}", input.FreeButton, input.OrbitButton, input.MoveUpKey, input.SceneComponent.CanSelect, input.SceneComponent.IsGridVisible);
+            SROptions.OptionsContainer.EnableVeldeVoMode();
+            for (int i = 0; i < 6; i++) yield return null;
+            Console.WriteLine("After:  free {0}, orbit {1}, up {2}, can select {3}, grid {4}", input.FreeButton, input.OrbitButton, input.MoveUpKey, input.SceneComponent.CanSelect, input.SceneComponent.IsGridVisible);
+        }
+
+        private void SaveProject()
+        {
+            MapRequestClient.DefaultFolder = ExportFolder();
+            SROptions.OptionsContainer.SaveProject();
+            PrintFiles(MapRequestClient.DefaultFolder, "*.vrc");
+        }
+
         private IEnumerator<object> VideoPath(int count)
         {
             Console.WriteLine("== video path");
@@ -373,7 +410,7 @@ namespace UnityPlayer.Parts
 
         // ---- what the scene holds
 
-        private static void BuildEngineScene()
+        private void BuildEngineScene()
         {
             var cam = new GameObject("Main Camera");
             cam.tag = "MainCamera";
@@ -404,7 +441,25 @@ namespace UnityPlayer.Parts
             manager.globalMotion = Child(tve, "Global Motion").AddComponent<TVEGlobalMotion>();
             tve.SetActive(true);
 
-            // The model: a few scene objects of the imported building.
+            // The Bridge model of the folder, imported when the scene starts (as the Bridge part does), its import
+            // events handled by the simulator (loading screen, camera focus).
+            new GameObject("AutoCombiner", typeof(WelmeTor.UnityApp.Bridge.AutoCombiner));
+            var bridge = _bridgeModel = new GameObject("Bridge Model");
+            bridge.SetActive(false);
+            var importer = bridge.AddComponent<WelmeTor.UnityApp.Bridge.BridgeRuntimeImporter>();
+            importer.executionType = WelmeTor.UnityApp.Bridge.RuntimeImporterExecutionType.Demand;
+            var materialImporter = ScriptableObject.CreateInstance<WelmeTor.UnityApp.Bridge.DefaultMaterialImporter>();
+            foreach (var field in new[] { "buildInOpaque", "buildInTransparent", "buildInWater" })
+                SetField(materialImporter, field, new Material(Shader.Find("Standard")) { name = field });
+            importer.modelImportSettings = ScriptableObject.CreateInstance<WelmeTor.UnityApp.Bridge.BridgeModelImportSettings>();
+            importer.modelImportSettings.modelImportSettings = new WelmeTor.UnityApp.Bridge.ModelImportSettings { materialImporter = materialImporter };
+            importer.OnImportBegin = new UnityEngine.Events.UnityEvent();
+            importer.OnImportProgress = new UnityEngine.Events.UnityEvent<float>();
+            importer.OnImportEnd = new UnityEngine.Events.UnityEvent();
+            bridge.AddComponent<BridgeImportEvents>();
+            bridge.AddComponent<WelmeTor.UnityApp.Bridge.WelmeTorModelImporter>();
+
+            // The model's objects as the simulator knows them (scene objects that can be selected).
             var model = new GameObject("Model");
             foreach (string name in new[] { "Wall_01", "Column_01", "Slab_01" })
                 Child(model, name).AddComponent<SceneGameObject>();
@@ -439,7 +494,7 @@ namespace UnityPlayer.Parts
             var windowManager = runtime.AddComponent<Sim_WindowManager>();
             var runtimeManager = runtime.AddComponent<Sim_RuntimeManager>();
             runtimeManager.assetsContainer = Child(app, "Assets").transform;
-            runtimeManager.userAssetsContainer = GameObject.Find("Model").transform;
+            runtimeManager.userAssetsContainer = _bridgeModel.transform;
             runtimeManager.templateContainer = Child(app, "Templates").transform;
 
             // The scene window's content prefab: the camera window with the scene component and its input.
@@ -490,6 +545,12 @@ namespace UnityPlayer.Parts
             UnityEngine.AddressableAssets.Addressables.Register("MaterialAsset", concrete);
             UnityEngine.AddressableAssets.Addressables.Register("Assets/Library/FlatTowerCrane.prefab", CranePrefab());
             Child(app, "AssetsManager").AddComponent<AssetsManager>();
+
+            // The VeldeVo renderer's callback (the simulator's side of the VeldeVo bridge): with no scene.vrc from
+            // VeldeVo in the project folder, there is no VeldeVo model to build.
+            GameObject veldeVo = Child(app, "VeldeVo");
+            veldeVo.AddComponent<WelmeTor.UnityApp.Bridge.VeldeVo>().layerXml = new TextAsset("<Layers></Layers>"); // the layer names: none
+            veldeVo.AddComponent<VeldeVoCallback>().NoPMModel = true;
 
             GameObject sdk = Child(app, "SimulateSDK");
             sdk.AddComponent<SimulateSDKImpl>().simulateUIComponents = new GameObject[0];
