@@ -33,7 +33,7 @@ namespace UnityPlayer.Parts
     ///   --sdk-rain=0..1 --sdk-snow=0..1                    the same through the Simulate SDK
     ///   --place=N [--animate]                               place the assets library's tower crane N times in the
     ///                                                       scene window (instanced on the GPU past 6), play its animation
-    ///   --video-path=N                                      make a video path of N nodes (camera poses), play it
+    ///   --video-path=N [--video-duration=SECONDS]           make a video path of N nodes (camera poses), play it
     ///   --quick-shot --export-viewports --export-video      export a quick shot, two viewports, the path's frames
     ///                                                       (into DIR/Exports)
     ///   --veldevo-mode --save-project                       SROptions: VeldeVo camera mode, save the project (.vrc)
@@ -284,7 +284,10 @@ namespace UnityPlayer.Parts
             PanelContent_VideoPath path = video.videoPathUI;
             path.gameObject.SetActive(true);
             cam.SetPositionAndRotation(new Vector3(0, 10, -30), Quaternion.identity);
-            path.DataBinding(new VideoPathData(2f)); // a new path adds its first node at the camera
+            float duration = float.Parse(Program.Arg(_args, "--video-duration") ?? "2", Invariant);
+            var data = new VideoPathData(duration);
+            video.treeView.Add(data); // the new path in the panel's list
+            path.DataBinding(data); // a new path adds its first node at the camera
             for (int i = 1; i <= count; i++)
             {
                 while (path.CurrentData.Nodes.Count < i || ScreenshotUtility.Instance.isWorking) yield return null;

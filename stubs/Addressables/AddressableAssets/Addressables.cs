@@ -15,7 +15,8 @@ namespace UnityEngine.AddressableAssets
         /// <summary>Puts an asset in the catalogue under an address or a label (as the content build would).</summary>
         public static void Register(string addressOrLabel, Object asset) { catalogue.Add(new KeyValuePair<string, Object>(addressOrLabel, asset)); }
 
-        private static IEnumerable<T> Find<T>(object key) => catalogue.Where(e => e.Key == key as string).Select(e => e.Value).OfType<T>();
+        // A destroyed asset is no longer in the catalogue.
+        private static IEnumerable<T> Find<T>(object key) => catalogue.Where(e => e.Key == key as string && e.Value != null).Select(e => e.Value).OfType<T>();
 
         public static AsyncOperationHandle<IResourceLocator> InitializeAsync() => new AsyncOperationHandle<IResourceLocator>(new ResourceLocationMap(catalogue.Select(e => e.Key)), true);
 
