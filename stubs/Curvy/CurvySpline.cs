@@ -1,5 +1,6 @@
 // Stand-in for Curvy's CurvySpline: a smooth curve through its control points (Catmull-Rom through the points; the
-// Bezier mode uses the automatic handles that Curvy places on the same tangents), its segments, and points along it.
+// Bezier mode with automatic handles along the neighbours' direction, scaled by each segment's length), its segments,
+// and points along it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -72,6 +73,15 @@ namespace FluffyUnderware.Curvy
                 float t = f - i;
                 Vector3 p1 = P(i), p2 = P(i + 1);
                 if (Interpolation == CurvyInterpolation.Linear) local = Vector3.Lerp(p1, p2, t);
+                else if (Interpolation == CurvyInterpolation.Bezier)
+                {
+                    // Automatic handles: along the neighbours' direction, AutoHandleDistance of the segment's length.
+                    float len = Vector3.Distance(p1, p2) * AutoHandleDistance;
+                    Vector3 h1 = p1 + (P(i + 1) - P(i - 1)).normalized * len;
+                    Vector3 h2 = p2 - (P(i + 2) - P(i)).normalized * len;
+                    float u = 1f - t;
+                    local = u * u * u * p1 + 3f * u * u * t * h1 + 3f * u * t * t * h2 + t * t * t * p2;
+                }
                 else
                 {
                     Vector3 p0 = P(i - 1), p3 = P(i + 2);
