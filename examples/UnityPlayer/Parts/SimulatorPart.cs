@@ -56,6 +56,9 @@ namespace UnityPlayer.Parts
             string folder = Program.Arg(args, "--welmetor-folder-name");
             if (string.IsNullOrEmpty(folder)) throw new ArgumentException("--welmetor-folder-name=DIR is required");
             folder = Path.GetFullPath(folder);
+            // The app's data folder (unless --data-path gives one) beside the package: VeldeVo keeps its project (Scene/,
+            // the video paths) beside it.
+            if (Program.Arg(args, "--data-path") == null) Application.dataPath = Path.Combine(folder, "SimulateApp_Data");
             string package = Path.Combine(folder, "SimulateApp.vrc");
             if (!File.Exists(package)) WritePackage(package);
 
