@@ -122,6 +122,13 @@ public class SimulatorJobsTests : IDisposable
         Assert.Contains("Camera left at (0.0, 120.0, 0.0)", text);
         Assert.Matches(@"Captured (\d+) frames at 60 fps, HD_1280x720", text);
         Assert.True(Directory.GetFiles(Path.Combine(exports, "Video"), "walkthrough_*.png").Length >= 9);
+        Assert.Contains("Message shown: 'Export Video: Complete' (visible)", text);
+    }
+
+    [Fact]
+    public void TheTopBarsToggleSlidesItOutOfView()
+    {
+        Assert.Contains("Top bar moved from y 0 to 80", Run("--top-bar=hide"));
     }
 
     [Fact]

@@ -37,6 +37,7 @@ namespace UnityPlayer.Parts
     ///   --quick-shot --export-viewports --export-video      export a quick shot, two viewports, the path's frames
     ///                                                       (into DIR/Exports)
     ///   --veldevo-mode --save-project                       SROptions: VeldeVo camera mode, save the project (.vrc)
+    ///   --top-bar=hide|show                                 the top bar's toggle (its DOTween animation)
     /// </summary>
     public class SimulatorPart : IPart
     {
@@ -110,6 +111,8 @@ namespace UnityPlayer.Parts
                 yield return Job("assets library: place and instance", () => PlaceAsset(int.Parse(place, Invariant)));
                 if (_args.Contains("--animate")) yield return CraneAnimation();
             }
+            string topBar = Program.Arg(_args, "--top-bar");
+            if (topBar != null) yield return TopBar(topBar == "hide");
             string nodes = Program.Arg(_args, "--video-path");
             if (nodes != null) yield return VideoPath(int.Parse(nodes, Invariant));
             if (_args.Contains("--quick-shot")) yield return QuickShot();
@@ -278,6 +281,16 @@ namespace UnityPlayer.Parts
             PrintFiles(MapRequestClient.DefaultFolder, "*.vrc");
         }
 
+        private IEnumerator<object> TopBar(bool hide)
+        {
+            var bar = Object.FindObjectOfType<TopBar>();
+            Console.WriteLine("== top bar");
+            float before = bar.m_Animation.transform.localPosition.y;
+            bar.PlayDirectionStep01(!hide); // the bar's toggle: forward hides it (slides up), backward shows it
+            for (int i = 0; i < 15; i++) yield return null;
+            Console.WriteLine("Top bar moved from y {0:0.#} to {1:0.#}", before, bar.m_Animation.transform.localPosition.y);
+        }
+
         private IEnumerator<object> VideoPath(int count)
         {
             Console.WriteLine("== video path");
@@ -363,6 +376,8 @@ namespace UnityPlayer.Parts
             yield return null;
             while (capture.IsCapturing()) yield return null;
             Console.WriteLine("Captured {0} frames at {1} fps, {2}", capture.CapturedFrameCount, capture.FrameRate, capture.CameraRenderResolution);
+            MessageManager message = MessageManager.Instance;
+            Console.WriteLine("Message shown: '{0}: {1}' ({2})", message.header.text, message.label.text, message.canvas.activeSelf ? "visible" : "hidden");
             PrintFiles(folder, "*.png", 3);
         }
 
@@ -567,6 +582,9 @@ namespace UnityPlayer.Parts
             managers.AddComponent<LoadingManager>();
             managers.AddComponent<MessageManager>();
             managers.AddComponent<CommandManager>();
+            GameObject topBar = Child(app, "TopBar", true);
+            topBar.AddComponent<TopBar>().m_Animation = topBar.AddComponent<DG.Tweening.DOTweenAnimation>();
+            topBar.GetComponent<DG.Tweening.DOTweenAnimation>().endValueFloat = 80f; // slides up out of view
 
             GameObject panels = Child(app, "Panels", true);
             Child(panels, "Environment", true).AddComponent<PanelContent_Envior>();
