@@ -126,6 +126,12 @@ public class SimulatorJobsTests : IDisposable
     }
 
     [Fact]
+    public void ThePreviewMakersDropdownsSetItsSkyAndTheObjectsAngle()
+    {
+        Assert.Contains("Preview: sky 'Overcast' (Overcast), object turned (26.0, 135.0, -24.0)", Run("--preview=1,0"));
+    }
+
+    [Fact]
     public void TheTopBarsToggleSlidesItOutOfView()
     {
         Assert.Contains("Top bar moved from y 0 to 80", Run("--top-bar=hide"));

@@ -38,6 +38,7 @@ namespace UnityPlayer.Parts
     ///                                                       (into DIR/Exports)
     ///   --veldevo-mode --save-project                       SROptions: VeldeVo camera mode, save the project (.vrc)
     ///   --top-bar=hide|show                                 the top bar's toggle (its DOTween animation)
+    ///   --preview=SKY,ANGLE                                 the asset preview maker's sky and angle (0 or 1 each)
     /// </summary>
     public class SimulatorPart : IPart
     {
@@ -111,6 +112,8 @@ namespace UnityPlayer.Parts
                 yield return Job("assets library: place and instance", () => PlaceAsset(int.Parse(place, Invariant)));
                 if (_args.Contains("--animate")) yield return CraneAnimation();
             }
+            string preview = Program.Arg(_args, "--preview");
+            if (preview != null) yield return Job("asset preview", () => Preview(preview));
             string topBar = Program.Arg(_args, "--top-bar");
             if (topBar != null) yield return TopBar(topBar == "hide");
             string nodes = Program.Arg(_args, "--video-path");
@@ -279,6 +282,19 @@ namespace UnityPlayer.Parts
             MapRequestClient.DefaultFolder = ExportFolder();
             SROptions.OptionsContainer.SaveProject();
             PrintFiles(MapRequestClient.DefaultFolder, "*.vrc");
+        }
+
+        /// <summary>The asset preview maker's sky and angle dropdowns (--preview=SKY,ANGLE: 0 or 1 each).</summary>
+        private void Preview(string choice)
+        {
+            var maker = Object.FindObjectOfType<PreviewMaker>(true);
+            maker.gameObject.SetActive(true);
+            int[] picks = choice.Split(',').Select(v => int.Parse(v, Invariant)).ToArray();
+            maker.skyDropdown.Select(picks[0]);
+            maker.angleDropdown.Select(picks[1]);
+            maker.previewVolume.profile.TryGet(out HDRISky sky);
+            Console.WriteLine("Preview: sky '{0}' ({1}), object turned {2}", maker.skyDropdown.SelectedText, sky.hdriSky.value.name,
+                maker.previewUtility.Camera.GetComponent<ObjectToTexture>().defaultRotation);
         }
 
         private IEnumerator<object> TopBar(bool hide)
@@ -582,6 +598,17 @@ namespace UnityPlayer.Parts
             managers.AddComponent<LoadingManager>();
             managers.AddComponent<MessageManager>();
             managers.AddComponent<CommandManager>();
+            // The assets' preview maker: its camera with ObjectToTexture, its volume's HDRI sky, two sky textures.
+            GameObject previewer = Child(app, "Preview Maker", true);
+            previewer.SetActive(false);
+            PreviewMaker maker = previewer.AddComponent<PreviewMaker>();
+            maker.previewUtility = Child(previewer, "Preview Utility").AddComponent<ResourcePreviewUtility>();
+            maker.previewUtility.Camera = Child(previewer, "Preview Camera").AddComponent<Camera>();
+            maker.previewUtility.Camera.gameObject.AddComponent<Battlehub.RTCommon.ObjectToTexture>();
+            maker.previewVolume = Child(previewer, "Preview Volume").AddComponent<Volume>();
+            maker.previewVolume.profile = ScriptableObject.CreateInstance<VolumeProfile>();
+            maker.previewVolume.profile.Add<HDRISky>();
+            maker.skys = new List<Texture> { new Texture2D(8, 4) { name = "Studio" }, new Texture2D(8, 4) { name = "Overcast" } };
             GameObject topBar = Child(app, "TopBar", true);
             topBar.AddComponent<TopBar>().m_Animation = topBar.AddComponent<DG.Tweening.DOTweenAnimation>();
             topBar.GetComponent<DG.Tweening.DOTweenAnimation>().endValueFloat = 80f; // slides up out of view
