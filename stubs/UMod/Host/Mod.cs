@@ -1,7 +1,7 @@
 // Stand-in for the UMod runtime's Mod: the entry point that loads a mod package. A package here is the stand-in's
 // plain form of a .umod file: a zip of a mod's folder (mod.info, mod.assemblies, mod.bundle, ...), or that folder
-// itself. Load unpacks the zip into a folder of installed mods (CurrentModPath is the mod's folder there) and loads
-// it through ModHost.Load.
+// itself. Load unpacks the zip into a folder of installed mods and loads
+// it through ModHost.Load (the host's CurrentModPath is the mod's folder there).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -12,9 +12,6 @@ namespace UMod
 {
     public static class Mod
     {
-        /// <summary>The folder of the mod loaded last.</summary>
-        public static string CurrentModPath { get; private set; }
-
         public static ModHost Load(Uri path, bool allowAssets = true)
         {
             string file = path.IsFile ? path.LocalPath : path.OriginalString;
@@ -44,7 +41,6 @@ namespace UMod
                 Debug.LogError("Mod package not found: " + file);
                 return null;
             }
-            CurrentModPath = directory.GetModPath(modName);
             return ModHost.Load(directory, modName, allowAssets, allowAssets);
         }
     }

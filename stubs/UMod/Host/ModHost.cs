@@ -30,6 +30,8 @@ namespace UMod
 
         public bool IsModLoaded { get; private set; }
         public bool HasAssets => Bundle != null && Bundle.GetAllAssetNames().Length > 0;
+        /// <summary>The folder the mod was loaded from.</summary>
+        public string CurrentModPath { get; private set; }
         public IModNameInfo CurrentMod => nameInfo;
         public ModIdentity Identity { get; private set; }
         public IModAssets Assets => context.assets;
@@ -71,6 +73,7 @@ namespace UMod
 
         private void LoadFrom(string path, bool allowAssets, bool allowScenes)
         {
+            CurrentModPath = path;
             nameInfo = new ModNameInfo();
             using (BinaryReader reader = new BinaryReader(File.OpenRead(Path.Combine(path, ModDirectory.InfoFile))))
                 nameInfo.OnModDeserialize(reader);
