@@ -49,5 +49,6 @@ namespace TMPro
             isFocused = false;
             m_OnEndEdit.Invoke(m_Text);
         }
+        public TMP_Text textComponent { get; set; }
     }
 }

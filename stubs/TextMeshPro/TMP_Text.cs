@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public abstract class TMP_Text : Graphic
+    public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] private string m_text = string.Empty;
         [SerializeField] private TMP_FontAsset m_fontAsset;
@@ -19,5 +19,7 @@ namespace TMPro
         public bool enableWordWrapping { get => m_enableWordWrapping; set => m_enableWordWrapping = value; }
         public TextOverflowModes overflowMode { get => m_overflowMode; set => m_overflowMode = value; }
         public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
+        // The text's bounds in local space: without glyphs, an empty box at the text's pivot.
+        public Bounds textBounds => new Bounds(Vector3.zero, Vector3.zero);
     }
 }

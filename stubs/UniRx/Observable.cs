@@ -5,7 +5,7 @@ using Rx = System.Reactive.Linq.Observable;
 
 namespace UniRx
 {
-    public static class Observable
+    public static partial class Observable
     {
         public static IObservable<long> Timer(TimeSpan dueTime) => Rx.Timer(dueTime, Scheduler.MainThread);
 

@@ -7,6 +7,10 @@ namespace UniRx
 {
     public class ReactiveCollection<T> : Collection<T>, IReadOnlyReactiveCollection<T>, IDisposable
     {
+        public ReactiveCollection() { }
+
+        public ReactiveCollection(System.Collections.Generic.IEnumerable<T> items) { foreach (var item in items) Items.Add(item); }
+
         private readonly Subject<CollectionAddEvent<T>> m_Add = new Subject<CollectionAddEvent<T>>();
         private readonly Subject<CollectionRemoveEvent<T>> m_Remove = new Subject<CollectionRemoveEvent<T>>();
 

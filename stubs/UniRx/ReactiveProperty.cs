@@ -14,6 +14,16 @@ namespace UniRx
 
         public ReactiveProperty(T initialValue) => m_Subject = new BehaviorSubject<T>(initialValue);
 
+        // A property that follows a source: it takes each value the source gives (ToReactiveProperty).
+        public ReactiveProperty(IObservable<T> source) : this(source, default(T)) { }
+
+        public ReactiveProperty(IObservable<T> source, T initialValue) : this(initialValue)
+        {
+            m_Source = source.Subscribe(x => Value = x);
+        }
+
+        private IDisposable m_Source;
+
         public T Value
         {
             get => m_Subject.Value;
@@ -29,6 +39,7 @@ namespace UniRx
         public void Dispose()
         {
             if (m_Subject.IsDisposed) return;
+            m_Source?.Dispose();
             m_Subject.OnCompleted();
             m_Subject.Dispose();
         }

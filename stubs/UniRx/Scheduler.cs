@@ -9,7 +9,7 @@ namespace UniRx
 {
     public static class Scheduler
     {
-        public static IScheduler MainThread { get; } = new MainThreadScheduler();
+        internal static IScheduler MainThread { get; } = new MainThreadScheduler();
 
         private sealed class MainThreadScheduler : IScheduler
         {

@@ -4,16 +4,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using LightJson.Serialization;
 using SQLite;
+using MaterialTable = WelmeTor.Format.Resources.MaterialTable;
 using UnityEngine;
 using WelmeTor.FileStream;
-using WelmeTor.FileStream.FileReaderTransport;
 using WelmeTor.FileStream.MaterialConverter;
 using WelmeTor.Format;
 using WelmeTor.Format.Util;
 using WelmeTor.Viewer;
 using Material = UnityEngine.Material;
+using Vector2 = UnityEngine.Vector2;
+using Vector3 = UnityEngine.Vector3;
 
 #endregion
 
@@ -129,7 +130,7 @@ namespace WelmeTor.UnityApp {
                 var q = db.Table<MaterialTable> ();
                 var textures = new Dictionary<string, TextureData> ();
                 q.ToList ().ForEach (m => {
-                    var newMat = MaterialConverter.GetMaterialFromMaterialJson (JsonReader.Parse (m.Data), m.Id);
+                    var newMat = MaterialConverter.GetMaterialFromMaterialJson (MaterialConverter.DeserializeJson (m.Data), m.Id);
                     var texName = "";
                     var bumpName = "";
                     if (newMat.MainTex != null) {

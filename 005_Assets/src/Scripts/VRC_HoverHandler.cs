@@ -1,8 +1,7 @@
-using RenderTools;
+using static RenderTools;
 using System.Collections.Generic;
 using UnityEngine;
 using WelmeTor.BIM;
-using WelmeTor.Viewer.Desktop;
 
 namespace WelmeTor.UnityApp {
 [System.Serializable]

@@ -1,4 +1,4 @@
-using RenderTools;
+using static RenderTools;
 using UnityEngine;
 
 namespace WelmeTor.UnityApp {

@@ -91,7 +91,7 @@ namespace WelmeTor.UnityApp.UI
 
 
             Observable.EveryUpdate()
-                .Select(_ => GridDropDown.GetActive())
+                .Select(_ => GridDropDown.activeSelf)
                 .DistinctUntilChanged()
                 .Subscribe(a =>
                 {
@@ -99,7 +99,7 @@ namespace WelmeTor.UnityApp.UI
                 }).AddTo(this);
 
             Observable.EveryUpdate()
-                .Select(_ => LevelDropDown.GetActive())
+                .Select(_ => LevelDropDown.activeSelf)
                 .DistinctUntilChanged()
                 .Subscribe(a =>
                 {
@@ -172,7 +172,7 @@ namespace WelmeTor.UnityApp.UI
                 // setting the level drop down button.
                 LevelButton.OnClickAsObservable().Subscribe(_ =>
                 {
-                    if (!LevelDropDown.GetActive())
+                    if (!LevelDropDown.activeSelf)
                     {
                         if (_isXR)
                         {
@@ -224,7 +224,7 @@ namespace WelmeTor.UnityApp.UI
 
                 // track the values
                 Observable.EveryUpdate()
-                    .Where(_ => gameObject.GetActive())
+                    .Where(_ => gameObject.activeSelf)
                     .Subscribe(_ =>
                     {
                         Level.text = BIMManager.Instance.GetNearestLevel(UserUIRoot.GetCamera(transform).transform.position).GivenName;
@@ -314,7 +314,7 @@ namespace WelmeTor.UnityApp.UI
                 // dealing with drop ownList
                 GridButton.OnClickAsObservable().Subscribe(_ =>
                 {
-                    if (!GridDropDown.GetActive())
+                    if (!GridDropDown.activeSelf)
                     {
                         if (_isXR)
                         {
@@ -388,7 +388,7 @@ namespace WelmeTor.UnityApp.UI
 
                 // track the values
                 Observable.EveryUpdate()
-                    .Where(_ => gameObject.GetActive())
+                    .Where(_ => gameObject.activeSelf)
                     .Select(_ =>
                     {
                         var gridIntersection = BIMManager.Instance.GetNearestIntersection(UserUIRoot.GetCamera(transform).transform.position).Value;

@@ -7,6 +7,9 @@ using UnityEngine;
 using WelmeTor.FileStream;
 
 using Debug = UnityEngine.Debug;
+using Vector2 = UnityEngine.Vector2;
+using Color = UnityEngine.Color;
+using Resources = UnityEngine.Resources;
 
 using WelmeTor.FileStream.MaterialConverter;
 

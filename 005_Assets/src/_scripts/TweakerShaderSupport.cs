@@ -5,7 +5,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using WelmeTor.FileStream.MaterialConverter;
 using WelmeTor.FileStream;
-using MaterialSource = WelmeTor.FileStream.Material.SourceType;
+using Color = UnityEngine.Color;
+using Vector4 = UnityEngine.Vector4;
 
 namespace WelmeTor.UnityApp
 {
@@ -92,7 +93,7 @@ namespace WelmeTor.UnityApp
                 }
             }
 
-            public void PrepareMaterial(MaterialSource t, string special)
+            public void PrepareMaterial<TMaterialSource>(TMaterialSource t, string special)
             {
                 float a = m.GetFloat("_Opacity");
                 Color col = m.GetColor("_Color");
@@ -120,7 +121,7 @@ namespace WelmeTor.UnityApp
             float BUMP_INTENSITY = 0.8f;
             if (inMat.BumpAmount == 0d || normal == null)
             {
-                inMat.BumpAmount = (double)BUMP_INTENSITY * inMat.Opacity;
+                inMat.BumpAmount = (float)BUMP_INTENSITY * inMat.Opacity;
                 normal = TextureSupport.GetInternalTexture("noise-bump-fallback", true);
             }
             WelmeTorShader s = new WelmeTorShader(outMaterial, inMat.Mode);

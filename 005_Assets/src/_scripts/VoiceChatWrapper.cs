@@ -1,6 +1,5 @@
 using System.Linq;
 using Dissonance;
-using Dissonance.Audio.Capture;
 using Dissonance.Config;
 using UnityEngine; using Debug = UnityEngine.Debug;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace WelmeTor.Integration.Unity
 {
-	public class EdgeGen
+	public static class EdgeGen
 	{
 		private struct Edge
 		{
@@ -93,39 +93,7 @@ namespace WelmeTor.Integration.Unity
 			//This way we don't need per project assetbundles
 			if (filter.sharedMesh.GetTopology(filter.sharedMesh.subMeshCount - 1) != MeshTopology.Lines)
 			{
-				var simpleTriangles = filter.sharedMesh.triangles;
-				var simpleVertices = filter.sharedMesh.vertices;
-
-				//Find unique edges
-				Dictionary<Edge, int> edgeCount = new Dictionary<Edge, int>(new EdgeIndexComparer());
-
-				for (int i = 0; i < simpleTriangles.Length; i += 3)
-				{
-					AddEdge(edgeCount, simpleVertices, simpleTriangles[i], simpleTriangles[i + 1]);
-					AddEdge(edgeCount, simpleVertices, simpleTriangles[i + 1], simpleTriangles[i + 2]);
-					AddEdge(edgeCount, simpleVertices, simpleTriangles[i + 2], simpleTriangles[i]);
-				}
-
-				//Make sure we only render lines when only one or less vertices occupy this spot
-				Dictionary<Edge, bool> dictionary = new Dictionary<Edge, bool>(new EdgePointComparer()); 
-				List<int> edgeList = new List<int>();
-				foreach (KeyValuePair<Edge, int> kp in edgeCount)
-				{
-					if (kp.Value == 1)
-					{
-						if (dictionary.ContainsKey(kp.Key))
-						{
-							continue;
-						}
-
-						edgeList.Add(kp.Key.X);
-						edgeList.Add(kp.Key.Y);
-
-						dictionary[kp.Key] = true;
-					}
-				}
-
-				int[] indices = edgeList.ToArray();
+				int[] indices = filter.sharedMesh.vertices.ComputeEdges(filter.sharedMesh.triangles);
 
 				//Then apply the index buffer as a submesh for us to render them later
 				filter.sharedMesh.subMeshCount++;
@@ -144,6 +112,45 @@ namespace WelmeTor.Integration.Unity
 				newMats.Add(MainLineMaterial);
 				meshRenderer.sharedMaterials = newMats.ToArray();
 			}
+		}
+
+		/// <summary>
+		/// The outline edges of a triangle mesh (pairs of vertex indices): edges that only one triangle has, one per
+		/// position.
+		/// </summary>
+		public static int[] ComputeEdges(this Vector3[] simpleVertices, int[] simpleTriangles)
+		{
+
+			//Find unique edges
+			Dictionary<Edge, int> edgeCount = new Dictionary<Edge, int>(new EdgeIndexComparer());
+
+			for (int i = 0; i < simpleTriangles.Length; i += 3)
+			{
+				AddEdge(edgeCount, simpleVertices, simpleTriangles[i], simpleTriangles[i + 1]);
+				AddEdge(edgeCount, simpleVertices, simpleTriangles[i + 1], simpleTriangles[i + 2]);
+				AddEdge(edgeCount, simpleVertices, simpleTriangles[i + 2], simpleTriangles[i]);
+			}
+
+			//Make sure we only render lines when only one or less vertices occupy this spot
+			Dictionary<Edge, bool> dictionary = new Dictionary<Edge, bool>(new EdgePointComparer()); 
+			List<int> edgeList = new List<int>();
+			foreach (KeyValuePair<Edge, int> kp in edgeCount)
+			{
+				if (kp.Value == 1)
+				{
+					if (dictionary.ContainsKey(kp.Key))
+					{
+						continue;
+					}
+
+					edgeList.Add(kp.Key.X);
+					edgeList.Add(kp.Key.Y);
+
+					dictionary[kp.Key] = true;
+				}
+			}
+
+			return edgeList.ToArray();
 		}
 
 		public static void GenerateEdgeOnMesh(MeshFilter filter, Color color)

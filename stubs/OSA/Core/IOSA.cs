@@ -10,5 +10,7 @@ namespace Com.TheFallenGames.OSA.Core
         void OnDrag(PointerEventData eventData);
 
         void OnEndDrag(PointerEventData eventData);
+
+        void ScrollTo(int itemIndex, float normalizedOffsetFromViewportStart = 0f, float normalizedPositionOfItemPivotToUse = 0f);
     }
 }

@@ -30,6 +30,11 @@ namespace UnityEngine
         public static bool isQuitting { get; private set; }
 
         public static event Action quitting;
+        // For the Unity app (005): the machine's network counts as a local area network; log messages are not
+        // handed to listeners here.
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)

@@ -7,6 +7,8 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; }
 
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
+
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;

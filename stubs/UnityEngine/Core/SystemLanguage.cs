@@ -4,6 +4,7 @@ namespace UnityEngine
     public enum SystemLanguage
     {
         Chinese = 6,
+        ChineseSimplified = 40,
         English = 10,
         French = 14,
         German = 15,

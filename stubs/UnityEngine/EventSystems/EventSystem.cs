@@ -15,5 +15,9 @@ namespace UnityEngine.EventSystems
         {
             if (current == this) current = null;
         }
+        public int pixelDragThreshold { get; set; } = 10;
+        // The player has no pointer device, so the pointer is never over a UI object.
+        public bool IsPointerOverGameObject() => false;
+        public bool IsPointerOverGameObject(int pointerId) => false;
     }
 }

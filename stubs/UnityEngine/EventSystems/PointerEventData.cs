@@ -13,5 +13,6 @@ namespace UnityEngine.EventSystems
         public bool dragging { get; set; }
         public GameObject pointerPress { get; set; }
         public int clickCount { get; set; }
+        public Camera enterEventCamera { get; set; }
     }
 }

@@ -32,5 +32,28 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Bounds b && Equals(b);
         public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
         public override string ToString() => string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents);
+
+        /// <summary>The slab test: whether the ray meets the box, and at which distance.</summary>
+        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
+            Vector3 o = ray.origin, d = ray.direction, mn = min, mx = max;
+            float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, mns = { mn.x, mn.y, mn.z }, mxs = { mx.x, mx.y, mx.z };
+            for (int i = 0; i < 3; i++)
+            {
+                if (System.Math.Abs(ds[i]) < 1e-9f)
+                {
+                    if (os[i] < mns[i] || os[i] > mxs[i]) { distance = 0; return false; }
+                    continue;
+                }
+                float t1 = (mns[i] - os[i]) / ds[i], t2 = (mxs[i] - os[i]) / ds[i];
+                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+                tmin = System.Math.Max(tmin, t1);
+                tmax = System.Math.Min(tmax, t2);
+            }
+            distance = System.Math.Max(tmin, 0);
+            return tmax >= tmin && tmax >= 0;
+        }
     }
 }

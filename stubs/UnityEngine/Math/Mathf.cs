@@ -71,7 +71,10 @@ namespace UnityEngine
         private static readonly int[] s_Permutation = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 256), i => (i * 151 + 13) & 255));
 
         public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
+        public static int ClosestPowerOfTwo(int value) { var p = NextPowerOfTwo(value); return p - value > value - p / 2 ? p / 2 : p; }
+        public static float LerpAngle(float a, float b, float t) { var d = ((b - a) % 360 + 540) % 360 - 180; return a + d * Clamp01(t); }
         public static int NextPowerOfTwo(int value) { var p = 1; while (p < value) p <<= 1; return p; }
         public static float DeltaAngle(float current, float target) { var d = Repeat(target - current, 360f); if (d > 180f) d -= 360f; return d; }
+        public static float GammaToLinearSpace(float value) => value <= 0.04045f ? value / 12.92f : (float)Math.Pow((value + 0.055f) / 1.055f, 2.4f);
     }
 }

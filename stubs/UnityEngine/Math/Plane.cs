@@ -19,5 +19,14 @@ namespace UnityEngine
         }
 
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(normal, point) + distance;
+        public Vector3 ClosestPointOnPlane(Vector3 point) => point - normal * GetDistanceToPoint(point);
+        public bool Raycast(Ray ray, out float enter)
+        {
+            var denom = Vector3.Dot(ray.direction, normal);
+            var num = -Vector3.Dot(ray.origin, normal) - distance;
+            if (Mathf.Approximately(denom, 0f)) { enter = 0f; return false; }
+            enter = num / denom;
+            return enter > 0f;
+        }
     }
 }

@@ -26,6 +26,17 @@ namespace UnityEngine.Networking
         public bool isHttpError => result == Result.ProtocolError;
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
+        public UploadHandler uploadHandler { get; set; }
+        public ulong downloadedBytes => (ulong)downloadHandler.m_Data.Length;
+
+        public const string kHttpVerbGET = "GET";
+        public const string kHttpVerbPOST = "POST";
+
+        private readonly Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
+        public Dictionary<string, string> GetResponseHeaders() => m_ResponseHeaders;
+        public string GetResponseHeader(string name) => m_ResponseHeaders.TryGetValue(name, out var v) ? v : null;
+
+        public static string EscapeURL(string s) => Uri.EscapeDataString(s);
 
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -54,6 +65,7 @@ namespace UnityEngine.Networking
                 request.Method = method;
                 if (timeout > 0) request.Timeout = timeout * 1000;
                 foreach (var header in m_Headers) request.Headers[header.Key] = header.Value;
+                if (m_Body == null && uploadHandler != null) { m_Body = uploadHandler.data; m_ContentType = uploadHandler.contentType; }
                 if (m_Body != null)
                 {
                     request.ContentType = m_ContentType;
@@ -79,6 +91,7 @@ namespace UnityEngine.Networking
         private void Read(HttpWebResponse response)
         {
             responseCode = (long)response.StatusCode;
+            foreach (string key in response.Headers.AllKeys) m_ResponseHeaders[key] = response.Headers[key];
             using (var stream = response.GetResponseStream())
             using (var memory = new MemoryStream())
             {

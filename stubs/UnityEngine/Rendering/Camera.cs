@@ -28,16 +28,41 @@ namespace UnityEngine
         /// <summary>The scene the camera draws; the default (handle 0) is every scene.</summary>
         public SceneManagement.Scene scene { get; set; }
 
+        /// <summary>The screen position (pixels; z: the distance in front of the camera) of a world point.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 view = worldToCameraMatrix.MultiplyPoint(position);
+            Vector3 clip = projectionMatrix.MultiplyPoint(view);
+            return new Vector3((clip.x + 1) / 2 * Screen.width, (clip.y + 1) / 2 * Screen.height, -view.z);
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);
+
+        /// <summary>The ray from the camera through a screen point (pixels of the screen).</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Matrix4x4 inv = (projectionMatrix * worldToCameraMatrix).inverse;
+            float x = position.x / Screen.width * 2 - 1, y = position.y / Screen.height * 2 - 1;
+            Vector3 near = inv.MultiplyPoint(new Vector3(x, y, -1)), far = inv.MultiplyPoint(new Vector3(x, y, 1));
+            return new Ray(near, far - near);
+        }
+
         public delegate void CameraCallback(Camera cam);
         public static CameraCallback onPreCull;
 
         /// <summary>Camera space looks down -z, as in the engine.</summary>
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
 
+        private Matrix4x4? m_ProjectionOverride;
+
+        // The perspective projection of the camera's settings, unless a script has set one (ResetProjectionMatrix
+        // goes back to the settings').
         public Matrix4x4 projectionMatrix
         {
+            set => m_ProjectionOverride = value;
             get
             {
+                if (m_ProjectionOverride.HasValue) return m_ProjectionOverride.Value;
                 var f = 1f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
                 var m = new Matrix4x4 { m00 = f / aspect, m11 = f, m22 = (farClipPlane + nearClipPlane) / (nearClipPlane - farClipPlane), m32 = -1f };
                 m.m23 = 2f * farClipPlane * nearClipPlane / (nearClipPlane - farClipPlane);
@@ -58,6 +83,58 @@ namespace UnityEngine
             var source = new RenderTexture(targetTexture != null ? targetTexture.width : Screen.width, targetTexture != null ? targetTexture.height : Screen.height, 24);
             foreach (var b in behaviours) Lifecycle.Call(b, "OnRenderImage", source, targetTexture);
             foreach (var b in behaviours) Lifecycle.Call(b, "OnPostRender");
+        }
+
+        // For the Unity app (005): stereo, HDR and MSAA settings, target display and buffers, command buffers by
+        // event (kept, not run: nothing is drawn), the frustum's corners, screen-to-world points.
+        public enum MonoOrStereoscopicEye { Left, Right, Mono }
+        public static Camera current { get; internal set; }
+        public bool allowHDR { get; set; } = true;
+        public bool allowMSAA { get; set; } = true;
+        public DepthTextureMode depthTextureMode { get; set; }
+        public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
+        public float stereoSeparation { get; set; } = 0.022f;
+        public float stereoConvergence { get; set; } = 10f;
+        public int targetDisplay { get; set; }
+        public int pixelWidth => (int)(rect.width * (targetTexture != null ? targetTexture.width : Screen.width));
+        public int pixelHeight => (int)(rect.height * (targetTexture != null ? targetTexture.height : Screen.height));
+        private readonly System.Collections.Generic.Dictionary<Rendering.CameraEvent, System.Collections.Generic.List<Rendering.CommandBuffer>> m_CommandBuffers =
+            new System.Collections.Generic.Dictionary<Rendering.CameraEvent, System.Collections.Generic.List<Rendering.CommandBuffer>>();
+        public void AddCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer)
+        {
+            if (!m_CommandBuffers.TryGetValue(evt, out var list)) m_CommandBuffers[evt] = list = new System.Collections.Generic.List<Rendering.CommandBuffer>();
+            list.Add(buffer);
+        }
+        public void RemoveCommandBuffers(Rendering.CameraEvent evt) => m_CommandBuffers.Remove(evt);
+        public Rendering.CommandBuffer[] GetCommandBuffers(Rendering.CameraEvent evt) => m_CommandBuffers.TryGetValue(evt, out var list) ? list.ToArray() : new Rendering.CommandBuffer[0];
+        public void CopyFrom(Camera other)
+        {
+            fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; aspect = other.aspect;
+            orthographic = other.orthographic; orthographicSize = other.orthographicSize; cullingMask = other.cullingMask;
+            backgroundColor = other.backgroundColor; clearFlags = other.clearFlags; rect = other.rect; targetTexture = other.targetTexture;
+            allowHDR = other.allowHDR; allowMSAA = other.allowMSAA; depth = other.depth;
+            transform.position = other.transform.position; transform.rotation = other.transform.rotation;
+        }
+        public void ResetProjectionMatrix() => m_ProjectionOverride = null;
+        public void ResetStereoProjectionMatrices() { }
+        public void SetTargetBuffers(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { }
+        public void RenderWithShader(Shader shader, string replacementTag) => Render();
+        public bool RenderToCubemap(RenderTexture cubemap, int faceMask = 63) { Render(); return true; }
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            var ray = ScreenPointToRay(position);
+            return ray.GetPoint(position.z);
+        }
+        public void CalculateFrustumCorners(Rect viewport, float z, MonoOrStereoscopicEye eye, Vector3[] outCorners)
+        {
+            var halfHeight = orthographic ? orthographicSize : z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            var halfWidth = halfHeight * aspect;
+            float x0 = (viewport.x * 2f - 1f) * halfWidth, x1 = ((viewport.x + viewport.width) * 2f - 1f) * halfWidth;
+            float y0 = (viewport.y * 2f - 1f) * halfHeight, y1 = ((viewport.y + viewport.height) * 2f - 1f) * halfHeight;
+            outCorners[0] = new Vector3(x0, y0, z);
+            outCorners[1] = new Vector3(x0, y1, z);
+            outCorners[2] = new Vector3(x1, y1, z);
+            outCorners[3] = new Vector3(x1, y0, z);
         }
     }
 }

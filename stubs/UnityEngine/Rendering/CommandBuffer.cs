@@ -29,5 +29,11 @@ namespace UnityEngine.Rendering
         public void Release() => m_Commands.Clear();
 
         public void Dispose() => Release();
+
+        // For the Unity app (005): global shader state set when the buffer runs.
+        public void EnableShaderKeyword(string keyword) => m_Commands.Add(() => Shader.EnableKeyword(keyword));
+        public void DisableShaderKeyword(string keyword) => m_Commands.Add(() => Shader.DisableKeyword(keyword));
+        public void SetGlobalFloat(string name, float value) => m_Commands.Add(() => Shader.SetGlobalFloat(name, value));
+        public void SetGlobalVector(string name, Vector4 value) => m_Commands.Add(() => Shader.SetGlobalVector(name, value));
     }
 }

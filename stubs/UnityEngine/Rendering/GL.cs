@@ -47,5 +47,13 @@ namespace UnityEngine
         // Maps x in 0..width and y in 0..height to -1..1, depth -1..1 left as it is.
         private static Matrix4x4 Ortho(float width, float height) =>
             new Matrix4x4 { m00 = 2f / width, m03 = -1f, m11 = 2f / height, m13 = -1f, m22 = 1f, m33 = 1f };
+
+        // Immediate-mode drawing (counted; nothing is drawn).
+        public const int QUADS = 7;
+        public static int verticesDrawn { get; private set; }
+        public static void Begin(int mode) { }
+        public static void End() { }
+        public static void TexCoord2(float x, float y) { }
+        public static void Vertex3(float x, float y, float z) => verticesDrawn++;
     }
 }

@@ -54,6 +54,8 @@ namespace UnityEngine
 
         /// <summary>Copies a texture into a render texture (null: the screen); nothing is drawn.</summary>
         public static void Blit(Texture source, RenderTexture dest) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
+        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
 
         /// <summary>Draws a texture on the screen in pixel coordinates; nothing is drawn.</summary>
         public static void DrawTexture(Rect screenRect, Texture texture, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
@@ -65,5 +67,6 @@ namespace UnityEngine
         {
             lock (s_Draws) s_Draws.Add(draw);
         }
+        public static void BlitMultiTap(Texture source, RenderTexture dest, Material mat, params Vector2[] offsets) { }
     }
 }

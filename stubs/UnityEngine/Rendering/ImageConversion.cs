@@ -47,5 +47,23 @@ namespace UnityEngine
                 return stream.ToArray();
             }
         }
+
+        public static byte[] EncodeToJPG(this Texture2D tex, int quality = 75)
+        {
+            var rgba = new byte[tex.width * tex.height * 4];
+            var pixels = tex.GetPixels32();
+            for (var y = 0; y < tex.height; y++)
+                for (var x = 0; x < tex.width; x++)
+                {
+                    var c = pixels[(tex.height - 1 - y) * tex.width + x];
+                    var d = (y * tex.width + x) * 4;
+                    rgba[d] = c.r; rgba[d + 1] = c.g; rgba[d + 2] = c.b; rgba[d + 3] = c.a;
+                }
+            using (var stream = new MemoryStream())
+            {
+                new ImageWriter().WriteJpg(rgba, tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
+                return stream.ToArray();
+            }
+        }
     }
 }

@@ -11,5 +11,6 @@ namespace UnityEngine
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
         public LightBakingOutput bakingOutput { get; set; }
+        public int cullingMask { get; set; } = -1;
     }
 }

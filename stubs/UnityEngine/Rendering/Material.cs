@@ -61,6 +61,7 @@ namespace UnityEngine
         public void SetVector(int nameID, Vector4 value) => m_Values[nameID] = value;
         public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
         public void SetMatrix(string name, Matrix4x4 value) => m_Values[Shader.PropertyToID(name)] = value;
+        public void SetMatrix(int nameID, Matrix4x4 value) => m_Values[nameID] = value;
         public Matrix4x4 GetMatrix(string name) => m_Values.TryGetValue(Shader.PropertyToID(name), out var v) && v is Matrix4x4 m ? m : Matrix4x4.identity;
 
         /// <summary>A stand-in shader has one pass; SetPass makes this material the one the next immediate draw (Graphics.DrawMeshNow) uses.</summary>

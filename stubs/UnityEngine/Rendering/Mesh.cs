@@ -34,6 +34,7 @@ namespace UnityEngine
         public Vector2[] uv2 { get => GetUVArray(1); set => m_UVs[1] = Copy(value); }
         public Vector2[] uv3 { get => GetUVArray(2); set => m_UVs[2] = Copy(value); }
         public Vector2[] uv4 { get => GetUVArray(3); set => m_UVs[3] = Copy(value); }
+        public Vector2[] uv5 { get => GetUVArray(4); set => m_UVs[4] = Copy(value); }
 
         private static T[] Copy<T>(T[] value) => value == null ? new T[0] : (T[])value.Clone();
         private Vector2[] GetUVArray(int channel) => (Vector2[])m_UVs[channel].Clone();

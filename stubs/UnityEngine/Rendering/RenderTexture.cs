@@ -37,5 +37,20 @@ namespace UnityEngine
             Create();
             return m_Handle;
         }
+
+        // For the Unity app (005): format, dimension, mipmaps, buffers and the pool of temporary textures.
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
+        public RenderTextureFormat format { get; set; } = RenderTextureFormat.Default;
+        public Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; } = true;
+        public int antiAliasing { get; set; } = 1;
+        public RenderBuffer colorBuffer => new RenderBuffer { m_Texture = this };
+        public RenderBuffer depthBuffer => new RenderBuffer { m_Texture = this };
+        public void GenerateMips() { }
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
+            => new RenderTexture(width, height, depthBuffer, format);
+        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
     }
 }

@@ -9,6 +9,9 @@ namespace UnityEngine
         private Material[] m_SharedMaterials = new Material[0];
         private bool m_MaterialsInstanced;
 
+        private MaterialPropertyBlock m_PropertyBlock;
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => m_PropertyBlock = properties;
+        public void GetPropertyBlock(MaterialPropertyBlock dest) { }
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;

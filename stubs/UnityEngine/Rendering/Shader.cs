@@ -72,5 +72,6 @@ namespace UnityEngine
         public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(PropertyToID(name), out var v) && v is float f ? f : 0f;
         public static void EnableKeyword(string keyword) => s_Globals[PropertyToID("keyword:" + keyword)] = true;
         public static void DisableKeyword(string keyword) => s_Globals.Remove(PropertyToID("keyword:" + keyword));
+        public static void SetGlobalMatrix(string name, Matrix4x4 value) => s_Globals[PropertyToID(name)] = value;
     }
 }

@@ -33,11 +33,15 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color; }
         public Color GetPixelBilinear(float u, float v) => GetPixel((int)(Mathf.Repeat(u, 1f) * width), (int)(Mathf.Repeat(v, 1f) * height));
         public Color[] GetPixels() => (Color[])m_Pixels.Clone();
+        // One mip level is kept: level 0 is the texture's pixels.
+        public Color[] GetPixels(int miplevel) => GetPixels();
+        public void SetPixels(Color[] colors, int miplevel) { if (miplevel == 0) SetPixels(colors); }
         public Color32[] GetPixels32() => m_Pixels.Select(c => (Color32)c).ToArray();
         public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
         public void SetPixels32(Color32[] colors) => m_Pixels = colors.Select(c => (Color)c).ToArray();
         public byte[] GetRawTextureData() => GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
         public void Apply() { }
+        public void Compress(bool highQuality) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool Resize(int width, int height) => Reinitialize(width, height);
         public bool Reinitialize(int width, int height)
@@ -62,6 +66,14 @@ namespace UnityEngine
                     m_Pixels[y * width + x] = new Color32(rgbaTopRowFirst[s], rgbaTopRowFirst[s + 1], rgbaTopRowFirst[s + 2], rgbaTopRowFirst[s + 3]);
                 }
             }
+        }
+
+        // Reads the active render target's pixels into the texture; nothing is drawn here, so the target is black.
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+        {
+            for (var y = 0; y < (int)source.height; y++)
+                for (var x = 0; x < (int)source.width; x++)
+                    if (destX + x < width && destY + y < height) SetPixel(destX + x, destY + y, Color.black);
         }
     }
 }

@@ -53,6 +53,17 @@ namespace UnityEngine
         public void SetHeights(int xBase, int yBase, float[,] heights) => Paste(m_Heights, xBase, yBase, heights);
 
         public float GetHeight(int x, int y) => m_Heights[y, x] * size.y;
+        public TerrainLayer[] terrainLayers { get; set; } = new TerrainLayer[0];
+
+        /// <summary>The height at normalized coordinates (0..1), bilinear between the heightmap's samples.</summary>
+        public float GetInterpolatedHeight(float x, float y)
+        {
+            float fx = Mathf.Clamp01(x) * (heightmapResolution - 1), fy = Mathf.Clamp01(y) * (heightmapResolution - 1);
+            int x0 = (int)fx, y0 = (int)fy, x1 = Mathf.Min(x0 + 1, heightmapResolution - 1), y1 = Mathf.Min(y0 + 1, heightmapResolution - 1);
+            float tx = fx - x0, ty = fy - y0;
+            float a = Mathf.Lerp(GetHeight(x0, y0), GetHeight(x1, y0), tx), b = Mathf.Lerp(GetHeight(x0, y1), GetHeight(x1, y1), tx);
+            return Mathf.Lerp(a, b, ty);
+        }
 
         public int[,] GetDetailLayer(int xBase, int yBase, int width, int height, int layer) => Copy(m_DetailLayers[layer], xBase, yBase, width, height);
 

@@ -10,6 +10,7 @@ namespace UnityEngine.UI
         public Color highlightedColor { get; set; }
         public Color pressedColor { get; set; }
         public Color disabledColor { get; set; }
+        public Color selectedColor { get; set; }
 
         public static ColorBlock defaultColorBlock => new ColorBlock
         {

@@ -27,5 +27,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnEndDrag(PointerEventData eventData) => m_Dragging = false;
+        public float verticalNormalizedPosition { get; set; } = 1f;
     }
 }

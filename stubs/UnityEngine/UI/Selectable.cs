@@ -14,5 +14,8 @@ namespace UnityEngine.UI
         public override bool IsActive() => base.IsActive() && interactable;
 
         public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
+        public Graphic targetGraphic { get; set; }
+        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
+        public Navigation navigation { get; set; } = Navigation.defaultNavigation;
     }
 }

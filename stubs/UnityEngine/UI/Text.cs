@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI.Text: the legacy UI text; holds its text, font and layout settings.
 namespace UnityEngine.UI
 {
-    public class Text : Graphic
+    public class Text : MaskableGraphic
     {
         [SerializeField] private string m_Text = string.Empty;
         [SerializeField] private Font m_Font;

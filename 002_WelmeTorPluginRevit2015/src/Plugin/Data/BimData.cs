@@ -128,6 +128,14 @@ namespace WelmeTor.BIM
 		[JsonIgnore] public Guid ProjectId;
 		[JsonProperty] public string SourceId;
 
+		// The names the 005 viewer reads the BIM data under, and what it keeps beside them (not exported).
+		[JsonIgnore] public Guid ID { get { return Id; } set { Id = value; } }
+		[JsonIgnore] public Guid ProjectID { get { return ProjectId; } set { ProjectId = value; } }
+		[JsonIgnore] public string SourceID { get { return SourceId; } set { SourceId = value; } }
+		[JsonIgnore] public virtual string GivenName { get; set; }
+		[JsonIgnore] public bool Hidden;
+		[JsonIgnore] public string SyncKey;
+
 		public BimData() { }
 		public BimData(BimDataType type, Guid projectId, string sourceId)
 		{
@@ -236,7 +244,7 @@ namespace WelmeTor.BIM
 		public Element() : base(BimDataType.Element, Guid.Empty, null) { }
 		public Element(Guid projectId, string sourceId) : base(BimDataType.Element, projectId, sourceId) { }
 
-		internal void AddId(BimDataType type, Guid guid)
+		public void AddId(BimDataType type, Guid guid)
 		{
 			if (guid == Guid.Empty || type == BimDataType.None) return;
 			if (BimDataIds.Find(b => b.Type == type && b.Id == guid).Id == Guid.Empty)
@@ -268,6 +276,9 @@ namespace WelmeTor.BIM
 		public Guid LevelId { get { return GetIdOf<Level>(); } }
 		public Guid PropertyId { get { return GetIdOf<Property>(); } }
 		public Guid ViewportId { get { return GetIdOf<Viewport>(); } }
+
+		public HashSet<Guid> GeometryInstances = new HashSet<Guid>();
+		public HashSet<Guid> Collections = new HashSet<Guid>();
 	}
 
 	public class Collection : BimData
@@ -277,6 +288,8 @@ namespace WelmeTor.BIM
 		public List<Guid> ElementIds = new List<Guid>();
 		public bool Visibility = true;
 		public Guid GraphicOverrideId = Guid.Empty;
+		[JsonIgnore] public HashSet<Guid> ElementIDs = new HashSet<Guid>();
+		[JsonIgnore] public override string GivenName { get { return Name; } set { Name = value; } }
 
 		public Collection() : base(BimDataType.Collection, Guid.Empty, null) { }
 		public Collection(Guid projectId, string sourceId) : base(BimDataType.Collection, projectId, sourceId) { }
@@ -324,6 +337,11 @@ namespace WelmeTor.BIM
 		public float Alpha { get { return A; } set { A = value; } }
 
 		public float Transparency { get { return 1.0f - A; } set { A = 1.0f - value; } }
+		public Guid CollectionID { get { return BimDataId; } set { BimDataId = value; } }
+		public float Tint_r { get { return R; } set { R = value; } }
+		public float Tint_g { get { return G; } set { G = value; } }
+		public float Tint_b { get { return B; } set { B = value; } }
+		public float Tint_a { get { return A; } set { A = value; } }
 
 		public WelmeTor.FileStream.Color Color
 		{
@@ -340,6 +358,7 @@ namespace WelmeTor.BIM
 
 		public GridLine() : base(BimDataType.GridLine, Guid.Empty, null) { }
 		public GridLine(Guid projectId, string sourceId) : base(BimDataType.GridLine, projectId, sourceId) { }
+		public override string GivenName { get { return Name; } set { Name = value; } }
 
 		public float PointA_x { get { return Floats[0]; } set { Floats[0] = value; } }
 		public float PointA_y { get { return Floats[1]; } set { Floats[1] = value; } }
@@ -369,6 +388,7 @@ namespace WelmeTor.BIM
 
 		public Level() : base(BimDataType.Level, Guid.Empty, null) { }
 		public Level(Guid projectId, string sourceId) : base(BimDataType.Level, projectId, sourceId) { }
+		[JsonIgnore] public override string GivenName { get { return Name; } set { Name = value; } }
 	}
 
 	public class Meta : BimData
@@ -407,6 +427,9 @@ namespace WelmeTor.BIM
 		public bool Visibility = true;
 
 		public Project() : base(BimDataType.Project, Guid.Empty, null) { }
+		[JsonIgnore] public override string GivenName { get { return ProjectName; } set { ProjectName = value; } }
+		[JsonIgnore] public string SourceSoftware { get { return SourceType; } set { SourceType = value; } }
+		[JsonIgnore] public double? Altitude, Latitude, Longitude, NSOffset, EWOffset, Elevation, TrueNorth;
 		public Project(Guid projectId, string fileName) : base(BimDataType.Project, projectId, fileName)
 		{
 			ProjectName = fileName;
@@ -487,6 +510,10 @@ namespace WelmeTor.BIM
 
 		public Viewport() : base(BimDataType.Viewport, Guid.Empty, null) { }
 		public Viewport(Guid projectId, string sourceId) : base(BimDataType.Viewport, projectId, sourceId) { }
+		public override string GivenName { get { return Name; } set { Name = value; } }
+		public float Pos_x { get { return Position_x; } set { Position_x = value; } }
+		public float Pos_y { get { return Position_y; } set { Position_y = value; } }
+		public float Pos_z { get { return Position_z; } set { Position_z = value; } }
 
 		public void SetCollectionVisibility(Guid collectionId, bool visibility)
 		{

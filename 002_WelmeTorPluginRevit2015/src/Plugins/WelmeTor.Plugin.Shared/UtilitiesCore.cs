@@ -44,6 +44,17 @@ namespace WelmeTor
       return HashSha1Guid($"Mesh.{projectId}.{sourceId}.{subMeshModifier}");
     }
 
+    // Without a project (the 005 viewer's legacy format converter names meshes so).
+    public static Guid GetMeshHashedGuid(string sourceId, string subMeshModifier = "")
+    {
+      return HashSha1Guid($"Mesh.{sourceId}.{subMeshModifier}");
+    }
+
+    public static Guid GetMeshInstanceHashedGuid(string sourceId, string subMeshModifier = "")
+    {
+      return HashSha1Guid($"MeshInstance.{sourceId}.{subMeshModifier}");
+    }
+
     public static Guid GetMeshInstanceHashedGuid(Guid projectId, string sourceId, string subMeshModifier = "")
     {
       return HashSha1Guid($"MeshInstance.{projectId}.{sourceId}.{subMeshModifier}");

@@ -14,6 +14,12 @@ namespace WelmeTor.SQLite
         {
         }
 
+        // A read-only connection (the 005 viewer's legacy format converter reads a project's data.vrc so).
+        public SQLiteConnection(string databasePath, bool readOnly, bool storeDateTimeAsTicks = true)
+            : base(databasePath, readOnly ? global::SQLite.SQLiteOpenFlags.ReadOnly : global::SQLite.SQLiteOpenFlags.ReadWrite | global::SQLite.SQLiteOpenFlags.Create, storeDateTimeAsTicks)
+        {
+        }
+
         public new global::SQLite.CreateTableResult CreateTable<T>(global::SQLite.CreateFlags createFlags = global::SQLite.CreateFlags.None)
         {
             if (typeof(T).GetProperty("Id")?.IsDefined(typeof(PrimaryKeyAttribute), true) == true)

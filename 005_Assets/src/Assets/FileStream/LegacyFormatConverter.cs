@@ -1,3 +1,5 @@
+// WelmeTor.Utils and WelmeTor.BimDataType are built twice (data layer and hub library): take the data layer's.
+extern alias datalayer;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,9 +13,14 @@ using WelmeTor.Json;
 using WelmeTor.SQLite;
 using WelmeTor.FileStream;
 using WelmeTor.FileStream.MaterialConverter;
+using Parameters = WelmeTor.BIM.Parameters;
+using PropertyTable = WelmeTor.Format.Resources.PropertyTable;
 
 namespace WelmeTor.FileStream
 {
+    using Utils = datalayer::WelmeTor.Utils;
+    using BimDataType = datalayer::WelmeTor.BimDataType;
+
     public class LegacyFormatConverter
     {
         public static int TryConvertFormat(string sourceProjFolder, Resources targetResource,

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using WelmeTor.UnityApp;
 using WelmeTor.UnityApp.UI;
-using static WelmeTor.Viewer.WelmeTorRenderControl;
+using static WelmeTorRenderControl;
 
 namespace WelmeTor.Viewer
 {

@@ -1,22 +1,11 @@
 using System.Drawing;
 using UnityEngine;
-using WelmeTor.Extensions;
 using WelmeTor.Format;
-using WelmeTor.Format.Meshes;
-using WelmeTor.Format.Materials;
-using WelmeTor.Format.Sequences;
-using WelmeTor.Format.Sherpa;
-using WelmeTor.Format.Source;
-using WelmeTor.Format.Animations;
+using static WelmeTor.Format.Source;
 using WelmeTor.Format.Resources;
-using WelmeTor.Format.Textures;
 using WelmeTor.Integration.Unity;
-using WelmeTor.Utilities;
-using Image = WelmeTor.Format.Textures.Image;
-using WelmeTor.Format.AtSpot;
-using BoolValue = WelmeTor.Format.AtDesign.BoolValue;
-using ACG = WelmeTor.Format.AtDesign.ACG;
-using WelmeTor.Shared;
+using Material = UnityEngine.Material;
+using Color = UnityEngine.Color;
 #if VRC_ENABLE_RUNTIME
 using WelmeTor.Format.ViewCapsule;
 #endif
@@ -37,9 +26,9 @@ namespace WelmeTor.Viewer
         {
             outMaterial.shader = Shader.Find("Standard");
             outMaterial.mainTexture = resources.MainTex;
-            outMaterial.SetVector("MainTex_ST", inMat.MainTex_ScaleAndOffset.FromPortable());
-            SetStandardBlendingMode.SetupMaterialWithBlendMode(outMaterial, mode);
-            var col = (inMat.Color * inMat.Tint).FromPortable();
+            outMaterial.SetVector("MainTex_ST", MaterialConverterV2.FromPortable(inMat.MainTex_ScaleAndOffset));
+            SetStandardBlendingMode.SetupMaterialWithBlendMode(outMaterial, (SetStandardBlendingMode.BlendMode)mode);
+            var col = MaterialConverterV2.FromPortable(inMat.Color * inMat.Tint);
             col.a = inMat.Opacity;
             outMaterial.color = col;
             outMaterial.SetFloat("_Glossiness", inMat.ReflectGlossiness);

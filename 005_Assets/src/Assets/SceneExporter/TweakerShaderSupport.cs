@@ -1,16 +1,12 @@
 using System.Collections.Generic;
 using System.Drawing;
 using UnityEngine;
-using WelmeTor.Extensions;
 using WelmeTor.Format;
-using WelmeTor.Format.Meshes;
-using WelmeTor.Format.Materials;
-using WelmeTor.Format.Source;
-using WelmeTor.Format.Animations;
+using static WelmeTor.Format.Source;
 using WelmeTor.Format.Resources;
-using WelmeTor.Format.Textures;
 using WelmeTor.Integration.Unity;
-using Image = WelmeTor.Format.Textures.Image;
+using Material = UnityEngine.Material;
+using Color = UnityEngine.Color;
 
 namespace WelmeTor.Viewer
 {
@@ -128,7 +124,7 @@ namespace WelmeTor.Viewer
 
         public static void CreateTweakerShader(WelmeTorMaterialData inMat, MaterialConverterV2.ResourceDependenciesForMaterial resources, Material outMaterial, BlendModePortable mode)
         {
-            var tweakerShader = new WelmeTorShader(outMaterial, mode);
+            var tweakerShader = new WelmeTorShader(outMaterial, (SetStandardBlendingMode.BlendMode)mode);
 
             tweakerShader.SetFloat("SpecularAmount", inMat.SpecularAmount);
             tweakerShader.SetFloat("SpecularSize", inMat.SpecularSize);
@@ -147,9 +143,9 @@ namespace WelmeTor.Viewer
                 inMat.MainTex_ScaleAndOffset.W);
 
             tweakerShader.SetTexture("MainTex", resources.MainTex);
-            tweakerShader.SetColor("Color", inMat.Color.FromPortable());
-            tweakerShader.SetColor("EmissionColor", inMat.EmissionColor.FromPortable());
-            tweakerShader.SetColor("Tint", inMat.Tint.FromPortable());
+            tweakerShader.SetColor("Color", MaterialConverterV2.FromPortable(inMat.Color));
+            tweakerShader.SetColor("EmissionColor", MaterialConverterV2.FromPortable(inMat.EmissionColor));
+            tweakerShader.SetColor("Tint", MaterialConverterV2.FromPortable(inMat.Tint));
             tweakerShader.SetFloat("ReflectAmount", inMat.ReflectAmount);
             tweakerShader.SetFloat("ReflectMetal", inMat.ReflectMetal);
             tweakerShader.SetFloat("ReflectByAngle", inMat.ReflectByAngle);
@@ -163,7 +159,7 @@ namespace WelmeTor.Viewer
             tweakerShader.SetFloat("MainTexAmount", inMat.MainTexAmount);
             tweakerShader.SetFloat("MainTexGain", inMat.MainTexGain);
             tweakerShader.PrepareMaterial(inMat.MaterialSource, inMat.IsAnimatedWater ? "water" : "");
-            outMaterial.SetColor("_ConceptualColor", inMat.ConceptualColor.FromPortable());
+            outMaterial.SetColor("_ConceptualColor", MaterialConverterV2.FromPortable(inMat.ConceptualColor));
         }
     }
 }

@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
+using Tool = WelmeTor.UnityApp.UserToolType;
 using UniRx;
-using Klak.Spout;
-using WelmeTor.UnityApp.SocketUtils;
 using WelmeTor.UnityApp.UI;
 
 namespace WelmeTor.UnityApp {
@@ -71,8 +70,8 @@ namespace WelmeTor.UnityApp {
             if (_isLocal) {
                 if (_isOn && (_isXR || (!_isXR && CursorSpriteManager.Instance.currentSpriteMode == WelmeTor.UnityApp.UI.CURSORSPRITE.NORMAL && CursorSpriteManager.Instance._spriteUpdated)) && !_pointerManager.IsOnCanvas()) {
                     if (_pointerManager.GetRaycastHit(out RaycastHit hit,
-                                                          maxDist: 10000,
-                                                          layerMask: _pointerManager.ToolManager.CurrentTool == Tool.Ruler ? (LayerMask?)LayerMask.GetMask("Inspection", "UserGenerateContent", "WalkableUGC", "Doors") : null)) {
+                                                          distance: 10000,
+                                                          overrideMask: _pointerManager.ToolManager.CurrentTool == Tool.Ruler ? (LayerMask?)LayerMask.GetMask("Inspection", "UserGenerateContent", "WalkableUGC", "Doors") : null)) {
                         _endPoint.transform.position = hit.point;
                     } else {
                         _endPoint.transform.position = _pointerManager.GetRay(false).GetPoint(1000);

@@ -1,15 +1,10 @@
 using System.Collections.Generic;
 using System;
 using TMPro;
-using Tilia.Interactions.Interactables.Interactors;
-using Autohand;
-using MIConvexHull;
 using UnityEngine;
 using UniRx;
 
 using System.Linq;
-using WelmeTorUnityAppPipeline;
-using WelmeTor.UGC.Utils;
 
 namespace WelmeTor.UnityApp {
     public class Ruler : MonoBehaviour, UserGenerateContent.HoverAndSelectionStyle {
@@ -350,7 +345,7 @@ namespace WelmeTor.UnityApp {
         private static Color panelColor = new Color(0.101960786f, 0.101960786f, 0.101960786f, 0.5f);
         public void SetHoverIntensity(float value, bool hovering, bool hoverStart, bool hoverEnd, Vector3 point)
         {
-            Color textColor = Color.LerpUnclamped(WelmeTor.UGC.Utils.RenderTools.ReplaceAlpha(Color.white, defaultTextOpacity), RenderTools.WelmeTorOrange, value);
+            Color textColor = Color.LerpUnclamped(RenderTools.ReplaceAlpha(Color.white, defaultTextOpacity), RenderTools.WelmeTorOrange, value);
             Color bgColor = RenderTools.ReplaceAlpha(panelColor, Mathf.LerpUnclamped(defaultBackgroundOpacity, 0.85f, value));
             setColors(textColor, bgColor);
             SelectedHighlight.SetActive(false);

@@ -1,6 +1,4 @@
 using System;
-using Common;
-using CommandSystem;
 using Microsoft.Win32;
 using UniRx;
 using UnityEngine.SceneManagement;
@@ -10,8 +8,6 @@ using UnityEngine;
 using WelmeTor.Integration.Unity;
 using WelmeTor.UnityApp.Network;
 using WelmeTor.Format.Resources;
-using WelmeTor.Images;
-using WelmeTor.XRShared;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -37,8 +33,8 @@ namespace WelmeTor.Viewer
             Internet
         }
 
-        public static event OnSceneLoadingStarted SceneLoadingStartedHandler;
-        public static event OnSceneLoadingFinished SceneLoadingFinishedHandler;
+        public static event WelmeTor.UnityApp.BIMManager.OnSceneLoadingStarted SceneLoadingStartedHandler;
+        public static event WelmeTor.UnityApp.BIMManager.OnSceneLoadingFinished SceneLoadingFinishedHandler;
 
         public static string SessionID;
         public List<string> splashPaths = new List<string>();
@@ -322,7 +318,7 @@ namespace WelmeTor.Viewer
             TrueNorth = 57.29578f * (float)Instance.SiteInfo.ProjectNorth - 90;
             if (OverrideNorth == 0)
             {
-                if (Scene.WelmeTor.GetMeta("OverrideNorth", out var northStr) == null)
+                if (Scene.WelmeTor.GetMeta("OverrideNorth", out string northStr) == null)
                 {
                     OverrideNorth = float.Parse(northStr);
                 }
@@ -336,7 +332,7 @@ namespace WelmeTor.Viewer
 
         private void GatherGridInfo()
         {
-            if (Scene.WelmeTor.GetMeta("OptimizeOffset", out var offsetStr) == null)
+            if (Scene.WelmeTor.GetMeta("OptimizeOffset", out string offsetStr) == null)
             {
                 string[] splitedOffset = offsetStr.Split(',');
                 if (float.TryParse(splitedOffset[0], out var x) &&
@@ -354,7 +350,7 @@ namespace WelmeTor.Viewer
             var ceiling = OptimizeOffset.y + Scene.Bounding.size.y / 2 +
                           (SiteInfo.Valid ? SiteInfo.Elevation : 0);
             List<Format.Resources.Level> levels = new List<Format.Resources.Level>();
-            if (Instance.WelmeTorFile.GetLevels(ref levels) == null)
+            if (Instance.WelmeTorFile.GetLevels(out levels) == null)
             {
                 foreach (var level in levels)
                 {
@@ -371,7 +367,7 @@ namespace WelmeTor.Viewer
             }
 
             List<Format.Resources.GridLine> lines = new List<Format.Resources.GridLine>();
-            if (Instance.WelmeTorFile.GetGridLines(ref lines) == null)
+            if (Instance.WelmeTorFile.GetGridLines(out lines) == null)
             {
                 foreach (var g in lines)
                 {
@@ -700,7 +696,7 @@ namespace WelmeTor.Viewer
             }
 
             WelmeTor.Format.Error err;
-            if ((err = Format.WelmeTor.Open(new DirectoryInfo(FolderName), ref WelmeTorFile)) != null)
+            if ((err = Format.WelmeTor.Open(new DirectoryInfo(FolderName), out WelmeTorFile)) != null)
             {
                 Debug.LogError(err.Message);
             }
@@ -752,10 +748,10 @@ namespace WelmeTor.Viewer
         {
             switch (scene.BuildStatus)
             {
-                case WelmeTor.Integration.Unity.Scene.BuildStatuses.None:
+                case WelmeTor.Integration.Unity.Scene.BuildStatuses.Idle:
                     break;
 
-                case WelmeTor.Integration.Unity.Scene.BuildStatuses.BeginBuild:
+                case WelmeTor.Integration.Unity.Scene.BuildStatuses.Start:
                     AnalyticSystem.ViewScene("start_loading");
                     _materialConverterV2.OnSceneBuilderStart(scene, scene.WelmeTor);
                     if (ProgressBar != null)
@@ -768,7 +764,7 @@ namespace WelmeTor.Viewer
                     SceneLoadingStartedHandler?.Invoke();
                     break;
 
-                case WelmeTor.Integration.Unity.Scene.BuildStatuses.BuildingGeometry:
+                case WelmeTor.Integration.Unity.Scene.BuildStatuses.Loading:
                     if (StateText != null)
                     {
                         StateText.text = "Loading Model";
@@ -776,7 +772,7 @@ namespace WelmeTor.Viewer
 
                     break;
 
-                case WelmeTor.Integration.Unity.Scene.BuildStatuses.EndBuild:
+                case WelmeTor.Integration.Unity.Scene.BuildStatuses.Finish:
                     Debug.Log("Loading finished");
                     AnalyticSystem.ViewScene("finished_loading");
                     st.Stop();

@@ -5,7 +5,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.XR;
-using WelmeTor.UnityApp.Baker;
 using WelmeTor.UnityApp.Cave;
 using WelmeTor.Viewer;
 
@@ -133,7 +132,7 @@ namespace WelmeTor.UnityApp.UI
                         .Set<string>("Icon", "Teapot High Quality");
                 innerUIContext.ColumnLayoutEnd();
 
-                IObservable<float> renderingModeValue = ReactiveStruct.ObserveGlobalValue<float>("Session", "RenderingMode");
+                System.IObservable<float> renderingModeValue = ReactiveStruct.ObserveGlobalValue<float>("Session", "RenderingMode");
                 ReactiveProperty<bool> lineVisible = innerUIContext.Transform<float, bool>(renderingModeValue, x => x == 0f || x == 4f);
                 ReactiveProperty<bool> sketchMode = innerUIContext.Transform<float, bool>(renderingModeValue, x => x == 1f);
                 ReactiveProperty<bool> xrayMode = innerUIContext.Transform<float, bool>(renderingModeValue, x => x == 3f);

@@ -37,7 +37,7 @@ namespace WelmeTor.UnityApp
                     Debug.Log("Pointer Cursor prefab not found");
 
                 KBInstance = Instantiate(go).GetComponent<PointerCursor>();
-                KBInstance.transform.ChangeLayerRecur(LayerMask.NameToLayer("GridLineKB"));
+                VRCGOUtil.ChangeLayerRecur(KBInstance.transform, LayerMask.NameToLayer("GridLineKB"));
             }
 
             if(IsXR && XRInstance == null)
@@ -47,7 +47,7 @@ namespace WelmeTor.UnityApp
                     Debug.Log("Pointer Cursor prefab not found");
 
                 XRInstance = Instantiate(go).GetComponent<PointerCursor>();
-                XRInstance.transform.ChangeLayerRecur(LayerMask.NameToLayer("GridLineXR"));
+                VRCGOUtil.ChangeLayerRecur(XRInstance.transform, LayerMask.NameToLayer("GridLineXR"));
             }
 
             var cursor = IsXR ? XRInstance : KBInstance;

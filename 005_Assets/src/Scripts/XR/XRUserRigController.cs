@@ -23,8 +23,8 @@ namespace WelmeTor.UnityApp
         {
             if (!IsMine())
             {
-                NameTag.transform.Find("Name")
-                    .ChangeLayerRecur(LayerMask.NameToLayer("UserNameOther"));
+                VRCGOUtil.ChangeLayerRecur(NameTag.transform.Find("Name"),
+                    LayerMask.NameToLayer("UserNameOther"));
                 leftHandCanvas.alpha = 0f;
             }
 
@@ -46,9 +46,9 @@ namespace WelmeTor.UnityApp
                     .Where(x => x.gameObject.layer == LayerMask.NameToLayer("UI"))
                     .ToArray());
 
-                Neck.Find("Model").ChangeLayerRecur(LayerMask.NameToLayer("UserModel"));
-                Body.Find("Model").ChangeLayerRecur(LayerMask.NameToLayer("UserModel"));
-                NameTag.Find("Name").ChangeLayerRecur(LayerMask.NameToLayer("UserNameSelf"));
+                VRCGOUtil.ChangeLayerRecur(Neck.Find("Model"), LayerMask.NameToLayer("UserModel"));
+                VRCGOUtil.ChangeLayerRecur(Body.Find("Model"), LayerMask.NameToLayer("UserModel"));
+                VRCGOUtil.ChangeLayerRecur(NameTag.Find("Name"), LayerMask.NameToLayer("UserNameSelf"));
 
                 ReactiveStruct.GetGlobalDict("VRUI")
                     .GetValueAsObservable<float>("ViewDistance")
@@ -680,7 +680,7 @@ namespace WelmeTor.UnityApp
             Body.transform.forward = Vector3.ProjectOnPlane(Neck.transform.forward, Vector3.up).normalized;
 
             // Sync to body visibility(headset on)
-            if (LeftHand.gameObject.GetActive() != leftHandPresent)
+            if (LeftHand.gameObject.activeSelf != leftHandPresent)
             {
                 this.SyncValue(KEY_LEFT_VIS, leftHandPresent);
             }
@@ -688,7 +688,7 @@ namespace WelmeTor.UnityApp
             LeftHand.localPosition = inputLeftHandClearPos;
             LeftHand.localRotation = inputLeftHandClearRot;
 
-            if (RightHand.gameObject.GetActive() != rightHandPresent)
+            if (RightHand.gameObject.activeSelf != rightHandPresent)
             {
                 this.SyncValue(KEY_RIGHT_VIS, rightHandPresent);
             }
@@ -704,7 +704,7 @@ namespace WelmeTor.UnityApp
             if (DesktopCameraController.Instance.CurrentFollowTarget == Eye)
             {
                 fadeFactor = DesktopCameraController.Instance.UnsmoothedOrbitDistance;
-                if (DesktopCameraController.Instance.ControlType == DesktopCameraControllerControlType.FirstPerson)
+                if (DesktopCameraController.Instance.ControlType == CameraControlType.FirstPerson)
                     fadeFactor = 0f;
             }
 
@@ -766,8 +766,8 @@ namespace WelmeTor.UnityApp
         {
             Dictionary<string, byte[]> dict = new Dictionary<string, byte[]>();
 
-            dict.Add(KEY_LEFT_VIS, this.Serialize(LeftHand.gameObject.GetActive()));
-            dict.Add(KEY_RIGHT_VIS, this.Serialize(RightHand.gameObject.GetActive()));
+            dict.Add(KEY_LEFT_VIS, this.Serialize(LeftHand.gameObject.activeSelf));
+            dict.Add(KEY_RIGHT_VIS, this.Serialize(RightHand.gameObject.activeSelf));
             dict.Add(KEY_FLYING, this.Serialize(IsFlying));
             dict.Add(KEY_TELEPORTING, this.Serialize(IsTeleporting));
             dict.Add(KEY_XRUSER_PRESENT, this.Serialize(XRUserPresence));

@@ -8,8 +8,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WelmeTor.BIM;
-using WelmeTor.Network;
-using WelmeTor.UnityApp.Docs2;
 using WelmeTor.UnityApp.UI;
 
 namespace WelmeTor.UnityApp

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using LanveVex;
 using UniRx;
 using UnityEngine;
+using BaseData = WelmeTor.BIM.BimData;
 using WelmeTor.BIM;
-using WelmeTor.Network;
 
 namespace WelmeTor.UnityApp
 {
@@ -80,6 +80,11 @@ namespace WelmeTor.UnityApp
         public MeshInstanceMeta(GameObject go, Element element) {
             ElementData = element;
             PhysicsGameObject = go;
+        }
+        // The element's meta, as the live link's physics builder keeps it.
+        public ElementMeta ElementMeta;
+        public MeshInstanceMeta(GameObject go, ElementMeta elementMeta) : this(go, elementMeta?.BIMData as Element) {
+            ElementMeta = elementMeta;
         }
         public MeshInstanceMeta(Vector2Int uv, Material mat) {
             LookupUV = uv;

@@ -4,10 +4,7 @@ using UniRx;
 using System.Linq;
 using System;
 using UIFromCode;
-using WelmeTor.Application.UI;
 using WelmeTor.BIM;
-using WelmeTor.UnityApp.Management;
-using WelmeTor.UnityApp.Rendering;
 
 namespace WelmeTor.UnityApp.UI
 {
@@ -100,7 +97,7 @@ namespace WelmeTor.UnityApp.UI
                     }
                 }).AddTo(this);
 
-            if (_homeButtonHolder != null && _homeButtonHolder.GetActive())
+            if (_homeButtonHolder != null && _homeButtonHolder.activeSelf)
             {
                 var uicHome = new UIContext(_homeButtonHolder, true, true);
                 var homeButton = uicHome.Button("Home", () =>
@@ -157,7 +154,7 @@ namespace WelmeTor.UnityApp.UI
                     toolManager.CurrentTool = a;
             }).AddTo(this);
 
-            if (_teleportButtonHolder != null && _teleportButtonHolder.GetActive())
+            if (_teleportButtonHolder != null && _teleportButtonHolder.activeSelf)
             {
                 var uicTele = new UIContext(_teleportButtonHolder, true, true);
                 var teleButton = uicTele.RadioButtonAsButton("Teleport".Localize(), new UIBinding(currentTool), UserToolType.Teleport.ToString(), prefab: _toolButtonPrefab)
@@ -174,14 +171,14 @@ namespace WelmeTor.UnityApp.UI
                 }
             }
 
-            if (_inspectButtonHolder != null && _inspectButtonHolder.GetActive())
+            if (_inspectButtonHolder != null && _inspectButtonHolder.activeSelf)
             {
                 var uicInspect = new UIContext(_inspectButtonHolder, true, true);
                 uicInspect.RadioButtonAsButton("Inspect".Localize(), new UIBinding(currentTool), UserToolType.Inspector.ToString(), prefab: _toolButtonPrefab)
                     .Set("Icon", "Inspector");
             }
 
-            if (_toolsButtonHolder != null && _toolsButtonHolder.GetActive())
+            if (_toolsButtonHolder != null && _toolsButtonHolder.activeSelf)
             {
                 ReactiveProperty<bool> toolDropDownActive = new ReactiveProperty<bool>(false);
                 var showTools = currentTool.CombineLatest(toolDropDownActive, (tooltype, dropDownActive) =>
@@ -255,7 +252,7 @@ namespace WelmeTor.UnityApp.UI
 
                     if (isXR)
                     {
-                        Observable.EveryUpdate().Select(_ => _toolDropDownHolder.GetActive()).Subscribe(a =>
+                        Observable.EveryUpdate().Select(_ => _toolDropDownHolder.activeSelf).Subscribe(a =>
                         {
                             if (!a)
                             {
@@ -272,7 +269,7 @@ namespace WelmeTor.UnityApp.UI
                 }
             }
 
-            if (_configButtonHolder != null && _configButtonHolder.GetActive())
+            if (_configButtonHolder != null && _configButtonHolder.activeSelf)
             {
                 ReactiveProperty<bool> configDropDownActive = new ReactiveProperty<bool>(false);
 
@@ -330,7 +327,7 @@ namespace WelmeTor.UnityApp.UI
 
                     if (isXR)
                     {
-                        Observable.EveryUpdate().Select(_ => _configDropDownHolder.GetActive()).Subscribe(a =>
+                        Observable.EveryUpdate().Select(_ => _configDropDownHolder.activeSelf).Subscribe(a =>
                         {
                             if (!a)
                             {
@@ -349,7 +346,7 @@ namespace WelmeTor.UnityApp.UI
 
             if (!GlobalData.Options.IsStandalone)
             {
-                if (_collabButtonHolder != null && _collabButtonHolder.GetActive())
+                if (_collabButtonHolder != null && _collabButtonHolder.activeSelf)
                 {
                     ReactiveProperty<string> followId = new ReactiveProperty<string>("");
                     ReactiveProperty<bool> alreadyFollowing = new ReactiveProperty<bool>(false);
@@ -467,7 +464,7 @@ namespace WelmeTor.UnityApp.UI
 
                         if (isXR)
                         {
-                            Observable.EveryUpdate().Select(_ => _collabDropDownHolder.GetActive()).Subscribe(a =>
+                            Observable.EveryUpdate().Select(_ => _collabDropDownHolder.activeSelf).Subscribe(a =>
                             {
                                 if (!a)
                                 {
@@ -490,7 +487,7 @@ namespace WelmeTor.UnityApp.UI
                 _followContainer.SetActive(false);
             }
 
-            if (_moreButtonHolder != null && _moreButtonHolder.GetActive())
+            if (_moreButtonHolder != null && _moreButtonHolder.activeSelf)
             {
                 var uicMore = new UIContext(_moreButtonHolder, true, true);
                 var moreButton = uicMore.Button("More".Localize(), () =>

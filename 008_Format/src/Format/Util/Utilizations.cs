@@ -10,7 +10,7 @@ namespace WelmeTor.Format.Util
     {
         public enum SourceType
         {
-            Revit, Navisworks, PLUGIN_RHINO, ArchiCAD, Revit_SDK,
+            Revit, Navisworks, PLUGIN_RHINO, ArchiCAD, Revit_SDK, Standalone,
         }
 
         [JsonObject(MemberSerialization.OptOut)]
@@ -28,6 +28,16 @@ namespace WelmeTor.Format.Util
             public string ModelName;
 
             public int ModelSize;
+        }
+
+        // The viewer's form: also whether the model was seen in VR, and the viewer's version.
+        public static void Write(SourceType source, int duration, string modelName, int modelSize, bool isVR, string version)
+        {
+            try
+            {
+                Console.Error.WriteLine("utilization event: " + JsonConvert.SerializeObject(new { Source = source.ToString(), Duration = duration, ModelName = modelName, ModelSize = modelSize, IsVR = isVR, Version = version }));
+            }
+            catch { }
         }
 
         public static void Write(SourceType source, int duration, string modelName, int modelSize)

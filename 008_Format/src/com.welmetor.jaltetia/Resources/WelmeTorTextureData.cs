@@ -12,6 +12,7 @@ namespace WelmeTor.Format.Resources
             Bump,
             Cutout,
             CutoutInv,
+            Transparency,
         }
 
         public string TextureName;

@@ -8,7 +8,7 @@ namespace WelmeTor.Format
     {
         public enum Types
         {
-            Generic, Revit, SketchUp, ArchiCAD, Navisworks, Rhino, Obj, FBX, Standard, IFC, BIM360
+            Generic, Revit, SketchUp, ArchiCAD, Navisworks, Rhino, Obj, FBX, Standard, IFC, BIM360, NONE
         }
 
         [JsonProperty]

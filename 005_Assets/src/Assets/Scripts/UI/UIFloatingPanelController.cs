@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UniRx;
-using UniRx.Toolkit;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

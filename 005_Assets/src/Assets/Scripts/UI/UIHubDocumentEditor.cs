@@ -11,14 +11,13 @@ using UniRx;
 using TMPro;
 using WelmeTor.BIM;
 
-using WelmeTor.Common.Beaver;
 using WelmeTor.Common.HTTP;
 using WelmeTor.Common.Hub;
-using WelmeTor.Common.Utils;
 using WelmeTor.Format;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using WelmeTor.Format.Resources;
 using WelmeTor.Viewer;
+using Property = WelmeTor.Format.Resources.Property;
 
 
 namespace WelmeTor.UnityApp.UI
@@ -862,7 +861,7 @@ namespace WelmeTor.UnityApp.UI
             {
                 StatusInputController _ctrl = (_isVR ? StatusInputController.VRVersionHub : StatusInputController.KBVersionHub);
                 List<string> _permittedStatus = new List<string>();
-                if (HubGlobal.BackendID != BackendType.VRC)
+                if (HubGlobal.BackendID != HubGlobal.BackendType.WelmeTor)
                 {
                     JsonArray _jsonArray = issue.Extensions != null && issue.Extensions.ContainsKey("PermittedStatuses") && issue.Extensions["PermittedStatuses"] != null ? issue.Extensions["PermittedStatuses"].AsArray : null;
                     if (_jsonArray != null)

@@ -7,6 +7,7 @@ using WelmeTor.UGC;
 using WelmeTor.Common.Hub;
 using WelmeTor.Common.HTTP;
 using HttpClient = WelmeTor.Common.HTTP.HttpClient;
+using Issue = WelmeTor.UGC.Issue;
 
 namespace WelmeTor.UnityApp.UI
 {
@@ -67,7 +68,7 @@ namespace WelmeTor.UnityApp.UI
 			}
 
 			// set up comments
-			HttpClient.Response<List<IssueComment>> commentsResults = await HubGlobal.AppHubClient.GetIssueComments(HubGlobal.OrganizationID, HubGlobal.ProjectID, _issueID);
+			WelmeTor.Common.HTTP.HttpClient.Response<List<IssueComment>> commentsResults = await HubGlobal.AppHubClient.GetIssueComments(HubGlobal.OrganizationID, HubGlobal.ProjectID, _issueID);
 			if (!String.IsNullOrEmpty(commentsResults.ErrorMessage))
 			{
 				Debug.LogWarning(String.Format("[HubClient] GetIssueComments Failed. StatusCode: {0}. Error: {1}", commentsResults.StatusCode, commentsResults.ErrorMessage));
@@ -123,7 +124,7 @@ namespace WelmeTor.UnityApp.UI
 			newComment.ModifiedDate = DateTime.Now;
 
 
-			HttpClient.Response<IssueComment> result = await HubGlobal.AppHubClient.CreateIssueComment(HubGlobal.OrganizationID, HubGlobal.ProjectID, _issueID, newComment);
+			WelmeTor.Common.HTTP.HttpClient.Response<IssueComment> result = await HubGlobal.AppHubClient.CreateIssueComment(HubGlobal.OrganizationID, HubGlobal.ProjectID, _issueID, newComment);
 			if (!string.IsNullOrEmpty(result.ErrorMessage))
 			{
 				Debug.LogWarning(String.Format("[HubClient] CreateIssueComment Failed. StatusCode: {0}. Error: {1}", result.StatusCode, result.ErrorMessage));

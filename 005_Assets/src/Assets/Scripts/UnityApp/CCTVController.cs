@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using WelmeTor.Viewer;
-using UserGenerateContent;
+using static WelmeTor.UnityApp.UserGenerateContent;
 using UIFromCode;
 using UniRx;
 using System;
@@ -39,7 +39,7 @@ namespace WelmeTor.UnityApp
             frustumRenderer.UpdateFrustum();
         }
 
-        public void PostProcess(UserGenerateContent.UserGenerateContent ugc)
+        public void PostProcess(UserGenerateContent ugc)
         {
             frustumRenderer = GetComponentInChildren<FrustumRenderer>(true);
             hoverTargets = GetComponentsInChildren<MeshRenderer>();

@@ -3,7 +3,6 @@ using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using WelmeTor.Audio;
 
 namespace WelmeTor.UnityApp
 {

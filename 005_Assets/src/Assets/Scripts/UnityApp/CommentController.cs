@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UserGenerateContent;
+using static WelmeTor.UnityApp.UserGenerateContent;
 using UniRx;
 using System;
 using TMPro;
@@ -129,7 +129,7 @@ namespace WelmeTor.UnityApp
 
         void MyPreRender()
         {
-            if (_pos == null || !CommentText.GetActive()) return;
+            if (_pos == null || !CommentText.activeSelf) return;
 
             var textBounds = CommentText.GetComponent<TextMeshPro>().textBounds;
             var TextRect = CommentText.GetComponent<RectTransform>();

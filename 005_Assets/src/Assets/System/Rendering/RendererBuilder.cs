@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-using WelmeTor.Format.Common;
-using WelmeTor.Format.Rendering;
 
 namespace WelmeTor.UnityApp
 {

@@ -115,6 +115,12 @@ namespace WelmeTor.FileStream
             scale = new Vector3(scale0, scale1, scale2);
         }
 
+        // The extracted parts as values, as the live link's builders read them.
+        public Vector3 GetPosition() { ExtractPosition(out var position); return position; }
+        public Vector3 GetForward() { ExtractLookRotation(out var forward, out _); return forward; }
+        public Vector3 GetUpwards() { ExtractLookRotation(out _, out var upwards); return upwards; }
+        public Vector3 GetScale() { ExtractScale(out var scale); return scale; }
+
         public static bool operator ==(Transform lhs, Transform rhs)
         {
             for (var i = 0; i < 16; i++)

@@ -1,19 +1,19 @@
-using Common;
 using Kino;
 using Newtonsoft.Json;
-using RenderTools;
+using static RenderTools;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Treespace;
 using UnityEngine;
+using BaseData = WelmeTor.BIM.BimData;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using WelmeTor.BIM;
 using WelmeTor.FileStream;
+using SQLiteConnection = WelmeTor.SQLite.SQLiteConnection;
 using WelmeTor.Format;
 using WelmeTor.Format.Resources;
 using WelmeTor.Integration.Unity;
@@ -24,9 +24,17 @@ using WelmeTor.UnityApp.Network;
 using Debug = UnityEngine.Debug;
 using Input = UnityEngine.Input;
 using Object = UnityEngine.Object;
-using WelmeTor.UnityApp.Platform.Windows;
 using WelmeTor.UnityApp.UI;
-using WelmeTor.Utilities;
+using Vector3 = UnityEngine.Vector3;
+using Vector2 = UnityEngine.Vector2;
+using Color = UnityEngine.Color;
+using Ray = UnityEngine.Ray;
+using Transform = UnityEngine.Transform;
+using Material = UnityEngine.Material;
+using Level = WelmeTor.BIM.Level;
+using GridLine = WelmeTor.BIM.GridLine;
+using Viewport = WelmeTor.UnityApp.ViewportWithClippingPlanes;
+using Property = WelmeTor.Format.Resources.Property;
 
 namespace WelmeTor.UnityApp
 {
@@ -237,7 +245,7 @@ namespace WelmeTor.UnityApp
                         prefab_parent.name = layerKey;
                     }
 
-                    GameObject tree = InstantiateRPC(p.PrefabType, rpcNum, new Vector3(p.Position.X, p.Position.Y, p.Position.Z));
+                    GameObject tree = InstantiateRPC((PrefabTypes)p.PrefabType, rpcNum, new Vector3(p.Position.X, p.Position.Y, p.Position.Z));
 
                     rpcNum++;
 
@@ -334,12 +342,12 @@ namespace WelmeTor.UnityApp
                 yield return null;
             }
 
-            if (bimbasedata.TryGetValue(typeof(Viewport), out var viewPortDict))
+            if (bimbasedata.TryGetValue(typeof(WelmeTor.BIM.Viewport), out var viewPortDict))
             {
                 individualTimer.Restart();
                 foreach (var l in viewPortDict)
                 {
-                    AddOrGetMeta(l.Key, new ViewportMeta(l.Value as Viewport));
+                    AddOrGetMeta(l.Key, new ViewportMeta(l.Value as WelmeTor.BIM.Viewport));
                 }
                 individualTimer.Stop();
                 Debug.Log($"[VRC BIM Manager] {viewPortDict.Count} viewports created" + (float)individualTimer.Elapsed.TotalSeconds);
@@ -517,6 +525,7 @@ namespace WelmeTor.UnityApp
                 SceneAndThumbnailFinishedHandler?.Invoke();
             }
             SceneLoadingFinishedHandler?.Invoke();
+            _sceneUpdates.OnNext(++_sceneUpdateCount);
         }
 
         private Bounds GetRecenteredBoundingBox(Bounds encapsulated)
@@ -1139,7 +1148,7 @@ namespace WelmeTor.UnityApp
         #endregion
 
         #region UGC
-        public static bool TryGetAllUGCsDirect(out List<UGC> ugcs)
+        public static bool TryGetAllUGCsDirect(out List<WelmeTor.Format.Resources.UGC> ugcs)
         {
             if (UseSceneBuilder)
             {
@@ -1173,6 +1182,22 @@ namespace WelmeTor.UnityApp
 
             Instance.BIMMetaDB[typeof(T)].Add(id, meta);
             return meta;
+        }
+
+        // The UGC layers' visibility states (UGCStates values): shown, hidden, or some of each.
+        public enum UGCSTATE { ON = 0, OFF = 1, MIXED = 2 }
+
+        // Counts the scene's loads and rebuilds.
+        private readonly Subject<int> _sceneUpdates = new Subject<int>();
+        private int _sceneUpdateCount;
+        public IObservable<int> SceneUpdateStream => _sceneUpdates;
+
+        public static bool TryDeleteMeta<T>(Guid id) where T : BIMDataMeta
+        {
+            if (Instance == null || !Instance.BIMMetaDB.TryGetValue(typeof(T), out var metas) || metas == null) return false;
+            if (!metas.TryGetValue(id, out var meta)) return false;
+            if (meta is MeshInstanceMeta mim && mim.PhysicsGameObject != null) Destroy(mim.PhysicsGameObject);
+            return metas.Remove(id);
         }
 
         public static bool TryGetMeta<T>(Guid id, out T meta) where T : BIMDataMeta
@@ -1456,7 +1481,7 @@ namespace WelmeTor.UnityApp
         {
             if (UseSceneBuilder)
             {
-                WelmeTorIdToLayerId.GetLayers(gid, out layers);
+                layers = SceneBuilderManager.Instance.Scene.TryGetLayers(gid, out var sceneLayers) ? sceneLayers.ToArray() : new string[0];
                 return;
             }
             layers = null;
@@ -2040,7 +2065,7 @@ namespace WelmeTor.UnityApp
         public static bool TryGetIFCGuidFromPropertyParams(WelmeTor.Format.Resources.Property prop, out string guid)
         {
             guid = "";
-            if (prop != null && prop.TryGetParameter("Guid", "IFC Guid", ref guid)) return true;
+            if (prop != null && prop.TryGetParameter("Guid", "IFC Guid", out guid)) return true;
 
             try
             {
@@ -2463,6 +2488,7 @@ namespace WelmeTor.UnityApp
                 SceneAndThumbnailFinishedHandler?.Invoke();
             }
             SceneLoadingFinishedHandler?.Invoke();
+            _sceneUpdates.OnNext(++_sceneUpdateCount);
 
             var doorHidingStreamDict = new ReactiveDictionary<int, ReactiveProperty<bool>>();
             var matDict = new Dictionary<int, List<KeyValuePair<Material, float>>>();
@@ -2485,7 +2511,7 @@ namespace WelmeTor.UnityApp
                         matDict[_.Key] = mats;
 
                         List<List<int>> outArray = new List<List<int>>();
-                        WelmeTor.Viewer.SceneBuilderManager.Instance.Scene.TryGetMaterialIds(_.Key, ref outArray);
+                        WelmeTor.Viewer.SceneBuilderManager.Instance.Scene.TryGetMaterialIds(_.Key, out outArray);
                         for (var i = 0; i < gos.Count; i++)
                         {
                             var g = gos[i];

@@ -4,11 +4,6 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WelmeTor;
-using WelmeTor.UI;
-using WelmeTor.UnityApp.Games.Checkers;
-using WelmeTor.UnityApp.Games.Connect4;
-using WelmeTor.UnityApp.Games.Jenga;
-using WelmeTor.UnityApp.Games.Team_Platformer;
 using WelmeTor.UnityApp.UI;
 
 namespace WelmeTor.UnityApp

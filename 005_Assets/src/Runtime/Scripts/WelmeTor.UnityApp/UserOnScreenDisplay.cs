@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using UniRx;
 using UnityEngine.UI;
-using WelmeTor.UI;
 
 namespace WelmeTor.UnityApp
 {

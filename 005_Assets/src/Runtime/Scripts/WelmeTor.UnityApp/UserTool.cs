@@ -46,12 +46,12 @@ namespace WelmeTor.UnityApp
             return _effectiveLayer;
         }
 
-        public virtual void ButtonPressed(bool fromTouch)
+        public virtual void ButtonPressed(bool fromTouch = false)
         {
             _fromTouch = fromTouch;
         }
 
-        public virtual void ButtonReleased(bool fromTouch, bool cancel)
+        public virtual void ButtonReleased(bool fromTouch = false, bool cancel = false)
         {
         }
 

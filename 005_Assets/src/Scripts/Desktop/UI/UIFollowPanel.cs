@@ -4,6 +4,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WelmeTor.UnityApp.UI;
+using UIFromCode;
 
 namespace WelmeTor.UnityApp.UI
 {

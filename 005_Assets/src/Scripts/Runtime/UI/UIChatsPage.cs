@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using UniRx;
 using WelmeTor.Format;
 using WelmeTor.UGC;
-using WelmeTor.Integration.Unity.Voice;
 using UIFromCode;
 
 namespace WelmeTor.UnityApp.UI

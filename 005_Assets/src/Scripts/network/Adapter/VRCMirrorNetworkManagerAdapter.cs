@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace WelmeTor.UnityApp.Network.Adapter
 {
-    public class VRCMirrorNetworkManagerAdapter : NetworkManager, IVRCNetManagerAdapter
+    public class VRCMirrorNetworkManagerAdapter : Mirror.NetworkManager, IVRCNetManagerAdapter
     {
         public Transport OfflineTransport;
 

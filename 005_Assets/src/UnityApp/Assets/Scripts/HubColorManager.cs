@@ -124,7 +124,7 @@ namespace WelmeTor.UnityApp
                 return;
             }
 
-            List<HubIssueType> types = res.Results.Where(type => type.IsAllowed).Where(type => type.Name != "Work List" && type.Name != "Warranty").OrderBy(type => type.OrderIndex).ToList<HubIssueType>();
+            List<WelmeTor.Common.Hub.IssueType> types = res.Results.Where(type => type.IsAllowed).Where(type => type.Name != "Work List" && type.Name != "Warranty").OrderBy(type => type.OrderIndex).ToList<WelmeTor.Common.Hub.IssueType>();
 
             if (types.Count == 0)
             {
@@ -139,7 +139,7 @@ namespace WelmeTor.UnityApp
             TYPE_PREFIX.Clear();
             TYPE_COLOR.Clear();
 
-            foreach (HubIssueType type in types)
+            foreach (WelmeTor.Common.Hub.IssueType type in types)
             {
                 TYPE_ID.Add(type.ID);
                 TYPE_LIST.Add(type.Name);

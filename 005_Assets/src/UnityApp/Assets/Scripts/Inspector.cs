@@ -84,7 +84,7 @@ namespace WelmeTor.UnityApp
                     OnMoveUpdateOverride(_pointerManager, _moveTarget);
                     return;
                 }
-                else if (_moveTarget != null && _moveTarget.GetActive())
+                else if (_moveTarget != null && _moveTarget.activeSelf)
                 {
                     int layerMask = _effectiveLayer ^ (1 << LayerMask.NameToLayer("UserGenerateContent"));
                     RaycastHit hit;

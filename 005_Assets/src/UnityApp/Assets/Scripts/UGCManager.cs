@@ -7,26 +7,20 @@ using UniRx;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using WelmeTor.Common.Extensions;
 using WelmeTor.Common.Hub;
-using WelmeTor.DirectoryUtillities;
-using WelmeTor.Format.Json;
-using WelmeTor.Format.String;
-using WelmeTor.Format.TDx;
+using WelmeTor.Json;
 using WelmeTor.FileStream;
-using WelmeTor.Flavor;
-using WelmeTor.RestAPI;
-using WelmeTor.Rest;
+using SQLiteConnection = WelmeTor.SQLite.SQLiteConnection;
 using WelmeTor.UGC;
-using WelmeTor.Util;
 using WelmeTor.Viewer;
-using WelmeTor.UnityApp.LOD;
 using WelmeTor.UnityApp.UI;
 using WelmeTor.UnityApp.UI.Scenes.Viewer;
-using SickDev.CommandSystem;
-using WelmeTor.UnityApp.Models;
-using Newtonsoft.Json.Serialization;
+using Vector3 = UnityEngine.Vector3;
+using Material = UnityEngine.Material;
 using Issue = WelmeTor.UGC.Issue;
+using Newtonsoft.Json.Serialization;
+using SickDev.CommandSystem;
+
 
 namespace WelmeTor.UnityApp
 {
@@ -784,9 +778,8 @@ namespace WelmeTor.UnityApp
             var result = await HubGlobal.AppHubClient.GetIssues(
                 HubGlobal.OrganizationID,
                 HubGlobal.ProjectID,
-                skip: 0,
-                limit: issuePageSize,
-                caseSensitive: true);
+                offset: 0,
+                limit: issuePageSize);
 
             if (!string.IsNullOrEmpty(result.ErrorMessage))
             {
@@ -834,7 +827,7 @@ namespace WelmeTor.UnityApp
         public bool isRefreshing = false;
         public void LoadNextpage()
         {
-             if (HubGlobal.BackendID == HubStrings.NONE)
+             if (HubGlobal.BackendID == HubGlobal.BackendType.None)
              {
                   return;
              }
@@ -853,9 +846,8 @@ namespace WelmeTor.UnityApp
             var result = await HubGlobal.AppHubClient.GetIssues(
                 HubGlobal.OrganizationID,
                 HubGlobal.ProjectID,
-                skip: pagenumber * limit + newIssueOffset,
-                limit: limit,
-                caseSensitive: true);
+                offset: pagenumber * limit + newIssueOffset,
+                limit: limit);
 
             if (!string.IsNullOrEmpty(result.ErrorMessage))
             {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using Data.Input;
 using MiddleVR;
 using UnityEngine.Rendering;
 using System.Linq;

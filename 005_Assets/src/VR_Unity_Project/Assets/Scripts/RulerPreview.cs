@@ -48,7 +48,7 @@ namespace WelmeTor.UnityApp
             
             AddSub(
                 Observable.EveryUpdate()
-                    .Where(_ => this.gameObject != null && this.gameObject.GetActive() && _ruler != null)
+                    .Where(_ => this.gameObject != null && this.gameObject.activeSelf && _ruler != null)
                     .Select(_ => _ruler.Line.activeSelf)
                     .DistinctUntilChanged()
                     .Subscribe(a =>
@@ -59,7 +59,7 @@ namespace WelmeTor.UnityApp
             
             AddSub(
                 Observable.EveryUpdate()
-                    .Where(_ => this.gameObject != null && this.gameObject.GetActive() && _ruler != null)
+                    .Where(_ => this.gameObject != null && this.gameObject.activeSelf && _ruler != null)
                     .Select(_ => _ruler.StartPoint.transform.position)
                     .DistinctUntilChanged()
                     .Subscribe(a =>
@@ -70,7 +70,7 @@ namespace WelmeTor.UnityApp
 
             AddSub(
                 Observable.EveryUpdate()
-                    .Where(_ => this.gameObject != null && this.gameObject.GetActive() && _ruler != null)
+                    .Where(_ => this.gameObject != null && this.gameObject.activeSelf && _ruler != null)
                     .Select(_ => _ruler.EndPoint.transform.position)
                     .DistinctUntilChanged()
                     .Subscribe(a =>

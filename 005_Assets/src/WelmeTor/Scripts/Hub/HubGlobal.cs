@@ -23,10 +23,13 @@ namespace WelmeTor.UnityApp
             WelmeTor,
             BIM360,
             BIMTrack,
-            Fulcrum
+            Fulcrum,
+            Local,
+            Public,
+            Confluence
         }
 
-        public static Common.Hub.HubClient AppHubClient
+        public static WelmeTor.Common.Hub.HubClient AppHubClient
         {
             get
             {
@@ -57,14 +60,14 @@ namespace WelmeTor.UnityApp
 
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
-            Common.Logger.AddLogger(Debug.Log, Debug.LogError, Debug.LogWarning);
+            WelmeTor.Common.Logger.AddLogger(Debug.Log, Debug.LogError, Debug.LogWarning);
 
-            Common.Logger.Log($"[HubGlobal] AccessToken: {(string.IsNullOrEmpty(AccessToken) ? "missing" : "present")}");
-            Common.Logger.Log($"[HubGlobal] RefreshToken: {(string.IsNullOrEmpty(RefreshToken) ? "missing" : "present")}");
+            WelmeTor.Common.Logger.Log($"[HubGlobal] AccessToken: {(string.IsNullOrEmpty(AccessToken) ? "missing" : "present")}");
+            WelmeTor.Common.Logger.Log($"[HubGlobal] RefreshToken: {(string.IsNullOrEmpty(RefreshToken) ? "missing" : "present")}");
 
             AppHubClient.SetTokens(AccessToken, RefreshToken);
 
-            Common.Logger.Log(
+            WelmeTor.Common.Logger.Log(
                 $"[HubGlobal] BackendDBData Count: {DB.BackendDBData.Count}"
             );
 
@@ -72,7 +75,7 @@ namespace WelmeTor.UnityApp
 
             SetupSupplementaryData();
 
-            Common.Logger.Log($"[HubGlobal] {BackendID} Setup complete");
+            WelmeTor.Common.Logger.Log($"[HubGlobal] {BackendID} Setup complete");
         }
 
         public static void SetupSupplementaryData()
@@ -156,7 +159,7 @@ namespace WelmeTor.UnityApp
                     }
             }
 
-            Common.Logger.Log($"[HubGlobal] Backend ({BackendID}) Setup complete");
+            WelmeTor.Common.Logger.Log($"[HubGlobal] Backend ({BackendID}) Setup complete");
         }
 
         static void SetupProxy()
@@ -170,12 +173,12 @@ namespace WelmeTor.UnityApp
                 if (string.IsNullOrEmpty(proxyURI) == false && GlobalData.Options.IsBeta)
                 {
                     BestHTTP.HTTPManager.Proxy = new BestHTTP.HTTPProxy(new Uri(proxyURI));
-                    Common.Logger.Log("[HubGlobal][SetupProxy] Create proxy successful");
+                    WelmeTor.Common.Logger.Log("[HubGlobal][SetupProxy] Create proxy successful");
                 }
             }
             catch (Exception e)
             {
-                Common.Logger.LogWarning($"[HubGlobal][SetupProxy] Create proxy failed for '{proxyURI}'. Error: {e.Message}");
+                WelmeTor.Common.Logger.LogWarning($"[HubGlobal][SetupProxy] Create proxy failed for '{proxyURI}'. Error: {e.Message}");
             }
         }
 
@@ -264,7 +267,7 @@ namespace WelmeTor.UnityApp
             return response.Results.URL;
         }
 
-        public static async UniTask<HttpClient.Response<Issue>> CreateIssue(Issue issue)
+        public static async UniTask<WelmeTor.Common.HTTP.HttpClient.Response<Issue>> CreateIssue(Issue issue)
         {
             return await AppHubClient.CreateIssue(OrganizationID, ProjectID, issue, null);
         }
@@ -309,7 +312,7 @@ namespace WelmeTor.UnityApp
             }
             catch (Exception e)
             {
-                Common.Logger.LogWarning($"[GetBackendData] Unable to get data for project guid [{guid}]. {e}");
+                WelmeTor.Common.Logger.LogWarning($"[GetBackendData] Unable to get data for project guid [{guid}]. {e}");
             }
 
             return null;
@@ -320,7 +323,7 @@ namespace WelmeTor.UnityApp
 
             public class BackendTable
             {
-                [WelmeTor.Format.SQLite.PrimaryKey]
+                [WelmeTor.SQLite.PrimaryKey]
                 public string GUID { get; set; }
                 public string BackendData { get; set; }
             }
@@ -335,7 +338,7 @@ namespace WelmeTor.UnityApp
 
                     try
                     {
-                        using (var conn = new WelmeTor.FileStream.SQLiteConnection(System.IO.Path.Combine(GlobalData.Options.FolderName, "data.vrc"), true))
+                        using (var conn = new WelmeTor.SQLite.SQLiteConnection(System.IO.Path.Combine(GlobalData.Options.FolderName, "data.vrc"), true))
                         {
                             _databaseBackendData = new Dictionary<string, WelmeTor.Integration.Unity.BackendData>();
                             var backendList = conn.Table<BackendTable>().ToList();
@@ -351,7 +354,7 @@ namespace WelmeTor.UnityApp
                                     }
                                     catch(Exception e)
                                     {
-                                        Common.Logger.LogError($"[DB][BackendData] Unable to get data for {x.GUID}. {e}");
+                                        WelmeTor.Common.Logger.LogError($"[DB][BackendData] Unable to get data for {x.GUID}. {e}");
                                     }
                                 }
                             });
@@ -375,7 +378,7 @@ namespace WelmeTor.UnityApp
 
                     try
                     {
-                        using (var conn = new WelmeTor.FileStream.SQLiteConnection(System.IO.Path.Combine(GlobalData.Options.FolderName, "data.vrc"), true))
+                        using (var conn = new WelmeTor.SQLite.SQLiteConnection(System.IO.Path.Combine(GlobalData.Options.FolderName, "data.vrc"), true))
                         {
                             _databaseMetaData = new Dictionary<string, string>();
                             var metaList = conn.Table<WelmeTor.Format.Resources.MetaTable>().ToList();
@@ -525,7 +528,7 @@ namespace WelmeTor.UnityApp
         #endregion
         static int _fulcrumFileRefHistoryId = -1;
         public static string UserEmail => BackendData.Email;
-        public static BackendType BackendID => BackendData.Backend;
+        public static BackendType BackendID => (BackendType)BackendData.Backend;
         public static string OrganizationID => BackendData.AccountName;
         public static string ProjectID => BackendData.ProjectID;
         public static bool IsStaging => BackendData.Env == WelmeTor.Integration.Unity.BackendData.EnvironmentType.Staging;
@@ -550,7 +553,7 @@ namespace WelmeTor.UnityApp
             }
             catch (Exception e)
             {
-                Common.Logger.LogWarning($"[GetFulcrumFileRefHistoryId] Unable to get FulcrumFileRefHistoryId. {e}");
+                WelmeTor.Common.Logger.LogWarning($"[GetFulcrumFileRefHistoryId] Unable to get FulcrumFileRefHistoryId. {e}");
             }
             return 0;
         }
@@ -569,7 +572,7 @@ namespace WelmeTor.UnityApp
         }
     }
 
-    public class WelmeTorHubClient : Common.Hub.WelmeTor.WelmeTorHubClient
+    public class WelmeTorHubClient : WelmeTor.Common.Hub.WelmeTor.WelmeTorHubClient
     {
         private static WelmeTorHubClient _instance;
         private WelmeTorHubClient(string baseURL) : base(baseURL, UnityEngine.Application.persistentDataPath, WelmeTor.UnityApp.HubGlobal.Proxy)

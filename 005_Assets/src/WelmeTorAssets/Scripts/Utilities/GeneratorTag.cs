@@ -109,9 +109,9 @@ namespace WelmeTor.UnityApp
                 text,                           // Description
                 uri,                            // Uri
                 element,                                       // Selected element
-                tagPos: null,                                      // Clicked position
-                tagNormal: null,                                   // Clicked normal
-                position: pos + BIMManager.SceneOffSet           // Camera position
+                pos: null,                                         // Clicked position
+                normal: null,                                      // Clicked normal
+                screenshotpos: pos + BIMManager.SceneOffSet      // Camera position
             );
 
             // Set clicked
@@ -261,9 +261,9 @@ namespace WelmeTor.UnityApp
             viewpoint.ClippingPlanes = clippingPlanes;
 
             // Extensions
-            viewpoint.Extensions = new WelmeTor.Format.Json.JsonObject();
-            viewpoint.Extensions["ModelType"] = new WelmeTor.Format.Json.JsonValue(GlobalData.Manifest.Source.Type.ToString());
-            viewpoint.Extensions["Measurement"] = new WelmeTor.Format.Json.JsonValue((float)HttpClientHub.MeasurementSystem);
+            viewpoint.Extensions = new WelmeTor.Json.JsonObject();
+            viewpoint.Extensions["ModelType"] = new WelmeTor.Json.JsonValue(GlobalData.Manifest.Source.Type.ToString());
+            viewpoint.Extensions["Measurement"] = new WelmeTor.Json.JsonValue((float)HttpClientHub.MeasurementSystem);
 
             return viewpoint;
         }
@@ -350,15 +350,15 @@ namespace WelmeTor.UnityApp
             HubIssue _tempIssue = newissueData.ConvertIssueToHubIssue();
             _tempIssue.Viewports[0] = _viewPoint;
             _tempIssue.UGC = element.HasValue && element != -1 ? ugcPayload : null;
-            _tempIssue.Extensions = new WelmeTor.Format.Json.JsonObject();
+            _tempIssue.Extensions = new WelmeTor.Json.JsonObject();
             // Write normal in extensions for the ribbons
             if (newissueData.nx != null)
             {
-                _tempIssue.Extensions["PinNormal"] = new WelmeTor.Format.Json.JsonArray
+                _tempIssue.Extensions["PinNormal"] = new WelmeTor.Json.JsonArray
                 {
-                    new WelmeTor.Format.Json.JsonValue((float)newissueData.nx),
-                    new WelmeTor.Format.Json.JsonValue((float)newissueData.ny),
-                    new WelmeTor.Format.Json.JsonValue((float)newissueData.nz)
+                    new WelmeTor.Json.JsonValue((float)newissueData.nx),
+                    new WelmeTor.Json.JsonValue((float)newissueData.ny),
+                    new WelmeTor.Json.JsonValue((float)newissueData.nz)
                 };
             }
             UIDocsPage.InitTempDocIssueItem(_tempIssue, ssTexture);
@@ -369,11 +369,11 @@ namespace WelmeTor.UnityApp
             // Write normal in extensions for the ribbons
             if (newissueData.nx != null)
             {
-                _payloadIssue.Extensions["PinNormal"] = new WelmeTor.Format.Json.JsonArray
+                _payloadIssue.Extensions["PinNormal"] = new WelmeTor.Json.JsonArray
                 {
-                    new WelmeTor.Format.Json.JsonValue((float)newissueData.nx),
-                    new WelmeTor.Format.Json.JsonValue((float)newissueData.ny),
-                    new WelmeTor.Format.Json.JsonValue((float)newissueData.nz)
+                    new WelmeTor.Json.JsonValue((float)newissueData.nx),
+                    new WelmeTor.Json.JsonValue((float)newissueData.ny),
+                    new WelmeTor.Json.JsonValue((float)newissueData.nz)
                 };
             }
             strIssue = HubGlobal.SerializeJSON(_payloadIssue);
@@ -494,7 +494,7 @@ namespace WelmeTor.UnityApp
 
 
             // Refetch Issue
-            resp = await HubGlobal.AppHubClient.GetIssue(HubGlobal.OrganizationID, HubGlobal.ProjectID, issueID, refetch: true);
+            resp = await HubGlobal.AppHubClient.GetIssue(HubGlobal.OrganizationID, HubGlobal.ProjectID, issueID, forceRefresh: true);
             if (!string.IsNullOrEmpty(resp.ErrorMessage))
             {
                 Debug.LogWarning($"[HubClient] GetIssue Failed. StatusCode: {resp.StatusCode}. Error: {resp.ErrorMessage}");
@@ -569,7 +569,7 @@ namespace WelmeTor.UnityApp
                             Dictionary<string, string> dict = HttpClient.ConvertJSON<Dictionary<string, string>>(rsp.DataAsText);
                             newissueData.props["PanoramaUri"] = dict["uri"];
 
-                            UGCManager.Instance.CreateOrUpdate(newissueData, guid: issueGUID, upload: false);
+                            UGCManager.Instance.CreateOrUpdate(newissueData, guid: issueGUID);
                         }
                         else
                         {

@@ -15,6 +15,7 @@ namespace WelmeTor.Format.Resources.Geometry
         }
 
         public static Vector2 zero => new Vector2(0, 0);
+        public static Vector2 Zero => zero;
 
         public static implicit operator Vector2(global::WelmeTor.FileStream.Vector2 v) => new Vector2(v.x, v.y);
     }

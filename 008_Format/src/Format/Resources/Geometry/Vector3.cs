@@ -20,6 +20,7 @@ namespace WelmeTor.Format.Resources.Geometry
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 Zero => zero;
         public static Vector3 one => new Vector3(1, 1, 1);
+        public static Vector3 One => one;
 
         public float Magnitude => (float) Math.Sqrt(X * X + Y * Y + Z * Z);
 

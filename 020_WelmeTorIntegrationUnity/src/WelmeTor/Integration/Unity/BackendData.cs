@@ -20,7 +20,9 @@ namespace WelmeTor.Integration.Unity
 		public enum EnvironmentType
 		{
 			Development,
-			Production
+			Production,
+			Staging,
+			Local
 		}
 		#endregion
 

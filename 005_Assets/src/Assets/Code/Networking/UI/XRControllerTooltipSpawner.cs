@@ -145,7 +145,7 @@ namespace WelmeTor.UnityApp
                         }
                         return str;
                     }).Select((a) => { 
-                        if (GetComponentInChildren<PointerManager>() && GetComponentInChildren<PointerManager>().IsOnCanvas(useFPSIForDistance: true, useOSADistance: true)) {
+                        if (GetComponentInChildren<PointerManager>() && GetComponentInChildren<PointerManager>().IsOnCanvas()) {
                             return "Interact with UI";
                         } else {
                             return a;

@@ -3,11 +3,11 @@ using UnityEngine;
 namespace WelmeTor.FileStream {
     public struct Ray
     {
-        public Vector3 origin;
-        public Vector3 direction;
+        public UnityEngine.Vector3 origin;
+        public UnityEngine.Vector3 direction;
         public float tnear, tfar;
 
-        public Ray(Vector3 origin, Vector3 direction)
+        public Ray(UnityEngine.Vector3 origin, UnityEngine.Vector3 direction)
         {
             this.origin = origin;
             this.direction = direction.normalized;
@@ -15,7 +15,7 @@ namespace WelmeTor.FileStream {
             this.tfar = float.MaxValue;
         }
 
-        public Vector3 PointAt(float t)
+        public UnityEngine.Vector3 PointAt(float t)
         {
             return origin + direction * t;
         }
@@ -56,11 +56,11 @@ namespace WelmeTor.FileStream {
             return instance;
         }
 
-        public static int Attach(Vector3[] vertices, int[] triangles)
+        public static int Attach(UnityEngine.Vector3[] vertices, int[] triangles)
         {
             var inst = GetInstance();
             using (var mesh = new RaycastMesh(inst.device, vertices.Length, triangles.Length / 3)) {
-                mesh.SetVertices(vertices);
+                mesh.SetVertices(System.Array.ConvertAll(vertices, v => new WelmeTor.FileStream.Vector3(v.x, v.y, v.z)));
                 mesh.SetTriangles(triangles);
                 mesh.Commit();
 

@@ -1,4 +1,4 @@
-using ReactiveDict;
+using static ReactiveDict;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,12 +3,12 @@ using Common = WelmeTor.Common;
 
 namespace WelmeTor.UnityApp
 {
-    public class BIM360HubClient : Common.Hub.BIM360.BIM360HubClient
+    public class BIM360HubClient : WelmeTor.Common.Hub.BIM360.BIM360HubClient
     {
         private static BIM360HubClient _instance;
 
         private BIM360HubClient(string baseURL) : base(baseURL,
-            UnityEngine.Application.persistentDataPath, Common.Hub.BIM360.BIM360HubClient.Region.US, HubGlobal.Proxy)
+            UnityEngine.Application.persistentDataPath, WelmeTor.Common.Hub.BIM360.BIM360HubClient.Region.US, HubGlobal.Proxy)
         {
         }
 
@@ -37,22 +37,22 @@ namespace WelmeTor.UnityApp
             HubGlobal.SetTokens(token, refreshToken);
         }
 
-        public async UniTask<Common.Hub.FileAsset> UploadProjectViewportScreenshot(string accountName, string projectID,
+        public async UniTask<WelmeTor.Common.Hub.FileAsset> UploadProjectViewportScreenshot(string accountName, string projectID,
             UnityEngine.Texture2D texture)
         {
-            byte[] data = texture.EncodeToJPG();
+            byte[] data = UnityEngine.ImageConversion.EncodeToJPG(texture);
 
             var resp = await UploadProjectViewportScreenshot(accountName, projectID, data, null);
             return resp.Results;
         }
 
-        public override async UniTask<Common.HTTP.HttpClient.Response<Common.Hub.Pagination<Common.Hub.Issue>>> GetIssues(
-            string accountName, string projectID, Common.HTTP.HttpClient.Query query = null,
+        public override async UniTask<WelmeTor.Common.HTTP.HttpClient.Response<WelmeTor.Common.Hub.Pagination<WelmeTor.Common.Hub.Issue>>> GetIssues(
+            string accountName, string projectID, WelmeTor.Common.HTTP.HttpClient.Query query = null,
             bool forceRefresh = true)
         {
             if (query == null)
             {
-                query = new Common.HTTP.HttpClient.Query();
+                query = new WelmeTor.Common.HTTP.HttpClient.Query();
             }
             foreach (var filter in HubColorManager.FILTER_LIST)
             {

@@ -8,6 +8,8 @@ using WelmeTor.UnityApp;
 
 namespace WelmeTor.UnityApp
 {
+    using Logger = WelmeTor.Common.Logger;
+
     public class DebugHttpClient : WelmeTor.Common.HTTP.HttpClient
     {
         public DebugHttpClient(string baseURL) : base(baseURL, (WebProxy)null)

@@ -125,7 +125,7 @@ public class GeneralTooltip : MonoBehaviour
     public static void HideCurrentToolTip()
     {
         if (CurrentToolTip != null && 
-            CurrentToolTip.GetActive())
+            CurrentToolTip.activeSelf)
         {
             CurrentToolTip.SetActive(false);
             var tip = CurrentToolTip.GetComponent<GeneralTooltip>();

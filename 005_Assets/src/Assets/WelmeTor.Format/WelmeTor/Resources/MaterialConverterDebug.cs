@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using WelmeTor.Format.Resources.Geometry;
 
 namespace WelmeTor.Format.Resources

@@ -6,13 +6,14 @@ using WelmeTor.Integration.Unity.CommandLine;
 using WelmeTor.Integration.Unity;
 using System.Collections.Generic;
 using WelmeTor.Format;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using Newtonsoft.Json;
 
 namespace WelmeTor.UnityApp
 {
     public class GlobalData : MonoBehaviour
     {
+        public const HubGlobal.BackendType BACKEND_CONFLUENCE = HubGlobal.BackendType.Confluence;
         #region New from stacked branch
 
         private static Options _options = null;

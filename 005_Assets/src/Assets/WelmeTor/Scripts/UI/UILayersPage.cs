@@ -1,4 +1,3 @@
-using OSA;
 using System;
 using System.Collections.Generic;
 using UIFromCode;
@@ -171,8 +170,8 @@ namespace WelmeTor.UnityApp.UI
         {
             BIMManager.Instance.SetAllVis(vis);
 
-            SessionManager.Instance.UpdateSessionProperty(SessionManager.KEY_PROJ_SETUP, BIMManager.Instance.ProjectStates.Dictionary());
-            SessionManager.Instance.UpdateSessionProperty(SessionManager.KEY_LAYER_SETUP, BIMManager.Instance.LayerStates.Dictionary());
+            SessionManager.Instance.UpdateSessionProperty(SessionManager.KEY_PROJ_SETUP, new Dictionary<string, bool>(BIMManager.Instance.ProjectStates));
+            SessionManager.Instance.UpdateSessionProperty(SessionManager.KEY_LAYER_SETUP, new Dictionary<string, bool>(BIMManager.Instance.LayerStates));
         }
 
         private UILayerItem GenerateUGC(UGCGroupingCategory ugcCat)

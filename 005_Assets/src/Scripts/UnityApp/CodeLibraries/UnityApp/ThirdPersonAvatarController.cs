@@ -30,7 +30,7 @@ namespace WelmeTor.UnityApp
         // smoothers - independent one-axis location smoother this time, but
         // because they are smoothing a location it actually feels right on the
         // avatars
-        private RenderTools.ValueSmoother _positionSmootherY = new RenderTools.ValueSmoother(smoothTimeMinIfMoving: 0.5f);
+        private RenderTools.ValueSmoother _positionSmootherY = new RenderTools.ValueSmoother(time: 0.5f);
         private RenderTools.PositionSmoother _positionSmoother = new RenderTools.PositionSmoother();
 
         private RenderTools.RotationSmoother _rotationSmoother = new RenderTools.RotationSmoother();

@@ -1,5 +1,3 @@
-using Common;
-using RSG;
 using System.Linq;
 using TMPro;
 using UIFromCode;
@@ -8,7 +6,7 @@ using UnityEngine.UI;
 using UniRx;
 using WelmeTor;
 using WelmeTor.Common.Hub;
-using static HubGlobal;
+using static WelmeTor.UnityApp.HubGlobal;
 
 namespace WelmeTor.UnityApp.UI
 {

@@ -2,7 +2,7 @@ using UIFromCode;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Mirror;
-using static HubGlobal;
+using static WelmeTor.UnityApp.HubGlobal;
 using WelmeTor.BIM;
 
 namespace WelmeTor.UnityApp.UI
@@ -36,7 +36,7 @@ namespace WelmeTor.UnityApp.UI
 
             if (BIMManager.Instance != null)
             {
-                var viewCollection = new UniRx.ReactiveCollection<WelmeTor.BIM.Viewport>(BIMManager.Instance.Viewports);
+                var viewCollection = new UniRx.ReactiveCollection<ViewportWithClippingPlanes>(BIMManager.Instance.Viewports);
                 
                 group.ListScrollable(viewCollection, (item, vp) =>
                 {
@@ -49,7 +49,7 @@ namespace WelmeTor.UnityApp.UI
             }
         }
 
-        private void OnClick(WelmeTor.BIM.Viewport vp)
+        private void OnClick(ViewportWithClippingPlanes vp)
         {
             if (UserUIRoot.IsMine(this.transform))
             {

@@ -1,13 +1,11 @@
-using Common;
 using Mirror;
-using RSG;
 using System;
 using UIFromCode;
 using UnityEngine;
 using WelmeTor.BIM;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using static HubGlobal;
+using static WelmeTor.UnityApp.HubGlobal;
 
 namespace WelmeTor.UnityApp.UI
 {
@@ -199,10 +197,10 @@ namespace WelmeTor.UnityApp.UI
             var cam = xr ? User.LocalInstance.XRCam : null;
             if (!xr && GlobalData.Settings.caveSettings.IsActive)
             {
-                cam = CaveCameraController.CaveCams.GetCamera(WelmeTor.Common.CaveScreenType.Front);
+                cam = CaveCameraController.CaveCams.GetCamera(CaveScreenType.Front);
             }
 
-            if (xr && !User.LocalInstance.KBCam.gameObject.GetActive())
+            if (xr && !User.LocalInstance.KBCam.gameObject.activeSelf)
             {
                 return false;
             }

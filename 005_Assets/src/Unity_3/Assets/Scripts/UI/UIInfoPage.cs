@@ -10,7 +10,6 @@ using System.IO;
 using Newtonsoft.Json;
 using UnityEngine.Events;
 using TMPro;
-using UnityMeshSimplifier;
 using System.Threading;
 using System.Diagnostics;
 using System.Linq;
@@ -18,13 +17,10 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using WelmeTor.Format.Resources;
 using static WelmeTorRenderControl;
-using static ReferencePointSetup;
 using WelmeTor.UnityApp.UI;
 using WelmeTor.UGC;
 using UniRx;
 using WelmeTor.Format.Util;
-using static GlobalSettings;
-using IfcOpenShell.Unity;
 
 namespace WelmeTor.UnityApp.UI
 {
@@ -77,12 +73,12 @@ namespace WelmeTor.UnityApp.UI
 
             if (_ui == null)
             {
-                _ui = new UIFromCode.UIContext(_contentSpace, withLayout: true, useScroller: true);
+                _ui = new UIFromCode.UIContext(_contentSpace, makeSureHasLayouting: true);
             }
 
             if (_uiTitle == null)
             {
-                _uiTitle = new UIFromCode.UIContext(_titleSpace, withLayout: false, useScroller: true);
+                _uiTitle = new UIFromCode.UIContext(_titleSpace, makeSureHasLayouting: false);
             }
 
 
@@ -409,7 +405,7 @@ namespace WelmeTor.UnityApp.UI
                     break;
 
                 case UserToolType.SectionCut:
-                    UIFromCode.UIContext dynamicUI = new UIFromCode.UIContext(_contentSpace, withLayout: true, useScroller: true);
+                    UIFromCode.UIContext dynamicUI = new UIFromCode.UIContext(_contentSpace, makeSureHasLayouting: true);
                     BuildSectionCutUI(dynamicUI);
                     _currentPage = dynamicUI;
                     break;
@@ -478,9 +474,9 @@ namespace WelmeTor.UnityApp.UI
 
         private void BuildSectionCutUI(UIFromCode.UIContext ui)
         {
-            ReactiveDict.SubscriptionContext updateContext = ReactiveStruct.GetGlobalDict("Session").createSubscriptionContext().AddTo(ui);
+            ReactiveDict.SubscriptionContext updateContext = ReactiveStruct.GetGlobalDict("Session").createSubscriptionContext().AddTo(((UIFromCode.IUIView)ui).gameObject);
             UIFromCode.UIContext dynamicUI = ui.CreateSubContextSkipContainer();
-            updateContext.SubscribeMultiple(SectionCut.SectionBoxTogglePlanesParams, () => { BuildSectionCutUIDynamic(dynamicUI); }, trigger: true);
+            updateContext.SubscribeMultiple(SectionCut.SectionBoxTogglePlanesParams, () => { BuildSectionCutUIDynamic(dynamicUI); }, doInitiation: true);
         }
 
         private void BuildSectionCutUIDynamic(UIFromCode.UIContext ui)
@@ -529,12 +525,12 @@ namespace WelmeTor.UnityApp.UI
 
             if (ReactiveStruct.GetGlobalValue<bool>("Session", "SectionBoxEnabled"))
             {
-                ui.Slider("Box Depth".Localize(), "Session/SectionBoxDepth", new UIFromCode.Range(1f, 5f, 100), sliderType: sliderType);
-                ui.Slider("Box Width".Localize(), "Session/SectionBoxWidth", new UIFromCode.Range(1f, 5f, 100), sliderType: sliderType);
-                ui.Slider("Box Height".Localize(), "Session/SectionBoxHeight", new UIFromCode.Range(1f, 5f, 100), sliderType: sliderType);
+                ui.Slider("Box Depth".Localize(), "Session/SectionBoxDepth", new UIFromCode.Range(1f, 5f, 100), sliderType);
+                ui.Slider("Box Width".Localize(), "Session/SectionBoxWidth", new UIFromCode.Range(1f, 5f, 100), sliderType);
+                ui.Slider("Box Height".Localize(), "Session/SectionBoxHeight", new UIFromCode.Range(1f, 5f, 100), sliderType);
                 ui.Space(24);
-                ui.Slider("Section box rotation".Localize(), "Session/SectionBoxRotation", new UIFromCode.Range(0f, 360f), sliderType: sliderType);
-                ui.Slider("Section box Rotation Vertical".Localize(), "Session/SectionBoxRotationX", new UIFromCode.Range(0f, 360f), sliderType: sliderType);
+                ui.Slider("Section box rotation".Localize(), "Session/SectionBoxRotation", new UIFromCode.Range(0f, 360f), sliderType);
+                ui.Slider("Section box Rotation Vertical".Localize(), "Session/SectionBoxRotationX", new UIFromCode.Range(0f, 360f), sliderType);
                 ui.Space(24);
                 ui.TextLabel($"{"Cut Planes".Localize()}:");
                 ui.ColumnLayoutBegin(2);
@@ -548,8 +544,8 @@ namespace WelmeTor.UnityApp.UI
             }
             else
             {
-                ui.Slider("Section Cut Rotation".Localize(), "Session/SectionBoxRotation", new UIFromCode.Range(0f, 360f), sliderType: sliderType);
-                ui.Slider("Section Cut Rotation Vertical".Localize(), "Session/SectionBoxRotationX", new UIFromCode.Range(0f, 360f), sliderType: sliderType);
+                ui.Slider("Section Cut Rotation".Localize(), "Session/SectionBoxRotation", new UIFromCode.Range(0f, 360f), sliderType);
+                ui.Slider("Section Cut Rotation Vertical".Localize(), "Session/SectionBoxRotationX", new UIFromCode.Range(0f, 360f), sliderType);
                 ui.Space(24);
             }
             ui.Button("Cut Project".Localize(), CutProject);
@@ -684,9 +680,9 @@ namespace WelmeTor.UnityApp.UI
                     {
                         BIMManager.Instance.SetAllVis(true);
                         SessionManager.Instance.UpdateSessionProperty(SessionManager.KEY_PROJ_SETUP,
-                                                                    BIMManager.Instance.ProjectStates.Dictionary());
+                                                                    new Dictionary<string, bool>(BIMManager.Instance.ProjectStates));
                         SessionManager.Instance.UpdateSessionProperty(SessionManager.KEY_LAYER_SETUP,
-                                                                    BIMManager.Instance.LayerStates.Dictionary());
+                                                                    new Dictionary<string, bool>(BIMManager.Instance.LayerStates));
                         ReactToGlobalValues.InvalidateRenderingAndMinimap();
                         BuildUIForBIMElement(ElementId);
                     });
@@ -1074,10 +1070,10 @@ namespace WelmeTor.UnityApp.UI
                                 };
                                 inspectorTool.OnMoveUpdateOverride = (PointerManager pointerManager, GameObject _moveTarget) =>
                                 {
-                                    if (_moveTarget != null && _moveTarget.GetActive())
+                                    if (_moveTarget != null && _moveTarget.activeSelf)
                                     {
                                         Ray ray = pointerManager.GetRay();
-                                        pointerManager.GetRaycastHit(out RaycastHit worldHit, false, true, layerMask: layerMask);
+                                        pointerManager.GetRaycastHit(out RaycastHit worldHit, false, true, overrideMask: layerMask);
                                         if (!inspectorTool.OnUIOrLocked())
                                         {
                                             // succeed

@@ -1,23 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using WelmeTor.Client.UnityPackage;
-using WelmeTor.Client.UnityPackage.Hub;
-using WelmeTor.Client.UnityPackage.Hub.Column;
-using WelmeTor.Client.UnityPackage.HTTP;
 using WelmeTor.Common.HTTP;
 using WelmeTor.Common.Hub;
-using WelmeTor.Common.Hub.Assets;
-using WelmeTor.Common.Hub.File.Project;
-using WelmeTor.Common.Hub.Kanban;
 using WelmeTor.Format.Resources;
 using WelmeTor.Format.Util;
-using WelmeTor.Reference;
 using UnityEngine;
 
 namespace WelmeTor.UnityApp
 {
-    public class FulcrumHubClient : Common.Hub.Fulcrum.FulcrumHubClient
+    public class FulcrumHubClient : WelmeTor.Common.Hub.Fulcrum.FulcrumHubClient
     {
         protected static Dictionary<string, FulcrumHubClient> _instances = new Dictionary<string, FulcrumHubClient>();
         private static FulcrumHubClient _instance;
@@ -92,11 +84,11 @@ namespace WelmeTor.UnityApp
             return null;
         }
 
-        public async UniTask<WelmeTor.Common.HTTP.HttpClient.Response<Issue>> InternalCreateIssue(string accountName, string projectID, Common.Hub.Issue issue, WelmeTor.Common.HTTP.HttpClient.Query query = null)
+        public async UniTask<WelmeTor.Common.HTTP.HttpClient.Response<Issue>> InternalCreateIssue(string accountName, string projectID, WelmeTor.Common.Hub.Issue issue, WelmeTor.Common.HTTP.HttpClient.Query query = null)
         {
             return await base.CreateIssue(accountName, projectID, issue, query);
         }
-        public override async UniTask<WelmeTor.Common.HTTP.HttpClient.Response<Issue>> CreateIssue(string accountName, string projectID, Common.Hub.Issue issue, WelmeTor.Common.HTTP.HttpClient.Query query = null)
+        public override async UniTask<WelmeTor.Common.HTTP.HttpClient.Response<Issue>> CreateIssue(string accountName, string projectID, WelmeTor.Common.Hub.Issue issue, WelmeTor.Common.HTTP.HttpClient.Query query = null)
         {
             if (HubGlobal.DB.BackendDBData.Count == 0)
             {

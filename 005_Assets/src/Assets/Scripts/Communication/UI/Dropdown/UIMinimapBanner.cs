@@ -1,9 +1,10 @@
 using UnityEngine;
+using UIFromCode;
 using UnityEngine.UI;
 using TMPro;
 using UniRx;
 using System;
-using WelmeTor.UnityApp.Screenshot;
+using static WelmeTor.UnityApp.Screenshot;
 using WelmeTor.Integration.Unity;
 using System.Linq;
 using WelmeTor.Format;
@@ -27,12 +28,12 @@ namespace WelmeTor.UnityApp.UI {
             if (_togglePrefab != null) {
 
                 // minimize observer
-                Observable.EveryUpdate().Where(_ => (_minimapHolder != null)).Select(_ => _minimapHolder.GetActive()).DistinctUntilChanged().ToReactiveProperty().Subscribe(a => {
+                Observable.EveryUpdate().Where(_ => (_minimapHolder != null)).Select(_ => _minimapHolder.activeSelf).DistinctUntilChanged().ToReactiveProperty().Subscribe(a => {
                     _minimizeText.SetActive(a);
                     _maximizeText.SetActive(!a);
                 }).AddTo(this);
                 // bigmap observer
-                Observable.EveryUpdate().Where(_ => (_bigMapHolder != null)).Select(_ => _bigMapHolder.GetActive()).DistinctUntilChanged().ToReactiveProperty().Subscribe(a => {
+                Observable.EveryUpdate().Where(_ => (_bigMapHolder != null)).Select(_ => _bigMapHolder.activeSelf).DistinctUntilChanged().ToReactiveProperty().Subscribe(a => {
                     if (a) {
                         VRUIDropdownManager.NewKBLayerObj(_bigMapHolder, CloseBigMap);
                         VRUIDropdownManager.AddKBLayerObj(_bigmapToggleHolder);

@@ -69,27 +69,27 @@ namespace WelmeTor.UnityApp
         {
             base.OnStartAuthority();
 
-            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.GetActive()).Select(_ => _comment.CommentLine.activeSelf).DistinctUntilChanged().Subscribe(a =>
+            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.activeSelf).Select(_ => _comment.CommentLine.activeSelf).DistinctUntilChanged().Subscribe(a =>
             {
                 this.SyncValue(KEY_VIS, a);
             }).AddTo(this));
 
-            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.GetActive()).Select(_ => _comment.transform.position).DistinctUntilChanged().Subscribe(a =>
+            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.activeSelf).Select(_ => _comment.transform.position).DistinctUntilChanged().Subscribe(a =>
             {
                 this.SyncValue(KEY_POS, a);
             }).AddTo(this));
 
-            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.GetActive()).Select(_ => _comment.PosNormal).DistinctUntilChanged().Subscribe(a =>
+            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.activeSelf).Select(_ => _comment.PosNormal).DistinctUntilChanged().Subscribe(a =>
             {
                 this.SyncValue(KEY_NORMAL, a);
             }).AddTo(this));
 
-            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.GetActive()).Select(_ => _comment.currentIssue).DistinctUntilChanged().Subscribe(a =>
+            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.activeSelf).Select(_ => _comment.currentIssue).DistinctUntilChanged().Subscribe(a =>
             {
                 this.SyncValue(KEY_ISSUE, a);
             }).AddTo(this));
 
-            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.GetActive()).Select(_ => _comment.Text()).DistinctUntilChanged().Subscribe(a =>
+            AddSub(Observable.EveryUpdate().Where(_ => this.gameObject != null && _comment != null && this.gameObject.activeSelf).Select(_ => _comment.Text()).DistinctUntilChanged().Subscribe(a =>
             {
                 this.SyncValue(KEY_TEXT, a);
             }).AddTo(this));

@@ -197,7 +197,7 @@ namespace WelmeTor.UnityApp
             Setup();
 
             Instance = this;
-            if (HubGlobal.BackendID == HubGlobal.BACKEND_ID.NONE) return;
+            if (HubGlobal.BackendID == HubGlobal.BackendType.None) return;
             DontDestroyOnLoad(Instance);
             NetworkManager.NetworkMessageReceivedHandler += OnIssueSentReceived;
 
@@ -216,7 +216,7 @@ namespace WelmeTor.UnityApp
             _backend = Settings.GetBackendData(GlobalData.Options.FolderName);
             staging = _backend.Env == BackendData.EnvironmentType.Staging;
             Debug.Log(String.Format("[Setup] Backend: {0}", HubGlobal.BackendID));
-            if (HubGlobal.BackendID == HubGlobal.BACKEND_ID.NONE) return;
+            if (HubGlobal.BackendID == HubGlobal.BackendType.None) return;
 
             HubGlobal.Setup();
 

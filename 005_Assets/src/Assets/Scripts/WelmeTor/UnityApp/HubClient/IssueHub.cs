@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using UnityEngine;
 
 namespace WelmeTor.UnityApp

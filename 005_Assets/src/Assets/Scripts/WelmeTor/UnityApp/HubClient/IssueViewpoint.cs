@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using UnityEngine;
 
 namespace WelmeTor.UnityApp

@@ -13,7 +13,7 @@ namespace WelmeTor.UnityApp
         public int OrderIndex;
         public string ColorCode;
         public bool IsAllowed;
-        public Format.Json.JsonObject Extensions = new Format.Json.JsonObject();
+        public WelmeTor.Json.JsonObject Extensions = new WelmeTor.Json.JsonObject();
     }
     
     public class HubIssueStatus

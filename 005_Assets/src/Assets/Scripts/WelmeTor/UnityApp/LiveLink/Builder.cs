@@ -187,8 +187,8 @@ namespace WelmeTor.UnityApp.LiveLink
                         stopWatch = new Stopwatch();
                         stopWatch.Start();
 
-                        if (this.Transport.TryGet(id, out TriangleMeshInstance instance, load: false) &&
-                            this.Transport.TryGet(instance.MeshId, out TriangleMesh mesh, load: false) )
+                        if (this.Transport.TryGet(id, out TriangleMeshInstance instance) &&
+                            this.Transport.TryGet(instance.MeshId, out TriangleMesh mesh) )
                         {
                             // if option use procedural, add all user created mesh instance procedural mesh
                             // which is mesh that have vertex count less than a thredhold
@@ -230,8 +230,8 @@ namespace WelmeTor.UnityApp.LiveLink
                 case BatchAction.UpdateTriangleMeshInstance:
                     {
                         if (
-                            this.Transport.TryGet(id, out TriangleMeshInstance instance, load: false) &&
-                            this.Transport.TryGet(instance.MeshId, out TriangleMesh mesh, load: false)
+                            this.Transport.TryGet(id, out TriangleMeshInstance instance) &&
+                            this.Transport.TryGet(instance.MeshId, out TriangleMesh mesh)
                         )
                         {
                             _proceduralRenderers.TryDelete(instance);

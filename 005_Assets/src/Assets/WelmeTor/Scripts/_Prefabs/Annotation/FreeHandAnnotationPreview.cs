@@ -43,7 +43,7 @@ namespace WelmeTor.UnityApp
         {
             base.OnStartAuthority();
 
-            AddSub(Observable.EveryUpdate().Where(_ => gameObject != null && gameObject.GetActive() && _freehandAnno != null)
+            AddSub(Observable.EveryUpdate().Where(_ => gameObject != null && gameObject.activeSelf && _freehandAnno != null)
                 .Select(_ => _freehandAnno.FinishedStrokes.Count)
                 .DistinctUntilChanged()
                 .Subscribe(a =>

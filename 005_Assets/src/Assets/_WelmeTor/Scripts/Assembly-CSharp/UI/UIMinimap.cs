@@ -4,10 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using WelmeTor.Viewer;
 using UniRx;
-using UnityEngine.UI.Extensions;
 using WelmeTor.UGC;
-using WelmeTor.Integration.Unity.XR;
-using WelmeTor.EditLayer;
 
 namespace WelmeTor.UnityApp.UI
 {
@@ -142,7 +139,7 @@ namespace WelmeTor.UnityApp.UI
                 HandleUserLeft(a);
             }).AddTo(this);
 
-            this.EveryUpdate().Select(_ => !_user.InWelcomeRoom && (_bigMap ||
+            Observable.EveryUpdate().Select(_ => !_user.InWelcomeRoom && (_bigMap ||
                 ReactiveStruct.GetGlobalValue<bool>(_isXR? "VRUI" : "KBUI", "ShowSidePanel"))).DistinctUntilChanged().Subscribe(a =>
                 {
                     enabled = a;
@@ -158,13 +155,13 @@ namespace WelmeTor.UnityApp.UI
 
             if (!_bigMap)
             { 
-                this.EveryUpdate().Select(_ => _user.InWelcomeRoom).DistinctUntilChanged().Subscribe(a =>
+                Observable.EveryUpdate().Select(_ => _user.InWelcomeRoom).DistinctUntilChanged().Subscribe(a =>
                 {
                      _instructionScreen.SetActive(a);
                 }).AddTo(this);
             }
 
-            this.EveryLateUpdate().Where(_ => enabled).Select(_ => UserUIRoot.GetCamera(transform).transform).Subscribe(a =>
+            Observable.EveryLateUpdate().Where(_ => enabled).Select(_ => UserUIRoot.GetCamera(transform).transform).Subscribe(a =>
             {
 
 
@@ -188,7 +185,7 @@ namespace WelmeTor.UnityApp.UI
 
             if (!GlobalData.Options.IsStandalone)
             {
-                this.EveryUpdate().Select(_ => User.LocalInstance.userColor.Value).DistinctUntilChanged().DoOnSubscribe(() =>
+                Observable.EveryUpdate().Select(_ => User.LocalInstance.userColor.Value).DistinctUntilChanged().DoOnSubscribe(() =>
                 {
                     var color = User.LocalInstance.GetUserColor(User.LocalInstance.userColor.Value);
                     _localUserRep.GetComponentInChildren<Image>().color = new Color(color.r, color.g, color.b, color.a * 0.784313774f);
@@ -545,7 +542,7 @@ namespace WelmeTor.UnityApp.UI
             GameObject go = Instantiate(_userRepPrefab);
             go.SetActive(false);
 
-            user.EveryUpdate().Select(_ => user.userColor.Value).DistinctUntilChanged().DoOnSubscribe(() =>
+            Observable.EveryUpdate().Select(_ => user.userColor.Value).DistinctUntilChanged().DoOnSubscribe(() =>
             {
                 var color = User.LocalInstance.GetUserColor(user.userColor.Value);
                 go.GetComponentInChildren<Image>().color = new Color(color.r, color.g, color.b, color.a * 0.784313774f);
@@ -555,7 +552,7 @@ namespace WelmeTor.UnityApp.UI
                 go.GetComponentInChildren<Image>().color = new Color(color.r, color.g, color.b, color.a * 0.784313774f);
             }).AddTo(this);
 
-            user.EveryUpdate().Select(_ => user.RxUserName.Value).DistinctUntilChanged().DoOnSubscribe(() =>
+            Observable.EveryUpdate().Select(_ => user.RxUserName.Value).DistinctUntilChanged().DoOnSubscribe(() =>
             {
                 go.GetComponentInChildren<Text>().text = GetInitials(user.RxUserName.Value);
             }).Subscribe(a =>

@@ -3,16 +3,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Hub;
-using Common.Resource;
-using HttpClient;
+using static WelmeTor.UnityApp.HttpClient;
+using WelmeTor.Common.Hub;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using WelmeTor.UnityApp.UI.Scenes.Viewer;
-using WelmeTor.UnityApp.UI.Scenes.Viewer.XR;
 using WelmeTor.Viewer;
-using WelmeTor.VRUtils;
 using UniRx;
 
 using System.IO;
@@ -383,7 +380,7 @@ namespace WelmeTor.UnityApp.UI
                 {
                     var ssURL = await HubGlobal.UploadScreenshotAndGetURL(issueID, bytesToUpload, "jpg");
                     _viewPoint.Screenshot = ssURL;
-                    var viewPoint = HubGlobal.ConvertJSON<Common.Hub.Viewport>(HubGlobal.SerializeJSON(_viewPoint));
+                    var viewPoint = HubGlobal.ConvertJSON<WelmeTor.Common.Hub.Viewport>(HubGlobal.SerializeJSON(_viewPoint));
                     var response = await HubGlobal.AppHubClient.UpdateIssueViewportScreenshot(HubGlobal.OrganizationID, HubGlobal.ProjectID, issueID, viewPoint);
                     if (!string.IsNullOrEmpty(response.ErrorMessage))
                     {

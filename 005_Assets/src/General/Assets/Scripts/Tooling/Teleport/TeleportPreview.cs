@@ -121,7 +121,7 @@ namespace WelmeTor.UnityApp
                     foreach (var u in validUser)
                     {
                         if(u == User.LocalInstance) { continue; }
-                        if (!otherPreviewArray[total].GetActive()) { continue; }
+                        if (!otherPreviewArray[total].activeSelf) { continue; }
 
                         otherPreviewArray[total].transform.position = _showPos + Vector3.ProjectOnPlane(u.XRRig.HeadLocalPos(), Vector3.up);
                         otherPreviewArray[total].GetComponent<PreviewResizer>().Resize(u.XRRig.HeadLocalPos() - otherPreviewArray[total].GetComponent<PreviewResizer>().GetHeadOriginalLocalPosition());
@@ -179,8 +179,8 @@ namespace WelmeTor.UnityApp
             base.OnStartAuthority();
             _teleport = GetComponent<Teleport>(); 
 
-            AddSub(Observable.EveryUpdate().Where(_ => gameObject != null && gameObject.GetActive() && _teleport != null).Select(_ => _teleport._previewDisplayBool && _teleport.enabled).DistinctUntilChanged().Subscribe(a => { this.SyncValue(TELE_PREVIEW_VIS, a); _showPreview = a; }));
-            AddSub(Observable.EveryUpdate().Where(_ => gameObject != null && gameObject.GetActive() && _teleport != null && _teleport.enabled).Select(_ => _teleport._previewLocation).DistinctUntilChanged().Subscribe(a => { this.SyncValue(TELE_PREVIEW_POS, a); _showPos = a; }));
+            AddSub(Observable.EveryUpdate().Where(_ => gameObject != null && gameObject.activeSelf && _teleport != null).Select(_ => _teleport._previewDisplayBool && _teleport.enabled).DistinctUntilChanged().Subscribe(a => { this.SyncValue(TELE_PREVIEW_VIS, a); _showPreview = a; }));
+            AddSub(Observable.EveryUpdate().Where(_ => gameObject != null && gameObject.activeSelf && _teleport != null && _teleport.enabled).Select(_ => _teleport._previewLocation).DistinctUntilChanged().Subscribe(a => { this.SyncValue(TELE_PREVIEW_POS, a); _showPos = a; }));
         }
     }
 }

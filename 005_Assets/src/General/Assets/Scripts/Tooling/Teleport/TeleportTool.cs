@@ -131,7 +131,7 @@ namespace WelmeTor.UnityApp
             CheckWithinGoThroughRange();
 
             RaycastHit hit;
-            if (_pointerManager.GetRaycastHit(out hit, raycastDist: 10000) && ValidHit(hit))
+            if (_pointerManager.GetRaycastHit(out hit, distance: 10000) && ValidHit(hit))
             {
                 if (!_settingLocation)
                 {
@@ -164,7 +164,7 @@ namespace WelmeTor.UnityApp
             CheckWithinGoThroughRange();
 
             RaycastHit hit;
-            if (_pointerManager.GetRaycastHit(out hit, raycastDist: 10000) && ValidHit(hit))
+            if (_pointerManager.GetRaycastHit(out hit, distance: 10000) && ValidHit(hit))
             {
                 TeleportTo(hit);
             }

@@ -23,26 +23,26 @@ namespace WelmeTor.Viewer
 			Valid = true;
 			ValidOffset = true;
 			Error err = null;
-			err = welmetor.GetMeta("Altitude", ref Altitude);
+			err = welmetor.GetMeta("Altitude", out Altitude);
 			Valid &= err == null;
 			if(err != null) Debug.Log(err.Message);
-			err = welmetor.GetMeta("Latitude", ref Latitude);
+			err = welmetor.GetMeta("Latitude", out Latitude);
 			Valid &= err == null;
 			if(err != null) Debug.Log(err.Message);
-			err = welmetor.GetMeta("Longitude", ref Longitude);
+			err = welmetor.GetMeta("Longitude", out Longitude);
 			Valid &= err == null;
 			if(err != null) Debug.Log(err.Message);
-			err = welmetor.GetMeta("ProjectNorth", ref ProjectNorth);
+			err = welmetor.GetMeta("ProjectNorth", out ProjectNorth);
 			Valid &= err == null;
 			if(err != null) Debug.Log(err.Message);
 
-			err = welmetor.GetMeta("NSOffset", ref NSOffset);
+			err = welmetor.GetMeta("NSOffset", out NSOffset);
 			ValidOffset &= err == null;
 			if(err != null) Debug.Log(err.Message);
-			err = welmetor.GetMeta("EWOffset", ref EWOffset);
+			err = welmetor.GetMeta("EWOffset", out EWOffset);
 			ValidOffset &= err == null;
 			if(err != null) Debug.Log(err.Message);
-			err = welmetor.GetMeta("Elevation", ref Elevation);
+			err = welmetor.GetMeta("Elevation", out Elevation);
 			ValidOffset &= err == null;
 			if(err != null) Debug.Log(err.Message);
 		}

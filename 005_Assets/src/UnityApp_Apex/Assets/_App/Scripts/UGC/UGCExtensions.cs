@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using WelmeTor;
-using WelmeTor.Format.Json;
-using WelmeTor.UnityToolsRuntime.Shared;
+using WelmeTor.Json;
 
 namespace WelmeTor.UnityApp
 {
@@ -54,7 +53,7 @@ namespace WelmeTor.UnityApp
             return comment;
         }
 
-        public static UGC.Comment ConvertIssueToComment(UGC.Issue issue)
+        public static UGC.Comment ConvertIssueToComment(this UGC.Issue issue)
         {            
             var comment = new UGC.Comment()
             {
@@ -171,7 +170,7 @@ namespace WelmeTor.UnityApp
         }
 
 
-		public static UGC.Issue ConvertHubIssueToIssue(HubIssue _hubIssue)
+		public static UGC.Issue ConvertHubIssueToIssue(this HubIssue _hubIssue)
         {
 	        //hack to save camera settings as props in issue for now
 	        var viewport = _hubIssue.Viewports != null && _hubIssue.Viewports.Count > 0
@@ -218,7 +217,7 @@ namespace WelmeTor.UnityApp
             return issue;
         }
 
-        public static HubIssue ConvertIssueToHubIssue(UGC.Issue _issue)
+        public static HubIssue ConvertIssueToHubIssue(this UGC.Issue _issue)
         {
 	        var centerOffset = BIMManager.SceneOffSet; // default to sceneoffset
 	        HubIssue hubIssue = new HubIssue()

@@ -1,5 +1,4 @@
 using Dissonance;
-using Dissonance.Config;
 using Mirror;
 using System;
 using System.Collections;
@@ -376,7 +375,7 @@ namespace WelmeTor.UnityApp.UI
         public IObservable<Texture2D> StartAnnotate(Texture2D Source, Action onCancel = null)
         {
             this.submitted = false;
-            (UserUIRoot.IsXR(this.transform) ? TagInputController.VRVersion : TagInputController.KBVersion).InstatiateTag();
+            (UserUIRoot.IsXR(this.transform) ? TagInputController.VRVersionHub : TagInputController.KBVersionHub).InstatiateTag();
             this.startedUp = true;
             this.ToggleVisible(true);
             this.startedUpCounter = 0;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
-using UnityMeshSimplifier;
 using Debug = UnityEngine.Debug;
 using Task = System.Threading.Tasks.Task;
 using Vector3 = UnityEngine.Vector3;

@@ -372,7 +372,7 @@ public class WelmeTorRenderControl : MonoBehaviour {
         RenderTools.KeywordEnable(WelmeTorRegisteredMaterial, "_TS_USE_TEXTURE_INSTANCE_DATA", enable);
     }
 
-    public static Material RegisterMaterialUsage(Material material, bool isInUse, bool isRuntimeCreated) {
+    public static Material RegisterMaterialUsage(Material material, bool isInUse, bool isRuntimeCreated = false) {
         if (material == null) {
             Debug.Log("Warning, null material (RegisterMaterialUsage)");
             return null;

@@ -1,7 +1,4 @@
-using Assets.MiddleVR.Scripts;
 using Dissonance;
-using LightJson;
-using LightJson.Serialization;
 using LanveVex;
 using Mirror;
 using System;
@@ -12,33 +9,31 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using TDx.TDxInput;
 using UnityEngine;
+using BaseData = WelmeTor.BIM.BimData;
 using UnityMeshSimplifier;
 using WelmeTor.BIM;
 using WelmeTor.FileStream;
-using WelmeTor.FileStream.CompactFormat;
-using WelmeTor.FileStream.FileReaderTransport;
+using SQLiteConnection = WelmeTor.SQLite.SQLiteConnection;
 using WelmeTor.FileStream.MaterialConverter;
 using WelmeTor.Format;
 using WelmeTor.Format.Resources;
 using WelmeTor.Format.Resources.Geometry;
 using WelmeTor.Format.Util;
 using WelmeTor.Integration.Unity;
-using WelmeTor.Pixel;
-using WelmeTor.UnityApp.Graphics;
-using WelmeTor.UnityApp.Integration.HoloLens;
-using WelmeTor.UnityApp.Integration.Steam;
-using WelmeTor.UnityApp.UWP;
 using Mesh = UnityEngine.Mesh;
 using Vector3 = UnityEngine.Vector3;
 using Vector2 = UnityEngine.Vector2;
 using Debug = UnityEngine.Debug;
 using PropertyTable = WelmeTor.Format.Resources.PropertyTable;
+using Property = WelmeTor.Format.Resources.Property;
+using BlendModePortable = WelmeTor.FileStream.MaterialConverter.BlendModePortable;
+using Parameters = WelmeTor.Format.Resources.Parameters;
+using Transform = UnityEngine.Transform;
+using UGCRow = WelmeTor.BIM.UGCRow;
 using WelmeTor.UnityApp.UI;
 using Project = WelmeTor.BIM.Project;
 using UnityEngine.Profiling;
-using WelmeTor.FileStream.FileReaderTransport.Utils;
 using Source = WelmeTor.Format.Source;
 using UnityEngine.Rendering;
 
@@ -261,12 +256,12 @@ namespace WelmeTor.UnityApp
             return new TextureData(textureName, texFileType, texData);
         }
 
-        public static bool TryGetUGCDirect(string path, out List<UGC> ugcs)
+        public static bool TryGetUGCDirect(string path, out List<WelmeTor.Format.Resources.UGC> ugcs)
         {
             var directoryPath = Path.Combine(path, "session");
             var dbpath = Path.Combine(directoryPath, "ugc.vrc");
 
-            ugcs = new List<UGC>();
+            ugcs = new List<WelmeTor.Format.Resources.UGC>();
             if (!File.Exists(dbpath))
             {
                 return false;
@@ -280,7 +275,7 @@ namespace WelmeTor.UnityApp
                     foreach (UGCRow row in rows)
                     {
                         DateTime.TryParse(row.updateTime, out DateTime t);
-                        ugcs.Add(new UGC()
+                        ugcs.Add(new WelmeTor.Format.Resources.UGC()
                         {
                             _id = row._id,
                             uid = row.uid,
@@ -312,7 +307,7 @@ namespace WelmeTor.UnityApp
             {
                 try
                 {
-                    var p = conn.Get<WelmeTor.FileStream.PropertyTable>(id);
+                    var p = conn.Get<WelmeTor.BIM.PropertyTable>(id);
                     if (p == null) return false;
                     prop = new Property()
                     {
@@ -507,7 +502,7 @@ namespace WelmeTor.UnityApp
                         {
                             var newlevel = new WelmeTor.BIM.Level();
                             newlevel.Elevation = levelT.Elevation;
-                            newlevel.ProjectElevation = (double)levelT.ProjectElevation;
+                            newlevel.ProjectElevation = (float)levelT.ProjectElevation;
                             newlevel.ID = Guid.NewGuid();
                             newlevel.GivenName = levelT.Name;
                             newlevel.SourceID = levelT.SourceId.ToString();
@@ -571,14 +566,14 @@ namespace WelmeTor.UnityApp
                             MaterialConverter.DebugLogCallback = (x => Debug.Log("Material " + x));
                             MaterialConverter.DebugLogWarningCallback = (x => Debug.LogWarning("Material " + x));
                         }
-                        var matjson = (JsonObject)LightJson.Serialization.JsonReader.Parse(m.Data);
+                        var matjson = MaterialConverter.DeserializeJson(m.Data);
 
                         var material = MaterialConverter.GetMaterialFromMaterialJson(matjson, m.Id);
                         string mainTexFileName = "";
                         string bumpTexFileName = "";
                         string debugName = material.Name;
-                        materialIds[m.Id] = material.id;
-                        OriginalMaterialId[material.id] = m.Id;
+                        materialIds[m.Id] = material.Id;
+                        OriginalMaterialId[material.Id] = m.Id;
                         if (material.MainTex != null)
                         {
                             mainTexFileName = material.MainTex.TextureFileName == "<Unnamed>" ? material.MainTex.TextureName : material.MainTex.TextureFileName;
@@ -600,9 +595,9 @@ namespace WelmeTor.UnityApp
                             {
                                 try
                                 {
-                                    if (!Materials.ContainsKey(material.id))
+                                    if (!Materials.ContainsKey(material.Id))
                                     {
-                                        Materials[material.id] = new UnityEngine.Material(Options.DefaultMaterial) { name = debugName };
+                                        Materials[material.Id] = new UnityEngine.Material(Options.DefaultMaterial) { name = debugName };
                                     }
                                     Texture2D mainTex = null;
                                     Texture2D bumpTex = null;
@@ -626,11 +621,11 @@ namespace WelmeTor.UnityApp
                                         }
                                     }
 
-                                    var mat = Materials[material.id];
+                                    var mat = Materials[material.Id];
                                     TweakerShaderSupport.CreateTweakerShader(material, mat, mainTex, bumpTex);
 
                                     WelmeTorRenderControl.UseInstanceDataInTexture(mat, true);
-                                    Materials[material.id] = WelmeTorRenderControl.RegisterMaterialUsage(mat, true, true);
+                                    Materials[material.Id] = WelmeTorRenderControl.RegisterMaterialUsage(mat, true, true);
                                 } catch (Exception e)
                                 {
                                     Debug.Log("[Builder] Material generation error:\n" + e);

@@ -1,4 +1,4 @@
-using WelmeTor.Format.Json;
+using WelmeTor.Json;
 using Newtonsoft.Json;
 
 namespace WelmeTor.UnityApp

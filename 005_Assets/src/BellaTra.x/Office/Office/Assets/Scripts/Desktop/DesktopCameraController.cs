@@ -1,7 +1,7 @@
 using System;
+using SpaceNavigatorDriver;
 using System.Collections.Generic;
 using Mirror;
-using SpaceNavigatorDriver;
 using TMPro;
 using UniRx;
 using UnityEngine;
@@ -877,7 +877,7 @@ namespace WelmeTor.UnityApp
         {
             RaycastHit hit;
             if (_pointer.GetRaycastHit(out hit,
-                    useHighlight: true, useFilter: true, 10000f) &&
+                    distance: 10000f) &&
                 hit.collider != null
             )
             {
@@ -950,7 +950,7 @@ namespace WelmeTor.UnityApp
         private Vector3 HandleZoom(bool focusZoom, bool touch=false)
         {
             RaycastHit hit;
-            _pointer.GetRaycastHit(out hit, exclusiveLayersInNumbers: _orbitCamLayerMask);
+            _pointer.GetRaycastHit(out hit, overrideMask: _orbitCamLayerMask);
 
             var distanceToFixPoint = 5f;
             var minZoomDistance = 0.3f;
@@ -1251,7 +1251,7 @@ namespace WelmeTor.UnityApp
             CursorSpriteManager.Instance.currentSpriteMode = CURSORSPRITE.PANNING;
 
             RaycastHit hit;
-            _pointer.GetRaycastHit(out hit, exclusiveLayersInNumbers: _orbitCamLayerMask);
+            _pointer.GetRaycastHit(out hit, overrideMask: _orbitCamLayerMask);
 
             if (_currentOrbitTarget != null)
             {

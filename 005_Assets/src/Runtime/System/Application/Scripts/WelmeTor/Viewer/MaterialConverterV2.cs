@@ -30,7 +30,7 @@ namespace WelmeTor.Viewer
 		public bool ParsedNonSketchupMaterials;
 
 
-		static public Color FromPortable(WelmeTor.Format.Resources.Color c)
+		static public Color FromPortable(WelmeTor.Format.Resources.Geometry.Color c)
 		{
 			return new Color((float)c.r, (float)c.g, (float)c.b, (float)c.a);
 		}
@@ -440,7 +440,7 @@ namespace WelmeTor.Viewer
 				}
 				else
 				{
-					output = GetInternalTexture(d.TextureName, d.Type == WelmeTorTextureData.TextureType.bump);
+					output = GetInternalTexture(d.TextureName, d.Type == WelmeTorTextureData.TextureType.Bump);
 				}
 			}
 
@@ -469,7 +469,7 @@ namespace WelmeTor.Viewer
 
 			if (m.SwitchToCutoutWithAlphaIfTransparentTexture && texMeta.transparent == TextureMetaData.IsTransparent.Yes)
 			{
-				m.Mode = BlendModePortable.CutOut;
+				m.Mode = BlendModePortable.Cutout;
 			}
 
 			#region Support for bump/normalmap in lieu of bumpmap texture
@@ -572,7 +572,7 @@ namespace WelmeTor.Viewer
 			Material material = new Material(Shader.Find("Custom/Unlit Color"));
 
 			WelmeTor.Format.Resources.Material sourceMaterial = null;
-			welmetor.GetMaterial(ref sourceMaterial, materialId);
+			welmetor.GetMaterial(out sourceMaterial, materialId);
 
 			if (sourceMaterial == null)
 			{
@@ -610,7 +610,7 @@ namespace WelmeTor.Viewer
 					WelmeTorMaterialData dat = new WelmeTorMaterialData();
 					dat.Init(BlendModePortable.Opaque);
 					dat.Name = debugReportEnvelope;
-					dat.Color = new WelmeTor.Format.Resources.Color(0.5f, 0.5f, 0.5f, 1.0f);
+					dat.Color = new WelmeTor.Format.Resources.Geometry.Color(0.5f, 0.5f, 0.5f, 1.0f);
 					dat.MainTexAmount = 0.0f;
 					dat.MaterialSource = WelmeTor.Format.Source.Types.NONE;
 					CreateUnityMaterialAndTextures(welmetor, dat, material, materialId);

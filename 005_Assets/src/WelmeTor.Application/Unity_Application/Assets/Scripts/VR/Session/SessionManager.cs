@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mirror;
 using UnityEngine;
+using NetworkManager = WelmeTor.UnityApp.Network.NetworkManager;
 using UnityEngine.SceneManagement;
 using UniRx;
 using WelmeTor.UnityApp.Network;

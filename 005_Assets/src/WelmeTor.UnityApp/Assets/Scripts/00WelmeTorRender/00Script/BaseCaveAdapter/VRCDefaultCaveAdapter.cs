@@ -242,7 +242,7 @@ namespace WelmeTor.UnityApp.Cave
         {
             CursorSpriteManager.Instance.currentSpriteMode = CURSORSPRITE.PANNING;
             RaycastHit hit;
-            _pointer.GetRaycastHit(out hit, false, false, maxDist: 1000, mask: DesktopCameraController.Instance._orbitCamLayerMask);
+            _pointer.GetRaycastHit(out hit, false, false, distance: 1000, overrideMask: DesktopCameraController.Instance._orbitCamLayerMask);
             if (!_precisePanOnce)
             {
                 if (_resettingPos)
@@ -371,7 +371,7 @@ namespace WelmeTor.UnityApp.Cave
         Vector3 HandleZoom(bool focusZoom, bool touch = false)
         {
             RaycastHit hit;
-            _pointer.GetRaycastHit(out hit, false, false, maxDist: 1000, mask: DesktopCameraController.Instance._orbitCamLayerMask);
+            _pointer.GetRaycastHit(out hit, false, false, distance: 1000, overrideMask: DesktopCameraController.Instance._orbitCamLayerMask);
 
             float frontumMax = 5f,
                 smoothAmount = 0.3f,

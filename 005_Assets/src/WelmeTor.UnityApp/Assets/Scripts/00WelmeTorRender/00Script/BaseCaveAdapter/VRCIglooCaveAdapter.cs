@@ -1,5 +1,4 @@
 using UnityEngine;
-using WelmeTor.UnityApp.Util;
 
 namespace WelmeTor.UnityApp.Cave
 {

@@ -2,17 +2,12 @@ using System;
 using System.Collections.Generic;
 using WelmeTor.BIM;
 using WelmeTor.UGC;
-using WelmeTor.UI;
-using WelmeTor.UI.Widget;
-using WelmeTor.UnityApp.CollabAccount;
 using WelmeTor.UnityApp.Network;
 using WelmeTor.UnityApp.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 using WelmeTor.UnityApp.Cave;
-using com.rmc.TDx;
-using WelmeTor.Mirror;
 
 namespace WelmeTor.UnityApp {
 	public class User : VRCNetBehaviour {
@@ -735,7 +730,7 @@ namespace WelmeTor.UnityApp {
 				if (goingToBeMode != null)
 					mode = (CameraControlType)goingToBeMode;
 
-				if (ThirdPersonAvatar.gameObject.GetActive()) {
+				if (ThirdPersonAvatar.gameObject.activeSelf) {
 					if (mode == CameraControlType.FreeCam)
 						return KBCam.transform;
 					else

@@ -154,7 +154,7 @@ namespace WelmeTor.UnityApp.UI
         public void StartInput(bool showPanoToggle = false)
         {
             print("start input");
-            TagInputController.KBVersion.currentTag = IssueType.None;
+            TagInputController.KBVersionHub.currentTag = IssueType.None.ToString();
             startedUp = true;
             ToggleVisible(true);
             startedUpCounter = 0;

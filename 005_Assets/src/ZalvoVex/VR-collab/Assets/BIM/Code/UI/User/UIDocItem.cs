@@ -117,7 +117,7 @@ namespace WelmeTor.UnityApp.UI
                 if(issueType != IssueType.NIL)
                 {
                     _issueTag.SetActive(true);
-                    Color c = TagInputController.COLOR_CODE[(int)issueType];
+                    Color c = HubColorManager.COLOR_CODE[(int)issueType];
 
                     if (_issueText != null)
                     {

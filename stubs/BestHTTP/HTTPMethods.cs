@@ -1,0 +1,5 @@
+// Stand-in for BestHTTP's HTTPMethods.
+namespace BestHTTP
+{
+    public enum HTTPMethods : byte { Get, Head, Post, Put, Delete, Patch, Merge, Options }
+}

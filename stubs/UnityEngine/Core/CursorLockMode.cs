@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.CursorLockMode.
+namespace UnityEngine
+{
+    public enum CursorLockMode { None, Locked, Confined }
+}
