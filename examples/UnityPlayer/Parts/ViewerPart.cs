@@ -28,6 +28,7 @@ namespace UnityPlayer.Parts
         private string _folder;
         private bool _dataLayer;
         private bool _loaded;
+        private bool _factory;
         private WelmeTor.UnityApp.LiveLink.Builder _builder;
         private GameObject _rendererRoot, _colliderRoot;
 
@@ -70,6 +71,9 @@ namespace UnityPlayer.Parts
             if (!Directory.Exists(_folder)) throw new ArgumentException("The project folder " + _folder + " does not exist.");
             _dataLayer = File.Exists(Path.Combine(_folder, "resources.db"));
             var liveLink = args.Any(a => a == "--welmetor-live-link");
+            // the scene's BIMManager either hands an 008 project to SceneBuilderManager (the default) or loads the
+            // folder itself with its BuilderFactory (--factory)
+            _factory = args.Any(a => a == "--factory");
             Console.WriteLine("Viewer: {0} ({1})", _folder, liveLink ? "Revit live link" : _dataLayer ? "data-layer folder" : "008 project");
 
             foreach (var group in GlobalValues.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().Select(v => v.Split('/', ':')).GroupBy(v => v[0]))
@@ -147,7 +151,10 @@ namespace UnityPlayer.Parts
             var bim = new GameObject("BIMManager");
             bim.SetActive(false);
             var bimManager = bim.AddComponent<BIMManager>();
-            Set(bimManager, "_useSceneBuilder", !_dataLayer);
+            Set(bimManager, "_useSceneBuilder", !_dataLayer && !_factory);
+            // a data-layer folder is built by the live link's Builder; BIMManager only keeps the BIM data's metas
+            bimManager.enabled = !_dataLayer;
+            BIMManager.SceneLoadingFinishedHandler += () => _loaded = true;
             Set(bimManager, "_rendererRoot", _rendererRoot.transform);
             Set(bimManager, "_colliderRoot", _colliderRoot.transform);
             Set(bimManager, "_lineMaterial", new Material(Shader.Find("Unlit/Color")) { name = "Lines" });
@@ -156,7 +163,7 @@ namespace UnityPlayer.Parts
             table.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = "Table", vertices = new[] { new Vector3(-1, 0, -0.5f), new Vector3(1, 0.8f, 0.5f) } };
             Set(bimManager, "Table", table);
 
-            if (!_dataLayer)
+            if (!_dataLayer && !_factory)
             {
                 var sceneBuilderObject = new GameObject("SceneBuilderManager");
                 sceneBuilderObject.SetActive(false);
@@ -167,7 +174,6 @@ namespace UnityPlayer.Parts
                 sceneBuilder.MainLineMat = new Material(Shader.Find("Unlit/Color")) { name = "Main lines" };
                 sceneBuilder.SelectionLineMat = new Material(Shader.Find("Unlit/Color")) { name = "Selection lines" };
                 Set(bimManager, "sceneBuilder", sceneBuilder);
-                WelmeTor.Viewer.SceneBuilderManager.SceneLoadingFinishedHandler += () => _loaded = true;
                 sceneBuilderObject.SetActive(true);
             }
             bim.SetActive(true);

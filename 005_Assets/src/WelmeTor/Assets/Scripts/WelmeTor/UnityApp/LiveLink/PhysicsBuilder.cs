@@ -185,7 +185,7 @@ namespace WelmeTor.UnityApp.LiveLink
 
 
             Guid elementId = instance.ElementId == Guid.Empty ? instance.Id : instance.ElementId;
-            ElementMeta elementMeta = BIMManager.AddOrGetMeta<ElementMeta>(elementId, new ElementMeta(null));
+            ElementMeta elementMeta = BIMManager.AddOrGetMeta<ElementMeta>(elementId, new ElementMeta(_builder.Transport.TryGet(elementId, out WelmeTor.BIM.Element element) ? element : new WelmeTor.BIM.Element()));
 
             BIMManager.AddOrGetMeta<MeshInstanceMeta>(instance.Id, new MeshInstanceMeta(holder, elementMeta),
                 miMeta =>
