@@ -29,6 +29,7 @@ namespace UnityPlayer.Parts
         private bool _dataLayer;
         private bool _loaded;
         private bool _factory;
+        private int _sessionFrames, _loadedFrame = -1;
         private WelmeTor.UnityApp.LiveLink.Builder _builder;
         private GameObject _rendererRoot, _colliderRoot;
 
@@ -74,6 +75,8 @@ namespace UnityPlayer.Parts
             // the scene's BIMManager either hands an 008 project to SceneBuilderManager (the default) or loads the
             // folder itself with its BuilderFactory (--factory)
             _factory = args.Any(a => a == "--factory");
+            // --session-frames=N: the viewer stays N frames in its session after the model has loaded
+            _sessionFrames = int.Parse(Program.Arg(args, "--session-frames") ?? "0");
             Console.WriteLine("Viewer: {0} ({1})", _folder, liveLink ? "Revit live link" : _dataLayer ? "data-layer folder" : "008 project");
 
             foreach (var group in GlobalValues.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().Select(v => v.Split('/', ':')).GroupBy(v => v[0]))
@@ -99,6 +102,8 @@ namespace UnityPlayer.Parts
             // a standalone viewer is a host on this machine only: its offline transport listens on a free port
             var adapter = adapterObject.AddComponent<VRCMirrorNetworkManagerAdapter>();
             adapter.transport = adapterObject.AddComponent<Transport>();
+            // a multi-user session meets on Mirror's port (7777); an offline one takes a free port
+            if (!args.Any(a => a == "--welmetor-multi-user")) adapter.transport.port = 0;
             adapter.OfflineTransport = adapterObject.AddComponent<Transport>();
             adapter.OfflineTransport.port = 0;
             var networkManager = network.AddComponent<NetworkManager>();
@@ -200,7 +205,12 @@ namespace UnityPlayer.Parts
         public bool Update(int frame)
         {
             if (!_loaded) return false;
-            Console.WriteLine("Loaded at frame {0}.", frame);
+            if (_loadedFrame < 0) _loadedFrame = frame;
+            if (frame - _loadedFrame < _sessionFrames) return false;
+            if (_sessionFrames > 0)
+                Console.WriteLine("Session: {0}, {1} users spawned", NetworkServer.active ? "host with " + NetworkServer.connections.Count + " connections" : NetworkClient.isConnected ? "client connected" : "not connected",
+                    Object.FindObjectsOfType<NetworkIdentity>(true).Length);
+            Console.WriteLine("Loaded at frame {0}.", _loadedFrame);
             if (GlobalData.Manifest != null)
                 Console.WriteLine("Manifest: {0} ({1} {2})", GlobalData.Manifest.FileName, GlobalData.Manifest.Source?.Type, GlobalData.Manifest.Version);
             var levels = BIMManager.Instance.Levels;
