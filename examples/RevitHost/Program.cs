@@ -57,7 +57,8 @@ namespace RevitHost
                         code = IntegrationHost.Bridge(addIn, uiApplication, save);
                         break;
                     case "link":
-                        code = LiveLink(addIn, uiApplication, document);
+                        var viewerWait = args.Select(a => a.StartsWith("--viewer-wait=") ? a.Substring(14) : null).LastOrDefault(a => a != null);
+                        code = LiveLink(addIn, uiApplication, document, viewerWait == null ? 0 : int.Parse(viewerWait));
                         break;
                     case "about":
                     case "feedback":
@@ -105,11 +106,12 @@ namespace RevitHost
             return 0;
         }
 
-        private static int LiveLink(Assembly addIn, UIApplication uiApplication, Document document)
+        private static int LiveLink(Assembly addIn, UIApplication uiApplication, Document document, int viewerWaitSeconds)
         {
             if (Run(addIn, "Link", uiApplication) != Result.Succeeded) return 1;
             var directory = Path.Combine(WelmeTor.Utils.DefaultData.ImportLibraryDirectoryInfo.FullName, "live_link");
             PrintResources(directory);
+            if (viewerWaitSeconds > 0) return LiveLinkWithViewer(addIn, uiApplication, document, directory, viewerWaitSeconds);
 
             // the viewer's side: a client on the same folder's pipe
             var received = new List<Batch>();
@@ -140,6 +142,27 @@ namespace RevitHost
             Run(addIn, "Link", uiApplication);
             lock (received) Console.WriteLine($"[viewer] {received.Count} batches received");
             return received.Count > 0 ? 0 : 1;
+        }
+
+        // --viewer-wait=SECONDS: the viewer is the app (UnityPlayer --part=Viewer --welmetor-live-link), which connects
+        // to the pipe in that time; then the host moves the wall and renumbers the door, and gives the viewer as long again.
+        private static int LiveLinkWithViewer(Assembly addIn, UIApplication uiApplication, Document document, string directory, int seconds)
+        {
+            Console.WriteLine($"[host] waiting {seconds} s for the viewer on {directory}");
+            Thread.Sleep(seconds * 1000);
+            var wall = new FilteredElementCollector(document).OfClass(typeof(Wall)).First();
+            var door = new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).First(e => e.LookupParameter("Mark") != null);
+            using (var transaction = new Transaction(document, "Move a wall, renumber a door"))
+            {
+                transaction.Start();
+                ElementTransformUtils.MoveElement(document, wall.Id, new XYZ(0, -2, 0));
+                door.LookupParameter("Mark").Set("D1a");
+                transaction.Commit();
+            }
+            Console.WriteLine($"[host] moved wall {wall.Id}, renumbered door {door.Id}");
+            Thread.Sleep(seconds * 1000);
+            Run(addIn, "Link", uiApplication);
+            return 0;
         }
 
         private static void PrintResources(string directory)

@@ -29,7 +29,7 @@ namespace UnityPlayer.Parts
         private bool _dataLayer;
         private bool _loaded;
         private bool _factory;
-        private int _sessionFrames, _loadedFrame = -1;
+        private int _sessionFrames, _loadedFrame = -1, _batches, _waitBatches = 1;
         private WelmeTor.UnityApp.LiveLink.Builder _builder;
         private GameObject _rendererRoot, _colliderRoot;
 
@@ -77,6 +77,8 @@ namespace UnityPlayer.Parts
             _factory = args.Any(a => a == "--factory");
             // --session-frames=N: the viewer stays N frames in its session after the model has loaded
             _sessionFrames = int.Parse(Program.Arg(args, "--session-frames") ?? "0");
+            // --batches=N: with the live link, the viewer stays until N batches have been built
+            _waitBatches = int.Parse(Program.Arg(args, "--batches") ?? "1");
             Console.WriteLine("Viewer: {0} ({1})", _folder, liveLink ? "Revit live link" : _dataLayer ? "data-layer folder" : "008 project");
 
             foreach (var group in GlobalValues.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().Select(v => v.Split('/', ':')).GroupBy(v => v[0]))
@@ -192,7 +194,13 @@ namespace UnityPlayer.Parts
                     PhysicsRoot = _colliderRoot,
                     LoadFromFile = !liveLink
                 };
-                _builder = new WelmeTor.UnityApp.LiveLink.Builder(option, _folder, (ids, batch) => _loaded = true, Debug.Log);
+                // the live link: the Revit add-in's pipe for this folder sends each change as a batch, which the
+                // Builder applies
+                _builder = new WelmeTor.UnityApp.LiveLink.Builder(option, _folder, (ids, batch) =>
+                {
+                    Console.WriteLine("[viewer] batch {0} built: {1} renderers in the scene", batch, _rendererRoot.transform.childCount);
+                    _loaded = ++_batches >= _waitBatches;
+                }, Debug.Log);
             }
         }
 
