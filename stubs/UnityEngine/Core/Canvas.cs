@@ -16,5 +16,6 @@ namespace UnityEngine
                 return root;
             }
         }
+        public float scaleFactor { get; set; } = 1f;
     }
 }
