@@ -3,6 +3,7 @@ using WelmeTor.Integration.Unity;
 using WelmeTor.Integration.Unity.CommandLine;
 using Xunit;
 using Project = WelmeTor.Format.WelmeTor;
+using Settings = WelmeTor.Integration.Unity.Settings;
 
 public class OptionsTests
 {
