@@ -17,5 +17,7 @@ namespace UnityEngine
             Vector3 s = camera.WorldToScreenPoint(worldPoint);
             return new Vector2(s.x, s.y);
         }
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
+            => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
     }
 }

@@ -34,6 +34,7 @@ namespace UnityEngine
         public override string ToString() => string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents);
 
         /// <summary>The slab test: whether the ray meets the box, and at which distance.</summary>
+        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
         public bool IntersectRay(Ray ray, out float distance)
         {
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;

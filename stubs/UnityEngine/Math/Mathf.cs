@@ -75,5 +75,6 @@ namespace UnityEngine
         public static float LerpAngle(float a, float b, float t) { var d = ((b - a) % 360 + 540) % 360 - 180; return a + d * Clamp01(t); }
         public static int NextPowerOfTwo(int value) { var p = 1; while (p < value) p <<= 1; return p; }
         public static float DeltaAngle(float current, float target) { var d = Repeat(target - current, 360f); if (d > 180f) d -= 360f; return d; }
+        public static float GammaToLinearSpace(float value) => value <= 0.04045f ? value / 12.92f : (float)Math.Pow((value + 0.055f) / 1.055f, 2.4f);
     }
 }

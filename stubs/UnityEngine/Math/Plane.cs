@@ -6,15 +6,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
 
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float vdot = Vector3.Dot(ray.direction, normal);
-            float ndot = -Vector3.Dot(ray.origin, normal) - distance;
-            if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
-            enter = ndot / vdot;
-            return enter > 0f;
-        }
-
         public Plane(Vector3 inNormal, float d)
         {
             normal = inNormal.normalized;
@@ -28,5 +19,14 @@ namespace UnityEngine
         }
 
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(normal, point) + distance;
+        public Vector3 ClosestPointOnPlane(Vector3 point) => point - normal * GetDistanceToPoint(point);
+        public bool Raycast(Ray ray, out float enter)
+        {
+            var denom = Vector3.Dot(ray.direction, normal);
+            var num = -Vector3.Dot(ray.origin, normal) - distance;
+            if (Mathf.Approximately(denom, 0f)) { enter = 0f; return false; }
+            enter = num / denom;
+            return enter > 0f;
+        }
     }
 }

@@ -33,6 +33,9 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color; }
         public Color GetPixelBilinear(float u, float v) => GetPixel((int)(Mathf.Repeat(u, 1f) * width), (int)(Mathf.Repeat(v, 1f) * height));
         public Color[] GetPixels() => (Color[])m_Pixels.Clone();
+        // One mip level is kept: level 0 is the texture's pixels.
+        public Color[] GetPixels(int miplevel) => GetPixels();
+        public void SetPixels(Color[] colors, int miplevel) { if (miplevel == 0) SetPixels(colors); }
         public Color32[] GetPixels32() => m_Pixels.Select(c => (Color32)c).ToArray();
         public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
 
@@ -43,15 +46,6 @@ namespace UnityEngine
                     if (x + i < width && y + j < height) m_Pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
         }
 
-        /// <summary>Reads the active render target (blank: no renderer) into the texture.</summary>
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
-        {
-            RenderTexture rt = RenderTexture.active;
-            Color c = rt != null ? rt.clearColor : Color.black;
-            for (int j = 0; j < (int)source.height; j++)
-                for (int i = 0; i < (int)source.width; i++)
-                    if (destX + i < width && destY + j < height) m_Pixels[(destY + j) * width + destX + i] = c;
-        }
         public void SetPixels32(Color32[] colors) => m_Pixels = colors.Select(c => (Color)c).ToArray();
         public byte[] GetRawTextureData() => GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
         public void Apply() { }
@@ -80,6 +74,14 @@ namespace UnityEngine
                     m_Pixels[y * width + x] = new Color32(rgbaTopRowFirst[s], rgbaTopRowFirst[s + 1], rgbaTopRowFirst[s + 2], rgbaTopRowFirst[s + 3]);
                 }
             }
+        }
+
+        // Reads the active render target's pixels into the texture; nothing is drawn here, so the target is black.
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+        {
+            for (var y = 0; y < (int)source.height; y++)
+                for (var x = 0; x < (int)source.width; x++)
+                    if (destX + x < width && destY + y < height) SetPixel(destX + x, destY + y, Color.black);
         }
     }
 }

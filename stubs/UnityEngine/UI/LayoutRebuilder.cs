@@ -1,10 +1,10 @@
-// Stand-in for UnityEngine.UI.LayoutRebuilder: lays out a rect's layout groups at once (the groups lay out on their own here).
+// Stand-in for UnityEngine.UI.LayoutRebuilder: layouts are not computed here (nothing is drawn); rebuilds are counted.
 namespace UnityEngine.UI
 {
     public static class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
+        public static int rebuildCount { get; private set; }
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) => rebuildCount++;
+        public static void MarkLayoutForRebuild(RectTransform rect) => rebuildCount++;
     }
 }
