@@ -22,6 +22,8 @@ namespace UniRx
         public static IObservable<T> Merge<T>(this IObservable<T> first, params IObservable<T>[] seconds) =>
             Rx.Merge(first, Rx.Merge(seconds));
 
+        public static IObservable<System.Collections.Generic.IList<T>> Buffer<T, TClosing>(this IObservable<T> source, IObservable<TClosing> closings) => Rx.Buffer(source, closings);
+
         public static IObservable<T> Throttle<T>(this IObservable<T> source, TimeSpan dueTime) => Rx.Throttle(source, dueTime, Scheduler.MainThread);
     }
 }

@@ -29,6 +29,9 @@ namespace UMod
         internal HostContext context;
 
         public bool IsModLoaded { get; private set; }
+        public bool HasAssets => Bundle != null && Bundle.GetAllAssetNames().Length > 0;
+        /// <summary>The folder the mod was loaded from.</summary>
+        public string CurrentModPath { get; private set; }
         public IModNameInfo CurrentMod => nameInfo;
         public ModIdentity Identity { get; private set; }
         public IModAssets Assets => context.assets;
@@ -70,6 +73,7 @@ namespace UMod
 
         private void LoadFrom(string path, bool allowAssets, bool allowScenes)
         {
+            CurrentModPath = path;
             nameInfo = new ModNameInfo();
             using (BinaryReader reader = new BinaryReader(File.OpenRead(Path.Combine(path, ModDirectory.InfoFile))))
                 nameInfo.OnModDeserialize(reader);

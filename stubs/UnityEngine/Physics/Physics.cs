@@ -17,6 +17,9 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = ~0) =>
+            RaycastAll(ray.origin, ray.direction, maxDistance).Where(h => h.collider == null || (layerMask & (1 << h.collider.gameObject.layer)) != 0).ToArray();
+
         // Ray casts limited to the colliders on the layers of a mask.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
