@@ -29,6 +29,7 @@ namespace UMod
         internal HostContext context;
 
         public bool IsModLoaded { get; private set; }
+        public bool HasAssets => Bundle != null && Bundle.GetAllAssetNames().Length > 0;
         public IModNameInfo CurrentMod => nameInfo;
         public ModIdentity Identity { get; private set; }
         public IModAssets Assets => context.assets;
