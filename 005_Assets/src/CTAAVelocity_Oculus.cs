@@ -85,7 +85,7 @@ public class CTAAVelocity_Oculus : MonoBehaviour
 
 
             // setup per-object uniforms
-            var objs = CTAA_Dynamic_Tag.activeObjects;
+            var objs = DynamicObjectTag.activeObjects;
             for (var i = 0; i != objs.Count; i++)
             {
                 var item = objs[i];

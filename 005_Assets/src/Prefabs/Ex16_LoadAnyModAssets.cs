@@ -4,7 +4,7 @@ namespace UMod.Example {
 	/// <summary>
 	/// Loads any asset from the Mod's asset bundles by using a name of the asset.
 	/// </summary>
-	public class Ex16_LoadAnyModAssets : MonoBehaviour {
+	public class Ex16_LoadAnyModAssets : ModScriptBehaviour {
 
 		/// <summary>
 		/// The asset name to load from the Mod
@@ -14,7 +14,7 @@ namespace UMod.Example {
 		void Start() {
 
 			// Check if the asset exist in the mod
-			if (ModAssets.HasAsset(assetName)) {
+			if (ModAssets.Exists(assetName)) {
 
 				// Load the asset and cast it as a prefab instance
 				GameObject prefab = ModAssets.Load(assetName) as GameObject; //Load the asset and safely cast to GameObject

@@ -15,8 +15,13 @@ namespace UMod
         /// <summary>The folder of the mod loaded last.</summary>
         public static string CurrentModPath { get; private set; }
 
+        /// <summary>The directory of installed mods that the game browses.</summary>
+        public static ModDirectory DefaultDirectory { get; set; } = new ModDirectory(Path.Combine(Application.persistentDataPath, "Mods"));
+
+        /// <summary>Loads the mod package or folder; a mod that can't be loaded gives a host whose LoadResult says why.</summary>
         public static ModHost Load(Uri path, bool allowAssets = true)
         {
+            if (path == null) return ModHost.Failed(null, ModLoadError.InvalidPath, "No mod path given");
             string file = path.IsFile ? path.LocalPath : path.OriginalString;
             ModDirectory directory;
             string modName;
@@ -24,6 +29,7 @@ namespace UMod
             {
                 directory = new ModDirectory(Path.GetDirectoryName(Path.GetFullPath(file).TrimEnd(Path.DirectorySeparatorChar)));
                 modName = Path.GetFileName(Path.GetFullPath(file).TrimEnd(Path.DirectorySeparatorChar));
+                if (!directory.HasMod(modName)) return ModHost.Failed(file, ModLoadError.ManifestNotFound, "No " + ModDirectory.InfoFile + " in " + file);
             }
             else if (File.Exists(file))
             {
@@ -33,19 +39,20 @@ namespace UMod
                 ZipFile.ExtractToDirectory(file, root);
                 directory = new ModDirectory(root);
                 modName = directory.GetModNames().FirstOrDefault();
-                if (modName == null)
-                {
-                    Debug.LogError("No mod in package " + file);
-                    return null;
-                }
+                if (modName == null) return ModHost.Failed(file, ModLoadError.ManifestNotFound, "No mod in package " + file);
             }
-            else
-            {
-                Debug.LogError("Mod package not found: " + file);
-                return null;
-            }
-            CurrentModPath = directory.GetModPath(modName);
+            else return ModHost.Failed(file, ModLoadError.FileNotFound, "Mod package not found: " + file);
+            CurrentModPath = directory.GetModPath(modName).LocalPath;
             return ModHost.Load(directory, modName, allowAssets, allowAssets);
         }
+
+        /// <summary>Loads the mod as Load does; the operation completes on the next frame with the host, or fails with its LoadResult's message.</summary>
+        public static ModAsyncOperation<ModHost> LoadAsync(Uri path, bool allowAssets = true) => Load(path, allowAssets).LoadOperation();
+
+        /// <summary>Loads every mod of the directory.</summary>
+        public static ModHost[] LoadAll(bool allowAssets, ModDirectory directory) =>
+            directory.GetModNames().Select(name => Load(directory.GetModPath(name), allowAssets)).ToArray();
+
+        public static ModHost[] LoadBatch(Uri[] paths, bool allowAssets = true) => paths.Select(path => Load(path, allowAssets)).ToArray();
     }
 }

@@ -30,7 +30,7 @@ namespace UMod
 
         public bool IsModLoaded { get; private set; }
         public bool HasAssets => Bundle != null && Bundle.GetAllAssetNames().Length > 0;
-        public IModNameInfo CurrentMod => nameInfo;
+        public IModInfo CurrentMod { get; private set; }
         public ModIdentity Identity { get; private set; }
         public IModAssets Assets => context.assets;
         public IModScenes Scenes => context.scenes;
@@ -54,7 +54,8 @@ namespace UMod
             }
             InitializeRuntime();
             ModHost host = new GameObject("ModHost " + modName).AddComponent<ModHost>();
-            host.LoadFrom(directory.GetModPath(modName), allowAssets, allowScenes);
+            host.CurrentModPath = directory.GetModPath(modName).LocalPath;
+            host.LoadFrom(host.CurrentModPath, allowAssets, allowScenes);
             return host;
         }
 
@@ -74,6 +75,7 @@ namespace UMod
             nameInfo = new ModNameInfo();
             using (BinaryReader reader = new BinaryReader(File.OpenRead(Path.Combine(path, ModDirectory.InfoFile))))
                 nameInfo.OnModDeserialize(reader);
+            CurrentMod = ModInfo.Read(Path.Combine(path, ModDirectory.InfoFile));
             Identity = new ModIdentity(nameInfo.ModName, Guid.NewGuid().ToString());
 
             string file = Path.Combine(path, ModDirectory.AssembliesFile);
@@ -161,12 +163,15 @@ namespace UMod
             foreach (ModScript script in scripts) script.OnModUpdate();
         }
 
-        public void UnloadMod()
+        public void UnloadMod() => UnloadMod(true);
+
+        /// <summary>Unloads the mod; the objects made from it stay in the scene when destroyModObjects is false.</summary>
+        public void UnloadMod(bool destroyModObjects)
         {
             if (!IsModLoaded) return;
             foreach (ModScript script in scripts) script.OnModUnload();
             foreach (ModScriptBehaviour behaviour in Behaviours()) behaviour.OnModUnload();
-            DestroyModObjects();
+            if (destroyModObjects) DestroyModObjects();
             bundle?.Dispose();
             loadedHosts.Remove(this);
             IsModLoaded = false;
@@ -225,6 +230,35 @@ namespace UMod
                 yield return null;
             }
             ModAsyncOperation.AsyncHandler.MarkAsCompleted(operation, true);
+        }
+    
+        // For 005's UMod examples (issue 19): the mod's folder, the outcome of its loading, and the load as an operation.
+        public string CurrentModPath { get; private set; }
+        public LoadResult LoadResult { get; private set; } = new LoadResult(ModLoadError.None, "Loaded");
+
+        /// <summary>The host of a mod that could not be loaded: not loaded, its LoadResult says why (logged as an error).</summary>
+        internal static ModHost Failed(string path, ModLoadError error, string message)
+        {
+            Debug.LogError(message);
+            ModHost host = new GameObject("ModHost (not loaded)").AddComponent<ModHost>();
+            host.CurrentModPath = path;
+            host.LoadResult = new LoadResult(error, message);
+            return host;
+        }
+
+        internal ModAsyncOperation<ModHost> LoadOperation()
+        {
+            ModAsyncOperation<ModHost> operation = ModAsyncOperation.AsyncHandler.Create<ModHost>();
+            StartCoroutine(CompleteLoad(operation));
+            return operation;
+        }
+
+        private IEnumerator CompleteLoad(ModAsyncOperation<ModHost> operation)
+        {
+            ModAsyncOperation.AsyncHandler.UpdateProgressStatus(operation, 0.5f, "Loading " + CurrentModPath);
+            yield return null;
+            ModAsyncOperation.AsyncHandler.UpdateProgressStatus(operation, 1f, LoadResult.Message);
+            ModAsyncOperation.AsyncHandler.MarkAsCompleted(operation, IsModLoaded ? this : null, IsModLoaded);
         }
     }
 }

@@ -7,7 +7,7 @@ namespace UMod
 
         public ModReference(ModHost host) { this.host = host; }
 
-        public IModNameInfo NameInfo => host.CurrentMod;
+        public IModNameInfo NameInfo => host.CurrentMod.NameInfo;
         public IModAssets ReferenceAssets => host.Assets;
         public IModScenes ReferenceScenes => host.Scenes;
     }

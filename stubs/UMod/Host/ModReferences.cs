@@ -14,10 +14,10 @@ namespace UMod
         public bool HasReferences => hosts.Count > 0;
         public int ReferenceCount => hosts.Count;
         public bool Exists(string referenceName) => Find(referenceName) != null;
-        public IModNameInfo[] FindAllNames() => hosts.Select(h => h.CurrentMod).ToArray();
+        public IModNameInfo[] FindAllNames() => hosts.Select(h => h.CurrentMod.NameInfo).ToArray();
         public IModReference[] FindAll() => hosts.Select(h => (IModReference)new ModReference(h)).ToArray();
         public IModReference Find(string referenceName) =>
-            hosts.Where(h => string.Equals(h.CurrentMod.ModName, referenceName, StringComparison.OrdinalIgnoreCase)).Select(h => new ModReference(h)).FirstOrDefault();
+            hosts.Where(h => string.Equals(h.CurrentMod.NameInfo.ModName, referenceName, StringComparison.OrdinalIgnoreCase)).Select(h => new ModReference(h)).FirstOrDefault();
         public IModReference FindPrimary() => hosts.Count > 0 ? new ModReference(hosts[0]) : null;
     }
 }

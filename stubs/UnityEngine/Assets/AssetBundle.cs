@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.AssetBundle. The engine's bundle format can't be read here: a bundle is a zip archive whose
-// entries are the bundle's assets (paths ending in .unity are its scenes). LoadAsset gives a TextAsset holding the entry's bytes.
+// entries are the bundle's assets (paths ending in .unity are its scenes). LoadAsset gives a TextAsset holding the entry's bytes,
+// or for a .prefab entry a placeholder GameObject.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,11 +50,27 @@ namespace UnityEngine
 
         public Object LoadAsset(string name, Type type)
         {
-            if (!m_Entries.TryGetValue(name, out var bytes) || !type.IsAssignableFrom(typeof(TextAsset))) return null;
+            if (!m_Entries.TryGetValue(name, out var bytes)) return null;
+            if (name.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase)) return type.IsAssignableFrom(typeof(GameObject)) ? LoadPrefab(name, bytes) : null;
+            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
             return new TextAsset(System.Text.Encoding.UTF8.GetString(bytes)) { name = Path.GetFileNameWithoutExtension(name) };
         }
 
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
+
+        // A prefab here is a placeholder (the engine's prefab format can't be read): a GameObject named after the entry,
+        // with the components that the entry's text names, one type name a line.
+        private static GameObject LoadPrefab(string name, byte[] bytes)
+        {
+            var prefab = new GameObject(Path.GetFileNameWithoutExtension(name));
+            foreach (var typeName in System.Text.Encoding.UTF8.GetString(bytes).Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
+            {
+                var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+                if (type == null) Debug.LogError("Prefab " + name + ": no component type " + typeName);
+                else if (prefab.GetComponent(type) == null) prefab.AddComponent(type);
+            }
+            return prefab;
+        }
 
         public void Unload(bool unloadAllLoadedObjects)
         {

@@ -14,6 +14,9 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object Load(string path) => Load(path, typeof(Object));
+        /// <summary>The engine's built-in assets are registered placeholders here too (Register).</summary>
+        public static Object GetBuiltinResource(Type type, string path) => Load(path, type);
+
         public static Object Load(string path, Type systemTypeInstance) =>
             s_Placeholders.TryGetValue(path, out var placeholder) && systemTypeInstance.IsInstanceOfType(placeholder) ? placeholder : null;
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];

@@ -5,6 +5,16 @@ namespace UnityEngine
 {
     public static class Mathf
     {
+        /// <summary>The colour of a black body at the temperature (kelvin, 1000..40000), by the usual curve fit of its RGB.</summary>
+        public static Color CorrelatedColorTemperatureToRGB(float kelvin)
+        {
+            float t = Clamp(kelvin, 1000f, 40000f) / 100f;
+            float r = t <= 66f ? 255f : 329.698727446f * Pow(t - 60f, -0.1332047592f);
+            float g = t <= 66f ? 99.4708025861f * Log(t) - 161.1195681661f : 288.1221695283f * Pow(t - 60f, -0.0755148492f);
+            float b = t >= 66f ? 255f : t <= 19f ? 0f : 138.5177312231f * Log(t - 10f) - 305.0447927307f;
+            return new Color(Clamp01(r / 255f), Clamp01(g / 255f), Clamp01(b / 255f), 1f);
+        }
+
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
         public const float NegativeInfinity = float.NegativeInfinity;

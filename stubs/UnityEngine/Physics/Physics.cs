@@ -46,6 +46,10 @@ namespace UnityEngine
                 .ToArray();
         }
 
+        public const int DefaultRaycastLayers = ~4;
+
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) => OverlapSphere(position, radius, layerMask).Length > 0;
+
         /// <summary>How far apart two colliders' bounds must move (along the axis of least overlap) to stop overlapping.</summary>
         public static bool ComputePenetration(Collider colliderA, Vector3 positionA, Quaternion rotationA, Collider colliderB, Vector3 positionB, Quaternion rotationB, out Vector3 direction, out float distance)
         {

@@ -88,6 +88,26 @@ namespace UnityEngine
         // For the Unity app (005): stereo, HDR and MSAA settings, target display and buffers, command buffers by
         // event (kept, not run: nothing is drawn), the frustum's corners, screen-to-world points.
         public enum MonoOrStereoscopicEye { Left, Right, Mono }
+        public enum StereoscopicEye { Left, Right }
+        private readonly Matrix4x4?[] m_StereoProjection = new Matrix4x4?[2];
+        public Matrix4x4 GetStereoProjectionMatrix(StereoscopicEye eye) => m_StereoProjection[(int)eye] ?? projectionMatrix;
+        public void SetStereoProjectionMatrix(StereoscopicEye eye, Matrix4x4 matrix) => m_StereoProjection[(int)eye] = matrix;
+        /// <summary>The camera's rect in pixels of the screen (or of its target texture).</summary>
+        public Rect pixelRect
+        {
+            get
+            {
+                float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
+                return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
+            }
+            set
+            {
+                float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
+                rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
+            }
+        }
+        /// <summary>The rendering path in use: the player settings' default is forward.</summary>
+        public RenderingPath actualRenderingPath => renderingPath == RenderingPath.UsePlayerSettings ? RenderingPath.Forward : renderingPath;
         public static Camera current { get; internal set; }
         public bool allowHDR { get; set; } = true;
         public bool allowMSAA { get; set; } = true;

@@ -54,6 +54,7 @@ namespace UnityEngine
         public static void Begin(int mode) { }
         public static void End() { }
         public static void TexCoord2(float x, float y) { }
+        public static void MultiTexCoord2(int unit, float x, float y) { }
         public static void Vertex3(float x, float y, float z) => verticesDrawn++;
     }
 }

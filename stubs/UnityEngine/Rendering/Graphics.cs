@@ -52,6 +52,10 @@ namespace UnityEngine
 
         public static void ExecuteCommandBuffer(CommandBuffer buffer) => buffer.Execute();
 
+        /// <summary>Draws the mesh at once with the material pass set last (SetPass); recorded as a draw.</summary>
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex) =>
+            s_Draws.Add(new DrawCall { Mesh = mesh, SubMeshIndex = materialIndex, Matrices = new[] { matrix } });
+
         /// <summary>Copies a texture into a render texture (null: the screen); nothing is drawn.</summary>
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }

@@ -59,6 +59,7 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => m_Values[nameID] = value;
+        public void SetVectorArray(string name, Vector4[] values) => m_Values[Shader.PropertyToID(name)] = (Vector4[])values.Clone();
         public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
         public void SetMatrix(string name, Matrix4x4 value) => m_Values[Shader.PropertyToID(name)] = value;
         public void SetMatrix(int nameID, Matrix4x4 value) => m_Values[nameID] = value;

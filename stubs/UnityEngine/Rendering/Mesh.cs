@@ -85,6 +85,7 @@ namespace UnityEngine
         public void SetTangents(List<Vector4> inTangents) => tangents = inTangents.ToArray();
         public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
         public void SetColors(Color[] inColors) => colors = inColors;
+        public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) => m_UVs[channel] = uvs.ToArray();
         public void SetUVs(int channel, Vector2[] uvs) => m_UVs[channel] = Copy(uvs);
         public void GetUVs(int channel, List<Vector2> result) { result.Clear(); result.AddRange(m_UVs[channel]); }

@@ -31,6 +31,8 @@ namespace UnityEngine
 
         public void Release() => m_Handle = IntPtr.Zero;
 
+        public void SetGlobalShaderProperty(string propertyName) => Shader.SetGlobalTexture(propertyName, this);
+
         /// <summary>The graphics API's handle; creates the texture first if it isn't yet, as the engine does.</summary>
         public IntPtr GetNativeTexturePtr()
         {

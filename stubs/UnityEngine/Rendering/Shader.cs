@@ -67,6 +67,7 @@ namespace UnityEngine
         public static void SetGlobalFloat(int nameID, float value) => s_Globals[nameID] = value;
         public static void SetGlobalColor(string name, Color value) => s_Globals[PropertyToID(name)] = value;
         public static void SetGlobalVector(string name, Vector4 value) => s_Globals[PropertyToID(name)] = value;
+        public static void SetGlobalVectorArray(string name, Vector4[] values) => s_Globals[PropertyToID(name)] = (Vector4[])values.Clone();
         public static Texture GetGlobalTexture(string name) => s_Globals.TryGetValue(PropertyToID(name), out var v) ? v as Texture : null;
         public static int GetGlobalInt(string name) => s_Globals.TryGetValue(PropertyToID(name), out var v) && v is int i ? i : 0;
         public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(PropertyToID(name), out var v) && v is float f ? f : 0f;

@@ -54,6 +54,22 @@ namespace UnityEngine
 
         public float GetHeight(int x, int y) => m_Heights[y, x] * size.y;
         public TerrainLayer[] terrainLayers { get; set; } = new TerrainLayer[0];
+        public TreePrototype[] treePrototypes { get; set; } = new TreePrototype[0];
+        /// <summary>The trees: positions normalized to the terrain (0..1 on each axis).</summary>
+        public TreeInstance[] treeInstances { get; set; } = new TreeInstance[0];
+
+        private bool[,] m_Holes;
+        /// <summary>Which heightmap cells are surface (true) or hole (false); [y, x], one less than the heightmap each way.</summary>
+        public void SetHoles(int xBase, int yBase, bool[,] holes)
+        {
+            if (m_Holes == null || m_Holes.GetLength(0) != heightmapResolution - 1)
+            {
+                m_Holes = new bool[heightmapResolution - 1, heightmapResolution - 1];
+                for (var y = 0; y < m_Holes.GetLength(0); y++)
+                    for (var x = 0; x < m_Holes.GetLength(1); x++) m_Holes[y, x] = true;
+            }
+            Paste(m_Holes, xBase, yBase, holes);
+        }
 
         /// <summary>The height at normalized coordinates (0..1), bilinear between the heightmap's samples.</summary>
         public float GetInterpolatedHeight(float x, float y)

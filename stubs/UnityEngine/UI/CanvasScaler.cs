@@ -10,6 +10,8 @@ namespace UnityEngine.UI
 
         public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
 
+        public float scaleFactor { get; set; } = 1f;
+
         [SerializeField] private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
         [SerializeField] private Vector2 m_ReferenceResolution = new Vector2(800, 600);
         [SerializeField] private ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;

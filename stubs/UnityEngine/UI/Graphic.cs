@@ -10,6 +10,7 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public RectTransform rectTransform => (RectTransform)transform;
+        public virtual Material material { get; set; }
         public Canvas canvas => GetComponentInParent<Canvas>();
         // Fades the alpha at once (no tweening frames here).
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)

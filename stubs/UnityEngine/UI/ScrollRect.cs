@@ -28,5 +28,6 @@ namespace UnityEngine.UI
 
         public virtual void OnEndDrag(PointerEventData eventData) => m_Dragging = false;
         public float verticalNormalizedPosition { get; set; } = 1f;
+        public float horizontalNormalizedPosition { get; set; }
     }
 }

@@ -1,0 +1,7 @@
+// Stand-in for the Input System's PlayerInput: the component that holds a player's actions.
+namespace UnityEngine.InputSystem
+{
+    public class PlayerInput : MonoBehaviour
+    {
+    }
+}
