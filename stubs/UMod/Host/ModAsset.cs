@@ -21,6 +21,8 @@ namespace UMod
             if (!host.Security.CanLoadAssets || !IsAlive) return null;
             if (cached != null) return cached;
             UnityEngine.Object asset = host.Bundle.LoadAsset(FullName);
+            // A prefab belongs to its mod, and so do its copies: unloading the mod destroys them.
+            if (asset is GameObject prefab) prefab.AddComponent<UMod.Shared.ModObjectIdentity>().ModIdentity = host.Identity;
             if (allowCaching) cached = asset;
             return asset;
         }

@@ -11,6 +11,9 @@ namespace UMod.Shared
         [UnityEngine.SerializeField]
         private string modGuid;
 
+        // For the serializer: a mod object's copy keeps its identity (the mod's objects are destroyed when it unloads).
+        private ModIdentity() { }
+
         public ModIdentity(string modName, string modGuid)
         {
             this.modName = modName;
