@@ -6,7 +6,7 @@ namespace UnityEngine.Rendering.HighDefinition
     {
         public static void DrawFullScreen(CommandBuffer commandBuffer, Material material, RTHandle colorBuffer, MaterialPropertyBlock properties = null, int shaderPassId = 0)
         {
-            if (colorBuffer != null) colorBuffer.rt.name = (colorBuffer.name ?? "") + " <- " + (material != null ? material.name : "null");
+            if (colorBuffer != null) colorBuffer.rt.name = (colorBuffer.name ?? "") + " <- " + (material != null ? material.shader?.name : "null");
         }
 
         public static void BlitCameraTexture(CommandBuffer cmd, RTHandle source, RTHandle destination)
