@@ -2,8 +2,18 @@
 namespace UnityEngine.Rendering
 {
     public class Volume : MonoBehaviour
+    public partial class Volume : MonoBehaviour
     {
         public VolumeProfile profile;
         public float weight = 1f;
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    // For 005's Beautify settings: the profile asset the volume shares (the stand-in has one profile per volume).
+    public partial class Volume
+    {
+        public VolumeProfile sharedProfile { get => profile; set => profile = value; }
     }
 }

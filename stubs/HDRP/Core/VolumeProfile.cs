@@ -4,6 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine.Rendering
 {
     public class VolumeProfile : ScriptableObject
+    public partial class VolumeProfile : ScriptableObject
     {
         public List<VolumeComponent> components = new List<VolumeComponent>();
 
@@ -21,5 +22,14 @@ namespace UnityEngine.Rendering
             components.Add(component);
             return component;
         }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    // For 005's Beautify settings: whether the profile holds a component of a type.
+    public partial class VolumeProfile
+    {
+        public bool Has<T>() where T : VolumeComponent => components.Exists(c => c is T);
     }
 }
