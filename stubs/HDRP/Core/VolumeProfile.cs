@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public class VolumeProfile : ScriptableObject
     public partial class VolumeProfile : ScriptableObject
     {
         public List<VolumeComponent> components = new List<VolumeComponent>();

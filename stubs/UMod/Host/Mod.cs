@@ -1,9 +1,7 @@
 // Stand-in for the UMod runtime's Mod: the entry point that loads a mod package. A package here is the stand-in's
 // plain form of a .umod file: a zip of a mod's folder (mod.info, mod.assemblies, mod.bundle, ...), or that folder
-// itself. Load unpacks the zip into a folder of installed mods and loads
-// it through ModHost.Load (the host's CurrentModPath is the mod's folder there).
-// itself. Load unpacks the zip into a folder of installed mods and loads
-// it through ModHost.Load (the host's CurrentModPath is the mod's folder there).
+// itself. Load unpacks the zip into a folder of installed mods and loads it through ModHost.Load (the host's
+// CurrentModPath is the mod's folder there).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -14,8 +12,6 @@ namespace UMod
 {
     public static class Mod
     {
-        public static ModHost Load(Uri path, bool allowAssets = true)
-        {
         /// <summary>The directory of installed mods that the game browses.</summary>
         public static ModDirectory DefaultDirectory { get; set; } = new ModDirectory(Path.Combine(Application.persistentDataPath, "Mods"));
 
@@ -40,19 +36,6 @@ namespace UMod
                 ZipFile.ExtractToDirectory(file, root);
                 directory = new ModDirectory(root);
                 modName = directory.GetModNames().FirstOrDefault();
-                if (modName == null)
-                {
-                    Debug.LogError("No mod in package " + file);
-                    return null;
-                }
-            }
-            else
-            {
-                Debug.LogError("Mod package not found: " + file);
-                return null;
-            }
-            return ModHost.Load(directory, modName, allowAssets, allowAssets);
-        }
                 if (modName == null) return ModHost.Failed(file, ModLoadError.ManifestNotFound, "No mod in package " + file);
             }
             else return ModHost.Failed(file, ModLoadError.FileNotFound, "Mod package not found: " + file);
