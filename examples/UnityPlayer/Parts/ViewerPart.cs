@@ -23,7 +23,7 @@ namespace UnityPlayer.Parts
     /// which is also how the Revit live link (--welmetor-live-link) joins. The part runs frames until the model has
     /// loaded and prints what was built.
     /// </summary>
-    public class ViewerPart : IPart
+    public partial class ViewerPart : IPart
     {
         private string _folder;
         private bool _dataLayer;
@@ -79,6 +79,8 @@ namespace UnityPlayer.Parts
             _sessionFrames = int.Parse(Program.Arg(args, "--session-frames") ?? "0");
             // --batches=N: with the live link, the viewer stays until N batches have been built
             _waitBatches = int.Parse(Program.Arg(args, "--batches") ?? "1");
+            // --do=ACTION,...: the user's actions once the model has loaded (ViewerActions.cs)
+            StartActions(args);
             Console.WriteLine("Viewer: {0} ({1})", _folder, liveLink ? "Revit live link" : _dataLayer ? "data-layer folder" : "008 project");
 
             foreach (var group in GlobalValues.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().Select(v => v.Split('/', ':')).GroupBy(v => v[0]))
@@ -214,6 +216,7 @@ namespace UnityPlayer.Parts
         {
             if (!_loaded) return false;
             if (_loadedFrame < 0) _loadedFrame = frame;
+            if (!RunActions()) return false;
             if (frame - _loadedFrame < _sessionFrames) return false;
             if (_sessionFrames > 0)
                 Console.WriteLine("Session: {0}, {1} users spawned", NetworkServer.active ? "host with " + NetworkServer.connections.Count + " connections" : NetworkClient.isConnected ? "client connected" : "not connected",

@@ -586,7 +586,7 @@ namespace WelmeTor.UnityApp
                 if (_instance != null)
                     return _instance;
 
-                _instance = new WelmeTorHubClient(HubGlobal.IsStaging ? "https://staging-api.welmetor.example/v1" : "https://api.welmetor.example/v1");
+                _instance = new WelmeTorHubClient(ServerURL ?? (HubGlobal.IsStaging ? "https://staging-api.welmetor.example/v1" : "https://api.welmetor.example/v1"));
                 return _instance;
             }
         }

@@ -22,9 +22,9 @@ namespace WelmeTor.UnityApp
                 if (HubGlobal.IsStaging)
                     _instance =
                         new BIM360HubClient(
-                            HubGlobal.IsStaging ? "https://staging-api.issuehub.example/v1" : "https://api.issuehub.example/v1");
+                            ServerURL ?? (HubGlobal.IsStaging ? "https://staging-api.issuehub.example/v1" : "https://api.issuehub.example/v1"));
                 else
-                    _instance = new BIM360HubClient("https://api.issuehub.example/v1");
+                    _instance = new BIM360HubClient(ServerURL ?? "https://api.issuehub.example/v1");
 
                 return _instance;
             }

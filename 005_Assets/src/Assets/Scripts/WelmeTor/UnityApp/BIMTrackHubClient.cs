@@ -21,9 +21,9 @@ namespace WelmeTor.UnityApp
                 if (HubGlobal.IsStaging)
                     _instance =
                         new BIMTrackHubClient(
-                            HubGlobal.IsStaging ? "https://staging-api.issuehub.example/v1" : "https://api.issuehub.example/v1");
+                            ServerURL ?? (HubGlobal.IsStaging ? "https://staging-api.issuehub.example/v1" : "https://api.issuehub.example/v1"));
                 else
-                    _instance = new BIMTrackHubClient("https://api.issuehub.example/v1");
+                    _instance = new BIMTrackHubClient(ServerURL ?? "https://api.issuehub.example/v1");
 
                 return _instance;
             }
