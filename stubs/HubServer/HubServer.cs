@@ -293,7 +293,7 @@ namespace WelmeTor.HubServer
                     return Reply.Json(Public(item), 201);
                 }
                 if (r.Method != "GET") return null;
-                var visible = items.Where(i => (string)i["$scope"] == scope).Select(Public).ToList();
+                var visible = items.Where(i => (string)i["$scope"] == scope).Select(i => WithViewports(path, i)).ToList();
                 if (!path.EndsWith("/issues")) return Reply.Json(visible);
                 int offset = r.Query.TryGetValue("offset", out var o) ? int.Parse(o) : 0;
                 int limit = r.Query.TryGetValue("limit", out var l) ? int.Parse(l) : 10;
@@ -303,7 +303,7 @@ namespace WelmeTor.HubServer
             if (found == null) return Reply.Error(404, "Not found");
             switch (r.Method)
             {
-                case "GET": return Reply.Json(Public(found));
+                case "GET": return Reply.Json(WithViewports(path, found));
                 case "PATCH":
                     foreach (var property in ((JObject)r.Json).Properties().Where(p => p.Name != "ID" && p.Name != "CreationDate"))
                         found[property.Name] = property.Value;
@@ -315,6 +315,15 @@ namespace WelmeTor.HubServer
                     return Reply.Json(true);
             }
             return null;
+        }
+
+        // An issue is served with its viewports, as the hub lists them with it.
+        JObject WithViewports(string path, JObject item)
+        {
+            var copy = Public(item);
+            if (path.EndsWith("/issues") && _collections.TryGetValue(path + "/" + (string)item["ID"] + "/viewports", out var viewports))
+                copy["Viewports"] = new JArray(viewports.Select(Public));
+            return copy;
         }
 
         JObject Find(string path)

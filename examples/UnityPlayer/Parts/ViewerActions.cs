@@ -30,6 +30,32 @@ namespace UnityPlayer.Parts
         {
             foreach (var action in (Program.Arg(args, "--do") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 _actions.Enqueue(action);
+            if (_actions.Count == 0) return;
+
+            // the session's UGC manager, as the viewer scene holds it, with placeholders for its prefabs
+            var ugc = new GameObject("UGCManager");
+            ugc.SetActive(false);
+            var ugcManager = ugc.AddComponent<UGCManager>();
+            ugcManager.RulerPrefab = Placeholder("Ruler");
+            ugcManager.CommentPrefab = Placeholder("Comment");
+            ugcManager.AnnotationFreehandPrefab = Placeholder("AnnotationFreehand");
+            ugcManager.Hover = new Material(Shader.Find("Unlit/Color")) { name = "Hover" };
+            ugcManager.Selected = new Material(Shader.Find("Unlit/Color")) { name = "Selected" };
+            ugc.SetActive(true);
+            // the issue pin (a prefab the scripts load): a pin with its graphic
+            var pin = Placeholder("UIIssuePin");
+            var graphic = new GameObject("Pin Graphic", typeof(MeshFilter), typeof(MeshRenderer));
+            graphic.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Color")) { name = "Pin" };
+            graphic.transform.SetParent(pin.transform, false);
+            Set(pin.AddComponent<WelmeTor.UnityApp.UI.Scenes.Viewer.UIIssuePin>(), "graphicTarget", graphic);
+            Resources.Register("UIIssuePin", pin.GetComponent<WelmeTor.UnityApp.UI.Scenes.Viewer.UIIssuePin>());
+        }
+
+        private static GameObject Placeholder(string name)
+        {
+            var go = new GameObject(name + " (prefab)");
+            go.SetActive(false);
+            return go;
         }
 
         /// <summary>Starts the next action when the last one is done; true when all are done.</summary>
@@ -78,6 +104,15 @@ namespace UnityPlayer.Parts
                     foreach (var issue in issues.Results.Results)
                         Console.WriteLine("[hub]   #{0} {1} '{2}' {3}", issue.Index, issue.ID, issue.Title, issue.Status);
                     break;
+                case "hub-load":
+                    // the app's refresh of the hub: its issue types and statuses, then the first page of issues
+                    UGCManager.IssueHubLoaded = false;
+                    UGCManager.Instance.ReloadHub();
+                    while (!UGCManager.IssueHubLoaded || UGCManager.Instance.isRefreshing) await Task.Delay(10);
+                    Console.WriteLine("[ugc] hub issues loaded: {0} (statuses shown: {1})", UGCManager.Instance.issueDictionary.Count, string.Join(", ", HubColorManager.FILTER_LIST));
+                    foreach (var pair in UGCManager.Instance.issueDictionary)
+                        Console.WriteLine("[ugc]   {0} '{1}' {2}, {3} pins", pair.Key, pair.Value.Title, pair.Value.Status, UGCManager.Instance.IssueGODictionary.TryGetValue(pair.Key, out var gos) ? gos.Count : 0);
+                    break;
                 case "create-issue":
                     await CreateIssue(hub, action.Length > 1 ? action[1] : "Issue");
                     break;
@@ -93,46 +128,45 @@ namespace UnityPlayer.Parts
 
         private static async Task CreateIssue(WelmeTor.Common.Hub.HubClient hub, string title)
         {
-            // the viewpoint: where the desktop camera stands and looks
-            var camera = Camera.main.transform;
-            var viewport = new Viewport
-            {
-                Name = title,
-                PerspectiveCamera = new WelmeTor.Common.Hub.PerspectiveCamera
-                {
-                    Position = new[] { camera.position.x, camera.position.y, camera.position.z },
-                    Forward = new[] { camera.forward.x, camera.forward.y, camera.forward.z },
-                    Up = new[] { camera.up.x, camera.up.y, camera.up.z },
-                    FieldOfView = Camera.main.fieldOfView
-                }
-            };
-            var created = await HubGlobal.CreateIssue(new HubIssue { Title = title, Status = "open", Type = "design", CreationDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow, CreationAuthor = HubGlobal.UserEmail });
+            // as IssueGenerator does: the issue where the desktop camera stands, its viewpoint from the camera's rotation,
+            // the hub's payload made by UGCExtensions
+            var camera = Camera.main;
+            var issue = UGCExtensions.NewIssue(HubColorManager.STATUS_ID.FirstOrDefault(), title, HubGlobal.UserEmail, DateTime.UtcNow,
+                HubColorManager.TYPE_ID.FirstOrDefault(), HubGlobal.UserEmail, DateTime.UtcNow.AddDays(7), "", "", null, null, null, null, camera.transform.position);
+            issue.props["CameraRotX"] = camera.transform.rotation.x;
+            issue.props["CameraRotY"] = camera.transform.rotation.y;
+            issue.props["CameraRotZ"] = camera.transform.rotation.z;
+            issue.props["CameraRotW"] = camera.transform.rotation.w;
+            var payload = issue.ConvertIssueToHubIssue();
+            var created = await HubGlobal.CreateIssue(HubGlobal.ConvertJSON<HubIssue>(HubGlobal.SerializeJSON(payload)));
             Check(created.ErrorMessage, "create issue");
             var id = created.Results.ID;
-            var createdViewport = await hub.CreateIssueViewport(HubGlobal.OrganizationID, HubGlobal.ProjectID, id, viewport);
-            Check(createdViewport.ErrorMessage, "create viewport");
 
             // the screenshot, as the app takes it: ScreenshotTaker renders its camera into a texture
             var taker = ScreenshotTaker.Instance ?? new GameObject("ScreenshotTaker").AddComponent<ScreenshotTaker>();
             taker.Width = 320;
             taker.Height = 180;
-            taker.RenderringCamera = taker.RenderringCamera ?? Camera.main;
+            taker.RenderringCamera = taker.RenderringCamera ?? camera;
             var bytes = taker.TakeNewScreenShot(false).EncodeToJPG();
-            var url = await HubGlobal.UploadScreenshotAndGetURL(id, bytes);
-            createdViewport.Results.Screenshot = url;
-            Check((await hub.EditIssueViewport(HubGlobal.OrganizationID, HubGlobal.ProjectID, id, createdViewport.Results)).ErrorMessage, "screenshot of the viewport");
+            var viewPoint = payload.Viewports[0];
+            viewPoint.Screenshot = await HubGlobal.UploadScreenshotAndGetURL(id, bytes);
+            viewPoint.IssueID = id;
+            var viewport = await hub.CreateIssueViewport(HubGlobal.OrganizationID, HubGlobal.ProjectID, id, HubGlobal.ConvertJSON<Viewport>(HubGlobal.SerializeJSON(viewPoint)));
+            Check(viewport.ErrorMessage, "create viewport");
             Console.WriteLine("[hub] created issue #{0} {1} '{2}', screenshot {3} bytes", created.Results.Index, id, title, bytes.Length);
 
-            // read back from the hub
+            // read back from the hub, then shown in the app (its pin) and sent to the session's other users
             var read = await hub.GetIssue(HubGlobal.OrganizationID, HubGlobal.ProjectID, id);
             Check(read.ErrorMessage, "read issue");
-            var viewports = await hub.GetIssueViewports(HubGlobal.OrganizationID, HubGlobal.ProjectID, id);
-            Check(viewports.ErrorMessage, "read viewports");
-            var first = viewports.Results.Single();
+            var hubIssue = HttpClient.ConvertJSON<WelmeTor.UnityApp.HubIssue>(HubGlobal.SerializeJSON(read.Results));
+            var first = read.Results.Viewports.Single();
             var imageBytes = await new System.Net.WebClient().DownloadDataTaskAsync(first.Screenshot);
             Console.WriteLine("[hub] read back issue {0} '{1}' ({2}): viewpoint at [{3}] looking [{4}], screenshot {5} ({6} bytes)",
                 read.Results.ID, read.Results.Title, read.Results.Status, string.Join(",", first.PerspectiveCamera.Position), string.Join(",", first.PerspectiveCamera.Forward),
                 first.Screenshot, imageBytes.Length);
+            UGCManager.Instance.GenerateSingleIssue(hubIssue);
+            HttpClientHub.Instance.SendIssue(id);
+            Console.WriteLine("[ugc] issue {0} shown with {1} pins", id, UGCManager.Instance.IssueGODictionary[id].Count);
         }
     }
 }
