@@ -36,7 +36,7 @@ namespace UnityPlayer.Parts
             var ugc = new GameObject("UGCManager");
             ugc.SetActive(false);
             var ugcManager = ugc.AddComponent<UGCManager>();
-            ugcManager.RulerPrefab = Placeholder("Ruler");
+            ugcManager.RulerPrefab = RulerPlaceholder();
             ugcManager.CommentPrefab = Placeholder("Comment");
             ugcManager.AnnotationFreehandPrefab = Placeholder("AnnotationFreehand");
             ugcManager.Hover = new Material(Shader.Find("Unlit/Color")) { name = "Hover" };
@@ -117,7 +117,8 @@ namespace UnityPlayer.Parts
                     await CreateIssue(hub, action.Length > 1 ? action[1] : "Issue");
                     break;
                 default:
-                    throw new ArgumentException("unknown action " + action[0]);
+                    DoUgc(action);
+                    break;
             }
         }
 
