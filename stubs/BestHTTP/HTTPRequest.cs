@@ -49,6 +49,8 @@ namespace BestHTTP
             {
                 var request = (HttpWebRequest)WebRequest.Create(Uri);
                 request.Method = MethodType.ToString().ToUpperInvariant();
+                // BestHTTP keeps up to 6 connections to a server (a long poll holds one), not the framework's 2
+                request.ServicePoint.ConnectionLimit = Math.Max(request.ServicePoint.ConnectionLimit, 6);
                 if (HTTPManager.Proxy != null) request.Proxy = new WebProxy(HTTPManager.Proxy.Address);
                 var body = RawData;
                 foreach (var header in m_Headers)

@@ -49,6 +49,7 @@ namespace UnityPlayer.Parts
             graphic.transform.SetParent(pin.transform, false);
             Set(pin.AddComponent<WelmeTor.UnityApp.UI.Scenes.Viewer.UIIssuePin>(), "graphicTarget", graphic);
             Resources.Register("UIIssuePin", pin.GetComponent<WelmeTor.UnityApp.UI.Scenes.Viewer.UIIssuePin>());
+            StartSession();
         }
 
         private static GameObject Placeholder(string name)
@@ -117,7 +118,7 @@ namespace UnityPlayer.Parts
                     await CreateIssue(hub, action.Length > 1 ? action[1] : "Issue");
                     break;
                 default:
-                    DoUgc(action);
+                    await DoSession(action);
                     break;
             }
         }
