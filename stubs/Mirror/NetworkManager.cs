@@ -83,6 +83,9 @@ namespace Mirror
                             conn.Send(new SyncObjectMessage { netId = existing.netId, behaviour = behaviour.BehaviourIndex, index = syncObject.m_Index, payload = change });
             }
             var player = Instantiate(playerPrefab);
+            // the scene keeps the player prefab inactive so that it doesn't run; its spawned copy is active, as the
+            // engine's copy of a prefab asset is
+            player.SetActive(true);
             conn.identity = player;
             var identity = player.GetComponent<NetworkIdentity>() ?? player.AddComponent<NetworkIdentity>();
             identity.netId = s_NextNetId++;
@@ -98,6 +101,7 @@ namespace Mirror
             if (NetworkServer.active) return; // a host's client shares the server's objects
             if (NetworkIdentity.s_Spawned.ContainsKey(msg.netId)) return;
             var player = Instantiate(playerPrefab);
+            player.SetActive(true);
             var identity = player.GetComponent<NetworkIdentity>() ?? player.AddComponent<NetworkIdentity>();
             identity.netId = msg.netId;
             identity.hasAuthority = msg.isOwner;

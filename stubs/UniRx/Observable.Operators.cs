@@ -10,10 +10,16 @@ namespace UniRx
 {
     public static partial class Observable
     {
-        // The frame count, once per frame after the scripts' Update (the player loop's Updated event).
+        // The frame count, once per frame after the scripts' Update (the player loop's Updated event). As UniRx's
+        // dispatcher does, an exception thrown by a subscriber is logged and ends that stream, not the frame.
         public static IObservable<long> EveryUpdate() => Rx.Create<long>(observer =>
         {
-            Action tick = () => observer.OnNext(Time.frameCount);
+            Action tick = null;
+            tick = () =>
+            {
+                try { observer.OnNext(Time.frameCount); }
+                catch (Exception e) { PlayerLoop.Updated -= tick; Debug.LogException(e); }
+            };
             PlayerLoop.Updated += tick;
             return Disposable.Create(() => PlayerLoop.Updated -= tick);
         });

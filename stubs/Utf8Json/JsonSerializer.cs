@@ -6,8 +6,10 @@ namespace Utf8Json
 {
     public static class JsonSerializer
     {
-        public static byte[] Serialize<T>(T value) => Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(value));
+        private static readonly Newtonsoft.Json.JsonSerializerSettings Settings = new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new UnityValueContractResolver() };
 
-        public static T Deserialize<T>(byte[] bytes) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(bytes));
+        public static byte[] Serialize<T>(T value) => Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(value, Settings));
+
+        public static T Deserialize<T>(byte[] bytes) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(bytes), Settings);
     }
 }

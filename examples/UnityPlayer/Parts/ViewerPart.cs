@@ -32,6 +32,7 @@ namespace UnityPlayer.Parts
         private int _sessionFrames, _loadedFrame = -1, _batches, _waitBatches = 1;
         private WelmeTor.UnityApp.LiveLink.Builder _builder;
         private GameObject _rendererRoot, _colliderRoot;
+        private ViewerActions _actions;
 
         public string Name => "Viewer";
 
@@ -112,6 +113,8 @@ namespace UnityPlayer.Parts
             networkManager.AdapterObject = adapterObject;
             networkManager.UserPrefab = new GameObject("User (prefab)");
             networkManager.UserPrefab.SetActive(false);
+            // the user's actions (--tool=NAME --click=X,Y...): the user prefab with its tools
+            _actions = ViewerActions.FromArguments(args, networkManager);
 
             // the renderer's shaders are assets: plain placeholders stand for them
             foreach (var shader in new[] { "Shaders/BlurEffectConeTaps", "Shaders/GIMoveToGIMap", "Shaders/GIProxy", "Shaders/SampleEnvironment", "Shaders/ScreenSpaceBuffer", "Shaders/ScreenSpaceReflection" })
@@ -201,6 +204,7 @@ namespace UnityPlayer.Parts
                     Console.WriteLine("[viewer] batch {0} built: {1} renderers in the scene", batch, _rendererRoot.transform.childCount);
                     _loaded = ++_batches >= _waitBatches;
                 }, Debug.Log);
+                ViewerToolReport.DataLayer = _builder.Transport;
             }
         }
 
@@ -215,6 +219,7 @@ namespace UnityPlayer.Parts
             if (!_loaded) return false;
             if (_loadedFrame < 0) _loadedFrame = frame;
             if (frame - _loadedFrame < _sessionFrames) return false;
+            if (_actions != null && !_actions.Update()) return false;
             if (_sessionFrames > 0)
                 Console.WriteLine("Session: {0}, {1} users spawned", NetworkServer.active ? "host with " + NetworkServer.connections.Count + " connections" : NetworkClient.isConnected ? "client connected" : "not connected",
                     Object.FindObjectsOfType<NetworkIdentity>(true).Length);

@@ -22,7 +22,8 @@ namespace UnityEngine
         public void SetIKPosition(AvatarIKGoal goal, Vector3 position) => m_IKPositions[goal] = position;
         public Vector3 GetIKPosition(AvatarIKGoal goal) => m_IKPositions.TryGetValue(goal, out var v) ? v : Vector3.zero;
         public void SetIKPositionWeight(AvatarIKGoal goal, float weight) => m_IKWeights[goal] = weight;
-        public Transform GetBoneTransform(HumanBodyBones bone) => null;
+        // a humanoid's bones: the transforms under the animator named after them (e.g. "LeftFoot"), or none
+        public Transform GetBoneTransform(HumanBodyBones bone) => System.Linq.Enumerable.FirstOrDefault(GetComponentsInChildren<Transform>(true), t => t.name == bone.ToString());
         public Vector3 bodyPosition { get; set; }
         public void SetIKRotation(AvatarIKGoal goal, Quaternion rotation) { }
         public void SetIKRotationWeight(AvatarIKGoal goal, float weight) { }

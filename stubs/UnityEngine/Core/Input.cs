@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Input: the player here has no keyboard, mouse buttons, touch screen, gyroscope or location
 // device, so no key or button is ever pressed, there are no touches and the location service never runs; the pointer
-// position is the one that the player sets.
+// position is the one that the player sets, and so are its clicks (PressMouseButton).
 namespace UnityEngine
 {
     public static class Input
@@ -15,9 +15,14 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButton(int button) => s_Pressed.TryGetValue(button, out var frame) && frame == Time.frameCount;
+        public static bool GetMouseButtonDown(int button) => s_Pressed.TryGetValue(button, out var frame) && frame == Time.frameCount;
+        public static bool GetMouseButtonUp(int button) => s_Pressed.TryGetValue(button, out var frame) && frame + 1 == Time.frameCount;
         public static float GetAxis(string axisName) => 0;
+
+        // The player's clicks: a mouse button that the player presses is down (and held) in the next frame and up in
+        // the one after.
+        private static readonly System.Collections.Generic.Dictionary<int, int> s_Pressed = new System.Collections.Generic.Dictionary<int, int>();
+        public static void PressMouseButton(int button) => s_Pressed[button] = Time.frameCount + 1;
     }
 }

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using WelmeTor.UnityApp;
+using WelmeTor.UnityApp.Network;
+using WelmeTor.Viewer;
+using Object = UnityEngine.Object;
+
+namespace UnityPlayer.Parts
+{
+    /// <summary>
+    /// The user's actions in the viewer part (--tool=NAME --click=X,Y[;X,Y...]): the local desktop user as the
+    /// user prefab holds it (User, its pointer, desktop camera and tool manager with the user tools), spawned by the
+    /// viewer's own session; once it has started, the part switches the tool manager to the tool, clicks at the
+    /// screen positions (the mouse over the model, the left button pressed and released) and prints what each click
+    /// changed.
+    /// </summary>
+    public class ViewerActions
+    {
+        private readonly string _tool;
+        private readonly Queue<Vector2> _clicks = new Queue<Vector2>();
+        private int _step, _wait;
+        private User _user;
+
+        private ViewerActions(string tool, IEnumerable<Vector2> clicks)
+        {
+            _tool = tool;
+            foreach (var click in clicks) _clicks.Enqueue(click);
+        }
+
+        /// <summary>The actions that the arguments ask for, or null; the user prefab goes to the network manager.</summary>
+        public static ViewerActions FromArguments(string[] args, NetworkManager networkManager)
+        {
+            var tool = Program.Arg(args, "--tool");
+            var clicks = Program.Arg(args, "--click");
+            if (tool == null && clicks == null) return null;
+            // the app's layers, as its project settings name them
+            LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
+            networkManager.UserPrefab = ViewerUserRig.Build();
+            ViewerUserRig.BuildSceneServices();
+            return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))));
+        }
+
+        /// <summary>Runs after each frame once the model has loaded; true when every action is done.</summary>
+        public bool Update()
+        {
+            if (_wait-- > 0) return false;
+            switch (_step)
+            {
+                case 0:
+                    // a data-layer folder is built by the live link's Builder; the session starts as BIMManager starts it
+                    ViewerUserRig.SetWelcomeRoomCamera();
+                    // the scene's settings that the desktop camera reads: its view distance and field of view
+                    ReactiveStruct.SetGlobalValue("KBUI", "ViewDistance", 1000f);
+                    ReactiveStruct.SetGlobalValue("Settings", "FieldOfView", 60f);
+                    if (!Mirror.NetworkClient.isConnected && !Mirror.NetworkServer.active) NetworkManager.Instance.BeginOfflineSession();
+                    _step++;
+                    return false;
+                case 1:
+                    _user = User.LocalInstance;
+                    if (_user == null || !User.LocalUserStarted) return false;
+                    // the user enters the model from the welcome room
+                    _user.ChangeViewState(false);
+                    _step++;
+                    _wait = 2;
+                    return false;
+                case 2:
+                    ViewerUserRig.FrameTheModel(_user);
+                    _step++;
+                    _wait = 2;
+                    return false;
+                case 3:
+                    Console.WriteLine("[actions] local user in the model: {0}, camera at {1} looking {2}", !_user.InWelcomeRoom, _user.KBCam.transform.position, _user.KBCam.transform.forward);
+                    if (_tool != null)
+                    {
+                        var previous = _user.KBToolManager.CurrentTool;
+                        _user.KBToolManager.CurrentTool = (UserToolType)Enum.Parse(typeof(UserToolType), _tool, true);
+                        Console.WriteLine("[actions] tool {0} -> {1} (active: {2})", previous, _user.KBToolManager.CurrentTool,
+                            string.Join(", ", _user.KBToolManager.GetComponentsInChildren<UserTool>().Select(t => t.GetToolType())));
+                    }
+                    _step++;
+                    _wait = 2;
+                    return false;
+                case 4:
+                    if (_clicks.Count == 0) return true;
+                    var at = _clicks.Dequeue();
+                    Input.mousePosition = new Vector3(at.x, at.y, 0);
+                    _step++;
+                    _wait = 2;
+                    return false;
+                case 5:
+                    var pointer = _user.KBToolManager.Pointer;
+                    var hit = pointer.GetRaycastHit(out var rayHit);
+                    Console.WriteLine("[actions] click at {0}: {1}", Input.mousePosition,
+                        hit ? string.Format("hits {0} at {1}", rayHit.collider.name, rayHit.point) : "hits nothing");
+                    Input.PressMouseButton(0);
+                    _step++;
+                    _wait = 4;
+                    return false;
+                default:
+                    ViewerToolReport.Print(_user);
+                    _step = 4;
+                    return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using WelmeTor.UnityApp;
+
+namespace UnityPlayer.Parts
+{
+    /// <summary>What the user's last click changed, as the viewer's state holds it: the tool, the selected element
+    /// and its BIM properties, the user generated content (measurements, comments...).</summary>
+    public static class ViewerToolReport
+    {
+        /// <summary>The data layer of a folder that the live link's Builder reads (null for an 008 project).</summary>
+        public static WelmeTor.FileStream.Transport DataLayer;
+
+        public static void Print(User user)
+        {
+            Console.WriteLine("[actions] tool {0}, selected element {1}", user.KBToolManager.CurrentTool, user.SelectedElementId);
+            if (user.SelectedElementId < 0) return;
+            // an 008 project: BIMManager reads the property (a data-layer folder has no BuilderFactory for it)
+            if (DataLayer == null && BIMManager.Instance.TryGetProperty(user.SelectedElementId, out var property))
+            {
+                Console.WriteLine("[actions]   {0} ({1}, element {2})", property.Name, property.Category, property.ResourceId);
+                Print(property.Parameters.Values);
+                return;
+            }
+            // a data-layer folder: the element's meta, then its property in the data layer
+            var element = BIMManager.GetAllMetaOf<ElementMeta>().Values.Select(m => m.BIMData as WelmeTor.BIM.Element)
+                .FirstOrDefault(e => e != null && e.SourceID == user.SelectedElementId.ToString());
+            if (element != null && DataLayer != null && DataLayer.TryGet(element.PropertyId, out WelmeTor.BIM.Property bimProperty))
+            {
+                Console.WriteLine("[actions]   {0} ({1}, element {2})", bimProperty.Name, bimProperty.Category, element.SourceID);
+                Print(bimProperty.Parameters.Values);
+            }
+        }
+
+        private static void Print(IEnumerable<KeyValuePair<string, Dictionary<string, string>>> groups)
+        {
+            foreach (var group in groups)
+                foreach (var parameter in group.Value)
+                    Console.WriteLine("[actions]   {0}/{1} = {2}", group.Key, parameter.Key, parameter.Value);
+        }
+    }
+}

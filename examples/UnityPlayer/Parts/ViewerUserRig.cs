@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Mirror;
+using UnityEngine;
+using WelmeTor.UnityApp;
+using WelmeTor.UnityApp.Network.Adapter;
+using WelmeTor.UnityApp.UI;
+using Object = UnityEngine.Object;
+
+namespace UnityPlayer.Parts
+{
+    /// <summary>
+    /// The user prefab of the viewer scene, which is an engine asset and not written: a plain placeholder made of the
+    /// components that the app's scripts look up (User with its network view, the desktop user, its camera with the
+    /// desktop camera controller, the pointer, the tool manager and one object per user tool, the XR rig and the third
+    /// person avatar, which stay off on the desktop), and the scene's services that the user's scripts reach by their
+    /// instances.
+    /// </summary>
+    public static class ViewerUserRig
+    {
+        public static GameObject Build()
+        {
+            var user = new GameObject("User (prefab)");
+            user.SetActive(false);
+            user.AddComponent<NetworkIdentity>();
+            user.AddComponent<VRCMirrorNetViewAdapter>();
+            var userScript = user.AddComponent<User>();
+
+            // the desktop side wakes when User.Start turns it on, once the user has its authority
+            var desktop = Child(user, "Desktop User");
+            desktop.SetActive(false);
+            var ui = Child(desktop, "Desktop UI", typeof(CanvasGroup));
+            ui.SetActive(false);
+            var desktopUser = desktop.AddComponent<DesktopUser>();
+            Set(desktopUser, "_uiForDesktopUser", ui.AddComponent<UserUIRoot>());
+            userScript.DesktopUserInstance = desktopUser;
+            var pointer = desktop.AddComponent<PointerManager>();
+            Set(pointer, "_effectiveLayer", (LayerMask)~0);
+            var tools = Child(desktop, "KB Tools");
+            userScript.KBToolManager = tools.AddComponent<UserToolManager>();
+            AddTool<Inspector>(tools, UserToolType.Inspector);
+            AddTool<Teleport>(tools, UserToolType.Teleport);
+            AddTool<AxisMeasurement>(tools, UserToolType.AxisMeasurement).Also(t => Set(t, "_rulerPreview", NewRuler(t.gameObject)));
+            AddTool<TwoPointMeasurement>(tools, UserToolType.TwoPointsMeasurement).Also(t => Set(t, "_rulerPreview", NewRuler(t.gameObject)));
+            AddTool<SectionCut>(tools, UserToolType.SectionCut);
+            AddTool<Screenshot>(tools, UserToolType.ScreenShot);
+            // the tools take the user's clicks before the camera's navigation does (the scene's script order)
+            var camera = Child(desktop, "KB Camera");
+            userScript.KBCam = camera.AddComponent<Camera>();
+            camera.AddComponent<DesktopCameraController>().Cam = userScript.KBCam;
+
+            userScript.XRCam = Child(user, "XR Camera").AddComponent<Camera>();
+            var xr = Child(user, "XR Rig");
+            xr.SetActive(false);
+            userScript.XRRig = xr.AddComponent<XRUserRigController>();
+            foreach (var part in new[] { "LeftHand", "RightHand", "HeadHolder", "Neck", "Eye", "Body", "NameTag", "ChatIndicator", "RigHolder" })
+                typeof(XRUserRigController).GetField(part).SetValue(userScript.XRRig, Child(xr, part).transform);
+            userScript.XRToolManager = Child(xr, "XR Tools").AddComponent<UserToolManager>();
+            var avatar = Child(user, "Third Person Avatar");
+            avatar.SetActive(false);
+            var avatarScript = userScript.ThirdPersonAvatar = avatar.AddComponent<ThirdPersonAvatarController>();
+            // the avatar's body is the user's third person model, which stays awake beside the (inactive) avatar
+            avatarScript._body = Child(user, "ThirdPersonModel");
+            Set(userScript, "thirdPersonModel", avatarScript._body);
+            var model = Child(avatarScript._body, "Model", typeof(Animator));
+            foreach (var part in new[] { "chest", "cornerL", "cornerR", "left", "right", "mixamorig:Hips", "LeftFoot", "RightFoot" }) Child(model, part);
+            model.AddComponent<IKController>();
+            Set(avatarScript, "_mesh", model.transform);
+            avatarScript.orbitTarget = Child(avatar, "Orbit Target").transform;
+            avatarScript._tag = Child(avatar, "Tag");
+            avatarScript._chatIndicator = Child(avatar, "Chat Indicator");
+            avatarScript._text = avatarScript._tag.AddComponent<TMPro.TextMeshPro>();
+            return user;
+        }
+
+        /// <summary>The scene's services that the user and its tools reach through their instances.</summary>
+        public static void BuildSceneServices()
+        {
+            new GameObject("SessionManager").AddComponent<SessionManager>();
+            new GameObject("VoiceChatWrapper", typeof(Dissonance.DissonanceComms), typeof(Dissonance.VoiceBroadcastTrigger)).AddComponent<VoiceChatWrapper>();
+            new GameObject("HoverHandlerManager").AddComponent<HoverHandlerManager>();
+            new GameObject("CursorSpriteManager").AddComponent<CursorSpriteManager>();
+            new GameObject("Dialogue").AddComponent<DialogueController>();
+            new GameObject("UGCManager").AddComponent<UGCManager>();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        }
+
+        /// <summary>The welcome room's place of the desktop camera, which the scene gives BIMManager: above the table.</summary>
+        public static void SetWelcomeRoomCamera()
+        {
+            var setup = new GameObject("Desktop Camera Setup").transform;
+            var table = (GameObject)typeof(BIMManager).GetField("Table", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(BIMManager.Instance);
+            setup.position = table.transform.position + new Vector3(0, 2, -2);
+            setup.LookAt(table.transform.position);
+            Set(BIMManager.Instance, "_desireDesktopCamSetup", setup);
+        }
+
+        /// <summary>Puts the user's desktop camera in front of the model's colliders, looking at their middle from above.</summary>
+        public static void FrameTheModel(User user)
+        {
+            var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.GetComponentInParent<User>() == null && c.bounds.size != Vector3.zero).ToList();
+            if (colliders.Count == 0) return;
+            var bounds = colliders[0].bounds;
+            foreach (var c in colliders) bounds.Encapsulate(c.bounds);
+            var position = bounds.center + new Vector3(0, 0.5f, -1).normalized * bounds.extents.magnitude * 2.5f;
+            user.SetKBCameraPos(position, false);
+            user.SetKBCameraRot(Quaternion.LookRotation(bounds.center - position), false);
+        }
+
+        private static T AddTool<T>(GameObject tools, UserToolType type) where T : UserTool
+        {
+            var tool = Child(tools, type.ToString());
+            tool.SetActive(false);
+            var script = tool.AddComponent<T>();
+            Set(script, "_toolType", type);
+            Set(script, "_effectiveLayer", (LayerMask)~0);
+            return script;
+        }
+
+        private static Ruler NewRuler(GameObject tool)
+        {
+            var ruler = Child(tool, "Ruler Preview");
+            var script = ruler.AddComponent<Ruler>();
+            foreach (var part in new[] { "Line", "Unit", "StartPoint", "EndPoint", "TextAnchor", "Collider", "SelectedHighlight" })
+                typeof(Ruler).GetField(part).SetValue(script, Child(ruler, part));
+            return script;
+        }
+
+        private static T Also<T>(this T value, Action<T> action)
+        {
+            action(value);
+            return value;
+        }
+
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            foreach (var component in components) child.AddComponent(component);
+            return child;
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var f = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f == null) continue;
+                f.SetValue(target, value);
+                return;
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}
