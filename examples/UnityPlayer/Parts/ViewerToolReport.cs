@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using WelmeTor.UnityApp;
 
 namespace UnityPlayer.Parts
@@ -16,6 +17,9 @@ namespace UnityPlayer.Parts
         public static void Print(User user)
         {
             Console.WriteLine("[actions] tool {0}, selected element {1}", user.KBToolManager.CurrentTool, user.SelectedElementId);
+            // the measurement tools' rulers shown (their previews and the measurements placed)
+            foreach (var ruler in Object.FindObjectsOfType<Ruler>().Where(r => r.Line.activeInHierarchy))
+                Console.WriteLine("[actions]   ruler {0} from {1} to {2}", ruler.Unit.GetComponent<TMPro.TextMeshPro>()?.text, ruler.StartPoint.transform.position, ruler.EndPoint.transform.position);
             if (user.SelectedElementId < 0) return;
             // an 008 project: BIMManager reads the property (a data-layer folder has no BuilderFactory for it)
             if (DataLayer == null && BIMManager.Instance.TryGetProperty(user.SelectedElementId, out var property))

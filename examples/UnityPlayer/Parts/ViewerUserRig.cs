@@ -41,10 +41,11 @@ namespace UnityPlayer.Parts
             userScript.KBToolManager = tools.AddComponent<UserToolManager>();
             AddTool<Inspector>(tools, UserToolType.Inspector);
             AddTool<Teleport>(tools, UserToolType.Teleport);
-            AddTool<AxisMeasurement>(tools, UserToolType.AxisMeasurement).Also(t => Set(t, "_rulerPreview", NewRuler(t.gameObject)));
+            AddTool<AxisMeasurement>(tools, UserToolType.AxisMeasurement).Also(t => Set(t, "_rulerPreview", NewRuler(t.gameObject)))
+                .Also(t => Set(t, "_axisRulerMask", (LayerMask)LayerMask.GetMask("Inspection")));
             AddTool<TwoPointMeasurement>(tools, UserToolType.TwoPointsMeasurement).Also(t => Set(t, "_rulerPreview", NewRuler(t.gameObject)));
             AddTool<SectionCut>(tools, UserToolType.SectionCut);
-            AddTool<Screenshot>(tools, UserToolType.ScreenShot);
+            AddTool<Screenshot>(tools, UserToolType.ScreenShot).Also(t => Set(t, "_cameraOverlayFrame", Child(t.gameObject, "Camera Overlay Frame")));
             // the tools take the user's clicks before the camera's navigation does (the scene's script order)
             var camera = Child(desktop, "KB Camera");
             userScript.KBCam = camera.AddComponent<Camera>();
@@ -84,6 +85,15 @@ namespace UnityPlayer.Parts
             new GameObject("Dialogue").AddComponent<DialogueController>();
             new GameObject("UGCManager").AddComponent<UGCManager>();
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var screenshots = new GameObject("ScreenshotTaker");
+            screenshots.SetActive(false);
+            screenshots.AddComponent<ScreenshotTaker>().RenderringCamera = Child(screenshots, "Screenshot Camera", typeof(Camera)).GetComponent<Camera>();
+            screenshots.SetActive(true);
+            // the pointer's cursor prefab: its sprite image
+            var cursor = new GameObject("NewPointerCursor");
+            cursor.SetActive(false);
+            cursor.AddComponent<PointerCursor>().CurrentMat = Child(cursor, "Image", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+            Resources.Register("NewPointerCursor", cursor);
         }
 
         /// <summary>The welcome room's place of the desktop camera, which the scene gives BIMManager: above the table.</summary>
@@ -99,7 +109,7 @@ namespace UnityPlayer.Parts
         /// <summary>Puts the user's desktop camera in front of the model's colliders, looking at their middle from above.</summary>
         public static void FrameTheModel(User user)
         {
-            var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.GetComponentInParent<User>() == null && c.bounds.size != Vector3.zero).ToList();
+            var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.gameObject.layer == LayerMask.NameToLayer("Inspection")).ToList();
             if (colliders.Count == 0) return;
             var bounds = colliders[0].bounds;
             foreach (var c in colliders) bounds.Encapsulate(c.bounds);
@@ -124,6 +134,8 @@ namespace UnityPlayer.Parts
             var script = ruler.AddComponent<Ruler>();
             foreach (var part in new[] { "Line", "Unit", "StartPoint", "EndPoint", "TextAnchor", "Collider", "SelectedHighlight" })
                 typeof(Ruler).GetField(part).SetValue(script, Child(ruler, part));
+            script.Line.AddComponent<LineRenderer>().material = new Material(Shader.Find("Unlit/Color")) { name = "Ruler line" };
+            script.Unit.AddComponent<TMPro.TextMeshPro>();
             return script;
         }
 

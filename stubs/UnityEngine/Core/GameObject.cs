@@ -174,11 +174,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A primitive with its MeshFilter, MeshRenderer (the default material) and MeshCollider; the stand-in builds the Quad (1 x 1 about the origin, facing -z).</summary>
+        /// <summary>A primitive with its MeshFilter, MeshRenderer (the default material) and MeshCollider; the stand-in builds the Quad (1 x 1 about the origin, facing -z);
+        /// the other primitives are their bounding boxes (1 x 1 x 1, the cylinder and capsule 2 high, the plane 10 x 10 flat).</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
-            if (type != PrimitiveType.Quad) throw new NotSupportedException("The stand-in builds only the Quad primitive.");
-            var mesh = new Mesh
+            var size = type == PrimitiveType.Plane ? new Vector3(10, 0, 10) : type == PrimitiveType.Cylinder || type == PrimitiveType.Capsule ? new Vector3(1, 2, 1) : Vector3.one;
+            var mesh = type != PrimitiveType.Quad ? new Mesh
+            {
+                name = type.ToString(),
+                vertices = Enumerable.Range(0, 8).Select(i => Vector3.Scale(size, new Vector3((i & 1) - 0.5f, (i >> 1 & 1) - 0.5f, (i >> 2 & 1) - 0.5f))).ToArray(),
+                triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 }
+            } : new Mesh
             {
                 name = "Quad",
                 vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) },
