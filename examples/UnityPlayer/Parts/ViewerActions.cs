@@ -69,6 +69,7 @@ namespace UnityPlayer.Parts
                     _wait = 2;
                     return false;
                 case 2:
+                    if (_user.InWelcomeRoom) return false;
                     ViewerUserRig.FrameTheModel(_user);
                     _step++;
                     _wait = 2;

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using WelmeTor.UnityApp;
+using WelmeTor.Viewer;
 
 namespace UnityPlayer.Parts
 {
@@ -20,6 +21,10 @@ namespace UnityPlayer.Parts
             // the measurement tools' rulers shown (their previews and the measurements placed)
             foreach (var ruler in Object.FindObjectsOfType<Ruler>().Where(r => r.Line.activeInHierarchy))
                 Console.WriteLine("[actions]   ruler {0} from {1} to {2}", ruler.Unit.GetComponent<TMPro.TextMeshPro>()?.text, ruler.StartPoint.transform.position, ruler.EndPoint.transform.position);
+            // the section cut: the section box that the session holds, the planes that the ray casts keep to
+            if (ReactiveStruct.GetGlobalValue<bool>("Session", "SectionBoxFront"))
+                Console.WriteLine("[actions]   section box at {0}, turned {1} degrees, front plane on; cut planes: {2}", ReactiveStruct.GetGlobalValue<string>("Session", "SectionBoxPos"),
+                    ReactiveStruct.GetGlobalValue<float>("Session", "SectionBoxRotation"), string.Join("; ", RaycastWrapper.SectionCutPlanes.Select(p => p.normal + " at " + p.distance)));
             if (user.SelectedElementId < 0) return;
             // an 008 project: BIMManager reads the property (a data-layer folder has no BuilderFactory for it)
             if (DataLayer == null && BIMManager.Instance.TryGetProperty(user.SelectedElementId, out var property))

@@ -85,6 +85,8 @@ namespace UnityPlayer.Parts
             new GameObject("Dialogue").AddComponent<DialogueController>();
             new GameObject("UGCManager").AddComponent<UGCManager>();
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            // the global values (settings, the session's section box...) applied to the renderer
+            new GameObject("ReactToGlobalValues").AddComponent<WelmeTor.Viewer.ReactToGlobalValues>();
             var screenshots = new GameObject("ScreenshotTaker");
             screenshots.SetActive(false);
             screenshots.AddComponent<ScreenshotTaker>().RenderringCamera = Child(screenshots, "Screenshot Camera", typeof(Camera)).GetComponent<Camera>();
