@@ -23,6 +23,7 @@ namespace UnityPlayer.Parts
         private readonly string _tool;
         private readonly Queue<Vector2> _clicks = new Queue<Vector2>();
         private int _step, _wait;
+        private float _pressedAt;
         private User _user;
 
         private ViewerActions(string tool, IEnumerable<Vector2> clicks)
@@ -57,6 +58,7 @@ namespace UnityPlayer.Parts
                     // the scene's settings that the desktop camera reads: its view distance and field of view
                     ReactiveStruct.SetGlobalValue("KBUI", "ViewDistance", 1000f);
                     ReactiveStruct.SetGlobalValue("Settings", "FieldOfView", 60f);
+                    ReactiveStruct.SetGlobalValue("KBUI", "UserHeight", 1.7f);
                     if (!Mirror.NetworkClient.isConnected && !Mirror.NetworkServer.active) NetworkManager.Instance.BeginOfflineSession();
                     _step++;
                     return false;
@@ -99,10 +101,13 @@ namespace UnityPlayer.Parts
                     Console.WriteLine("[actions] click at {0}: {1}", Input.mousePosition,
                         hit ? string.Format("hits {0} at {1}", rayHit.collider.name, rayHit.point) : "hits nothing");
                     Input.PressMouseButton(0);
+                    _pressedAt = Time.time;
                     _step++;
                     _wait = 4;
                     return false;
                 default:
+                    // the camera's moves are smoothed over a fraction of a second
+                    if (Time.time < _pressedAt + 1f) return false;
                     ViewerToolReport.Print(_user);
                     _step = 4;
                     return false;

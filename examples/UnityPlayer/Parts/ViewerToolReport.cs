@@ -17,7 +17,8 @@ namespace UnityPlayer.Parts
 
         public static void Print(User user)
         {
-            Console.WriteLine("[actions] tool {0}, selected element {1}", user.KBToolManager.CurrentTool, user.SelectedElementId);
+            Console.WriteLine("[actions] tool {0}, selected element {1}, camera at {2}, sun at {3} degrees", user.KBToolManager.CurrentTool, user.SelectedElementId,
+                user.KBCam.transform.position, WelmeTorRenderControl.GetGlobalInstance().SunElevation);
             // the measurement tools' rulers shown (their previews and the measurements placed)
             foreach (var ruler in Object.FindObjectsOfType<Ruler>().Where(r => r.Line.activeInHierarchy))
                 Console.WriteLine("[actions]   ruler {0} from {1} to {2}", ruler.Unit.GetComponent<TMPro.TextMeshPro>()?.text, ruler.StartPoint.transform.position, ruler.EndPoint.transform.position);

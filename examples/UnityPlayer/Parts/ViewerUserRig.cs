@@ -45,6 +45,10 @@ namespace UnityPlayer.Parts
                 .Also(t => Set(t, "_axisRulerMask", (LayerMask)LayerMask.GetMask("Inspection")));
             AddTool<TwoPointMeasurement>(tools, UserToolType.TwoPointsMeasurement).Also(t => Set(t, "_rulerPreview", NewRuler(t.gameObject)));
             AddTool<SectionCut>(tools, UserToolType.SectionCut);
+            AddTool<CommentManager>(tools, UserToolType.Comment);
+            AddTool<FreeHandAnnotation>(tools, UserToolType.FreeHandAnnotation);
+            AddTool<CreateAndPlace>(tools, UserToolType.CreateAndPlace);
+            AddTool<SunPlacement>(tools, UserToolType.SunPlacement).Also(t => Set(t, "SunPlacementBeam", new Material(Shader.Find("Unlit/Color")) { name = "Sun placement beam" }));
             AddTool<Screenshot>(tools, UserToolType.ScreenShot).Also(t => Set(t, "_cameraOverlayFrame", Child(t.gameObject, "Camera Overlay Frame")));
             // the tools take the user's clicks before the camera's navigation does (the scene's script order)
             var camera = Child(desktop, "KB Camera");
