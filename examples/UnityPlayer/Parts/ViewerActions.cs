@@ -22,13 +22,17 @@ namespace UnityPlayer.Parts
     {
         private readonly string _tool;
         private readonly Queue<Vector2> _clicks = new Queue<Vector2>();
+        private readonly Queue<string[]> _keys = new Queue<string[]>();
         private int _step, _wait;
         private float _pressedAt;
+        private bool _keysHeld;
         private User _user;
 
-        private ViewerActions(string tool, IEnumerable<Vector2> clicks)
+        private ViewerActions(string tool, IEnumerable<Vector2> clicks, string keys)
         {
             _tool = tool;
+            foreach (var key in (keys ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                _keys.Enqueue(key.Split(':'));
             foreach (var click in clicks) _clicks.Enqueue(click);
         }
 
@@ -37,13 +41,28 @@ namespace UnityPlayer.Parts
         {
             var tool = Program.Arg(args, "--tool");
             var clicks = Program.Arg(args, "--click");
-            if (tool == null && clicks == null) return null;
+            var keys = Program.Arg(args, "--keys");
+            if (tool == null && clicks == null && keys == null) return null;
             // the app's layers, as its project settings name them
             LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
             networkManager.UserPrefab = ViewerUserRig.Build();
             ViewerUserRig.BuildSceneServices();
             return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))));
+                .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys);
+        }
+
+        // --keys=KEY:FRAMES[;...]: the desktop camera's keys (W, A, S, D, Q, E, the arrows...) held one after the other
+        private bool Keys()
+        {
+            if (_keysHeld) Console.WriteLine("[actions] camera at {0} looking {1}", _user.KBCam.transform.position, _user.KBCam.transform.forward);
+            _keysHeld = false;
+            if (_keys.Count == 0) return true;
+            var key = _keys.Dequeue();
+            Input.HoldKey((KeyCode)Enum.Parse(typeof(KeyCode), key[0], true), int.Parse(key[1]));
+            Console.WriteLine("[actions] key {0} held {1} frames, camera control {2}", key[0], key[1], DesktopCameraController.Instance.ControlType);
+            _keysHeld = true;
+            _wait = int.Parse(key[1]) + 30;
+            return false;
         }
 
         /// <summary>Runs after each frame once the model has loaded; true when every action is done.</summary>
@@ -89,7 +108,7 @@ namespace UnityPlayer.Parts
                     _wait = 2;
                     return false;
                 case 4:
-                    if (_clicks.Count == 0) return true;
+                    if (_clicks.Count == 0) return Keys();
                     var at = _clicks.Dequeue();
                     Input.mousePosition = new Vector3(at.x, at.y, 0);
                     _step++;

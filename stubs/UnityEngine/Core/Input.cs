@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Input: the player here has no keyboard, mouse buttons, touch screen, gyroscope or location
 // device, so no key or button is ever pressed, there are no touches and the location service never runs; the pointer
-// position is the one that the player sets, and so are its clicks (PressMouseButton).
+// position is the one that the player sets, and so are its clicks and keys (PressMouseButton, HoldKey).
 namespace UnityEngine
 {
     public static class Input
@@ -12,9 +12,9 @@ namespace UnityEngine
         public static LocationService location { get; } = new LocationService();
         public static Gyroscope gyro { get; } = new Gyroscope();
 
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => s_Held.TryGetValue(key, out var frames) && frames.from == Time.frameCount;
+        public static bool GetKey(KeyCode key) => s_Held.TryGetValue(key, out var frames) && frames.from <= Time.frameCount && Time.frameCount < frames.to;
+        public static bool GetKeyUp(KeyCode key) => s_Held.TryGetValue(key, out var frames) && frames.to == Time.frameCount;
         public static bool GetMouseButton(int button) => s_Pressed.TryGetValue(button, out var frame) && frame == Time.frameCount;
         public static bool GetMouseButtonDown(int button) => s_Pressed.TryGetValue(button, out var frame) && frame == Time.frameCount;
         public static bool GetMouseButtonUp(int button) => s_Pressed.TryGetValue(button, out var frame) && frame + 1 == Time.frameCount;
@@ -24,5 +24,9 @@ namespace UnityEngine
         // the one after.
         private static readonly System.Collections.Generic.Dictionary<int, int> s_Pressed = new System.Collections.Generic.Dictionary<int, int>();
         public static void PressMouseButton(int button) => s_Pressed[button] = Time.frameCount + 1;
+
+        // The player's keys: a key that the player holds is down from the next frame for that many frames, then up.
+        private static readonly System.Collections.Generic.Dictionary<KeyCode, (int from, int to)> s_Held = new System.Collections.Generic.Dictionary<KeyCode, (int from, int to)>();
+        public static void HoldKey(KeyCode key, int frames) => s_Held[key] = (Time.frameCount + 1, Time.frameCount + 1 + frames);
     }
 }
