@@ -54,7 +54,7 @@ namespace UnityPlayer.Parts
         // --keys=KEY:FRAMES[;...]: the desktop camera's keys (W, A, S, D, Q, E, the arrows...) held one after the other
         private bool Keys()
         {
-            if (_keysHeld) Console.WriteLine("[actions] camera at {0} looking {1}", _user.KBCam.transform.position, _user.KBCam.transform.forward);
+            if (_keysHeld) Console.WriteLine("[actions] camera at {0} looking {1}, tool {2}", _user.KBCam.transform.position, _user.KBCam.transform.forward, _user.KBToolManager.CurrentTool);
             _keysHeld = false;
             if (_keys.Count == 0) return true;
             var key = _keys.Dequeue();
