@@ -34,6 +34,12 @@ namespace UnityPlayer.Parts
             ui.SetActive(false);
             var desktopUser = desktop.AddComponent<DesktopUser>();
             Set(desktopUser, "_uiForDesktopUser", ui.AddComponent<UserUIRoot>());
+            // the document editor page (comments, screenshots), hidden until a tool opens it
+            var editor = Child(ui, "Document Editor", typeof(CanvasGroup)).AddComponent<UIHubDocumentEditor>();
+            editor._canvasGroup = editor.GetComponent<CanvasGroup>();
+            editor.startRecordingLayer = Child(editor.gameObject, "Start Recording");
+            editor.startRecordingLayerDescription = Child(editor.gameObject, "Start Recording Description");
+            editor.AnnotateTarget = Child(editor.gameObject, "Annotate Target", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
             userScript.DesktopUserInstance = desktopUser;
             var pointer = desktop.AddComponent<PointerManager>();
             Set(pointer, "_effectiveLayer", (LayerMask)~0);
