@@ -372,7 +372,7 @@ namespace WelmeTor.UnityApp {
 				}
 			}
 
-			if (CaveManager.Instance.UsingMVR == false && GlobalData.Settings.caveSettings.IsActive == true && CaveManager.Instance.UsingIgloo == false) {
+			if (GlobalData.Settings.caveSettings.IsActive == true && CaveManager.Instance.UsingMVR == false && CaveManager.Instance.UsingIgloo == false) {
 				if(ifOnceClearCaveDoorHide) {
 					BIMManager.Instance.UpdateHiddenDoors(HidingDoorsCave, new List<int>());
 					ifOnceClearCaveDoorHide = false;
