@@ -76,6 +76,7 @@ namespace UnityPlayer.Parts
             Set(userScript, "thirdPersonModel", avatarScript._body);
             var model = Child(avatarScript._body, "Model", typeof(Animator));
             foreach (var part in new[] { "chest", "cornerL", "cornerR", "left", "right", "mixamorig:Hips", "LeftFoot", "RightFoot" }) Child(model, part);
+            Child(avatarScript._body, "Neck");
             model.AddComponent<IKController>();
             Set(avatarScript, "_mesh", model.transform);
             avatarScript.orbitTarget = Child(avatar, "Orbit Target").transform;
