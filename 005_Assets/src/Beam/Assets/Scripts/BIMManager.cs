@@ -2482,6 +2482,7 @@ namespace WelmeTor.UnityApp
             _originalSceneBound = WelmeTor.Viewer.SceneBuilderManager.Instance.Bounding;
             LoadWelcomeRoom();
             PopulateLayerAndProjectInfo();
+            ModelLoadingFinishedHandler?.Invoke();
 
             if (ThumbnailDone)
             {
