@@ -148,7 +148,7 @@ namespace WelmeTor.UnityApp
                 if (p.type.ToLower().Contains("setting")) continue;
 
                 records.Add(string.Format("{0} {1} {2} {3} {4}",
-                        p._id, p.type, p.disabled, DateTime.UtcNow, p.uid));
+                        p._id, p.type, p.disabled, DateTime.UtcNow.ToString("M/d/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture), p.uid));
                 records.Add(p.parameters == null ? "" : p.parameters);
             }
 
