@@ -21,6 +21,7 @@ namespace UnityPlayer.Parts
     public class ViewerActions
     {
         private readonly string _tool;
+        private string _page, _choose;
         private readonly Queue<Vector2> _clicks = new Queue<Vector2>();
         private readonly Queue<string[]> _keys = new Queue<string[]>();
         private int _step, _wait;
@@ -42,13 +43,15 @@ namespace UnityPlayer.Parts
             var tool = Program.Arg(args, "--tool");
             var clicks = Program.Arg(args, "--click");
             var keys = Program.Arg(args, "--keys");
-            if (tool == null && clicks == null && keys == null) return null;
+            var page = Program.Arg(args, "--page");
+            if (tool == null && clicks == null && keys == null && page == null) return null;
             // the app's layers, as its project settings name them
             LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
             networkManager.UserPrefab = ViewerUserRig.Build();
             ViewerUserRig.BuildSceneServices();
             return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys);
+                .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys)
+                { _page = page, _choose = Program.Arg(args, "--choose") };
         }
 
         // --keys=KEY:FRAMES[;...]: the desktop camera's keys (W, A, S, D, Q, E, the arrows...) held one after the other
@@ -104,10 +107,20 @@ namespace UnityPlayer.Parts
                         Console.WriteLine("[actions] tool {0} -> {1} (active: {2})", previous, _user.KBToolManager.CurrentTool,
                             string.Join(", ", _user.KBToolManager.GetComponentsInChildren<UserTool>().Select(t => t.GetToolType())));
                     }
+                    // --page=NAME: the user's UI page (ViewerUIPages.cs)
+                    if (_page != null) ViewerUIPages.Open(_user, _page);
                     _step++;
                     _wait = 2;
                     return false;
                 case 4:
+                    if (_choose != null)
+                    {
+                        ViewerUIPages.Choose(_choose);
+                        _choose = null;
+                        _pressedAt = Time.time;
+                        _step = 6;
+                        return false;
+                    }
                     if (_clicks.Count == 0) return Keys();
                     var at = _clicks.Dequeue();
                     Input.mousePosition = new Vector3(at.x, at.y, 0);

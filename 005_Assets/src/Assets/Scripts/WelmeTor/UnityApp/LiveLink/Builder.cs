@@ -413,6 +413,13 @@ namespace WelmeTor.UnityApp.LiveLink
 
                 }, Dispatcher.MainQueueTaskScheduler()),
 
+                // project data: the master project places the levels' elevations (BIMManager.MasterProject)
+                GetSQLTask<Project>().ContinueWith(t =>
+                {
+                    foreach (var project in t.Result.Item2)
+                        BIMManager.AddOrGetMeta(project.Id, new ProjectMeta(project, project.ID == project.ProjectID), meta => meta.BIMData = project);
+                }, Dispatcher.MainQueueTaskScheduler()),
+
                 // level data
                 GetSQLTask<Level>().ContinueWith(t =>
                 {

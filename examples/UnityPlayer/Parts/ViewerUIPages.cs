@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using WelmeTor.UnityApp;
+using WelmeTor.UnityApp.UI;
+using Object = UnityEngine.Object;
+
+namespace UnityPlayer.Parts
+{
+    /// <summary>
+    /// The user's UI pages in the viewer part (--page=NAME --choose=ITEM): the page's prefab is a scene asset, so a
+    /// plain placeholder made of the controls that the page looks up is put under the local user's desktop UI root;
+    /// the part chooses the item through the page's own buttons (a left click, as the event system sends it).
+    ///   GridLevel   UIGridLevelNavigation: ITEM is a level's name (the camera goes to that level) or two grid lines'
+    ///               names A/B (the camera goes to their intersection)
+    /// </summary>
+    public static class ViewerUIPages
+    {
+        private static UIGridLevelNavigation _gridLevel;
+
+        /// <summary>Puts the page's placeholder under the user's desktop UI root; its Start builds the page.</summary>
+        public static void Open(User user, string page)
+        {
+            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel.");
+            var root = user.GetComponentInChildren<UserUIRoot>(true);
+            var go = new GameObject("Grid Level Navigation");
+            go.SetActive(false);
+            go.transform.SetParent(root.transform, false);
+            _gridLevel = go.AddComponent<UIGridLevelNavigation>();
+            Set(_gridLevel, "GridLevelNavHolder", go);
+            Set(_gridLevel, "Grid", Child(go, "Grid", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            Set(_gridLevel, "Level", Child(go, "Level", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            Set(_gridLevel, "GridButton", Child(go, "Grid Button", typeof(Button)).GetComponent<Button>());
+            Set(_gridLevel, "LevelButton", Child(go, "Level Button", typeof(Button)).GetComponent<Button>());
+            // the drop downs: a scroll view whose content holds the items (the grid's has one for each direction)
+            Set(_gridLevel, "LevelDropDown", DropDown(go, "Level Drop Down", 1));
+            Set(_gridLevel, "GridDropDown", DropDown(go, "Grid Drop Down", 2));
+            // the selection item is a prefab: an asset under an inactive holder, which runs no scripts
+            var assets = new GameObject("Grid Level Navigation prefabs (placeholders)");
+            assets.SetActive(false);
+            var item = Child(assets, "Selection Item", typeof(Button), typeof(TextMeshProUGUI));
+            Set(_gridLevel, "LevelSelectionItem", item);
+            Set(_gridLevel, "GridSelectionItem", item);
+            go.SetActive(true);
+        }
+
+        /// <summary>Chooses the item on the page opened, as the user clicks it, and prints what the page shows.</summary>
+        public static void Choose(string item)
+        {
+            var go = _gridLevel.gameObject;
+            Console.WriteLine("[page] GridLevel: levels {0}; grid lines {1}", Items(go, "Level Drop Down"), Items(go, "Grid Drop Down"));
+            var names = item.Split('/');
+            var dropDown = names.Length == 1 ? "Level" : "Grid";
+            UIFromCodePart.Click(go.transform.Find(dropDown + " Button").gameObject);
+            foreach (var name in names)
+            {
+                var button = go.transform.Find(dropDown + " Drop Down").GetComponentsInChildren<Button>()
+                    .FirstOrDefault(b => b.GetComponent<TextMeshProUGUI>().text == name);
+                if (button == null) throw new ArgumentException("--choose=" + item + ": no " + dropDown.ToLowerInvariant() + " named " + name);
+                UIFromCodePart.Click(button.gameObject);
+            }
+            Console.WriteLine("[page] GridLevel: chose {0}", item);
+        }
+
+        /// <summary>The nearest level and grid intersection that the page shows.</summary>
+        public static void Print()
+        {
+            if (_gridLevel == null) return;
+            var go = _gridLevel.gameObject;
+            Console.WriteLine("[page] GridLevel shows level '{0}', grid '{1}'", go.transform.Find("Level").GetComponent<TextMeshProUGUI>().text,
+                go.transform.Find("Grid").GetComponent<TextMeshProUGUI>().text);
+        }
+
+        private static string Items(GameObject page, string dropDown) =>
+            string.Join(", ", page.transform.Find(dropDown).GetComponentsInChildren<TextMeshProUGUI>(true).Select(t => t.text));
+
+        private static GameObject DropDown(GameObject page, string name, int contents)
+        {
+            // the page looks its contents up once it has closed the drop down, when only the drop down itself is
+            // searched: the contents (one for each direction of the grid) are on the drop down
+            var dropDown = Child(page, name, typeof(RectTransform), typeof(Canvas), typeof(ScrollRect));
+            ((RectTransform)dropDown.transform).sizeDelta = new Vector2(200, 300);
+            for (var i = 0; i < contents; i++) dropDown.AddComponent<ContentSizeFitter>();
+            return dropDown;
+        }
+
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            foreach (var component in components) child.AddComponent(component);
+            return child;
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+}
