@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using TMPro;
+using UIFromCode;
 using UnityEngine;
 using UnityEngine.UI;
 using WelmeTor.UnityApp;
@@ -20,12 +21,22 @@ namespace UnityPlayer.Parts
     public static class ViewerUIPages
     {
         private static UIGridLevelNavigation _gridLevel;
+        private static UIViewsPage _views;
 
         /// <summary>Puts the page's placeholder under the user's desktop UI root; its Start builds the page.</summary>
         public static void Open(User user, string page)
         {
-            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel.");
             var root = user.GetComponentInChildren<UserUIRoot>(true);
+            if (page == "Views")
+            {
+                // UIViewsPage builds its list from code (UIFromCode's prefabs, placeholders)
+                UIFromCodePart.RegisterPlaceholders();
+                var views = new GameObject("Views Page", typeof(RectTransform));
+                views.transform.SetParent(root.transform, false);
+                _views = views.AddComponent<UIViewsPage>();
+                return;
+            }
+            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel and Views.");
             var go = new GameObject("Grid Level Navigation");
             go.SetActive(false);
             go.transform.SetParent(root.transform, false);
@@ -50,6 +61,16 @@ namespace UnityPlayer.Parts
         /// <summary>Chooses the item on the page opened, as the user clicks it, and prints what the page shows.</summary>
         public static void Choose(string item)
         {
+            if (_views != null)
+            {
+                var buttons = _views.GetComponentsInChildren<VRUIButtonBinding>().Where(b => b.TextComponent != null).ToList();
+                Console.WriteLine("[page] Views: {0}", string.Join(", ", buttons.Select(b => b.TextComponent.text)));
+                var view = buttons.FirstOrDefault(b => b.TextComponent.text == item);
+                if (view == null) throw new ArgumentException("--choose=" + item + ": no view named " + item);
+                UIFromCodePart.Click(view.TextComponent.gameObject);
+                Console.WriteLine("[page] Views: chose {0}", item);
+                return;
+            }
             var go = _gridLevel.gameObject;
             Console.WriteLine("[page] GridLevel: levels {0}; grid lines {1}", Items(go, "Level Drop Down"), Items(go, "Grid Drop Down"));
             var names = item.Split('/');

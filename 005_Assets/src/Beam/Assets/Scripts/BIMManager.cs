@@ -1104,6 +1104,13 @@ namespace WelmeTor.UnityApp
                         });
                     }
                 }
+                else if (!File.Exists(Path.Combine(GlobalData.Options.FolderName, "data.vrc")))
+                {
+                    // a data-layer folder: the viewports that the live link's Builder keeps as metas
+                    // (with no section box: no clipping planes)
+                    _viewportsCache = GetAllMetaOf<ViewportMeta>().Values.Select(m => JsonConvert.DeserializeObject<Viewport>(JsonConvert.SerializeObject(m.BIMData))).ToList();
+                    _viewportsCache.ForEach(v => v.clippingPlanes = v.clippingPlanes ?? new List<ClippingPlane>());
+                }
                 else
                 {
                     _viewportsCache = new List<Viewport>();
