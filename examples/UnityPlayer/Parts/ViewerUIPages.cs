@@ -17,6 +17,7 @@ namespace UnityPlayer.Parts
     /// the part chooses the item through the page's own buttons (a left click, as the event system sends it).
     ///   GridLevel   UIGridLevelNavigation: ITEM is a level's name (the camera goes to that level) or two grid lines'
     ///               names A/B (the camera goes to their intersection)
+    ///   Views       UIViewsPage: ITEM is a viewport's name (the camera goes to it)
     /// </summary>
     public static class ViewerUIPages
     {
