@@ -117,6 +117,8 @@ namespace UnityPlayer.Parts
             networkManager.UserPrefab.SetActive(false);
             // the user's actions (--tool=NAME --click=X,Y...): the user prefab with its tools
             _toolActions = ViewerActions.FromArguments(args, networkManager);
+            // a session's actions (--do=wait-users...): each player spawns the same user prefab for every user
+            if (_toolActions == null && _actions.Count > 0 && args.Contains("--welmetor-multi-user")) UseUserRig(networkManager);
 
             // the renderer's shaders are assets: plain placeholders stand for them
             foreach (var shader in new[] { "Shaders/BlurEffectConeTaps", "Shaders/GIMoveToGIMap", "Shaders/GIProxy", "Shaders/SampleEnvironment", "Shaders/ScreenSpaceBuffer", "Shaders/ScreenSpaceReflection" })

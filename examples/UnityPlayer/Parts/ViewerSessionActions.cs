@@ -15,7 +15,9 @@ namespace UnityPlayer.Parts
     /// The user's actions in a multi-user session (--do=...; a host and a client, each its own player): the session's
     /// messages go through the network manager (Mirror), its UGC (chat messages) through UGCManager and the session's
     /// UGC server (the app's HttpClient on the session's server address):
-    ///   wait-users:N     waits until N players are connected (the host counts itself)
+    ///   wait-users:N     waits until N players are connected (the host counts itself) and N users are spawned,
+    ///                    then prints each User with its name and position
+    ///   wait-left:N      waits until N users are left (the other user has left), then prints them
     ///   chat:TEXT        sends a chat message, as UIChatsPage does
     ///   wait-chat:N      waits until N chat messages are shown, then prints them
     ///   end              the host ends the session: the clients are told to leave (SessionManager loads "3.Terminated")
@@ -42,8 +44,13 @@ namespace UnityPlayer.Parts
             {
                 case "wait-users":
                     var wanted = int.Parse(action[1]);
-                    while (Players() < wanted) await Task.Delay(10);
+                    while (Players() < wanted || Users().Count < wanted) await Task.Delay(10);
                     Console.WriteLine("[session] {0} players: {1}", Players(), NetworkServer.active ? "host with " + NetworkServer.connections.Count + " connections" : "client");
+                    PrintUsers();
+                    break;
+                case "wait-left":
+                    while (Users().Count > int.Parse(action[1])) await Task.Delay(10);
+                    PrintUsers();
                     break;
                 case "chat":
                     UGCManager.Instance.CreateOrUpdate(new ChatMessage(action[1]), null);
@@ -67,6 +74,21 @@ namespace UnityPlayer.Parts
                     DoUgc(action);
                     break;
             }
+        }
+
+        private void UseUserRig(NetworkManager networkManager)
+        {
+            LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
+            networkManager.UserPrefab = ViewerUserRig.Build();
+            ViewerUserRig.BuildSceneServices(false);
+        }
+
+        private static List<User> Users() => SessionManager.Instance.UserList.Where(u => u != null).ToList();
+
+        private static void PrintUsers()
+        {
+            foreach (var user in Users())
+                Console.WriteLine("[session] user '{0}'{1} at {2}", user.RxUserName.Value, user == User.LocalInstance ? " (local)" : "", user.RxKBCamPos.Value);
         }
 
         private static int Players() => NetworkServer.active ? NetworkServer.connections.Count : NetworkClient.isConnected ? 2 : 0;

@@ -87,14 +87,14 @@ namespace UnityPlayer.Parts
         }
 
         /// <summary>The scene's services that the user and its tools reach through their instances.</summary>
-        public static void BuildSceneServices()
+        public static void BuildSceneServices(bool withSessionAndUgc = true)
         {
-            new GameObject("SessionManager").AddComponent<SessionManager>();
+            if (withSessionAndUgc) new GameObject("SessionManager").AddComponent<SessionManager>();
             new GameObject("VoiceChatWrapper", typeof(Dissonance.DissonanceComms), typeof(Dissonance.VoiceBroadcastTrigger)).AddComponent<VoiceChatWrapper>();
             new GameObject("HoverHandlerManager").AddComponent<HoverHandlerManager>();
             new GameObject("CursorSpriteManager").AddComponent<CursorSpriteManager>();
             new GameObject("Dialogue").AddComponent<DialogueController>();
-            new GameObject("UGCManager").AddComponent<UGCManager>();
+            if (withSessionAndUgc) new GameObject("UGCManager").AddComponent<UGCManager>();
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             // the global values (settings, the session's section box...) applied to the renderer
             new GameObject("ReactToGlobalValues").AddComponent<WelmeTor.Viewer.ReactToGlobalValues>();
