@@ -21,6 +21,8 @@ namespace Mirror
             foreach (var behaviour in Behaviours)
             {
                 behaviour.m_Identity = this;
+                // a spawned copy keeps the sync objects that its fields hold: they belong to it
+                foreach (var syncObject in behaviour.m_SyncObjects) syncObject.m_Owner = behaviour;
                 if (isServer) behaviour.OnStartServer();
                 behaviour.OnStartClient();
                 if (hasAuthority) behaviour.OnStartAuthority();
