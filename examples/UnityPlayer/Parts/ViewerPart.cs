@@ -206,7 +206,7 @@ namespace UnityPlayer.Parts
                     Console.WriteLine("[viewer] batch {0} built: {1} renderers in the scene", batch, _rendererRoot.transform.childCount);
                     _loaded = ++_batches >= _waitBatches;
                 }, Debug.Log);
-                ViewerToolReport.DataLayer = _builder.Transport;
+                ViewerToolReport.DataLayer = BIMManager.DataLayer = _builder.Transport;
             }
         }
 

@@ -18,11 +18,13 @@ namespace UnityPlayer.Parts
     ///   GridLevel   UIGridLevelNavigation: ITEM is a level's name (the camera goes to that level) or two grid lines'
     ///               names A/B (the camera goes to their intersection)
     ///   Views       UIViewsPage: ITEM is a viewport's name (the camera goes to it)
+    ///   Info        UIInfoPage: the Inspector's selected element with its properties (no ITEM: --tool=Inspector --click=X,Y)
     /// </summary>
     public static class ViewerUIPages
     {
         private static UIGridLevelNavigation _gridLevel;
         private static UIViewsPage _views;
+        private static UIInfoPage _info;
 
         /// <summary>Puts the page's placeholder under the user's desktop UI root; its Start builds the page.</summary>
         public static void Open(User user, string page)
@@ -37,7 +39,12 @@ namespace UnityPlayer.Parts
                 _views = views.AddComponent<UIViewsPage>();
                 return;
             }
-            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel and Views.");
+            if (page == "Info")
+            {
+                OpenInfo(root);
+                return;
+            }
+            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel, Views and Info.");
             var go = new GameObject("Grid Level Navigation");
             go.SetActive(false);
             go.transform.SetParent(root.transform, false);
@@ -56,6 +63,57 @@ namespace UnityPlayer.Parts
             var item = Child(assets, "Selection Item", typeof(Button), typeof(TextMeshProUGUI));
             Set(_gridLevel, "LevelSelectionItem", item);
             Set(_gridLevel, "GridSelectionItem", item);
+            go.SetActive(true);
+        }
+
+        // UIInfoPage: its title and content spaces, filled from code (UIFromCode), and its prefabs: a property's title,
+        // a key and value row (Key, Prop), the title of the tool or of an element (with its ElementIdLabel)
+        private static void OpenInfo(UserUIRoot root)
+        {
+            UIFromCodePart.RegisterPlaceholders();
+            var go = new GameObject("Info Page", typeof(RectTransform), typeof(CanvasGroup));
+            go.SetActive(false);
+            go.transform.SetParent(root.transform, false);
+            _info = go.AddComponent<UIInfoPage>();
+            _info.PageName = "Info";
+            Set(_info, "_titleSpace", Child(go, "Title Space", typeof(RectTransform)));
+            Set(_info, "_contentSpace", Child(go, "Content Space", typeof(RectTransform)));
+            Set(_info, "_emptyPage", Child(go, "Empty Page"));
+            Set(_info, "_KBLengthLimit", 40);
+            Set(_info, "_VRLengthLimit", 30);
+            var assets = new GameObject("Info Page prefabs (placeholders)");
+            assets.SetActive(false);
+            var font = new Font("LegacyRuntime");
+            Child(Child(assets, "Property Title", typeof(RectTransform)).Also(t => Set(_info, "_propertyTitle", t)), "Text", typeof(Text)).GetComponent<Text>().font = font;
+            foreach (var row in new[] { "_verticalPrefab", "_horizontalPrefab" })
+            {
+                var item = Child(assets, row, typeof(RectTransform));
+                Child(item, "Key", typeof(RectTransform), typeof(Text)).GetComponent<Text>().font = font;
+                Child(item, "Prop", typeof(RectTransform), typeof(Text)).GetComponent<Text>().font = font;
+                Set(_info, row, item);
+            }
+            Set(_info, "_divider", Child(assets, "Divider", typeof(RectTransform), typeof(Image)));
+            Set(_info, "_statustypePrefab", Child(assets, "Status Type", typeof(RectTransform), typeof(Image)).Also(s => Child(s, "Text", typeof(TextMeshProUGUI))));
+            foreach (var (name, toggle) in new[] { ("InfoTabTitle", false), ("InfoTabTitleWithToggle", true) })
+            {
+                var title = Child(assets, name, typeof(RectTransform));
+                if (toggle)
+                {
+                    var button = title.AddComponent<VRUIButtonBinding>();
+                    button.NormalState = Child(title, "Normal", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+                    button.ActiveState = Child(title, "Active", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+                    button.UseCheckBoxStyle = true;
+                    title.AddComponent<Button>();
+                    Child(title, "Label", typeof(RectTransform), typeof(Text)).GetComponent<Text>().font = font;
+                }
+                else
+                {
+                    Child(title, "Text", typeof(RectTransform), typeof(Text)).GetComponent<Text>().font = font;
+                    title.AddComponent<VRUITextBinding>();
+                }
+                Child(title, "ElementIdLabel", typeof(RectTransform), typeof(Text)).GetComponent<Text>().font = font;
+                Resources.Register("UI Components/" + name, title);
+            }
             go.SetActive(true);
         }
 
@@ -90,11 +148,20 @@ namespace UnityPlayer.Parts
         /// <summary>The nearest level and grid intersection that the page shows.</summary>
         public static void Print()
         {
+            if (_info != null)
+            {
+                var title = Texts(_info.transform.Find("Title Space"));
+                var content = Texts(_info.transform.Find("Content Space"));
+                Console.WriteLine("[page] Info shows '{0}': {1}", string.Join(" / ", title), string.Join(" | ", content));
+            }
             if (_gridLevel == null) return;
             var go = _gridLevel.gameObject;
             Console.WriteLine("[page] GridLevel shows level '{0}', grid '{1}'", go.transform.Find("Level").GetComponent<TextMeshProUGUI>().text,
                 go.transform.Find("Grid").GetComponent<TextMeshProUGUI>().text);
         }
+
+        private static System.Collections.Generic.IEnumerable<string> Texts(Transform space) =>
+            space.GetComponentsInChildren<Component>().Select(c => (c as Text)?.text ?? (c as TMP_Text)?.text).Where(t => t != null);
 
         private static string Items(GameObject page, string dropDown) =>
             string.Join(", ", page.transform.Find(dropDown).GetComponentsInChildren<TextMeshProUGUI>(true).Select(t => t.text));
@@ -115,6 +182,12 @@ namespace UnityPlayer.Parts
             child.transform.SetParent(parent.transform, false);
             foreach (var component in components) child.AddComponent(component);
             return child;
+        }
+
+        private static T Also<T>(this T value, Action<T> action)
+        {
+            action(value);
+            return value;
         }
 
         private static void Set(object target, string field, object value) =>

@@ -2036,8 +2036,17 @@ namespace WelmeTor.UnityApp
         {
             return _factory.Materials.TryGetValue(guid, out mat);
         }
+        /// <summary>The data layer of a folder that the live link's Builder reads, which holds its properties.</summary>
+        public static WelmeTor.FileStream.Transport DataLayer;
         public bool TryGetProperty(int elementID, out Property property)
         {
+            if (DataLayer != null)
+            {
+                var element = GetAllMetaOf<ElementMeta>().Values.Select(m => m.BIMData as Element).FirstOrDefault(e => e != null && e.SourceID == elementID.ToString());
+                property = element != null && DataLayer.TryGet(element.PropertyId, out WelmeTor.BIM.Property p) ? new Property { Name = p.Name, Category = p.Category,
+                    ResourceId = element.SourceID, Parameters = new WelmeTor.Format.Resources.Parameters { Values = p.Parameters.Values } } : null;
+                return property != null;
+            }
             if (_useSceneBuilder)
             {
                 return WelmeTor.Viewer.SceneBuilderManager.Instance.WelmeTorFile.GetProperty(out property, elementID) == null;
