@@ -53,6 +53,22 @@ public partial class MapProvider
         return all[0].types[0];
     }
 
+    /// <summary>A tile URL template with its {zoom}, {x}, {y} and {services} replaced.</summary>
+    internal static string ExpandTileTokens(string template, MapTile tile)
+    {
+        return Regex.Replace(template, "{\\w+}", m =>
+        {
+            switch (m.Value)
+            {
+                case "{services}": return OnlineMaps.servicesUrl;
+                case "{zoom}": return tile.Zoom.ToString();
+                case "{x}": return tile.X.ToString();
+                case "{y}": return tile.Y.ToString();
+            }
+            return m.Value;
+        });
+    }
+
     public abstract class TreeNode
     {
     }
@@ -89,17 +105,7 @@ public partial class MapProvider
 
         public string ExpandBraceWordTokens(MapTile tile)
         {
-            return Regex.Replace(urlTemplate, "{\\w+}", m =>
-            {
-                switch (m.Value)
-                {
-                    case "{services}": return OnlineMaps.servicesUrl;
-                    case "{zoom}": return tile.Zoom.ToString();
-                    case "{x}": return tile.X.ToString();
-                    case "{y}": return tile.Y.ToString();
-                }
-                return m.Value;
-            });
+            return ExpandTileTokens(urlTemplate, tile);
         }
 
         public override string ToString() { return fullID; }

@@ -1,6 +1,4 @@
 // Stand-in for the Online Maps core's traffic provider (absent from the repository): the URL of the traffic tiles.
-using System.Text.RegularExpressions;
-
 public partial class MapProvider2
 {
     public string id;
@@ -11,17 +9,7 @@ public partial class MapProvider2
     /// <summary>The traffic tile URL of a tile: the template's {zoom}, {x}, {y} and {services} replaced.</summary>
     public string ExpandBraceWordTokens(MapTile tile)
     {
-        return Regex.Replace(url, "{\\w+}", m =>
-        {
-            switch (m.Value)
-            {
-                case "{services}": return OnlineMaps.servicesUrl;
-                case "{zoom}": return tile.Zoom.ToString();
-                case "{x}": return tile.X.ToString();
-                case "{y}": return tile.Y.ToString();
-            }
-            return m.Value;
-        });
+        return MapProvider.ExpandTileTokens(url, tile);
     }
 
     public MapProvider2(string id, string url)
