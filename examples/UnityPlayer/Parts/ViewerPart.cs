@@ -95,6 +95,8 @@ namespace UnityPlayer.Parts
                 values.SetActive(true);
             }
 
+            // the app's string tables, as its Resources hold them (ViewerUIPages2.cs)
+            ViewerUIPages2.RegisterLocales();
             new GameObject("GlobalData").AddComponent<GlobalData>();
             new GameObject("Dispatcher").AddComponent<Dispatcher>();
             new GameObject("UtilizationsTrackerManager").AddComponent<UtilizationsTrackerManager>();
@@ -208,7 +210,7 @@ namespace UnityPlayer.Parts
                     Console.WriteLine("[viewer] batch {0} built: {1} renderers in the scene", batch, _rendererRoot.transform.childCount);
                     _loaded = ++_batches >= _waitBatches;
                 }, Debug.Log);
-                ViewerToolReport.DataLayer = BIMManager.DataLayer = _builder.Transport;
+                ViewerToolReport.DataLayer = _builder.Transport;
             }
         }
 

@@ -30,6 +30,8 @@ namespace UnityPlayer.Parts
         public static void Open(User user, string page)
         {
             var root = user.GetComponentInChildren<UserUIRoot>(true);
+            // the other pages (ViewerUIPages2.cs)
+            if (ViewerUIPages2.Open(root, page)) return;
             if (page == "Views")
             {
                 // UIViewsPage builds its list from code (UIFromCode's prefabs, placeholders)
@@ -120,6 +122,7 @@ namespace UnityPlayer.Parts
         /// <summary>Chooses the item on the page opened, as the user clicks it, and prints what the page shows.</summary>
         public static void Choose(string item)
         {
+            if (ViewerUIPages2.Choose(item)) return;
             if (_views != null)
             {
                 var buttons = _views.GetComponentsInChildren<VRUIButtonBinding>().Where(b => b.TextComponent != null).ToList();
@@ -148,6 +151,7 @@ namespace UnityPlayer.Parts
         /// <summary>The nearest level and grid intersection that the page shows.</summary>
         public static void Print()
         {
+            ViewerUIPages2.Print();
             if (_info != null)
             {
                 var title = Texts(_info.transform.Find("Title Space"));

@@ -2038,6 +2038,30 @@ namespace WelmeTor.UnityApp
         }
         /// <summary>The data layer of a folder that the live link's Builder reads, which holds its properties.</summary>
         public static WelmeTor.FileStream.Transport DataLayer;
+        /// <summary>The live link's Builder hands its data layer over once it has built: its properties (TryGetProperty)
+        /// and its layers (the "Layer" collections, keyed as ProcessBIMData keys them), each showing or hiding the
+        /// renderers and colliders of its elements.</summary>
+        public void SetDataLayer(WelmeTor.UnityApp.LiveLink.Builder builder)
+        {
+            DataLayer = builder.Transport;
+            var projectCount = GetAllMetaOf<ProjectMeta>().Count;
+            foreach (var pair in GetAllMetaOf<CollectionMeta>())
+            {
+                var c = (Collection)pair.Value.BIMData;
+                string key = (projectCount == 1 ? "" : ToBase64String(c.ProjectID) + "|") + c.GivenName;
+                if (c.Context != "Layer" || nameToGuidMapForProjectAndLayer.ContainsKey(key)) continue;
+                LayerStates[key] = !c.Hidden;
+                nameToGuidMapForProjectAndLayer[key] = pair.Key;
+                ((CollectionMeta)pair.Value).Visibility.Subscribe(vis =>
+                {
+                    foreach (var instance in GetAllMetaOf<MeshInstanceMeta>().Where(m => ((MeshInstanceMeta)m.Value).ElementData?.CollectionIds.Contains(pair.Key) == true))
+                    {
+                        ((MeshInstanceMeta)instance.Value).PhysicsGameObject?.SetActive(vis);
+                        if (builder.Renderers.GameObjects.TryGetValue(instance.Key, out var renderer)) renderer.SetActive(vis);
+                    }
+                }).AddTo(this);
+            }
+        }
         public bool TryGetProperty(int elementID, out Property property)
         {
             if (DataLayer != null)

@@ -367,6 +367,7 @@ namespace WelmeTor.UnityApp.LiveLink
                 {
                     stopWatch.Stop();
                     UnityEngine.Debug.Log("[Builder] Build finished for batch " + _batchCount + " in " + stopWatch.Elapsed.TotalSeconds + "s");
+                    if (reloadProperties) BIMManager.Instance?.SetDataLayer(this);
                     _onBuildFinished?.Invoke(updatedProperties, _batchCount);
 
                 }, Dispatcher.MainQueueTaskScheduler());
@@ -418,6 +419,13 @@ namespace WelmeTor.UnityApp.LiveLink
                 {
                     foreach (var project in t.Result.Item2)
                         BIMManager.AddOrGetMeta(project.Id, new ProjectMeta(project, project.ID == project.ProjectID), meta => meta.BIMData = project);
+                }, Dispatcher.MainQueueTaskScheduler()),
+
+                // the collections (the layers)
+                GetSQLTask<Collection>().ContinueWith(t =>
+                {
+                    foreach (var collection in t.Result.Item2)
+                        BIMManager.AddOrGetMeta(collection.Id, new CollectionMeta(collection), meta => meta.BIMData = collection);
                 }, Dispatcher.MainQueueTaskScheduler()),
 
                 // level data

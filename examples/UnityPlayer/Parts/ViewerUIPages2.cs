@@ -1,0 +1,163 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Com.TheFallenGames.OSA.CustomParams;
+using TMPro;
+using UIFromCode;
+using UnityEngine;
+using UnityEngine.UI;
+using WelmeTor.UnityApp;
+using WelmeTor.UnityApp.UI;
+using Object = UnityEngine.Object;
+
+namespace UnityPlayer.Parts
+{
+    /// <summary>
+    /// More of the user's UI pages in the viewer part (--page=NAME --choose=ITEM), beside ViewerUIPages.cs; each page's
+    /// prefab is a placeholder made of the controls that the page looks up, under the local user's desktop UI root.
+    ///   Layers     UILayersPage: the model's layers; ITEM is a layer's name, whose button the part clicks (hides it)
+    ///   Settings   UISettingPage: ITEM is TAB/BUTTON or BUTTON (e.g. User/Use Metric System, Graphics/Quality), the
+    ///              button's text or its key (the English text that the app localizes)
+    /// </summary>
+    public static class ViewerUIPages2
+    {
+        private static UILayersPage _layers;
+        private static UISettingPage _settings;
+
+        /// <summary>The app's string tables (Resources/Localization/LANGUAGE.csv beside the player): each a StringLocale
+        /// asset, the CSV its text asset, as LocaleSetting and StringLocale load them.</summary>
+        public static void RegisterLocales()
+        {
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Localization");
+            if (!Directory.Exists(folder)) return;
+            foreach (var csv in Directory.GetFiles(folder, "*.csv"))
+            {
+                var locale = ScriptableObject.CreateInstance<StringLocale>();
+                locale.name = Path.GetFileNameWithoutExtension(csv);
+                locale.language = (SystemLanguage)Enum.Parse(typeof(SystemLanguage), locale.name);
+                locale.csv = new TextAsset(File.ReadAllText(csv));
+                Resources.Register("Localization/" + locale.name, locale);
+            }
+        }
+
+        /// <summary>Opens the page if it is one of these; false for the others.</summary>
+        public static bool Open(UserUIRoot root, string page)
+        {
+            switch (page)
+            {
+                case "Layers":
+                    OpenLayers(root);
+                    return true;
+                case "Settings":
+                    UIFromCodePart.RegisterPlaceholders();
+                    // the user tab's colour buttons: a radio button with its colour
+                    var colour = Object.Instantiate(UIContext.GetPrefabByName("RadioButtonAsButton"), UIContext.GetPrefabByName("RadioButtonAsButton").transform.parent);
+                    colour.AddComponent<ColorSelectorButton>();
+                    Resources.Register("UIFromCode/UIColorSelectionButton", colour);
+                    var go = new GameObject("Setting Page", typeof(RectTransform), typeof(CanvasGroup));
+                    go.SetActive(false);
+                    go.transform.SetParent(root.transform, false);
+                    _settings = go.AddComponent<UISettingPage>();
+                    _settings.PageName = "Settings";
+                    go.SetActive(true);
+                    return true;
+            }
+            return false;
+        }
+
+        // UILayersPage: its tabs, the three pages (layers, filters, mark ups) with their contents, the layer list
+        // (an OSA list whose item is the layer item prefab) and the show all / hide all buttons
+        private static void OpenLayers(UserUIRoot root)
+        {
+            UIFromCodePart.RegisterPlaceholders();
+            var go = new GameObject("Layers Page", typeof(RectTransform), typeof(CanvasGroup));
+            go.SetActive(false);
+            go.transform.SetParent(root.transform, false);
+            _layers = go.AddComponent<UILayersPage>();
+            _layers.PageName = "Layers";
+            Set(_layers, "_tabHolder", Child(go, "Tabs"));
+            foreach (var (page, content) in new[] { ("_layerPage", "_layerContent"), ("_filterPage", "_filterContent"), ("_ugcPage", "_UgcContent") })
+            {
+                var holder = Child(go, page.Trim('_'), typeof(CanvasGroup));
+                Set(_layers, page, holder.GetComponent<CanvasGroup>());
+                Set(_layers, content, Child(holder, "Content"));
+            }
+            Set(_layers, "_showAllButtonHolder", Child(go, "Show All"));
+            Set(_layers, "_hideAllButtonHolder", Child(go, "Hide All"));
+            // the layer item prefab (an asset: under an inactive holder)
+            var assets = new GameObject("Layers Page prefabs (placeholders)");
+            assets.SetActive(false);
+            var item = Child(assets, "Layer Item");
+            var layerItem = item.AddComponent<UILayerItem>();
+            Child(item, "LayerInfoHolder");
+            Set(layerItem, "_layerHolder", Child(item, "Layer Holder"));
+            Set(layerItem, "_expandButtonHolder", Child(item, "Expand Button Holder"));
+            Set(layerItem, "_listItemButton", UIContext.GetPrefabByName("ListItemButton"));
+            Set(layerItem, "_indentedListItemButton", UIContext.GetPrefabByName("ListItemButton"));
+            Set(layerItem, "_expandButtonPrefab", UIContext.GetPrefabByName("CheckboxAsButton"));
+            Set(_layers, "_layerItemPrefab", layerItem);
+            var list = go.transform.Find("layerPage/Content").gameObject.AddComponent<UILayerListAdapter>();
+            list.Parameters.Content = (RectTransform)list.transform;
+            list.Parameters.ItemPrefab = (RectTransform)item.transform;
+            _layers._UIListAdapter = list;
+            go.SetActive(true);
+        }
+
+        /// <summary>Chooses the item on the page opened; false if none of these pages is open.</summary>
+        public static bool Choose(string item)
+        {
+            if (_layers != null)
+            {
+                PrintLayers();
+                var button = Buttons(_layers.transform.Find("layerPage")).FirstOrDefault(b => b.TextComponent.text == item);
+                if (button == null) throw new ArgumentException("--choose=" + item + ": no layer named " + item);
+                UIFromCodePart.Click(button.gameObject);
+                Console.WriteLine("[page] Layers: chose {0}", item);
+                return true;
+            }
+            if (_settings == null) return false;
+            foreach (var name in item.Split('/'))
+            {
+                var button = Buttons(_settings.transform).FirstOrDefault(b => b.TextComponent.text == name || b.TextComponent.text == StringLocale.Localize(name));
+                if (button == null) throw new ArgumentException("--choose=" + item + ": the settings page shows no " + name);
+                UIFromCodePart.Click(button.gameObject);
+            }
+            Console.WriteLine("[page] Settings: chose {0}", item);
+            return true;
+        }
+
+        /// <summary>What the page shows now.</summary>
+        public static void Print()
+        {
+            if (_layers != null) PrintLayers();
+            if (_settings == null) return;
+            Console.WriteLine("[page] Settings ({0}) shows: {1}", LocaleSetting.CurrLanguage, string.Join(" | ", _settings.GetComponentsInChildren<UIViewBase>()
+                .Select(v => v is VRUIButtonBinding b ? b.TextComponent?.text + (b.ActiveState.gameObject.activeSelf ? " (on)" : "") : v.GetComponentInChildren<Text>()?.text ?? v.GetComponentInChildren<TMP_Text>()?.text)
+                .Where(t => !string.IsNullOrEmpty(t))));
+            Console.WriteLine("[page] Settings: Session/RenderingMode={0}, Settings/MetricSystem={1}", ReactiveStruct.GetGlobalValue<float>("Session", "RenderingMode"), ReactiveStruct.GetGlobalValue<bool>("Settings", "MetricSystem"));
+        }
+
+        private static void PrintLayers()
+        {
+            var renderers = BIMManager.Instance.GetSceneTransform().GetComponentsInChildren<MeshRenderer>(true);
+            Console.WriteLine("[page] Layers: {0}; {1} of {2} renderers active", string.Join(", ", Buttons(_layers.transform.Find("layerPage"))
+                .Select(b => b.TextComponent.text + (BIMManager.Instance.LayerStates.Any(l => l.Value == false && BIMManager.Instance.GetDisplayNameForLayer(l.Key) == b.TextComponent.text) ? " (hidden)" : ""))),
+                renderers.Count(r => r.gameObject.activeInHierarchy), renderers.Length);
+        }
+
+        private static System.Collections.Generic.IEnumerable<VRUIButtonBinding> Buttons(Transform page) =>
+            page.GetComponentsInChildren<VRUIButtonBinding>().Where(b => b.TextComponent != null);
+
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            foreach (var component in components) child.AddComponent(component);
+            return child;
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+}
