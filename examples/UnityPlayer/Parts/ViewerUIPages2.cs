@@ -19,11 +19,17 @@ namespace UnityPlayer.Parts
     ///   Layers     UILayersPage: the model's layers; ITEM is a layer's name, whose button the part clicks (hides it)
     ///   Settings   UISettingPage: ITEM is TAB/BUTTON or BUTTON (e.g. User/Use Metric System, Graphics/Quality), the
     ///              button's text or its key (the English text that the app localizes)
+    ///   ToolDropDown    UIToolDropDown: ITEM is a tool's button (e.g. Section cut), which switches the tool
+    ///   TrialBanner     UITrialBannerController: the trial's days left that the launcher passes (--welmetor-trial=DAYS);
+    ///                   ITEM purchase clicks the banner
+    ///   Tutorial        UIStandAloneTutorial (--welmetor-standalone): ITEM is Next, Previous or Close, one after the
+    ///                   other (e.g. Next/Next/Previous)
     /// </summary>
     public static class ViewerUIPages2
     {
         private static UILayersPage _layers;
         private static UISettingPage _settings;
+        private static GameObject _page;
 
         /// <summary>The app's string tables (Resources/Localization/LANGUAGE.csv beside the player): each a StringLocale
         /// asset, the CSV its text asset, as LocaleSetting and StringLocale load them.</summary>
@@ -62,8 +68,49 @@ namespace UnityPlayer.Parts
                     _settings.PageName = "Settings";
                     go.SetActive(true);
                     return true;
+                case "ToolDropDown":
+                    // its tool buttons: radio buttons with the tool's key (F3...) as their extra text
+                    UIFromCodePart.RegisterPlaceholders();
+                    var assets = UIContext.GetPrefabByName("RadioButtonAsButton").transform.parent.gameObject;
+                    var toolButton = Object.Instantiate(UIContext.GetPrefabByName("RadioButtonAsButton"), assets.transform);
+                    toolButton.GetComponent<VRUIButtonBinding>().ExtraTextComponents = new[] { Child(toolButton, "Key", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
+                    _page = Page(root, "Tool Drop Down");
+                    Set(_page.AddComponent<UIToolDropDown>(), "_toolButtonPrefab", toolButton);
+                    break;
+                case "TrialBanner":
+                    _page = Page(root, "Trial Banner");
+                    var banner = _page.AddComponent<UITrialBannerController>();
+                    var bannerObject = Child(_page, "Banner", typeof(Button));
+                    Set(banner, "_bannerObject", bannerObject.transform);
+                    Set(banner, "_clickButton", bannerObject.GetComponent<Button>());
+                    Set(banner, "_displayText", Child(bannerObject, "Text", typeof(Text)).GetComponent<Text>());
+                    break;
+                case "Tutorial":
+                    // its pages and buttons; the prefab's buttons call the tutorial's NextPage, PreviousPage and Close
+                    _page = Page(root, "Stand Alone Tutorial");
+                    var tutorial = _page.AddComponent<UIStandAloneTutorial>();
+                    tutorial._container = Child(_page, "Container");
+                    for (var i = 1; i <= 3; i++) tutorial.uiPageList.Add(Child(tutorial._container, "Page " + i));
+                    tutorial.pageNum = Child(tutorial._container, "Page Number", typeof(Text)).GetComponent<Text>();
+                    tutorial._nextButton = Child(tutorial._container, "Next", typeof(Button));
+                    tutorial._nextButton.GetComponent<Button>().onClick.AddListener(tutorial.NextPage);
+                    tutorial._prevButton = Child(tutorial._container, "Previous", typeof(Button));
+                    tutorial._prevButton.GetComponent<Button>().onClick.AddListener(tutorial.PreviousPage);
+                    Child(tutorial._container, "Close", typeof(Button)).GetComponent<Button>().onClick.AddListener(tutorial.Close);
+                    break;
+                default:
+                    return false;
             }
-            return false;
+            _page.SetActive(true);
+            return true;
+        }
+
+        private static GameObject Page(UserUIRoot root, string name)
+        {
+            var page = new GameObject(name, typeof(RectTransform));
+            page.SetActive(false);
+            page.transform.SetParent(root.transform, false);
+            return page;
         }
 
         // UILayersPage: its tabs, the three pages (layers, filters, mark ups) with their contents, the layer list
@@ -116,6 +163,19 @@ namespace UnityPlayer.Parts
                 Console.WriteLine("[page] Layers: chose {0}", item);
                 return true;
             }
+            if (_page != null)
+            {
+                foreach (var name in item.Split('/'))
+                {
+                    // a button of the page: the tool's (its text) or the banner or tutorial's (its name)
+                    var button = _page.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == name || b.GetComponent<VRUIButtonBinding>()?.TextComponent?.text == name || name == "purchase" && b.name == "Banner");
+                    if (button == null) throw new ArgumentException("--choose=" + item + ": the page shows no " + name);
+                    if (button.GetComponent<VRUIButtonBinding>() != null) UIFromCodePart.Click(button.gameObject);
+                    else button.onClick.Invoke();
+                    Console.WriteLine("[page] {0}: chose {1}", _page.name, name);
+                }
+                return true;
+            }
             if (_settings == null) return false;
             foreach (var name in item.Split('/'))
             {
@@ -131,11 +191,32 @@ namespace UnityPlayer.Parts
         public static void Print()
         {
             if (_layers != null) PrintLayers();
+            if (_page != null) PrintPage();
             if (_settings == null) return;
             Console.WriteLine("[page] Settings ({0}) shows: {1}", LocaleSetting.CurrLanguage, string.Join(" | ", _settings.GetComponentsInChildren<UIViewBase>()
                 .Select(v => v is VRUIButtonBinding b ? b.TextComponent?.text + (b.ActiveState.gameObject.activeSelf ? " (on)" : "") : v.GetComponentInChildren<Text>()?.text ?? v.GetComponentInChildren<TMP_Text>()?.text)
                 .Where(t => !string.IsNullOrEmpty(t))));
             Console.WriteLine("[page] Settings: Session/RenderingMode={0}, Settings/MetricSystem={1}", ReactiveStruct.GetGlobalValue<float>("Session", "RenderingMode"), ReactiveStruct.GetGlobalValue<bool>("Settings", "MetricSystem"));
+        }
+
+        private static void PrintPage()
+        {
+            switch (_page.GetComponent<MonoBehaviour>())
+            {
+                case UIToolDropDown _:
+                    Console.WriteLine("[page] ToolDropDown: {0}; tool {1}", string.Join(", ", Buttons(_page.transform).Select(b => b.TextComponent.text
+                        + (b.ExtraTextComponents.Length > 0 && b.ExtraTextComponents[0].text != "" ? " [" + b.ExtraTextComponents[0].text + "]" : "") + (b.ActiveState.gameObject.activeSelf ? " (on)" : ""))),
+                        User.LocalInstance.KBToolManager.CurrentTool);
+                    break;
+                case UITrialBannerController _:
+                    var banner = _page.transform.Find("Banner");
+                    Console.WriteLine("[page] TrialBanner: {0}", banner.gameObject.activeSelf ? "shows '" + banner.GetComponentInChildren<Text>().text + "'" : "hidden");
+                    break;
+                case UIStandAloneTutorial tutorial:
+                    Console.WriteLine("[page] Tutorial: {0}", !tutorial._container.activeSelf ? "closed" : tutorial.pageNum.text + ", shows " +
+                        string.Join(", ", tutorial._container.GetComponentsInChildren<Transform>().Where(t => t.parent == tutorial._container.transform).Select(t => t.name)));
+                    break;
+            }
         }
 
         private static void PrintLayers()

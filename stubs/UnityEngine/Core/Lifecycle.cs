@@ -80,6 +80,10 @@ namespace UnityEngine
             {
                 foreach (var field in t.GetFields(Flags))
                 {
+                    // (an array of objects is the copy's own: its items are re-pointed in place)
+                    if (field.FieldType.IsArray && typeof(Object).IsAssignableFrom(field.FieldType.GetElementType()) && field.GetValue(copy) is Object[] items)
+                        for (var i = 0; i < items.Length; i++)
+                            if (items[i] != null && map.TryGetValue(items[i], out var item)) items[i] = item;
                     if (!typeof(Object).IsAssignableFrom(field.FieldType)) continue;
                     if (field.GetValue(copy) is Object value && map.TryGetValue(value, out var mapped)) field.SetValue(copy, mapped);
                 }
