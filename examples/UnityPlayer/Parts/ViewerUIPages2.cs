@@ -20,6 +20,8 @@ namespace UnityPlayer.Parts
     ///   Settings   UISettingPage: ITEM is TAB/BUTTON or BUTTON (e.g. User/Use Metric System, Graphics/Quality), the
     ///              button's text or its key (the English text that the app localizes)
     ///   ToolDropDown    UIToolDropDown: ITEM is a tool's button (e.g. Section cut), which switches the tool
+    ///   BottomPanel     UIBottomPanel: its home, teleport, inspect and tools buttons, the tools' drop down (UIToolDropDown,
+    ///                   opened and closed through VRUIDropdownManager); ITEM is a button, or Tools/TOOL
     ///   TrialBanner     UITrialBannerController: the trial's days left that the launcher passes (--welmetor-trial=DAYS);
     ///                   ITEM purchase clicks the banner
     ///   Tutorial        UIStandAloneTutorial (--welmetor-standalone): ITEM is Next, Previous or Close, one after the
@@ -69,13 +71,20 @@ namespace UnityPlayer.Parts
                     go.SetActive(true);
                     return true;
                 case "ToolDropDown":
-                    // its tool buttons: radio buttons with the tool's key (F3...) as their extra text
-                    UIFromCodePart.RegisterPlaceholders();
-                    var assets = UIContext.GetPrefabByName("RadioButtonAsButton").transform.parent.gameObject;
-                    var toolButton = Object.Instantiate(UIContext.GetPrefabByName("RadioButtonAsButton"), assets.transform);
-                    toolButton.GetComponent<VRUIButtonBinding>().ExtraTextComponents = new[] { Child(toolButton, "Key", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
                     _page = Page(root, "Tool Drop Down");
-                    Set(_page.AddComponent<UIToolDropDown>(), "_toolButtonPrefab", toolButton);
+                    Set(_page.AddComponent<UIToolDropDown>(), "_toolButtonPrefab", ToolButton());
+                    break;
+                case "BottomPanel":
+                    // the panel's holders, its button prefabs, the tools' drop down; the scene's drop down manager
+                    if (Object.FindObjectOfType<VRUIDropdownManager>() == null) new GameObject("VRUIDropdownManager").AddComponent<VRUIDropdownManager>();
+                    _page = Page(root, "Bottom Panel");
+                    var panel = _page.AddComponent<UIBottomPanel>();
+                    Set(panel, "_defaultButtonPrefab", UIContext.GetPrefabByName("Button"));
+                    Set(panel, "_toolButtonPrefab", ToolButton());
+                    foreach (var holder in new[] { "_homeButtonHolder", "_teleportButtonHolder", "_inspectButtonHolder", "_toolsButtonHolder", "_toolDropDownHolder" })
+                        Set(panel, holder, Child(_page, holder.Trim('_')));
+                    var dropDown = _page.transform.Find("toolDropDownHolder").gameObject;
+                    Set(dropDown.AddComponent<UIToolDropDown>(), "_toolButtonPrefab", ToolButton());
                     break;
                 case "TrialBanner":
                     _page = Page(root, "Trial Banner");
@@ -103,6 +112,16 @@ namespace UnityPlayer.Parts
             }
             _page.SetActive(true);
             return true;
+        }
+
+        // the tool buttons: radio buttons with the tool's key (F3...) as their extra text
+        private static GameObject ToolButton()
+        {
+            UIFromCodePart.RegisterPlaceholders();
+            var prefab = UIContext.GetPrefabByName("RadioButtonAsButton");
+            var toolButton = Object.Instantiate(prefab, prefab.transform.parent);
+            toolButton.GetComponent<VRUIButtonBinding>().ExtraTextComponents = new[] { Child(toolButton, "Key", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
+            return toolButton;
         }
 
         private static GameObject Page(UserUIRoot root, string name)
@@ -167,8 +186,12 @@ namespace UnityPlayer.Parts
             {
                 foreach (var name in item.Split('/'))
                 {
-                    // a button of the page: the tool's (its text) or the banner or tutorial's (its name)
-                    var button = _page.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == name || b.GetComponent<VRUIButtonBinding>()?.TextComponent?.text == name || name == "purchase" && b.name == "Banner");
+                    // a button of the page: the tool's (its text) or the banner or tutorial's (its name); a drop down that
+                    // the last click opened builds its buttons as it starts, on the next frame
+                    Button Find() => _page.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == name || b.GetComponent<VRUIButtonBinding>()?.TextComponent?.text == name || name == "purchase" && b.name == "Banner");
+                    var button = Find();
+                    if (button == null) PlayerLoop.RunFrame();
+                    button = button ?? Find();
                     if (button == null) throw new ArgumentException("--choose=" + item + ": the page shows no " + name);
                     if (button.GetComponent<VRUIButtonBinding>() != null) UIFromCodePart.Click(button.gameObject);
                     else button.onClick.Invoke();
@@ -207,6 +230,12 @@ namespace UnityPlayer.Parts
                     Console.WriteLine("[page] ToolDropDown: {0}; tool {1}", string.Join(", ", Buttons(_page.transform).Select(b => b.TextComponent.text
                         + (b.ExtraTextComponents.Length > 0 && b.ExtraTextComponents[0].text != "" ? " [" + b.ExtraTextComponents[0].text + "]" : "") + (b.ActiveState.gameObject.activeSelf ? " (on)" : ""))),
                         User.LocalInstance.KBToolManager.CurrentTool);
+                    break;
+                case UIBottomPanel _:
+                    var dropDown = _page.transform.Find("toolDropDownHolder");
+                    Console.WriteLine("[page] BottomPanel: {0}; tools' drop down {1}; tool {2}, user {3}", string.Join(", ", Buttons(_page.transform).Where(b => !b.transform.IsChildOf(dropDown))
+                        .Select(b => b.TextComponent.text + (b.ActiveState.gameObject.activeSelf ? " (on)" : ""))), dropDown.gameObject.activeSelf ? "open (" + Buttons(dropDown).Count() + " tools)" : "closed",
+                        User.LocalInstance.KBToolManager.CurrentTool, User.LocalInstance.InWelcomeRoom ? "in the welcome room" : "in the model");
                     break;
                 case UITrialBannerController _:
                     var banner = _page.transform.Find("Banner");
