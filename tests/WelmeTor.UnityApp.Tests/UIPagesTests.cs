@@ -74,6 +74,37 @@ namespace WelmeTor.UnityApp.Tests
         }
 
         [Fact]
+        public void TheBottomPanelsToolsDropDownSwitchesTheTool()
+        {
+            // the tools button opens the drop down (UIToolDropDown), whose button switches the tool and closes it
+            var (exit, output) = Viewer("--welmetor-folder-name=" + LayersFolder(), "--page=BottomPanel", "--choose=Tools/Section cut");
+            Assert.True(exit == 0, output);
+            Assert.Contains("[page] BottomPanel: Home, Teleport, Inspect, Tools (on); tools' drop down closed; tool SectionCut, user in the model", output);
+        }
+
+        [Fact]
+        public void TheTrialBannerShowsTheDaysLeftThatTheLauncherPassesAndOtherwiseNothing()
+        {
+            var (exit, output) = Viewer("--welmetor-folder-name=" + LayersFolder(), "--welmetor-trial=12", "--page=TrialBanner", "--choose=purchase");
+            Assert.True(exit == 0, output);
+            Assert.Contains("[page] TrialBanner: shows 'Your license will expire in <b>12</b> day(s). Click here to purchase.'", output);
+            Assert.Contains("OpenURL: https://vendor.example/purchase/", output);
+            // no trial days: no banner, nothing to click
+            (exit, output) = Viewer("--welmetor-folder-name=" + LayersFolder(), "--page=TrialBanner", "--choose=purchase");
+            Assert.True(exit == 0, output);
+            Assert.Contains("[page] TrialBanner: hidden", output);
+            Assert.DoesNotContain("OpenURL", output);
+        }
+
+        [Fact]
+        public void TheStandAloneTutorialTurnsItsPages()
+        {
+            var (exit, output) = Viewer("--welmetor-folder-name=" + LayersFolder(), "--welmetor-standalone", "--page=Tutorial", "--choose=Next/Next/Previous");
+            Assert.True(exit == 0, output);
+            Assert.Contains("[page] Tutorial: page 2 / 3, shows Page 2, Page Number, Next, Previous, Close", output);
+        }
+
+        [Fact]
         public void AMeasurementInImperialUnitsIsFeetAndInchesToTheSixteenth()
         {
             foreach (var (meters, shown) in new[] { ("1", "3' - 3 3/8\""), ("0.1", "3 15/16\""), ("", "0'") })

@@ -192,10 +192,10 @@ namespace UnityPlayer.Parts
                     var button = Find();
                     if (button == null) PlayerLoop.RunFrame();
                     button = button ?? Find();
-                    if (button == null) throw new ArgumentException("--choose=" + item + ": the page shows no " + name);
-                    if (button.GetComponent<VRUIButtonBinding>() != null) UIFromCodePart.Click(button.gameObject);
+                    if (button == null) Console.WriteLine("[page] {0} shows no {1}", _page.name, name);
+                    else if (button.GetComponent<VRUIButtonBinding>() != null) UIFromCodePart.Click(button.gameObject);
                     else button.onClick.Invoke();
-                    Console.WriteLine("[page] {0}: chose {1}", _page.name, name);
+                    if (button != null) Console.WriteLine("[page] {0}: chose {1}", _page.name, name);
                 }
                 return true;
             }
