@@ -105,6 +105,17 @@ namespace WelmeTor.UnityApp.Tests
         }
 
         [Fact]
+        public void TheLoadingCoverShowsWhileTheModelLoadsUntilTheLocalUserHasStarted()
+        {
+            // BIMManager's own loader raises the loading's start; the local user (the tool's) ends it a second later
+            var (exit, output) = Viewer("--welmetor-folder-name=" + ViewerTests.ObjProject(), "--factory", "--covers", "--tool=Inspector", "--session-frames=200");
+            Assert.True(exit == 0, output);
+            var shown = output.IndexOf("[covers] shown: Loading\n", StringComparison.Ordinal);
+            Assert.True(shown >= 0 && shown < output.IndexOf("[VRC BIM Manager] Scene built from file", StringComparison.Ordinal), output);
+            Assert.True(output.IndexOf("[covers] shown: none", StringComparison.Ordinal) > output.IndexOf("[VRCUI.CoverPage] ToggleLoading : False", StringComparison.Ordinal), output);
+        }
+
+        [Fact]
         public void AMeasurementInImperialUnitsIsFeetAndInchesToTheSixteenth()
         {
             foreach (var (meters, shown) in new[] { ("1", "3' - 3 3/8\""), ("0.1", "3 15/16\""), ("", "0'") })

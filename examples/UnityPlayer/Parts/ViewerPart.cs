@@ -121,6 +121,8 @@ namespace UnityPlayer.Parts
             _toolActions = ViewerActions.FromArguments(args, networkManager);
             // a session's actions (--do=wait-users...): each player spawns the same user prefab for every user
             if (_toolActions == null && _actions.Count > 0 && args.Contains("--welmetor-multi-user")) UseUserRig(networkManager);
+            // --covers: the scene's loading and reconnect covers (ViewerUIPages2.cs)
+            if (args.Contains("--covers")) StartCovers();
 
             // the renderer's shaders are assets: plain placeholders stand for them
             foreach (var shader in new[] { "Shaders/BlurEffectConeTaps", "Shaders/GIMoveToGIMap", "Shaders/GIProxy", "Shaders/SampleEnvironment", "Shaders/ScreenSpaceBuffer", "Shaders/ScreenSpaceReflection" })

@@ -8,7 +8,9 @@ using UIFromCode;
 using UnityEngine;
 using UnityEngine.UI;
 using WelmeTor.UnityApp;
+using WelmeTor.UnityApp.Network;
 using WelmeTor.UnityApp.UI;
+using UniRx;
 using Object = UnityEngine.Object;
 
 namespace UnityPlayer.Parts
@@ -269,5 +271,58 @@ namespace UnityPlayer.Parts
 
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+
+    public partial class ViewerPart
+    {
+        /// <summary>
+        /// --covers: the viewer scene's cover canvas (UICoverController, its placeholder made of what it looks up) with
+        /// the loading cover (UILoadingCover), shown while the model loads until the local user has started, and the
+        /// reconnect cover (UIReconnectCoverPage), shown while a client retries its server; once it gives up, the user
+        /// chooses to go on offline. Each change of the cover shown is printed. The local user (--tool or --page) ends
+        /// the loading.
+        /// </summary>
+        private static void StartCovers()
+        {
+            var canvas = new GameObject("Cover Canvas", typeof(RectTransform), typeof(CanvasGroup));
+            canvas.SetActive(false);
+            var controller = canvas.AddComponent<UICoverController>();
+            var loading = new GameObject("Loading Cover", typeof(RectTransform), typeof(CanvasGroup));
+            loading.transform.SetParent(canvas.transform, false);
+            var loadingCover = loading.AddComponent<UILoadingCover>();
+            // its own content (its animation), which it fades
+            var animation = new GameObject("Load Animation", typeof(RectTransform), typeof(CanvasGroup));
+            animation.transform.SetParent(loading.transform, false);
+            Set(loadingCover, "cg", animation.GetComponent<CanvasGroup>());
+            Set(loadingCover, "loadAnim", animation);
+            var reconnect = new GameObject("Reconnect Cover", typeof(RectTransform), typeof(CanvasGroup));
+            reconnect.transform.SetParent(canvas.transform, false);
+            var buttons = new GameObject("Buttons");
+            buttons.transform.SetParent(reconnect.transform, false);
+            var page = reconnect.AddComponent<UIReconnectCoverPage>();
+            var text = new GameObject("Retry Text", typeof(Text));
+            text.transform.SetParent(reconnect.transform, false);
+            Set(page, "_retryText", text.GetComponent<Text>());
+            Set(page, "_buttons", buttons);
+            foreach (var name in new[] { "Reconnect", "Offline" })
+            {
+                var button = new GameObject(name, typeof(Button));
+                button.transform.SetParent(buttons.transform, false);
+                Set(page, "_" + name.ToLowerInvariant(), button.GetComponent<Button>());
+            }
+            controller.Groups.Add(new UICoverController.CanvasGroupMap { Type = UICoverController.CoverPageType.Loading, Group = loading.GetComponent<CanvasGroup>() });
+            controller.Groups.Add(new UICoverController.CanvasGroupMap { Type = UICoverController.CoverPageType.Reconnect, Group = reconnect.GetComponent<CanvasGroup>() });
+            canvas.SetActive(true);
+            Observable.EveryUpdate().Select(_ => controller.Main.alpha == 0 ? "none" : string.Join(" and ", controller.Groups.Where(g => g.Group.alpha > 0).Select(g => g.Type))).DistinctUntilChanged()
+                .Subscribe(shown => Console.WriteLine("[covers] shown: {0}", shown));
+            NetworkManager.DisconnectedFromServerHandler += (retrying, count) =>
+            {
+                Console.WriteLine("[covers] reconnect cover: '{0}'{1}", text.activeSelf ? text.GetComponent<Text>().text : "", buttons.activeSelf ? ", buttons Reconnect and Offline" : "");
+                if (retrying) return;
+                // the user goes on offline
+                Console.WriteLine("[covers] the user chooses Offline");
+                buttons.transform.Find("Offline").GetComponent<Button>().onClick.Invoke();
+            };
+        }
     }
 }
