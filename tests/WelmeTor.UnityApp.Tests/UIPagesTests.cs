@@ -83,6 +83,16 @@ namespace WelmeTor.UnityApp.Tests
         }
 
         [Fact]
+        public void TheMinimapsZoomIsBoundedByTheScenesSize()
+        {
+            // the scene's size (the walls, 4.2 m deep, as the live link's Builder hands it over) bounds the zoom out:
+            // log2(4.2 * 1.5); the tiles around the camera at that level
+            var (exit, output) = Viewer("--welmetor-folder-name=" + LayersFolder(), "--page=Minimap", "--choose=Zoom Out/Zoom Out");
+            Assert.True(exit == 0, output);
+            Assert.Contains("[page] Minimap: scale level 2.655352, 4 tiles ([TopdownCamera][3][(0, 0, -1)]", output);
+        }
+
+        [Fact]
         public void TheTrialBannerShowsTheDaysLeftThatTheLauncherPassesAndOtherwiseNothing()
         {
             var (exit, output) = Viewer("--welmetor-folder-name=" + LayersFolder(), "--welmetor-trial=12", "--page=TrialBanner", "--choose=purchase");

@@ -24,6 +24,8 @@ namespace UnityPlayer.Parts
     ///   ToolDropDown    UIToolDropDown: ITEM is a tool's button (e.g. Section cut), which switches the tool
     ///   BottomPanel     UIBottomPanel: its home, teleport, inspect and tools buttons, the tools' drop down (UIToolDropDown,
     ///                   opened and closed through VRUIDropdownManager); ITEM is a button, or Tools/TOOL
+    ///   Minimap         UIMinimap: the map's tiles around the camera, turned with it; ITEM is Zoom In or Zoom Out,
+    ///                   one after the other (e.g. Zoom In/Zoom In)
     ///   TrialBanner     UITrialBannerController: the trial's days left that the launcher passes (--welmetor-trial=DAYS);
     ///                   ITEM purchase clicks the banner
     ///   Tutorial        UIStandAloneTutorial (--welmetor-standalone): ITEM is Next, Previous or Close, one after the
@@ -87,6 +89,24 @@ namespace UnityPlayer.Parts
                         Set(panel, holder, Child(_page, holder.Trim('_')));
                     var dropDown = _page.transform.Find("toolDropDownHolder").gameObject;
                     Set(dropDown.AddComponent<UIToolDropDown>(), "_toolButtonPrefab", ToolButton());
+                    break;
+                case "Minimap":
+                    // the map's targets (its position and rotation), the local user's mark, the zoom buttons; the side
+                    // panel that holds it is shown
+                    ReactiveStruct.SetGlobalValue("KBUI", "ShowSidePanel", true);
+                    _page = Page(root, "Minimap");
+                    ((RectTransform)_page.transform).sizeDelta = new Vector2(256, 256);
+                    var minimap = _page.AddComponent<UIMinimap>();
+                    var rotation = Child(_page, "Map Rotation");
+                    Set(minimap, "_mapRotationTarget", rotation.transform);
+                    Set(minimap, "_mapPositionTarget", Child(rotation, "Map Position").transform);
+                    Set(minimap, "_localUserRep", Child(_page, "Local User").transform);
+                    Child(_page.transform.Find("Local User").gameObject, "Mark", typeof(Image));
+                    Set(minimap, "_instructionScreen", Child(_page, "Instruction Screen"));
+                    var zoom = Child(_page, "Zoom Buttons");
+                    Set(minimap, "_zoomButtonHolder", zoom);
+                    Set(minimap, "_zoomIn", Child(zoom, "Zoom In", typeof(Button)).GetComponent<Button>());
+                    Set(minimap, "_zoomOut", Child(zoom, "Zoom Out", typeof(Button)).GetComponent<Button>());
                     break;
                 case "TrialBanner":
                     _page = Page(root, "Trial Banner");
@@ -239,6 +259,12 @@ namespace UnityPlayer.Parts
                         .Select(b => b.TextComponent.text + (b.ActiveState.gameObject.activeSelf ? " (on)" : ""))), dropDown.gameObject.activeSelf ? "open (" + Buttons(dropDown).Count() + " tools)" : "closed",
                         User.LocalInstance.KBToolManager.CurrentTool, User.LocalInstance.InWelcomeRoom ? "in the welcome room" : "in the model");
                     break;
+                case UIMinimap minimap:
+                    var tiles = _page.transform.Find("Map Rotation/Map Position").GetComponentsInChildren<Image>().Where(i => i.sprite != null).ToList();
+                    Console.WriteLine("[page] Minimap: scale level {0}, {1} tiles ({2}), map at {3} turned {4:0} degrees; camera at {5}", Get(minimap, "_scaleLevel"), tiles.Count,
+                        string.Join(" ", tiles.Take(3).Select(t => t.name)) + (tiles.Count > 3 ? " ..." : ""), ((RectTransform)_page.transform.Find("Map Rotation/Map Position")).anchoredPosition,
+                        _page.transform.Find("Map Rotation").localEulerAngles.z, User.LocalInstance.KBCam.transform.position);
+                    break;
                 case UITrialBannerController _:
                     var banner = _page.transform.Find("Banner");
                     Console.WriteLine("[page] TrialBanner: {0}", banner.gameObject.activeSelf ? "shows '" + banner.GetComponentInChildren<Text>().text + "'" : "hidden");
@@ -268,6 +294,9 @@ namespace UnityPlayer.Parts
             foreach (var component in components) child.AddComponent(component);
             return child;
         }
+
+        private static object Get(object target, string field) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);

@@ -2038,12 +2038,15 @@ namespace WelmeTor.UnityApp
         }
         /// <summary>The data layer of a folder that the live link's Builder reads, which holds its properties.</summary>
         public static WelmeTor.FileStream.Transport DataLayer;
-        /// <summary>The live link's Builder hands its data layer over once it has built: its properties (TryGetProperty)
-        /// and its layers (the "Layer" collections, keyed as ProcessBIMData keys them), each showing or hiding the
+        /// <summary>The live link's Builder hands its data layer over once it has built: its properties (TryGetProperty),
+        /// the scene's size and its layers (the "Layer" collections, keyed as ProcessBIMData keys them), each showing or hiding the
         /// renderers and colliders of its elements.</summary>
         public void SetDataLayer(WelmeTor.UnityApp.LiveLink.Builder builder)
         {
             DataLayer = builder.Transport;
+            // the scene's size, as the factory's loader keeps it (its place stays: the Builder places at the origin)
+            var renderers = builder.Renderers.GameObjects.Values.Select(g => g.GetComponent<MeshRenderer>()).Where(r => r != null).ToList();
+            if (renderers.Count > 0) _sceneBound = new Bounds(Vector3.zero, renderers.Skip(1).Aggregate(renderers[0].bounds, (b, r) => { b.Encapsulate(r.bounds); return b; }).size);
             var projectCount = GetAllMetaOf<ProjectMeta>().Count;
             foreach (var pair in GetAllMetaOf<CollectionMeta>())
             {
