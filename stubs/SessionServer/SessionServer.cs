@@ -1,7 +1,9 @@
 // Stand-in for the session's UGC server, which can't be had: an HttpListener that keeps each project's UGC records
 // (the app's BaseProperties: _id, uid, type, parameters, disabled, updateTime) in memory. POST /project/{id}/ugc stores
 // a record (stamped with the server's time); GET /project/{id}/ugc?timeout=MS[&afterUpdateTime=ISO] answers the records
-// changed after that time, waiting up to the timeout for one, with the time to ask from next.
+// changed after that time, waiting up to the timeout for one, with the time to ask from next. POST
+// /project/{id}/resource keeps the file of a multipart upload (a screenshot) and answers its uri and thumbnailUri,
+// where GET serves it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +22,7 @@ namespace WelmeTor.SessionServer
         public readonly string BaseURL;
         readonly HttpListener _listener = new HttpListener();
         readonly Dictionary<string, Dictionary<string, JObject>> _projects = new Dictionary<string, Dictionary<string, JObject>>();
+        readonly Dictionary<string, byte[]> _resources = new Dictionary<string, byte[]>();
         DateTime _last = DateTime.MinValue;
 
         public SessionServer(string address, int port)
@@ -57,6 +60,11 @@ namespace WelmeTor.SessionServer
             {
                 var request = context.Request;
                 var m = Regex.Match(request.Url.AbsolutePath, "^/project/([^/]+)/ugc$");
+                if (Regex.IsMatch(request.Url.AbsolutePath, "^/project/[^/]+/resource(/|$)"))
+                {
+                    Resource(context);
+                    return;
+                }
                 if (!m.Success) { status = 404; reply = "{\"Error\":\"Not found\"}"; }
                 else if (request.HttpMethod == "POST")
                 {
@@ -109,6 +117,36 @@ namespace WelmeTor.SessionServer
                 context.Response.Close();
             }
             catch { }
+        }
+
+        // a multipart upload's first file kept under a new name, or a kept file served
+        void Resource(HttpListenerContext context)
+        {
+            var path = context.Request.Url.AbsolutePath;
+            byte[] reply;
+            if (context.Request.HttpMethod == "POST")
+            {
+                var body = new MemoryStream();
+                context.Request.InputStream.CopyTo(body);
+                var bytes = body.ToArray();
+                var boundary = Encoding.ASCII.GetBytes("\r\n--" + context.Request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1]);
+                var text = Encoding.ASCII.GetString(bytes);
+                var start = text.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
+                var end = text.IndexOf(Encoding.ASCII.GetString(boundary), start, StringComparison.Ordinal);
+                var name = path.TrimEnd('/') + "/" + Guid.NewGuid().ToString("N") + Path.GetExtension(Regex.Match(text.Substring(0, start), "filename=\"([^\"]*)\"").Groups[1].Value);
+                lock (_resources) _resources[name] = bytes.Skip(start).Take(end - start).ToArray();
+                reply = Encoding.UTF8.GetBytes(new JObject { ["uri"] = BaseURL + name, ["thumbnailUri"] = BaseURL + name }.ToString(Formatting.None));
+                context.Response.ContentType = "application/json";
+            }
+            else
+            {
+                lock (_resources) _resources.TryGetValue(path, out reply);
+                context.Response.StatusCode = reply == null ? 404 : 200;
+                reply = reply ?? new byte[0];
+            }
+            context.Response.ContentLength64 = reply.Length;
+            context.Response.OutputStream.Write(reply, 0, reply.Length);
+            context.Response.Close();
         }
 
         Dictionary<string, JObject> Records(string project)

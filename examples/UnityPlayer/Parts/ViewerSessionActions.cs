@@ -71,7 +71,7 @@ namespace UnityPlayer.Parts
                     Console.WriteLine("[session] terminated: scene '{0}' loaded", SceneManager.GetActiveScene().name);
                     break;
                 default:
-                    DoUgc(action);
+                    if (!await DoVoiceOrSync(action)) DoUgc(action);
                     break;
             }
         }
