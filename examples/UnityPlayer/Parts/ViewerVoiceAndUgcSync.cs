@@ -22,6 +22,7 @@ namespace UnityPlayer.Parts
     ///                            uploaded to the session), then IssueGenerator.GenerateCommentUGC with the document
     ///                            editor's title
     ///   wait-ugc:N               waits until exactly N UGCs are shown here (those of the other user included), then lists them
+    ///   look:X/Y/Z:X/Y/Z         puts the desktop camera at the first point, looking at the second
     ///   hub-to-ugc               the hub's issues into UGC issues (UGCExtensions.ConvertHubIssueToIssue) and back
     ///   ugc-to-hub:N             the N-th UGC issue of hub-to-ugc back into a hub issue, created on the hub and read back
     /// </summary>
@@ -76,6 +77,11 @@ namespace UnityPlayer.Parts
                     var db = (IDictionary<string, BaseProperties>)typeof(UGCManager).GetField("_db", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UGCManager.Instance);
                     while (db.Values.Count(v => !v.disabled) != int.Parse(action[1])) await Task.Delay(10);
                     DoUgc(new[] { "ugc" });
+                    break;
+                case "look":
+                    Camera.main.transform.position = Point(action[1]);
+                    Camera.main.transform.LookAt(Point(action[2]));
+                    Console.WriteLine("[viewer] camera at {0} looking {1}", Camera.main.transform.position.ToString("F3"), Camera.main.transform.forward.ToString("F3"));
                     break;
                 case "hub-to-ugc":
                     await HubToUgc();
@@ -132,7 +138,7 @@ namespace UnityPlayer.Parts
                     issue.props["CameraRotX"], issue.props["CameraRotY"], issue.props["CameraRotZ"], issue.props["CameraRotW"]);
                 var back = issue.ConvertIssueToHubIssue();
                 Console.WriteLine("[ugc] UGC issue #{0} -> hub issue '{1}' {2}, viewpoint at {3} looking {4}, screenshot {5}", issue.Index, back.Title, back.Status,
-                    back.Viewports[0].PerspectiveCamera.CamPosition, back.Viewports[0].PerspectiveCamera.CamForward, back.Viewports[0].Screenshot);
+                    back.Viewports[0].PerspectiveCamera.CamPosition.ToString("F3"), back.Viewports[0].PerspectiveCamera.CamForward.ToString("F3"), back.Viewports[0].Screenshot);
             }
         }
 
