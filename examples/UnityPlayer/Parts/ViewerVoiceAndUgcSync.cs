@@ -19,8 +19,8 @@ namespace UnityPlayer.Parts
     ///   voice                    prints each user's voice state as VoiceChatWrapper keeps it for the UI
     ///   (each change of a user's voice state that the UI would show is printed as it happens)
     ///   photo-issue:TITLE        a photo of the desktop camera as the screenshot tool takes it (ScreenshotTaker.TakePhoto,
-    ///                            uploaded to the session), then IssueGenerator.GenerateCommentUGC with the document
-    ///                            editor's title
+    ///                            uploaded to the session without a hub), then IssueGenerator.GenerateCommentUGC with the
+    ///                            document editor's title: a UGC issue in the session, or with a hub an issue sent to it
     ///   wait-ugc:N               waits until exactly N UGCs are shown here (those of the other user included), then lists them
     ///   look:X/Y/Z:X/Y/Z         puts the desktop camera at the first point, looking at the second
     ///   hub-to-ugc               the hub's issues into UGC issues (UGCExtensions.ConvertHubIssueToIssue) and back
@@ -102,19 +102,45 @@ namespace UnityPlayer.Parts
         private static async Task PhotoIssue(string title)
         {
             if (IssueGenerator.Instance == null) new GameObject("IssueGenerator").AddComponent<IssueGenerator>();
-            var editor = UIHubDocumentEditor.KBVersion;
-            if (editor != null) editor.TitleText = title;
-            var camera = User.LocalInstance.KBCam;
-            var taker = ScreenshotTaker.Instance;
+            if (UIHubDocumentEditor.KBVersion == null)
+            {
+                // no local user (a viewer without a session): the desktop UI's document editor page as a placeholder,
+                // the page its Awake would make for the local user
+                var page = new GameObject("Document Editor (placeholder)");
+                page.SetActive(false);
+                UIHubDocumentEditor.KBVersion = page.AddComponent<UIHubDocumentEditor>();
+            }
+            // the title as the page's title field gives it
+            UIHubDocumentEditor.KBVersion.TitleText = title;
+            var camera = User.LocalInstance != null ? User.LocalInstance.KBCam : Camera.main;
+            var taker = ScreenshotTaker.Instance ?? new GameObject("ScreenshotTaker").AddComponent<ScreenshotTaker>();
+            taker.RenderringCamera = taker.RenderringCamera ?? new GameObject("Screenshot Camera").AddComponent<Camera>();
             var done = new TaskCompletionSource<string>();
             var db = (IDictionary<string, BaseProperties>)typeof(UGCManager).GetField("_db", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UGCManager.Instance);
             var before = db.Keys.ToList();
+            var hubIssues = UGCManager.Instance.issueDictionary.Keys.ToList();
             taker.TakePhoto(camera.transform.position, camera.transform.rotation, (uri, texture) =>
             {
                 IssueGenerator.Instance.GenerateCommentUGC(false, uri, camera.transform.position, camera.transform.rotation, taker, camera, texture);
                 done.TrySetResult(uri);
             }, false, false, null, () => done.TrySetException(new Exception("the photo's upload failed")));
             var photo = await done.Task;
+            if (HttpClientHub.Instance.BackEndID != HubStrings.NONE)
+            {
+                // with a hub the issue goes to the hub (its viewpoint, UGC payload and screenshot), then the app shows it
+                while (!IssueGenerator.Instance.RXStillSending.Value) await Task.Delay(10);
+                while (IssueGenerator.Instance.RXStillSending.Value) await Task.Delay(10);
+                foreach (var id in UGCManager.Instance.issueDictionary.Keys.Where(i => !hubIssues.Contains(i)).ToList())
+                {
+                    var read = await HubGlobal.AppHubClient.GetIssue(HubGlobal.OrganizationID, HubGlobal.ProjectID, id);
+                    Check(read.ErrorMessage, "read issue");
+                    var viewport = read.Results.Viewports.Last();
+                    Console.WriteLine("[issue] IssueGenerator sent hub issue #{0} {1} '{2}' {3}, viewpoint at [{4}] looking [{5}], screenshot {6} ({7} bytes); shown with {8} pins", read.Results.Index, id, read.Results.Title,
+                        read.Results.Status, string.Join(",", viewport.PerspectiveCamera.Position), string.Join(",", viewport.PerspectiveCamera.Forward), viewport.Screenshot,
+                        (await new System.Net.WebClient().DownloadDataTaskAsync(viewport.Screenshot)).Length, UGCManager.Instance.IssueGODictionary[id].Count);
+                }
+                return;
+            }
             Console.WriteLine("[issue] photo uploaded: {0} ({1} bytes)", photo, (await new System.Net.WebClient().DownloadDataTaskAsync(photo)).Length);
             foreach (var made in db.Values.Where(v => !before.Contains(v._id)).ToList())
             {
