@@ -31,6 +31,13 @@ namespace Dissonance
             }
         }
 
+        private void Awake()
+        {
+            NetworkClient.RegisterHandler<MirrorVoiceStateMessage>((conn, message) => Received(message));
+            // on the host, the server hands each player's state on to every client
+            NetworkServer.RegisterHandler<MirrorVoiceStateMessage>((conn, message) => NetworkServer.SendToAll(message));
+        }
+
         private void Update()
         {
             Refresh();
@@ -39,8 +46,6 @@ namespace Dissonance
             if (NetworkClient.connection != m_Connection)
             {
                 m_Connection = NetworkClient.connection;
-                NetworkClient.RegisterHandler<MirrorVoiceStateMessage>((conn, message) => Received(message));
-                if (NetworkServer.active) NetworkServer.RegisterHandler<MirrorVoiceStateMessage>((conn, message) => NetworkServer.SendToAll(message));
                 m_NextSend = 0;
             }
             if (local.IsSpeaking == m_SentSpeaking && Time.realtimeSinceStartup < m_NextSend) return;
