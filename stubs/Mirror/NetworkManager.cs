@@ -31,6 +31,7 @@ namespace Mirror
             NetworkServer.OnDisconnected = OnServerDisconnect;
             NetworkServer.RegisterHandler<AddPlayerMessage>((conn, msg) => OnServerAddPlayer(conn), false);
             NetworkServer.RegisterHandler<SyncObjectMessage>(SyncObjectMessage.Apply, false);
+            NetworkServer.RegisterHandler<TransformMessage>(TransformMessage.Apply, false);
             NetworkServer.Listen(address, Port);
             OnStartHost();
             StartClientOnly(address.ToString(), NetworkServer.listenPort);
@@ -43,7 +44,10 @@ namespace Mirror
             NetworkClient.OnConnected = OnClientConnect;
             NetworkClient.OnDisconnected = OnClientDisconnect;
             NetworkClient.RegisterHandler<SpawnMessage>(OnSpawn, false);
-            NetworkClient.RegisterHandler<SyncObjectMessage>(SyncObjectMessage.Apply, false);
+            // a host's client shares the server's objects: what the server sends on is already applied there
+            NetworkClient.RegisterHandler<SyncObjectMessage>((c, msg) => { if (!NetworkServer.active) SyncObjectMessage.Apply(c, msg); }, false);
+            NetworkClient.RegisterHandler<TransformMessage>((c, msg) => { if (!NetworkServer.active) TransformMessage.Apply(c, msg); }, false);
+            NetworkClient.RegisterHandler<ObjectDestroyMessage>(ObjectDestroyMessage.Apply, false);
             OnStartClient();
             NetworkClient.Connect(address, port);
         }
@@ -68,7 +72,13 @@ namespace Mirror
         public virtual void OnServerConnect(NetworkConnection conn) { }
         public virtual void OnServerDisconnect(NetworkConnection conn)
         {
-            if (conn.identity != null) Destroy(conn.identity);
+            // the connection's player object is destroyed here and on every client
+            if (conn.identity == null) return;
+            var identity = conn.identity.GetComponent<NetworkIdentity>();
+            Destroy(conn.identity);
+            if (identity == null) return;
+            NetworkIdentity.s_Spawned.Remove(identity.netId);
+            NetworkServer.SendToAll(new ObjectDestroyMessage { netId = identity.netId });
         }
 
         public virtual void OnServerAddPlayer(NetworkConnection conn)
@@ -81,6 +91,7 @@ namespace Mirror
                     foreach (var syncObject in behaviour.m_SyncObjects)
                         foreach (var change in syncObject.Snapshot())
                             conn.Send(new SyncObjectMessage { netId = existing.netId, behaviour = behaviour.BehaviourIndex, index = syncObject.m_Index, payload = change });
+                foreach (var networkTransform in existing.GetComponentsInChildren<NetworkTransform>(true)) conn.Send(networkTransform.Message());
             }
             var player = Instantiate(playerPrefab);
             // the scene keeps the player prefab inactive so that it doesn't run; its spawned copy is active, as the

@@ -15,7 +15,8 @@ namespace UnityPlayer.Parts
     /// The user's actions in a multi-user session (--do=...; a host and a client, each its own player): the session's
     /// messages go through the network manager (Mirror), its UGC (chat messages) through UGCManager and the session's
     /// UGC server (the app's HttpClient on the session's server address):
-    ///   wait-users:N     waits until N players are connected (the host counts itself) and N users are spawned,
+    ///   wait-users:N     waits until N players are connected (the host counts itself; a client counts the users
+    ///                    it sees) and N users are spawned,
     ///                    then prints each User with its name and position
     ///   wait-left:N      waits until N users are left (the other user has left), then prints them
     ///   chat:TEXT        sends a chat message, as UIChatsPage does
@@ -70,6 +71,10 @@ namespace UnityPlayer.Parts
                     while (SceneManager.GetActiveScene().name != "3.Terminated") await Task.Delay(10);
                     Console.WriteLine("[session] terminated: scene '{0}' loaded", SceneManager.GetActiveScene().name);
                     break;
+                case "move-user":
+                case "wait-moved":
+                    await DoUserSync(action);
+                    break;
                 default:
                     DoUgc(action);
                     break;
@@ -81,6 +86,8 @@ namespace UnityPlayer.Parts
             LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
             networkManager.UserPrefab = ViewerUserRig.Build();
             ViewerUserRig.BuildSceneServices(false);
+            // the welcome room's camera place, which the user's view state reads once the session has begun
+            WelmeTor.UnityApp.Network.NetworkManager.OnStartFirstTimeConnection += ViewerUserRig.SetWelcomeRoomCamera;
         }
 
         private static List<User> Users() => SessionManager.Instance.UserList.Where(u => u != null).ToList();
@@ -91,7 +98,7 @@ namespace UnityPlayer.Parts
                 Console.WriteLine("[session] user '{0}'{1} at {2}", user.RxUserName.Value, user == User.LocalInstance ? " (local)" : "", user.RxKBCamPos.Value);
         }
 
-        private static int Players() => NetworkServer.active ? NetworkServer.connections.Count : NetworkClient.isConnected ? 2 : 0;
+        private static int Players() => NetworkServer.active ? NetworkServer.connections.Count : NetworkClient.isConnected ? Users().Count : 0;
 
         private class Observer<T> : IObserver<T>
         {

@@ -26,6 +26,8 @@ namespace UnityPlayer.Parts
             user.AddComponent<NetworkIdentity>();
             user.AddComponent<VRCMirrorNetViewAdapter>();
             var userScript = user.AddComponent<User>();
+            // the prefab's serialized strings are empty, never null, as the engine keeps them
+            foreach (var field in new[] { "_deviceName", "_userId", "_followId", "_userName" }) Set(userScript, field, "");
 
             // the desktop side wakes when User.Start turns it on, once the user has its authority
             var desktop = Child(user, "Desktop User");
@@ -60,6 +62,8 @@ namespace UnityPlayer.Parts
             var camera = Child(desktop, "KB Camera");
             userScript.KBCam = camera.AddComponent<Camera>();
             camera.AddComponent<DesktopCameraController>().Cam = userScript.KBCam;
+            // the network view's transform sync: where the user's desktop camera stands
+            user.AddComponent<NetworkTransform>().target = camera.transform;
 
             userScript.XRCam = Child(user, "XR Camera").AddComponent<Camera>();
             var xr = Child(user, "XR Rig");
