@@ -9,7 +9,9 @@ namespace UnityPlayer.Parts
     /// <summary>
     /// The users' movements in a multi-user session (--do=...): the local user's desktop camera moves through the app's
     /// User (SetKBCameraPos, as a teleport or an issue's viewpoint moves it); the user prefab's NetworkTransform sends
-    /// where the camera stands, and each other player's copy of that User follows:
+    /// where the camera stands, and each other player's copy of that User follows. In the welcome room, where a session
+    /// starts, the desktop camera keeps to the room (DesktopCameraController.ClampToRoom: within 2.45 of its middle and
+    /// 0.35 above its floor), so a place outside it drifts back in:
     ///   move-user:X/Y/Z   moves the local user's desktop camera to X/Y/Z
     ///   wait-moved:X/Y/Z  waits until another player's User stands at X/Y/Z, then prints it with its name
     /// </summary>
