@@ -1,6 +1,7 @@
 // Stand-in for the MiddleVR native library's P/Invoke table (QuaviTraPINVOKE, the SWIG module that 022's QuaviTra
 // calls). The native SDK is not present: the kernel, its managers and the log are the in-memory stand-in kernel
-// (MiddleVR.VRStandIn); every other native function says that the SDK is not present (NotSupportedException).
+// (MiddleVR.VRStandIn); the keyboard codes that the scripts read are the SDK's (DirectInput scan codes); every other
+// native function says that the SDK is not present (NotSupportedException).
 // The signatures follow the calls in 022_Plugins/src/Assets/QuaviTra/Plugins/NorbeRia.cs.
 using System;
 using System.Runtime.InteropServices;
@@ -52,47 +53,47 @@ internal static class QuaviTraPINVOKE
     public static uint VRK_8_get() => throw NotPresent("VRK_8_get");
     public static uint VRK_9_get() => throw NotPresent("VRK_9_get");
     public static uint VRK_0_get() => throw NotPresent("VRK_0_get");
-    public static uint VRK_MINUS_get() => throw NotPresent("VRK_MINUS_get");
-    public static uint VRK_EQUALS_get() => throw NotPresent("VRK_EQUALS_get");
+    public static uint VRK_MINUS_get() => 0x0C;
+    public static uint VRK_EQUALS_get() => 0x0D;
     public static uint VRK_BACK_get() => throw NotPresent("VRK_BACK_get");
     public static uint VRK_TAB_get() => throw NotPresent("VRK_TAB_get");
-    public static uint VRK_Q_get() => throw NotPresent("VRK_Q_get");
-    public static uint VRK_W_get() => throw NotPresent("VRK_W_get");
-    public static uint VRK_E_get() => throw NotPresent("VRK_E_get");
+    public static uint VRK_Q_get() => 0x10;
+    public static uint VRK_W_get() => 0x11;
+    public static uint VRK_E_get() => 0x12;
     public static uint VRK_R_get() => throw NotPresent("VRK_R_get");
     public static uint VRK_T_get() => throw NotPresent("VRK_T_get");
     public static uint VRK_Y_get() => throw NotPresent("VRK_Y_get");
     public static uint VRK_U_get() => throw NotPresent("VRK_U_get");
     public static uint VRK_I_get() => throw NotPresent("VRK_I_get");
     public static uint VRK_O_get() => throw NotPresent("VRK_O_get");
-    public static uint VRK_P_get() => throw NotPresent("VRK_P_get");
+    public static uint VRK_P_get() => 0x19;
     public static uint VRK_LBRACKET_get() => throw NotPresent("VRK_LBRACKET_get");
     public static uint VRK_RBRACKET_get() => throw NotPresent("VRK_RBRACKET_get");
     public static uint VRK_RETURN_get() => throw NotPresent("VRK_RETURN_get");
     public static uint VRK_LCONTROL_get() => throw NotPresent("VRK_LCONTROL_get");
-    public static uint VRK_A_get() => throw NotPresent("VRK_A_get");
-    public static uint VRK_S_get() => throw NotPresent("VRK_S_get");
-    public static uint VRK_D_get() => throw NotPresent("VRK_D_get");
+    public static uint VRK_A_get() => 0x1E;
+    public static uint VRK_S_get() => 0x1F;
+    public static uint VRK_D_get() => 0x20;
     public static uint VRK_F_get() => throw NotPresent("VRK_F_get");
     public static uint VRK_G_get() => throw NotPresent("VRK_G_get");
     public static uint VRK_H_get() => throw NotPresent("VRK_H_get");
     public static uint VRK_J_get() => throw NotPresent("VRK_J_get");
     public static uint VRK_K_get() => throw NotPresent("VRK_K_get");
-    public static uint VRK_L_get() => throw NotPresent("VRK_L_get");
+    public static uint VRK_L_get() => 0x26;
     public static uint VRK_SEMICOLON_get() => throw NotPresent("VRK_SEMICOLON_get");
     public static uint VRK_APOSTROPHE_get() => throw NotPresent("VRK_APOSTROPHE_get");
     public static uint VRK_GRAVE_get() => throw NotPresent("VRK_GRAVE_get");
-    public static uint VRK_LSHIFT_get() => throw NotPresent("VRK_LSHIFT_get");
+    public static uint VRK_LSHIFT_get() => 0x2A;
     public static uint VRK_BACKSLASH_get() => throw NotPresent("VRK_BACKSLASH_get");
     public static uint VRK_Z_get() => throw NotPresent("VRK_Z_get");
-    public static uint VRK_X_get() => throw NotPresent("VRK_X_get");
-    public static uint VRK_C_get() => throw NotPresent("VRK_C_get");
-    public static uint VRK_V_get() => throw NotPresent("VRK_V_get");
+    public static uint VRK_X_get() => 0x2D;
+    public static uint VRK_C_get() => 0x2E;
+    public static uint VRK_V_get() => 0x2F;
     public static uint VRK_B_get() => throw NotPresent("VRK_B_get");
-    public static uint VRK_N_get() => throw NotPresent("VRK_N_get");
-    public static uint VRK_M_get() => throw NotPresent("VRK_M_get");
-    public static uint VRK_COMMA_get() => throw NotPresent("VRK_COMMA_get");
-    public static uint VRK_PERIOD_get() => throw NotPresent("VRK_PERIOD_get");
+    public static uint VRK_N_get() => 0x31;
+    public static uint VRK_M_get() => 0x32;
+    public static uint VRK_COMMA_get() => 0x33;
+    public static uint VRK_PERIOD_get() => 0x34;
     public static uint VRK_SLASH_get() => throw NotPresent("VRK_SLASH_get");
     public static uint VRK_RSHIFT_get() => throw NotPresent("VRK_RSHIFT_get");
     public static uint VRK_MULTIPLY_get() => throw NotPresent("VRK_MULTIPLY_get");

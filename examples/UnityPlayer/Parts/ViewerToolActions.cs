@@ -44,11 +44,13 @@ namespace UnityPlayer.Parts
             var clicks = Program.Arg(args, "--click");
             var keys = Program.Arg(args, "--keys");
             var page = Program.Arg(args, "--page");
-            if (tool == null && clicks == null && keys == null && page == null) return null;
+            if (tool == null && clicks == null && keys == null && page == null && !args.Contains("--cave")) return null;
             // the app's layers, as its project settings name them
             LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
             networkManager.UserPrefab = ViewerUserRig.Build();
             ViewerUserRig.BuildSceneServices();
+            // the cave rig, the desktop avatar, the CaveManager (ViewerCave.cs)
+            ViewerCave.Build(networkManager.UserPrefab, args);
             return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys)
                 { _page = page, _choose = Program.Arg(args, "--choose") };
@@ -58,6 +60,7 @@ namespace UnityPlayer.Parts
         private bool Keys()
         {
             if (_keysHeld) Console.WriteLine("[actions] camera at {0} looking {1}, tool {2}", _user.KBCam.transform.position, _user.KBCam.transform.forward, _user.KBToolManager.CurrentTool);
+            if (_keysHeld) ViewerCave.PrintMove(_user);
             _keysHeld = false;
             if (_keys.Count == 0) return true;
             var key = _keys.Dequeue();
@@ -100,6 +103,7 @@ namespace UnityPlayer.Parts
                     return false;
                 case 3:
                     Console.WriteLine("[actions] local user in the model: {0}, camera at {1} looking {2}", !_user.InWelcomeRoom, _user.KBCam.transform.position, _user.KBCam.transform.forward);
+                    ViewerCave.PrintStart(_user);
                     if (_tool != null)
                     {
                         var previous = _user.KBToolManager.CurrentTool;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static MiddleVR;
+using static QuaviTra;
 
 namespace WelmeTor.UnityApp.Cave
 {
@@ -12,7 +12,7 @@ namespace WelmeTor.UnityApp.Cave
 
         private void Awake()
         {
-            Joystick = MiddleVR.VRDeviceMgr.GetJoystick();
+            Joystick = QuaviTra.VRDeviceMgr.GetJoystick();
         }
 
         public static bool Left()
