@@ -47,7 +47,7 @@ namespace WelmeTor.UnityApp.Cave
             }
             
             
-            caveMode = GlobalData.Settings.caveSettings.IsActive;
+            caveMode = caveMode || GlobalData.Settings.caveSettings.IsActive;
             if (Instance != null || !caveMode)
             {
                 DestroyImmediate(gameObject);
