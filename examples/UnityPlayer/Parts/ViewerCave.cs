@@ -119,8 +119,9 @@ namespace UnityPlayer.Parts
                     wall.ScreenType, wall.transform.localEulerAngles, wall.WallDistance, wall.ScreenHalfWidth, wall.Left.rect, wall.Left.fieldOfView, wall.Right.rect,
                     wall.Right.fieldOfView, Vector3.Distance(wall.Left.transform.position, wall.Right.transform.position));
             }
-            Console.WriteLine("[cave] mouse at x 100, 2900, 5000 goes to the cameras: {0}",
-                string.Join(", ", new[] { 100f, 2900f, 5000f }.Select(x => controller.GetCamera(new Vector3(x, 540)).transform.parent.name + "/" + controller.GetCamera(new Vector3(x, 540)).name)));
+            // the mouse in the middle of each screen: the camera that its ray goes through
+            Console.WriteLine("[cave] mouse on the screens goes to the cameras: {0}", string.Join(", ", controller.Cams.Select((c, i) => controller.SingleWidth * (i + 0.5f))
+                .Select(x => "x " + x + " " + controller.GetCamera(new Vector3(x, 540)).transform.parent.name + "/" + controller.GetCamera(new Vector3(x, 540)).name)));
         }
 
         /// <summary>After each move: where the desktop avatar and the CAVE's cameras are.</summary>
