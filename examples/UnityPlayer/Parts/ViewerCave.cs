@@ -66,6 +66,8 @@ namespace UnityPlayer.Parts
             var avatar = Child(userScript.KBCam.gameObject, "Desktop Avatar").AddComponent<DesktopAvatarController>();
             avatar._head = Child(avatar.gameObject, "Head", typeof(MeshFilter), typeof(MeshRenderer));
             avatar._body = Child(avatar.gameObject, "Body", typeof(MeshFilter), typeof(MeshRenderer));
+            foreach (var part in new[] { avatar._head, avatar._body })
+                part.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Desktop avatar" };
             avatar._nameTag = Child(avatar.gameObject, "Name Tag").transform;
             Child(avatar._nameTag.gameObject, "Name", typeof(TMPro.TextMeshPro));
             Set(avatar, "_modelTrans", avatar.transform);
