@@ -44,11 +44,13 @@ namespace UnityPlayer.Parts
             var clicks = Program.Arg(args, "--click");
             var keys = Program.Arg(args, "--keys");
             var page = Program.Arg(args, "--page");
-            if (tool == null && clicks == null && keys == null && page == null) return null;
+            if (tool == null && clicks == null && keys == null && page == null && Program.Arg(args, "--drag") == null) return null;
             // the app's layers, as its project settings name them
             LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
             networkManager.UserPrefab = ViewerUserRig.Build();
             ViewerUserRig.BuildSceneServices();
+            // --drag, --option: the tools that take more than a click (ViewerMoreTools.cs)
+            ViewerMoreTools.Prepare(args, networkManager.UserPrefab);
             return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys)
                 { _page = page, _choose = Program.Arg(args, "--choose") };
@@ -121,6 +123,7 @@ namespace UnityPlayer.Parts
                         _step = 6;
                         return false;
                     }
+                    if (_clicks.Count == 0 && ViewerMoreTools.Busy(_user, ref _wait)) return false;
                     if (_clicks.Count == 0) return Keys();
                     var at = _clicks.Dequeue();
                     Input.mousePosition = new Vector3(at.x, at.y, 0);

@@ -20,6 +20,7 @@ namespace UnityPlayer.Parts
             Console.WriteLine("[actions] tool {0}, selected element {1}, camera at {2}, sun at {3} degrees", user.KBToolManager.CurrentTool, user.SelectedElementId,
                 user.KBCam.transform.position, WelmeTorRenderControl.GetGlobalInstance().SunElevation);
             ViewerUIPages.Print();
+            ViewerMoreTools.Print(user);
             // the measurement tools' rulers shown (their previews and the measurements placed)
             foreach (var ruler in Object.FindObjectsOfType<Ruler>().Where(r => r.Line.activeInHierarchy))
                 Console.WriteLine("[actions]   ruler {0} from {1} to {2}", ruler.Unit.GetComponent<TMPro.TextMeshPro>()?.text, ruler.StartPoint.transform.position, ruler.EndPoint.transform.position);

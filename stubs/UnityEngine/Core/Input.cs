@@ -15,15 +15,16 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => s_Held.TryGetValue(key, out var frames) && frames.from == Time.frameCount;
         public static bool GetKey(KeyCode key) => s_Held.TryGetValue(key, out var frames) && frames.from <= Time.frameCount && Time.frameCount < frames.to;
         public static bool GetKeyUp(KeyCode key) => s_Held.TryGetValue(key, out var frames) && frames.to == Time.frameCount;
-        public static bool GetMouseButton(int button) => s_Pressed.TryGetValue(button, out var frame) && frame == Time.frameCount;
-        public static bool GetMouseButtonDown(int button) => s_Pressed.TryGetValue(button, out var frame) && frame == Time.frameCount;
-        public static bool GetMouseButtonUp(int button) => s_Pressed.TryGetValue(button, out var frame) && frame + 1 == Time.frameCount;
+        public static bool GetMouseButton(int button) => s_Pressed.TryGetValue(button, out var frames) && frames.from <= Time.frameCount && Time.frameCount < frames.to;
+        public static bool GetMouseButtonDown(int button) => s_Pressed.TryGetValue(button, out var frames) && frames.from == Time.frameCount;
+        public static bool GetMouseButtonUp(int button) => s_Pressed.TryGetValue(button, out var frames) && frames.to == Time.frameCount;
         public static float GetAxis(string axisName) => 0;
 
         // The player's clicks: a mouse button that the player presses is down (and held) in the next frame and up in
-        // the one after.
-        private static readonly System.Collections.Generic.Dictionary<int, int> s_Pressed = new System.Collections.Generic.Dictionary<int, int>();
-        public static void PressMouseButton(int button) => s_Pressed[button] = Time.frameCount + 1;
+        // the one after; one that the player holds (a drag) is down from the next frame for that many frames, then up.
+        private static readonly System.Collections.Generic.Dictionary<int, (int from, int to)> s_Pressed = new System.Collections.Generic.Dictionary<int, (int from, int to)>();
+        public static void PressMouseButton(int button) => HoldMouseButton(button, 1);
+        public static void HoldMouseButton(int button, int frames) => s_Pressed[button] = (Time.frameCount + 1, Time.frameCount + 1 + frames);
 
         // The player's keys: a key that the player holds is down from the next frame for that many frames, then up.
         private static readonly System.Collections.Generic.Dictionary<KeyCode, (int from, int to)> s_Held = new System.Collections.Generic.Dictionary<KeyCode, (int from, int to)>();

@@ -108,7 +108,8 @@ namespace WelmeTor.UnityApp
             {
                 if (String.IsNullOrEmpty(_projectId))
                 {
-                    _projectId = GlobalData.Manifest.GUID;
+                    // a data-layer folder (the live link's, no manifest) is named by its project's GUID
+                    _projectId = GlobalData.Manifest?.GUID ?? System.IO.Path.GetFileName(GlobalData.Options.FolderName.TrimEnd('/', '\\'));
                 }
                 return _projectId;
             }
