@@ -1,7 +1,9 @@
 // Stand-in for the session's UGC server, which can't be had: an HttpListener that keeps each project's UGC records
 // (the app's BaseProperties: _id, uid, type, parameters, disabled, updateTime) in memory. POST /project/{id}/ugc stores
 // a record (stamped with the server's time); GET /project/{id}/ugc?timeout=MS[&afterUpdateTime=ISO] answers the records
-// changed after that time, waiting up to the timeout for one, with the time to ask from next.
+// changed after that time, waiting up to the timeout for one, with the time to ask from next. POST
+// /project/{id}/resource keeps an uploaded file (a multipart form's first file) and answers its uri and thumbnailUri,
+// where GET serves it back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +22,7 @@ namespace WelmeTor.SessionServer
         public readonly string BaseURL;
         readonly HttpListener _listener = new HttpListener();
         readonly Dictionary<string, Dictionary<string, JObject>> _projects = new Dictionary<string, Dictionary<string, JObject>>();
+        readonly Dictionary<string, byte[]> _resources = new Dictionary<string, byte[]>();
         DateTime _last = DateTime.MinValue;
 
         public SessionServer(string address, int port)
@@ -57,6 +60,8 @@ namespace WelmeTor.SessionServer
             {
                 var request = context.Request;
                 var m = Regex.Match(request.Url.AbsolutePath, "^/project/([^/]+)/ugc$");
+                var resource = Regex.Match(request.Url.AbsolutePath, "^/project/[^/]+/resource(/[^/]+)?$");
+                if (resource.Success) { Resource(context); return; }
                 if (!m.Success) { status = 404; reply = "{\"Error\":\"Not found\"}"; }
                 else if (request.HttpMethod == "POST")
                 {
@@ -109,6 +114,48 @@ namespace WelmeTor.SessionServer
                 context.Response.Close();
             }
             catch { }
+        }
+
+        void Resource(HttpListenerContext context)
+        {
+            var request = context.Request;
+            byte[] reply;
+            if (request.HttpMethod == "POST")
+            {
+                // multipart/form-data: the first part's content, between its blank line and the next boundary
+                var form = new MemoryStream();
+                request.InputStream.CopyTo(form);
+                var data = form.ToArray();
+                var boundary = Encoding.ASCII.GetBytes("\r\n--" + request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1]);
+                var start = IndexOf(data, Encoding.ASCII.GetBytes("\r\n\r\n"), 0) + 4;
+                var file = data.Skip(start).Take(IndexOf(data, boundary, start) - start).ToArray();
+                var fileName = Regex.Match(Encoding.UTF8.GetString(data, 0, start), "filename=\"([^\"]*)\"").Groups[1].Value;
+                var uri = request.Url.GetLeftPart(UriPartial.Path) + "/" + Guid.NewGuid().ToString("N") + Path.GetExtension(fileName);
+                lock (_resources) _resources[new Uri(uri).AbsolutePath] = file;
+                reply = Encoding.UTF8.GetBytes(new JObject { ["uri"] = uri, ["thumbnailUri"] = uri }.ToString(Formatting.None));
+                context.Response.ContentType = "application/json";
+            }
+            else
+            {
+                lock (_resources) _resources.TryGetValue(request.Url.AbsolutePath, out reply);
+                context.Response.StatusCode = reply == null ? 404 : 200;
+                reply = reply ?? new byte[0];
+                context.Response.ContentType = "application/octet-stream";
+            }
+            context.Response.ContentLength64 = reply.Length;
+            context.Response.OutputStream.Write(reply, 0, reply.Length);
+            context.Response.Close();
+        }
+
+        static int IndexOf(byte[] data, byte[] part, int from)
+        {
+            for (var i = from; i <= data.Length - part.Length; i++)
+            {
+                var j = 0;
+                while (j < part.Length && data[i + j] == part[j]) j++;
+                if (j == part.Length) return i;
+            }
+            return -1;
         }
 
         Dictionary<string, JObject> Records(string project)

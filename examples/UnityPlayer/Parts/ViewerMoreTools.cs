@@ -6,6 +6,9 @@ using System.Reflection;
 using UnityEngine;
 using WelmeTor.UGC;
 using WelmeTor.UnityApp;
+using TMPro;
+using UnityEngine.UI;
+using WelmeTor.UnityApp.UI;
 using WelmeTor.UnityApp.UI.Scenes.Viewer;
 using Object = UnityEngine.Object;
 
@@ -27,7 +30,7 @@ namespace UnityPlayer.Parts
         private static readonly HashSet<string> _printed = new HashSet<string>();
         private static int _dragStep;
         private static float _releasedAt = -1;
-        private static string _dialogue = "";
+        private static string _dialogue = "", _text;
 
         /// <summary>Reads the arguments and puts the placeholders into the user prefab and the scene.</summary>
         public static void Prepare(string[] args, GameObject userPrefab)
@@ -58,6 +61,21 @@ namespace UnityPlayer.Parts
             library.PrefabLibrary.Add("Furniture/Table/0", table);
             table.SetActive(false);
 
+            // the document editor's controls, which the comment and screenshot tools open: the title, description and
+            // location fields, the post button, the paint layer over the screenshot, the issue's type and status
+            var editor = userPrefab.transform.Find("Desktop User/Desktop UI/Document Editor").GetComponent<UIHubDocumentEditor>();
+            TMP_InputField Field(string name) => Child(editor.gameObject, name, typeof(RectTransform)).AddComponent<TMP_InputField>();
+            (editor.InputFieldTitle, editor.InputFieldDescription, editor.InputFieldLocation) = (Field("Title"), Field("Description"), Field("Location"));
+            editor.PostButton = Child(editor.gameObject, "Post").AddComponent<Button>();
+            var paint = Child(editor.gameObject, "Paint", typeof(RectTransform)).AddComponent<PaintReader>();
+            paint.Holder = Child(paint.gameObject, "Holder").AddComponent<Image>();
+            Dropdown(editor.gameObject.AddComponent<TagInputController>());
+            Dropdown(Child(editor.gameObject, "Status").AddComponent<StatusInputController>());
+            if (IssueGenerator.Instance == null) new GameObject("IssueGenerator").AddComponent<IssueGenerator>();
+            // the pop-up layers (the editor closes the top one when it posts)
+            if (Object.FindObjectOfType<VRUIDropdownManager>() == null) new GameObject("VRUIDropdownManager").AddComponent<VRUIDropdownManager>();
+            _text = Program.Arg(args, "--text");
+
             // the issue pin (a prefab the scripts load)
             if (Resources.Load<UIIssuePin>("UIIssuePin") == null)
             {
@@ -69,6 +87,29 @@ namespace UnityPlayer.Parts
                 Set(pin.AddComponent<UIIssuePin>(), "graphicTarget", graphic);
                 Resources.Register("UIIssuePin", pin.GetComponent<UIIssuePin>());
             }
+        }
+
+        // An issue type or status picker: its display, button, drop-down and the list its items go into.
+        private static void Dropdown(MonoBehaviour picker)
+        {
+            var go = picker.gameObject;
+            var item = Child(go, "Item (prefab)");
+            item.SetActive(false);
+            Child(item, "Color").AddComponent<Image>();
+            Child(item, "Label").AddComponent<Text>();
+            item.AddComponent<Button>();
+            var scrollview = Child(go, "Scroll View");
+            Child(scrollview, "Content").AddComponent<ContentSizeFitter>();
+            foreach (var (field, value) in new (string, object)[] { ("tagDisplay", Child(go, "Display").AddComponent<Text>()), ("tagDisplayTag", Child(go, "Display Tag", typeof(Image))),
+                ("tagButton", Child(go, "Button").AddComponent<Button>()), ("tagScrollview", scrollview), ("tagDropdown", Child(go, "Dropdown")), ("tagSelectionItemPrefab", item) })
+                Set(picker, field, value);
+        }
+
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var child = new GameObject(name, components);
+            child.transform.SetParent(parent.transform, false);
+            return child;
         }
 
         // A free hand annotator with its stroke prefab: a line with the collider that a finished stroke turns on.
@@ -101,6 +142,24 @@ namespace UnityPlayer.Parts
                 ViewerToolReport.Print(user);
                 return false;
             }
+            var editor = UIHubDocumentEditor.KBVersion;
+            if (_text != null && _drag.Count == 0)
+            {
+                // --text=TITLE: typed into the document editor's title, then its post button (the prefab's wiring)
+                if (editor == null || !editor.Vis)
+                    Console.WriteLine("[actions] the document editor is not open: '{0}' not typed", _text);
+                else
+                {
+                    editor.InputFieldTitle.onValueChanged.AddListener(editor.UpdateWordCount);
+                    editor.PostButton.onClick.AddListener(editor.Submit);
+                    editor.InputFieldTitle.text = _text;
+                    Console.WriteLine("[actions] document editor at '{0}': title '{1}' typed, post pressed", editor.InputFieldLocation.text, _text);
+                    editor.PostButton.onClick.Invoke();
+                    _releasedAt = Time.time + 1.5f;
+                }
+                _text = null;
+                return true;
+            }
             if (_drag.Count == 0) return false;
             var at = _drag.Dequeue();
             Input.mousePosition = new Vector3(at.x, at.y, 0);
@@ -128,25 +187,43 @@ namespace UnityPlayer.Parts
             var render = WelmeTorRenderControl.GetGlobalInstance();
             if (user.KBToolManager.CurrentTool == UserToolType.SunPlacement)
                 Console.WriteLine("[actions]   sun elevation {0:0.0}, compass {1:0.0}: light from {2}", render.SunElevation, render.Compass, -render.SunRotation.transform.forward);
-            foreach (var pin in Object.FindObjectsOfType<UIIssuePin>().Where(p => p.gameObject.activeInHierarchy))
-                Console.WriteLine("[actions]   pin {0} at {1}", pin._issue?.Title ?? "(preview)", pin.transform.position);
+            if (UIHubDocumentEditor.KBVersion != null && UIHubDocumentEditor.KBVersion.Vis)
+                Console.WriteLine("[actions]   document editor open on a {0} x {1} screenshot, location '{2}'", UIHubDocumentEditor.KBVersion.AnnotateTarget.sprite?.texture.width,
+                    UIHubDocumentEditor.KBVersion.AnnotateTarget.sprite?.texture.height, UIHubDocumentEditor.KBVersion.InputFieldLocation.text);
+            // the project's thumbnail, which ScreenshotTaker writes into the session folder when the model is first shown
+            var thumbnail = System.IO.Path.Combine(GlobalData.Options.FolderName, "session", "ProjectThumbnail.jpg");
+            if (System.IO.File.Exists(thumbnail) && _printed.Add(thumbnail)) Console.WriteLine("[actions]   thumbnail {0}: {1}", thumbnail, Image(System.IO.File.ReadAllBytes(thumbnail)));
             // the UGC items made since the last action, with the objects that UGCManager shows them by
             var db = (IDictionary<string, BaseProperties>)typeof(UGCManager).GetField("_db", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UGCManager.Instance);
             foreach (var ugc in db.Values.Where(u => _printed.Add(u._id)))
             {
                 Console.WriteLine("[actions]   ugc {0} {1}: {2}", ugc.type, ugc._id, ugc.parameters);
-                if (!UGCManager.Instance.TryGetUserGenerateContent(ugc._id, out var content) || content == null) continue;
-                foreach (var shown in content.GetObjects())
-                {
-                    var annotator = shown.GetComponent<FreeHandAnnotatorController>();
-                    Console.WriteLine("[actions]     shown by {0} at {1}{2}", shown.name, shown.transform.position, annotator == null
-                        ? shown.GetComponent<PlacedPrefabController>() != null ? string.Format(", {0} meshes", shown.GetComponentsInChildren<MeshFilter>(true).Length) : ""
-                        : string.Format(", {0} strokes: {1}", annotator.FinishedStrokes.Count, string.Join("; ", annotator.GetFinishedStrokesData().Select(l => l.Count + " points from " + l.First() + " to " + l.Last()))));
-                }
+                if (UGCManager.Instance.TryGetUserGenerateContent(ugc._id, out var content) && content != null)
+                    foreach (var shown in content.GetObjects())
+                        Console.WriteLine("[actions]     shown by {0} at {1}{2}", shown.name, shown.transform.position, Shown(shown));
+                if (ugc.type == "Issue" && UGCManager.Instance.Get<Issue>(ugc._id).Screenshot is string uri && uri != "")
+                    Console.WriteLine("[actions]     screenshot {0}: {1}", uri, Image(new System.Net.WebClient().DownloadData(uri)));
             }
             var dialogue = DialogueController.KBInstance?.DialogueText.Value;
             if (!string.IsNullOrEmpty(dialogue) && dialogue != _dialogue) Console.WriteLine("[actions]   dialogue: {0}", dialogue);
             _dialogue = dialogue;
+        }
+
+        private static string Shown(GameObject shown)
+        {
+            var annotator = shown.GetComponent<FreeHandAnnotatorController>();
+            if (annotator != null)
+                return string.Format(", {0} strokes: {1}", annotator.FinishedStrokes.Count, string.Join("; ", annotator.GetFinishedStrokesData().Select(l => l.Count + " points from " + l.First() + " to " + l.Last())));
+            if (shown.GetComponent<PlacedPrefabController>() != null) return string.Format(", {0} meshes", shown.GetComponentsInChildren<MeshFilter>(true).Length);
+            var pin = shown.GetComponent<UIIssuePin>();
+            return pin == null ? "" : string.Format(", pin of '{0}' at ({1:0.0}, {2:0.0}, {3:0.0})", pin._issue.Title, pin._issue.PinPosition[0], pin._issue.PinPosition[1], pin._issue.PinPosition[2]);
+        }
+
+        // An image's bytes as the engine decodes them: its kind and size, or that it is no image.
+        private static string Image(byte[] bytes)
+        {
+            var texture = new Texture2D(2, 2);
+            return string.Format("{0} bytes, {1}", bytes.Length, texture.LoadImage(bytes) ? string.Format("{0} image {1} x {2}", bytes[0] == 0xFF && bytes[1] == 0xD8 ? "JPEG" : "other", texture.width, texture.height) : "no image");
         }
 
         private static void Set(object target, string field, object value)

@@ -64,7 +64,7 @@ namespace UnityPlayer.Parts
             "Settings/Contrast:float Settings/Saturation:float Settings/ColorWarmth:float VRUI/UserHeightOffset:float " +
             "Settings/MeasureBox:bool Cave/VerticalAdjust:bool UI/ScaffoldingText:string VRUI/ViewDistance:float " +
             "Session/SectionCut:string Cave/OffsetY:float KBUI/PanoramaScreenshot:bool KBUI/WalkMode:bool VRUI/WalkMode:bool " +
-            "KBUI/ShowSidePanel:bool VRUI/ShowSidePanel:bool KBUI/DrawProjected:bool KBUI/CreateAndPlaceSelection:string ";
+            "KBUI/ShowSidePanel:bool VRUI/ShowSidePanel:bool KBUI/DrawProjected:bool KBUI/CreateAndPlaceSelection:string KBUI/DetailPanelPage:string ";
 
         public void Start(string[] args)
         {

@@ -253,7 +253,7 @@ namespace WelmeTor.UnityApp
 	        hubIssue.Viewports[0].ClippingPlanes = _issue.ClippingPlanes;
 	        hubIssue.TagPosition = _issue.x != null ? new Vector3((float)_issue.x, (float)_issue.y, (float)_issue.z) : new Vector3(_issue.sx, _issue.sy, _issue.sz);
 	        hubIssue.Extensions = new JsonObject();
-	        hubIssue.Extensions["ModelType"] = new JsonValue(GlobalData.Manifest.Source.Type.ToString());
+	        hubIssue.Extensions["ModelType"] = new JsonValue(GlobalData.Manifest?.Source.Type.ToString());
 	        hubIssue.Extensions["Measurement"] = new JsonValue((float)HttpClientHub.MeasurementSystem);
 	        
 	        //Save transformation info for loading issues after model recreates
