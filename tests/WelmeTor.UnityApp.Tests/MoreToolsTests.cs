@@ -93,5 +93,14 @@ namespace WelmeTor.UnityApp.Tests
             Assert.True(float.Parse(sun[1].Value, System.Globalization.CultureInfo.InvariantCulture) > 0, output);
             Assert.True(float.Parse(sun[4].Value, System.Globalization.CultureInfo.InvariantCulture) > 0, output);
         }
+
+        [Fact]
+        public void ThePresentationPointerShowsWhatTheMouseIsOverWhileThePointerModeIsOn()
+        {
+            var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--tool=Inspector", "--option=PointerMode=true", "--click=960,540");
+            Assert.True(exit == 0, output);
+            // the laser ends 5 cm before the high wall's face, at most 3 m long
+            Assert.Contains("[actions]   presentation pointer of the local user from (2.0, 1.8, 1.3) to (2.0, 0.6, 4.0)", output);
+        }
     }
 }

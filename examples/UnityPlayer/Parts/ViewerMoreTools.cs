@@ -61,6 +61,21 @@ namespace UnityPlayer.Parts
             library.PrefabLibrary.Add("Furniture/Table/0", table);
             table.SetActive(false);
 
+            // the user's presentation pointer (the laser that the others see while KBUI/PointerMode is on): its line from
+            // a start point below the desktop camera to the end point on what the mouse is over, with its indicator
+            var desktop = userPrefab.transform.Find("Desktop User").gameObject;
+            var pointer = Child(desktop, "Presentation Pointer", typeof(LineRenderer));
+            var startPoint = Child(desktop.transform.Find("KB Camera").gameObject, "Pointer Start");
+            startPoint.transform.localPosition = new Vector3(0, -0.2f, 0.3f);
+            var display = Child(pointer, "On Screen Display").AddComponent<UserOnScreenDisplay>();
+            (display.KBObject, display.XRObject) = (Child(display.gameObject, "KB"), Child(display.gameObject, "XR"));
+            var indicator = Child(pointer, "Point Indicator", typeof(MeshRenderer));
+            indicator.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Color")) { name = "Pointer" };
+            var presentation = pointer.AddComponent<PresentationPointer>();
+            foreach (var (field, value) in new (string, object)[] { ("_startPoint", startPoint), ("_endPoint", Child(pointer, "Pointer End")), ("_pointIndicator", indicator),
+                ("onScreenDisplay", display), ("_thirdPersonStart", Child(pointer, "Third Person Start")) })
+                Set(presentation, field, value);
+
             // the document editor's controls, which the comment and screenshot tools open: the title, description and
             // location fields, the post button, the paint layer over the screenshot, the type and status
             var editor = userPrefab.transform.Find("Desktop User/Desktop UI/Document Editor").GetComponent<UIHubDocumentEditor>();
@@ -187,6 +202,9 @@ namespace UnityPlayer.Parts
             var render = WelmeTorRenderControl.GetGlobalInstance();
             if (user.KBToolManager.CurrentTool == UserToolType.SunPlacement)
                 Console.WriteLine("[actions]   sun elevation {0:0.0}, compass {1:0.0}: light from {2}", render.SunElevation, render.Compass, -render.SunRotation.transform.forward);
+            foreach (var pointer in Object.FindObjectsOfType<PresentationPointer>().Select(p => p.GetComponent<LineRenderer>()).Where(l => l.enabled))
+                Console.WriteLine("[actions]   presentation pointer of {0} from {1} to {2}", pointer.GetComponentInParent<User>() == User.LocalInstance ? "the local user" : pointer.GetComponentInParent<User>().RxUserName.Value,
+                    pointer.GetPosition(0), pointer.GetPosition(1));
             if (UIHubDocumentEditor.KBVersion != null && UIHubDocumentEditor.KBVersion.Vis)
                 Console.WriteLine("[actions]   document editor open on a {0} x {1} screenshot, location '{2}'", UIHubDocumentEditor.KBVersion.AnnotateTarget.sprite?.texture.width,
                     UIHubDocumentEditor.KBVersion.AnnotateTarget.sprite?.texture.height, UIHubDocumentEditor.KBVersion.InputFieldLocation.text);
