@@ -19,10 +19,12 @@ namespace UnityPlayer.Parts
     ///   --drag=X,Y;X,Y...        the left button pressed at the first point, held while the mouse moves through the
     ///                            others, released at the last (FreeHandAnnotation's strokes, SunPlacement)
     ///   --option=KEY=VALUE[;...] the tool options that the info page's controls set (KBUI/KEY): DrawProjected,
-    ///                            CreateAndPlaceSelection (an item of the object library, Folder/Name)
+    ///                            CreateAndPlaceSelection (an item of the object library, Folder/Name), PointerMode
+    ///   --text=TITLE             typed into the document editor that the comment or screenshot tool opened, then posted
     /// with the scene assets these tools look up as plain placeholders: the free hand stroke and its annotation, the
-    /// object library (CreateAndPlaceLibrary with one folder of items), the comment pin. After each action it prints
-    /// the UGC items made, the strokes, the placed objects and pins, the sun, the dialogue's message.
+    /// object library (CreateAndPlaceLibrary with one folder of items), the presentation pointer, the document editor's
+    /// controls and the issue pin. After each action it prints the UGC items made with the objects that show them
+    /// (strokes, placed objects, pins, the uploaded photo), the project's thumbnail, the pointer, the sun, the dialogue.
     /// </summary>
     public static class ViewerMoreTools
     {
