@@ -60,6 +60,17 @@ namespace WelmeTor.UnityApp.Tests
         }
 
         [Fact]
+        public void TheDocumentEditorWantsATitleAndKeepsTheToolWhileItIsOpen()
+        {
+            var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--tool=Comment", "--click=960,540", "--text=", "--keys=Escape:1");
+            Assert.True(exit == 0, output);
+            Assert.Contains("[actions]   dialogue: Title is required for None Issues.", output);
+            // Escape returns to the default tool only once the editor is closed
+            Assert.Matches(@"key Escape held 1 frames.*\n.*camera at .*, tool Comment", output);
+            Assert.DoesNotContain("ugc Issue", output);
+        }
+
+        [Fact]
         public void FreeHandAnnotationDrawsAStrokeOnTheModelAndKeepsItAsAnAnnotation()
         {
             var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--tool=FreeHandAnnotation", "--option=DrawProjected=true", "--drag=900,520;960,540;1020,560");
