@@ -32,6 +32,7 @@ namespace UnityPlayer.Parts
         private static readonly HashSet<string> _printed = new HashSet<string>();
         private static int _dragStep;
         private static float _releasedAt = -1;
+        private static bool _posted;
         private static string _dialogue = "", _text;
 
         /// <summary>Reads the arguments and puts the placeholders into the user prefab and the scene.</summary>
@@ -155,7 +156,10 @@ namespace UnityPlayer.Parts
             {
                 // the free hand tool groups its strokes into one annotation a second after the last one
                 if (Time.time < _releasedAt + 1.5f) return true;
+                // a post: until its photo is uploaded and the issue made, or the editor says why not (at most 20 s)
+                if (_posted && Time.time < _releasedAt + 20 && !Db().Values.Any(u => u.type == "Issue") && DialogueController.KBInstance?.DialogueText.Value == _dialogue) return true;
                 _releasedAt = -1;
+                _posted = false;
                 ViewerToolReport.Print(user);
                 return false;
             }
@@ -172,7 +176,8 @@ namespace UnityPlayer.Parts
                     editor.InputFieldTitle.text = _text;
                     Console.WriteLine("[actions] document editor at '{0}': title '{1}' typed, post pressed", editor.InputFieldLocation.text, _text);
                     editor.PostButton.onClick.Invoke();
-                    _releasedAt = Time.time + 1.5f;
+                    _releasedAt = Time.time;
+                    _posted = true;
                 }
                 _text = null;
                 return true;
@@ -214,8 +219,7 @@ namespace UnityPlayer.Parts
             var thumbnail = System.IO.Path.Combine(GlobalData.Options.FolderName, "session", "ProjectThumbnail.jpg");
             if (System.IO.File.Exists(thumbnail) && _printed.Add(thumbnail)) Console.WriteLine("[actions]   thumbnail {0}: {1}", thumbnail, Image(System.IO.File.ReadAllBytes(thumbnail)));
             // the UGC items made since the last action, with the objects that UGCManager shows them by
-            var db = (IDictionary<string, BaseProperties>)typeof(UGCManager).GetField("_db", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UGCManager.Instance);
-            foreach (var ugc in db.Values.Where(u => _printed.Add(u._id)))
+            foreach (var ugc in Db().Values.Where(u => _printed.Add(u._id)))
             {
                 Console.WriteLine("[actions]   ugc {0} {1}: {2}", ugc.type, ugc._id, ugc.parameters);
                 if (UGCManager.Instance.TryGetUserGenerateContent(ugc._id, out var content) && content != null)
@@ -228,6 +232,9 @@ namespace UnityPlayer.Parts
             if (!string.IsNullOrEmpty(dialogue) && dialogue != _dialogue) Console.WriteLine("[actions]   dialogue: {0}", dialogue);
             _dialogue = dialogue;
         }
+
+        private static IDictionary<string, BaseProperties> Db() =>
+            (IDictionary<string, BaseProperties>)typeof(UGCManager).GetField("_db", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UGCManager.Instance);
 
         private static string Shown(GameObject shown)
         {
