@@ -49,7 +49,7 @@ namespace UnityPlayer.Parts
             LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
             networkManager.UserPrefab = ViewerUserRig.Build();
             ViewerUserRig.BuildSceneServices();
-            // --drag, --option: the tools that take more than a click (ViewerMoreTools.cs)
+            // --drag, --option, --text: the tools that take more than a click (ViewerMoreTools.cs)
             ViewerMoreTools.Prepare(args, networkManager.UserPrefab);
             return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys)
