@@ -2,8 +2,8 @@
 // (the app's BaseProperties: _id, uid, type, parameters, disabled, updateTime) in memory. POST /project/{id}/ugc stores
 // a record (stamped with the server's time); GET /project/{id}/ugc?timeout=MS[&afterUpdateTime=ISO] answers the records
 // changed after that time, waiting up to the timeout for one, with the time to ask from next. POST
-// /project/{id}/resource keeps the file of a multipart upload (a screenshot) and answers its uri and thumbnailUri,
-// where GET serves it.
+// /project/{id}/resource keeps an uploaded file (a multipart form's first file) and answers its uri and thumbnailUri,
+// where GET serves it back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,11 +60,8 @@ namespace WelmeTor.SessionServer
             {
                 var request = context.Request;
                 var m = Regex.Match(request.Url.AbsolutePath, "^/project/([^/]+)/ugc$");
-                if (Regex.IsMatch(request.Url.AbsolutePath, "^/project/[^/]+/resource(/|$)"))
-                {
-                    Resource(context);
-                    return;
-                }
+                var resource = Regex.Match(request.Url.AbsolutePath, "^/project/[^/]+/resource(/[^/]+)?$");
+                if (resource.Success) { Resource(context); return; }
                 if (!m.Success) { status = 404; reply = "{\"Error\":\"Not found\"}"; }
                 else if (request.HttpMethod == "POST")
                 {
@@ -119,34 +116,46 @@ namespace WelmeTor.SessionServer
             catch { }
         }
 
-        // a multipart upload's first file kept under a new name, or a kept file served
         void Resource(HttpListenerContext context)
         {
-            var path = context.Request.Url.AbsolutePath;
+            var request = context.Request;
             byte[] reply;
-            if (context.Request.HttpMethod == "POST")
+            if (request.HttpMethod == "POST")
             {
-                var body = new MemoryStream();
-                context.Request.InputStream.CopyTo(body);
-                var bytes = body.ToArray();
-                var boundary = Encoding.ASCII.GetBytes("\r\n--" + context.Request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1]);
-                var text = Encoding.ASCII.GetString(bytes);
-                var start = text.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
-                var end = text.IndexOf(Encoding.ASCII.GetString(boundary), start, StringComparison.Ordinal);
-                var name = path.TrimEnd('/') + "/" + Guid.NewGuid().ToString("N") + Path.GetExtension(Regex.Match(text.Substring(0, start), "filename=\"([^\"]*)\"").Groups[1].Value);
-                lock (_resources) _resources[name] = bytes.Skip(start).Take(end - start).ToArray();
-                reply = Encoding.UTF8.GetBytes(new JObject { ["uri"] = BaseURL + name, ["thumbnailUri"] = BaseURL + name }.ToString(Formatting.None));
+                // multipart/form-data: the first part's content, between its blank line and the next boundary
+                var form = new MemoryStream();
+                request.InputStream.CopyTo(form);
+                var data = form.ToArray();
+                var boundary = Encoding.ASCII.GetBytes("\r\n--" + request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1]);
+                var start = IndexOf(data, Encoding.ASCII.GetBytes("\r\n\r\n"), 0) + 4;
+                var file = data.Skip(start).Take(IndexOf(data, boundary, start) - start).ToArray();
+                var fileName = Regex.Match(Encoding.UTF8.GetString(data, 0, start), "filename=\"([^\"]*)\"").Groups[1].Value;
+                var uri = request.Url.GetLeftPart(UriPartial.Path) + "/" + Guid.NewGuid().ToString("N") + Path.GetExtension(fileName);
+                lock (_resources) _resources[new Uri(uri).AbsolutePath] = file;
+                reply = Encoding.UTF8.GetBytes(new JObject { ["uri"] = uri, ["thumbnailUri"] = uri }.ToString(Formatting.None));
                 context.Response.ContentType = "application/json";
             }
             else
             {
-                lock (_resources) _resources.TryGetValue(path, out reply);
+                lock (_resources) _resources.TryGetValue(request.Url.AbsolutePath, out reply);
                 context.Response.StatusCode = reply == null ? 404 : 200;
                 reply = reply ?? new byte[0];
+                context.Response.ContentType = "application/octet-stream";
             }
             context.Response.ContentLength64 = reply.Length;
             context.Response.OutputStream.Write(reply, 0, reply.Length);
             context.Response.Close();
+        }
+
+        static int IndexOf(byte[] data, byte[] part, int from)
+        {
+            for (var i = from; i <= data.Length - part.Length; i++)
+            {
+                var j = 0;
+                while (j < part.Length && data[i + j] == part[j]) j++;
+                if (j == part.Length) return i;
+            }
+            return -1;
         }
 
         Dictionary<string, JObject> Records(string project)
