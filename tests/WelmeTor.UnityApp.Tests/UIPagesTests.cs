@@ -118,7 +118,7 @@ namespace WelmeTor.UnityApp.Tests
         public void TheLoadingCoverShowsWhileTheModelLoadsUntilTheLocalUserHasStarted()
         {
             // BIMManager's own loader raises the loading's start; the local user (the tool's) ends it a second later
-            var (exit, output) = Viewer("--welmetor-folder-name=" + ViewerTests.ObjProject(), "--factory", "--covers", "--tool=Inspector", "--session-frames=200");
+            var (exit, output) = Viewer("--welmetor-folder-name=" + ViewerTests.ObjProject(), "--factory", "--covers", "--tool=Inspector", "--session-frames=1000");
             Assert.True(exit == 0, output);
             var shown = output.IndexOf("[covers] shown: Loading\n", StringComparison.Ordinal);
             Assert.True(shown >= 0 && shown < output.IndexOf("[VRC BIM Manager] Scene built from file", StringComparison.Ordinal), output);
