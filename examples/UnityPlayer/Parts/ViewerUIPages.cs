@@ -46,7 +46,7 @@ namespace UnityPlayer.Parts
                 OpenInfo(root);
                 return;
             }
-            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel, Views and Info.");
+            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel, Views, Info, Layers, Settings, ToolDropDown, BottomPanel, Minimap, TrialBanner and Tutorial.");
             var go = new GameObject("Grid Level Navigation");
             go.SetActive(false);
             go.transform.SetParent(root.transform, false);
