@@ -131,7 +131,7 @@ namespace UnityPlayer.Parts
         }
 
         // A free hand annotator with its stroke prefab: a line with the collider that a finished stroke turns on.
-        private static FreeHandAnnotatorController Annotator(Transform parent)
+        internal static FreeHandAnnotatorController Annotator(Transform parent)
         {
             var annotator = new GameObject("Free Hand Annotator");
             annotator.SetActive(false);

@@ -75,6 +75,9 @@ namespace UnityPlayer.Parts
                 case "wait-moved":
                     await DoUserSync(action);
                     break;
+                case "wait-preview":
+                    await WaitPreview(action[1]);
+                    break;
                 default:
                     DoUgc(action);
                     break;
@@ -86,6 +89,7 @@ namespace UnityPlayer.Parts
             LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
             networkManager.UserPrefab = ViewerUserRig.Build();
             ViewerUserRig.BuildSceneServices(false);
+            AddToolPreviews(networkManager.UserPrefab);
             // the welcome room's camera place, which the user's view state reads once the session has begun
             WelmeTor.UnityApp.Network.NetworkManager.OnStartFirstTimeConnection += ViewerUserRig.SetWelcomeRoomCamera;
         }

@@ -53,6 +53,13 @@ namespace UnityPlayer.Parts
             ViewerCave.Build(networkManager.UserPrefab, args);
             // --drag, --option, --text: the tools that take more than a click (ViewerMoreTools.cs)
             ViewerMoreTools.Prepare(args, networkManager.UserPrefab);
+            if (args.Contains("--welmetor-multi-user"))
+            {
+                // in a session: the tools' network previews (ViewerToolPreviews.cs) and the welcome room's camera place,
+                // which the user's view state reads once the session has begun
+                ViewerPart.AddToolPreviews(networkManager.UserPrefab);
+                NetworkManager.OnStartFirstTimeConnection += ViewerUserRig.SetWelcomeRoomCamera;
+            }
             return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys)
                 { _page = page, _choose = Program.Arg(args, "--choose") };

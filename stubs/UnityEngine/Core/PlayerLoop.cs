@@ -1,6 +1,7 @@
 // Stand-in for the engine's player loop (not a Unity API): examples/UnityPlayer and tests call RunFrame to run one
-// frame: Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, then pending Destroy calls
-// and the work posted to the main thread's SynchronizationContext.
+// frame: Start, FixedUpdate, Update, Invoke, the work posted to the main thread's SynchronizationContext (network
+// messages), Start of what became active since, the Updated hooks (UniRx's EveryUpdate), coroutines, LateUpdate,
+// end-of-frame coroutines, then pending Destroy calls.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -57,16 +58,14 @@ namespace UnityEngine
             var behaviours = GameObject.AllGameObjects().Where(g => g.activeInHierarchy)
                 .SelectMany(g => g.m_Components.OfType<MonoBehaviour>()).ToList();
 
-            foreach (var b in behaviours)
-            {
-                if (b.m_Started || !b.isActiveAndEnabled) continue;
-                b.m_Started = true;
-                Lifecycle.Call(b, "Start");
-            }
+            StartEach(behaviours);
             CallEach(behaviours, "FixedUpdate");
             CallEach(behaviours, "Update");
             RunInvokes();
             RunPosted();
+            // what became active since (e.g. an object that a network message spawned) starts before the frame's
+            // next updates (UniRx's EveryUpdate), as the engine starts an object before its first Update
+            StartEach(GameObject.AllGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.m_Components.OfType<MonoBehaviour>()).ToList());
             Updated?.Invoke();
             StepCoroutines(false);
             CallEach(behaviours, "LateUpdate");
@@ -89,6 +88,16 @@ namespace UnityEngine
                 if (sleepMilliseconds > 0) Thread.Sleep(sleepMilliseconds);
             }
             return frames;
+        }
+
+        private static void StartEach(List<MonoBehaviour> behaviours)
+        {
+            foreach (var b in behaviours)
+            {
+                if (b.m_Started || !b.isActiveAndEnabled) continue;
+                b.m_Started = true;
+                Lifecycle.Call(b, "Start");
+            }
         }
 
         private static void CallEach(List<MonoBehaviour> behaviours, string message)
