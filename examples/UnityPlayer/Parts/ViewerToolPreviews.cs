@@ -13,7 +13,7 @@ namespace UnityPlayer.Parts
     /// annotator), which the user's network view (VRCMirrorNetViewAdapter) syncs from the player who uses the tool to
     /// that user's copy on every other player. Every player's prefab holds the same views, so that their ids agree.
     ///   wait-preview:FreeHand   waits until another user's copy shows a free hand stroke, then prints it
-    ///   wait-preview:Ruler      waits until another user's copy shows a measurement's ruler, then prints it
+    ///   wait-preview:Ruler      waits until another user's copy shows a measurement's ruler (of some length), then prints it
     /// </summary>
     public partial class ViewerPart
     {
@@ -60,9 +60,9 @@ namespace UnityPlayer.Parts
         private static string Ruler(RulerPreview preview)
         {
             var ruler = (Ruler)Field(typeof(RulerPreview), "_ruler").GetValue(preview);
-            if (!ruler.Line.activeSelf) return null;
-            return string.Format("a ruler preview from {0} to {1} ({2:0.00} m)", ruler.StartPoint.transform.position, ruler.EndPoint.transform.position,
-                Vector3.Distance(ruler.StartPoint.transform.position, ruler.EndPoint.transform.position));
+            var length = Vector3.Distance(ruler.StartPoint.transform.position, ruler.EndPoint.transform.position);
+            if (!ruler.Line.activeSelf || length < 0.01f) return null;
+            return string.Format("a ruler preview from {0} to {1} ({2:0.00} m)", ruler.StartPoint.transform.position, ruler.EndPoint.transform.position, length);
         }
 
         private static FieldInfo Field(Type type, string name) => type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
