@@ -24,15 +24,32 @@ namespace Mirror
 
         public void Send<T>(T message) where T : MessageBase => SendRaw(MessagePacking.Pack(message));
 
+        // While a batch is open, the frames wait to go out in one write (a joining client's spawns, see NetworkManager).
+        private MemoryStream m_Batch;
+        internal void BeginBatch() => m_Batch = new MemoryStream();
+        internal void EndBatch()
+        {
+            var batch = m_Batch.ToArray();
+            m_Batch = null;
+            Write(batch);
+        }
+
         internal void SendRaw(byte[] frame)
+        {
+            var framed = new byte[frame.Length + 4];
+            BitConverter.GetBytes(frame.Length).CopyTo(framed, 0);
+            frame.CopyTo(framed, 4);
+            if (m_Batch != null) m_Batch.Write(framed, 0, framed.Length);
+            else Write(framed);
+        }
+
+        private void Write(byte[] bytes)
         {
             lock (m_SendLock)
             {
                 try
                 {
-                    var stream = m_Client.GetStream();
-                    stream.Write(BitConverter.GetBytes(frame.Length), 0, 4);
-                    stream.Write(frame, 0, frame.Length);
+                    m_Client.GetStream().Write(bytes, 0, bytes.Length);
                 }
                 catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
                 {
@@ -53,9 +70,16 @@ namespace Mirror
                     var header = new byte[4];
                     while (ReadExactly(stream, header))
                     {
-                        var frame = new byte[BitConverter.ToInt32(header, 0)];
-                        if (!ReadExactly(stream, frame)) break;
-                        context.Post(_ => onFrame(this, frame), null);
+                        // the frames that have come together are handled in the same frame, as Mirror handles all that
+                        // has come by the frame's update
+                        var frames = new List<byte[]>();
+                        do
+                        {
+                            var frame = new byte[BitConverter.ToInt32(header, 0)];
+                            if (!ReadExactly(stream, frame)) break;
+                            frames.Add(frame);
+                        } while (stream.DataAvailable && ReadExactly(stream, header));
+                        context.Post(_ => { foreach (var frame in frames) onFrame(this, frame); }, null);
                     }
                 }
                 catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException) { }

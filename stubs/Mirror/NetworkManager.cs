@@ -83,7 +83,9 @@ namespace Mirror
 
         public virtual void OnServerAddPlayer(NetworkConnection conn)
         {
-            // a client that joins late gets the objects spawned before it, with their synced values
+            // a client that joins late gets the objects spawned before it, with their synced values, and its own player
+            // in one batch: it starts none of them before its own player exists
+            conn.BeginBatch();
             foreach (var existing in NetworkIdentity.s_Spawned.Values.Where(i => i != null))
             {
                 conn.Send(new SpawnMessage { netId = existing.netId, isOwner = false });
@@ -105,6 +107,7 @@ namespace Mirror
             NetworkIdentity.s_Spawned[identity.netId] = identity;
             identity.StartCallbacks();
             foreach (var c in NetworkServer.connections.Values) c.Send(new SpawnMessage { netId = identity.netId, isOwner = c == conn });
+            conn.EndBatch();
         }
 
         private void OnSpawn(NetworkConnection conn, SpawnMessage msg)
