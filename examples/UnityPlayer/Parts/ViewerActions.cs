@@ -6,6 +6,7 @@ using UnityEngine;
 using WelmeTor.UnityApp;
 using HubIssue = WelmeTor.Common.Hub.Issue;
 using Viewport = WelmeTor.Common.Hub.Viewport;
+using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
 {

@@ -5,6 +5,7 @@ using UnityEngine;
 using WelmeTor.UnityApp;
 using WelmeTor.UnityApp.Cave;
 using Object = UnityEngine.Object;
+using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
 {
@@ -168,8 +169,5 @@ namespace UnityPlayer.Parts
             foreach (var component in components) child.AddComponent(component);
             return child;
         }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 }

@@ -11,6 +11,7 @@ using UnityEngine.UI;
 using WelmeTor.UnityApp.UI;
 using WelmeTor.UnityApp.UI.Scenes.Viewer;
 using Object = UnityEngine.Object;
+using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
 {
@@ -251,18 +252,6 @@ namespace UnityPlayer.Parts
         {
             var texture = new Texture2D(2, 2);
             return string.Format("{0} bytes, {1}", bytes.Length, texture.LoadImage(bytes) ? string.Format("{0} image {1} x {2}", bytes[0] == 0xFF && bytes[1] == 0xD8 ? "JPEG" : "other", texture.width, texture.height) : "no image");
-        }
-
-        private static void Set(object target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var f = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
     }
 }

@@ -11,6 +11,7 @@ using WelmeTor.UnityApp.UI;
 using WelmeTor.Viewer;
 using Object = UnityEngine.Object;
 using NetworkManager = WelmeTor.UnityApp.Network.NetworkManager;
+using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
 {
@@ -214,12 +215,6 @@ namespace UnityPlayer.Parts
                 }, Debug.Log);
                 ViewerToolReport.DataLayer = _builder.Transport;
             }
-        }
-
-        private static void Set(object target, string field, object value)
-        {
-            var f = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            f.SetValue(target, value);
         }
 
         public bool Update(int frame)

@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using WelmeTor.UnityApp;
 using WelmeTor.UnityApp.UI;
 using Object = UnityEngine.Object;
+using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
 {
@@ -193,8 +194,5 @@ namespace UnityPlayer.Parts
             action(value);
             return value;
         }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 }

@@ -12,6 +12,7 @@ using WelmeTor.UnityApp.Network;
 using WelmeTor.UnityApp.UI;
 using UniRx;
 using Object = UnityEngine.Object;
+using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
 {
@@ -297,9 +298,6 @@ namespace UnityPlayer.Parts
 
         private static object Get(object target, string field) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 
     public partial class ViewerPart

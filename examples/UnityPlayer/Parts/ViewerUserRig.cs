@@ -170,7 +170,8 @@ namespace UnityPlayer.Parts
             return child;
         }
 
-        private static void Set(object target, string field, object value)
+        // a field of the scene asset that its inspector would set (the other Viewer files share it)
+        internal static void Set(object target, string field, object value)
         {
             for (var type = target.GetType(); type != null; type = type.BaseType)
             {
