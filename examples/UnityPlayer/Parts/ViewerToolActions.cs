@@ -126,7 +126,11 @@ namespace UnityPlayer.Parts
                     _wait = 2;
                     return false;
                 case 4:
-                    if (_choose != null)
+                    // the documents' page is chosen once the tool's clicks, post and keys are done
+                    if (_page == "Docs" && _clicks.Count == 0 && ViewerMoreTools.Busy(_user, ref _wait)) return false;
+                    var later = _page == "Docs" && (_clicks.Count > 0 || _keys.Count > 0 || _keysHeld);
+                    if (later && _clicks.Count == 0) return Keys() && false;
+                    if (_choose != null && !later)
                     {
                         ViewerUIPages.Choose(_choose);
                         _choose = null;

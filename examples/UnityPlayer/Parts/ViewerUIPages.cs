@@ -31,7 +31,7 @@ namespace UnityPlayer.Parts
         {
             var root = user.GetComponentInChildren<UserUIRoot>(true);
             // the other pages (ViewerUIPages2.cs)
-            if (ViewerUIPages2.Open(root, page)) return;
+            if (ViewerUIPages2.Open(root, page) || ViewerUIPages3.Open(root, page)) return;
             if (page == "Views")
             {
                 // UIViewsPage builds its list from code (UIFromCode's prefabs, placeholders)
@@ -46,7 +46,7 @@ namespace UnityPlayer.Parts
                 OpenInfo(root);
                 return;
             }
-            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel, Views, Info, Layers, Settings, ToolDropDown, BottomPanel, Minimap, TrialBanner and Tutorial.");
+            if (page != "GridLevel") throw new ArgumentException("--page=" + page + ": the pages are GridLevel, Views, Info, Layers, Settings, ToolDropDown, BottomPanel, Minimap, TrialBanner, Tutorial and Docs.");
             var go = new GameObject("Grid Level Navigation");
             go.SetActive(false);
             go.transform.SetParent(root.transform, false);
@@ -122,7 +122,7 @@ namespace UnityPlayer.Parts
         /// <summary>Chooses the item on the page opened, as the user clicks it, and prints what the page shows.</summary>
         public static void Choose(string item)
         {
-            if (ViewerUIPages2.Choose(item)) return;
+            if (ViewerUIPages2.Choose(item) || ViewerUIPages3.Choose(item)) return;
             if (_views != null)
             {
                 var buttons = _views.GetComponentsInChildren<VRUIButtonBinding>().Where(b => b.TextComponent != null).ToList();
@@ -152,6 +152,7 @@ namespace UnityPlayer.Parts
         public static void Print()
         {
             ViewerUIPages2.Print();
+            ViewerUIPages3.Print();
             if (_info != null)
             {
                 var title = Texts(_info.transform.Find("Title Space"));
