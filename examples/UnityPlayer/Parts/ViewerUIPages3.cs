@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using WelmeTor.UnityApp;
 using WelmeTor.UnityApp.UI;
 using WelmeTor.UnityApp.UI.Scenes.Viewer;
+using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
 {
@@ -107,8 +108,5 @@ namespace UnityPlayer.Parts
 
         private static object Get(Type type, string field) =>
             type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 }
