@@ -79,7 +79,7 @@ namespace UnityPlayer.Parts
                     await WaitPreview(action[1]);
                     break;
                 default:
-                    if (!await DoVoiceOrSync(action)) DoUgc(action);
+                    if (!await DoFollow(action) && !await DoVoiceOrSync(action)) DoUgc(action);
                     break;
             }
         }
