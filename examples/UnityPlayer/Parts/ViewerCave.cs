@@ -161,13 +161,5 @@ namespace UnityPlayer.Parts
         }
 
         private static string On(GameObject go) => go == null ? "gone" : go.activeSelf ? "on" : "off";
-
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            foreach (var component in components) child.AddComponent(component);
-            return child;
-        }
     }
 }

@@ -181,19 +181,5 @@ namespace UnityPlayer.Parts
             for (var i = 0; i < contents; i++) dropDown.AddComponent<ContentSizeFitter>();
             return dropDown;
         }
-
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            foreach (var component in components) child.AddComponent(component);
-            return child;
-        }
-
-        private static T Also<T>(this T value, Action<T> action)
-        {
-            action(value);
-            return value;
-        }
     }
 }

@@ -100,12 +100,6 @@ namespace UnityPlayer.Parts
             return child;
         }
 
-        private static T Also<T>(this T value, Action<T> action)
-        {
-            action(value);
-            return value;
-        }
-
         private static object Get(Type type, string field) =>
             type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
     }

@@ -156,13 +156,13 @@ namespace UnityPlayer.Parts
             return script;
         }
 
-        private static T Also<T>(this T value, Action<T> action)
+        internal static T Also<T>(this T value, Action<T> action)
         {
             action(value);
             return value;
         }
 
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        internal static GameObject Child(GameObject parent, string name, params Type[] components)
         {
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);
