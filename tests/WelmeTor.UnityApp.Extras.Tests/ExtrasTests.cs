@@ -120,6 +120,29 @@ public class ExtrasTests : IDisposable
         Assert.Equal(vertices.Count, lines.Count(l => l.StartsWith("vn ")));
         foreach (var map in new[] { "_Control", "_Splat0", "_MainTex", "_BumpMap" })
             Assert.True(File.Exists(Path.Combine(_dir, "ExportMeshAndSplatmap" + map + ".png")), map);
+        // The control map holds the terrain's alphamaps: its one layer at full weight (red).
+        var control = (Texture2D)GameObject.Find("ExportMeshAndSplatmap").GetComponent<Renderer>().sharedMaterial.GetTexture("_Control");
+        Assert.Equal(new Color(1, 0, 0, 0), control.GetPixel(7, 3));
+    }
+
+    [Fact]
+    public void TerrainToMeshPlacesTheTreesAndRocksOnTheTerrain()
+    {
+        Run("--part=TerrainToMesh", "--example=ExportTrees", "--out=" + _dir);
+        Run("--part=TerrainToMesh", "--example=ExportDetailMesh", "--out=" + _dir);
+
+        var trees = GameObject.Find("ExportTrees").transform.Cast<Transform>().ToList();
+        Assert.Equal(2, trees.Count);
+        Assert.All(trees, t => Assert.True(t.gameObject.activeInHierarchy && t.GetComponent<MeshFilter>().sharedMesh != null));
+        // The first tree stands at (0.25, 0.5) of the 100 x 100 terrain, on its crest (height 10), twice as high as wide.
+        Assert.Equal(new Vector3(25, 10, 50), trees[0].localPosition);
+        Assert.Equal(new Vector3(1, 2, 1), trees[0].localScale);
+        // The rocks: the detail-mesh layer's 3 + 2 instances, in the cells (4, 4) and (12, 10) of its 16 x 16.
+        var rocks = GameObject.Find("ExportDetailMesh").transform.Cast<Transform>().ToList();
+        Assert.Equal(5, rocks.Count);
+        Assert.All(rocks, r => Assert.True(r.gameObject.activeInHierarchy && r.GetComponent<MeshFilter>().sharedMesh != null));
+        Assert.All(rocks.Take(3), r => Assert.InRange(r.localPosition.x, 25f, 31.25f));
+        Assert.All(rocks.Skip(3), r => Assert.InRange(r.localPosition.z, 62.5f, 68.75f));
     }
 
     [Fact]

@@ -14,7 +14,8 @@ namespace UnityPlayer.Parts
     /// terrain layer, a grass and a detail-mesh prototype with instances, two trees) and the scene holds the example's
     /// component (--example=ExportMesh, ExportMeshAndSplatmap, ExportMeshAndBasemapByPositionIndex, ExportTrees,
     /// ExportGrass, ExportDetailMesh) given that terrain. After its Start the part writes what the example exported into
-    /// --out=DIR (default ./TerrainToMesh): each mesh as an OBJ file and the textures of its material as PNG files.
+    /// --out=DIR (default ./TerrainToMesh): each mesh as an OBJ file and the textures of its material as PNG files; it
+    /// lists the objects the example placed (trees, rocks) with their places.
     /// </summary>
     public class TerrainToMeshPart : IPart
     {
@@ -60,6 +61,8 @@ namespace UnityPlayer.Parts
                 Console.WriteLine("Texture {0} ({1}): {2}x{3}", file, texture.name, texture.width, texture.height);
             }
             Console.WriteLine("Children: {0}", _example.transform.childCount);
+            foreach (Transform child in _example.transform)
+                Console.WriteLine("  {0} at {1}, scale {2}", child.name, child.localPosition, child.localScale);
             return true;
         }
 
@@ -77,8 +80,7 @@ namespace UnityPlayer.Parts
             ground.Apply();
             data.terrainLayers = new[] { new TerrainLayer { diffuseTexture = ground, tileSize = new Vector2(10, 10) } };
             var grass = new Texture2D(4, 4) { name = "Grass" };
-            var rock = new GameObject("Rock (prefab)", typeof(MeshFilter), typeof(MeshRenderer));
-            rock.SetActive(false);
+            var rock = Placeholder("Rock (prefab)", PrimitiveType.Cube);
             data.SetDetailResolution(16, 16);
             data.detailPrototypes = new[] { new DetailPrototype { prototypeTexture = grass }, new DetailPrototype { prototype = rock, usePrototypeMesh = true, prototypeTexture = grass } };
             var counts = new int[16, 16];
@@ -86,8 +88,7 @@ namespace UnityPlayer.Parts
             counts[10, 12] = 2;
             data.SetDetailLayer(0, 0, 0, counts);
             data.SetDetailLayer(0, 0, 1, counts);
-            var tree = new GameObject("Tree (prefab)", typeof(MeshFilter), typeof(MeshRenderer));
-            tree.SetActive(false);
+            var tree = Placeholder("Tree (prefab)", PrimitiveType.Cylinder);
             data.treePrototypes = new[] { new TreePrototype { prefab = tree } };
             data.treeInstances = new[]
             {
@@ -95,6 +96,14 @@ namespace UnityPlayer.Parts
                 new TreeInstance { position = new Vector3(0.75f, 0, 0.25f), widthScale = 1.5f, heightScale = 1.5f },
             };
             return data;
+        }
+
+        /// <summary>A tree or rock prefab's placeholder: active, with a blank mesh.</summary>
+        private static GameObject Placeholder(string name, PrimitiveType shape)
+        {
+            var prefab = GameObject.CreatePrimitive(shape);
+            prefab.name = name;
+            return prefab;
         }
 
         private static string Safe(string name) => string.Concat(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) || c == ' ' ? '_' : c));
@@ -108,8 +117,9 @@ namespace UnityPlayer.Parts
             foreach (var n in mesh.normals) text.AppendLine(string.Format(ci, "vn {0} {1} {2}", n.x, n.y, n.z));
             foreach (var uv in mesh.uv) text.AppendLine(string.Format(ci, "vt {0} {1}", uv.x, uv.y));
             var t = mesh.triangles;
+            var face = mesh.normals.Length > 0 && mesh.uv.Length > 0 ? "f {0}/{0}/{0} {1}/{1}/{1} {2}/{2}/{2}" : "f {0} {1} {2}";
             for (var i = 0; i < t.Length; i += 3)
-                text.AppendLine(string.Format("f {0}/{0}/{0} {1}/{1}/{1} {2}/{2}/{2}", t[i] + 1, t[i + 1] + 1, t[i + 2] + 1));
+                text.AppendLine(string.Format(face, t[i] + 1, t[i + 1] + 1, t[i + 2] + 1));
             File.WriteAllText(file, text.ToString());
         }
     }

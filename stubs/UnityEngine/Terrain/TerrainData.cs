@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.TerrainData: the heightmap (heights 0..1 of size.y), the detail layers (an instance count per
-// texel, one layer per detail prototype) and the alphamaps (one full layer), read and written as the engine does:
-// arrays are [y, x] (row = z).
+// texel, one layer per detail prototype) and the alphamaps (a weight per texel, one layer per terrain layer; a new map
+// gives the first layer full weight), read and written as the engine does: arrays are [y, x] (row = z).
 using System;
 using System.Collections.Generic;
 
@@ -25,8 +25,13 @@ namespace UnityEngine
         public int detailResolutionPerPatch { get; private set; } = 32;
         public int detailWidth => m_DetailResolution;
         public int detailHeight => m_DetailResolution;
-        public int alphamapResolution { get; set; } = 16;
-        public int alphamapLayers => 1;
+        private float[,,] m_Alphamaps = Alphamaps(16, 0, null);
+        public int alphamapResolution
+        {
+            get => m_Alphamaps.GetLength(0);
+            set => m_Alphamaps = Alphamaps(value, alphamapLayers, null);
+        }
+        public int alphamapLayers => m_Alphamaps.GetLength(2);
 
         public DetailPrototype[] detailPrototypes
         {
@@ -53,7 +58,17 @@ namespace UnityEngine
         public void SetHeights(int xBase, int yBase, float[,] heights) => Paste(m_Heights, xBase, yBase, heights);
 
         public float GetHeight(int x, int y) => m_Heights[y, x] * size.y;
-        public TerrainLayer[] terrainLayers { get; set; } = new TerrainLayer[0];
+        private TerrainLayer[] m_TerrainLayers = new TerrainLayer[0];
+        /// <summary>The layers; setting them gives the alphamaps one layer each, keeping the weights of those there.</summary>
+        public TerrainLayer[] terrainLayers
+        {
+            get => m_TerrainLayers;
+            set
+            {
+                m_TerrainLayers = value ?? new TerrainLayer[0];
+                m_Alphamaps = Alphamaps(alphamapResolution, m_TerrainLayers.Length, m_Alphamaps);
+            }
+        }
         public TreePrototype[] treePrototypes { get; set; } = new TreePrototype[0];
         /// <summary>The trees: positions normalized to the terrain (0..1 on each axis).</summary>
         public TreeInstance[] treeInstances { get; set; } = new TreeInstance[0];
@@ -103,14 +118,44 @@ namespace UnityEngine
 
         public float[,,] GetAlphamaps(int x, int y, int width, int height)
         {
+            if (x < 0 || y < 0 || x + width > alphamapResolution || y + height > alphamapResolution)
+                throw new ArgumentException("Trying to access out-of-bounds terrain data.");
             var maps = new float[height, width, alphamapLayers];
             for (var j = 0; j < height; j++)
                 for (var i = 0; i < width; i++)
-                    maps[j, i, 0] = 1f;
+                    for (var l = 0; l < alphamapLayers; l++)
+                        maps[j, i, l] = m_Alphamaps[y + j, x + i, l];
             return maps;
         }
 
-        public Texture2D GetAlphamapTexture(int index) => new Texture2D(alphamapResolution, alphamapResolution) { name = "SplatAlpha " + index };
+        /// <summary>The control texture of layers 4 * index to 4 * index + 3: their weights in red, green, blue and alpha.</summary>
+        public Texture2D GetAlphamapTexture(int index)
+        {
+            var resolution = alphamapResolution;
+            var pixels = new Color[resolution * resolution];
+            for (var y = 0; y < resolution; y++)
+                for (var x = 0; x < resolution; x++)
+                {
+                    float W(int l) => l < alphamapLayers ? m_Alphamaps[y, x, l] : 0f;
+                    pixels[y * resolution + x] = new Color(W(4 * index), W(4 * index + 1), W(4 * index + 2), W(4 * index + 3));
+                }
+            var texture = new Texture2D(resolution, resolution) { name = "SplatAlpha " + index };
+            texture.SetPixels(pixels);
+            texture.Apply();
+            return texture;
+        }
+
+        // Alphamaps of the resolution and layer count, holding the old maps' weights (same resolution); a new map gives
+        // the first layer full weight.
+        private static float[,,] Alphamaps(int resolution, int layers, float[,,] old)
+        {
+            var maps = new float[resolution, resolution, layers];
+            for (var y = 0; y < resolution; y++)
+                for (var x = 0; x < resolution; x++)
+                    for (var l = 0; l < layers; l++)
+                        maps[y, x, l] = old != null && old.GetLength(2) > 0 ? (l < old.GetLength(2) ? old[y, x, l] : 0f) : (l == 0 ? 1f : 0f);
+            return maps;
+        }
 
         private static T[,] Copy<T>(T[,] source, int xBase, int yBase, int width, int height)
         {
