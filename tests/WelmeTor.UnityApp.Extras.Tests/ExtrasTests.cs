@@ -146,6 +146,21 @@ public class ExtrasTests : IDisposable
     }
 
     [Fact]
+    public void TheCameraJitterCyclesAndTheVelocityPassDrawsTheMovingCube()
+    {
+        var run = Run("--part=CameraEffects", "--frames-to-run=17");
+
+        Assert.Equal(0, run.exit);
+        Assert.DoesNotContain("missing shader", run.output);
+        Assert.Contains(Graphics.Draws, d => d.Mesh == GameObject.Find("Moving Cube").GetComponent<MeshFilter>().sharedMesh);
+        // CTAA's jitter goes through its 16 offsets from the camera's own projection each frame: frame 17 is frame 1's.
+        var jitter = run.output.Split('\n').Where(l => l.Contains("camera jitter")).Select(l => float.Parse(l.Substring(l.LastIndexOf(' ') + 1), CultureInfo.InvariantCulture)).ToList();
+        Assert.Equal(17, jitter.Count);
+        Assert.Equal(jitter[0], jitter[16]);
+        Assert.All(jitter, j => Assert.InRange(j, -0.002f, 0.002f));
+    }
+
+    [Fact]
     public void TheExportedChunkAndNormalsFollowTheTerrain()
     {
         var terrain = TerrainToMeshPart.CreateTerrain();

@@ -136,7 +136,7 @@ namespace UnityEngine
             transform.position = other.transform.position; transform.rotation = other.transform.rotation;
         }
         public void ResetProjectionMatrix() => m_ProjectionOverride = null;
-        public void ResetStereoProjectionMatrices() { }
+        public void ResetStereoProjectionMatrices() => m_StereoProjection[0] = m_StereoProjection[1] = null;
         public void SetTargetBuffers(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { }
         public void RenderWithShader(Shader shader, string replacementTag) => Render();
         public bool RenderToCubemap(RenderTexture cubemap, int faceMask = 63) { Render(); return true; }
