@@ -18,7 +18,7 @@ namespace UnityPlayer.Parts
     /// 005's UMod examples, UMod's start: the part makes a mod folder as UMod's exporter leaves it ("ExampleMod": its
     /// name info, the assembly that holds its script GrowingScaleMod, a bundle with the prefabs "Test Prefab" and
     /// "Sphere", placeholders made of a MeshFilter and a MeshRenderer), in Application.dataPath/Mods (for AutoModLoaded
-    /// its UMod/Examples/ExampleMods). The scene then holds the example's component (--example=Ex01 ... Ex16,
+    /// its UMod/Examples/ExampleMods). The scene then holds the example's component (--example=Ex01 ... Ex08, Ex11 ... Ex16,
     /// UIModLoad, UIModBrowse, AutoModLoaded) pointed at that folder, or at --mod=NAME there (a missing one gives the
     /// example's error). The UI examples get their buttons, fields and list; the part clicks them as the user would.
     /// It prints the loaded mods and, after the frames, the scene with the mod's objects (GrowingScaleMod's sphere grows).
