@@ -275,9 +275,11 @@ namespace WelmeTor.HubServer
         }
 
         // The issues, comments and viewports: one list each, kept apart by the query's scope (a BIMtrack folder, a BIM360 container...).
+        // A listing's filter[FIELD] keys keep the items whose field has one of the key's values (BIM360's filter[status]).
         Reply Collection(Request r, string path, string id)
         {
-            var scope = string.Join("&", r.Query.Where(q => q.Key != "offset" && q.Key != "limit").OrderBy(q => q.Key).Select(q => q.Key + "=" + q.Value));
+            var filters = r.Query.Keys.Where(k => k.StartsWith("filter[") && k.EndsWith("]")).ToList();
+            var scope = string.Join("&", r.Query.Where(q => q.Key != "offset" && q.Key != "limit" && !filters.Contains(q.Key)).OrderBy(q => q.Key).Select(q => q.Key + "=" + q.Value));
             if (!_collections.TryGetValue(path, out var items)) _collections[path] = items = new List<JObject>();
             if (id == "")
             {
@@ -293,7 +295,8 @@ namespace WelmeTor.HubServer
                     return Reply.Json(Public(item), 201);
                 }
                 if (r.Method != "GET") return null;
-                var visible = items.Where(i => (string)i["$scope"] == scope).Select(i => WithViewports(path, i)).ToList();
+                var visible = items.Where(i => (string)i["$scope"] == scope && filters.All(f => r.Raw.QueryString.GetValues(f)
+                    .Contains((string)i.GetValue(f.Substring(7, f.Length - 8), StringComparison.OrdinalIgnoreCase), StringComparer.OrdinalIgnoreCase))).Select(i => WithViewports(path, i)).ToList();
                 if (!path.EndsWith("/issues")) return Reply.Json(visible);
                 int offset = r.Query.TryGetValue("offset", out var o) ? int.Parse(o) : 0;
                 int limit = r.Query.TryGetValue("limit", out var l) ? int.Parse(l) : 10;

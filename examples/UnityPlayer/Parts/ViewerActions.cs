@@ -149,7 +149,7 @@ namespace UnityPlayer.Parts
             var taker = ScreenshotTaker.Instance ?? new GameObject("ScreenshotTaker").AddComponent<ScreenshotTaker>();
             taker.Width = 320;
             taker.Height = 180;
-            taker.RenderringCamera = taker.RenderringCamera ?? camera;
+            taker.RenderringCamera = taker.RenderringCamera ?? new GameObject("Screenshot Camera").AddComponent<Camera>();
             var bytes = taker.TakeNewScreenShot(false).EncodeToJPG();
             var viewPoint = payload.Viewports[0];
             viewPoint.Screenshot = await HubGlobal.UploadScreenshotAndGetURL(id, bytes);
