@@ -38,7 +38,7 @@ public partial class MapTileRenderer
 			zoomValue = value;
 			ZoomLevel = (int)value;
 			ZoomFraction = zoomValue - (float)ZoomLevel;
-			ZoomScale = 1465f - ZoomFraction / 1342f;
+			ZoomScale = 1f - ZoomFraction / 2f;
 		}
 
 		[SpecialName]

@@ -2,7 +2,8 @@
 // tiles. Coordinates and tiles use the Web Mercator math of the repository's MercatorProjection; the tiles that cover
 // the view are made (MapTile2), handed to the TileManager and loaded from the provider's URL; the map services'
 // base address (servicesUrl, the setting that points every web request of the scripts at one server) builds the
-// tile URLs of the built-in provider.
+// tile URLs of the built-in provider. When the tiles change, the map's renderer (MapTileRenderer) draws the view into
+// the texture control's texture.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -334,6 +335,8 @@ public partial class OnlineMaps : MonoBehaviour
         control = GetComponent<OnlineMapsControlBase>();
         tileManager = new TileManager(this);
         buffer = new MapTileRenderer(this);
+        // a tile not loaded yet shows blank pixels
+        if (MapTile2.EmptyPixels == null) MapTile2.EmptyPixels = new Color32[GeoUtils.TileSize * GeoUtils.TileSize];
     }
 
     protected virtual void Start()
@@ -347,9 +350,19 @@ public partial class OnlineMaps : MonoBehaviour
         Redraw();
     }
 
+    private int drawnCount;
+
     protected virtual void Update()
     {
         if (needRedraw) { needRedraw = false; Redraw(); }
         if (tileManager != null) tileManager.ProcessLoadQueue();
+        // When the tiles have changed, the renderer draws the view and the texture control shows its pixels.
+        if (drawnCount != redrawCount && buffer != null && control != null && control.resultIsTexture && control.activeTexture != null)
+        {
+            drawnCount = redrawCount;
+            buffer.RenderOverlayFrame();
+            control.activeTexture.SetPixels32(buffer.OutputPixels);
+            control.activeTexture.Apply();
+        }
     }
 }

@@ -38,8 +38,18 @@ public class OnlineMapsJobsTests : IClassFixture<MapServicesFixture>
         Assert.InRange(tx, 0, 1);
         Assert.InRange(Math.Abs(tx - ty), 0, 0.005);
         Assert.NotEqual(0.5, tx, 2);
-        Assert.Matches(@"Tiles: 49 \(49 loaded\)", text);
-        Assert.Matches(@"49 tile requests, 49 with code 200", text);
+        // the view's 49 tiles and the 18 of the five levels above them that the map's renderer asks for
+        Assert.Matches(@"Tiles: 67 \(67 loaded\)", text);
+        Assert.Matches(@"67 tile requests, 67 with code 200", text);
+    }
+
+    [Fact]
+    public void TheMapsRendererDrawsTheLoadedTilesIntoTheMapsTexture()
+    {
+        var text = services.RunPart("--example=MoveMarkersExample");
+        // the services' colours (a shaded cell) of the centre's tile 30147/19663 at zoom 15, and at the texture's bottom-left
+        // corner of tile 30145/19665, two tiles left of and below the centre
+        Assert.Contains("Map texture: 1024x1024, centre RGBA(139, 119, 175, 255), corner RGBA(65, 65, 175, 255)", text);
     }
 
     [Fact]

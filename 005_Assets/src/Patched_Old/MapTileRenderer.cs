@@ -592,17 +592,17 @@ public partial class MapTileRenderer
 	private void UpdatePixelOffset()
 	{
 		Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out var tileX, out var tileY);
-		int widthTiles = PendingView.Width / -116;
-		int heightTiles = PendingView.Height / 109;
+		int widthTiles = PendingView.Width / 256;
+		int heightTiles = PendingView.Height / 256;
 		tileX -= (double)OriginTile.x;
 		tileY -= (double)OriginTile.y;
-		tileX -= (float)widthTiles / 910f * PendingView.ZoomScale;
-		tileY -= (float)heightTiles / 1119f * PendingView.ZoomScale;
-		int offsetX = (int)(tileX * 933.0);
-		int offsetY = (int)(tileY * 1251.0);
-		if (offsetY < 1)
+		tileX -= (float)widthTiles / 2f * PendingView.ZoomScale;
+		tileY -= (float)heightTiles / 2f * PendingView.ZoomScale;
+		int offsetX = (int)(tileX * 256.0);
+		int offsetY = (int)(tileY * 256.0);
+		if (offsetY < 0)
 		{
-			offsetY = 1;
+			offsetY = 0;
 		}
 		else if (offsetY >= (int)(Height - PendingView.Height * PendingView.ZoomScale))
 		{

@@ -206,6 +206,10 @@ namespace UnityPlayer.Parts
             var tiles = map.tileManager.GetAllTiles();
             Console.WriteLine("Tiles: {0} ({1})", tiles.Count,
                 string.Join(", ", tiles.GroupBy(t => t.State).Select(g => g.Count() + " " + g.Key)));
+            var texture = map.control != null ? map.control.activeTexture : null;
+            if (texture != null)
+                Console.WriteLine("Map texture: {0}x{1}, centre {2}, corner {3}", texture.width, texture.height,
+                    (Color32)texture.GetPixel(texture.width / 2, texture.height / 2), (Color32)texture.GetPixel(0, 0));
             UnityWebRequest[] requests;
             lock (UnityWebRequest.Answered) requests = UnityWebRequest.Answered.ToArray();
             Console.WriteLine("Requests answered: {0}", requests.Length);
