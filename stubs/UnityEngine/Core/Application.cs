@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Application: a player build (isEditor false) whose data folders sit under the working folder.
+// Stand-in for UnityEngine.Application: a player build (isEditor false) whose data folder sits under the working folder
+// and whose persistent data folder is the Linux player's, $XDG_CONFIG_HOME (else ~/.config)/unity3d/<company>/<product>.
 using System;
 using System.IO;
 
@@ -7,11 +8,22 @@ namespace UnityEngine
     public static class Application
     {
         private static string s_DataPath = Path.Combine(Directory.GetCurrentDirectory(), "Player_Data");
-        private static string s_PersistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PersistentData");
+        private static string s_PersistentDataPath;
 
         /// <summary>Set by the player (--data-path) or a test.</summary>
         public static string dataPath { get => s_DataPath; set => s_DataPath = value; }
-        public static string persistentDataPath { get { Directory.CreateDirectory(s_PersistentDataPath); return s_PersistentDataPath; } set => s_PersistentDataPath = value; }
+        public static string persistentDataPath
+        {
+            get
+            {
+                var config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+                if (string.IsNullOrEmpty(config)) config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config");
+                var path = s_PersistentDataPath ?? Path.Combine(config, "unity3d", companyName, productName);
+                Directory.CreateDirectory(path);
+                return path;
+            }
+            set => s_PersistentDataPath = value;
+        }
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string temporaryCachePath => Path.GetTempPath();
         public static bool isEditor => false;
