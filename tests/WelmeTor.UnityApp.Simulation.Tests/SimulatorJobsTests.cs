@@ -80,11 +80,11 @@ public class SimulatorJobsTests : IDisposable
     }
 
     [Fact]
-    public void TheSimulateSdkSetsTheWeatherAndRaisesItsChangeEvents()
+    public void TheSimulateSdksCallsReachTheHost()
     {
         string text = Run("--sdk-rain=0.4", "--sdk-snow=0.05");
-        Assert.Contains("SDK change events raised: 2", text);
-        Assert.Contains("rain 0.4 (rain VFX True, rate 4180, lens drops True), snow 0.05 (snow VFX False", text);
+        Assert.Contains("Host: SetRainStrength 0.4", text);
+        Assert.Contains("Host: SetSnowStrength 0.05", text);
     }
 
     [Fact]

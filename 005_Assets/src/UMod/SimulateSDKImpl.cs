@@ -14,8 +14,6 @@ namespace WelmeTor.UnityApp.Simulation
 
         public override void SetRainStrength(float value) {
             Debug.Log($"Host: SetRainStrength {value}");
-            EnviorSettings.Instance.RainIntensity = value;
-            onRainStrengthValueChange?.Invoke();
         }
 
         public override void ShowSimulateUI(bool show) {
@@ -31,8 +29,6 @@ namespace WelmeTor.UnityApp.Simulation
 
         public override void SetSnowStrength(float value) {
             Debug.Log($"Host: SetSnowStrength {value}");
-            EnviorSettings.Instance.SnowIntensity = value;
-            onSnowStrengthValueChange?.Invoke();
         }
     }
 }

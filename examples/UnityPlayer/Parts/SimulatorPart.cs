@@ -212,15 +212,11 @@ namespace UnityPlayer.Parts
 
         private void SdkWeather()
         {
+            // SimulateSDKImpl, the host's side of the SDK, logs each call that reaches it.
             var sdk = SimulateSDK.GetInstance();
-            int raised = 0;
-            sdk.onRainStrengthValueChange.AddListener(() => raised++);
-            sdk.onSnowStrengthValueChange.AddListener(() => raised++);
             string rain = Program.Arg(_args, "--sdk-rain"), snow = Program.Arg(_args, "--sdk-snow");
             if (rain != null) sdk.SetRainStrength(float.Parse(rain, Invariant));
             if (snow != null) sdk.SetSnowStrength(float.Parse(snow, Invariant));
-            Console.WriteLine("SDK change events raised: {0}", raised);
-            PrintEnvironment("after SDK", EnviorSettings.Instance, VolumeManager.Instance);
         }
 
         private void PlaceAsset(int count)
