@@ -1,5 +1,6 @@
 // Stand-in for AVPro Movie Capture's CaptureBase: captures frames at a frame rate while capturing, and writes each as
-// a PNG image file (<OutputFolderPath>/<FilenamePrefix>_00000.png, ...): no video encoder is present.
+// a PNG image file (<OutputFolderPath>/<FilenamePrefix>_00000.png, ...): no video encoder is present. While it
+// captures, the game's clock steps by one frame of its FrameRate (Time.captureFramerate), as an offline capture does.
 using System.IO;
 using UnityEngine;
 
@@ -22,6 +23,7 @@ namespace RenderHeads.Media.AVProMovieCapture
 
         private bool capturing;
         private bool paused;
+        private int previousCaptureFramerate;
         public int CapturedFrameCount { get; private set; }
         public string LastFilePath { get; private set; }
 
@@ -33,19 +35,27 @@ namespace RenderHeads.Media.AVProMovieCapture
             CapturedFrameCount = 0;
             capturing = true;
             paused = false;
+            previousCaptureFramerate = Time.captureFramerate;
+            Time.captureFramerate = Mathf.RoundToInt(FrameRate);
             return true;
         }
 
         public virtual void StopCapture(bool skipPendingFrames = false, bool ignorePendingFileWrites = false, bool ignoreFileWrite = false)
         {
-            capturing = false;
+            EndCapture();
         }
 
         public virtual void CancelCapture()
         {
-            capturing = false;
+            EndCapture();
             for (int i = 0; i < CapturedFrameCount; i++) File.Delete(FramePath(i));
             CapturedFrameCount = 0;
+        }
+
+        private void EndCapture()
+        {
+            if (capturing) Time.captureFramerate = previousCaptureFramerate;
+            capturing = false;
         }
 
         public void PauseCapture() { paused = true; }

@@ -120,8 +120,8 @@ public class SimulatorJobsTests : IDisposable
         Assert.Single(Directory.GetFiles(exports, "*.jpg"));
         Assert.Equal(new[] { "Aerial.jpg", "North.jpg" }, Directory.GetFiles(Path.Combine(exports, "Viewports")).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Contains("Camera left at (0.0, 120.0, 0.0)", text);
-        Assert.Matches(@"Captured (\d+) frames at 60 fps, HD_1280x720", text);
-        Assert.True(Directory.GetFiles(Path.Combine(exports, "Video"), "walkthrough_*.png").Length >= 9);
+        Assert.Contains("Captured 18 frames at 60 fps, HD_1280x720", text); // 0.3 s at 60 fps
+        Assert.Equal(18, Directory.GetFiles(Path.Combine(exports, "Video"), "walkthrough_*.png").Length);
         Assert.Contains("Message shown: 'Export Video: Complete' (visible)", text);
     }
 

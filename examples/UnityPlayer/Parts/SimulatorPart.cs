@@ -54,7 +54,6 @@ namespace UnityPlayer.Parts
         public void Start(string[] args)
         {
             _args = args;
-            Time.captureFramerate = 30; // frames at a steady 30 fps, as when capturing
             string folder = Program.Arg(args, "--welmetor-folder-name");
             if (string.IsNullOrEmpty(folder)) throw new ArgumentException("--welmetor-folder-name=DIR is required");
             folder = Path.GetFullPath(folder);
@@ -131,8 +130,8 @@ namespace UnityPlayer.Parts
 
         private IEnumerator<object> CraneAnimation()
         {
-            for (int i = 0; i < 30; i++) yield return null;
-            Report("crane animation", () => Console.WriteLine("After 30 frames: upper part turned to {0:0.#} deg, car at {1:0.##}, hook at {2:0.##}; playing {3}",
+            for (float end = Time.time + 1f; Time.time < end;) yield return null;
+            Report("crane animation", () => Console.WriteLine("After 1 s: upper part turned to {0:0.#} deg, car at {1:0.##}, hook at {2:0.##}; playing {3}",
                 _crane.upperMainComponent.upperMain.localEulerAngles.y, _crane.upperMainComponent.carBone.localPosition.x,
                 _crane.upperMainComponent.hookBone.localPosition.y, _crane.upperMainComponent.playAnimation));
         }
@@ -299,7 +298,7 @@ namespace UnityPlayer.Parts
             Console.WriteLine("== top bar");
             float before = bar.m_Animation.transform.localPosition.y;
             bar.PlayDirectionStep01(!hide); // the bar's toggle: forward hides it (slides up), backward shows it
-            for (int i = 0; i < 15; i++) yield return null;
+            for (float end = Time.time + bar.m_Animation.duration + 0.1f; Time.time < end;) yield return null;
             Console.WriteLine("Top bar moved from y {0:0.#} to {1:0.#}", before, bar.m_Animation.transform.localPosition.y);
         }
 
@@ -329,9 +328,14 @@ namespace UnityPlayer.Parts
                 path.CurrentData.CameraPath.Length, path.treeView.ItemsCount, Path.Combine(PanelContent_Video.ProjectVideosDir, "videos.json"));
             path.Play();
             var seen = new List<string>();
+            float next = Time.time; // a sample each half second
             while (!path.IsAtEnd)
             {
-                if (Time.frameCount % 15 == 0) seen.Add(string.Format(Invariant, "{0:0.00}: {1}", path.PlaybackProgress, cam.position));
+                if (Time.time >= next)
+                {
+                    seen.Add(string.Format(Invariant, "{0:0.00}: {1}", path.PlaybackProgress, cam.position));
+                    next += 0.5f;
+                }
                 yield return null;
             }
             Console.WriteLine("Played {0:0.#} s: camera at {1}", path.CurrentData.Duration, string.Join(", ", seen));
