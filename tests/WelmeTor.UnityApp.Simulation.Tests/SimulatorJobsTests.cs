@@ -59,15 +59,19 @@ public class SimulatorJobsTests : IDisposable
         Assert.Contains("Window manager layout: scene x1", text);
         Assert.Contains("SRDebugger options: SROptions", text);
         Assert.Contains("Imported into 'Bridge Model': 5 objects, 5 renderers", text);
+        // The folder's VeldeVo project (the part's sample Scene/scene.vrc), built by VeldeVoCallback into the user assets.
+        Assert.Contains("scene.vrc: 1 meshes, 1 cylinders, 0 texts, 2 lights", text);
+        Assert.Contains("Scene objects: Mesh_1 in 1000 at (0.0, 3.0, 0.0), Mesh_-3 in 1504 at (0.0, 0.0, 0.0)", text);
+        Assert.Contains("Lights: VeldeVo Light(Clone) at (2.5, 2.9, 2.5), VeldeVo Light(Clone) at (7.5, 2.9, 7.5)", text);
     }
 
     [Fact]
-    public void SelectingAnObjectShowsItInTheInspectorWhichRenamesAndHidesIt()
+    public void SelectingAnObjectOfTheVeldeVoProjectShowsItInTheInspectorWhichRenamesAndHidesIt()
     {
-        string text = Run("--select=Wall_01", "--rename=Wall_A", "--active=false");
-        Assert.Contains("Selected: Wall_01 (selection: Wall_01; SelectionState: Wall_01)", text);
-        Assert.Contains("Inspector: name 'Wall_01', active True", text);
-        Assert.Contains("Renamed: object is now 'Wall_A'", text);
+        string text = Run("--select=Mesh_-3", "--rename=Column_A", "--active=false");
+        Assert.Contains("Selected: Mesh_-3 (selection: Mesh_-3; SelectionState: Mesh_-3)", text);
+        Assert.Contains("Inspector: name 'Mesh_-3', active True", text);
+        Assert.Contains("Renamed: object is now 'Column_A'", text);
         Assert.Contains("Active: False (activeSelf False)", text);
     }
 
@@ -88,9 +92,9 @@ public class SimulatorJobsTests : IDisposable
     }
 
     [Fact]
-    public void PlacingTheLibrarysCraneBuildsItAndInstancesItOnTheGpuPastTheThreshold()
+    public void PlacingTheLibrarysCraneBuildsASelectableSceneObjectAndInstancesItOnTheGpuPastTheThreshold()
     {
-        string text = Run("--place=7", "--animate");
+        string text = Run("--place=7", "--animate", "--select=FlatTowerCrane_GPUIRender_7");
         Assert.Contains("Library: 1 categories, catalogs Materials, Concrete; materials Concrete C30", text);
         Assert.Contains("Placed 7: FlatTowerCrane_GPUIRender_1 at (0.0, 0.0, 40.0)", text);
         Assert.Contains("FlatTowerCrane_GPUIRender_7 at (90.0, 0.0, 40.0)", text);
@@ -98,6 +102,7 @@ public class SimulatorJobsTests : IDisposable
         Assert.Contains("Crane: 10 columns (40 m high), jib of 6 elements (30 m)", text);
         Assert.Matches(@"upper part turned to [0-9.]+ deg.*playing True", text);
         Assert.DoesNotMatch(@"upper part turned to 0 deg", text);
+        Assert.Contains("Selected: FlatTowerCrane_GPUIRender_7", text);
     }
 
     [Fact]

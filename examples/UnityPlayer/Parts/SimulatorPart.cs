@@ -25,12 +25,14 @@ namespace UnityPlayer.Parts
     /// writes that package first when it is missing: a zip of a mod folder whose bundle holds the "SimulateApp"
     /// prefab's placeholder) and instantiates the prefab; then what that prefab and the scene hold: the runtime editor
     /// (Sim_RuntimeEditor, Sim_WindowManager with the scene window, Sim_RuntimeManager), the sky, volumes and lights that
-    /// VolumeManager and EnviorSettings drive, the SDK (SimulateSDKImpl), the UI managers and the panels. Serialized
-    /// fields left empty get plain placeholders (UI controls, editors). The user's actions come as arguments; each
-    /// prints what it changed:
-    ///   --select=NAME [--rename=NEW] [--active=false]     select a scene object, edit it in the inspector
+    /// VolumeManager and EnviorSettings drive, the SDK (SimulateSDKImpl), the UI managers and the panels, VeldeVo and
+    /// VeldeVoCallback, which read and build the VeldeVo project DIR/Scene/scene.vrc (the part writes a sample when it is
+    /// missing). Serialized fields left empty get plain placeholders (UI controls, editors). The user's actions come as
+    /// arguments; each prints what it changed:
+    ///   --select=NAME [--rename=NEW] [--active=false]     select a scene object (of the VeldeVo project, or a placed
+    ///                                                       crane), edit it in the inspector
     ///   --time=HH:MM --rain=0..1 --snow=0..1 --wind=0..1 --city=N   the environment panel's editors
-    ///   --sdk-rain=0..1 --sdk-snow=0..1                    the same through the Simulate SDK
+    ///   --sdk-rain=0..1 --sdk-snow=0..1                    the same calls to the Simulate SDK (its host logs each)
     ///   --place=N [--animate]                               place the assets library's tower crane N times in the
     ///                                                       scene window (instanced on the GPU past 6), play its animation
     ///   --video-path=N [--video-duration=SECONDS]           make a video path of N nodes (camera poses), play it
@@ -62,6 +64,8 @@ namespace UnityPlayer.Parts
             if (Program.Arg(args, "--data-path") == null) Application.dataPath = Path.Combine(folder, "SimulateApp_Data");
             string package = Path.Combine(folder, "SimulateApp.vrc");
             if (!File.Exists(package)) WritePackage(package);
+            string veldeVoScene = Path.Combine(Path.GetDirectoryName(Application.dataPath), "Scene", "scene.vrc");
+            if (!File.Exists(veldeVoScene)) WriteVeldeVoScene(veldeVoScene);
 
             // The project's resources: the global settings asset (the language of the UI).
             Resources.Register("Global Settings", ScriptableObject.CreateInstance<GlobalSettings>());
@@ -76,6 +80,9 @@ namespace UnityPlayer.Parts
 
         public bool Update(int frame)
         {
+            // The scene window (made by the window manager at its start) holds the Sim_SceneComponent that VeldeVoCallback
+            // turns to its model once built: the reference its inspector holds.
+            if (frame == 1) VeldeVoCallback.Instance.sceneComponent = Object.FindObjectOfType<Sim_SceneComponent>();
             if (frame == 2)
             {
                 Report("start", () =>
@@ -99,8 +106,6 @@ namespace UnityPlayer.Parts
             yield return ModelImport();
             if (_args.Contains("--veldevo-mode")) yield return VeldeVoMode();
             if (_args.Contains("--save-project")) yield return Job("project save", SaveProject);
-            string select = Program.Arg(_args, "--select");
-            if (select != null) yield return Job("select and inspect", () => SelectAndInspect(select));
             if (new[] { "--time", "--rain", "--snow", "--wind", "--city" }.Any(a => Program.Arg(_args, a) != null))
                 yield return Job("environment panel", EditEnvironment);
             if (Program.Arg(_args, "--sdk-rain") != null || Program.Arg(_args, "--sdk-snow") != null)
@@ -111,6 +116,8 @@ namespace UnityPlayer.Parts
                 yield return Job("assets library: place and instance", () => PlaceAsset(int.Parse(place, Invariant)));
                 if (_args.Contains("--animate")) yield return CraneAnimation();
             }
+            string select = Program.Arg(_args, "--select");
+            if (select != null) yield return Job("select and inspect", () => SelectAndInspect(select));
             string preview = Program.Arg(_args, "--preview");
             if (preview != null) yield return Job("asset preview", () => Preview(preview));
             string topBar = Program.Arg(_args, "--top-bar");
@@ -260,6 +267,22 @@ namespace UnityPlayer.Parts
             Report("Bridge model", () => Console.WriteLine("Imported into '{0}': {1} objects, {2} renderers; camera turned to the model (facing {3}); loading screen shown {4}",
                 importer.name, importer.GetComponentsInChildren<Transform>().Length - 1, importer.GetComponentsInChildren<Renderer>().Length,
                 Camera.main.transform.forward, LoadingManager.Instance.loading.activeSelf));
+
+            // VeldeVo's project, read at start: VeldeVoCallback builds it a second later, then turns the camera to the model.
+            VeldeVoCallback callback = VeldeVoCallback.Instance;
+            Func<SceneGameObject[]> built = () => Object.FindObjectsOfType<SceneGameObject>(true).Where(o => o.assstType == SourceApplication.VeldeVo).ToArray();
+            for (float end = Time.time + 5f; Time.time < end && built().Length == 0;) yield return null;
+            yield return null;
+            Report("VeldeVo project", () =>
+            {
+                WelmeTor.UnityApp.Bridge.VeldeVo scene = callback.bridgeVeldeVo;
+                Console.WriteLine("Read {0}: {1} meshes, {2} cylinders, {3} texts, {4} lights", Path.Combine(scene.ProjectDirPath, "scene.vrc"),
+                    scene.BridgeMeshes.Count, scene.BridgeCylinders.Count, scene.BridgeTexts.Count, scene.BridgeLights.Count);
+                Console.WriteLine("Scene objects: {0}", string.Join(", ", built().Select(o => o.name + " in " + o.transform.parent.name + " at " + o.transform.position)));
+                Console.WriteLine("Lights: {0}", string.Join(", ", Sim_RuntimeManager.UserAssetsContainer.GetComponentsInChildren<Light>().Select(l => l.name + " at " + l.transform.position)));
+                Console.WriteLine("Camera turned to the model: at {0}, facing {1}; loading screen shown {2}", Camera.main.transform.position,
+                    Camera.main.transform.forward, LoadingManager.Instance.loading.activeSelf);
+            });
         }
 
         private IEnumerator<object> VeldeVoMode()
@@ -445,6 +468,35 @@ namespace UnityPlayer.Parts
             Console.WriteLine("Wrote " + package);
         }
 
+        /// <summary>Writes a sample VeldeVo project, scene.vrc in VeldeVo's own format (VeldeVo.SerializeTo): a slab (a
+        /// mesh of VeldeVo type 1000), a column (a cylinder of type 1504) and two lights.</summary>
+        private static void WriteVeldeVoScene(string file)
+        {
+            var holder = new GameObject("VeldeVo (writer)");
+            holder.SetActive(false); // never woken: its data and writer only
+            var scene = holder.AddComponent<WelmeTor.UnityApp.Bridge.VeldeVo>();
+            scene.BridgeMaterials[1] = new WelmeTor.UnityApp.Bridge.BridgeMaterial(1, new Color(0.6f, 0.6f, 0.6f, 1f), null);
+            scene.BridgeMaterials[2] = new WelmeTor.UnityApp.Bridge.BridgeMaterial(2, new Color(0.8f, 0.3f, 0.2f, 1f), null);
+            var slab = new WelmeTor.UnityApp.Bridge.BridgeSingleMaterialMeshGroup(1, 1);
+            for (int i = 0; i < 8; i++) // the corners of a 10 x 0.3 x 10 m box
+            {
+                slab.SingleMaterialMesh.Vertices.Add(new Vector3(10 * (i & 1), 0.3f * ((i >> 1) & 1), 10 * (i >> 2)));
+                slab.SingleMaterialMesh.UV.Add(Vector2.zero);
+            }
+            slab.SingleMaterialMesh.Triangles.AddRange(new[] { 0, 2, 3, 0, 3, 1, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4, 2, 6, 7, 2, 7, 3, 0, 4, 6, 0, 6, 2, 1, 3, 7, 1, 7, 5 });
+            slab.MeshInstances.Add(new WelmeTor.UnityApp.Bridge.BridgeMeshInstance(1, 1000, 1, Matrix4x4.Translate(new Vector3(0, 3, 0))));
+            scene.BridgeMeshes[1] = slab;
+            var column = new WelmeTor.UnityApp.Bridge.BridgeCylinder(0.3f, 2, 1504, 2);
+            column.Points.AddRange(new[] { new Vector3(5, 0, 5), new Vector3(5, 3, 5) });
+            scene.BridgeCylinders.Add(column);
+            scene.BridgeLights.Add(new WelmeTor.UnityApp.Bridge.BridgeLight(new Vector3(2.5f, 2.9f, 2.5f), 8714, 3));
+            scene.BridgeLights.Add(new WelmeTor.UnityApp.Bridge.BridgeLight(new Vector3(7.5f, 2.9f, 7.5f), 8714, 4));
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            scene.SerializeTo(file);
+            Object.DestroyImmediate(holder);
+            Console.WriteLine("Wrote " + file);
+        }
+
         // ---- what the scene holds
 
         private void BuildEngineScene()
@@ -483,6 +535,7 @@ namespace UnityPlayer.Parts
             new GameObject("AutoCombiner", typeof(WelmeTor.UnityApp.Bridge.AutoCombiner));
             var bridge = _bridgeModel = new GameObject("Bridge Model");
             bridge.SetActive(false);
+            bridge.transform.SetParent(new GameObject("User Assets").transform, false); // the user assets' container
             var importer = bridge.AddComponent<WelmeTor.UnityApp.Bridge.BridgeRuntimeImporter>();
             importer.executionType = WelmeTor.UnityApp.Bridge.RuntimeImporterExecutionType.Demand;
             var materialImporter = ScriptableObject.CreateInstance<WelmeTor.UnityApp.Bridge.DefaultMaterialImporter>();
@@ -495,11 +548,6 @@ namespace UnityPlayer.Parts
             importer.OnImportEnd = new UnityEngine.Events.UnityEvent();
             bridge.AddComponent<BridgeImportEvents>();
             bridge.AddComponent<WelmeTor.UnityApp.Bridge.WelmeTorModelImporter>();
-
-            // The model's objects as the simulator knows them (scene objects that can be selected).
-            var model = new GameObject("Model");
-            foreach (string name in new[] { "Wall_01", "Column_01", "Slab_01" })
-                Child(model, name).AddComponent<SceneGameObject>();
         }
 
         private GameObject BuildSimulateApp()
@@ -531,7 +579,7 @@ namespace UnityPlayer.Parts
             var windowManager = runtime.AddComponent<Sim_WindowManager>();
             var runtimeManager = runtime.AddComponent<Sim_RuntimeManager>();
             runtimeManager.assetsContainer = Child(app, "Assets").transform;
-            runtimeManager.userAssetsContainer = _bridgeModel.transform;
+            runtimeManager.userAssetsContainer = _bridgeModel.transform.parent;
             runtimeManager.templateContainer = Child(app, "Templates").transform;
 
             // The scene window's content prefab: the camera window with the scene component and its input.
@@ -583,11 +631,24 @@ namespace UnityPlayer.Parts
             UnityEngine.AddressableAssets.Addressables.Register("Assets/Library/FlatTowerCrane.prefab", CranePrefab());
             Child(app, "AssetsManager").AddComponent<AssetsManager>();
 
-            // The VeldeVo renderer's callback (the simulator's side of the VeldeVo bridge): with no scene.vrc from
-            // VeldeVo in the project folder, there is no VeldeVo model to build.
+            // The VeldeVo renderer's callback (the simulator's side of the VeldeVo bridge), which builds the project that
+            // VeldeVo reads: its material templates, the text and light prefabs, the map of VeldeVo codes to library
+            // assets (none).
             GameObject veldeVo = Child(app, "VeldeVo");
             veldeVo.AddComponent<WelmeTor.UnityApp.Bridge.VeldeVo>().layerXml = new TextAsset("<Layers></Layers>"); // the layer names: none
-            veldeVo.AddComponent<VeldeVoCallback>().NoPMModel = true;
+            VeldeVoCallback callback = veldeVo.AddComponent<VeldeVoCallback>();
+            callback.opaqueMaterialTemplate = new Material(Shader.Find("Standard")) { name = "VeldeVo Opaque" };
+            callback.transparentMaterialTemplate = new Material(Shader.Find("Standard")) { name = "VeldeVo Transparent" };
+            callback.fallBackMaterialTemplate = new Material(Shader.Find("Standard")) { name = "VeldeVo Fallback" };
+            callback.waterMaterialTemplate = new Material(Shader.Find("Standard")) { name = "VeldeVo Water" };
+            var prefabs = new GameObject("VeldeVo Prefabs");
+            prefabs.SetActive(false);
+            callback.lightPrefab = Child(prefabs, "VeldeVo Light");
+            callback.lightPrefab.AddComponent<Light>().type = LightType.Point;
+            callback.textPrefab = Child(prefabs, "VeldeVo Text");
+            Child(callback.textPrefab, "Text").AddComponent<TMPro.TextMeshPro>();
+            callback.assetsMap = veldeVo.AddComponent<VeldeVoAssetsMap>();
+            callback.assetsMap.modelMap = new List<PMAssetMap>();
 
             GameObject sdk = Child(app, "SimulateSDK");
             sdk.AddComponent<SimulateSDKImpl>().simulateUIComponents = new GameObject[0];
@@ -615,6 +676,15 @@ namespace UnityPlayer.Parts
 
             GameObject panels = Child(app, "Panels", true);
             Child(panels, "Environment", true).AddComponent<PanelContent_Envior>();
+            // The graphic panel: its colour presets (Default) and quality presets (low, normal, high).
+            PanelContent_Graphic graphic = Child(panels, "Graphic", true).AddComponent<PanelContent_Graphic>();
+            graphic.graphicDatas = new List<GraphicData> { new GraphicData { name = "Default" } };
+            graphic.graphicQualities = new List<GraphicQuality>
+            {
+                new GraphicQuality { name = "Low", giQuality = 0, shadowQuality = 0, shadowDistance = 500 },
+                new GraphicQuality { name = "Normal", giQuality = 1, shadowQuality = 1, shadowDistance = 1000 },
+                new GraphicQuality { name = "High", GiEnabled = 1, SsrEnabled = 1, giQuality = 2, shadowQuality = 2, shadowDistance = 1500 },
+            };
             new GameObject("CurvyCameraPaths");
             Child(app, "ScreenshotUtility").AddComponent<ScreenshotUtility>().addLogo = false;
             GameObject videoMode = Child(app, "Video Mode", true);
