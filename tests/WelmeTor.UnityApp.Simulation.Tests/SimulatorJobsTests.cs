@@ -63,6 +63,13 @@ public class SimulatorJobsTests : IDisposable
         Assert.Contains("scene.vrc: 1 meshes, 1 cylinders, 0 texts, 2 lights", text);
         Assert.Contains("Scene objects: Mesh_1 in 1000 at (0.0, 3.0, 0.0), Mesh_-3 in 1504 at (0.0, 0.0, 0.0)", text);
         Assert.Contains("Lights: VeldeVo Light(Clone) at (2.5, 2.9, 2.5), VeldeVo Light(Clone) at (7.5, 2.9, 7.5)", text);
+        // The camera is turned to the bounds of what the user assets' container holds, and sees them whole.
+        var renderers = WelmeTor.UnityApp.Simulation.Sim_RuntimeManager.UserAssetsContainer.GetComponentsInChildren<Renderer>();
+        Bounds bounds = renderers[0].bounds;
+        foreach (Renderer r in renderers) bounds.Encapsulate(r.bounds);
+        Transform cam = Camera.main.transform;
+        Assert.True(Vector3.Angle(cam.forward, bounds.center - cam.position) < 0.5f, cam.forward + " to " + bounds.center);
+        Assert.Equal(2 * bounds.extents.magnitude, Vector3.Distance(cam.position, bounds.center), 2);
     }
 
     [Fact]

@@ -33,11 +33,19 @@ namespace WelmeTor.UnityApp.Simulation
             Pivot = target;
         }
 
-        /// <summary>Turns the camera to the imported model (the user assets' container).</summary>
+        /// <summary>Turns the camera to the imported model: the bounds of what the user assets' container holds, seen
+        /// whole (from twice their half diagonal: a sphere about them fills a 60° view) along the camera's line to
+        /// them.</summary>
         public void FocusUserAssetsContainer()
         {
             Transform container = Sim_RuntimeManager.UserAssetsContainer;
-            if (container != null) ForceSetPositionAndTarget(CameraTransform.position, container.position);
+            Renderer[] renderers = container != null ? container.GetComponentsInChildren<Renderer>() : new Renderer[0];
+            if (renderers.Length == 0) return;
+            Bounds bounds = renderers[0].bounds;
+            foreach (Renderer r in renderers) bounds.Encapsulate(r.bounds);
+            Vector3 direction = bounds.center - CameraTransform.position;
+            if (direction == Vector3.zero) direction = CameraTransform.forward;
+            ForceSetPositionAndTarget(bounds.center - direction.normalized * bounds.extents.magnitude * 2f, bounds.center);
         }
     }
 }
