@@ -59,15 +59,26 @@ public class SimulatorJobsTests : IDisposable
         Assert.Contains("Window manager layout: scene x1", text);
         Assert.Contains("SRDebugger options: SROptions", text);
         Assert.Contains("Imported into 'Bridge Model': 5 objects, 5 renderers", text);
+        // The folder's VeldeVo project (the part's sample Scene/scene.vrc), built by VeldeVoCallback into the user assets.
+        Assert.Contains("scene.vrc: 1 meshes, 1 cylinders, 0 texts, 2 lights", text);
+        Assert.Contains("Scene objects: Mesh_1 in 1000 at (0.0, 3.0, 0.0), Mesh_-3 in 1504 at (0.0, 0.0, 0.0)", text);
+        Assert.Contains("Lights: VeldeVo Light(Clone) at (2.5, 2.9, 2.5), VeldeVo Light(Clone) at (7.5, 2.9, 7.5)", text);
+        // The camera is turned to the bounds of what the user assets' container holds, and sees them whole.
+        var renderers = WelmeTor.UnityApp.Simulation.Sim_RuntimeManager.UserAssetsContainer.GetComponentsInChildren<Renderer>();
+        Bounds bounds = renderers[0].bounds;
+        foreach (Renderer r in renderers) bounds.Encapsulate(r.bounds);
+        Transform cam = Camera.main.transform;
+        Assert.True(Vector3.Angle(cam.forward, bounds.center - cam.position) < 0.5f, cam.forward + " to " + bounds.center);
+        Assert.Equal(2 * bounds.extents.magnitude, Vector3.Distance(cam.position, bounds.center), 2);
     }
 
     [Fact]
-    public void SelectingAnObjectShowsItInTheInspectorWhichRenamesAndHidesIt()
+    public void SelectingAnObjectOfTheVeldeVoProjectShowsItInTheInspectorWhichRenamesAndHidesIt()
     {
-        string text = Run("--select=Wall_01", "--rename=Wall_A", "--active=false");
-        Assert.Contains("Selected: Wall_01 (selection: Wall_01; SelectionState: Wall_01)", text);
-        Assert.Contains("Inspector: name 'Wall_01', active True", text);
-        Assert.Contains("Renamed: object is now 'Wall_A'", text);
+        string text = Run("--select=Mesh_-3", "--rename=Column_A", "--active=false");
+        Assert.Contains("Selected: Mesh_-3 (selection: Mesh_-3; SelectionState: Mesh_-3)", text);
+        Assert.Contains("Inspector: name 'Mesh_-3', active True", text);
+        Assert.Contains("Renamed: object is now 'Column_A'", text);
         Assert.Contains("Active: False (activeSelf False)", text);
     }
 
@@ -80,17 +91,17 @@ public class SimulatorJobsTests : IDisposable
     }
 
     [Fact]
-    public void TheSimulateSdkSetsTheWeatherAndRaisesItsChangeEvents()
+    public void TheSimulateSdksCallsReachTheHost()
     {
         string text = Run("--sdk-rain=0.4", "--sdk-snow=0.05");
-        Assert.Contains("SDK change events raised: 2", text);
-        Assert.Contains("rain 0.4 (rain VFX True, rate 4180, lens drops True), snow 0.05 (snow VFX False", text);
+        Assert.Contains("Host: SetRainStrength 0.4", text);
+        Assert.Contains("Host: SetSnowStrength 0.05", text);
     }
 
     [Fact]
-    public void PlacingTheLibrarysCraneBuildsItAndInstancesItOnTheGpuPastTheThreshold()
+    public void PlacingTheLibrarysCraneBuildsASelectableSceneObjectAndInstancesItOnTheGpuPastTheThreshold()
     {
-        string text = Run("--place=7", "--animate");
+        string text = Run("--place=7", "--animate", "--select=FlatTowerCrane_GPUIRender_7");
         Assert.Contains("Library: 1 categories, catalogs Materials, Concrete; materials Concrete C30", text);
         Assert.Contains("Placed 7: FlatTowerCrane_GPUIRender_1 at (0.0, 0.0, 40.0)", text);
         Assert.Contains("FlatTowerCrane_GPUIRender_7 at (90.0, 0.0, 40.0)", text);
@@ -98,6 +109,7 @@ public class SimulatorJobsTests : IDisposable
         Assert.Contains("Crane: 10 columns (40 m high), jib of 6 elements (30 m)", text);
         Assert.Matches(@"upper part turned to [0-9.]+ deg.*playing True", text);
         Assert.DoesNotMatch(@"upper part turned to 0 deg", text);
+        Assert.Contains("Selected: FlatTowerCrane_GPUIRender_7", text);
     }
 
     [Fact]
@@ -120,8 +132,8 @@ public class SimulatorJobsTests : IDisposable
         Assert.Single(Directory.GetFiles(exports, "*.jpg"));
         Assert.Equal(new[] { "Aerial.jpg", "North.jpg" }, Directory.GetFiles(Path.Combine(exports, "Viewports")).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Contains("Camera left at (0.0, 120.0, 0.0)", text);
-        Assert.Matches(@"Captured (\d+) frames at 60 fps, HD_1280x720", text);
-        Assert.True(Directory.GetFiles(Path.Combine(exports, "Video"), "walkthrough_*.png").Length >= 9);
+        Assert.Contains("Captured 18 frames at 60 fps, HD_1280x720", text); // 0.3 s at 60 fps
+        Assert.Equal(18, Directory.GetFiles(Path.Combine(exports, "Video"), "walkthrough_*.png").Length);
         Assert.Contains("Message shown: 'Export Video: Complete' (visible)", text);
     }
 
