@@ -932,7 +932,7 @@ namespace WelmeTor.UnityApp
                 if (_gridLinesCache != null) return _gridLinesCache;
                 if (UseSceneBuilder)
                 {
-                    if (WelmeTor.Viewer.SceneBuilderManager.Instance.Levels != null) _levelCache = WelmeTor.Viewer.SceneBuilderManager.Instance.Levels;
+                    if (WelmeTor.Viewer.SceneBuilderManager.Instance.Lines != null) _gridLinesCache = WelmeTor.Viewer.SceneBuilderManager.Instance.Lines;
                 }
                 else
                 {
@@ -948,7 +948,7 @@ namespace WelmeTor.UnityApp
             Vector3 p1 = new Vector3((float)gl.PointA_x, (float)gl.PointA_y, (float)gl.PointA_z);
             Vector3 p2 = new Vector3((float)gl.PointB_x, (float)gl.PointB_y, (float)gl.PointB_z);
             Bounds rayBoundary = new Bounds(new Vector3(_originalSceneBound.center.x, 0, _originalSceneBound.center.z), _originalSceneBound.size);
-            if (!rayBoundary.Contains(p1) && !rayBoundary.Contains(p1))
+            if (!rayBoundary.Contains(p1) && !rayBoundary.Contains(p2))
             {
                 var dirA = (p2 - p1).normalized;
                 if (!rayBoundary.IntersectRay(new Ray(p1, dirA))) return false;
@@ -2044,9 +2044,15 @@ namespace WelmeTor.UnityApp
         public void SetDataLayer(WelmeTor.UnityApp.LiveLink.Builder builder)
         {
             DataLayer = builder.Transport;
-            // the scene's size, as the factory's loader keeps it (its place stays: the Builder places at the origin)
+            // the scene's size, as the factory's loader keeps it (its place stays: the Builder places at the origin);
+            // the original bound, which the grid lines are measured against, holds the model around the origin (SceneOffSet stays zero)
             var renderers = builder.Renderers.GameObjects.Values.Select(g => g.GetComponent<MeshRenderer>()).Where(r => r != null).ToList();
-            if (renderers.Count > 0) _sceneBound = new Bounds(Vector3.zero, renderers.Skip(1).Aggregate(renderers[0].bounds, (b, r) => { b.Encapsulate(r.bounds); return b; }).size);
+            if (renderers.Count > 0)
+            {
+                var bound = renderers.Skip(1).Aggregate(renderers[0].bounds, (b, r) => { b.Encapsulate(r.bounds); return b; });
+                _sceneBound = new Bounds(Vector3.zero, bound.size);
+                _originalSceneBound = new Bounds(Vector3.zero, 2 * Vector3.Max(-bound.min, bound.max));
+            }
             var projectCount = GetAllMetaOf<ProjectMeta>().Count;
             foreach (var pair in GetAllMetaOf<CollectionMeta>())
             {
