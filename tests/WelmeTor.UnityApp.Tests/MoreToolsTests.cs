@@ -38,6 +38,17 @@ namespace WelmeTor.UnityApp.Tests
         }
 
         [Fact]
+        public void ADataLayerFolderKeepsItsViewsAfterAComment()
+        {
+            // the comment's post leaves the app's data.vrc in the folder, which stays a data-layer folder
+            var folder = ToolsTests.WallsFolder();
+            Assert.Contains("[actions]   ugc Issue ", WithSessionServer("--welmetor-folder-name=" + folder, "--tool=Comment", "--click=960,540", "--text=Crack").output);
+            var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + folder, "--page=Views", "--choose=Front");
+            Assert.True(exit == 0, output);
+            Assert.Contains("[page] Views: Clear Section Cut, Front", output);
+        }
+
+        [Fact]
         public void TheScreenshotToolKeepsThePhotoAsAnIssueWhereTheCameraStands()
         {
             var (exit, output) = WithSessionServer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--tool=ScreenShot", "--click=960,540", "--text=Front");

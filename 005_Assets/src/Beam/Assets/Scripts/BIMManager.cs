@@ -1104,7 +1104,7 @@ namespace WelmeTor.UnityApp
                         });
                     }
                 }
-                else if (!File.Exists(Path.Combine(GlobalData.Options.FolderName, "data.vrc")))
+                else if (File.Exists(Path.Combine(GlobalData.Options.FolderName, "resources.db")))
                 {
                     // a data-layer folder: the viewports that the live link's Builder keeps as metas
                     // (with no section box: no clipping planes)
