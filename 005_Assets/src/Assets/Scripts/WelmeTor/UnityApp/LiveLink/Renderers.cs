@@ -12,7 +12,7 @@ namespace WelmeTor.UnityApp.LiveLink
     /// <summary>
     /// The live link's renderers: one GameObject per mesh instance under the option's renderer root, with the
     /// instance's mesh and material. Changes are collected from the batches; Build applies them on the main thread
-    /// (new instances built, deleted ones destroyed, updated materials recoloured).
+    /// (new instances built, deleted ones destroyed, updated materials recoloured and textured).
     /// </summary>
     public class Renderers
     {
@@ -125,12 +125,15 @@ namespace WelmeTor.UnityApp.LiveLink
             return _materials[materialId] = material;
         }
 
-        private static void Apply(WelmeTor.FileStream.Material source, UnityEngine.Material material)
+        private void Apply(WelmeTor.FileStream.Material source, UnityEngine.Material material)
         {
             material.name = source.Name;
             var color = source.Color.ToU3DColor();
             color.a = source.Opacity;
             material.color = color;
+            // the texture, from the folder's assets, as the BuilderFactory reads it
+            if (source.MainTex != null && _builder.Transport.TryGet(source.MainTex.TextureFileName, out Asset asset))
+                material.mainTexture = TextureSupport.GetTexture(source, source.MainTex, new TextureData(asset.Name, TextureData.GetFileTypeFromExtension(System.IO.Path.GetExtension(asset.Name)), asset.Data), out _);
         }
     }
 }
