@@ -895,7 +895,8 @@ namespace WelmeTor
                 Id = matId,
                 Source = new Format.Source()
                 {
-                    Type = Format.Source.Types.Rhino
+                    Type = Format.Source.Types.Rhino,
+                    Version = Rhino.RhinoApp.Version.ToString()
                 },
                 Data = new Json.JsonObject()
                 {
