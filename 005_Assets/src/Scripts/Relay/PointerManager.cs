@@ -1,5 +1,6 @@
 using UnityEngine;
 using WelmeTor.Viewer;
+using WelmeTor.UnityApp.Cave;
 
 namespace WelmeTor.UnityApp
 {
@@ -166,7 +167,7 @@ namespace WelmeTor.UnityApp
 			{
 				return new Ray(this.Origin.position + Origin.rotation * (useOffset ? _originOffset : Vector3.zero), Origin.forward);
 			}
-			else if(GlobalData.Settings.caveSettings.IsActive && !_isXR)
+			else if(GlobalData.Settings.caveSettings.IsActive && !CaveManager.Instance.UsingIgloo && !CaveManager.Instance.UsingMVR && !_isXR)
 			{
 				CaveCameraController.CaveCams.TryGetPointingRay(Input.mousePosition, out Ray ray);
 				

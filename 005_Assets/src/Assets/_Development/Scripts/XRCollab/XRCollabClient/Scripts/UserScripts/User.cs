@@ -752,7 +752,7 @@ namespace WelmeTor.UnityApp {
 			}
 
 			if (DesktopCameraController.Instance.CurrentFollowTarget != ThirdPersonAvatar.orbitTarget) {
-				if(GlobalData.Settings.caveSettings.IsActive) {
+				if(GlobalData.Settings.caveSettings.IsActive && !CaveManager.Instance.UsingIgloo && !CaveManager.Instance.UsingMVR) {
 					print("cave testing print : Reset Position");
 					VRCDefaultCaveAdapter.Instance.ResetPosition(pos, smooth);
 				} else
