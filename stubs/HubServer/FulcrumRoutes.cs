@@ -1,6 +1,6 @@
 // Stand-in for the Fulcrum portal's routes (TokenAuth, services/app, BCF 2.1) that the Fulcrum client calls: one tenant,
 // one organization unit, one project, a BCF topic form, a stash (the portal's "open in WelmeTor" link) and the topics
-// created through the client, with their attachments, viewpoints and comments, kept in memory.
+// created through the client, with their attachments, viewpoints (and their snapshots) and comments, kept in memory.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,6 +95,12 @@ namespace WelmeTor.HubServer
                 if (r.Query.TryGetValue("$skip", out var skip)) topics = topics.Skip(int.Parse(skip));
                 if (r.Query.TryGetValue("$top", out var top) && int.Parse(top) > 0) topics = topics.Take(int.Parse(top));
                 return Abp(new JArray(topics.Select(t => t.DeepClone())));
+            }
+            if (r.Method == "GET" && (m = Regex.Match(r.Path, "^/bcf/2.1/projects/12/topics/([^/]+)/viewpoints/([^/]+)/snapshot$")).Success)
+            {
+                var snapshot = _topics.Where(t => (string)t["guid"] == m.Groups[1].Value).SelectMany(t => t["elementsEx"]).FirstOrDefault(v => (string)v["guid"] == m.Groups[2].Value)?["snapshot"];
+                if (snapshot == null || snapshot.Type != JTokenType.Object) return Abp(null, 404);
+                return new Reply { Body = Convert.FromBase64String((string)snapshot["snapshot_data"]), ContentType = "image/" + (string)snapshot["snapshot_type"] };
             }
             if (r.Method == "POST" && r.Path == "/api/services/app/Issues/CreateOrEdit") return CreateOrEditTopic((JObject)r.Json);
             if (r.Method == "POST" && r.Path == "/api/services/app/IssueAttachments/Create")

@@ -89,6 +89,11 @@ namespace WelmeTor.Common.Tests
             Assert.Equal(new[] { 1f, 2f, 3f }, issue.Viewports.Single().PerspectiveCamera.Position);
             Assert.Equal(new[] { 1f, 2f, 3f }, issue.PinPosition);
             Assert.Equal("WelmeTor Viewpoint", (string)issue.Extensions["raw"]["elementsEx"][0]["comments"][0]["message"]);
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("Authorization", "Bearer " + client.Token);
+                Assert.Equal(new byte[] { 1, 2, 3 }, await http.GetByteArrayAsync(issue.Viewports.Single().Screenshot));
+            }
 
             issue.Status = "Closed";
             Assert.Null((await client.EditIssue("harbour", "12", issue)).ErrorMessage);
