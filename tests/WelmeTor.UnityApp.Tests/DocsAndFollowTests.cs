@@ -21,9 +21,9 @@ namespace WelmeTor.UnityApp.Tests
             var (exit, output) = result;
             Assert.True(exit == 0, output);
             Assert.Contains("[page] Docs: 0 documents: ;", output);
-            var listed = System.Text.RegularExpressions.Regex.Match(output, @"\[page\] Docs: 1 documents: #1 Crack \(, \); camera at (.*) looking").Groups[1].Value;
+            var listed = System.Text.RegularExpressions.Regex.Match(output, @"\[page\] Docs: 1 documents: #1 Crack \(None, Open\); camera at (.*) looking").Groups[1].Value;
             var stepped = System.Text.RegularExpressions.Regex.Match(output, @"\[page\] Docs: camera at (.*) looking").Groups[1].Value;
-            var chosen = System.Text.RegularExpressions.Regex.Match(output, @"chose Crack\n(?:.*\n)*?\[page\] Docs: 1 documents: #1 Crack \(, \); camera at (.*) looking").Groups[1].Value;
+            var chosen = System.Text.RegularExpressions.Regex.Match(output, @"chose Crack\n(?:.*\n)*?\[page\] Docs: 1 documents: #1 Crack \(None, Open\); camera at (.*) looking").Groups[1].Value;
             Assert.NotEqual(listed, stepped);
             Assert.Equal(listed, chosen);
             Assert.Contains("[page] Docs: the pin of Crack is highlighted", output);

@@ -24,8 +24,8 @@ namespace WelmeTor.UnityApp.Tests
                 Assert.True(output.Contains("[session] user 'guest' moved to (1.0, 2.0, 2.0)"), output);
                 var (guestExit, guestOutput) = guest.Result;
                 Assert.True(guestExit == 0, guestOutput);
-                // the other client has left: the guest sees the host's user and its own
-                Assert.True(Regex.IsMatch(guestOutput, @"\[do\] wait-left:2\n(.*\n)*\[session\] user 'host' at .*\n\[session\] user 'guest' \(local\) at .*\nLoaded at"), guestOutput);
+                // the other client has left: the guest sees the host's user and its own (the dialogue's log may come between)
+                Assert.True(Regex.IsMatch(guestOutput, @"\[do\] wait-left:2\n(.*\n)*\[session\] user 'host' at .*\n\[session\] user 'guest' \(local\) at .*\n(Update text.*\n)*Loaded at"), guestOutput);
                 var (hostExit, hostOutput) = host.Result;
                 Assert.True(hostExit == 0, hostOutput);
                 // the host sees the guest by the name it was given, where it moved

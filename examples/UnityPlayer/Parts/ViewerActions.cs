@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using WelmeTor.UnityApp;
-using HubIssue = WelmeTor.Common.Hub.Issue;
-using Viewport = WelmeTor.Common.Hub.Viewport;
 using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
@@ -18,8 +16,8 @@ namespace UnityPlayer.Parts
     ///   sign-in:USER:PASSWORD   the hub's sign-in (a wrong password is refused)
     ///   projects                the hub's organizations and the projects of the project's organization
     ///   issues                  the issues of the project (the app's hub client, e.g. BIM360's status filter)
-    ///   create-issue:TITLE      an issue with a viewpoint of the desktop camera and its screenshot (ScreenshotTaker),
-    ///                           then read back from the hub
+    ///   create-issue:TITLE      an issue with a viewpoint of the desktop camera and its screenshot, as IssueGenerator
+    ///                           sends it to the hub (photo-issue), then read back from the hub
     /// </summary>
     public partial class ViewerPart
     {
@@ -31,33 +29,35 @@ namespace UnityPlayer.Parts
         {
             foreach (var action in (Program.Arg(args, "--do") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 _actions.Enqueue(action);
-            if (_actions.Count == 0) return;
+        }
 
-            // the session's UGC manager, as the viewer scene holds it, with placeholders for its prefabs
+        /// <summary>
+        /// The scene's session and UGC services, which the user's actions and tools reach by their instances:
+        /// SessionManager, UGCManager with its prefabs (the ruler, comment and free hand annotation), the issue pin (a
+        /// prefab the scripts load), ScreenshotTaker with its camera, IssueGenerator.
+        /// </summary>
+        private static void BuildUgcServices()
+        {
+            new GameObject("SessionManager").AddComponent<SessionManager>();
             var ugc = new GameObject("UGCManager");
             ugc.SetActive(false);
             var ugcManager = ugc.AddComponent<UGCManager>();
             ugcManager.RulerPrefab = RulerPlaceholder();
-            ugcManager.CommentPrefab = Placeholder("Comment");
-            ugcManager.AnnotationFreehandPrefab = Placeholder("AnnotationFreehand");
+            ugcManager.CommentPrefab = Prefab("Comment");
+            ugcManager.AnnotationFreehandPrefab = ViewerMoreTools.Annotator(Prefabs).gameObject;
             ugcManager.Hover = new Material(Shader.Find("Unlit/Color")) { name = "Hover" };
             ugcManager.Selected = new Material(Shader.Find("Unlit/Color")) { name = "Selected" };
             ugc.SetActive(true);
-            // the issue pin (a prefab the scripts load): a pin with its graphic
-            var pin = Placeholder("UIIssuePin");
-            var graphic = new GameObject("Pin Graphic", typeof(MeshFilter), typeof(MeshRenderer));
+            var pin = Prefab("UIIssuePin");
+            var graphic = Child(pin, "Pin Graphic", typeof(MeshFilter), typeof(MeshRenderer));
             graphic.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Color")) { name = "Pin" };
-            graphic.transform.SetParent(pin.transform, false);
             Set(pin.AddComponent<WelmeTor.UnityApp.UI.Scenes.Viewer.UIIssuePin>(), "graphicTarget", graphic);
             Resources.Register("UIIssuePin", pin.GetComponent<WelmeTor.UnityApp.UI.Scenes.Viewer.UIIssuePin>());
-            StartSession();
-        }
-
-        private static GameObject Placeholder(string name)
-        {
-            var go = new GameObject(name + " (prefab)");
-            go.SetActive(false);
-            return go;
+            var screenshots = new GameObject("ScreenshotTaker");
+            screenshots.SetActive(false);
+            screenshots.AddComponent<ScreenshotTaker>().RenderringCamera = Child(screenshots, "Screenshot Camera", typeof(Camera)).GetComponent<Camera>();
+            screenshots.SetActive(true);
+            new GameObject("IssueGenerator").AddComponent<IssueGenerator>();
         }
 
         /// <summary>Starts the next action when the last one is done; true when all are done.</summary>
@@ -116,7 +116,8 @@ namespace UnityPlayer.Parts
                         Console.WriteLine("[ugc]   {0} '{1}' {2}, {3} pins", pair.Key, pair.Value.Title, pair.Value.Status, UGCManager.Instance.IssueGODictionary.TryGetValue(pair.Key, out var gos) ? gos.Count : 0);
                     break;
                 case "create-issue":
-                    await CreateIssue(hub, action.Length > 1 ? action[1] : "Issue");
+                    // the app's path (as photo-issue with a hub, ViewerVoiceAndUgcSync.cs)
+                    await PhotoIssue(action.Length > 1 ? action[1] : "Issue");
                     break;
                 default:
                     await DoSession(action);
@@ -124,52 +125,16 @@ namespace UnityPlayer.Parts
             }
         }
 
+        /// <summary>The local user, once the session has spawned it and it has started (the user's own actions wait for it).</summary>
+        private static async Task<User> LocalUser()
+        {
+            while (User.LocalInstance == null || !User.LocalUserStarted) await Task.Delay(10);
+            return User.LocalInstance;
+        }
+
         private static void Check(string error, string what)
         {
             if (!string.IsNullOrEmpty(error)) throw new Exception(what + ": " + error);
-        }
-
-        private static async Task CreateIssue(WelmeTor.Common.Hub.HubClient hub, string title)
-        {
-            // as IssueGenerator does: the issue where the desktop camera stands, its viewpoint from the camera's rotation,
-            // the hub's payload made by UGCExtensions
-            var camera = Camera.main;
-            var issue = UGCExtensions.NewIssue(HubColorManager.STATUS_ID.FirstOrDefault(), title, HubGlobal.UserEmail, DateTime.UtcNow,
-                HubColorManager.TYPE_ID.FirstOrDefault(), HubGlobal.UserEmail, DateTime.UtcNow.AddDays(7), "", "", null, null, null, null, camera.transform.position);
-            issue.props["CameraRotX"] = camera.transform.rotation.x;
-            issue.props["CameraRotY"] = camera.transform.rotation.y;
-            issue.props["CameraRotZ"] = camera.transform.rotation.z;
-            issue.props["CameraRotW"] = camera.transform.rotation.w;
-            var payload = issue.ConvertIssueToHubIssue();
-            var created = await HubGlobal.CreateIssue(HubGlobal.ConvertJSON<HubIssue>(HubGlobal.SerializeJSON(payload)));
-            Check(created.ErrorMessage, "create issue");
-            var id = created.Results.ID;
-
-            // the screenshot, as the app takes it: ScreenshotTaker renders its camera into a texture
-            var taker = ScreenshotTaker.Instance ?? new GameObject("ScreenshotTaker").AddComponent<ScreenshotTaker>();
-            taker.Width = 320;
-            taker.Height = 180;
-            taker.RenderringCamera = taker.RenderringCamera ?? camera;
-            var bytes = taker.TakeNewScreenShot(false).EncodeToJPG();
-            var viewPoint = payload.Viewports[0];
-            viewPoint.Screenshot = await HubGlobal.UploadScreenshotAndGetURL(id, bytes);
-            viewPoint.IssueID = id;
-            var viewport = await hub.CreateIssueViewport(HubGlobal.OrganizationID, HubGlobal.ProjectID, id, HubGlobal.ConvertJSON<Viewport>(HubGlobal.SerializeJSON(viewPoint)));
-            Check(viewport.ErrorMessage, "create viewport");
-            Console.WriteLine("[hub] created issue #{0} {1} '{2}', screenshot {3} bytes", created.Results.Index, id, title, bytes.Length);
-
-            // read back from the hub, then shown in the app (its pin) and sent to the session's other users
-            var read = await hub.GetIssue(HubGlobal.OrganizationID, HubGlobal.ProjectID, id);
-            Check(read.ErrorMessage, "read issue");
-            var hubIssue = HttpClient.ConvertJSON<WelmeTor.UnityApp.HubIssue>(HubGlobal.SerializeJSON(read.Results));
-            var first = read.Results.Viewports.Single();
-            var imageBytes = await new System.Net.WebClient().DownloadDataTaskAsync(first.Screenshot);
-            Console.WriteLine("[hub] read back issue {0} '{1}' ({2}): viewpoint at [{3}] looking [{4}], screenshot {5} ({6} bytes)",
-                read.Results.ID, read.Results.Title, read.Results.Status, string.Join(",", first.PerspectiveCamera.Position), string.Join(",", first.PerspectiveCamera.Forward),
-                first.Screenshot, imageBytes.Length);
-            UGCManager.Instance.GenerateSingleIssue(hubIssue);
-            HttpClientHub.Instance.SendIssue(id);
-            Console.WriteLine("[ugc] issue {0} shown with {1} pins", id, UGCManager.Instance.IssueGODictionary[id].Count);
         }
     }
 }

@@ -44,14 +44,10 @@ namespace UnityPlayer.Parts
             foreach (var option in (Program.Arg(args, "--option") ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(o => o.Split(new[] { '=' }, 2)))
                 ReactiveStruct.SetGlobalValue("KBUI", option[0], bool.TryParse(option[1], out var on) ? (object)on : option[1]);
 
-            // the free hand tool's preview of the strokes being drawn, and the annotation that UGCManager shows
+            // the free hand tool's preview of the strokes being drawn
             var tools = userPrefab.transform.Find("Desktop User/KB Tools");
             var freeHand = tools.Find(UserToolType.FreeHandAnnotation.ToString()).GetComponent<FreeHandAnnotation>();
             Set(freeHand, "_annoPreview", Annotator(freeHand.transform));
-            var ugc = Object.FindObjectOfType<UGCManager>();
-            ugc.AnnotationFreehandPrefab = Annotator(null).gameObject;
-            ugc.Hover = ugc.Hover ?? new Material(Shader.Find("Unlit/Color")) { name = "Hover" };
-            ugc.Selected = ugc.Selected ?? new Material(Shader.Find("Unlit/Color")) { name = "Selected" };
 
             // the object library of the scene: one folder with a table (a 1 m cube) that CreateAndPlace places
             var library = new GameObject("CreateAndPlaceLibrary").AddComponent<CreateAndPlaceLibrary>();
@@ -90,30 +86,16 @@ namespace UnityPlayer.Parts
             paint.Holder = Child(paint.gameObject, "Holder").AddComponent<Image>();
             Dropdown(editor.gameObject.AddComponent<TagInputController>());
             Dropdown(Child(editor.gameObject, "Status").AddComponent<StatusInputController>());
-            if (IssueGenerator.Instance == null) new GameObject("IssueGenerator").AddComponent<IssueGenerator>();
             // the pop-up layers (the editor closes the top one when it posts)
             if (Object.FindObjectOfType<VRUIDropdownManager>() == null) new GameObject("VRUIDropdownManager").AddComponent<VRUIDropdownManager>();
             _text = Program.Arg(args, "--text");
-
-            // the issue pin (a prefab the scripts load)
-            if (Resources.Load<UIIssuePin>("UIIssuePin") == null)
-            {
-                var pin = new GameObject("UIIssuePin (prefab)");
-                pin.SetActive(false);
-                var graphic = new GameObject("Pin Graphic", typeof(MeshFilter), typeof(MeshRenderer));
-                graphic.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Color")) { name = "Pin" };
-                graphic.transform.SetParent(pin.transform, false);
-                Set(pin.AddComponent<UIIssuePin>(), "graphicTarget", graphic);
-                Resources.Register("UIIssuePin", pin.GetComponent<UIIssuePin>());
-            }
         }
 
         // An issue type or status picker: its display, button, drop-down and the list its items go into.
         private static void Dropdown(MonoBehaviour picker)
         {
             var go = picker.gameObject;
-            var item = Child(go, "Item (prefab)");
-            item.SetActive(false);
+            var item = Prefab("Item");
             Child(item, "Color").AddComponent<Image>();
             Child(item, "Label").AddComponent<Text>();
             item.AddComponent<Button>();
@@ -124,29 +106,15 @@ namespace UnityPlayer.Parts
                 Set(picker, field, value);
         }
 
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
-        {
-            var child = new GameObject(name, components);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
         // A free hand annotator with its stroke prefab: a line with the collider that a finished stroke turns on.
         internal static FreeHandAnnotatorController Annotator(Transform parent)
         {
-            var annotator = new GameObject("Free Hand Annotator");
-            annotator.SetActive(false);
-            annotator.transform.SetParent(parent, false);
-            var stroke = new GameObject("Stroke (prefab)", typeof(LineRenderer));
-            stroke.SetActive(false);
+            var annotator = Child(parent.gameObject, "Free Hand Annotator");
+            var stroke = Prefab("Stroke", typeof(LineRenderer));
             stroke.GetComponent<LineRenderer>().material = new Material(Shader.Find("Unlit/Color")) { name = "Stroke" };
-            var collider = new GameObject("Collider", typeof(BoxCollider));
-            collider.SetActive(false);
-            collider.transform.SetParent(stroke.transform, false);
+            Child(stroke, "Collider", typeof(BoxCollider)).SetActive(false);
             var controller = annotator.AddComponent<FreeHandAnnotatorController>();
             Set(controller, "_strokePrefab", stroke);
-            stroke.transform.SetParent(annotator.transform, false);
-            annotator.SetActive(parent != null);
             return controller;
         }
 

@@ -69,9 +69,9 @@ namespace UnityPlayer.Parts
 
         public void Start(string[] args)
         {
-            _folder = Program.Arg(args, "--welmetor-folder-name");
-            if (_folder == null) throw new ArgumentException("--welmetor-folder-name=DIR names the project to view.");
-            if (!Directory.Exists(_folder)) throw new ArgumentException("The project folder " + _folder + " does not exist.");
+            if (Program.Arg(args, "--welmetor-folder-name") == null) throw new ArgumentException("--welmetor-folder-name=DIR names the project to view.");
+            // the app resolves the name (a bare name is a folder of the WelmeTor library)
+            _folder = GlobalData.Options.FolderName;
             _dataLayer = File.Exists(Path.Combine(_folder, "resources.db"));
             var liveLink = args.Any(a => a == "--welmetor-live-link");
             // the scene's BIMManager either hands an 008 project to SceneBuilderManager (the default) or loads the
@@ -118,10 +118,14 @@ namespace UnityPlayer.Parts
             networkManager.AdapterObject = adapterObject;
             networkManager.UserPrefab = new GameObject("User (prefab)");
             networkManager.UserPrefab.SetActive(false);
-            // the user's actions (--tool=NAME --click=X,Y...): the user prefab with its tools
-            _toolActions = ViewerActions.FromArguments(args, networkManager);
-            // a session's actions (--do=wait-users...): each player spawns the same user prefab for every user
-            if (_toolActions == null && _actions.Count > 0 && args.Contains("--welmetor-multi-user")) UseUserRig(networkManager);
+            // the user's actions (--tool=NAME --click=X,Y...) and --do's: the session spawns the user prefab with its tools
+            // for each user; the scene's session and UGC services (ViewerActions.cs)
+            _toolActions = ViewerActions.FromArguments(args);
+            if (_toolActions != null || _actions.Count > 0)
+            {
+                ViewerActions.BuildUserRig(args, networkManager);
+                BuildUgcServices();
+            }
             // --covers: the scene's loading and reconnect covers (ViewerUIPages2.cs)
             if (args.Contains("--covers")) StartCovers();
 
@@ -177,6 +181,10 @@ namespace UnityPlayer.Parts
             Set(bimManager, "_rendererRoot", _rendererRoot.transform);
             Set(bimManager, "_colliderRoot", _colliderRoot.transform);
             Set(bimManager, "_lineMaterial", new Material(Shader.Find("Unlit/Color")) { name = "Lines" });
+            // the selection's highlighter, which BIMManager asks for the selected element's highlight
+            var highlighter = Prefab("MeshHighlighter").AddComponent<MeshHighlighter>();
+            Set(highlighter, "_highlightMaterial", new Material(Shader.Find("Unlit/Color")) { name = "Highlight" });
+            Set(new GameObject("MeshHighlighterManager").AddComponent<MeshHighlighterManager>(), "HighlighterPrefab", highlighter);
             // the welcome room's table, which the model is shown on at a small scale
             var table = new GameObject("Welcome Room Table", typeof(MeshFilter), typeof(MeshRenderer));
             table.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = "Table", vertices = new[] { new Vector3(-1, 0, -0.5f), new Vector3(1, 0.8f, 0.5f) } };
@@ -220,7 +228,13 @@ namespace UnityPlayer.Parts
         public bool Update(int frame)
         {
             if (!_loaded) return false;
-            if (_loadedFrame < 0) _loadedFrame = frame;
+            if (_loadedFrame < 0)
+            {
+                _loadedFrame = frame;
+                // a data-layer folder is built by the live link's Builder, not by BIMManager: its offline session, which
+                // spawns the user, starts as BIMManager starts a project's
+                if (_dataLayer && (_toolActions != null || _actions.Count > 0)) NetworkManager.Instance.BeginOfflineSession();
+            }
             if (!RunActions()) return false;
             if (frame - _loadedFrame < _sessionFrames) return false;
             if (_toolActions != null && !_toolActions.Update()) return false;

@@ -29,11 +29,6 @@ namespace UnityPlayer.Parts
         private readonly List<string> _chat = new List<string>();
         private bool _chatShown;
 
-        private void StartSession()
-        {
-            new GameObject("SessionManager").AddComponent<SessionManager>();
-        }
-
         private async Task DoSession(string[] action)
         {
             if (!_chatShown)
@@ -79,19 +74,9 @@ namespace UnityPlayer.Parts
                     await WaitPreview(action[1]);
                     break;
                 default:
-                    if (!await DoFollow(action) && !await DoVoiceOrSync(action)) DoUgc(action);
+                    if (!await DoFollow(action) && !await DoVoiceOrSync(action)) await DoUgc(action);
                     break;
             }
-        }
-
-        private void UseUserRig(NetworkManager networkManager)
-        {
-            LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
-            networkManager.UserPrefab = ViewerUserRig.Build();
-            ViewerUserRig.BuildSceneServices(false);
-            AddToolPreviews(networkManager.UserPrefab);
-            // the welcome room's camera place, which the user's view state reads once the session has begun
-            WelmeTor.UnityApp.Network.NetworkManager.OnStartFirstTimeConnection += ViewerUserRig.SetWelcomeRoomCamera;
         }
 
         private static List<User> Users() => SessionManager.Instance.UserList.Where(u => u != null).ToList();

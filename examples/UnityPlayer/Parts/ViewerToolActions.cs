@@ -26,6 +26,7 @@ namespace UnityPlayer.Parts
         private readonly Queue<string[]> _keys = new Queue<string[]>();
         private int _step, _wait;
         private float _pressedAt;
+        private UserToolType _previousTool;
         private bool _keysHeld;
         private User _user;
 
@@ -37,14 +38,22 @@ namespace UnityPlayer.Parts
             foreach (var click in clicks) _clicks.Enqueue(click);
         }
 
-        /// <summary>The actions that the arguments ask for, or null; the user prefab goes to the network manager.</summary>
-        public static ViewerActions FromArguments(string[] args, NetworkManager networkManager)
+        /// <summary>The actions that the arguments ask for, or null.</summary>
+        public static ViewerActions FromArguments(string[] args)
         {
             var tool = Program.Arg(args, "--tool");
             var clicks = Program.Arg(args, "--click");
             var keys = Program.Arg(args, "--keys");
             var page = Program.Arg(args, "--page");
             if (tool == null && clicks == null && keys == null && page == null && Program.Arg(args, "--drag") == null && !args.Contains("--cave")) return null;
+            return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys)
+                { _page = page, _choose = Program.Arg(args, "--choose") };
+        }
+
+        /// <summary>The user prefab with its tools, which the session spawns for each user, and the scene's services.</summary>
+        public static void BuildUserRig(string[] args, NetworkManager networkManager)
+        {
             // the app's layers, as its project settings name them
             LayerMask.SetProjectLayers("Inspection", "Doors", "UserGenerateContent", "WalkableUGC", "GridLineKB", "GridLineXR", "UserModel", "UserNameSelf", "UserNameOther");
             networkManager.UserPrefab = ViewerUserRig.Build();
@@ -53,16 +62,10 @@ namespace UnityPlayer.Parts
             ViewerCave.Build(networkManager.UserPrefab, args);
             // --drag, --option, --text: the tools that take more than a click (ViewerMoreTools.cs)
             ViewerMoreTools.Prepare(args, networkManager.UserPrefab);
-            if (args.Contains("--welmetor-multi-user"))
-            {
-                // in a session: the tools' network previews (ViewerToolPreviews.cs) and the welcome room's camera place,
-                // which the user's view state reads once the session has begun
-                ViewerPart.AddToolPreviews(networkManager.UserPrefab);
-                NetworkManager.OnStartFirstTimeConnection += ViewerUserRig.SetWelcomeRoomCamera;
-            }
-            return new ViewerActions(tool, (clicks ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(c => c.Split(',')).Select(c => new Vector2(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture))), keys)
-                { _page = page, _choose = Program.Arg(args, "--choose") };
+            // in a session: the tools' network previews (ViewerToolPreviews.cs)
+            if (args.Contains("--welmetor-multi-user")) ViewerPart.AddToolPreviews(networkManager.UserPrefab);
+            // the welcome room's camera place, which the user's view state reads once the session has begun
+            NetworkManager.OnStartFirstTimeConnection += ViewerUserRig.SetWelcomeRoomCamera;
         }
 
         // --keys=KEY:FRAMES[;...]: the desktop camera's keys (W, A, S, D, Q, E, the arrows...) held one after the other
@@ -87,13 +90,10 @@ namespace UnityPlayer.Parts
             switch (_step)
             {
                 case 0:
-                    // a data-layer folder is built by the live link's Builder; the session starts as BIMManager starts it
-                    ViewerUserRig.SetWelcomeRoomCamera();
                     // the scene's settings that the desktop camera reads: its view distance and field of view
                     ReactiveStruct.SetGlobalValue("KBUI", "ViewDistance", 1000f);
                     ReactiveStruct.SetGlobalValue("Settings", "FieldOfView", 60f);
                     ReactiveStruct.SetGlobalValue("KBUI", "UserHeight", 1.7f);
-                    if (!Mirror.NetworkClient.isConnected && !Mirror.NetworkServer.active) NetworkManager.Instance.BeginOfflineSession();
                     _step++;
                     return false;
                 case 1:
@@ -113,19 +113,25 @@ namespace UnityPlayer.Parts
                 case 3:
                     Console.WriteLine("[actions] local user in the model: {0}, camera at {1} looking {2}", !_user.InWelcomeRoom, _user.KBCam.transform.position, _user.KBCam.transform.forward);
                     ViewerCave.PrintStart(_user);
+                    _previousTool = _user.KBToolManager.CurrentTool;
+                    // the tool's shortcut key (DesktopUser's F1 to F10), which refuses the tools that the edition hides
                     if (_tool != null)
-                    {
-                        var previous = _user.KBToolManager.CurrentTool;
-                        _user.KBToolManager.CurrentTool = (UserToolType)Enum.Parse(typeof(UserToolType), _tool, true);
-                        Console.WriteLine("[actions] tool {0} -> {1} (active: {2})", previous, _user.KBToolManager.CurrentTool,
-                            string.Join(", ", _user.KBToolManager.GetComponentsInChildren<UserTool>().Select(t => t.GetToolType())));
-                    }
+                        Input.HoldKey(((Dictionary<KeyCode, UserToolType>)typeof(DesktopUser).GetField("FkeyMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_user.DesktopUserInstance))
+                            .First(k => k.Value == (UserToolType)Enum.Parse(typeof(UserToolType), _tool, true)).Key, 1);
+                    _step++;
+                    _wait = 3;
+                    return false;
+                case 4:
+                    if (_tool != null)
+                        Console.WriteLine("[actions] tool {0} -> {1} (active: {2}){3}", _previousTool, _user.KBToolManager.CurrentTool,
+                            string.Join(", ", _user.KBToolManager.GetComponentsInChildren<UserTool>().Select(t => t.GetToolType())),
+                            string.Equals(_user.KBToolManager.CurrentTool.ToString(), _tool, StringComparison.OrdinalIgnoreCase) ? "" : ", " + _tool + " refused: " + DialogueController.KBInstance?.DialogueText.Value.Replace('\n', ' '));
                     // --page=NAME: the user's UI page (ViewerUIPages.cs)
                     if (_page != null) ViewerUIPages.Open(_user, _page);
                     _step++;
                     _wait = 2;
                     return false;
-                case 4:
+                case 5:
                     // the documents' page is chosen once the tool's clicks, post and keys are done
                     if (_page == "Docs" && _clicks.Count == 0 && ViewerMoreTools.Busy(_user, ref _wait)) return false;
                     var later = _page == "Docs" && (_clicks.Count > 0 || _keys.Count > 0 || _keysHeld);
@@ -135,7 +141,7 @@ namespace UnityPlayer.Parts
                         ViewerUIPages.Choose(_choose);
                         _choose = null;
                         _pressedAt = Time.time;
-                        _step = 6;
+                        _step = 7;
                         return false;
                     }
                     if (_clicks.Count == 0 && ViewerMoreTools.Busy(_user, ref _wait)) return false;
@@ -145,7 +151,7 @@ namespace UnityPlayer.Parts
                     _step++;
                     _wait = 2;
                     return false;
-                case 5:
+                case 6:
                     var pointer = _user.KBToolManager.Pointer;
                     var hit = pointer.GetRaycastHit(out var rayHit);
                     Console.WriteLine("[actions] click at {0}: {1}", Input.mousePosition,
@@ -159,7 +165,7 @@ namespace UnityPlayer.Parts
                     // the camera's moves are smoothed over a fraction of a second
                     if (Time.time < _pressedAt + 1f) return false;
                     ViewerToolReport.Print(_user);
-                    _step = 4;
+                    _step = 5;
                     return false;
             }
         }

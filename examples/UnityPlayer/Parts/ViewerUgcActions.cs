@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
 using WelmeTor.UGC;
@@ -24,7 +25,7 @@ namespace UnityPlayer.Parts
     {
         private static readonly List<string> _ugcIds = new List<string>();
 
-        private void DoUgc(string[] action)
+        private async Task DoUgc(string[] action)
         {
             var manager = UGCManager.Instance;
             switch (action[0])
@@ -45,10 +46,10 @@ namespace UnityPlayer.Parts
                     Console.WriteLine("[ugc] measurement {0} created", Remember(manager.CreateOrUpdate(measurement)));
                     break;
                 case "comment":
-                    var camera = Camera.main.transform.position;
-                    var comment = UGCExtensions.NewComment(action[1], null, null, null, null, camera);
+                    var camera = (await LocalUser()).KBCam.transform;
+                    var comment = UGCExtensions.NewComment(action[1], null, null, null, null, camera.position);
                     // the comment tool keeps the camera's rotation with it, for the issue it becomes
-                    var rotation = Camera.main.transform.rotation;
+                    var rotation = camera.rotation;
                     (comment.props["CameraRotX"], comment.props["CameraRotY"], comment.props["CameraRotZ"], comment.props["CameraRotW"]) = (rotation.x, rotation.y, rotation.z, rotation.w);
                     Console.WriteLine("[ugc] comment {0} created", Remember(manager.CreateOrUpdate(comment)));
                     break;
@@ -94,7 +95,7 @@ namespace UnityPlayer.Parts
         // with its TagBackground), collider and selection highlight.
         private static GameObject RulerPlaceholder()
         {
-            var ruler = Placeholder("Ruler");
+            var ruler = ViewerUserRig.Prefab("Ruler");
             var component = ruler.AddComponent<Ruler>();
             GameObject Part(string name, Transform parent, params Type[] types)
             {

@@ -91,21 +91,16 @@ namespace UnityPlayer.Parts
         }
 
         /// <summary>The scene's services that the user and its tools reach through their instances.</summary>
-        public static void BuildSceneServices(bool withSessionAndUgc = true)
+        public static void BuildSceneServices()
         {
-            if (withSessionAndUgc) new GameObject("SessionManager").AddComponent<SessionManager>();
             new GameObject("VoiceChatWrapper", typeof(Dissonance.DissonanceComms), typeof(Dissonance.VoiceBroadcastTrigger)).AddComponent<VoiceChatWrapper>();
-            new GameObject("HoverHandlerManager").AddComponent<HoverHandlerManager>();
+            // the hover's material, which the hover handler gives the objects that it highlights
+            new GameObject("HoverHandlerManager").AddComponent<HoverHandlerManager>().HoverMaterial = new Material(Shader.Find("Unlit/Color")) { name = "Hover" };
             new GameObject("CursorSpriteManager").AddComponent<CursorSpriteManager>();
             new GameObject("Dialogue").AddComponent<DialogueController>();
-            if (withSessionAndUgc) new GameObject("UGCManager").AddComponent<UGCManager>();
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             // the global values (settings, the session's section box...) applied to the renderer
             new GameObject("ReactToGlobalValues").AddComponent<WelmeTor.Viewer.ReactToGlobalValues>();
-            var screenshots = new GameObject("ScreenshotTaker");
-            screenshots.SetActive(false);
-            screenshots.AddComponent<ScreenshotTaker>().RenderringCamera = Child(screenshots, "Screenshot Camera", typeof(Camera)).GetComponent<Camera>();
-            screenshots.SetActive(true);
             // the pointer's cursor prefab: its sprite image
             var cursor = new GameObject("NewPointerCursor");
             cursor.SetActive(false);
@@ -161,6 +156,25 @@ namespace UnityPlayer.Parts
             action(value);
             return value;
         }
+
+        private static GameObject _prefabs;
+
+        /// <summary>The holder of the prefab placeholders: inactive, as an asset is outside the scene, while each prefab
+        /// is active, as the asset is, so that it wakes only in its instances.</summary>
+        internal static Transform Prefabs
+        {
+            get
+            {
+                if (_prefabs == null)
+                {
+                    _prefabs = new GameObject("Prefabs");
+                    _prefabs.SetActive(false);
+                }
+                return _prefabs.transform;
+            }
+        }
+
+        internal static GameObject Prefab(string name, params Type[] components) => Child(Prefabs.gameObject, name + " (prefab)", components);
 
         internal static GameObject Child(GameObject parent, string name, params Type[] components)
         {

@@ -22,9 +22,10 @@ namespace UnityPlayer.Parts
     ///                            uploaded to the session without a hub), then IssueGenerator.GenerateCommentUGC with the
     ///                            document editor's title: a UGC issue in the session, or with a hub an issue sent to it
     ///   wait-ugc:N               waits until exactly N UGCs are shown here (those of the other user included), then lists them
-    ///   look:X/Y/Z:X/Y/Z         puts the desktop camera at the first point, looking at the second
+    ///   look:X/Y/Z:X/Y/Z         the local user enters the model and puts its desktop camera at the first point, looking
+    ///                            at the second
     ///   hub-to-ugc               the hub's issues into UGC issues (UGCExtensions.ConvertHubIssueToIssue) and back
-    ///   ugc-to-hub:N             the N-th UGC issue of hub-to-ugc back into a hub issue, created on the hub and read back
+    ///   ugc-to-hub:N             the N-th UGC issue of hub-to-ugc (from 1) back into a hub issue, created on the hub and read back
     /// </summary>
     public partial class ViewerPart
     {
@@ -76,18 +77,23 @@ namespace UnityPlayer.Parts
                 case "wait-ugc":
                     var db = (IDictionary<string, BaseProperties>)typeof(UGCManager).GetField("_db", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UGCManager.Instance);
                     while (db.Values.Count(v => !v.disabled) != int.Parse(action[1])) await Task.Delay(10);
-                    DoUgc(new[] { "ugc" });
+                    await DoUgc(new[] { "ugc" });
                     break;
                 case "look":
-                    Camera.main.transform.position = Point(action[1]);
-                    Camera.main.transform.LookAt(Point(action[2]));
-                    Console.WriteLine("[viewer] camera at {0} looking {1}", Camera.main.transform.position.ToString("F3"), Camera.main.transform.forward.ToString("F3"));
+                    var user = await LocalUser();
+                    // the user enters the model from the welcome room, where the camera keeps within the room
+                    user.ChangeViewState(false);
+                    while (user.InWelcomeRoom) await Task.Delay(10);
+                    var camera = user.KBCam.transform;
+                    user.SetKBCameraPos(Point(action[1]), false);
+                    user.SetKBCameraRot(Quaternion.LookRotation(Point(action[2]) - Point(action[1])), false);
+                    Console.WriteLine("[viewer] camera at {0} looking {1}", camera.position.ToString("F3"), camera.forward.ToString("F3"));
                     break;
                 case "hub-to-ugc":
                     await HubToUgc();
                     break;
                 case "ugc-to-hub":
-                    await UgcToHub(_hubUgcIssues[int.Parse(action[1])]);
+                    await UgcToHub(_hubUgcIssues[int.Parse(action[1]) - 1]);
                     break;
                 default:
                     return false;
@@ -101,20 +107,12 @@ namespace UnityPlayer.Parts
         // the issue made by IssueGenerator from the document editor's fields.
         private static async Task PhotoIssue(string title)
         {
-            if (IssueGenerator.Instance == null) new GameObject("IssueGenerator").AddComponent<IssueGenerator>();
-            if (UIHubDocumentEditor.KBVersion == null)
-            {
-                // no local user (a viewer without a session): the desktop UI's document editor page as a placeholder,
-                // the page its Awake would make for the local user
-                var page = new GameObject("Document Editor (placeholder)");
-                page.SetActive(false);
-                UIHubDocumentEditor.KBVersion = page.AddComponent<UIHubDocumentEditor>();
-            }
-            // the title as the page's title field gives it
+            var camera = (await LocalUser()).KBCam;
+            // the document editor's type picker shows its default once the issue types (the hub's) have loaded
+            while (TagInputController.KBVersionHub == null || TagInputController.KBVersionHub.currentID == "") await Task.Delay(10);
+            // the title as the document editor's title field gives it
             UIHubDocumentEditor.KBVersion.TitleText = title;
-            var camera = User.LocalInstance != null ? User.LocalInstance.KBCam : Camera.main;
-            var taker = ScreenshotTaker.Instance ?? new GameObject("ScreenshotTaker").AddComponent<ScreenshotTaker>();
-            taker.RenderringCamera = taker.RenderringCamera ?? new GameObject("Screenshot Camera").AddComponent<Camera>();
+            var taker = ScreenshotTaker.Instance;
             var done = new TaskCompletionSource<string>();
             var db = (IDictionary<string, BaseProperties>)typeof(UGCManager).GetField("_db", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UGCManager.Instance);
             var before = db.Keys.ToList();
@@ -128,16 +126,20 @@ namespace UnityPlayer.Parts
             if (HttpClientHub.Instance.BackEndID != HubStrings.NONE)
             {
                 // with a hub the issue goes to the hub (its viewpoint, UGC payload and screenshot), then the app shows it
-                while (!IssueGenerator.Instance.RXStillSending.Value) await Task.Delay(10);
-                while (IssueGenerator.Instance.RXStillSending.Value) await Task.Delay(10);
+                // until IssueGenerator's sending is over (its Update shows it the next frame)
+                var frame = Time.frameCount;
+                while (Time.frameCount < frame + 2 || IssueGenerator.Instance.RXStillSending.Value) await Task.Delay(10);
                 foreach (var id in UGCManager.Instance.issueDictionary.Keys.Where(i => !hubIssues.Contains(i)).ToList())
                 {
                     var read = await HubGlobal.AppHubClient.GetIssue(HubGlobal.OrganizationID, HubGlobal.ProjectID, id);
                     Check(read.ErrorMessage, "read issue");
                     var viewport = read.Results.Viewports.Last();
+                    // the screenshot as the app's hub client fetches it, with its token
+                    var image = await HubGlobal.AppHubClient.Get(viewport.Screenshot);
+                    Check(image.IsSuccessStatusCode ? null : image.StatusCode.ToString(), "screenshot");
                     Console.WriteLine("[issue] IssueGenerator sent hub issue #{0} {1} '{2}' {3}, viewpoint at [{4}] looking [{5}], screenshot {6} ({7} bytes); shown with {8} pins", read.Results.Index, id, read.Results.Title,
                         read.Results.Status, string.Join(",", viewport.PerspectiveCamera.Position), string.Join(",", viewport.PerspectiveCamera.Forward), viewport.Screenshot,
-                        (await new System.Net.WebClient().DownloadDataTaskAsync(viewport.Screenshot)).Length, UGCManager.Instance.IssueGODictionary[id].Count);
+                        (await image.Content.ReadAsByteArrayAsync()).Length, UGCManager.Instance.IssueGODictionary[id].Count);
                 }
                 return;
             }
