@@ -64,7 +64,7 @@ namespace WelmeTor.UnityApp.UI
                 {
                     if (!HttpClientHub.Instance.RXFailedToConnect.Value)
                     {
-                        if (ColorLoadedStatus)
+                        if (!ColorLoadedStatus)
                         {
                             OnColorLoadedStatus += InitiateHubStatuses;      
                         }
