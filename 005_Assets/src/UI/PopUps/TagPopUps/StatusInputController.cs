@@ -56,7 +56,7 @@ namespace WelmeTor.UnityApp.UI
             }
             else
             {
-                if (TagInputController.ColorLoadedType && !HttpClientHub.Instance.RXFailedToConnect.Value)
+                if (ColorLoadedStatus && !HttpClientHub.Instance.RXFailedToConnect.Value)
                 {
                     InitiateHubStatuses();
                 }
