@@ -2045,13 +2045,12 @@ namespace WelmeTor.UnityApp
         {
             DataLayer = builder.Transport;
             // the scene's size, as the factory's loader keeps it (its place stays: the Builder places at the origin);
-            // the original bound, which the grid lines are measured against, holds the model around the origin (SceneOffSet stays zero)
+            // the original bound, which the grid lines are measured against, is the model's own (SceneOffSet stays zero for a data layer)
             var renderers = builder.Renderers.GameObjects.Values.Select(g => g.GetComponent<MeshRenderer>()).Where(r => r != null).ToList();
             if (renderers.Count > 0)
             {
-                var bound = renderers.Skip(1).Aggregate(renderers[0].bounds, (b, r) => { b.Encapsulate(r.bounds); return b; });
-                _sceneBound = new Bounds(Vector3.zero, bound.size);
-                _originalSceneBound = new Bounds(Vector3.zero, 2 * Vector3.Max(-bound.min, bound.max));
+                _originalSceneBound = renderers.Skip(1).Aggregate(renderers[0].bounds, (b, r) => { b.Encapsulate(r.bounds); return b; });
+                _sceneBound = new Bounds(Vector3.zero, _originalSceneBound.size);
             }
             var projectCount = GetAllMetaOf<ProjectMeta>().Count;
             foreach (var pair in GetAllMetaOf<CollectionMeta>())
@@ -2329,7 +2328,7 @@ namespace WelmeTor.UnityApp
             return ((pos + SceneOffSet) * _scaledModelScale) + _scaledModelPosition;
         }
 
-        public static Vector3 SceneOffSet => (UseSceneBuilder || Instance == null) ? Vector3.zero : Instance._originalSceneBound.center;
+        public static Vector3 SceneOffSet => (UseSceneBuilder || Instance == null || DataLayer != null) ? Vector3.zero : Instance._originalSceneBound.center;
 
         public Transform GetDesiredKBCamTransform() => _desireDesktopCamSetup;
         public Vector3 GetDesiredXRHeadPosition() => _scaledModelPosition;
