@@ -125,10 +125,17 @@ namespace UnityPlayer.Parts
             }
         }
 
-        /// <summary>The local user, once the session has spawned it and it has started (the user's own actions wait for it).</summary>
+        /// <summary>
+        /// The local user, once the session has spawned it, it has started and the app has applied the session's state to
+        /// it (the user's own actions wait for it): the session's properties have come (a host sets them after its user
+        /// has spawned; till then the session's presenter, "" for none, is null) and the user is in the welcome room or the
+        /// model as the session says, its camera placed there.
+        /// </summary>
         private static async Task<User> LocalUser()
         {
-            while (User.LocalInstance == null || !User.LocalUserStarted) await Task.Delay(10);
+            var session = SessionManager.Instance;
+            while (User.LocalInstance == null || !User.LocalUserStarted || session.GetSessionProperty<string>(SessionManager.KEY_PRESENTER_ID) == null
+                || User.LocalInstance.InWelcomeRoom != session.GetSessionProperty<bool>(SessionManager.KEY_GROUP_IN_WELCOME_ROOM)) await Task.Delay(10);
             return User.LocalInstance;
         }
 
