@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using WelmeTor.UnityApp;
+using WelmeTor.UnityApp.UI;
 using static UnityPlayer.Parts.ViewerUserRig;
 
 namespace UnityPlayer.Parts
@@ -107,9 +108,17 @@ namespace UnityPlayer.Parts
                         Console.WriteLine("[hub]   #{0} {1} '{2}' {3}", issue.Index, issue.ID, issue.Title, issue.Status);
                     break;
                 case "hub-load":
-                    // the app's refresh of the hub: its issue types and statuses, then the first page of issues
+                    // the app's refresh of the hub: its issue types and statuses, then the first page of issues. As a
+                    // user, once a refresh that is running has ended (ReloadHub returns at once during one), and with
+                    // the reload's statuses shown (a late page of the old refresh can end the wait for the issues first)
+                    while (UGCManager.Instance.isRefreshing) await Task.Delay(10);
+                    var statuses = new TaskCompletionSource<bool>();
+                    Action shown = () => statuses.TrySetResult(true);
+                    StatusInputController.OnColorLoadedStatus += shown;
                     UGCManager.IssueHubLoaded = false;
                     UGCManager.Instance.ReloadHub();
+                    await statuses.Task;
+                    StatusInputController.OnColorLoadedStatus -= shown;
                     while (!UGCManager.IssueHubLoaded || UGCManager.Instance.isRefreshing) await Task.Delay(10);
                     Console.WriteLine("[ugc] hub issues loaded: {0} (statuses shown: {1})", UGCManager.Instance.issueDictionary.Count, string.Join(", ", HubColorManager.FILTER_LIST));
                     foreach (var pair in UGCManager.Instance.issueDictionary)
