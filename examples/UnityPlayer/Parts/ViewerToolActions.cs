@@ -28,6 +28,8 @@ namespace UnityPlayer.Parts
         private float _pressedAt;
         private UserToolType _previousTool;
         private bool _keysHeld;
+        private Vector3 _cameraAt;
+        private Quaternion _cameraTurned;
         private User _user;
 
         private ViewerActions(string tool, IEnumerable<Vector2> clicks, string keys)
@@ -68,9 +70,17 @@ namespace UnityPlayer.Parts
             NetworkManager.OnStartFirstTimeConnection += ViewerUserRig.SetWelcomeRoomCamera;
         }
 
-        // --keys=KEY:FRAMES[;...]: the desktop camera's keys (W, A, S, D, Q, E, the arrows...) held one after the other
+        // --keys=KEY:FRAMES[;...]: the desktop camera's keys (W, A, S, D, Q, E, the arrows...) held one after the other;
+        // the camera eases on after a key is let go, so where the cameras are is printed once it has come to rest
         private bool Keys()
         {
+            var camera = _user.KBCam.transform;
+            if (_keysHeld && !(camera.position.Equals(_cameraAt) && camera.rotation.Equals(_cameraTurned)))
+            {
+                _cameraAt = camera.position;
+                _cameraTurned = camera.rotation;
+                return false;
+            }
             if (_keysHeld) Console.WriteLine("[actions] camera at {0} looking {1}, tool {2}", _user.KBCam.transform.position, _user.KBCam.transform.forward, _user.KBToolManager.CurrentTool);
             if (_keysHeld) ViewerCave.PrintMove(_user);
             _keysHeld = false;
