@@ -1456,7 +1456,6 @@ namespace WelmeTor
                 () =>
                 {
                     ExportForm.ShowDialog();
-                    System.Windows.Forms.Application.Run();
                 });
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
             thread.Start();

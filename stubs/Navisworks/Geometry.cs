@@ -47,6 +47,14 @@ namespace Autodesk.Navisworks.Api
         public void Dispose() { }
     }
 
+    public class Point2D
+    {
+        public Point2D(double x, double y) { X = x; Y = y; }
+
+        public double X { get; }
+        public double Y { get; }
+    }
+
     public class BoundingBox3D
     {
         public BoundingBox3D(Point3D min, Point3D max) { Min = min; Max = max; }

@@ -62,6 +62,7 @@ namespace Autodesk.Navisworks.Api
         public static VariantData FromDateTime(DateTime t) => new VariantData(VariantDataType.DateTime, t);
         public static VariantData FromNamedConstant(NamedConstant c) => new VariantData(VariantDataType.NamedConstant, c);
         public static VariantData FromPoint3D(Point3D p) => new VariantData(VariantDataType.Point3D, p);
+        public static VariantData FromPoint2D(Point2D p) => new VariantData(VariantDataType.Point2D, p);
 
         public double ToDouble() => (double)value;
         public double ToDoubleLength() => (double)value;
@@ -75,5 +76,6 @@ namespace Autodesk.Navisworks.Api
         public string ToIdentifierString() => (string)value;
         public NamedConstant ToNamedConstant() => (NamedConstant)value;
         public Point3D ToPoint3D() => (Point3D)value;
+        public Point2D ToPoint2D() => (Point2D)value;
     }
 }

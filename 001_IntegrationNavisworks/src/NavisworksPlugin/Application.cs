@@ -877,12 +877,12 @@ namespace WelmeTor.Integration.Navisworks
 
                 if (mItem.IsLayer)
                 {
-                    parentMeta.Layer = name;
+                    meta.Layer = name;
                 }
 
                 if (mItem.Parent != null && mItem.Parent.IsLayer)
                 {
-                    parentMeta.Category = name;
+                    meta.Category = name;
                 }
             }
             string resourceId = mItem.InstanceGuid.ToString().Trim();
@@ -985,7 +985,7 @@ namespace WelmeTor.Integration.Navisworks
                 case VariantDataType.DisplayString:
                     return data.ToDisplayString().Trim();
                 case VariantDataType.DateTime:
-                    return data.ToDateTime().ToLongTimeString().Trim();
+                    return data.ToDateTime().ToString().Trim();
                 case VariantDataType.DoubleLength:
                     return data.ToDoubleLength().ToString().Trim();
                 case VariantDataType.DoubleAngle:
@@ -1001,7 +1001,7 @@ namespace WelmeTor.Integration.Navisworks
                 case VariantDataType.Point3D:
                     return new Geometry.Vector3((float)data.ToPoint3D().X, (float)data.ToPoint3D().Z, (float)data.ToPoint3D().Y).ToString().Trim();
                 case VariantDataType.Point2D:
-                    return new Geometry.Vector2((float)data.ToPoint3D().X, (float)data.ToPoint3D().Y).ToString().Trim();
+                    return new Geometry.Vector2((float)data.ToPoint2D().X, (float)data.ToPoint2D().Y).ToString().Trim();
                 default:
                     return "";
             }
@@ -1554,7 +1554,6 @@ namespace WelmeTor.Integration.Navisworks
                     Thread formThread = new Thread(new ThreadStart(() =>
                     {
                         ExportingForm.ShowDialog();
-                        System.Windows.Forms.Application.Run();
                     }));
                     formThread.SetApartmentState(ApartmentState.STA);
                     formThread.Start();
