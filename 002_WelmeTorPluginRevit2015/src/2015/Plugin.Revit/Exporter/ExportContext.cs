@@ -100,6 +100,10 @@ namespace WelmeTor.Plugin.Revit.Exporter
                         {
                             ExportDataHolder.DocumentToDocumentGuid[linkedDocument] = linkedDocument.WorksharingCentralGUID;
                         }
+                        else
+                        {
+                            ExportDataHolder.DocumentToDocumentGuid[linkedDocument] = Utils.GetProjectHashedGuid(Path.GetFileNameWithoutExtension(linkedDocument.PathName));
+                        }
                     }
                     catch 
                     {
@@ -263,15 +267,15 @@ namespace WelmeTor.Plugin.Revit.Exporter
                 if(siteLocation != null && siteLocationIsAllowed)
                 {
                     bimData.Add(new Meta(projectGuid, $"{siteLocation.Id} Altitude", "Altitude", (siteLocation.Elevation * 0.3048).ToString()), siteLocation.Id);
-                    bimData.Add(new Meta(projectGuid, $"{siteLocation.Id} Latitude", "Latitude", (siteLocation.Latitude * 0.3048).ToString()), siteLocation.Id);
-                    bimData.Add(new Meta(projectGuid, $"{siteLocation.Id} Longitude", "Longitude", (siteLocation.Longitude * 0.3048).ToString()), siteLocation.Id);
+                    bimData.Add(new Meta(projectGuid, $"{siteLocation.Id} Latitude", "Latitude", (siteLocation.Latitude).ToString()), siteLocation.Id);
+                    bimData.Add(new Meta(projectGuid, $"{siteLocation.Id} Longitude", "Longitude", (siteLocation.Longitude).ToString()), siteLocation.Id);
                 }
                 if (projectPosition != null && projectLocationIsAllowed)
                 {
                     bimData.Add(new Meta(projectGuid, $"{document.ActiveProjectLocation.Id} NSOffset", "NSOffset", (projectPosition.NorthSouth * 0.3048).ToString()), document.ActiveProjectLocation.Id);
                     bimData.Add(new Meta(projectGuid, $"{document.ActiveProjectLocation.Id} EWOffset", "EWOffset", (projectPosition.EastWest * 0.3048).ToString()), document.ActiveProjectLocation.Id);
                     bimData.Add(new Meta(projectGuid, $"{document.ActiveProjectLocation.Id} Elevation", "Elevation", (projectPosition.Elevation * 0.3048).ToString()), document.ActiveProjectLocation.Id);
-                    bimData.Add(new Meta(projectGuid, $"{document.ActiveProjectLocation.Id} ProjectNorth", "ProjectNorth", (projectPosition.Angle * 0.3048).ToString()), document.ActiveProjectLocation.Id);
+                    bimData.Add(new Meta(projectGuid, $"{document.ActiveProjectLocation.Id} ProjectNorth", "ProjectNorth", (projectPosition.Angle).ToString()), document.ActiveProjectLocation.Id);
 
                 }
             }
@@ -355,7 +359,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
                 return RenderNodeAction.Skip;
             }
 
-            if (_insideSectionFilter != null)
+            if (_insideSectionFilter != null && element != null)
             {
                 if (!_insideSectionFilter.PassesFilter(element))
                 {
@@ -363,7 +367,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
                 }
             }
 
-            var isHidden = element.IsElementHidden(ExportSettings.View3D);
+            var isHidden = element != null && element.IsElementHidden(ExportSettings.View3D);
 
             if (element == null || isHidden)
             {
