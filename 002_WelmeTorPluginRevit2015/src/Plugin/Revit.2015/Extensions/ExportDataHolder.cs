@@ -287,6 +287,7 @@ namespace WelmeTor.Plugin.Revit
                     if (!ExportDataHolder.LiveLinkUpdater.BimDataDeleteList.Contains(bimDataId))
                         ExportDataHolder.LiveLinkUpdater.BimDataDeleteList.Add(bimDataId);
                     ExportDataHolder._BimDataIdToBimDataMap.Remove(bimDataId);
+                    ExportDataHolder._CollectionIdToCollectionMap.Remove(bimDataId);
                     ExportDataHolder.LiveLinkUpdater.BimDataCreateList.Remove(bimDataId);
                     ExportDataHolder.LiveLinkUpdater.BimDataUpdateList.Remove(bimDataId);
                 }
