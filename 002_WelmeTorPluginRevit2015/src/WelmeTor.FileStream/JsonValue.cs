@@ -47,7 +47,7 @@ namespace WelmeTor.Json
             Type = Types.Number;
             FloatValue = value;
             BoolValue = Math.Abs(FloatValue) > 0f;
-            StringValue = FloatValue.ToString("0000");
+            StringValue = FloatValue.ToString();
             return this;
         }
 
