@@ -58,8 +58,7 @@ namespace WelmeTor.Plugin.Revit.Command
 
                 var thread = new Thread(() =>
                {
-                   exportSettings.ExportingForm.ShowDialog();
-                   System.Windows.Forms.Application.Run();
+                   System.Windows.Forms.Application.Run(exportSettings.ExportingForm);
                });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
@@ -84,7 +83,8 @@ namespace WelmeTor.Plugin.Revit.Command
                 {
                     TaskDialog.Show("Error", $"WelmeTor is not found, please start WelmeTor manually");
                 }
-                exportSettings.ExportingForm.Close();
+                while (!exportSettings.ExportingForm.IsHandleCreated && thread.IsAlive) Thread.Sleep(10);
+                exportSettings.ExportingForm.Invoke(new Action(() => exportSettings.ExportingForm.Close()));
             }
 
 

@@ -76,8 +76,7 @@ namespace WelmeTor.Integration.Revit.Command
 
                 Thread progressThread = new Thread(() => 
                 { 
-                    exportSettings.ExportingForm.ShowDialog(); 
-                    System.Windows.Forms.Application.Run(); 
+                    System.Windows.Forms.Application.Run(exportSettings.ExportingForm); 
                 }); //This will make a new thread to show the form and allow for cancellation.
 				progressThread.SetApartmentState(System.Threading.ApartmentState.STA);
                 progressThread.Start();
@@ -116,7 +115,8 @@ namespace WelmeTor.Integration.Revit.Command
                     try { subDir.Delete(true); } catch { }
                 }
 				try { tempDir.Delete(true); } catch { }
-				exportSettings.ExportingForm.Close();
+				while (!exportSettings.ExportingForm.IsHandleCreated && progressThread.IsAlive) Thread.Sleep(10);
+				exportSettings.ExportingForm.Invoke(new Action(() => exportSettings.ExportingForm.Close()));
 
 				return Result.Succeeded;
 			}
