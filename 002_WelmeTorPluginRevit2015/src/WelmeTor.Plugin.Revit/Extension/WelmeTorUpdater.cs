@@ -313,6 +313,12 @@ namespace WelmeTor.Plugin.Revit.Extension
                 }
                 catch (Exception e)
                 {
+                    Logger.ForceSuppressLog = false;
+                    System.Diagnostics.Debug.WriteLine(e);
+                    currentlyExporting = false;
+                    ExportDataHolder.LiveLinkUpdater.IsUpdateInProgress = false;
+                    ExportDataHolder.LiveLinkUpdater.IsCurrentLoopGeometryExport = false;
+                    return;
                 }
 
             if (ExportDataHolder.LiveLinkUpdater.ElementIdDeleteList.Count > 0)
