@@ -40,7 +40,8 @@ namespace WelmeTor.FileStream
 
         private void ReceiveBatch()
         {
-            _pipeClientStream.Connect(ConnectionTimeout);
+            try { _pipeClientStream.Connect(ConnectionTimeout); }
+            catch (TimeoutException) { return; }
             while (_pipeClientStream != null && _pipeClientStream.IsConnected)
             {
                 var data = new byte[4];
