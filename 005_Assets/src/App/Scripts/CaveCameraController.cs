@@ -320,6 +320,7 @@ namespace WelmeTor.UnityApp
 
                         if (count != 0)
                         {
+                            center /= count;
                             return (center - GetCamera(CaveScreenType.Front).transform.position).magnitude < 1 + GetCameraController(CaveScreenType.Front).WallDistance;
                         }
                     }
