@@ -250,7 +250,7 @@ public class PlaceResult
             double west = double.Parse(parts[2], MapGeometry.InvariantNumberFormat);
             double east = double.Parse(parts[3], MapGeometry.InvariantNumberFormat);
 
-            Bounds = new Rect((float)south, (float)east, (float)(north - south), (float)(west - east));
+            Bounds = new Rect((float)west, (float)south, (float)(east - west), (float)(north - south));
         }
 
         Details = new Dictionary<string, string>();
