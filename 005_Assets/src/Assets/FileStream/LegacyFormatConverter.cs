@@ -66,9 +66,10 @@ namespace WelmeTor.FileStream
                     {
                         string[] textures = Directory.GetFiles(texturesLegacyFolder);
                         string targetTexLocation = Path.Combine(sourceProjFolder, "resources");
+                        Directory.CreateDirectory(targetTexLocation);
                         foreach (string texture in textures)
                         {
-                            File.Copy(texture, Path.Combine(targetTexLocation, Path.GetFileName(texture)));
+                            File.Copy(texture, Path.Combine(targetTexLocation, Path.GetFileName(texture)), true);
                         }
                     }
 
@@ -349,6 +350,7 @@ namespace WelmeTor.FileStream
 
                 List<TriangleMesh> triangleMeshes = new List<TriangleMesh>();
                 List<TriangleMeshInstance> triangleMeshInstances = new List<TriangleMeshInstance>();
+                Collection sharedDefaultLayer = null;
 
                 using (System.IO.FileStream fs = File.OpenRead(Path.Combine(sourceProjFolder, "geometry.vrc")))
                 using (BinaryReader reader = new BinaryReader(fs))
@@ -498,20 +500,23 @@ namespace WelmeTor.FileStream
                                 if (!layerLookUp.TryGetValue(entry, out List<Collection> elementsLayers))
                                 {
                                     // Create a default Layer
-                                    Collection defaultLayer = new Collection()
+                                    if (sharedDefaultLayer == null)
                                     {
-                                        Context = "Layer",
-                                        ElementIds = new List<Guid>(),
-                                        Visibility = true,
-                                        Name = "Default Layer",
-                                        Id = Utils.GetBimDataHashedGuid(BimDataType.Collection, masterProject.Id,
-                                            "Default Layer"),
-                                        ProjectId = masterProject.Id
-                                    };
+                                        sharedDefaultLayer = new Collection()
+                                        {
+                                            Context = "Layer",
+                                            ElementIds = new List<Guid>(),
+                                            Visibility = true,
+                                            Name = "Default Layer",
+                                            Id = Utils.GetBimDataHashedGuid(BimDataType.Collection, masterProject.Id,
+                                                "Default Layer"),
+                                            ProjectId = masterProject.Id
+                                        };
 
 
-                                    bimDatas.Add(defaultLayer);
-                                    elementsLayers = new List<Collection> { defaultLayer };
+                                        bimDatas.Add(sharedDefaultLayer);
+                                    }
+                                    elementsLayers = new List<Collection> { sharedDefaultLayer };
                                 }
 
                                 foreach (Collection layer in elementsLayers)
