@@ -21,7 +21,7 @@ public partial class GeocodeResource : RequestBase
 		if (maxPrice != -1)
 			options.MaxPrice = maxPrice;
 		if (enabled)
-			options.Enabled = false;
+			options.Enabled = true;
 		if (floor != LabelProminence.prominence)
 			options.Floor = floor;
 		
@@ -69,7 +69,7 @@ public partial class GeocodeResource : RequestBase
 		if (code != -1)
 			options.Code = code;
 		if (enabled)
-			options.Enabled = false;
+			options.Enabled = true;
 		
 		return new GeocodeResource (key, options);
 	}
@@ -120,7 +120,7 @@ public partial class GeocodeResource : RequestBase
 		if (code != -1)
 			options.Code = code;
 		if (enabled)
-			options.Enabled = false;
+			options.Enabled = true;
 		
 		return new GeocodeResource (key, options);
 	}
@@ -222,7 +222,7 @@ public partial class GeocodeResource : RequestBase
 		if (maxPrice != -1)
 			options.MaxPrice = maxPrice;
 		if (openNow)
-			options.OpenNow = false;
+			options.OpenNow = true;
 		
 		return new GeocodeResource (key, options);
 	}
@@ -373,7 +373,7 @@ public partial class GeocodeResource : RequestBase
 		if (code != -1)
 			options.Code = code;
 		if (enabled)
-			options.Enabled = false;
+			options.Enabled = true;
 		
 		return new GeocodeResource (key, options);
 	}
@@ -455,7 +455,7 @@ public partial class GeocodeResource : RequestBase
 		if (maxPrice != -1)
 			options.MaxPrice = maxPrice;
 		if (openNow)
-			options.OpenNow = false;
+			options.OpenNow = true;
 		
 		return new GeocodeResource (key, options);
 	}
@@ -475,7 +475,7 @@ public partial class GeocodeResource : RequestBase
 		if (maxPrice != -1)
 			options.MaxPrice = maxPrice;
 		if (openNow)
-			options.OpenNow = false;
+			options.OpenNow = true;
 		
 		return new GeocodeResource (key, options);
 	}
@@ -496,7 +496,7 @@ public partial class GeocodeResource : RequestBase
 		if (maxPrice != -1)
 			options.MaxPrice = maxPrice;
 		if (enabled)
-			options.Enabled = false;
+			options.Enabled = true;
 		if (floor != LabelProminence.prominence)
 			options.Floor = floor;
 		
