@@ -60,6 +60,7 @@ public class OnlineMapsBingMapsElevationManager : OnlineMapsSinglePartElevationM
         catch (System.Exception exp)
         {
             Debug.Log(exp.Message + "\n" + exp.StackTrace);
+            elevationRequest = null;
             if (OnElevationFails != null) OnElevationFails(exp.Message);
         }
 
