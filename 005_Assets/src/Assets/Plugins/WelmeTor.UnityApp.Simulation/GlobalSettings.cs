@@ -31,6 +31,7 @@ namespace WelmeTor.UnityApp.Simulation
       {
         language = this.language.Value
       });
+      Directory.CreateDirectory(Path.GetDirectoryName(this.JsonPath));
       File.WriteAllText(this.JsonPath, contents);
     }
 
