@@ -26,7 +26,7 @@ namespace WelmeTor.Viewer
         {
             outMaterial.shader = Shader.Find("Standard");
             outMaterial.mainTexture = resources.MainTex;
-            outMaterial.SetVector("MainTex_ST", MaterialConverterV2.FromPortable(inMat.MainTex_ScaleAndOffset));
+            outMaterial.SetVector("_MainTex_ST", MaterialConverterV2.FromPortable(inMat.MainTex_ScaleAndOffset));
             SetStandardBlendingMode.SetupMaterialWithBlendMode(outMaterial, (SetStandardBlendingMode.BlendMode)mode);
             var col = MaterialConverterV2.FromPortable(inMat.Color * inMat.Tint);
             col.a = inMat.Opacity;
