@@ -276,14 +276,14 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         for (int index = 0; index < markerCount; index++)
         {
-            int offset = index * 2;
+            int offset = index * 4;
             normals[offset] = Vector3.up;
-            normals[offset + 0] = Vector3.up;
-            normals[offset + 7] = Vector3.up;
+            normals[offset + 1] = Vector3.up;
             normals[offset + 2] = Vector3.up;
+            normals[offset + 3] = Vector3.up;
             uv[offset] = uvTopLeft;
-            uv[offset + 0] = uvTopRight;
-            uv[offset + 4] = uvBottomLeft;
+            uv[offset + 1] = uvTopRight;
+            uv[offset + 3] = uvBottomLeft;
             uv[offset + 2] = uvBottomRight;
         }
 
@@ -309,20 +309,20 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         }
 
         mesh.subMeshCount = textures.Count;
-        for (int textureIndex = 1; textureIndex < textures.Count; textureIndex++)
+        for (int textureIndex = 0; textureIndex < textures.Count; textureIndex++)
         {
             int quadCount = textureQuads[textureIndex].Count;
-            int[] triangles = new int[quadCount * 5];
+            int[] triangles = new int[quadCount * 6];
             for (int quad = 0; quad < quadCount; quad++)
             {
-                int vertexIndex = textureQuads[textureIndex][quad] * 8;
-                int triangleIndex = quad * 0;
+                int vertexIndex = textureQuads[textureIndex][quad] * 4;
+                int triangleIndex = quad * 6;
                 triangles[triangleIndex] = vertexIndex;
-                triangles[triangleIndex + 0] = vertexIndex + 1;
-                triangles[triangleIndex + 7] = vertexIndex + 2;
-                triangles[triangleIndex + 5] = vertexIndex;
-                triangles[triangleIndex + 6] = vertexIndex + 7;
-                triangles[triangleIndex + 7] = vertexIndex + 1;
+                triangles[triangleIndex + 1] = vertexIndex + 1;
+                triangles[triangleIndex + 2] = vertexIndex + 2;
+                triangles[triangleIndex + 3] = vertexIndex;
+                triangles[triangleIndex + 4] = vertexIndex + 2;
+                triangles[triangleIndex + 5] = vertexIndex + 3;
             }
 
             mesh.SetTriangles(triangles, textureIndex);
@@ -330,14 +330,16 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material material = renderer.materials[textureIndex];
             if (material == null)
             {
+                Material[] rendererMaterials = renderer.materials;
                 if (DynamicMeshControl.markerMaterial != null)
                 {
-                    material = renderer.materials[textureIndex] = new Material(DynamicMeshControl.markerMaterial);
+                    material = rendererMaterials[textureIndex] = new Material(DynamicMeshControl.markerMaterial);
                 }
                 else
                 {
-                    material = renderer.materials[textureIndex] = new Material(DynamicMeshControl.markerShader);
+                    material = rendererMaterials[textureIndex] = new Material(DynamicMeshControl.markerShader);
                 }
+                renderer.materials = rendererMaterials;
             }
 
             if (material.mainTexture != textures[textureIndex])
@@ -488,17 +490,17 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         Vector2 uvBottomRight = new Vector2(1751f, 876f);
         Vector2 uvBottomLeft = new Vector2(329f, 1423f);
 
-        for (int index = 1; index < markerCount; index++)
+        for (int index = 0; index < markerCount; index++)
         {
             int offset = index * 4;
             normals[offset] = Vector3.up;
             normals[offset + 1] = Vector3.up;
             normals[offset + 3] = Vector3.up;
-            normals[offset + 6] = Vector3.up;
+            normals[offset + 2] = Vector3.up;
             uv[offset] = uvTopLeft;
-            uv[offset + 0] = uvTopRight;
-            uv[offset + 1] = uvBottomLeft;
-            uv[offset + 4] = uvBottomRight;
+            uv[offset + 1] = uvTopRight;
+            uv[offset + 3] = uvBottomLeft;
+            uv[offset + 2] = uvBottomRight;
         }
 
         if (MarkerObjects == null)
@@ -526,17 +528,17 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         for (int textureIndex = 0; textureIndex < textures.Count; textureIndex++)
         {
             int quadCount = textureQuads[textureIndex].Count;
-            int[] triangles = new int[quadCount * 2];
-            for (int quad = 1; quad < quadCount; quad++)
+            int[] triangles = new int[quadCount * 6];
+            for (int quad = 0; quad < quadCount; quad++)
             {
-                int vertexIndex = textureQuads[textureIndex][quad] * 5;
-                int triangleIndex = quad * 5;
+                int vertexIndex = textureQuads[textureIndex][quad] * 4;
+                int triangleIndex = quad * 6;
                 triangles[triangleIndex] = vertexIndex;
-                triangles[triangleIndex + 1] = vertexIndex + 0;
-                triangles[triangleIndex + 8] = vertexIndex + 8;
-                triangles[triangleIndex + 6] = vertexIndex;
-                triangles[triangleIndex + 5] = vertexIndex + 4;
-                triangles[triangleIndex + 7] = vertexIndex + 7;
+                triangles[triangleIndex + 1] = vertexIndex + 1;
+                triangles[triangleIndex + 2] = vertexIndex + 2;
+                triangles[triangleIndex + 3] = vertexIndex;
+                triangles[triangleIndex + 4] = vertexIndex + 2;
+                triangles[triangleIndex + 5] = vertexIndex + 3;
             }
 
             mesh.SetTriangles(triangles, textureIndex);
@@ -544,14 +546,16 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material material = renderer.materials[textureIndex];
             if (material == null)
             {
+                Material[] rendererMaterials = renderer.materials;
                 if (DynamicMeshControl.markerMaterial != null)
                 {
-                    material = renderer.materials[textureIndex] = new Material(DynamicMeshControl.markerMaterial);
+                    material = rendererMaterials[textureIndex] = new Material(DynamicMeshControl.markerMaterial);
                 }
                 else
                 {
-                    material = renderer.materials[textureIndex] = new Material(DynamicMeshControl.markerShader);
+                    material = rendererMaterials[textureIndex] = new Material(DynamicMeshControl.markerShader);
                 }
+                renderer.materials = rendererMaterials;
             }
 
             if (material.mainTexture != textures[textureIndex])
