@@ -39,7 +39,17 @@ namespace WelmeTor.UnityApp
 			
 			ResetText();
 			
-			LocaleSetting.OnLanguageChanged += kind => ResetText();
+			LocaleSetting.OnLanguageChanged += HandleLanguageChanged;
+		}
+
+		private void OnDestroy()
+		{
+			LocaleSetting.OnLanguageChanged -= HandleLanguageChanged;
+		}
+
+		private void HandleLanguageChanged(SystemLanguage kind)
+		{
+			ResetText();
 		}
 
 		private void ResetText()
