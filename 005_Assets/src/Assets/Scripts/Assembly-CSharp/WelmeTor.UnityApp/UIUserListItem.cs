@@ -112,7 +112,7 @@ namespace WelmeTor.UnityApp
             {
                 wasMute = VoiceChatWrapper.Instance.IsDeafened ? wasMute : VoiceChatWrapper.Instance.IsMuted;
                 VoiceChatWrapper.Instance.IsDeafened = !VoiceChatWrapper.Instance.IsDeafened;
-                VoiceChatWrapper.Instance.IsMuted = VoiceChatWrapper.Instance.IsDeafened || wasMute.Value;
+                VoiceChatWrapper.Instance.IsMuted = VoiceChatWrapper.Instance.IsDeafened || wasMute.GetValueOrDefault();
             }
         }
         protected byte[] Serialize<T> (T data)
