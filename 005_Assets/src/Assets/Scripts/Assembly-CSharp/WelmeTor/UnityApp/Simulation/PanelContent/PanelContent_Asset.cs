@@ -54,6 +54,14 @@ namespace WelmeTor.UnityApp.Simulation
         {
             base.OnDisable();
             IsFilterEnabled = false;
+            this.m_filterInput.RemoveListener(m_filterInput => m_filterInput.onValueChanged, SetFilterTextDelayed);
+            this.listBox.ItemDataBinding -= OnItemDataBinding;
+            this.listBox.ItemBeginDrag -= OnBeginDrag;
+            this.listBox.ItemDragEnter -= OnDragEnter;
+            this.listBox.ItemDrag -= OnDrag;
+            this.listBox.ItemDragExit -= OnDragExit;
+            this.listBox.ItemEndDrag -= OnEndDrag;
+            this.listBox.SelectionChanged -= OnSelectionChanged;
         }
 
         private bool mIsInitData;
