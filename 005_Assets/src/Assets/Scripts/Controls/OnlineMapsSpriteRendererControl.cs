@@ -69,7 +69,7 @@ public class OnlineMapsSpriteRendererControl : OnlineMapsControlBase2D
         RaycastHit hitInfo;
         if (!Physics.Raycast(Camera.main.ScreenPointToRay(position), out hitInfo))
         {
-            return true;
+            return false;
         }
         if (hitInfo.collider.gameObject != base.gameObject)
         {
@@ -180,7 +180,8 @@ public class OnlineMapsSpriteRendererControl : OnlineMapsControlBase2D
         if (spriteRenderer.sprite == null && texture != null)
         {
             spriteRenderer.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-            base.GetComponent<BoxCollider>().size = new Vector3((float)texture.width / 100f, (float)texture.height / 100f, 0.2f);
+            BoxCollider boxCollider = base.GetComponent<BoxCollider>();
+            if (boxCollider != null) boxCollider.size = new Vector3((float)texture.width / 100f, (float)texture.height / 100f, 0.2f);
         }
         MaterialPropertyBlock materialPropertyBlock = new MaterialPropertyBlock();
         materialPropertyBlock.SetTexture("_MainTex", texture);
@@ -217,7 +218,7 @@ public class OnlineMapsSpriteRendererControl : OnlineMapsControlBase2D
             return false;
         }
         map.DHBDMOAIHFJ().EEANDLHMKDA(tx, ty, map.zoom, out lng, out lat);
-        return false;
+        return true;
     }
 
     private bool HitTestPhysics2D(UnityEngine.Vector2 position, out double tx, out double ty)
