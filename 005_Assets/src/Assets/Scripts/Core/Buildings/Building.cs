@@ -94,6 +94,7 @@ namespace WelmeTor.UnityApp.Simulation
 				for (int j = 0; j < num2; j++)
 				{
 					LayerBuilding value = this.layerBuildings.Last.Value;
+					this.nextLayerHeight = value.transform.localPosition.y;
 					this.layerBuildings.RemoveLast();
 					UnityEngine.Object.Destroy(value.gameObject);
 					this.layerNum--;
