@@ -36,7 +36,7 @@ namespace WelmeTor.FileStream
 
         public IEnumerator GetEnumerator()
         {
-            return (IEnumerator)this;
+            return (this as IEnumerator) ?? new object[0].GetEnumerator();
         }
 
     }
