@@ -22,7 +22,8 @@ public static class RaycastWrapper
     private static IEnumerable<RaycastHit> Hits(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
     {
         return Physics.RaycastAll(origin, direction, maxDistance)
-            .Where(h => h.collider != null && (layerMask & (1 << h.collider.gameObject.layer)) != 0 && !IsCutAway(h.point));
+            .Where(h => h.collider != null && (layerMask & (1 << h.collider.gameObject.layer)) != 0 && !IsCutAway(h.point))
+            .OrderBy(h => h.distance);
     }
 
     public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1)
@@ -51,7 +52,7 @@ public static class RaycastWrapper
         return Raycast(start, direction, out hitInfo, direction.magnitude + margin + tolerance, layerMask);
     }
 
-    /// <summary>Casts count rays on each side of origin along sideDirection, spacing apart, and returns their hits.</summary>
+    /// <summary>Casts count rays beside origin towards sideDirection, spacing apart, and returns their hits (callers cast the origin and the other side themselves).</summary>
     public static List<RaycastHit> LineRayCast(Vector3 origin, Vector3 direction, Vector3 sideDirection, float maxDistance, int layerMask, int count, float spacing)
     {
         var hits = new List<RaycastHit>();
