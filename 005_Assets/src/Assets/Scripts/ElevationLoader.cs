@@ -231,7 +231,7 @@ public partial class ElevationLoader : LoadOperation
             if (ch == '/')
             {
                 int x = index % width;
-                int y = index / height;
+                int y = rank == 1 ? index : index / width;
                 if (negative)
                 {
                     value = -value;
@@ -301,7 +301,7 @@ public partial class ElevationLoader : LoadOperation
             if (ch == ',')
             {
                 x = index % width;
-                y = index / height;
+                y = rank == 1 ? index : index / width;
                 if (negative)
                 {
                     value = -value;
@@ -343,7 +343,7 @@ public partial class ElevationLoader : LoadOperation
             }
         }
         x = index % width;
-        y = index / height;
+        y = rank == 1 ? index : index / width;
         if (negative)
         {
             value = -value;
