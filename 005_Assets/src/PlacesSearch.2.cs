@@ -18,7 +18,7 @@ public partial class PlacesSearch : LoadOperation
 
         if (minPrice != -1) request.Bands = minPrice;
         if (maxPrice != -1) request.Channels = maxPrice;
-        if (openNow) request.Enabled2 = false;
+        if (openNow) request.Enabled2 = true;
         if (rankBy != 0) request.Kind = rankBy;
 
         return new PlacesSearch(key, request);
@@ -137,7 +137,7 @@ public partial class PlacesSearch : LoadOperation
             if (!string.IsNullOrEmpty(Extension)) url.Append("&types=").Append(Extension);
             if (Bands != null) url.Append("&minprice=").Append(Bands.Value);
             if (Channels != null) url.Append("&maxprice=").Append(Channels.Value);
-            if (Enabled2 != null) url.Append("&opennow");
+            if (Enabled2 != null && Enabled2.Value) url.Append("&opennow");
             if (Kind != null) url.Append("&rankby=").Append(Kind.Value);
             if (!string.IsNullOrEmpty(PageToken)) url.Append("&pagetoken=").Append(DownloadRequest.EscapeUrlSegment(PageToken));
             if (Enabled != null && Enabled.Value) url.Append("&zagatselected");

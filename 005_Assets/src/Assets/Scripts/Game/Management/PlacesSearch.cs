@@ -29,7 +29,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("Horizontal").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("Min: {0}, Max: {1}");
             }
             if (Kind.HasValue) {
@@ -122,7 +122,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("Chicago").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("Markers");
             }
             if (Kind.HasValue) {
@@ -178,7 +178,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("Save State").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("marker2");
             }
             if (Kind.HasValue) {
@@ -222,7 +222,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("yellow").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("CameraPath_");
             }
             if (Kind.HasValue) {
@@ -261,7 +261,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("Y").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("Position");
             }
             if (Kind.HasValue) {
@@ -315,7 +315,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("OceanBasemap").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("childs");
             }
             if (Kind.HasValue) {
@@ -359,7 +359,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("STATUS").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("result");
             }
             if (Kind.HasValue) {
@@ -426,7 +426,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("Title").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("Could not find token at index ");
             }
             if (Kind.HasValue) {
@@ -492,7 +492,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("roof:height").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("-ml");
             }
             if (Kind.HasValue) {
@@ -531,7 +531,7 @@ public partial class PlacesSearch : LoadOperation {
             if (Channels.HasValue) {
                 url.Append("Text").Append(Channels.Value);
             }
-            if (Enabled2.HasValue) {
+            if (Enabled2.HasValue && Enabled2.Value) {
                 url.Append("dm");
             }
             if (Kind.HasValue) {
