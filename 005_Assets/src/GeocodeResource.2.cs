@@ -166,11 +166,11 @@ public partial class GeocodeResource : RequestBase
 			}
 			if (!string.IsNullOrEmpty(Keyword))
 			{
-				builder.Append("&keyword=").Append(Keyword);
+				builder.Append("&keyword=").Append(WebResourceLoader.EscapeUrlPath(Keyword));
 			}
 			if (!string.IsNullOrEmpty(Display))
 			{
-				builder.Append("&name=").Append(Display);
+				builder.Append("&name=").Append(WebResourceLoader.EscapeUrlPath(Display));
 			}
 			if (!string.IsNullOrEmpty(Location))
 			{

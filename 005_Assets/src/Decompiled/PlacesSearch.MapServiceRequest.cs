@@ -107,11 +107,11 @@ public partial class PlacesSearch : LoadOperation
 			}
 			if (!string.IsNullOrEmpty(PrimaryText))
 			{
-				builder.Append("&keyword=").Append(PrimaryText);
+				builder.Append("&keyword=").Append(DownloadRequest.EscapeUrlSegment(PrimaryText));
 			}
 			if (!string.IsNullOrEmpty(Language))
 			{
-				builder.Append("&name=").Append(Language);
+				builder.Append("&name=").Append(DownloadRequest.EscapeUrlSegment(Language));
 			}
 			if (!string.IsNullOrEmpty(ApiKey))
 			{

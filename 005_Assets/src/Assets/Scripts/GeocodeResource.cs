@@ -26,8 +26,8 @@ public partial class GeocodeResource : RequestBase {
 		public override void AppendTo(StringBuilder url) {
 			if (CoordinateY != null && CoordinateX != null) url.Append("&location=").Append(CoordinateY.Value).Append(",").Append(CoordinateX.Value);
 			if (Index != null) url.Append("&radius=").Append(Index.Value);
-			if (!string.IsNullOrEmpty(DataFilter)) url.Append("&keyword=").Append(DataFilter);
-			if (!string.IsNullOrEmpty(Name)) url.Append("&name=").Append(Name);
+			if (!string.IsNullOrEmpty(DataFilter)) url.Append("&keyword=").Append(WebResourceLoader.EscapeUrlPath(DataFilter));
+			if (!string.IsNullOrEmpty(Name)) url.Append("&name=").Append(WebResourceLoader.EscapeUrlPath(Name));
 			if (!string.IsNullOrEmpty(Description)) url.Append("&types=").Append(Description);
 			if (Level != null) url.Append("&minprice=").Append(Level.Value);
 			if (MaxPrice != null) url.Append("&maxprice=").Append(MaxPrice.Value);
