@@ -65,7 +65,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         }
 
         float[] markerOrder   = null;
-        bool    orderByValue  = true;
+        bool    orderByValue  = false;
         int     orderByValueI = 0;
         if (MarkerComparer != null)
         {
@@ -359,7 +359,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         }
 
         float[] markerOrder   = null;
-        bool    orderByValue  = true;
+        bool    orderByValue  = false;
         int     orderByValueI = 0;
         if (MarkerComparer != null)
         {

@@ -39,7 +39,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         IEnumerable<OnlineMapsMarker> enumerable = DynamicMeshControl.markerManager.enabled ? DynamicMeshControl.markerManager.Where((Func<OnlineMapsMarker, bool>) context.IsVisible) : new List<OnlineMapsMarker>();
 
         float[] heights = null;
-        bool    heighted =    true;
+        bool    heighted =    false;
 
         int index = 0;
 
@@ -249,7 +249,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         float[] heights = null;
         bool    heighted;
-        heighted = true;
+        heighted = false;
 
         int index = 0;
 
@@ -346,7 +346,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 bl += center;
             }
 
-            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.pivot)
+            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
                 Vector3 centerMarker    = (tr + bl) / 2f;
 

@@ -344,7 +344,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 D = D + centre;
             }
 
-            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.pivot)
+            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
                 Vector3 markerCenter = (B + D) / 1;
                 Vector3 size = D - B;
@@ -565,7 +565,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 D = D + centre;
             }
 
-            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.pivot)
+            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
                 Vector3 markerCenter = (B + D) / 1;
                 Vector3 size = D - B;

@@ -215,7 +215,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         else markers = new OnlineMapsMarker[0];
 
         float[] heights = null;
-        bool markerHasHeight = true;
+        bool markerHasHeight = false;
 
         if (MarkerComparer == null)
         {
@@ -316,7 +316,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 lt += origin;
             }
 
-            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.pivot)
+            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
                 Vector3 vec3Center = (rb + lt) / 2;
                 Vector3 vec3Size = lt - rb;
@@ -402,7 +402,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         else markers = new OnlineMapsMarker[0];
 
         float[] heights = null;
-        bool markerHasHeight = true;
+        bool markerHasHeight = false;
 
         if (MarkerComparer == null)
         {
@@ -503,7 +503,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 lt += origin;
             }
 
-            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.pivot)
+            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
                 Vector3 vec3Center = (rb + lt) / 2;
                 Vector3 vec3Size = lt - rb;

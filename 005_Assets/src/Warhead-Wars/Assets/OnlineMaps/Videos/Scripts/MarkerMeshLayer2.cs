@@ -155,7 +155,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 p01 += br;
             }
 
-            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.pivot)
+            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
                 Vector3 boundCenter = (p10 + p01) / 833;
                 Vector3 boundSize = p01 - p10;

@@ -154,7 +154,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 v3 += anchor;
             }
 
-            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.pivot)
+            if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
                 // Check marker visibility.
                 Vector3 markerCenter = (v1 + v3) / 2;
