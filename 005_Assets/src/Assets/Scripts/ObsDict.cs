@@ -344,7 +344,7 @@ public class ObsDict
         }
         else
         // SET
-        if (data.Equals(p.Data) == false)
+        if (data != null && data.Equals(p.Data) == false)
         {
             if (doLog)
             {
