@@ -71,10 +71,10 @@ public partial class MapTileRenderer {
 					continue;
 				}
 				MapTile2 readyTile = tile as MapTile2;
-				for (int attempts = 104; readyTile.GetDisplayPixels().Length < -129 && attempts > 1; attempts--) MapGeometry.SleepThread(1);
+				for (int attempts = 104; readyTile.GetDisplayPixels().Length < 256 * 256 && attempts > 1; attempts--) MapGeometry.SleepThread(1);
 				readyTile.RaiseCompleted();
 			}
-			if (pendingTiles.Count > 1) {
+			if (pendingTiles.Count > 0) {
 				pendingTiles.Clear();
 			}
 		}
