@@ -179,8 +179,8 @@ namespace UnityPlayer.Parts
             if (user.KBToolManager.CurrentTool == UserToolType.SunPlacement)
                 Console.WriteLine("[actions]   sun elevation {0:0.0}, compass {1:0.0}: light from {2}", render.SunElevation, render.Compass, -render.SunRotation.transform.forward);
             foreach (var pointer in Object.FindObjectsOfType<PresentationPointer>().Select(p => p.GetComponent<LineRenderer>()).Where(l => l.enabled))
-                Console.WriteLine("[actions]   presentation pointer of {0} from {1} to {2}", pointer.GetComponentInParent<User>() == User.LocalInstance ? "the local user" : pointer.GetComponentInParent<User>().RxUserName.Value,
-                    pointer.GetPosition(0), pointer.GetPosition(1));
+                Console.WriteLine("[actions]   presentation pointer of {0} from {1} to {2}, color {3}, indicator tint {4}", pointer.GetComponentInParent<User>() == User.LocalInstance ? "the local user" : pointer.GetComponentInParent<User>().RxUserName.Value,
+                    pointer.GetPosition(0), pointer.GetPosition(1), pointer.endColor, pointer.transform.Find("Point Indicator").GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor"));
             if (UIHubDocumentEditor.KBVersion != null && UIHubDocumentEditor.KBVersion.Vis)
                 Console.WriteLine("[actions]   document editor open on a {0} x {1} screenshot, location '{2}'", UIHubDocumentEditor.KBVersion.AnnotateTarget.sprite?.texture.width,
                     UIHubDocumentEditor.KBVersion.AnnotateTarget.sprite?.texture.height, UIHubDocumentEditor.KBVersion.InputFieldLocation.text);

@@ -51,14 +51,14 @@ namespace WelmeTor.UnityApp {
                 Color color = User.LocalInstance.GetUserColor(user.userColor.Value);
                 _line.startColor = new Color(color.r, color.g, color.b, 0);
                 _line.endColor = color;
-                _pointIndicator.GetComponent<Renderer>().material.SetColor("Tint Color", color);
+                _pointIndicator.GetComponent<Renderer>().material.SetColor("_TintColor", color);
 
 
             }).Subscribe((x) => {
                 Color color = User.LocalInstance.GetUserColor(x);
                 _line.startColor = new Color(color.r, color.g, color.b, 0);
                 _line.endColor = color;
-                _pointIndicator.GetComponent<Renderer>().material.SetColor("Tint Color", color);
+                _pointIndicator.GetComponent<Renderer>().material.SetColor("_TintColor", color);
             }).AddTo(this);
 
             originalStartVec3 = _startPoint.transform.localPosition;
