@@ -37,7 +37,7 @@ namespace WelmeTor.UnityApp {
 
             Observable.EveryUpdate().Where((x) => User.LocalInstance != null).Select((x) => User.LocalInstance.InWelcomeRoom).DistinctUntilChanged().Where((_) => !Selection).Subscribe((x) => {
                 SetActive(!x);
-            });
+            }).AddTo(this);
         }
 
         protected void OnEnable()

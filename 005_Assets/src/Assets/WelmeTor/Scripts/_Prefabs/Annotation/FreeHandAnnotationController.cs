@@ -20,7 +20,7 @@ namespace WelmeTor.UnityApp
 
         void Start()
         {
-            Observable.EveryUpdate().Where(x => User.LocalInstance != null).Select(x => User.LocalInstance.InWelcomeRoom).DistinctUntilChanged().Subscribe(x => gameObject.SetActive(!x));
+            Observable.EveryUpdate().Where(x => User.LocalInstance != null).Select(x => User.LocalInstance.InWelcomeRoom).DistinctUntilChanged().Subscribe(x => gameObject.SetActive(!x)).AddTo(this);
         }
 
         public void NewStroke(bool finishCurrent = false)
