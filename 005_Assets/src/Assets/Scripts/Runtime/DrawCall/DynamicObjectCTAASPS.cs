@@ -49,6 +49,21 @@ public class DynamicObjectCTAASPS : MonoBehaviour
         activeObjects.Remove(this);
         updateTimer = maxUpdateTimer;
     }
+    void OnDestroy()
+    {
+        ReleaseBakedMesh();
+    }
+    private void ReleaseBakedMesh()
+    {
+        if (meshSmrActive && mesh != null)
+        {
+            if (Application.isPlaying)
+                Destroy(mesh);
+            else
+                DestroyImmediate(mesh);
+        }
+        mesh = null;
+    }
 
     void Reset()
     {
@@ -66,6 +81,7 @@ public class DynamicObjectCTAASPS : MonoBehaviour
         }
         else
         {
+            ReleaseBakedMesh();
             MeshFilter meshFilter = GetComponent<MeshFilter>();
             if (meshFilter != null)
                 mesh = meshFilter.sharedMesh;
