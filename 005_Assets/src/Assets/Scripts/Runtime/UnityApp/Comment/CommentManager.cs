@@ -72,7 +72,7 @@ namespace WelmeTor.UnityApp
             if (!IsMine())
                 return;
 
-            if (_pointerManager.GetRaycastHit(out RaycastHit hit) && !OnUIOrLocked() && !DesktopUser.Instance.CurrentFocuses.Contains(UIHubDocumentEditor.KBVersion.GetComponent<RectTransform>()))
+            if (_pointerManager.GetRaycastHit(out RaycastHit hit) && !OnUIOrLocked() && !(UIHubDocumentEditor.KBVersion != null && DesktopUser.Instance.CurrentFocuses.Contains(UIHubDocumentEditor.KBVersion.GetComponent<RectTransform>())))
             {
                 if (_placing)
                     RefreshTagPreview(hit);   // not on UI, first try on place
@@ -81,7 +81,7 @@ namespace WelmeTor.UnityApp
             {
                 if (!_isXR)
                 {
-                    if (!(DesktopUser.Instance.CurrentFocuses.Contains(UIHubDocumentEditor.KBVersion.GetComponent<RectTransform>()) ||
+                    if (!((UIHubDocumentEditor.KBVersion != null && DesktopUser.Instance.CurrentFocuses.Contains(UIHubDocumentEditor.KBVersion.GetComponent<RectTransform>())) ||
                         !OnUIOrLocked()))
                     {
                         UIIssuePin.HidePreviewPin(!_isXR);
@@ -122,7 +122,7 @@ namespace WelmeTor.UnityApp
 
             if (!_isXR)
             {
-                if (UIHubDocumentEditor.KBVersion == null)
+                if (UIHubDocumentEditor.KBVersion != null)
                 {
                     VRUIDropdownManager.ClearTopKBDropDownInfo();
                     UIHubDocumentEditor.KBVersion.ClosePanel();
@@ -324,7 +324,7 @@ namespace WelmeTor.UnityApp
 
             if (!_isXR)
             {
-                if (UIHubDocumentEditor.KBVersion == null)
+                if (UIHubDocumentEditor.KBVersion != null)
                 {
                     UIIssuePin.SetPreviewColor(HubColorManager.GetColorType(taginput.currentID), !_isXR);
                     UIHubDocumentEditor.KBVersion.ClosePanel();
