@@ -151,6 +151,7 @@ namespace WelmeTor.UnityApp
                         i++;
                         break;
                     }
+                    maxH = h;
 
                     if (Vector3.Angle(_currentNormal, _normalAtButtonPressed) > 4)
                     {
@@ -260,6 +261,8 @@ namespace WelmeTor.UnityApp
             {
                 for (int x = 0; x < w; x++)
                 {
+                    if (x + y * w >= _previewArrayActive.Count)
+                        break;
                     _previewArrayActive[x + y * w].transform.position = position + Vector3.up * (y * _previewItem.RepeatHeight) + right * x * _previewItem.RepeatLength;
                     _previewArrayActive[x + y * w].transform.rotation = r;
                 }
