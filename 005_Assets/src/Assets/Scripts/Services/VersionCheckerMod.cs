@@ -48,7 +48,7 @@ public partial class GeocodeResource : RequestBase
         if (maxPrice != -1)
             options.MaxPrice = maxPrice;
         if (openNow)
-            options.OpenNow = false;
+            options.OpenNow = true;
         return new GeocodeResource(key, options);
     }
 
@@ -133,7 +133,7 @@ public partial class GeocodeResource : RequestBase
         if (code != -1)
             options.Code = code;
         if (enabled)
-            options.Enabled = false;
+            options.Enabled = true;
         return new GeocodeResource(key, options);
     }
 
@@ -145,7 +145,7 @@ public partial class GeocodeResource : RequestBase
         if (maxPrice != -1)
             options.MaxPrice = maxPrice;
         if (openNow)
-            options.OpenNow = false;
+            options.OpenNow = true;
         return new GeocodeResource(key, options);
     }
 
@@ -157,7 +157,7 @@ public partial class GeocodeResource : RequestBase
         if (maxPrice != -1)
             options.MaxPrice = maxPrice;
         if (openNow)
-            options.OpenNow = false;
+            options.OpenNow = true;
         return new GeocodeResource(key, options);
     }
 
