@@ -72,7 +72,7 @@ namespace WelmeTor.UnityApp
             bool isSectionCutEnabled = WelmeTorRenderControl.GetGlobalInstance().IsSectionCutEnabled();
 
             Ray ray = _pointerManager.GetRay(false);
-            if (!isSectionCutEnabled || RaycastWrapper.SectionCutPlanes.Count == 1)
+            if (_arrowDir != Vector3.zero && (!isSectionCutEnabled || RaycastWrapper.SectionCutPlanes.Count == 1))
             { 
             ReactiveStruct.ResetGlobalValue("Session", "SectionBoxWidth");
             ReactiveStruct.ResetGlobalValue("Session", "SectionBoxHeight");
