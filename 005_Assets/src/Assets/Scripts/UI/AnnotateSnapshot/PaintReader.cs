@@ -72,6 +72,10 @@ public class PaintReader : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndD
             draglocation.Dispose();
         }
     }
+    private bool InBounds(int x, int y)
+    {
+        return x >= 0 && x < PaintTarget.width && y >= 0 && y < PaintTarget.height;
+    }
     public void DrawLine(float x1, float y1, float x2, float y2)
     {
         if (BrushSize < 1)
@@ -106,10 +110,10 @@ public class PaintReader : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndD
                         int py2 = py - j;
                         if (px >= 0 && px <= PaintTarget.width && py >= 0 && py <= PaintTarget.height)
                         {
-                            PaintTarget.SetPixel(px1, py1, BrushColor);
-                            PaintTarget.SetPixel(px2, py1, BrushColor);
-                            PaintTarget.SetPixel(px1, py2, BrushColor);
-                            PaintTarget.SetPixel(px2, py2, BrushColor);
+                            if (InBounds(px1, py1)) PaintTarget.SetPixel(px1, py1, BrushColor);
+                            if (InBounds(px2, py1)) PaintTarget.SetPixel(px2, py1, BrushColor);
+                            if (InBounds(px1, py2)) PaintTarget.SetPixel(px1, py2, BrushColor);
+                            if (InBounds(px2, py2)) PaintTarget.SetPixel(px2, py2, BrushColor);
                         }
                     }
                     PaintTarget.Apply();
