@@ -76,6 +76,10 @@ namespace WelmeTor.UnityApp.UI
 			}
 
 			List<CommentType> newComments = HubGlobal.ConvertJSON<List<CommentType>>(HubGlobal.SerializeJSON(commentsResults.Results));
+			foreach (CommentType comment in newComments)
+			{
+				replyList.Add(comment);
+			}
 			_detailCard.Setup(_hubIssue);
 		}
 
