@@ -92,6 +92,11 @@ public class FrustumProjectDecals : MonoBehaviour
             _prevRot = TargetCamera.transform.rotation;
             _prevCount = Count;
             _prevPointSize = PointSize;
+            if (_mesh != null)
+            {
+                if (Application.isPlaying) Destroy(_mesh);
+                else DestroyImmediate(_mesh);
+            }
             _mesh = CreateMesh(Count, PointSize);
             GetComponent<MeshFilter>().mesh = _mesh;
         }
