@@ -273,7 +273,7 @@ namespace WelmeTor.UnityApp.LiveLink
                         }
                         _loadedProceduralInstances.Remove(id);
                     }
-                    if (_renderers.TryDelete(id))
+                    if (_renderers.TryDelete(id) || isProcedural)
                     {
                         _physicsBuilder.TryDelete(id);
                     }
