@@ -195,10 +195,9 @@ namespace WelmeTor.UnityApp.Simulation
 
         public override void UnfocusWindow(RuntimeWindow window)
         {
-            base.ActivateWindow(window);
+            base.UnfocusWindow(window);
             if (window != null)
             {
-                windowManager.ActivateWindow(window.transform);
                 window.EnableRaycasts();
             }
             else
