@@ -63,6 +63,11 @@ namespace WelmeTor.UnityApp.Simulation
             }
             else
             {
+                long key = sceneGameObjectInstancer.templateInstanceID;
+                if (key != long.MaxValue && !allAssets[key].Children.Contains(sceneGameObjectInstancer))
+                {
+                    allAssets[key].Children.Add(sceneGameObjectInstancer);
+                }
                 this.AddInstancerIfNeed(sceneGameObjectInstancer, null);
             }
         }
@@ -142,7 +147,10 @@ namespace WelmeTor.UnityApp.Simulation
                         foreach (SceneGameObject sceneGameObject in allAssets[instanceID].Children)
                         {
                             sceneGameObject.SetName(sceneGameObject.name.Replace("_UnityMeshRender_", "_GPUIRender_"), false);
-                            list.Add(sceneGameObject.gameObject);
+                            if (sceneGameObject != instancer)
+                            {
+                                list.Add(sceneGameObject.gameObject);
+                            }
                         }
                     }
                     list.Add(instancer.gameObject);
