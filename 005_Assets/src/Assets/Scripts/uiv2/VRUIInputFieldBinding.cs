@@ -75,6 +75,7 @@ namespace UIFromCode
         {
             if (x.Equals(_valock))
                 return;
+            _valock = null;
             InputFieldValue.Value = x;
         }
 

@@ -79,6 +79,7 @@ namespace WelmeTor.Viewer
         private void InputValueUpdated(string x)
         {
             if (x.Equals(_valock)) { return; }
+            _valock = null;
             InputFieldValue.Value = x;
         }
 
