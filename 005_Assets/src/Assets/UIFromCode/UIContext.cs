@@ -113,7 +113,13 @@ namespace UIFromCode
 		public IUIView TextMultiLine(GameObject prefab = null) { return CreateComponent("TextMultiLine", null, -666, null, prefab); }
 		public IUIView InputField(UIBinding binding, Action OnSubmit = null, Action OnCancel = null, GameObject prefab = null)
 		{
-			return (CreateComponent("InputField", null, -666, null, prefab).Bind("Value", binding) as UIViewBase)
+			var inputView = CreateComponent("InputField", null, -666, null, prefab).Bind("Value", binding) as UIViewBase;
+			inputView.SetAction("OnCancel", (o) =>
+					{
+						if (OnCancel != null)
+							OnCancel();
+					});
+			return inputView
 				.SetAction("OnSubmit", (o) =>
 					{
 						if (OnSubmit != null)

@@ -52,6 +52,10 @@ namespace UIFromCode
             {
                 OnSubmit();
             }
+            else if (Input.GetKeyDown(KeyCode.Escape) && _actions.ContainsKey("OnCancel"))
+            {
+                _actions["OnCancel"](null);
+            }
         }
 
         public void OnSubmit()
