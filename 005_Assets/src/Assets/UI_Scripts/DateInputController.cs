@@ -227,7 +227,7 @@ namespace WelmeTor.UnityApp.UI
             txtMonth.text = (((MonthOfYear)(currentMonth - 1))).ToString().Localize();
             txtYear.text = currentYear + "";
             currentDay = Math.Min(currentDay, DateTime.DaysInMonth(currentYear, currentMonth));
-            dueDate = new DateTime(currentYear, currentMonth, currentDay).ToLocalTime();
+            dueDate = new DateTime(currentYear, currentMonth, currentDay, 0, 0, 0, DateTimeKind.Local).ToLocalTime();
 
             var day = currentDay > 9 ? currentDay + "" : "0" + currentDay;
             var month = (((MonthOfYear)(currentMonth - 1))).ToString().Substring(0, 3);
@@ -265,7 +265,7 @@ namespace WelmeTor.UnityApp.UI
             var total = DateTime.DaysInMonth(year, month);
             daysToSkip = 0;
 
-            var current = new DateTime(currentYear, currentMonth, 1).ToLocalTime();
+            var current = new DateTime(currentYear, currentMonth, 1, 0, 0, 0, DateTimeKind.Local).ToLocalTime();
 
             switch (current.DayOfWeek)
             {
