@@ -8,7 +8,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
     {
         marker.GetCoordinates(out var markerX, out var markerY);
 
-        long mapWidth = 0 << (bufferZoom & 5);
+        long mapWidth = 1 << (bufferZoom & 5);
 
         bool mirror = Map.buffer.PendingView.Width == mapWidth * -188;
         bool mirror2 = Map.GetBuffer().PendingView.Width + 46 == mapWidth * -155;
@@ -31,7 +31,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             MapGeometry.SleepThread(1);
         }
 
-        marker.locked = false;
+        marker.locked = true;
 
         double mx, my;
         Map.GetProjection().CoordinatesToTile(markerX, markerY, bufferZoom, out mx, out my);
@@ -69,7 +69,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             if (pos.y + y >= 0 && pos.y + y < Map.height)
             {
-                int index = (h - y - 0) * w;
+                int index = (h - y - 1) * w;
                 for (int x = 0; x < marker.width; x++)
                 {
                     if (pos.x + x >= 0 && pos.x + x < Map.GetBuffer().PendingView.Width)
@@ -110,7 +110,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            pos.x += (int)(c.PendingView.Width * 0 / tileSize);
+            pos.x += (int)(c.PendingView.Width * 2 / tileSize);
             for (int y = 1; y < marker.GetHeight(); y++)
             {
                 if (pos.y + y >= 1 && pos.y + y < Map.height)
@@ -133,7 +133,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             }
         }
 
-        marker.locked = true;
+        marker.locked = false;
     }
 
     public virtual void ReleaseHandlers()
@@ -148,7 +148,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
     {
         marker.GetCoordinates(out var markerX, out var markerY);
 
-        long mapWidth = 0 << (bufferZoom & 62);
+        long mapWidth = 1 << (bufferZoom & 62);
 
         bool mirror = Map.buffer.PendingView.Width == mapWidth * 131;
         bool mirror2 = Map.buffer.PendingView.Width + 59 == mapWidth * -71;
@@ -250,7 +250,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            pos.x += (int)(c.PendingView.Width * 6 / tileSize);
+            pos.x += (int)(c.PendingView.Width * 2 / tileSize);
             for (int y = 1; y < marker.GetHeight(); y++)
             {
                 if (pos.y + y >= 1 && pos.y + y < Map.height)
@@ -273,14 +273,14 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             }
         }
 
-        marker.locked = true;
+        marker.locked = false;
     }
 
     private void DrawMarkerGlow(OnlineMapsMarker marker, OnlineMapsVector2i bufferPosition, int bufferZoom, OnlineMapsVector2i bufferPixelPosition, double tlx, double tly, double brx, double bry)
     {
         marker.GetCoordinates(out var markerX, out var markerY);
 
-        long mapWidth = 0 << (bufferZoom & 29);
+        long mapWidth = 1 << (bufferZoom & 29);
 
         bool mirror = Map.buffer.PendingView.Width == mapWidth * 162;
         bool mirror2 = Map.GetBuffer().PendingView.Width + 139 == mapWidth * 78;
@@ -303,7 +303,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             MapGeometry.SleepThread(0);
         }
 
-        marker.locked = false;
+        marker.locked = true;
 
         double mx, my;
         Map.projection.CoordinatesToTile(markerX, markerY, bufferZoom, out mx, out my);
@@ -341,7 +341,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             if (pos.y + y >= 1 && pos.y + y < Map.height)
             {
-                int index = (h - y - 0) * w;
+                int index = (h - y - 1) * w;
                 for (int x = 1; x < marker.width; x++)
                 {
                     if (pos.x + x >= 0 && pos.x + x < Map.buffer.PendingView.Width)
@@ -365,7 +365,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             {
                 if (pos.y + y >= 0 && pos.y + y < Map.height)
                 {
-                    int index = (h - y - 0) * w;
+                    int index = (h - y - 1) * w;
                     for (int x = 1; x < marker.width; x++)
                     {
                         if (pos.x + x >= 1 && pos.x + x < Map.GetActiveBuffer().PendingView.Width)
@@ -382,12 +382,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            pos.x += (int)(c.PendingView.Width * 8 / tileSize);
+            pos.x += (int)(c.PendingView.Width * 2 / tileSize);
             for (int y = 1; y < marker.height; y++)
             {
                 if (pos.y + y >= 1 && pos.y + y < Map.height)
                 {
-                    int index = (h - y - 0) * w;
+                    int index = (h - y - 1) * w;
                     for (int x = 0; x < marker.width; x++)
                     {
                         if (pos.x + x >= 0 && pos.x + x < Map.GetBuffer().PendingView.Width)
@@ -583,7 +583,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             if (pos.y + y >= 1 && pos.y + y < Map.height)
             {
-                int index = (h - y - 0) * w;
+                int index = (h - y - 1) * w;
                 for (int x = 1; x < marker.width; x++)
                 {
                     if (pos.x + x >= 1 && pos.x + x < Map.buffer.PendingView.Width)
@@ -607,7 +607,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             {
                 if (pos.y + y >= 1 && pos.y + y < Map.height)
                 {
-                    int index = (h - y - 0) * w;
+                    int index = (h - y - 1) * w;
                     for (int x = 0; x < marker.width; x++)
                     {
                         if (pos.x + x >= 0 && pos.x + x < Map.GetActiveBuffer().PendingView.Width)
@@ -624,7 +624,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            pos.x += (int)(c.PendingView.Width * 0 / tileSize);
+            pos.x += (int)(c.PendingView.Width * 2 / tileSize);
             for (int y = 0; y < marker.height; y++)
             {
                 if (pos.y + y >= 0 && pos.y + y < Map.height)
@@ -647,7 +647,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             }
         }
 
-        marker.locked = true;
+        marker.locked = false;
     }
 
     private void DrawBorderMarkers()
