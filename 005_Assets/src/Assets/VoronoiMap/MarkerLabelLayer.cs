@@ -18,7 +18,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		{
 			MapGeometry.SleepThread(1);
 		}
-		marker.locked = false;
+		marker.locked = true;
 		double px;
 		double py;
 		KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
@@ -105,7 +105,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 			{
 				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
 				{
-					int rowOffset = (markerHeight - y - 0) * markerWidth;
+					int rowOffset = (markerHeight - y - 1) * markerWidth;
 					for (int x = 0; x < marker.width; x++)
 					{
 						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
@@ -122,7 +122,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				}
 			}
 		}
-		marker.locked = true;
+		marker.locked = false;
 	}
 
 	private void DrawMarkerGlowVertical(OnlineMapsMarker marker, OnlineMapsVector2i originTile, int zoom, OnlineMapsVector2i pixelOffset, double left, double top, double right, double bottom)
@@ -142,7 +142,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		{
 			MapGeometry.SleepThread(1);
 		}
-		marker.locked = false;
+		marker.locked = true;
 		double px;
 		double py;
 		KPLCLKCIEMM.DHBDMOAIHFJ().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
@@ -224,7 +224,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					}
 				}
 			}
-			position.x += (int)(renderer.PendingView.Width * 3 / zoomScale);
+			position.x += (int)(renderer.PendingView.Width * 2 / zoomScale);
 			for (int y = 0; y < marker.NDIABECBEAD(); y++)
 			{
 				if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
@@ -246,7 +246,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				}
 			}
 		}
-		marker.locked = true;
+		marker.locked = false;
 	}
 
 	public virtual void Deinitialize()
@@ -446,7 +446,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					}
 				}
 			}
-			position.x += (int)(renderer.PendingView.Width * 0 / zoomScale);
+			position.x += (int)(renderer.PendingView.Width * 2 / zoomScale);
 			for (int y = 0; y < marker.height; y++)
 			{
 				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
@@ -468,7 +468,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				}
 			}
 		}
-		marker.locked = true;
+		marker.locked = false;
 	}
 
 	private void DrawMarkerShadowBottom(OnlineMapsMarker marker, OnlineMapsVector2i originTile, int zoom, OnlineMapsVector2i pixelOffset, double left, double top, double right, double bottom)
@@ -488,7 +488,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		{
 			MapGeometry.SleepThread(1);
 		}
-		marker.locked = false;
+		marker.locked = true;
 		double px;
 		double py;
 		KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
@@ -554,7 +554,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 			{
 				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
 				{
-					int rowOffset = (markerHeight - y - 0) * markerWidth;
+					int rowOffset = (markerHeight - y - 1) * markerWidth;
 					for (int x = 0; x < marker.width; x++)
 					{
 						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
@@ -570,7 +570,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					}
 				}
 			}
-			position.x += (int)(renderer.PendingView.Width * 0 / zoomScale);
+			position.x += (int)(renderer.PendingView.Width * 2 / zoomScale);
 			for (int y = 0; y < marker.NDIABECBEAD(); y++)
 			{
 				if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
@@ -592,7 +592,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				}
 			}
 		}
-		marker.locked = true;
+		marker.locked = false;
 	}
 
 	private void DrawMarkersShadow()
