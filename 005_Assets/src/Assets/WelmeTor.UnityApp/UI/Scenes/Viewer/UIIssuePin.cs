@@ -236,7 +236,7 @@ namespace WelmeTor.UnityApp.UI.Scenes.Viewer
             }
             var _thisPin = this;
             
-            if (_isPreview && !_globalVis)
+            if (_isPreview && !(this == _pinForNewIssueVR ? _globalVisVR : _globalVis))
             {
                 _thisPin.graphicTarget.gameObject.SetActive(false);
                 return;
