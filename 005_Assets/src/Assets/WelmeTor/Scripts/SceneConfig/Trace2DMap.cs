@@ -424,7 +424,7 @@ public class Trace2DMap : MonoBehaviour
                 {
                     raydist = Mathf.FloorToInt(hit.distance / Precision);
 
-                    string objName = hit.collider.gameObject.transform.parent.gameObject.name;
+                    string objName = hit.collider.gameObject.transform.parent != null ? hit.collider.gameObject.transform.parent.gameObject.name : "";
                     if (objName == "Curtain Panels")
                     {
                         mat = CellStatus.Glass;
