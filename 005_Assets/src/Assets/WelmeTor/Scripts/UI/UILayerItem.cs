@@ -12,6 +12,7 @@ namespace WelmeTor.UnityApp.UI
         [SerializeField] GameObject _expandButtonPrefab;
         public string Name;
         private readonly ReactiveProperty<bool> _layerButtonDisableRp = new ReactiveProperty<bool>(false);
+        private readonly CompositeDisposable _setupSubscriptions = new CompositeDisposable();
 
         [SerializeField] GameObject _layerHolder;
         [SerializeField] GameObject _expandButtonHolder;
@@ -26,6 +27,7 @@ namespace WelmeTor.UnityApp.UI
         public void ClearAll()
         {
             Name = "";
+            _setupSubscriptions.Clear();
             foreach (Transform item in _layerHolder.transform)
             {
                 Destroy(item.gameObject);
@@ -62,7 +64,7 @@ namespace WelmeTor.UnityApp.UI
             {
                 btn.Set("Icon", a ? "Visible" : "Invisible");
             })
-            .AddTo(this);
+            .AddTo(this).AddTo(_setupSubscriptions);
 
             btn.Bind("Disable", new UIBinding(_layerButtonDisableRp));
             _expandButtonHolder.SetActive(false);
@@ -90,7 +92,7 @@ namespace WelmeTor.UnityApp.UI
                     _ => "visibilityIssue"
                 });
             })
-            .AddTo(this);
+            .AddTo(this).AddTo(_setupSubscriptions);
             btn.Bind("Disable", new UIBinding(_layerButtonDisableRp));
             _expandButtonHolder.SetActive(false);
         }
@@ -127,7 +129,7 @@ namespace WelmeTor.UnityApp.UI
 
 
                 })
-                .AddTo(this);
+                .AddTo(this).AddTo(_setupSubscriptions);
 
             _expandButtonHolder.SetActive(true);
             var containercontext = new UIContext(_expandButtonHolder, false, false);
