@@ -14,10 +14,10 @@ namespace WelmeTor.UnityApp.UI
             if (!BIMManager.UseSceneBuilder && progress !=  null)
             {
                 Observable.EveryUpdate().Select(x => BIMManager.Instance.GetLoadProgress())
-                    .DistinctUntilChanged().Subscribe(x => progress.value = Mathf.Clamp(x, 0, 100));
+                    .DistinctUntilChanged().Subscribe(x => progress.value = Mathf.Clamp(x, 0, 100)).AddTo(this);
 
                 Observable.EveryUpdate().Select(x =>BIMManager.Instance.GetLoadStatus().Localize())
-                     .DistinctUntilChanged().Subscribe(x => { Debug.Log("[Loading status] " + x); status.text = x; });
+                     .DistinctUntilChanged().Subscribe(x => { Debug.Log("[Loading status] " + x); status.text = x; }).AddTo(this);
             }
         }
 
