@@ -18,6 +18,7 @@ public class UnityUIWrap : MonoBehaviour {
         public UnityUIWrap ClientHover = null;
     }
     public CaptureContext captureContext = null;
+    private System.Collections.Generic.List<EventTrigger.Entry> addedEntries = new System.Collections.Generic.List<EventTrigger.Entry>();
 
     // default implementations
     public virtual void Init() { }
@@ -36,6 +37,7 @@ public class UnityUIWrap : MonoBehaviour {
             trigger = gameObject.AddComponent<EventTrigger>();
         }
 
+        int firstAdded = trigger.triggers.Count;
         EventTrigger.Entry entry = null;
         entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.PointerDown;
@@ -56,12 +58,19 @@ public class UnityUIWrap : MonoBehaviour {
         entry.eventID = EventTriggerType.PointerExit;
         entry.callback.AddListener((data) => { UnityOnPointerExit((PointerEventData)data); });
         trigger.triggers.Add(entry);
+        addedEntries = trigger.triggers.GetRange(firstAdded, trigger.triggers.Count - firstAdded);
 
         Init();
     }
 
     void OnDisable()
     {
+        var trigger = GetComponent<EventTrigger>();
+        if (trigger != null)
+        {
+            foreach (var added in addedEntries) trigger.triggers.Remove(added);
+        }
+        addedEntries.Clear();
         CleanUp();
     }
 
