@@ -152,8 +152,12 @@ namespace WelmeTor.UnityApp
             cancel = false;
             cancelcounter = Mathf.FloorToInt(0.5f / Time.deltaTime);
             _annoPreview.NewStroke(true);
-            _currenVector3s.Add(GetDrawPoint());
-            _annoPreview.UpdateCurrentStroke(_currenVector3s.ToArray());
+            var startPoint = GetDrawPoint();
+            if (!_drawProjected || hitFlag)
+            {
+                _currenVector3s.Add(startPoint);
+                _annoPreview.UpdateCurrentStroke(_currenVector3s.ToArray());
+            }
 
             _timeOut = FinishTimeOut;
         }
@@ -169,8 +173,12 @@ namespace WelmeTor.UnityApp
 
             _drawing = false;
 
-            _currenVector3s.Add(GetDrawPoint());
-            _annoPreview.UpdateCurrentStroke(_currenVector3s.ToArray());
+            var endPoint = GetDrawPoint();
+            if (!_drawProjected || hitFlag)
+            {
+                _currenVector3s.Add(endPoint);
+                _annoPreview.UpdateCurrentStroke(_currenVector3s.ToArray());
+            }
             _annoPreview.FinishCurrentStroke();
 
             _currenVector3s.Clear();
