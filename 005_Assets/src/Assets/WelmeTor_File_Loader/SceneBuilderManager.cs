@@ -777,7 +777,7 @@ namespace WelmeTor.Viewer
                     AnalyticSystem.ViewScene("finished_loading");
                     st.Stop();
                     LoadingTimeInSecs = (float)st.ElapsedMilliseconds / 1000;
-                    UtilizationsTrackerManager.Instance.LoadingIsDone(_Options.FolderName, LoadingTimeInSecs);
+                    UtilizationsTrackerManager.Instance.LoadingIsDone(FolderName, LoadingTimeInSecs);
 
                     Player.StopTutorial();
                     AnalyticSystem.ModelLoad(status: true);
