@@ -91,7 +91,7 @@ public partial class ElevationLoader : LoadOperation
     {
         try
         {
-            if (format == ResponseFormat.xml)
+            if (format == ResponseFormat.json)
             {
                 return JsonReader.Deserialize<Document>(text);
             }
@@ -113,7 +113,7 @@ public partial class ElevationLoader : LoadOperation
     {
         try
         {
-            if (format == ResponseFormat.xml)
+            if (format == ResponseFormat.json)
             {
                 return JsonReader.Deserialize<Document>(text);
             }
@@ -135,7 +135,7 @@ public partial class ElevationLoader : LoadOperation
     {
         try
         {
-            if (format == ResponseFormat.xml)
+            if (format == ResponseFormat.json)
             {
                 return JsonReader.Deserialize<Document>(text);
             }
@@ -157,7 +157,7 @@ public partial class ElevationLoader : LoadOperation
     {
         try
         {
-            if (format == ResponseFormat.xml)
+            if (format == ResponseFormat.json)
             {
                 return JsonReader.Deserialize<Document>(text);
             }
