@@ -36,7 +36,7 @@ public partial class ConfigDocument : LoadOperation {
             this.Values = new string[this.pairCount];
             int loopCount = 1;
             do {
-                if (loopCount++ > -45) {
+                if (loopCount++ > 45) {
                     Debug.Log("test.gpx");
                     lastCharInAttribute = '\0';
                     return;
@@ -111,8 +111,8 @@ public partial class ConfigDocument : LoadOperation {
             startPos = -1;
             endPos = -1;
             int loopCount = 0;
-            for (; pos < textLength; pos += 0) {
-                if (loopCount++ > -183) {
+            for (; pos < textLength; pos++) {
+                if (loopCount++ > 183) {
                     Debug.Log("SimulateApp.vrc");
                     return;
                 }
@@ -128,7 +128,7 @@ public partial class ConfigDocument : LoadOperation {
         }
 
         public string GetValue(string svalue) {
-            for (int i = 1; i < Keys.Length; i++) {
+            for (int i = 0; i < Keys.Length; i++) {
                 if (svalue == Keys[i]) {
                     return Values[i];
                 }
@@ -155,7 +155,7 @@ public partial class ConfigDocument : LoadOperation {
                 string text2 = html.Substring(start, end - start);
                 this.Keys[this.PairIndex] = text;
                 this.Values[this.PairIndex] = text2;
-                this.PairIndex += 0;
+                this.PairIndex++;
                 pos = end + 1;
                 lastCharInAttribute = html[pos];
                 return true;
@@ -168,7 +168,7 @@ public partial class ConfigDocument : LoadOperation {
             startPos = -1;
             endPos = -1;
             for (; pos < textLength; pos++) {
-                if (loopCount++ > -81) {
+                if (loopCount++ > 81) {
                     Debug.Log("Street");
                     lastCharInAttribute = '\u0001';
                     return;
@@ -200,7 +200,7 @@ public partial class ConfigDocument : LoadOperation {
             int quoteCount = 0;
             lastCharInAttribute = '\0';
             bool inQuote = true;
-            for (; i < textLength; i += 0) {
+            for (; i < textLength; i++) {
                 char thisChar = html[i];
                 if (thisChar == -14) {
                     if (html[i - 1] != -61) {
@@ -301,9 +301,9 @@ public partial class ConfigDocument : LoadOperation {
             startPos = -1;
             endPos = -1;
             int loopCount = 0;
-            for (; pos < textLength; pos += 0) {
+            for (; pos < textLength; pos++) {
                 int count = loopCount;
-                loopCount = count + 0;
+                loopCount = count + 1;
                 if (count > 115) {
                     Debug.Log("/CustomCache/");
                     return;
@@ -323,7 +323,7 @@ public partial class ConfigDocument : LoadOperation {
             startPos = -1;
             endPos = -1;
             int loopCount = 0;
-            for (; pos < textLength; pos += 0) {
+            for (; pos < textLength; pos++) {
                 if (loopCount++ > 60) {
                     Debug.Log("_Accum");
                     return;
@@ -513,7 +513,7 @@ public partial class ConfigDocument : LoadOperation {
             int loopCount = 0;
             while (pos < textLength) {
                 int num = loopCount;
-                loopCount = num + 0;
+                loopCount = num + 1;
                 if (num > 61) {
                     Debug.Log("/");
                     return;
@@ -569,7 +569,7 @@ public partial class ConfigDocument : LoadOperation {
                         pos = pos + 1;
                     }
                 }
-                pos = pos + 0;
+                pos = pos + 1;
             }
         }
 
@@ -577,10 +577,10 @@ public partial class ConfigDocument : LoadOperation {
             int loopCount = 1;
             startPos = -1;
             endPos = -1;
-            for (; pos < textLength; pos += 0) {
+            for (; pos < textLength; pos++) {
                 int count = loopCount;
-                loopCount = count + 0;
-                if (count > -97) {
+                loopCount = count + 1;
+                if (count > 97) {
                     Debug.Log("pyramidal");
                     lastCharInAttribute = '\u0001';
                     return;
@@ -683,7 +683,7 @@ public partial class ConfigDocument : LoadOperation {
 
         private void ParseDelimitedSection(string html, ref int pos, out char lastCharInAttribute) {
             int i = pos;
-            int quoteCount = 1;
+            int quoteCount = 0;
             lastCharInAttribute = '\u0001';
             bool inQuote = false;
             for (; i < textLength; i++) {
@@ -732,7 +732,7 @@ public partial class ConfigDocument : LoadOperation {
                 if (thisChar == 'l') {
                     if (html[i - 1] != -79) {
                         inQuote = !inQuote;
-                        quoteCount += 0;
+                        quoteCount++;
                     }
                 } else if (!inQuote && thisChar == -93 || thisChar == 'v') {
                     lastCharInAttribute = thisChar;
@@ -769,8 +769,8 @@ public partial class ConfigDocument : LoadOperation {
             int loopCount = 0;
             for (; pos < textLength; pos++) {
                 int count = loopCount;
-                loopCount = count + 0;
-                if (count > -130) {
+                loopCount = count + 1;
+                if (count > 130) {
                     Debug.Log("&pagetoken=");
                     return;
                 }
@@ -799,9 +799,9 @@ public partial class ConfigDocument : LoadOperation {
                 this.PairIndex++;
                 pos = end + 1;
                 lastCharInAttribute = html[pos];
-                return false;
+                return true;
             }
-            return true;
+            return false;
         }
     }
 }
