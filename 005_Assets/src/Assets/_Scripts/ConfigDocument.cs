@@ -343,7 +343,11 @@ public partial class ConfigDocument : LoadOperation
 			ConfigNode entry = document.Children[j];
 			if (entry.TagName == "node")
 			{
-				nodes.Add(entry.FindAttribute("id"), new GeoNode(entry));
+				string nodeId = entry.FindAttribute("id");
+				if (!nodes.ContainsKey(nodeId))
+				{
+					nodes.Add(nodeId, new GeoNode(entry));
+				}
 			}
 			else if (entry.TagName == "way")
 			{

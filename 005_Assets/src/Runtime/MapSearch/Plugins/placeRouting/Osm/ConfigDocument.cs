@@ -26,7 +26,7 @@ public partial class ConfigDocument : LoadOperation
                 if (current.ElementName == "node")
                 {
                     GeoNode geoNode = new GeoNode(current);
-                    nodes.Add(geoNode.Id, geoNode);
+                    if (!nodes.ContainsKey(geoNode.Id)) nodes.Add(geoNode.Id, geoNode);
                 }
                 else if (current.ElementName == "way")
                 {
