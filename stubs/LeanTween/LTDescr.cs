@@ -5,6 +5,7 @@ using UnityEngine;
 
 public class LTDescr
 {
+    internal GameObject Target;
     internal Action<float> Apply;
     internal float Time;
     internal float Elapsed;

@@ -13,6 +13,7 @@ namespace WelmeTor.UnityApp.UI
 
         public void Toggle(bool active, bool instant = false)
         {
+            LeanTween.cancel(cg.gameObject);
             var ltDescr = LeanTween.alphaCanvas(cg, active ? 1 : 0, instant?0:.2f);
             if (active)
                 ltDescr.setEaseOutExpo()
