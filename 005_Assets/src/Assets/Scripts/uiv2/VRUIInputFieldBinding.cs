@@ -108,6 +108,12 @@ namespace UIFromCode
             Inputfield.onEndEdit.RemoveAllListeners();
             InputFieldValue.StopListening();
             Inputfield.onValueChanged.RemoveListener(InputValueUpdated);
+
+            if (focused)
+            {
+                UpdateGlobalFocusState?.Invoke(Inputfield.GetComponent<RectTransform>(), false);
+                focused = false;
+            }
         }
     }
 }

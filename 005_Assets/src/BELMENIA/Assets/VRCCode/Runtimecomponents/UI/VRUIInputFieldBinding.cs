@@ -108,6 +108,12 @@ namespace WelmeTor.Viewer
             Inputfield.onEndEdit.RemoveAllListeners();
             InputFieldValue.StopListening();
             Inputfield.onValueChanged.RemoveListener(InputValueUpdated);
+
+            if (focused)
+            {
+                WelmeTor.UnityApp.DesktopUser.Instance.CurrentFocuses.Remove(Inputfield.GetComponent<RectTransform>());
+                focused = false;
+            }
         }
     }
 }
