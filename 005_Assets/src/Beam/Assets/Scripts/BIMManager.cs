@@ -2168,6 +2168,20 @@ namespace WelmeTor.UnityApp
             }
             else
             {
+                foreach (var a in HiddenBIMElements.Where(x => !hidden.Contains(x)).ToList())
+                {
+                    HiddenBIMElements.Remove(a);
+                    if (SelectedBIMObject.ContainsKey(a) || IsDoorHidden(a)) continue;
+                    if (_useSceneBuilder)
+                    {
+                        WelmeTor.Viewer.SceneBuilderManager.Instance.Scene.TryUnhideObject(a);
+                    }
+                    else if (TryGetElementFromGroupID(a, out Element ele) && TryGetMeta(ele.ID, out ElementMeta meta))
+                    {
+                        meta.Visibility.Value = true;
+                        meta.Physics.Value = true;
+                    }
+                }
                 foreach (var a in hidden)
                 {
                     if (!HiddenBIMElements.Contains(a))
@@ -2176,7 +2190,7 @@ namespace WelmeTor.UnityApp
                     }
                 }
             }
-            Instance.HiddenBIMElements = hidden;
+            Instance.HiddenBIMElements = new HashSet<int>(hidden);
         }
         public void TryHideElement(int elementId, bool modifyCollider = false)
         {
