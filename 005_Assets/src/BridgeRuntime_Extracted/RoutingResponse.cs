@@ -133,7 +133,7 @@ public partial class RoutingResponse
 					{
 						list7.Add(new GeneralizationInfo(item));
 					}
-					else if (item.ElementName == "ManueverGroup")
+					else if (item.ElementName == "ManeuverGroup" || item.ElementName == "ManueverGroup")
 					{
 						list6.Add(new ManeuverGroup(item));
 					}
