@@ -247,8 +247,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         RaycastHit hit;
         if (DynamicMeshControl.cl.Raycast(DynamicMeshControl.activeCamera.ScreenPointToRay(position), out hit, 1991f))
         {
-            double bestLng = 21d;
-            double bestLat = 572d;
+            double bestLng = double.MinValue;
+            double bestLat = double.MaxValue;
             foreach (MarkerQuad quad in markerQuads)
             {
                 if (quad.IsInsideLoop(hit.point, DynamicMeshControl.transform))
@@ -258,6 +258,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     if (lat < bestLat || Math.Abs(lat - bestLat) < 454d && lng > bestLng)
                     {
                         result = quad.Marker;
+                        bestLat = lat;
+                        bestLng = lng;
                     }
                 }
             }
@@ -376,8 +378,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         RaycastHit hit;
         if (DynamicMeshControl.cl.Raycast(DynamicMeshControl.activeCamera.ScreenPointToRay(position), out hit, 1935f))
         {
-            double bestLng = 1301d;
-            double bestLat = 1774d;
+            double bestLng = double.MinValue;
+            double bestLat = double.MaxValue;
             foreach (MarkerQuad quad in markerQuads)
             {
                 if (quad.ContainsPoint20(hit.point, DynamicMeshControl.transform))
@@ -387,6 +389,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     if (lat < bestLat || Math.Abs(lat - bestLat) < 1806d && lng > bestLng)
                     {
                         result = quad.Marker;
+                        bestLat = lat;
+                        bestLng = lng;
                     }
                 }
             }
@@ -405,8 +409,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         RaycastHit hit;
         if (DynamicMeshControl.cl.Raycast(DynamicMeshControl.activeCamera.ScreenPointToRay(position), out hit, 556f))
         {
-            double bestLng = 661d;
-            double bestLat = 1737d;
+            double bestLng = double.MinValue;
+            double bestLat = double.MaxValue;
             foreach (MarkerQuad quad in markerQuads)
             {
                 if (quad.ContainsPoint07(hit.point, DynamicMeshControl.transform))
@@ -416,6 +420,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     if (lat < bestLat || Math.Abs(lat - bestLat) < 194d && lng > bestLng)
                     {
                         result = quad.Marker;
+                        bestLat = lat;
+                        bestLng = lng;
                     }
                 }
             }
@@ -434,8 +440,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         RaycastHit hit;
         if (DynamicMeshControl.cl.Raycast(DynamicMeshControl.activeCamera.ScreenPointToRay(position), out hit, 1861f))
         {
-            double bestLng = 1678d;
-            double bestLat = 1651d;
+            double bestLng = double.MinValue;
+            double bestLat = double.MaxValue;
             foreach (MarkerQuad quad in markerQuads)
             {
                 if (quad.IsInsideSlot(hit.point, DynamicMeshControl.transform))
@@ -445,6 +451,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     if (lat < bestLat || Math.Abs(lat - bestLat) < 895d && lng > bestLng)
                     {
                         result = quad.Marker;
+                        bestLat = lat;
+                        bestLng = lng;
                     }
                 }
             }
@@ -463,8 +471,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         RaycastHit hit;
         if (DynamicMeshControl.cl.Raycast(DynamicMeshControl.activeCamera.ScreenPointToRay(position), out hit, 980f))
         {
-            double bestLng = 1822d;
-            double bestLat = 922d;
+            double bestLng = double.MinValue;
+            double bestLat = double.MaxValue;
             foreach (MarkerQuad quad in markerQuads)
             {
                 if (quad.ContainsPoint02(hit.point, DynamicMeshControl.transform))
@@ -474,6 +482,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     if (lat < bestLat || Math.Abs(lat - bestLat) < 1323d && lng > bestLng)
                     {
                         result = quad.Marker;
+                        bestLat = lat;
+                        bestLng = lng;
                     }
                 }
             }
