@@ -23,6 +23,15 @@ public class CTAAVelocity_Oculus : MonoBehaviour
         _camera = GetComponent<Camera>();
     }
 
+    void OnDisable()
+    {
+        if (velocityBuffer != null)
+        {
+            RenderTexture.ReleaseTemporary(velocityBuffer);
+            velocityBuffer = null;
+        }
+    }
+
     Matrix4x4 CalculateFrustumMatrix(float left, float right, float bottom, float top, float zNear, float zFar)
     {
         float x = 2.0f * zNear / (right - left);

@@ -59,6 +59,15 @@ public class CTAAVR_Velocity_OPENVR : MonoBehaviour
         timeScale = Time.timeScale;
     }
 
+    void OnDisable()
+    {
+        if (velocityBuffer != null)
+        {
+            RenderTexture.ReleaseTemporary(velocityBuffer);
+            velocityBuffer = null;
+        }
+    }
+
     Vector4 CalcUvToCameraRay(Camera cam)
     {
         return CalcUvToCameraRay(cam, 0.0f, 0.0f);
