@@ -88,17 +88,12 @@ namespace WelmeTor.UnityApp.UI
         private void InternalSetup(HubIssue issue)
         {
             ViewPoint viewPoint = new ViewPoint();
-            if (issue.Viewports == null || issue.Viewports.Count == 0)
-            {
-               
-                return;
-            }
             if (issue.Viewports != null && issue.Viewports.Count > 0)
             {
                 viewPoint = issue.Viewports[0];
+                _location = viewPoint.PerspectiveCamera.CamPosition;
+                _orientation = Quaternion.LookRotation(viewPoint.PerspectiveCamera.CamForward, viewPoint.PerspectiveCamera.CamUp);
             }
-            _location = viewPoint.PerspectiveCamera.CamPosition;
-            _orientation = Quaternion.LookRotation(viewPoint.PerspectiveCamera.CamForward, viewPoint.PerspectiveCamera.CamUp);
             HubId = issue.ID;
 
             if (HubGlobal.BackendID == HubGlobal.BackendType.Local)
@@ -197,6 +192,7 @@ namespace WelmeTor.UnityApp.UI
                     }
                 }
             }
+            if (issue.Viewports != null && issue.Viewports.Count > 0)
             foreach (var item in viewPoint.ClippingPlanes)
             {
                 planesList.Add(item);
@@ -315,6 +311,12 @@ namespace WelmeTor.UnityApp.UI
                                 if (LoadingThisThumbnail != path)
                                     return;
                                 GetThumbnail(path);
+                                return;
+                            }
+
+                            if (LoadingThisThumbnail != path)
+                            {
+                                UIDocsPage.ssDictionary[path] = a;
                                 return;
                             }
 
