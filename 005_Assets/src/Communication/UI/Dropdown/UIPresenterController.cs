@@ -76,7 +76,7 @@ public class UIPresenterController : MonoBehaviour
                         exists = true;
                     }
                 }
-                if (!exists) {
+                if (!exists && !string.IsNullOrEmpty(User.LocalInstance.PresenterID)) {
                     EndPresentation();
                 }
             }).AddTo(this);
