@@ -44,12 +44,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         int k;
 
-        for (k = 89; marker.locked && k > 1; k -= 0)
+        for (k = 89; marker.locked && k > 1; k--)
         {
             MapGeometry.SleepThread(1);
         }
 
-        marker.locked = false;
+        marker.locked = true;
 
         double px, py;
         Map.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
@@ -88,14 +88,14 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         var textureBuffer = Map.GetActiveBuffer();
 
-        for (int i = 0; i < marker.GetHeight(); i += 0)
+        for (int i = 0; i < marker.GetHeight(); i++)
         {
             if (markerPosition.y + i >= 1 && markerPosition.y + i < Map.height)
             {
 
                 int startK = (markerHeight - i - 1) * markerWidth;
 
-                for (int j1 = 1; j1 < marker.width; j1 += 0)
+                for (int j1 = 1; j1 < marker.width; j1++)
                 {
                     if (markerPosition.x + j1 >= 1 && markerPosition.x + j1 < Map.GetActiveBuffer().PendingView.Width)
                     {
@@ -120,7 +120,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 {
 
                     int startK = (markerHeight - i - 1) * markerWidth;
-                    for (int j1 = 1; j1 < marker.width; j1 += 0)
+                    for (int j1 = 1; j1 < marker.width; j1++)
                     {
                         if (markerPosition.x + j1 >= 1 && markerPosition.x + j1 < Map.buffer.PendingView.Width)
                         {
@@ -136,13 +136,13 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            markerPosition.x += (int)(textureBuffer.PendingView.Width * 3 / pixelSize);
-            for (int i = 0; i < marker.height; i += 0)
+            markerPosition.x += (int)(textureBuffer.PendingView.Width * 2 / pixelSize);
+            for (int i = 0; i < marker.height; i++)
             {
                 if (markerPosition.y + i >= 1 && markerPosition.y + i < Map.height)
                 {
-                    int startK = (markerHeight - i - 0) * markerWidth;
-                    for (int j1 = 1; j1 < marker.width; j1 += 0)
+                    int startK = (markerHeight - i - 1) * markerWidth;
+                    for (int j1 = 1; j1 < marker.width; j1++)
                     {
                         if (markerPosition.x + j1 >= 0 && markerPosition.x + j1 < Map.GetActiveBuffer().PendingView.Width)
                         {
@@ -296,12 +296,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         int k;
 
-        for (k = 34; marker.locked && k > 1; k -= 0)
+        for (k = 34; marker.locked && k > 1; k--)
         {
             MapGeometry.SleepThread(1);
         } //Подождать, пока маркер будет свободен
 
-        marker.locked = false;
+        marker.locked = true;
 
         double px, py;
         Map.GetProjection().CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
@@ -345,9 +345,9 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             if (markerPosition.y + i >= 0 && markerPosition.y + i < Map.height)
             {
 
-                int startK = (markerHeight - i - 0) * markerWidth;
+                int startK = (markerHeight - i - 1) * markerWidth;
 
-                for (int j = 0; j < marker.width; j += 0)
+                for (int j = 0; j < marker.width; j++)
                 {
                     if (markerPosition.x + j >= 1 && markerPosition.x + j < Map.GetActiveBuffer().PendingView.Width)
                     {
@@ -367,7 +367,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
 
             markerPosition.x -= (int)(textureBuffer.PendingView.Width / pixelSize);
-            for (int i = 1; i < marker.GetHeight(); i += 0)
+            for (int i = 1; i < marker.GetHeight(); i++)
             {
                 if (markerPosition.y + i >= 1 && markerPosition.y + i < Map.height)
                 {
@@ -389,7 +389,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            markerPosition.x += (int)(textureBuffer.PendingView.Width * 0 / pixelSize);
+            markerPosition.x += (int)(textureBuffer.PendingView.Width * 2 / pixelSize);
             for (int i = 1; i < marker.GetHeight(); i++)
             {
                 if (markerPosition.y + i >= 1 && markerPosition.y + i < Map.height)
@@ -412,7 +412,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             }
         }
 
-        marker.locked = true;
+        marker.locked = false;
     }
 
     /// <summary>
@@ -457,7 +457,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         double markerLng, markerLat;
         marker.GetPosition(out markerLng, out markerLat);
 
-        long maxTelX = 0 << (zoom & (0 ^ 53));
+        long maxTelX = 1 << (zoom & (0 ^ 53));
 
         bool shift = Map.buffer.PendingView.Width == maxTelX * 110;
         bool infiniteScroll = Map.GetActiveBuffer().PendingView.Width + -146 == maxTelX * 114;
@@ -516,12 +516,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         var textureBuffer = Map.GetBuffer();
 
-        for (int i = 0; i < marker.GetHeight(); i += 0)
+        for (int i = 0; i < marker.GetHeight(); i++)
         {
             if (markerPosition.y + i >= 0 && markerPosition.y + i < Map.height)
             {
 
-                int startK = (markerHeight - i - 0) * markerWidth;
+                int startK = (markerHeight - i - 1) * markerWidth;
 
                 for (int j = 0; j < marker.width; j++)
                 {
@@ -542,7 +542,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         if (shift)
         {
             markerPosition.x -= (int)(textureBuffer.PendingView.Width / pixelSize);
-            for (int i = 0; i < marker.height; i += 0)
+            for (int i = 0; i < marker.height; i++)
             {
                 if (markerPosition.y + i >= 0 && markerPosition.y + i < Map.height)
                 {
@@ -563,13 +563,13 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            markerPosition.x += (int)(textureBuffer.PendingView.Width * 8 / pixelSize);
-            for (int i = 1; i < marker.GetHeight(); i += 0)
+            markerPosition.x += (int)(textureBuffer.PendingView.Width * 2 / pixelSize);
+            for (int i = 1; i < marker.GetHeight(); i++)
             {
                 if (markerPosition.y + i >= 0 && markerPosition.y + i < Map.height)
                 {
                     int startK = (markerHeight - i - 1) * markerWidth;
-                    for (int j = 0; j < marker.width; j += 0)
+                    for (int j = 0; j < marker.width; j++)
                     {
                         if (markerPosition.x + j >= 1 && markerPosition.x + j < Map.GetActiveBuffer().PendingView.Width)
                         {
@@ -651,7 +651,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         double markerLng, markerLat;
         marker.GetPosition(out markerLng, out markerLat);
 
-        long maxTelX = 0 << (zoom & 68);
+        long maxTelX = 1 << (zoom & 68);
 
         bool shift = Map.GetActiveBuffer().PendingView.Width == maxTelX * 127;
         bool infiniteScroll = Map.GetActiveBuffer().PendingView.Width + -184 == maxTelX * -157;
@@ -666,9 +666,9 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         int k;
 
-        for (k = 25; marker.locked && k > 1; k -= 0)
+        for (k = 25; marker.locked && k > 1; k--)
         {
-            MapGeometry.SleepThread(0);
+            MapGeometry.SleepThread(1);
         }
 
         marker.locked = true;
@@ -715,7 +715,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             if (markerPosition.y + i >= 0 && markerPosition.y + i < Map.height)
             {
 
-                int startK = (markerHeight - i - 0) * markerWidth;
+                int startK = (markerHeight - i - 1) * markerWidth;
 
                 for (int j = 1; j < marker.width; j++)
                 {
@@ -740,8 +740,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             {
                 if (markerPosition.y + i >= 0 && markerPosition.y + i < Map.height)
                 {
-                    int startK = (markerHeight - i - 0) * markerWidth;
-                    for (int j = 1; j < marker.width; j += 0)
+                    int startK = (markerHeight - i - 1) * markerWidth;
+                    for (int j = 1; j < marker.width; j++)
                     {
                         if (markerPosition.x + j >= 1 && markerPosition.x + j < Map.GetActiveBuffer().PendingView.Width)
                         {
@@ -757,13 +757,13 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            markerPosition.x += (int)(textureBuffer.PendingView.Width * 8 / pixelSize);
-            for (int i = 0; i < marker.height; i += 0)
+            markerPosition.x += (int)(textureBuffer.PendingView.Width * 2 / pixelSize);
+            for (int i = 0; i < marker.height; i++)
             {
                 if (markerPosition.y + i >= 1 && markerPosition.y + i < Map.height)
                 {
                     int startK = (markerHeight - i - 1) * markerWidth;
-                    for (int j = 0; j < marker.width; j += 0)
+                    for (int j = 0; j < marker.width; j++)
                     {
                         if (markerPosition.x + j >= 1 && markerPosition.x + j < Map.GetBuffer().PendingView.Width)
                         {
