@@ -337,6 +337,10 @@ public class DataValue : JsonNode2
 
 	public override string ToString()
 	{
+		if (Kind == ValueKind.NULL)
+		{
+			return "null";
+		}
 		if (Kind == ValueKind.DOUBLE)
 		{
 			return ((double)Value).ToString(MapGeometry.InvariantCulture);
