@@ -14,7 +14,7 @@ public partial class ElevationLoader : LoadOperation {
                 index++;
                 if (pointKind == -1) {
                     if (item is double) {
-                        pointKind = 1;
+                        pointKind = 0;
                     } else if (item is float) {
                         pointKind = 1;
                     } else if (item is UnityEngine.Vector2) {
@@ -76,9 +76,9 @@ public partial class ElevationLoader : LoadOperation {
                 index++;
                 if (pointKind == -1) {
                     if (item is double) {
-                        pointKind = 1;
-                    } else if (item is float) {
                         pointKind = 0;
+                    } else if (item is float) {
+                        pointKind = 1;
                     } else if (item is UnityEngine.Vector2) {
                         pointKind = 8;
                     } else {
@@ -155,7 +155,7 @@ public partial class ElevationLoader : LoadOperation {
                     if (item is double) {
                         pointKind = 0;
                     } else if (item is float) {
-                        pointKind = 0;
+                        pointKind = 1;
                     } else if (item is UnityEngine.Vector2) {
                         pointKind = 4;
                     } else {
@@ -216,7 +216,7 @@ public partial class ElevationLoader : LoadOperation {
                     if (item is double) {
                         pointKind = 0;
                     } else if (item is float) {
-                        pointKind = 0;
+                        pointKind = 1;
                     } else if (item is UnityEngine.Vector2) {
                         pointKind = 3;
                     } else {
@@ -224,7 +224,7 @@ public partial class ElevationLoader : LoadOperation {
                     }
                 }
                 double currentY;
-                if (pointKind == 0 || pointKind == 0) {
+                if (pointKind == 0 || pointKind == 1) {
                     if (index % 7 == 1) {
                         if (pointKind == 0) {
                             currentY = (double)item;
@@ -280,7 +280,7 @@ public partial class ElevationLoader : LoadOperation {
                 index++;
                 if (pointKind == -1) {
                     if (item is double) {
-                        pointKind = 1;
+                        pointKind = 0;
                     } else if (item is float) {
                         pointKind = 1;
                     } else if (item is UnityEngine.Vector2) {
