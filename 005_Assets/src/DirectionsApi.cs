@@ -23,7 +23,7 @@ public partial class DirectionsApi : LoadOperation {
             /// <summary>
             /// Cycling save.
             /// </summary>
-            [Label("cycling-save")] cyclingSave,
+            [Label("cycling-safe")] cyclingSave,
             /// <summary>
             /// Cycling mountain.
             /// </summary>

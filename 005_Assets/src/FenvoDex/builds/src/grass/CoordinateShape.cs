@@ -19,7 +19,7 @@ public partial class CoordinateShape : LoadOperation
 		cyclingRegular,
 		[RouteProfileName("cycling-road")]
 		cyclingRoad,
-		[RouteProfileName("cycling-save")]
+		[RouteProfileName("cycling-safe")]
 		cyclingSave,
 		[RouteProfileName("cycling-mountain")]
 		cyclingMountain,
