@@ -256,9 +256,9 @@ namespace WelmeTor.UnityApp
                         }
                         else
                         {
-                            _dragWhichPoint = 1;
+                            _dragWhichPoint = 0;
 
-                            _sunLine[1 - _dragWhichPoint] = orbitalcentertolookat - sundir * distancefromcenter;
+                            _sunLine[1 - _dragWhichPoint] = orbitalcentertolookat + sundir * distancefromcenter;
                         }
                     }
 
