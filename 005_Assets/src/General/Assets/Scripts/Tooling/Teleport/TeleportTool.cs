@@ -152,7 +152,7 @@ namespace WelmeTor.UnityApp
 
             if (_pointerManager == null) { base.OnEnable(); }
 
-            if (cancel)
+            if (cancel || this.cancel)
             {
                 _settingLocation = false;
                 return;
