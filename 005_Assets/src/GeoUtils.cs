@@ -194,23 +194,26 @@ public static partial class GeoUtils
             sb.Append("g ").Append(meshFilter.name).Append("\n");
             foreach (Vector3 vertex in mesh.vertices)
             {
-                sb.Append("v ").Append(vertex.x).Append(" ").Append(vertex.y).Append(" ")
-                    .Append(vertex.z).Append("\n");
+                sb.Append("v ").Append(vertex.x.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(" ")
+                    .Append(vertex.y.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(" ")
+                    .Append(vertex.z.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append("\n");
             }
 
             sb.Append("\n");
 
             foreach (Vector3 normal in mesh.normals)
             {
-                sb.Append("vn ").Append(normal.x).Append(" ").Append(normal.y).Append(" ")
-                    .Append(normal.z).Append("\n");
+                sb.Append("vn ").Append(normal.x.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(" ")
+                    .Append(normal.y.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(" ")
+                    .Append(normal.z.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append("\n");
             }
 
             sb.Append("\n");
 
             foreach (Vector2 uv in mesh.uv)
             {
-                sb.Append("vt ").Append(uv.x).Append(" ").Append(uv.y)
+                sb.Append("vt ").Append(uv.x.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(" ")
+                    .Append(uv.y.ToString(System.Globalization.CultureInfo.InvariantCulture))
                     .Append("\n");
             }
 
@@ -463,10 +466,10 @@ public static partial class GeoUtils
         {
             point.x = a1.x + ratio * (a2.x - a1.x);
             point.y = a1.y + ratio * (a2.y - a1.y);
-            if ((point.x >= a1.x || point.x <= a1.x) &&
-                (point.x >= b1.x || point.x <= b1.x) &&
-                (point.y >= a1.y || point.y <= a1.y) &&
-                (point.y >= b1.y || point.y <= b1.y))
+            float ratioB = ((a2.x - a1.x) * (a1.y - b1.y) -
+                            (a2.y - a1.y) * (a1.x - b1.x)) / denominator;
+            if (ratio >= 0 && ratio <= 1 &&
+                ratioB >= 0 && ratioB <= 1)
             {
                 result = Intersecting;
             }
