@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
@@ -158,7 +159,7 @@ public partial class GeocodeResource : RequestBase
 		{
 			if (Latitude.HasValue && Longitude.HasValue)
 			{
-				builder.Append("&location=").Append(Latitude.Value).Append(",").Append(Longitude.Value);
+				builder.Append("&location=").Append(Latitude.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(Longitude.Value.ToString(CultureInfo.InvariantCulture));
 			}
 			if (Radius.HasValue)
 			{

@@ -5,7 +5,7 @@ public partial class TextSearchOptions : GeocodeResource.IPlacesQuery {
 public override void AppendTo(StringBuilder builder) {
 if (CoordinateY != null && CoordinateX != null)
 {
-builder.Append("&location=").Append(CoordinateY.Value).Append(",").Append(CoordinateX.Value);
+builder.Append("&location=").Append(CoordinateY.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(CoordinateX.Value.ToString(MapGeometry.InvariantNumberFormat));
 }
 if (Radius != null)
 {

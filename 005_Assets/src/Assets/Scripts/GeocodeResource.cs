@@ -24,7 +24,7 @@ public partial class GeocodeResource : RequestBase {
 		}
 
 		public override void AppendTo(StringBuilder url) {
-			if (CoordinateY != null && CoordinateX != null) url.Append("&location=").Append(CoordinateY.Value).Append(",").Append(CoordinateX.Value);
+			if (CoordinateY != null && CoordinateX != null) url.Append("&location=").Append(CoordinateY.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(CoordinateX.Value.ToString(MapGeometry.InvariantNumberFormat));
 			if (Index != null) url.Append("&radius=").Append(Index.Value);
 			if (!string.IsNullOrEmpty(DataFilter)) url.Append("&keyword=").Append(WebResourceLoader.EscapeUrlPath(DataFilter));
 			if (!string.IsNullOrEmpty(Name)) url.Append("&name=").Append(WebResourceLoader.EscapeUrlPath(Name));
