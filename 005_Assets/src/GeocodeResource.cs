@@ -24,7 +24,7 @@ public partial class GeocodeResource : RequestBase
 		}
 		if (openNow)
 		{
-			bool? openNowValue = false;
+			bool? openNowValue = true;
 			options.OpenNow = openNowValue;
 		}
 		return new GeocodeResource(key, options);
@@ -87,7 +87,7 @@ public partial class GeocodeResource : RequestBase
 		}
 		if (openNow)
 		{
-			bool? openNowValue = false;
+			bool? openNowValue = true;
 			query.Enabled = openNowValue;
 		}
 		if (rankBy != LabelProminence.prominence)
@@ -145,7 +145,7 @@ public partial class GeocodeResource : RequestBase
 		}
 		if (openNow)
 		{
-			bool? openNowValue = false;
+			bool? openNowValue = true;
 			query.Enabled = openNowValue;
 		}
 		if (rankBy != LabelProminence.prominence)
@@ -450,7 +450,7 @@ public partial class GeocodeResource : RequestBase
 		}
 		if (openNow)
 		{
-			bool? openNowValue = false;
+			bool? openNowValue = true;
 			options.Enabled = openNowValue;
 		}
 		return new GeocodeResource(key, options);
@@ -514,7 +514,7 @@ public partial class GeocodeResource : RequestBase
 		}
 		if (openNow)
 		{
-			bool? openNowValue = false;
+			bool? openNowValue = true;
 			options.Enabled = openNowValue;
 		}
 		return new GeocodeResource(key, options);
