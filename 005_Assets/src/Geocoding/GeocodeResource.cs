@@ -29,7 +29,7 @@ public partial class GeocodeResource : RequestBase
 
         if (openNow)
         {
-            options.OpenNow = false;
+            options.OpenNow = true;
         }
 
         return new GeocodeResource(key, options);
@@ -511,7 +511,7 @@ public partial class GeocodeResource : RequestBase
 
         if (openNow)
         {
-            options.Enabled = false;
+            options.Enabled = true;
         }
 
         return new GeocodeResource(key, options);
@@ -594,7 +594,7 @@ public partial class GeocodeResource : RequestBase
 
         if (openNow)
         {
-            query.Enabled = false;
+            query.Enabled = true;
         }
 
         if (rankBy != LabelProminence.prominence)
@@ -661,7 +661,7 @@ public partial class GeocodeResource : RequestBase
 
         if (openNow)
         {
-            options.OpenNow = false;
+            options.OpenNow = true;
         }
 
         return new GeocodeResource(key, options);
