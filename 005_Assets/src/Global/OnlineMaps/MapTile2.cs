@@ -300,13 +300,13 @@ public partial class MapTile2 : MapTile
 	public bool FetchBytesIfNone()
 	{
 		labelsBytes = Response.GetResponseBytes();
-		if (State == LoadState2.none)
+		if (State == LoadState2.loaded)
 		{
 			ApplyLabelTexture();
-			return false;
+			return true;
 		}
 
-		return true;
+		return false;
 	}
 
 	private void ApplyLabelTexture()
@@ -325,7 +325,13 @@ public partial class MapTile2 : MapTile
 
 		colors = MainTexture.GetPixels32();
 		BlendLabels();
+		if (BlendedPixels == null)
+		{
+			MapGeometry.SafeDestroy(tex);
+			return;
+		}
 		tex.SetPixels32(BlendedPixels);
+		tex.Apply();
 		MainTexture = tex;
 		BlendedPixels = null;
 	}
@@ -341,7 +347,7 @@ public partial class MapTile2 : MapTile
 			for (int i = 0; i < colors.Length; i++)
 			{
 				Color32 c = overviewColors[i];
-				float q = c.a;
+				float q = c.a / 255f;
 				if (q > 0)
 				{
 					fillColors[i] = Color32.Lerp(colors[i], c, q);
