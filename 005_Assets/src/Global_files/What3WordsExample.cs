@@ -22,7 +22,7 @@ namespace SylaRa.OnlineMapsExamples
 
         private void OnMapClick()
         {
-            MapServiceRequest.BuildReverseGeocodeRequest(key, OnlineMapsVector2d.FromVectorFull(OnlineMaps.instance.position), null, MapServiceRequest.DisplayMode.full2).ResultCallback += OnReverseComplete;
+            MapServiceRequest.BuildReverseGeocodeRequest(key, OnlineMapsVector2d.FromVectorFull(OnlineMapsControlBase.instance.GetCoords()), null, MapServiceRequest.DisplayMode.full2).ResultCallback += OnReverseComplete;
         }
 
         private void OnGUI()
