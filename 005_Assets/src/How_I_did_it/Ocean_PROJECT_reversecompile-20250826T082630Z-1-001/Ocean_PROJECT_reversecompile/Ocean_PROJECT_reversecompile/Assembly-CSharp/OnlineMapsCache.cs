@@ -223,7 +223,8 @@ public class OnlineMapsCache : MonoBehaviour, ISavableProvider
     /// <summary> Clears custom cache </summary>
     public void ClearCustomCache()
     {
-        Directory.Delete(GetFileCacheFolder().Append("/CustomCache").ToString(), true);
+        string customCachePath = GetFileCacheFolder().Append("/CustomCache").ToString();
+        if (Directory.Exists(customCachePath)) Directory.Delete(customCachePath, true);
         customCache = new CustomCacheStore();
         customCache.SaveToDisk(this);
     }
@@ -231,7 +232,8 @@ public class OnlineMapsCache : MonoBehaviour, ISavableProvider
     /// <summary> Clears file cache </summary>
     public void ClearFileCache()
     {
-        Directory.Delete(GetFileCacheFolder().Append("/TileCache").ToString(), true);
+        string tileCachePath = GetFileCacheFolder().Append("/TileCache").ToString();
+        if (Directory.Exists(tileCachePath)) Directory.Delete(tileCachePath, true);
         fileCache = new TileCacheStore();
         fileCache.SaveToDisk(this);
     }
@@ -695,6 +697,8 @@ public class OnlineMapsCache : MonoBehaviour, ISavableProvider
 
             T[] itemsCopy = new T[items.Length];
             items.CopyTo(itemsCopy, 0);
+            int countCopy = itemCount;
+            int sizeCopy = TotalSize;
 
             MainThreadDispatcher.PostQueued(() =>
             {
@@ -702,9 +706,9 @@ public class OnlineMapsCache : MonoBehaviour, ISavableProvider
                 writer.Write((byte)'T');
                 writer.Write((byte)'C');
                 writer.Write(FormatVersion);
-                writer.Write(TotalSize);
+                writer.Write(sizeCopy);
 
-                for (int i = 0; i < itemCount; i++)
+                for (int i = 0; i < countCopy; i++)
                 {
                     T item = itemsCopy[i];
                     writer.Write(item.Key);
