@@ -16,6 +16,7 @@ public class DynamicObjectTag : MonoBehaviour
     public bool useSkinnedMesh = false;
 
     private int framesNotRendered = 60;
+    private bool ownsMesh = false;
     public const int framesNotRenderedThreshold = 60;
     [System.NonSerialized]
     public bool sleeping = false;
@@ -90,6 +91,7 @@ public class DynamicObjectTag : MonoBehaviour
             if (smr != null)
             {
                 mesh = new Mesh();
+                ownsMesh = true;
                 skinnedMeshRenderer = smr;
                 skinnedMeshRenderer.BakeMesh(mesh);
             }
@@ -114,5 +116,11 @@ public class DynamicObjectTag : MonoBehaviour
     void OnDisable()
     {
         activeObjects.Remove(this);
+    }
+
+    void OnDestroy()
+    {
+        if (ownsMesh && mesh != null)
+            Destroy(mesh);
     }
 }
