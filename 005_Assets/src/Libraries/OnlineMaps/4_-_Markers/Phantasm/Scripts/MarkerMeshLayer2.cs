@@ -22,7 +22,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (brx < tlx) brx += 360;
 
         int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
-        int tilesetSize = 1 << (zoom & -16);
+        int tilesetSize = 1 << zoom;
 
         double csx, csy;
         Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out csx, out csy);
@@ -68,7 +68,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         else final = new List<OnlineMapsMarker>();
 
         float[] elevations = null;
-        bool needGetElevation = true;
+        bool needGetElevation = false;
 
         int j = 0;
 
