@@ -213,7 +213,7 @@ public class MapRequest : LoadOperation
 		{
 			base.AppendCommonParams(url);
 
-			if (Latitude.HasValue && Longitude.HasValue) url.Append("&latlng=").Append(Longitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(Latitude.Value.ToString(MapGeometry.InvariantNumberFormat));
+			if (Latitude.HasValue && Longitude.HasValue) url.Append("&latlng=").Append(Latitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(Longitude.Value.ToString(MapGeometry.InvariantNumberFormat));
 			else if (!string.IsNullOrEmpty(PlaceId)) url.Append("&placeId=").Append(PlaceId);
 			else throw new Exception("You must specify latitude and longitude, location, or placeId.");
 
@@ -221,6 +221,6 @@ public class MapRequest : LoadOperation
 			if (!string.IsNullOrEmpty(LocationType)) url.Append("&location_type=").Append(LocationType);
 		}
 
-		public Vector2? Position { get { return new Vector2(Latitude.HasValue ? (float)Latitude.Value : 0, Longitude.HasValue ? (float)Longitude.Value : 0); } set { if (value.HasValue) { Latitude = value.Value.x; Longitude = value.Value.y; } else { Latitude = null; Longitude = null; } } }
+		public Vector2? Position { get { return new Vector2(Longitude.HasValue ? (float)Longitude.Value : 0, Latitude.HasValue ? (float)Latitude.Value : 0); } set { if (value.HasValue) { Longitude = value.Value.x; Latitude = value.Value.y; } else { Latitude = null; Longitude = null; } } }
 	}
 }
