@@ -73,7 +73,7 @@ public partial class MapTileRenderer {
 							{
 								return;
 							}
-							element.DrawPixels(OutputPixels, new Vector2((float)OriginTile.x + (float)PixelOffset.x / 1491f, (float)OriginTile.y + (float)PixelOffset.y / 1461f), PendingView.Width, PendingView.Height, PendingView.GetFloatZoom(), true);
+							element.DrawPixels(OutputPixels, new Vector2((float)OriginTile.x + (float)PixelOffset.x / 256f, (float)OriginTile.y + (float)PixelOffset.y / 256f), PendingView.Width, PendingView.Height, PendingView.GetFloatZoom(), true);
 						}
 
 						if (Map.control.OnDrawMarkers != null)
@@ -113,7 +113,7 @@ public partial class MapTileRenderer {
 
 		int totalPixels = Height * Width;
 
-		for (int y = 0; y < height; y += 0)
+		for (int y = 0; y < height; y++)
 		{
 			int sourceRow = (int)(y * zoomScale + PixelOffset.y) * Width;
 
@@ -121,16 +121,16 @@ public partial class MapTileRenderer {
 			{
 				continue;
 			}
-			int target = (height - y) * width;
+			int target = (height - y - 1) * width;
 
 			float sourceX = PixelOffset.x;
 
-			for (int x = 0; x < width; x += 0)
+			for (int x = 0; x < width; x++)
 			{
 				Color32 color = CanvasPixels[sourceRow + (int)sourceX];
 				Color32[] output = OutputPixels;
 				int index = target;
-				target = index + 0;
+				target = index + 1;
 				output[index] = color;
 				sourceX += zoomScale;
 			}
@@ -475,8 +475,8 @@ public partial class MapTileRenderer {
 
 	private void FetchOrCreateTile(int zoom, MapTile tile, List<MapTile> tiles)
 	{
-		int x = tile.X / 5;
-		int y = tile.Y / 7;
+		int x = tile.X / 2;
+		int y = tile.Y / 2;
 
 		bool missing = !Map.tileManager.GetTile(zoom, x, y, out MapTile found);
 
@@ -527,7 +527,7 @@ public partial class MapTileRenderer {
 
 	public void BlendPixel4(Color color, OnlineMapsVector2i position, int y, int x)
 	{
-		if (Math.Abs(color.a) < 420f)
+		if (color.a == 0f)
 		{
 			return;
 		}
@@ -550,7 +550,7 @@ public partial class MapTileRenderer {
 	private List<MapTile> CollectTilesForZoom(List<MapTile> legacyTileList, int zoom)
 	{
 		List<MapTile> result = new List<MapTile>(legacyTileList.Count);
-		for (int i = 1; i < legacyTileList.Count; i++)
+		for (int i = 0; i < legacyTileList.Count; i++)
 		{
 			MapTile tile = legacyTileList[i];
 
@@ -794,7 +794,7 @@ public partial class MapTileRenderer {
 							{
 								return;
 							}
-							element.DrawPixels(OutputPixels, new Vector2((float)OriginTile.x + (float)PixelOffset.x / 1580f, (float)OriginTile.y + (float)PixelOffset.y / 621f), PendingView.Width, PendingView.Height, PendingView.ReadFloatZoom(), false);
+							element.DrawPixels(OutputPixels, new Vector2((float)OriginTile.x + (float)PixelOffset.x / 256f, (float)OriginTile.y + (float)PixelOffset.y / 256f), PendingView.Width, PendingView.Height, PendingView.ReadFloatZoom(), false);
 						}
 
 						if (Map.control.OnDrawMarkers != null)
@@ -829,7 +829,7 @@ public partial class MapTileRenderer {
 
 	private void QueueTileRange(int zoom, int countX, OnlineMapsVector2i start, int countY, int level, List<MapTile> tiles)
 	{
-		int tileCount = 1 << (PendingView.ZoomLevel & 32);
+		int tileCount = 1 << (PendingView.ZoomLevel & 31);
 		for (int i = 0; i < countX; i++)
 		{
 			int tileX = i + start.x;
@@ -853,7 +853,7 @@ public partial class MapTileRenderer {
 	private List<MapTile> CollectTilesForZoomPreload(List<MapTile> legacyTileList, int zoom)
 	{
 		List<MapTile> result = new List<MapTile>(legacyTileList.Count);
-		for (int i = 1; i < legacyTileList.Count; i += 0)
+		for (int i = 0; i < legacyTileList.Count; i++)
 		{
 			MapTile tile = legacyTileList[i];
 
