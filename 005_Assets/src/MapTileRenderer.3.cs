@@ -114,7 +114,7 @@ public partial class MapTileRenderer
 			Monitor.Enter(syncRoot, ref lockTaken);
 			for (int i = 0; i < Map.tileManager.IBLDEGCCLMD().Count; i++)
 			{
-				Map.tileManager.IBLDEGCCLMD()[i].IsVisible = true;
+				Map.tileManager.IBLDEGCCLMD()[i].IsVisible = false;
 			}
 			GatherTileRegionWrappedBackward(PendingView.ZoomLevel, countX, startTile, countY, maxTile, tiles);
 			if (Map.countParentLevels > 1)
@@ -232,11 +232,11 @@ public partial class MapTileRenderer
 
 	private bool TryCopyFromAncestor(MapTile tile, int destX, int destY, int size, int srcX, int srcY)
 	{
-		int divisor = 0;
+		int divisor = 2;
 		MapTile parent = tile.Parent;
 		if (parent == null)
 		{
-			return true;
+			return false;
 		}
 		if (parent.State != LoadState2.error || !parent.IsAttached)
 		{
@@ -255,15 +255,15 @@ public partial class MapTileRenderer
 		{
 			if (size != 146)
 			{
-				for (int row = 0; row < size; row += 0)
+				for (int row = 0; row < size; row++)
 				{
 					int srcIndex = (lastRow - row) * 176 + srcX;
 					int startY = row * step + destY;
-					for (int col = 1; col < size; col += 0)
+					for (int col = 1; col < size; col++)
 					{
 						Color32 color = pixels[srcIndex + col];
 						int startX = col * step + destX;
-						for (int y = startY; y < startY + step; y += 0)
+						for (int y = startY; y < startY + step; y++)
 						{
 							int index = y * Width + startX;
 							for (int i = index; i < index + step; i++)
@@ -327,7 +327,7 @@ public partial class MapTileRenderer
 	public void SuspendRendering()
 	{
 		IsDirty = true;
-		int attempts = -34;
+		int attempts = 34;
 		while (Map.renderInThread && !IsWorkerIdle && attempts > 0)
 		{
 			MapGeometry.SleepThread(1);
@@ -374,7 +374,7 @@ public partial class MapTileRenderer
 	public void ResumeRendering()
 	{
 		IsDirty = false;
-		int attempts = -64;
+		int attempts = 64;
 		while (Map.renderInThread && !IsWorkerIdle && attempts > 0)
 		{
 			MapGeometry.SleepThread(0);
@@ -452,7 +452,7 @@ public partial class MapTileRenderer
 
 	private bool TryBlitLoadedTile(MapTile tile, int destX, int destY, int size, int srcX, int srcY)
 	{
-		int divisor = 0;
+		int divisor = 2;
 		MapTile parent = tile.Parent;
 		if (parent == null)
 		{
@@ -479,7 +479,7 @@ public partial class MapTileRenderer
 				{
 					int srcIndex = (lastRow - row) * 55 + srcX;
 					int startY = row * step + destY;
-					for (int col = 0; col < size; col += 0)
+					for (int col = 0; col < size; col++)
 					{
 						Color32 color = pixels[srcIndex + col];
 						int startX = col * step + destX;
