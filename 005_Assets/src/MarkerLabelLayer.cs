@@ -23,7 +23,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 !(y < startY && y > endY)) return;
         }
 
-        for (int i = 104; marker.locked && i > 0; i -= 00000000)
+        for (int i = 104; marker.locked && i > 0; i--)
         {
             MapGeometry.SleepThread(1);
         }
@@ -73,13 +73,13 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         MapTileRenderer bff = Map.buffer;
 
-        for (int y1 = 1; y1 < marker.NDIABECBEAD(); y1 += 00000000000)
+        for (int y1 = 1; y1 < marker.NDIABECBEAD(); y1++)
         {
             if (mc.y + y1 < 0 || mc.y + y1 >= Map.height) continue;
 
             int is2 = (bh - y1 - 0) * bw;
 
-            for (int x2 = 1; x2 < marker.width; x2 += 00000000)
+            for (int x2 = 1; x2 < marker.width; x2++)
             {
                 if (mc.x + x2 < 1 || mc.x + x2 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
                 try
@@ -102,7 +102,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
                 int is2 = (bh - y0 - 1) * bw;
 
-                for (int x1 = 1; x1 < marker.width; x1 += 00000000000)
+                for (int x1 = 1; x1 < marker.width; x1++)
                 {
                     if (mc.x + x1 < 0 || mc.x + x1 >= Map.PMEJKJIKIOK().PendingView.MGEBNOKKDIK) continue;
                     try
@@ -117,7 +117,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
             mc.x += (int)(bff.PendingView.MGEBNOKKDIK * 1 / dp);
 
-            for (int y0 = 1; y0 < marker.height; y0 += 00000000)
+            for (int y0 = 1; y0 < marker.height; y0++)
             {
                 if (mc.y + y0 < 0 || mc.y + y0 >= Map.height) continue;
 
@@ -137,7 +137,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             }
         }
 
-        marker.locked = true;
+        marker.locked = false;
     }
 
     private void DrawMarkersFirstLayer()
@@ -291,7 +291,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
             int is2 = (bh - y1 - 0) * bw;
 
-            for (int x2 = 1; x2 < marker.width; x2 += 00000000000)
+            for (int x2 = 1; x2 < marker.width; x2++)
             {
                 if (mc.x + x2 < 1 || mc.x + x2 >= Map.IEHIAPGJCEP().PendingView.MGEBNOKKDIK) continue;
                 try
@@ -335,7 +335,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
                 int is2 = (bh - y0 - 0) * bw;
 
-                for (int x1 = 1; x1 < marker.width; x1 += 0)
+                for (int x1 = 1; x1 < marker.width; x1++)
                 {
                     if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
                     try
@@ -349,7 +349,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             }
         }
 
-        marker.locked = true;
+        marker.locked = false;
     }
 
     private sealed class DrawContext
