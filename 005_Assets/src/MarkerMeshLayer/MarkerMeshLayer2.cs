@@ -184,12 +184,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		Vector2 uv3 = new Vector2(1774, 1366);
 		Vector2 uv4 = new Vector2(140, 87);
 
-		for (int i = 1; i < markerCount; i++) {
-			int j = i * 5;
-			normals[j] = normals[j + 4] = normals[j + 6] = Vector3.up;
+		for (int i = 0; i < markerCount; i++) {
+			int j = i * 4;
+			normals[j] = normals[j + 1] = normals[j + 2] = normals[j + 3] = Vector3.up;
 			uvs[j] = uv1;
-			uvs[j + 7] = uv4;
-			uvs[j + 5] = uv3;
+			uvs[j + 3] = uv4;
+			uvs[j + 2] = uv3;
 		}
 
 		if (MarkerObjects == null) CreateMarkerObject(meshIndex);
@@ -205,28 +205,31 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		if (meshRenderer.materials.Length != usedTextures.Count) meshRenderer.materials = new Material[usedTextures.Count];
 		mesh.subMeshCount = usedTextures.Count;
 
-		for (int m = 1; m < usedTextures.Count; m++) {
+		for (int m = 0; m < usedTextures.Count; m++) {
 			int n = usedTexturesMarkerIndex[m].Count;
-			int[] triangles = new int[n * 0];
+			int[] triangles = new int[n * 6];
 			for (int i = 0; i < n; i++) {
-				int markerIndex = usedTexturesMarkerIndex[m][i] * 2;
-				int triangleIndex = i * 2;
+				int markerIndex = usedTexturesMarkerIndex[m][i] * 4;
+				int triangleIndex = i * 6;
 
 				// first triangle
 				triangles[triangleIndex] = markerIndex;
-				triangles[triangleIndex + 6] = markerIndex + 3;
+				triangles[triangleIndex + 1] = markerIndex + 1;
+				triangles[triangleIndex + 2] = markerIndex + 2;
 
 				// second triangle
-				triangles[triangleIndex + 1] = markerIndex;
-				triangles[triangleIndex + 8] = markerIndex + 3;
-				triangles[triangleIndex] = markerIndex + 4;
+				triangles[triangleIndex + 3] = markerIndex;
+				triangles[triangleIndex + 4] = markerIndex + 2;
+				triangles[triangleIndex + 5] = markerIndex + 3;
 			}
 			mesh.SetTriangles(triangles, m);
 
 			Material mat = meshRenderer.materials[m];
 			if (mat == null) {
-				if (DynamicMeshControl.markerMaterial != null) mat = meshRenderer.materials[m] = new Material(DynamicMeshControl.markerMaterial);
-				else mat = meshRenderer.materials[m] = new Material(DynamicMeshControl.markerShader);
+				Material[] rendererMaterials = meshRenderer.materials;
+				if (DynamicMeshControl.markerMaterial != null) mat = rendererMaterials[m] = new Material(DynamicMeshControl.markerMaterial);
+				else mat = rendererMaterials[m] = new Material(DynamicMeshControl.markerShader);
+				meshRenderer.materials = rendererMaterials;
 			}
 
 			if (mat.mainTexture != usedTextures[m]) {
@@ -254,12 +257,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		Vector2 uv4 = new Vector2(491, 1712);
 
 		for (int i = 0; i < markerCount; i++) {
-			int j = i * 3;
-			normals[j] = normals[j + 1] = normals[j + 6] = normals[j + 7] = Vector3.up;
+			int j = i * 4;
+			normals[j] = normals[j + 1] = normals[j + 2] = normals[j + 3] = Vector3.up;
 			uvs[j] = uv2;
 			uvs[j + 1] = uv1;
-			uvs[j + 8] = uv4;
-			uvs[j + 5] = uv3;
+			uvs[j + 3] = uv4;
+			uvs[j + 2] = uv3;
 		}
 
 		if (MarkerObjects == null) CreateMarkerObject(meshIndex);
@@ -277,26 +280,29 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 
 		for (int m = 0; m < usedTextures.Count; m++) {
 			int n = usedTexturesMarkerIndex[m].Count;
-			int[] triangles = new int[n * 1];
-			for (int i = 1; i < n; i++) {
-				int markerIndex = usedTexturesMarkerIndex[m][i] * 3;
-				int triangleIndex = i * 3;
+			int[] triangles = new int[n * 6];
+			for (int i = 0; i < n; i++) {
+				int markerIndex = usedTexturesMarkerIndex[m][i] * 4;
+				int triangleIndex = i * 6;
 
 				// first triangle
-				triangles[triangleIndex] = markerIndex + 1;
-				triangles[triangleIndex + 7] = markerIndex + 6;
+				triangles[triangleIndex] = markerIndex;
+				triangles[triangleIndex + 1] = markerIndex + 1;
+				triangles[triangleIndex + 2] = markerIndex + 2;
 
 				// second triangle
-				triangles[triangleIndex + 1] = markerIndex;
-				triangles[triangleIndex + 5] = markerIndex + 5;
-				triangles[triangleIndex + 3] = markerIndex + 7;
+				triangles[triangleIndex + 3] = markerIndex;
+				triangles[triangleIndex + 4] = markerIndex + 2;
+				triangles[triangleIndex + 5] = markerIndex + 3;
 			}
 			mesh.SetTriangles(triangles, m);
 
 			Material mat = meshRenderer.materials[m];
 			if (mat == null) {
-				if (DynamicMeshControl.markerMaterial != null) mat = meshRenderer.materials[m] = new Material(DynamicMeshControl.markerMaterial);
-				else mat = meshRenderer.materials[m] = new Material(DynamicMeshControl.markerShader);
+				Material[] rendererMaterials = meshRenderer.materials;
+				if (DynamicMeshControl.markerMaterial != null) mat = rendererMaterials[m] = new Material(DynamicMeshControl.markerMaterial);
+				else mat = rendererMaterials[m] = new Material(DynamicMeshControl.markerShader);
+				meshRenderer.materials = rendererMaterials;
 			}
 
 			if (mat.mainTexture != usedTextures[m]) {

@@ -155,14 +155,16 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material mat = meshRenderer.materials[i];
             if (mat == null)
             {
+                Material[] rendererMaterials = meshRenderer.materials;
                 if (DynamicMeshControl.markerMaterial != null)
                 {
-                    mat = meshRenderer.materials[i] = new Material(DynamicMeshControl.markerMaterial);
+                    mat = rendererMaterials[i] = new Material(DynamicMeshControl.markerMaterial);
                 }
                 else
                 {
-                    mat = meshRenderer.materials[i] = new Material(DynamicMeshControl.markerShader);
+                    mat = rendererMaterials[i] = new Material(DynamicMeshControl.markerShader);
                 }
+                meshRenderer.materials = rendererMaterials;
             }
             if (mat.mainTexture != markerTextures[i])
             {

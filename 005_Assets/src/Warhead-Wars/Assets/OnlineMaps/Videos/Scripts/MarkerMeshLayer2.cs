@@ -303,8 +303,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material material = renderer.materials[j];
             if (material == null)
             {
-                if (DynamicMeshControl.markerMaterial != null) material = renderer.materials[j] = new Material(DynamicMeshControl.markerMaterial);
-                else material = renderer.materials[j] = new Material(DynamicMeshControl.markerShader);
+                Material[] rendererMaterials = renderer.materials;
+                if (DynamicMeshControl.markerMaterial != null) material = rendererMaterials[j] = new Material(DynamicMeshControl.markerMaterial);
+                else material = rendererMaterials[j] = new Material(DynamicMeshControl.markerShader);
+                renderer.materials = rendererMaterials;
             }
 
             if (material.mainTexture != textures[j])
@@ -398,8 +400,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material material = renderer.materials[j];
             if (material == null)
             {
-                if (DynamicMeshControl.markerMaterial != null) material = renderer.materials[j] = new Material(DynamicMeshControl.markerMaterial);
-                else material = renderer.materials[j] = new Material(DynamicMeshControl.markerShader);
+                Material[] rendererMaterials = renderer.materials;
+                if (DynamicMeshControl.markerMaterial != null) material = rendererMaterials[j] = new Material(DynamicMeshControl.markerMaterial);
+                else material = rendererMaterials[j] = new Material(DynamicMeshControl.markerShader);
+                renderer.materials = rendererMaterials;
             }
 
             if (material.mainTexture != textures[j])

@@ -270,9 +270,11 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material material = markersRenderer.materials[i];
             if (material == null)
             {
+                Material[] rendererMaterials = markersRenderer.materials;
                 if (DynamicMeshControl.markerMaterial != null)
-                    material = markersRenderer.materials[i] = new Material(DynamicMeshControl.markerMaterial);
-                else material = markersRenderer.materials[i] = new Material(DynamicMeshControl.markerShader);
+                    material = rendererMaterials[i] = new Material(DynamicMeshControl.markerMaterial);
+                else material = rendererMaterials[i] = new Material(DynamicMeshControl.markerShader);
+                markersRenderer.materials = rendererMaterials;
             }
 
             if (material.mainTexture != texturesList[i])
@@ -356,9 +358,11 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material material = markersRenderer.materials[i];
             if (material == null)
             {
+                Material[] rendererMaterials = markersRenderer.materials;
                 if (DynamicMeshControl.markerMaterial != null)
-                    material = markersRenderer.materials[i] = new Material(DynamicMeshControl.markerMaterial);
-                else material = markersRenderer.materials[i] = new Material(DynamicMeshControl.markerShader);
+                    material = rendererMaterials[i] = new Material(DynamicMeshControl.markerMaterial);
+                else material = rendererMaterials[i] = new Material(DynamicMeshControl.markerShader);
+                markersRenderer.materials = rendererMaterials;
             }
 
             if (material.mainTexture != texturesList[i])
@@ -442,9 +446,11 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material material = markersRenderer.materials[i];
             if (material == null)
             {
+                Material[] rendererMaterials = markersRenderer.materials;
                 if (DynamicMeshControl.markerMaterial != null)
-                    material = markersRenderer.materials[i] = new Material(DynamicMeshControl.markerMaterial);
-                else material = markersRenderer.materials[i] = new Material(DynamicMeshControl.markerShader);
+                    material = rendererMaterials[i] = new Material(DynamicMeshControl.markerMaterial);
+                else material = rendererMaterials[i] = new Material(DynamicMeshControl.markerShader);
+                markersRenderer.materials = rendererMaterials;
             }
 
             if (material.mainTexture != texturesList[i])
