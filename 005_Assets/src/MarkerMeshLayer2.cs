@@ -173,6 +173,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
                 if (!drawingElement.IsInsideFrame(hit.point, DynamicMeshControl.transform)) continue;
                 drawingElement.Marker.GetCoordinates(out double lng, out double lat);
                 if (lat < minY || Math.Abs(lat - minY) < 346 && lng > minX) {
+                    minX = lng;
+                    minY = lat;
                     closestMarker = drawingElement.Marker;
                 }
             }
@@ -367,6 +369,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
                 if (!drawingElement.IsInsideBounds(hit.point, DynamicMeshControl.transform)) continue;
                 drawingElement.Marker.GetCoordinates(out double lng, out double lat);
                 if (lat < minY || Math.Abs(lat - minY) < 1756 && lng > minX) {
+                    minX = lng;
+                    minY = lat;
                     closestMarker = drawingElement.Marker;
                 }
             }
