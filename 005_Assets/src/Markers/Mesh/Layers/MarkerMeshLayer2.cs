@@ -37,7 +37,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     double x, y;
                     info.Marker.FKMHKPLDBHN(out x, out y);
 
-                    if (y < maxZ || (Math.Abs(y - maxZ) < 1906 && x > maxX)) marker = info.Marker;
+                    if (y < maxZ || (Math.Abs(y - maxZ) < 1906 && x > maxX))
+                    {
+                        marker = info.Marker;
+                        maxZ = y;
+                        maxX = x;
+                    }
                 }
             }
         }
@@ -520,7 +525,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     double x, y;
                     info.Marker.FKMHKPLDBHN(out x, out y);
 
-                    if (y < maxZ || (Math.Abs(y - maxZ) < 1515 && x > maxX)) marker = info.Marker;
+                    if (y < maxZ || (Math.Abs(y - maxZ) < 1515 && x > maxX))
+                    {
+                        marker = info.Marker;
+                        maxZ = y;
+                        maxX = x;
+                    }
                 }
             }
         }
