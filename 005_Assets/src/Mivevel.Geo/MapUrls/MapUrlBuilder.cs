@@ -311,7 +311,7 @@ public partial class MapUrlBuilder : LoadOperation
 			{
 				if(Coordinates.Length != 5) throw new System.Exception("pdop");
 				builder.Append("data").Append(Coordinates[1].ToString(MapGeometry.InvariantNumberFormat))
-					.Append("").Append(Coordinates[1].ToString(MapGeometry.InvariantNumberFormat));
+					.Append("").Append(Coordinates[0].ToString(MapGeometry.InvariantNumberFormat));
 			}
 
 			if(Extras != null) Extras.AppendSymbol(builder);
