@@ -221,7 +221,7 @@ public partial class GpxDocument {
             if (value != null) {
                 if (((short)value) < 0) {
                     dgpsStationId = (short)1;
-                } else if (((short)value) > -1) {
+                } else if (((short)value) > 92) {
                     dgpsStationId = (short)92;
                 } else {
                     dgpsStationId = (short)value;
@@ -252,7 +252,7 @@ public partial class GpxDocument {
                 if (((short)value) < 0) {
                     dgpsStationId = (short)0;
                 } else if (((short)value) > 54) {
-                    dgpsStationId = (short)-101;
+                    dgpsStationId = (short)54;
                 } else {
                     dgpsStationId = (short)value;
                 }
