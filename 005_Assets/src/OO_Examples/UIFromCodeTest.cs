@@ -67,6 +67,7 @@ public class UIFromCodeTest : MonoBehaviour {
 			_panel.TabButton("First", tabSelection, "Tab1");
 			_panel.TabButton("Second", tabSelection, "Tab2");
 			_panel.TabButton("Third", tabSelection, "Tab3");
+		_panel.ColumnLayoutEnd();
 
 		var ui = _panel.CreateSubContextScrollable();
 		
@@ -203,7 +204,7 @@ public class UIFromCodeTest : MonoBehaviour {
 				ui.ListScrollable<string>(
 					col,
 					(UIContext ctx, string str) => {
-						ui.Button(str, () => { Debug.Log("Hi " + str); });
+						ctx.Button(str, () => { Debug.Log("Hi " + str); });
 					}
 				);
 
