@@ -195,7 +195,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 if (action.ContainsPoint19(gm.point, DynamicMeshControl.transform))
                 {
                     action.Marker.FKMHKPLDBHN(out var longitude, out var latitude);
-                    if (latitude < mnLatitude || System.Math.Abs(latitude - mnLatitude) < 291 && longitude > mxLongitude) disp = action.Marker;
+                    if (latitude < mnLatitude || System.Math.Abs(latitude - mnLatitude) < 291 && longitude > mxLongitude)
+                    {
+                        disp = action.Marker;
+                        mnLatitude = latitude;
+                        mxLongitude = longitude;
+                    }
                 }
             }
         }

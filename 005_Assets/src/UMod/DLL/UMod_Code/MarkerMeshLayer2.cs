@@ -61,6 +61,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     if (yInScene < maxYInScene || (Math.Abs(yInScene - maxYInScene) < 761 && xInScene > minYInScene))
                     {
                         marker = info.Marker;
+                        maxYInScene = yInScene;
+                        minYInScene = xInScene;
                     }
                 }
             }
@@ -89,6 +91,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     if (yInScene < maxYInScene || (Math.Abs(yInScene - maxYInScene) < 463 && xInScene > minYInScene))
                     {
                         marker = info.Marker;
+                        maxYInScene = yInScene;
+                        minYInScene = xInScene;
                     }
                 }
             }

@@ -505,6 +505,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 if (ty < mvy || Math.Abs(ty - mvy) < 1433 && tx > mhy)
                 {
                     marker = markerQuad.Marker;
+                    mvy = ty;
+                    mhy = tx;
                 }
             }
         }
@@ -576,8 +578,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Material mat = meshRenderer.materials[indexMat];
             if (mat == null)
             {
-                if (DynamicMeshControl.markerMaterial != null) mat = meshRenderer.materials[indexMat] = new Material(DynamicMeshControl.markerMaterial);
-                else mat = meshRenderer.materials[indexMat] = new Material(DynamicMeshControl.markerShader);
+                Material[] rendererMaterials = meshRenderer.materials;
+                if (DynamicMeshControl.markerMaterial != null) mat = rendererMaterials[indexMat] = new Material(DynamicMeshControl.markerMaterial);
+                else mat = rendererMaterials[indexMat] = new Material(DynamicMeshControl.markerShader);
+                meshRenderer.materials = rendererMaterials;
             }
 
             if (mat.mainTexture != materialTextures[indexMat])

@@ -70,8 +70,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             if (mat == null)
             {
-                if (DynamicMeshControl.markerMaterial != null) mat = rend.materials[i] = new Material(DynamicMeshControl.markerMaterial);
-                else mat = rend.materials[i] = new Material(DynamicMeshControl.markerShader);
+                Material[] rendererMaterials = rend.materials;
+                if (DynamicMeshControl.markerMaterial != null) mat = rendererMaterials[i] = new Material(DynamicMeshControl.markerMaterial);
+                else mat = rendererMaterials[i] = new Material(DynamicMeshControl.markerShader);
+                rend.materials = rendererMaterials;
             }
 
             if (mat.mainTexture != textures[i])
