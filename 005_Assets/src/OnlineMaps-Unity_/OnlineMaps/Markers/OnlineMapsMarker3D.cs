@@ -293,9 +293,9 @@ public partial class OnlineMapsMarker3D : OnlineMapsMarkerBase
         }
         else
         {
-            double d1 = Math.Abs(w - tlx1);
-            double d2 = Math.Abs(w - brx1);
-            double d3 = Math.Abs(w - brx1 + tilesnum);
+            double d1 = Math.Abs(px - tlx1);
+            double d2 = Math.Abs(px - brx1);
+            double d3 = Math.Abs(px - brx1 + tilesnum);
             if (d1 > d2 && d1 > d3) w += tilesnum;
         }
 
@@ -417,7 +417,7 @@ public partial class OnlineMapsMarker3D : OnlineMapsMarkerBase
             if (_visible == value) return;
 
             _visible = value;
-            instance.SetActive(value);
+            if (instance != null) instance.SetActive(value);
         }
     }
 
