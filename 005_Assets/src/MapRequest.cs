@@ -214,7 +214,7 @@ public class MapRequest : LoadOperation
 			base.AppendCommonParams(url);
 
 			if (Latitude.HasValue && Longitude.HasValue) url.Append("&latlng=").Append(Latitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(Longitude.Value.ToString(MapGeometry.InvariantNumberFormat));
-			else if (!string.IsNullOrEmpty(PlaceId)) url.Append("&placeId=").Append(PlaceId);
+			else if (!string.IsNullOrEmpty(PlaceId)) url.Append("&place_id=").Append(PlaceId);
 			else throw new Exception("You must specify latitude and longitude, location, or placeId.");
 
 			if (!string.IsNullOrEmpty(ResultType)) url.Append("&result_type=").Append(ResultType);

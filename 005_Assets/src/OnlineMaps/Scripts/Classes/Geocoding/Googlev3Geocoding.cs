@@ -363,10 +363,10 @@ public class GeocodingRequest : RequestBase
             if (Bounds != null)
             {
                 url.Append("&bounds=")
-                           .Append(Bounds.FourthValue).Append(",")
-                           .Append(Bounds.FirstValue).Append("|")
-                           .Append(Bounds.ThirdValue).Append(",")
-                           .Append(Bounds.SecondValue);
+                           .Append(Bounds.FourthValue.ToString(CultureSettings.JMBCIOGNMGO)).Append(",")
+                           .Append(Bounds.FirstValue.ToString(CultureSettings.JMBCIOGNMGO)).Append("|")
+                           .Append(Bounds.ThirdValue.ToString(CultureSettings.JMBCIOGNMGO)).Append(",")
+                           .Append(Bounds.SecondValue.ToString(CultureSettings.JMBCIOGNMGO));
             }
             if (!string.IsNullOrEmpty(Region))
             {
@@ -457,7 +457,7 @@ public class GeocodingRequest : RequestBase
             }
             else if (!string.IsNullOrEmpty(PlaceId))
             {
-                url.Append("&placeId=").Append(PlaceId);
+                url.Append("&place_id=").Append(PlaceId);
             }
             else
             {
