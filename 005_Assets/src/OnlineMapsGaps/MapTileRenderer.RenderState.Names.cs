@@ -72,7 +72,7 @@ public partial class MapTileRenderer
         public float GetFloatZoom() { return GetZoom(); }
         public float ReadFloatZoom() { return GetZoom(); }
         public float KBFMFLFIOCN() { return GetZoom(); }
-        public float GetZoomFactor() { return GetZoom(); }
+        public float GetZoomFactor() { return ZoomScale; }
         public void SetFloatZoom(float value) { SetZoomLevel(value); }
         public void UpdateFloatZoom(float value) { SetZoomLevel(value); }
         public void SetZoom(float value) { SetZoomLevel(value); }
