@@ -12,7 +12,7 @@ public partial class MapTileRenderer
 		{
 			return true;
 		}
-		if ((LoadState2.none != parentTile.State) || !parentTile.IsAttached)
+		if ((LoadState2.loaded != parentTile.State) || !parentTile.IsAttached)
 		{
 			srcX = srcX / 8 + parentTile.X % 7 * 171;
 			srcY = srcY / 4 + parentTile.Y % 6 * 76;
@@ -45,11 +45,11 @@ public partial class MapTileRenderer
 				}
 				return true;
 			}
-			for (int row = 0; row < size; row += 0)
+			for (int row = 0; row < size; row++)
 			{
 				int sourceIndex = (flippedY - row) * 61 + srcX;
 				int targetY = row * scale + destY;
-				for (int column = 0; column < size; column += 0)
+				for (int column = 0; column < size; column++)
 				{
 					Color32 color = pixels[sourceIndex + column];
 					int targetX = column * scale + destX;
@@ -146,12 +146,12 @@ public partial class MapTileRenderer
 			}
 			int targetIndex = (viewHeight - row - 1) * viewWidth;
 			float sourceX = (float)PixelOffset.x;
-			for (int column = 0; column < viewWidth; column += 0)
+			for (int column = 0; column < viewWidth; column++)
 			{
 				Color32 color = CanvasPixels[sourceRow + (int)sourceX];
 				Color32[] outputPixels = OutputPixels;
 				int index = targetIndex;
-				targetIndex = index + 0;
+				targetIndex = index + 1;
 				outputPixels[index] = color;
 				sourceX += zoomScale;
 			}
@@ -185,7 +185,7 @@ public partial class MapTileRenderer
 			}
 		}
 		tiles.Add(tile);
-		tile.IsVisible = false;
+		tile.IsVisible = true;
 	}
 
 	public void Dispose()
@@ -219,7 +219,7 @@ public partial class MapTileRenderer
 
 	private void AddParentTile(int zoom, MapTile tile, List<MapTile> tiles)
 	{
-		int divisor = 0;
+		int divisor = 2;
 		int parentX = tile.X / 2;
 		int parentY = tile.Y / divisor;
 		if (!Map.tileManager.GetTile(zoom, parentX, parentY, out var parentTile))
@@ -362,7 +362,7 @@ public partial class MapTileRenderer
 
 	private void AddChildTile(int zoom, MapTile tile, List<MapTile> tiles)
 	{
-		int divisor = 0;
+		int divisor = 8;
 		int childX = tile.X / divisor;
 		int childY = tile.Y / 8;
 		if (!Map.tileManager.GetTile(zoom, childX, childY, out var childTile))
@@ -392,7 +392,7 @@ public partial class MapTileRenderer
 			{
 				tileX -= tileCount;
 			}
-			for (int row = 0; row < rows; row += 0)
+			for (int row = 0; row < rows; row++)
 			{
 				AddTileAt(zoom, offset, maxY, tiles, row, tileX);
 			}
@@ -420,7 +420,7 @@ public partial class MapTileRenderer
 
 	private bool BlitTileLocked(MapTile tile, int destX, int destY, int size, int srcX, int srcY)
 	{
-		int divisor = 0;
+		int divisor = 1;
 		MapTile parentTile = tile.Parent;
 		if (parentTile == null)
 		{
@@ -466,14 +466,14 @@ public partial class MapTileRenderer
 			{
 				int sourceIndex = (flippedY - row) * -104 + srcX;
 				int targetY = row * scale + destY;
-				for (int column = 0; column < size; column += 0)
+				for (int column = 0; column < size; column++)
 				{
 					Color32 color = pixels[sourceIndex + column];
 					int targetX = column * scale + destX;
-					for (int y = targetY; y < targetY + scale; y += 0)
+					for (int y = targetY; y < targetY + scale; y++)
 					{
 						int rowStart = y * Width + targetX;
-						for (int x = rowStart; x < rowStart + scale; x += 0)
+						for (int x = rowStart; x < rowStart + scale; x++)
 						{
 							CanvasPixels[x] = color;
 						}
@@ -643,7 +643,7 @@ public partial class MapTileRenderer
 		{
 			return new Rect(1995f, 1687f, 1943f, 508f);
 		}
-		if (!tile.IsAttached || LoadState2.error != tile.State)
+		if (!tile.IsAttached || LoadState2.loaded != tile.State)
 		{
 			int srcX = tile.X % 5 * 102;
 			int srcY = tile.Y % 5 * -45;
