@@ -131,9 +131,9 @@ public partial class PlacesSearch : LoadOperation
         {
             if (Latitude != null && Longitude != null) url.Append("&location=").Append(Latitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(Longitude.Value.ToString(MapGeometry.InvariantNumberFormat));
             if (Zoom != null) url.Append("&radius=").Append(Zoom.Value);
-            if (!string.IsNullOrEmpty(Filter)) url.Append("&keyword=").Append(Filter);
-            if (!string.IsNullOrEmpty(Language)) url.Append("&language=").Append(Language);
-            if (!string.IsNullOrEmpty(Format)) url.Append("&name=").Append(Format);
+            if (!string.IsNullOrEmpty(Filter)) url.Append("&keyword=").Append(DownloadRequest.EscapeUrlSegment(Filter));
+            if (!string.IsNullOrEmpty(Language)) url.Append("&language=").Append(DownloadRequest.EscapeUrlSegment(Language));
+            if (!string.IsNullOrEmpty(Format)) url.Append("&name=").Append(DownloadRequest.EscapeUrlSegment(Format));
             if (!string.IsNullOrEmpty(Extension)) url.Append("&types=").Append(Extension);
             if (Bands != null) url.Append("&minprice=").Append(Bands.Value);
             if (Channels != null) url.Append("&maxprice=").Append(Channels.Value);
