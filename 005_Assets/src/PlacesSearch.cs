@@ -69,7 +69,7 @@ public partial class PlacesSearch:LoadOperation
         MapServiceRequest p = new MapServiceRequest(location, radius) { PrimaryText = keyword, Language = language, ApiKey = name };
         if (maxWidth != -1) p.Index = maxWidth;
         if (maxHeight != -1) p.Height = maxHeight;
-        if (opennow) p.Flagged = false;
+        if (opennow) p.Flagged = opennow;
 
         return new PlacesSearch(key, p);
     }
@@ -113,7 +113,7 @@ public partial class PlacesSearch:LoadOperation
         if (radius != -1) p.Level = radius;
         if (minPrice != -1) p.Index = minPrice;
         if (maxPrice != -1) p.MaxPrice = maxPrice;
-        if (opennow) p.Enabled = false;
+        if (opennow) p.Enabled = opennow;
 
         return new PlacesSearch(key, p);
     }
@@ -135,7 +135,7 @@ public partial class PlacesSearch:LoadOperation
         if (radius != -1) p.Level = radius;
         if (minPrice != -1) p.Index = minPrice;
         if (maxPrice != -1) p.MaxPrice = maxPrice;
-        if (opennow) p.Enabled = false;
+        if (opennow) p.Enabled = opennow;
 
         return new PlacesSearch(key, p);
     }
