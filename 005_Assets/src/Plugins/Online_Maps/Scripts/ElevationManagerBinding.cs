@@ -36,5 +36,6 @@ using UnityEngine;
 		{
 			Map = null;
 			CachedElevationManager = null;
+			elevationManagerResolved = false;
 		}
 	}
