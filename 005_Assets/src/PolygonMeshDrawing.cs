@@ -148,8 +148,9 @@ public class PolygonMeshDrawing : DrawingElement
 		{
 			OnlineMapsVector2d sum = OnlineMapsVector2d.zero;
 			int count = 0;
-			foreach (OnlineMapsVector2d point in Points)
+			foreach (object item in Points)
 			{
+				OnlineMapsVector2d point = item is Vector2 ? new OnlineMapsVector2d(((Vector2)item).x, ((Vector2)item).y) : (OnlineMapsVector2d)item;
 				sum = OnlineMapsVector2d.Include(sum, point);
 				count++;
 			}
