@@ -60,7 +60,7 @@ public partial class PolygonTriangulator
     public static int[] TriangulatePolygon(List<Vector2> outline, List<List<Vector3>> holes = null, bool clockwise = true)
     {
         if (outline == null) return null;
-        if (outline.Count < 8) return null;
+        if (outline.Count < 3) return null;
         return TriangulatePolygon3D3(outline.Select(x => (Vector3)x).ToList(), holes, clockwise);
     }
 

@@ -371,7 +371,7 @@ public partial class PolygonTriangulator
     {
         if (outline == null) return null;
         int numCoords = outline.Count;
-        if (numCoords < 4) return null;
+        if (numCoords < 3) return null;
 
         return TriangulateOutlineAndHoles(outline.Select(v => new UnityEngine.Vector3(v.x, 0, v.y))
             .ToList(), holes, clockwise);
