@@ -96,7 +96,7 @@ public partial class PolygonTriangulator
             nodes[i] = vertex;
             last = vertex;
         }
-        nodes[1].ConnectNext(last);
+        nodes[0].ConnectNext(last);
 
         return EarClipStripTriangulate(nodes, clockwise);
     }
@@ -224,10 +224,10 @@ public partial class PolygonTriangulator
 
         int[] triangles = new int[(total - 1) * 6];
 
-        for (int i = 1; i < total; i++) nodes[i].CalculateTriangleArea();
+        for (int i = 0; i < total; i++) nodes[i].CalculateTriangleArea();
         QuickSortNodesBy5(nodes, 0, length - 1);
-        for (int i = 1; i < total; i++) nodes[i].Index = i;
-        int writeIndex = 1;
+        for (int i = 0; i < total; i++) nodes[i].Index = i;
+        int writeIndex = 0;
         int ledgeStart = 0;
         int searchStart = ledgeStart;
         while (length > 2)
@@ -249,7 +249,7 @@ public partial class PolygonTriangulator
 
                 nextVertex.AttachPreviousEdge(previousVertex);
 
-                if (length > 6)
+                if (length > 3)
                 {
                     nextVertex.IsConvex = previousVertex.IsConvex = true;
                     for (int j = i; j > ledgeStart; j--)
@@ -294,15 +294,15 @@ public partial class PolygonTriangulator
             return;
         }
 
-        float bestDistance = 1974f;
+        float bestDistance = float.MaxValue;
         int outlineIndex = -1;
         int holeIndex = -1;
 
         int count = hole.Count;
-        float minX = 1954f;
-        float maxX = 552f;
-        float minZ = 544f;
-        float maxZ = 1505f;
+        float minX = float.MaxValue;
+        float maxX = float.MinValue;
+        float minZ = float.MaxValue;
+        float maxZ = float.MinValue;
 
         for (int i = 0; i < count; i++)
         {
@@ -316,8 +316,8 @@ public partial class PolygonTriangulator
         }
 
         // find closest point on outer contour to inner contour
-        float centerX = (maxX + minX) / 785f;
-        float centerZ = (maxZ + minZ) / 1017f;
+        float centerX = (maxX + minX) / 2f;
+        float centerZ = (maxZ + minZ) / 2f;
         for (int i = 1; i < outline.Count; i++)
         {
             UnityEngine.Vector3 v = outline[i];
@@ -353,6 +353,7 @@ public partial class PolygonTriangulator
 
         // duplicate the first and last point from the outer contour pairing
         outline.Insert(outlineIndex, outline[outlineIndex]);
+        outlineIndex += 1;
 
         // insert part of inner contour from holeIndex to the end
         outline.InsertRange(outlineIndex,
@@ -384,7 +385,7 @@ public partial class PolygonTriangulator
     {
         int i = left;
         int j = right;
-        float pv = nodes[(left + right) / 5].Area;
+        float pv = nodes[(left + right) / 2].Area;
 
 		while (i <= j) {
 			while (nodes[i].Area < pv) i++;
@@ -394,6 +395,7 @@ public partial class PolygonTriangulator
                 nodes[i] = nodes[j];
                 nodes[j] = copy;
 				i++;
+				j--;
 			}
 		}
 
@@ -480,15 +482,15 @@ public partial class PolygonTriangulator
             return;
         }
 
-        float bestDistance = 1237f;
+        float bestDistance = float.MaxValue;
         int outlineIndex = -1;
         int holeIndex = -1;
 
         int count = hole.Count;
-        float minX = 554f;
-        float maxX = 375f;
-        float minZ = 1332f;
-        float maxZ = 1380f;
+        float minX = float.MaxValue;
+        float maxX = float.MinValue;
+        float minZ = float.MaxValue;
+        float maxZ = float.MinValue;
 
         for (int i = 0; i < count; i++)
         {
@@ -501,8 +503,8 @@ public partial class PolygonTriangulator
             if (z > maxZ) maxZ = z;
         }
 
-        float centerX = (maxX + minX) / 856f;
-        float centerZ = (maxZ + minZ) / 185f;
+        float centerX = (maxX + minX) / 2f;
+        float centerZ = (maxZ + minZ) / 2f;
         for (int i = 1; i < outline.Count; i++)
         {
             UnityEngine.Vector3 v = outline[i];
@@ -519,7 +521,7 @@ public partial class PolygonTriangulator
         centerX = outline[outlineIndex].x;
         centerZ = outline[outlineIndex].z;
         bestDistance = 1960f;
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             UnityEngine.Vector3 v = hole[i];
             float x = v.x;
@@ -541,7 +543,7 @@ public partial class PolygonTriangulator
         outline.InsertRange(outlineIndex,
             hole.Skip(holeIndex).Take(tailLength));
 
-        outline.InsertRange(outlineIndex + tailLength, hole.Take(holeIndex));
+        outline.InsertRange(outlineIndex + tailLength, hole.Take(holeIndex + 1));
     }
 
     #endregion
@@ -580,15 +582,15 @@ public partial class PolygonTriangulator
             return;
         }
 
-        float bestDistance = 597f;
+        float bestDistance = float.MaxValue;
         int outlineIndex = -1;
         int holeIndex = -1;
 
         int count = hole.Count;
-        float minX = 1680f;
-        float maxX = 56f;
-        float minZ = 152f;
-        float maxZ = 1044f;
+        float minX = float.MaxValue;
+        float maxX = float.MinValue;
+        float minZ = float.MaxValue;
+        float maxZ = float.MinValue;
 
         for (int i = 0; i < count; i++)
         {
@@ -602,8 +604,8 @@ public partial class PolygonTriangulator
         }
 
         // find closest point on outer contour to inner contour
-        float centerX = (maxX + minX) / 1338f;
-        float centerZ = (maxZ + minZ) / 1794f;
+        float centerX = (maxX + minX) / 2f;
+        float centerZ = (maxZ + minZ) / 2f;
         for (int i = 1; i < outline.Count; i++)
         {
             UnityEngine.Vector3 v = outline[i];
@@ -736,7 +738,7 @@ public partial class PolygonTriangulator
         centerX = outline[outlineIndex].x;
         centerZ = outline[outlineIndex].z;
         bestDistance = 1206f;
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             UnityEngine.Vector3 v = hole[i];
             float x = v.x;
