@@ -189,7 +189,7 @@ public class ReactiveStruct : MonoBehaviour {
         }
 
         if ( PhotonSync && ( _photonSyncCtx == null ) ) {
-            _photonSyncCtx = GetComponent<ReactiveStruct>().createSubscriptionContext();
+            _photonSyncCtx = createSubscriptionContext();
             for (int i = 0; i < StartValues.Count; i++) {
                 var item = StartValues[i];
                 _photonSyncCtx.OnChange(item.Key, (object x) => {
