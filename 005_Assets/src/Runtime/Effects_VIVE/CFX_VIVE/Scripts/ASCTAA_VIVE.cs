@@ -281,6 +281,8 @@ public class CTAAVR_VIVE : MonoBehaviour
         rtAccumulated = null;
         DestroyImmediate(rtCurrentV);
         rtCurrentV = null;
+        DestroyImmediate(rtBuffer);
+        rtBuffer = null;
         DestroyMaterial(m_Material);
         DestroyMaterial(m_MaterialB);
 
