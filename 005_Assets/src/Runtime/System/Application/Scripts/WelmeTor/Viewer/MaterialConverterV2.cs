@@ -16,6 +16,7 @@ namespace WelmeTor.Viewer
 	{
 		private static Dictionary<string, Texture2D> internalTextureCache = new Dictionary<string, Texture2D>();
 		private static Dictionary<string, Texture2D> textureCache = new Dictionary<string, Texture2D>();
+		private static Dictionary<string, TextureMetaData.IsTransparent> textureTransparencyCache = new Dictionary<string, TextureMetaData.IsTransparent>();
 
 
 		public delegate void ShaderBackend_CreateShaderFunc(WelmeTorMaterialData inMat, ResourceDependenciesForMaterial resources, Material outMaterial, BlendModePortable mode);
@@ -104,6 +105,7 @@ namespace WelmeTor.Viewer
 			nTex.ReadPixels(new Rect(0, 0, newWidth, newWidth), 0, 0);
 			nTex.Apply(true, false);
 			RenderTexture.active = null;
+			RenderTexture.ReleaseTemporary(rt);
 			return nTex;
 		}
 
@@ -204,6 +206,11 @@ namespace WelmeTor.Viewer
 			{
 				if (textureCache.ContainsKey(cacheName))
 				{
+					TextureMetaData.IsTransparent cachedTransparency;
+					if (checkForTransparency && textureTransparencyCache.TryGetValue(cacheName, out cachedTransparency))
+					{
+						outMeta.transparent = cachedTransparency;
+					}
 					return textureCache[cacheName];
 				}
 			}
@@ -260,7 +267,9 @@ namespace WelmeTor.Viewer
 							{
 								int possibleWidth = Mathf.NextPowerOfTwo(Mathf.Max(result.width, result.height));
 								possibleWidth = Mathf.Min(4096, possibleWidth);
-								result = Resize(result, possibleWidth, possibleWidth);
+								Texture2D resizeSource = result;
+								result = Resize(resizeSource, possibleWidth, possibleWidth);
+								GameObject.Destroy(resizeSource);
 							}
 						}
 					}
@@ -306,7 +315,11 @@ namespace WelmeTor.Viewer
 				if (filters.Count > 0)
 				{
 					if (result.width < 1024)
-						result = Resize(result, 1024, 1024);
+					{
+						Texture2D resizeSource = result;
+						result = Resize(resizeSource, 1024, 1024);
+						GameObject.Destroy(resizeSource);
+					}
 					RenderProceduralFilters(filters, ref result);
 				}
 
@@ -317,6 +330,7 @@ namespace WelmeTor.Viewer
 					if (checkForTransparency)
 					{
 						outMeta.transparent = (IsTextureTransparent(result)) ? MaterialConverterV2.TextureMetaData.IsTransparent.Yes : MaterialConverterV2.TextureMetaData.IsTransparent.No;
+						textureTransparencyCache[cacheName] = outMeta.transparent;
 					}
 					result.Apply(true, true);
 					textureCache[cacheName] = result;
@@ -506,6 +520,7 @@ namespace WelmeTor.Viewer
 		public void OnSceneBuilderStart(object sender, WelmeTor.Format.WelmeTor welmetor)
 		{
 			MaterialConverterV2.textureCache.Clear();
+			MaterialConverterV2.textureTransparencyCache.Clear();
 
 			this.ClearLibrary();
 
@@ -685,9 +700,7 @@ namespace WelmeTor.Viewer
 				outputTexture = new Texture2D(inputTexture.width, inputTexture.height, TextureFormat.ARGB32, true);
 				if ((inputCutout.width != outputTexture.width) || (inputCutout.height != outputTexture.height))
 				{
-					Texture2D scaled = new Texture2D(inputCutout.width, inputCutout.height, TextureFormat.ARGB32, true);
-					scaled.SetPixels(inputCutout.GetPixels());
-					scaled.Resize(inputTexture.width, inputTexture.height);
+					Texture2D scaled = Resize(inputCutout, inputTexture.width, inputTexture.height);
 					inputCutout = scaled;
 				}
 				altpix = inputTexture.GetPixels();
