@@ -60,7 +60,8 @@ namespace WelmeTor.UnityApp.UI
        {
          return DesktopCameraController.Instance.CurrentFollowTarget;
        })
-       .ToReactiveProperty();
+       .ToReactiveProperty()
+       .AddTo(this);
 
       var rpTargetUser = followTargetRp
        .Select(a =>
@@ -106,7 +107,8 @@ namespace WelmeTor.UnityApp.UI
         {
           return DesktopCameraController.Instance.ControlType;
         })
-        .ToReactiveProperty();
+        .ToReactiveProperty()
+        .AddTo(this);
 
       var rpPresenterID = Observable
         .EveryUpdate()
@@ -114,7 +116,8 @@ namespace WelmeTor.UnityApp.UI
         {
           return User.LocalInstance.PresenterID;
         })
-        .ToReactiveProperty();
+        .ToReactiveProperty()
+        .AddTo(this);
 
       var rpIsPresentingFollowTarget = Observable
         .EveryUpdate()
@@ -135,7 +138,8 @@ namespace WelmeTor.UnityApp.UI
 
           return false;
         })
-      .ToReactiveProperty();
+      .ToReactiveProperty()
+      .AddTo(this);
 
       Observable
         .EveryUpdate()
@@ -156,6 +160,7 @@ namespace WelmeTor.UnityApp.UI
           };
         })
         .ToReactiveProperty()
+        .AddTo(this)
         .Select(a =>
         {
           return followTargetRp.Value == null ||
@@ -173,6 +178,7 @@ namespace WelmeTor.UnityApp.UI
             if (isXR == false)
             {
               label.Bind("Text", rpTargetUser
+                .CombineLatest(Observable.EveryUpdate(), (a, _) => a)
                 .Select(a =>
                 {
                   var name = "";
@@ -200,6 +206,7 @@ namespace WelmeTor.UnityApp.UI
                   return name + mine + presenting;
                 })
                 .ToReactiveProperty()
+                .AddTo(this)
               );
               label.Bind("Icon", rpIsPresentingFollowTarget
                  .Select(a =>
@@ -222,6 +229,7 @@ namespace WelmeTor.UnityApp.UI
             } else
             {
               label.Bind("Text", rpTargetUser
+                .CombineLatest(Observable.EveryUpdate(), (a, _) => a)
                 .Select(a =>
                 {
                   var name = "";
@@ -256,6 +264,7 @@ namespace WelmeTor.UnityApp.UI
                   return name + mine + presenting;
                 })
                 .ToReactiveProperty()
+                .AddTo(this)
               );
 
               label.Bind("Icon", rpTargetIsXR
@@ -299,6 +308,7 @@ namespace WelmeTor.UnityApp.UI
                  })
                  .DistinctUntilChanged()
                 .ToReactiveProperty()
+                .AddTo(this)
               );
 
               TooltipHoverTrigger.AttachHoverTipTrigger(nextBtn.gameObject, new ReactiveProperty<bool>(true), new ReactiveProperty<string>("Click to toggle Annotation Tool"));
@@ -321,6 +331,7 @@ namespace WelmeTor.UnityApp.UI
                  })
                  .DistinctUntilChanged()
                 .ToReactiveProperty()
+                .AddTo(this)
               );
 
               TooltipHoverTrigger.AttachHoverTipTrigger(prevBtn.gameObject, new ReactiveProperty<bool>(true), new ReactiveProperty<string>("Click to toggle Pointer Mode"));
