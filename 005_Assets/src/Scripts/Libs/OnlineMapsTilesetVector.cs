@@ -31,7 +31,7 @@ public abstract class TileArchive : MapTile
 
             foreach (TilePoint p in ring)
             {
-                if (p.X < 0 - padding || p.Y < 0 - padding || p.X > extent + padding || p.Y > extent + padding) continue;
+                if (p.X < 0L - padding || p.Y < 0L - padding || p.X > extent + padding || p.Y > extent + padding) continue;
                 clippedRing.Add(p);
             }
             if (clippedRing.Count > 0) clipped.Add(clippedRing);
@@ -182,6 +182,8 @@ public abstract class TileArchive : MapTile
             }
             else if (commandId == GeometryCommand.MoveTo)
             {
+                for (int j = 0; j < commandCount; j++)
+                {
                 if (i + 2 >= data.Count) break;
                 // Decode relative point
                 long xRelative = data[i + 1];
@@ -196,6 +198,7 @@ public abstract class TileArchive : MapTile
                 }
 
                 points.Add(new TilePoint(x, y));
+                }
             }
             else if (commandId == GeometryCommand.ClosePath && geomType == GeometryType.POLYGON)
             {
@@ -271,8 +274,11 @@ public abstract class TileArchive : MapTile
                                 layer.Values2.Add(valuesProtobuf.ReadVarint());
                                 break;
                             case ValueKind.UInt:
-                            case ValueKind.SInt:
                                 layer.Values2.Add(valuesProtobuf.ReadVarint());
+                                break;
+                            case ValueKind.SInt:
+                                long sRaw = (long)valuesProtobuf.ReadVarint();
+                                layer.Values2.Add((long)((ulong)sRaw >> 1) ^ -(sRaw & 1));
                                 break;
                             case ValueKind.Bool:
                                 layer.Values2.Add(valuesProtobuf.ReadVarint() == 1);
@@ -330,7 +336,7 @@ public abstract class TileArchive : MapTile
                     else layerProtobuf.SkipField();
                 }
 
-                layers.Add(layerName, layerData);
+                layers[layerName ?? string.Empty] = layerData;
             }
         }
     }
