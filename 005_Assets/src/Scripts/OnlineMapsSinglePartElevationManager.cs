@@ -203,8 +203,8 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
 
     private float GetAdditionalElevationValue(double relativeX, double relativeZ, double topLeftX, double topLeftY, double bottomRightX, double bottomRightY)
     {
-        int maxIndex = columnCount - 1;
-        int maxY = rowCount - 1;
+        int maxIndex = previousElevationData.GetLength(0) - 1;
+        int maxY = previousElevationData.GetLength(1) - 1;
         double xd = (bottomRightX - topLeftX) * relativeX + topLeftX;
         double yd = (bottomRightY - topLeftY) * relativeZ + topLeftY;
         float x = (float)((xd - previousOriginX) / previousWidth * maxIndex);
