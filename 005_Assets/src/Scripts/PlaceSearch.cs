@@ -401,11 +401,11 @@ public class PlaceSearch : LoadOperation
             }
             else if (kind == PlaceSearch.SearchAreaKind.nearby)
             {
-                builder.Append("nearby(").Append(latitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(longitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(radius);
+                builder.Append("&boundary=nearby(").Append(latitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(longitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(radius);
             }
             else if (kind == PlaceSearch.SearchAreaKind.rectangle)
             {
-                builder.Append("rectangle(").Append(latitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(longitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(latitude2.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(longitude2.Value.ToString(MapGeometry.InvariantNumberFormat));
+                builder.Append("&boundary=rectangle(").Append(latitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(longitude.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(latitude2.Value.ToString(MapGeometry.InvariantNumberFormat)).Append(",").Append(longitude2.Value.ToString(MapGeometry.InvariantNumberFormat));
             }
             builder.Append(")");
 
