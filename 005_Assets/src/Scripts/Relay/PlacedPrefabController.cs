@@ -31,6 +31,8 @@ namespace WelmeTor.UnityApp
 			if (PrefabInstanceForHoverAndCollision == null) 
 			{
 				styleOverriden = true;
+				TotalScaffolding += _scaffoldingCount;
+				ReactiveStruct.SetGlobalValue("UI", "ScaffoldingText", "Total Scaffolding: " + TotalScaffolding);
 				return;
 			}
 
