@@ -134,6 +134,12 @@ namespace WelmeTor.UnityApp.Simulation
             }
 
 
+            if (desc.ContentPrefab == null)
+            {
+                Debug.LogWarningFormat("{0} window has no content prefab", typeName);
+                return null;
+            }
+
             desc.Created++;
 
             if (desc.ContentPrefab != null)
@@ -165,13 +171,13 @@ namespace WelmeTor.UnityApp.Simulation
             }
 
             HashSet<Transform> windows;
-            if (!m_windows.TryGetValue(typeName, out windows))
+            if (!m_windows.TryGetValue(typeName.ToLower(), out windows))
             {
                 windows = new HashSet<Transform>();
-                m_windows.Add(typeName, windows);
+                m_windows.Add(typeName.ToLower(), windows);
             }
 
-            m_windowToType.Add(template.transform, typeName);
+            m_windowToType.Add(template.transform, typeName.ToLower());
             windows.Add(template.transform);
             return template.transform;
         }
@@ -409,7 +415,12 @@ namespace WelmeTor.UnityApp.Simulation
 
         public void DestroyWindowsOfType(string windowType)
         {
-            foreach (Transform window in m_windows[windowType].ToArray())
+            HashSet<Transform> windows;
+            if (!m_windows.TryGetValue(windowType.ToLower(), out windows))
+            {
+                return;
+            }
+            foreach (Transform window in windows.ToArray())
             {
                 DestroyWindow(window);
             }
