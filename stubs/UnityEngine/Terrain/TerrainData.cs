@@ -74,6 +74,7 @@ namespace UnityEngine
         public TreeInstance[] treeInstances { get; set; } = new TreeInstance[0];
 
         private bool[,] m_Holes;
+        public int holesResolution => heightmapResolution - 1;
         /// <summary>Which heightmap cells are surface (true) or hole (false); [y, x], one less than the heightmap each way.</summary>
         public void SetHoles(int xBase, int yBase, bool[,] holes)
         {

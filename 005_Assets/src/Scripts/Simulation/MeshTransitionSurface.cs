@@ -35,6 +35,7 @@ public static class MeshTerrainExtensions {
 
             newMesh = new Mesh {
                 name = mesh.name,
+                indexFormat = newVertices.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16,
                 vertices = newVertices.ToArray(),
                 triangles = newTriangles.ToArray()
             };
@@ -81,8 +82,8 @@ public static class MeshTerrainExtensions {
         };
 
         // Extract the heightmap data
-        var heights = new float[resolution, resolution];
-        var holes = new bool[resolution, resolution];
+        var heights = new float[tempTerrain.heightmapResolution, tempTerrain.heightmapResolution];
+        var holes = new bool[tempTerrain.holesResolution, tempTerrain.holesResolution];
 
         var raycastStart = new Ray(new Vector3(bounds.min.x, bounds.max.y + bounds.size.y, bounds.min.z), -Vector3.up);
         var raycastPosition = raycastStart.origin;
@@ -93,7 +94,7 @@ public static class MeshTerrainExtensions {
         var heightsLength0 = heights.GetLength(0);
         var heightsLength1 = heights.GetLength(1);
 
-        var terrainStep = new Vector2(bounds.size.x / heightsLength1, bounds.size.z / heightsLength0);
+        var terrainStep = new Vector2(bounds.size.x / (heightsLength1 - 1), bounds.size.z / (heightsLength0 - 1));
 
         for (int i = 0; i < heightsLength0; i++) {
             for (int j = 0; j < heightsLength1; j++) {
@@ -111,7 +112,9 @@ public static class MeshTerrainExtensions {
                 }
 
                 heights[i, j] = height;
-                holes[i, j] = hole;
+                if (i < holes.GetLength(0) && j < holes.GetLength(1)) {
+                    holes[i, j] = hole;
+                }
 
                 raycastPosition.x += terrainStep[0];
                 raycastStart.origin = raycastPosition;
