@@ -169,6 +169,7 @@ namespace WelmeTor.UnityApp.Simulation
             
             outputTex.SetPixels(0,0,inputTex.width,inputTex.height,data);
             outputTex.Apply();
+            DestroyImmediate(inputTex);
             return outputTex;
         }
 
