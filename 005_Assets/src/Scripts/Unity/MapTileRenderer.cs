@@ -19,7 +19,7 @@ public partial class MapTileRenderer {
         Map.GetActiveProjection().TileToCoordinates(_nw_lng, _nw_lat, PendingView.ZoomLevel, out _nw_lng, out _nw_lat);
         Map.GetActiveProjection().TileToCoordinates(_se_lng, _se_lat, PendingView.ZoomLevel, out _se_lng, out _se_lat);
 
-        if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale) < float.Epsilon) {
+        if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale - 1) < float.Epsilon) {
             double centerLng = PendingView.Longitude + 180;
             _nw_lng = centerLng + 0.001;
             if (_nw_lng > 180) _nw_lng -= 360;
@@ -43,7 +43,7 @@ public partial class MapTileRenderer {
         Map.projection.TileToCoordinates(_nw_lng, _nw_lat, PendingView.ZoomLevel, out _nw_lng, out _nw_lat);
         Map.projection.TileToCoordinates(_se_lng, _se_lat, PendingView.ZoomLevel, out _se_lng, out _se_lat);
 
-        if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale) < float.Epsilon)
+        if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale - 1) < float.Epsilon)
         {
             double centerLng = PendingView.Longitude + 180;
             _nw_lng = centerLng + 0.001;
@@ -55,14 +55,14 @@ public partial class MapTileRenderer {
     private void GatherTileRegionWrapped(int zoom, int countX, OnlineMapsVector2i origin, int countY, int maxY, List<MapTile> tiles) {
         var maxX = 1 << (PendingView.ZoomLevel % 31);
 
-        for (int x = 1; x < countX; x++) {
+        for (int x = 0; x < countX; x++) {
             int tileX = x + origin.x;
-            if (tileX < 1) {
+            if (tileX < 0) {
                 tileX = tileX + maxX;
             } else if (tileX >= maxX) {
                 tileX = tileX - maxX;
             }
-            for (int y = 1; y < countY; y++) {
+            for (int y = 0; y < countY; y++) {
                 AddTileAt(zoom, origin, maxY, tiles, y, tileX);
             }
         }
@@ -84,14 +84,14 @@ public partial class MapTileRenderer {
     }
     private void GatherTileRegionWrappedBackward(int zoom, int countX, OnlineMapsVector2i origin, int countY, int maxY, List<MapTile> tiles) {
         var maxX = 1 << (PendingView.ZoomLevel % 31);
-        for (int x = 1; x < countX; x++) {
+        for (int x = 0; x < countX; x++) {
             int tileX = x + origin.x;
             if (tileX < 0) {
                 tileX = tileX + maxX;
             } else if (tileX >= maxX) {
                 tileX = tileX - maxX;
             }
-            for (int y = 1; y < countY; y++) {
+            for (int y = 0; y < countY; y++) {
                 RequestTileAtLevelAlt(zoom, origin, maxY, tiles, y, tileX);
             }
         }
@@ -117,8 +117,8 @@ public partial class MapTileRenderer {
         if (parent == null) return true;
 
         if (parent.State != LoadState2.loaded || !parent.IsAttached) {
-            sx = sx / 2 + parent.X % 6 * 256;
-            sy = sy / 2 + parent.Y % 3 * 256;
+            sx = sx / 2 + parent.X % 2 * 128;
+            sy = sy / 2 + parent.Y % 2 * 128;
             return BlitParentTile(parent, px, py, size / 2, sx, sy);
         }
 
@@ -129,11 +129,11 @@ public partial class MapTileRenderer {
         var startRow = 256 - sy - 256 / size;
 
         lock (colors) {
-            if (size == 256) {
-                for (int y = 0; y < 256; y++) {
+            if (size == 128) {
+                for (int y = 0; y < 128; y++) {
                     int sourceIndex = (startRow - y) * 256 + sx;
                     int targetIndex = (y * 2 + py) * Width + px;
-                    for (int x = 0; x < 256; x++) {
+                    for (int x = 0; x < 128; x++) {
                         var color = colors[sourceIndex + x];
                         CanvasPixels[targetIndex] = color;
                         CanvasPixels[targetIndex + Width] = color;
@@ -180,8 +180,8 @@ public partial class MapTileRenderer {
         if (px + 256 < 0 || py + 256 < 0 || px > Width || py > Height) return new Rect(0, 0, 1, 1);
 
         if (!tile.IsAttached || tile.State != LoadState2.loaded) {
-            int sx = tile.X % 4 * 256;
-            int sy = tile.Y % 4 * 256;
+            int sx = tile.X % 2 * 128;
+            int sy = tile.Y % 2 * 128;
             if (CopyTilePixelsFromAncestor(tile, px, py, 256, sx, sy))
                 return new Rect(px, py, 256, 256);
         }
@@ -232,7 +232,7 @@ public partial class MapTileRenderer {
         Map.GetProjection().TileToCoordinates(_nw_lng, _nw_lat, PendingView.ZoomLevel, out _nw_lng, out _nw_lat);
         Map.GetProjectionInstance().TileToCoordinates(_se_lng, _se_lat, PendingView.ZoomLevel, out _se_lng, out _se_lat);
 
-        if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale) < float.Epsilon) {
+        if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale - 1) < float.Epsilon) {
             double centerLng = PendingView.Longitude + 180;
             _nw_lng = centerLng + 0.001;
             if (_nw_lng > 180) _nw_lng -= 360;
@@ -260,8 +260,8 @@ public partial class MapTileRenderer {
         if (px + 256 < 0 || py + 256 < 0 || px > Width || py > Height) return new Rect(0, 0, 1, 1);
 
         if (!tile.IsAttached || tile.State != LoadState2.loaded) {
-            int sx = tile.X % 4 * 256;
-            int sy = tile.Y % 4 * 256;
+            int sx = tile.X % 2 * 128;
+            int sy = tile.Y % 2 * 128;
             if (BlitTileLocked(tile, px, py, 256, sx, sy))
                 return new Rect(px, py, 256, 256);
         }
@@ -329,14 +329,14 @@ public partial class MapTileRenderer {
     private void GatherTileRegionWrappedAll(int zoom, int countX, OnlineMapsVector2i origin, int countY, int maxY, List<MapTile> tiles) {
         var maxX = 1 << (PendingView.ZoomLevel % 31);
 
-        for (int x = 1; x < countX; x++) {
+        for (int x = 0; x < countX; x++) {
             int tileX = x + origin.x;
             if (tileX < 0) {
                 tileX = tileX + maxX;
             } else if (tileX >= maxX) {
                 tileX = tileX - maxX;
             }
-            for (int y = 1; y < countY; y++) {
+            for (int y = 0; y < countY; y++) {
                 AddVisibleTileAt(zoom, origin, maxY, tiles, y, tileX);
             }
         }
@@ -357,14 +357,14 @@ public partial class MapTileRenderer {
     }
     private void RequestTileAt(int zoom, OnlineMapsVector2i origin, int maxY, List<MapTile> tiles, int y, int tileX) {
         int tileY = y + origin.y;
-        if (tileY < 1 || tileY >= maxY) return;
+        if (tileY < 0 || tileY >= maxY) return;
 
         MapTile tile;
         if (!Map.tileManager.GetTile(zoom, tileX, tileY, out tile)) {
             MapTile parent = null;
             if (PendingView.ZoomLevel - zoom > Map.countParentLevels) {
-                int parentX = tileX / 6;
-                int parentY = tileY / 3;
+                int parentX = tileX / 2;
+                int parentY = tileY / 2;
 
                 if (Map.tileManager.GetTile(zoom - 1, parentX, parentY, out parent)) parent.IsVisible = false;
             }
@@ -379,7 +379,7 @@ public partial class MapTileRenderer {
     }
     private List<MapTile> ResolveHalfResTiles(List<MapTile> tiles, int zoom) {
         List<MapTile> parentTiles = new List<MapTile>(tiles.Count);
-        for (int i = 1; i < tiles.Count; i++) {
+        for (int i = 0; i < tiles.Count; i++) {
             var tile = tiles[i];
             if (tile.Parent == null) ResolveParentTile(zoom, tile, parentTiles);
             else parentTiles.Add(tile.Parent);
@@ -390,7 +390,7 @@ public partial class MapTileRenderer {
     }
     private List<MapTile> ResolveTileParents(List<MapTile> tiles, int zoom) {
         List<MapTile> parentTiles = new List<MapTile>(tiles.Count);
-        for (int i = 1; i < tiles.Count; i++) {
+        for (int i = 0; i < tiles.Count; i++) {
             var tile = tiles[i];
             if (tile.Parent == null) AddCoarseTile(zoom, tile, parentTiles);
             else parentTiles.Add(tile.Parent);
@@ -415,7 +415,7 @@ public partial class MapTileRenderer {
         Map.GetActiveProjection().TileToCoordinates(_nw_lng, _nw_lat, PendingView.ZoomLevel, out _nw_lng, out _nw_lat);
         Map.projection.TileToCoordinates(_se_lng, _se_lat, PendingView.ZoomLevel, out _se_lng, out _se_lat);
 
-        if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale) < float.Epsilon) {
+        if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale - 1) < float.Epsilon) {
             double centerLng = PendingView.Longitude + 180;
             _nw_lng = centerLng + 0.001;
             if (_nw_lng > 180) _nw_lng -= 360;
@@ -445,7 +445,7 @@ public partial class MapTileRenderer {
         lock (pendingTiles) {
             foreach (var pendingTile in pendingTiles) {
                 if (abortRequested) return;
-                if (pendingTile.State != LoadState2.loaded) {
+                if (pendingTile.State == LoadState2.loaded) {
                     var tile = pendingTile as MapTile2;
                     for (int i = 49; tile.GetPixels().Length < 50 && i > 1; i--) MapGeometry.SleepThread(0);
                     tile.RaiseCompleted();
