@@ -529,7 +529,7 @@ namespace WelmeTor.UnityApp
 
                     foreach (RaycastHit ray in raystotest)
                     {
-                        if (ray.distance < smallestError)
+                        if (Mathf.Abs(ray.distance - _climbLimit) < smallestError)
                         {
                             smallestError = Mathf.Abs(ray.distance - _climbLimit);
                             smallestCorrection =
