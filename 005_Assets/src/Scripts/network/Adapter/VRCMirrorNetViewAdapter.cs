@@ -19,6 +19,9 @@ namespace WelmeTor.UnityApp.Network.Adapter
         // reverse map for lookupby id
         private Dictionary<int, INetworkView> inverseNetworkViewMap = new Dictionary<int, INetworkView>();
 
+        // ids are never reused, so a view observed after another is unobserved keeps its own
+        private int nextViewId;
+
         [SerializeField]
         private int dataCount;
 
@@ -99,7 +102,7 @@ namespace WelmeTor.UnityApp.Network.Adapter
         {
             if (!observedNetworkViews.TryGetValue(view, out var newViewId))
             {
-                newViewId = observedNetworkViews.Count;
+                newViewId = nextViewId++;
                 observedNetworkViews[view] = newViewId;
                 inverseNetworkViewMap[newViewId] = view;
             }
@@ -113,9 +116,8 @@ namespace WelmeTor.UnityApp.Network.Adapter
         {
             if (observedNetworkViews.TryGetValue(view, out var newViewId))
             {
-                newViewId = observedNetworkViews.Count;
-                observedNetworkViews[view] = newViewId;
-                inverseNetworkViewMap[newViewId] = view;
+                observedNetworkViews.Remove(view);
+                inverseNetworkViewMap.Remove(newViewId);
             }
             else
             {
