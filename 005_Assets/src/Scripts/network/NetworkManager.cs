@@ -173,6 +173,7 @@ namespace WelmeTor.UnityApp.Network
         private void OnConnectedToServer()
         {
             Debug.Log("[VRCNet.Client] Connected to server");
+            _retryCount = 0;
             ConnectedToServerHandler?.Invoke();
             NetworkAdapter.SpawnUser();
             HttpClient.Instance.ResumeLongPolling();
