@@ -158,6 +158,7 @@ namespace WelmeTor.UnityApp.Network
             foreach (var subscription in _networkSubs)
                 subscription.Dispose();
             _networkSubs.Clear();
+            _isMine = false;
         }
     }
 }
