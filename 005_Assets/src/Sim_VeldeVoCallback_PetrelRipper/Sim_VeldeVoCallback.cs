@@ -195,7 +195,7 @@ namespace WelmeTor.UnityApp.Simulation
                         for (var i = 0; i < meshGroup.MeshInstances.Count; i++)
                         {
                             BridgeMeshInstance instance = meshGroup.MeshInstances[i];
-                            Vector3 instancePosition = mesh.bounds.center - new Vector3(0, mesh.bounds.size.y / 2, 0);
+                            Vector3 instancePosition = instance.Matrix.MultiplyPoint3x4(mesh.bounds.center - new Vector3(0, mesh.bounds.size.y / 2, 0));
                             Quaternion instanceRotation = instance.Matrix.rotation;
                             instanceRotation.eulerAngles = new Vector3(0, Random.Range(0f, 360f), 0);
                             float componentSizeY = prefabObject.GetComponent<BoxCollider>().size.y;
