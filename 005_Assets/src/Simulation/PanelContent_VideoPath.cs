@@ -118,6 +118,10 @@ namespace WelmeTor.UnityApp.Simulation
             RawImage image = item.GetComponentInChildren<RawImage>();
             TextureExtensions.SetRawImageTexture(image, nodeData.screenshot);
 
+            item.AddAfterRequested -= Rec_NodeAddAfter;
+            item.AddBeforeRequested -= Rec_NodeAddBefore;
+            item.RemoveRequested -= Rec_NodeDelete;
+            item.Refreshed -= Rec_NodeSetScreenshot;
             item.AddAfterRequested += Rec_NodeAddAfter;
             item.AddBeforeRequested += Rec_NodeAddBefore;
             item.RemoveRequested += Rec_NodeDelete;
@@ -144,7 +148,8 @@ namespace WelmeTor.UnityApp.Simulation
                         break;
 
                     case InsertPosition.After:
-                        CurrentData.Nodes.AddAfter(node, nodeData);
+                        if (node != null) CurrentData.Nodes.AddAfter(node, nodeData);
+                        else CurrentData.Nodes.AddLast(nodeData);
                         treeView.Add(nodeData);
                         if (e != null)
                             treeView.SetNextSibling(e.VideoNode, nodeData);
@@ -191,7 +196,7 @@ namespace WelmeTor.UnityApp.Simulation
             nodeData.DeleteJpgFileSnapshot();
 
             CurrentData.Nodes.Remove(nodeData);
-            treeView.RemoveSelectedItems();
+            treeView.Remove(nodeData);
 
             CurrentData.RebuildPathsMike();
 

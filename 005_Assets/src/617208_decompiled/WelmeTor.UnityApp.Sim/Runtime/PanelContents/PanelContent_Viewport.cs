@@ -36,6 +36,8 @@ namespace WelmeTor.UnityApp.Simulation
             e.CanSelect = true;
             TreeViewItem_ViewportNode treeViewItem_ViewportNode = e.ItemPresenter.GetComponent<TreeViewItem_ViewportNode>();
             TextureExtensions.SetRawImageTexture(treeViewItem_ViewportNode.GetComponentInChildren<RawImage>(), viewportData.screenshot);
+            treeViewItem_ViewportNode.ViewportRemoved -= OnClickedRemove;
+            treeViewItem_ViewportNode.ViewportRefreshed -= OnClickedChangeScreenshot;
             treeViewItem_ViewportNode.ViewportRemoved += OnClickedRemove;
             treeViewItem_ViewportNode.ViewportRefreshed += OnClickedChangeScreenshot;
         }
@@ -94,7 +96,7 @@ namespace WelmeTor.UnityApp.Simulation
         void OnClickedRemove(object sender, ViewportEventArgs e)
         {
             e.Viewport.ClearJpgExport();
-            treeView.RemoveSelectedItems();
+            treeView.Remove(e.Viewport);
             SerializeDatas();
         }
         
