@@ -35,6 +35,7 @@ namespace WelmeTor.UnityApp.Simulation
         public void Init(VirtualizingTreeViewItemDataBindingArgs arg)
         {
             item = arg;
+            dependenciesHandle = default(UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle);
             item.CanSelect = false;
             button.gameObject.SetActive(true);
             background.gameObject.SetActive(true);
