@@ -441,7 +441,9 @@ public class RectangleOverlay : DrawingElement
             }
             else
             {
-                GetRects(api, sY, eX, eY, cList, tmpC, ref vertices, ref normals, ref trianglesCenter, ref uv);
+                int start = sX ? (sY ? 0 : 1) : (sY ? 3 : 2);
+                for (int i = 0; i < 3; i++) cList.Add(tmpC[(start + i) % 4]);
+                EmitLineSegments(api, ref cList, ref vertices, ref normals, ref trianglesCenter, ref uv, LineWidth);
             }
         }
         else if (sInCount == 3)
@@ -509,7 +511,7 @@ public class RectangleOverlay : DrawingElement
     {
     }
 
-    public RectangleOverlay(OnlineMapsVector2d topLeftPosition, OnlineMapsVector2d bottomRightPosition) : this(topLeftPosition.x, topLeftPosition.y, bottomRightPosition.x, bottomRightPosition.y)
+    public RectangleOverlay(OnlineMapsVector2d topLeftPosition, OnlineMapsVector2d bottomRightPosition) : this(topLeftPosition.x, topLeftPosition.y, bottomRightPosition.x - topLeftPosition.x, bottomRightPosition.y - topLeftPosition.y)
     {
     }
 
