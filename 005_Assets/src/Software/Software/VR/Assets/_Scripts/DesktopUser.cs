@@ -93,7 +93,7 @@ namespace WelmeTor.UnityApp
             }
             Instance = this;
 
-            _uiForDesktopUser.gameObject.SetActive(true);
+            if (_uiForDesktopUser != null) _uiForDesktopUser.gameObject.SetActive(true);
 
             _desktopUIVisRP.DistinctUntilChanged().Subscribe(a =>
             {
