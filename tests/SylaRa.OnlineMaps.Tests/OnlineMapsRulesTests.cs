@@ -44,6 +44,19 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void TheTriangulatorSplitsATriangleAndASquare()
+    {
+        var triangle = new System.Collections.Generic.List<Vector2> { new Vector2(0, 0), new Vector2(4, 0), new Vector2(0, 4) };
+        Assert.Equal(new[] { 0, 1, 2 }, PolygonTriangulator.TriangulatePolygon(triangle).Take(3).OrderBy(i => i));
+
+        // two triangles that cover the square's 16 square units
+        var square = new System.Collections.Generic.List<Vector2> { new Vector2(0, 0), new Vector2(4, 0), new Vector2(4, 4), new Vector2(0, 4) };
+        var t = PolygonTriangulator.TriangulatePolygon(square);
+        Func<int, float> area = k => Mathf.Abs((square[t[k + 1]].x - square[t[k]].x) * (square[t[k + 2]].y - square[t[k]].y) - (square[t[k + 2]].x - square[t[k]].x) * (square[t[k + 1]].y - square[t[k]].y)) / 2;
+        Assert.Equal(16, area(0) + area(3));
+    }
+
+    [Fact]
     public void GeocodingAnswersAreReadAndAnAnswerWithoutResultsGivesNone()
     {
         var results = MapRequest.ParseGeocodeStatusResults(services.Server.Geocode("Opera House", null));
@@ -59,6 +72,13 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void SearchesForPlacesOpenNowAskForThem()
+    {
+        Assert.Contains("&opennow", RequestedUrl(() => PlacesSearch.CreateTextSearch("museum", "k", opennow: true)));
+        Assert.Contains("&opennow", RequestedUrl(() => PlacesSearch.CreateNearbySearch3(new Vector2(2.33f, 48.86f), 500, "k", opennow: true)));
+    }
+
+    [Fact]
     public void PlacesAnswersAreReadAndAFailedSearchGivesNone()
     {
         var places = PlacesSearch.ParsePlaces(services.Server.PlaceSearch(null, "museum", "48.86,2.33", "5000"));
@@ -68,6 +88,33 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
         Assert.Equal(2.337644f, louvre.Location.x, 5);
 
         Assert.Null(PlacesSearch.ParsePlaces(services.Server.PlaceSearch("zoo", null, null, null)));
+    }
+
+    /// <summary>The URL that a request asks the services stand-in for.</summary>
+    private string RequestedUrl(Action request)
+    {
+        PlayerLoop.Initialize();
+        OnlineMaps.servicesUrl = services.Url;
+        var rewrite = DownloadRequest.UrlRewriter;
+        string sent = null;
+        DownloadRequest.UrlRewriter = url => sent = rewrite(url);
+        try
+        {
+            request();
+        }
+        finally
+        {
+            OnlineMaps.servicesUrl = null;
+            foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null)) UnityEngine.Object.DestroyImmediate(root.gameObject);
+        }
+        return sent;
+    }
+
+    [Fact]
+    public void ANearbySearchSendsItsKeywordAndNameEscaped()
+    {
+        var url = RequestedUrl(() => PlacesSearch.CreateNearbySearch(new Vector2(2.33f, 48.86f), 500, "k", keyword: "fish & chips", name: "Le Café", types: "cafe"));
+        Assert.Contains("&keyword=fish%20%26%20chips&name=Le%20Caf%C3%A9", url);
     }
 
     [Fact]
@@ -87,6 +134,15 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void AQqPlaceSearchNamesItsNearbyOrRectangleBoundary()
+    {
+        var nearby = RequestedUrl(() => PlaceSearch.CreatePlaceSearchOne("k", "museum", new PlaceSearch.SearchArea(116.4, 39.9, 1000)));
+        Assert.Contains("&keyword=museum&boundary=nearby(39.9,116.4,1000)", nearby);
+        var rectangle = RequestedUrl(() => PlaceSearch.CreatePlaceSearchOne("k", "museum", new PlaceSearch.SearchArea(116.3, 39.8, 116.5, 40)));
+        Assert.Contains("&keyword=museum&boundary=rectangle(39.8,116.3,40,116.5)", rectangle);
+    }
+
+    [Fact]
     public void RequestsGoToTheServicesAddressWithTheirPathAndQuery()
     {
         PlayerLoop.Initialize();
@@ -100,6 +156,8 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
             Assert.Equal(services.Url + "/maps/api/directions/xml?sensor=false&origin=-33.75,151.25&destination=Hollywood&key=k", sent);
             ElevationRequest.CreateFromPointSingle(new Vector2(2.5f, 48.25f), "k", null, null);
             Assert.Equal(services.Url + "/maps/api/elevation/xml?locations=48.25,2.5&key=k", sent);
+            new MapRequest(-33.75, 151.25, "k").StartGeocodeRequest();
+            Assert.EndsWith("&key=k&latlng=-33.75,151.25", sent);
         }
         finally
         {
@@ -107,6 +165,47 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
             foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null)) UnityEngine.Object.DestroyImmediate(root.gameObject);
         }
         Assert.Null(DownloadRequest.UrlRewriter);
+    }
+
+    [Fact]
+    public void PlaceQueriesWriteTheLocationWithAPointInAnyCulture()
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var query = new System.Text.StringBuilder();
+            new GeocodeResource.NearbySearchOptions(151.25, -33.75, 500).AppendTo(query);
+            Assert.StartsWith("&location=-33.75,151.25&radius=500", query.ToString());
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public void ClearingTheCachesBeforeAnythingWasCachedEmptiesThem()
+    {
+        PlayerLoop.Initialize();
+        var folder = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N"));
+        var cache = new GameObject("Cache").AddComponent<OnlineMapsCache>();
+        cache.fileCacheLocation = OnlineMapsCache.CacheLocation.custom;
+        cache.fileCacheCustomPath = folder;
+        try
+        {
+            cache.ClearFileCache();
+            cache.ClearCustomCache();
+            Assert.Equal(0, cache.TileCacheSize);
+            Assert.Equal(0, cache.CustomCacheSize);
+        }
+        finally
+        {
+            UnityEngine.Object.DestroyImmediate(cache.gameObject);
+            // the atlases are written by the cache's worker: remove the folder once they are there
+            for (var i = 0; i < 500 && Directory.Exists(folder) && Directory.GetFiles(folder).Length < 2; i++) System.Threading.Thread.Sleep(10);
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
     }
 
     [Fact]
@@ -133,6 +232,14 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void AVectorTilesMoveToReadsEachOfItsPoints()
+    {
+        // MoveTo (command 1) with two points, each a zigzag-encoded step: (5, 5), then (+3, -2)
+        var points = TileArchive.DecodeGeometry(TileArchive.GeometryType.POINT, new System.Collections.Generic.List<uint> { 1 | 2 << 3, 10, 10, 6, 3 });
+        Assert.Equal(new[] { "5,5", "8,3" }, points.Select(p => p.Single().X + "," + p.Single().Y));
+    }
+
+    [Fact]
     public void JsonIsDeserializedByNameAndAliasAndWhatIsNotJsonGivesNothing()
     {
         var document = JsonReader.Deserialize<Document>("{\"statusCode\":200,\"resourceSets\":[{\"resources\":[{\"elevations\":[12,15,-3],\"zoomLevel\":14}]}]}");
@@ -141,5 +248,44 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
         Assert.Equal(14, document.ResourceSets[0].Resources[0].ZoomLevel);
         Assert.Null(JsonReader.Deserialize<Document>("{\"statusCode\":200,"));
         Assert.Null(JsonReader.ParseNodeC("<xml/>"));
+    }
+
+    [Fact]
+    public void ElevationAnswersFillANonSquareGridRowByRow()
+    {
+        Array grid = new short[3, 2];
+        Assert.True(ElevationLoader.TryFillOneOrTwoDimensional("{\"elevations\":[1,2,3,4,5,6]}", ElevationLoader.ResponseFormat.json, ref grid));
+        Assert.Equal(new short[,] { { 1, 4 }, { 2, 5 }, { 3, 6 } }, (short[,])grid);
+    }
+
+    [Fact]
+    public void NearbySearchAsksForOpenPlacesOnlyWhenTold()
+    {
+        var url = new System.Text.StringBuilder();
+        new PlacesSearch.MapQueryOptions(151.2, -33.87, 500) { Enabled2 = false }.AppendQuery(url);
+        Assert.DoesNotContain("&opennow", url.ToString());
+        PlayerLoop.Initialize();
+        OnlineMaps.servicesUrl = services.Url + "/";
+        var rewrite = DownloadRequest.UrlRewriter;
+        string sent = null;
+        DownloadRequest.UrlRewriter = u => sent = rewrite(u);
+        try
+        {
+            PlacesSearch.CreateNearbySearch(new Vector2(151.2f, -33.87f), 500, "k", openNow: true);
+            Assert.Contains("&opennow", sent);
+        }
+        finally
+        {
+            OnlineMaps.servicesUrl = null;
+            foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null)) UnityEngine.Object.DestroyImmediate(root.gameObject);
+        }
+    }
+
+    [Fact]
+    public void NearbySearchTextIsEscapedInTheQuery()
+    {
+        var url = new System.Text.StringBuilder();
+        new GeocodeResource.ForwardGeocodeQuery(151.2, -33.87, 500) { DataFilter = "fish & chips", Name = "Café" }.AppendTo(url);
+        Assert.Contains("&keyword=fish%20%26%20chips&name=Caf%C3%A9", url.ToString());
     }
 }

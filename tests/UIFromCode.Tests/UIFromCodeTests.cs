@@ -81,6 +81,27 @@ public class UIFromCodeTests : IDisposable
     }
 
     [Fact]
+    public void AFieldDisabledWhileFocusedGivesUpTheFocusAndTakesItAgainWhenEnabled()
+    {
+        var focuses = new System.Collections.Generic.List<RectTransform>();
+        var previous = VRUIInputFieldBinding.UpdateGlobalFocusState;
+        VRUIInputFieldBinding.UpdateGlobalFocusState = (rect, on) => { if (on) focuses.Add(rect); else focuses.Remove(rect); };
+        try
+        {
+            var binding = (VRUIInputFieldBinding)new UIContext(Root()).InputField(new ReactiveProperty<string>(""));
+            binding.Inputfield.ActivateInputField();
+            PlayerLoop.RunFrame();
+            Assert.Single(focuses);
+            binding.gameObject.SetActive(false);
+            Assert.Empty(focuses);
+            binding.gameObject.SetActive(true);
+            PlayerLoop.RunFrame();
+            Assert.Single(focuses);
+        }
+        finally { VRUIInputFieldBinding.UpdateGlobalFocusState = previous; }
+    }
+
+    [Fact]
     public void DisposingAContextUnbindsItsControlsAndItsSubContexts()
     {
         var ctx = new UIContext(Root());

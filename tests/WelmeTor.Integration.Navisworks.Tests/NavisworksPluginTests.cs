@@ -40,7 +40,7 @@ namespace WelmeTor.Integration.Navisworks.Tests
             string[] rows = statistics.Split('\n').Where(l => l.Contains(", ")).ToArray();
             Assert.True(rows.Length == 4, project + ": " + statistics);
             Assert.Equal("MeshID, Category, VertexCount, FaceCount, GroupID", rows[0].Trim());
-            Assert.Equal(new[] { "0, Basic Wall, 24, 12, 1", "1, , 24, 12, 2", "1, , 24, 12, 3" }, rows.Skip(1).Select(r => r.Trim()));
+            Assert.Equal(new[] { "0, Basic Wall, 24, 12, 1", "1, Column, 24, 12, 2", "1, Column, 24, 12, 3" }, rows.Skip(1).Select(r => r.Trim()));
 
             Assert.Null(Format.WelmeTor.Open(new DirectoryInfo(project), out Format.WelmeTor welmetor));
             using (welmetor)
@@ -74,6 +74,31 @@ namespace WelmeTor.Integration.Navisworks.Tests
 
             string statistics = HostTestSupport.Cli("statistics", project);
             Assert.Equal(new[] { "0, Basic Wall, 24, 12, 1" }, statistics.Split('\n').Where(l => l.Contains(", ")).Skip(1).Select(l => l.Trim()));
+        }
+
+        [Fact]
+        public void DateAndTwoDPointPropertiesKeepTheirValues()
+        {
+            var when = new DateTime(2020, 5, 17, 14, 30, 0);
+            var wall = NavisApplication.ActiveDocument.Models[0].RootItem.DescendantsAndSelf.First(i => i.DisplayName == "Basic Wall");
+            var survey = new Autodesk.Navisworks.Api.PropertyCategory("Survey");
+            survey.Properties.Add(new Autodesk.Navisworks.Api.DataProperty("Checked", Autodesk.Navisworks.Api.VariantData.FromDateTime(when)));
+            survey.Properties.Add(new Autodesk.Navisworks.Api.DataProperty("Mark", Autodesk.Navisworks.Api.VariantData.FromPoint2D(new Autodesk.Navisworks.Api.Point2D(1.5, 2.5))));
+            wall.PropertyCategories.Add(survey);
+            string project;
+            using (new DialogUser())
+                project = HostTestSupport.NewProject(() => Assert.Equal(0, Host.RunCommand(plugin, "Export")));
+
+            Assert.Null(Format.WelmeTor.Open(new DirectoryInfo(project), out Format.WelmeTor welmetor));
+            using (welmetor)
+            {
+                welmetor.GetProperties(out List<Property> properties);
+                var parameters = properties.Single(p => p.Category == "Basic Wall").Parameters;
+                Assert.True(parameters.TryGetParameter("Survey", "Checked", out string checkedOn));
+                Assert.Equal(when.ToString(), checkedOn);
+                Assert.True(parameters.TryGetParameter("Survey", "Mark", out string mark));
+                Assert.Equal(new Format.Resources.Geometry.Vector2(1.5f, 2.5f).ToString(), mark);
+            }
         }
 
         [Fact]

@@ -60,6 +60,10 @@ namespace WelmeTor.Plugin.Revit.Tests
                 Assert.Equal(2, bimData.OfType<Project>().Count());
                 Assert.All(instances, i => Assert.Contains(bimData.OfType<Element>(), e => e.Id == i.ElementId));
                 Assert.Contains(bimData.OfType<Viewport>(), v => v.Name == "Level 2 only");
+                // The site's latitude and the project's north angle are angles: kept as Revit gives them
+                var metas = bimData.OfType<Meta>().ToList();
+                Assert.Contains(metas, m => m.Key == "Latitude" && m.Value == 0.8267.ToString());
+                Assert.Contains(metas, m => m.Key == "ProjectNorth" && m.Value == 0.1.ToString());
             }
         }
 

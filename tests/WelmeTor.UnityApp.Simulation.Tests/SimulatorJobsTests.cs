@@ -125,6 +125,19 @@ public class SimulatorJobsTests : IDisposable
     }
 
     [Fact]
+    public void DeletingAVideoNodeRemovesThatNodeFromThePathAndFromTheTree()
+    {
+        Run("--video-path=2", "--video-duration=1");
+        var path = Object.FindObjectOfType<WelmeTor.UnityApp.Simulation.PanelContent_VideoPath>(true);
+        var nodes = path.CurrentData.Nodes.ToArray();
+        // The user presses delete on the first node's row (the selected row, if any, is another).
+        Assert.NotEqual(nodes[0], path.treeView.SelectedItem);
+        ((WelmeTor.UnityApp.Simulation.TreeViewItem_VideoNode)path.treeView.GetItemContainer(nodes[0])).remove.onClick.Invoke();
+        Assert.Equal(new[] { nodes[1] }, path.CurrentData.Nodes);
+        Assert.Equal(new object[] { nodes[1] }, path.treeView.Items.Cast<object>());
+    }
+
+    [Fact]
     public void TheExportsWriteTheQuickShotTheViewportsAndTheVideosFramesIntoFiles()
     {
         string text = Run("--video-path=2", "--video-duration=0.3", "--quick-shot", "--export-viewports", "--export-video");

@@ -53,5 +53,23 @@ namespace WelmeTor.UnityApp.Tests
             Assert.Equal(0.7f, light.GetFloat("_Opacity"), 3);
             Assert.Equal(0.7f, light.GetColor("_Color").a, 3);
         }
+
+        [Fact]
+        public void EachMaterialThatAsksForATransparentTextureLearnsItIsTransparent()
+        {
+            // the second material gets the texture from the converter's cache
+            var name = "leaf-" + Guid.NewGuid().ToString("N") + ".png";
+            var leaf = new Texture2D(16, 16);
+            leaf.SetPixel(0, 0, new Color(0, 1, 0, 0));
+            Assert.Null(global::WelmeTor.Format.WelmeTor.Open(new System.IO.DirectoryInfo(ViewerTests.ObjProject()), out var welmetor));
+            Assert.Null(welmetor.AddAsset(name, leaf.EncodeToPNG()));
+            var converter = new WelmeTor.Viewer.MaterialConverterV2(null, null);
+            foreach (var id in new[] { 1, 2 })
+            {
+                var meta = new WelmeTor.Viewer.MaterialConverterV2.TextureMetaData();
+                converter.GetTexture(name, welmetor, "", "", meta, id, true);
+                Assert.Equal(WelmeTor.Viewer.MaterialConverterV2.TextureMetaData.IsTransparent.Yes, meta.transparent);
+            }
+        }
     }
 }

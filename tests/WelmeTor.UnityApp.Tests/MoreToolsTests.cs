@@ -92,6 +92,15 @@ namespace WelmeTor.UnityApp.Tests
         }
 
         [Fact]
+        public void AFreeHandStrokePressedAndReleasedOffTheModelKeepsOnlyItsPointsOnTheModel()
+        {
+            var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--tool=FreeHandAnnotation", "--option=DrawProjected=true", "--drag=10,10;900,520;1020,560;10,10");
+            Assert.True(exit == 0, output);
+            // no point at the world's origin where the pointer missed the model
+            Assert.Matches(@"shown by .*, 1 strokes: \d+ points from \([-\d.]+, [-\d.]+, 4\.0\) to \([-\d.]+, [-\d.]+, 4\.0\)", output);
+        }
+
+        [Fact]
         public void CreateAndPlacePlacesTheChosenLibraryItemAtTheClickOnly()
         {
             var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--tool=CreateAndPlace", "--option=CreateAndPlaceSelection=Furniture/Table", "--click=960,540");
@@ -117,12 +126,35 @@ namespace WelmeTor.UnityApp.Tests
         }
 
         [Fact]
+        public void ADragFromAFaceTurnedFromTheSunMovesTheSunLinesStart()
+        {
+            // the low wall's top, which the level sun's light runs along: the sphere marks the line's start, which the
+            // drag moves; the sun turns a little, the way the mouse went
+            var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--tool=SunPlacement", "--drag=960,350;980,350");
+            Assert.True(exit == 0, output);
+            Assert.Contains("  Sphere [MeshFilter", output);
+            var compass = float.Parse(Regex.Match(output, @"sun elevation [-\d.]+, compass ([-\d.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+            Assert.True(compass < 0 && compass > -10, output);
+        }
+
+        [Fact]
         public void ThePresentationPointerShowsWhatTheMouseIsOverWhileThePointerModeIsOn()
         {
             var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--tool=Inspector", "--option=PointerMode=true", "--click=960,540");
             Assert.True(exit == 0, output);
             // the laser ends 5 cm before the high wall's face, at most 3 m long
             Assert.Contains("[actions]   presentation pointer of the local user from (2.0, 1.8, 1.3) to (2.0, 0.6, 4.0)", output);
+        }
+
+        [Fact]
+        public void ThePresentationPointersIndicatorTakesTheUsersColor()
+        {
+            var (exit, output) = ToolsTests.Viewer("--welmetor-folder-name=" + ToolsTests.WallsFolder(), "--option=PointerMode=true", "--click=960,540");
+            Assert.True(exit == 0, output);
+            // the indicator's shader tint is the user's color, as the laser's end
+            var pointer = Regex.Match(output, @"presentation pointer of the local user .*, color (RGBA\(.*\)), indicator tint (RGBA\(.*\))");
+            Assert.True(pointer.Success, output);
+            Assert.Equal(pointer.Groups[1].Value, pointer.Groups[2].Value);
         }
     }
 }
