@@ -1,7 +1,6 @@
 // Stand-in for UniRx.DisposableExtensions: AddTo ties a subscription to a GameObject (or a component's), which
 // disposes it when it is destroyed; or to a collection (a CompositeDisposable) that disposes it with the others.
 using System;
-using System.Collections.Generic;
 using UniRx.Triggers;
 using UnityEngine;
 
@@ -24,7 +23,7 @@ namespace UniRx
         public static T AddTo<T>(this T disposable, Component gameObjectComponent) where T : IDisposable =>
             disposable.AddTo(gameObjectComponent == null ? null : gameObjectComponent.gameObject);
 
-        public static T AddTo<T>(this T disposable, ICollection<IDisposable> container) where T : IDisposable
+        public static T AddTo<T>(this T disposable, CompositeDisposable container) where T : IDisposable
         {
             container.Add(disposable);
             return disposable;

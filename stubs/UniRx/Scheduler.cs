@@ -46,7 +46,7 @@ namespace UniRx
                         PlayerLoop.Updated += RunDue;
                     }
                 }
-                return new CompositeDisposable(inner, Disposable.Create(() => work.Cancelled = true));
+                return new System.Reactive.Disposables.CompositeDisposable(inner, Disposable.Create(() => work.Cancelled = true));
             }
 
             /// <summary>Once a frame, after Update: runs the work that is due, in the order it fell due.</summary>
