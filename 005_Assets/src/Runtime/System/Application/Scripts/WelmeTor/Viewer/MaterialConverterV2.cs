@@ -102,7 +102,7 @@ namespace WelmeTor.Viewer
 			RenderTexture.active = rt;
 			Graphics.Blit(source, rt);
 			Texture2D nTex = new Texture2D(newWidth, newHeight);
-			nTex.ReadPixels(new Rect(0, 0, newWidth, newWidth), 0, 0);
+			nTex.ReadPixels(new Rect(0, 0, newWidth, newHeight), 0, 0);
 			nTex.Apply(true, false);
 			RenderTexture.active = null;
 			RenderTexture.ReleaseTemporary(rt);
