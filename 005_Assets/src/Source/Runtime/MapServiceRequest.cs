@@ -53,7 +53,7 @@ public partial class MapServiceRequest : LoadOperation
 
         StringBuilder url = new StringBuilder(Endpoint).Append("forward");
         url.Append("?format=json&key=").Append(key);
-        url.Append("&addr=").Append(addr);
+        url.Append("&addr=").Append(Uri.EscapeDataString(addr ?? string.Empty));
         if (!string.IsNullOrEmpty(lang))
         {
             url.Append("&lang=").Append(lang);
@@ -78,7 +78,7 @@ public partial class MapServiceRequest : LoadOperation
             url.Append("-ml");
         }
         url.Append("?format=json&key=").Append(key);
-        url.Append("&addr=").Append(addr);
+        url.Append("&addr=").Append(Uri.EscapeDataString(addr ?? string.Empty));
         if (!string.IsNullOrEmpty(lang))
         {
             url.Append("&lang=").Append(lang);
@@ -120,7 +120,7 @@ public partial class MapServiceRequest : LoadOperation
             url.Append("-ml");
         }
         url.Append("?format=json&key=").Append(key);
-        url.Append("&addr=").Append(addr);
+        url.Append("&addr=").Append(Uri.EscapeDataString(addr ?? string.Empty));
         if (!string.IsNullOrEmpty(lang))
         {
             url.Append("&lang=").Append(lang);
