@@ -68,6 +68,7 @@ public class ModelContext : MonoBehaviour, ObsDict.IObserverCallback
         {
             _parentCtx.GetObsDict().Remove(name);
             _parentCtx = null;
+            _IsChildContext.LastValue = false;
         }
     }
     private void OnDisable()
