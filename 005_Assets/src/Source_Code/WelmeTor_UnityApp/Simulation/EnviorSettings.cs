@@ -428,6 +428,7 @@ namespace WelmeTor.UnityApp.Simulation
 
         public DateTime GetDateTimeFromMins(DateTime d, float t)
         {
+            t = Mathf.Min(t, 86399f / 86400f);
             int Hour = (int)(t * 24 * 3600) / 3600;
             int Minute = ((int)(t * 24 * 3600) - Hour * 3600) / 60;
             int Second = (int)(t * 24 * 3600) - Hour * 3600 - Minute * 60;
@@ -441,6 +442,7 @@ namespace WelmeTor.UnityApp.Simulation
 
         public DateTime GetDateTimeFromValue(float t)
         {
+            t = Mathf.Min(t, 86399f / 86400f);
             int Hour = (int)(t * 24 * 3600) / 3600;
             int Minute = ((int)(t * 24 * 3600) - Hour * 3600) / 60;
             int Second = (int)(t * 24 * 3600) - Hour * 3600 - Minute * 60;
