@@ -122,8 +122,8 @@ public class OnlineMapsArcGISElevationManager : OnlineMapsSinglePartElevationMan
         int tileCountY = MapControl.height / 256 + 2;
         double tlx, tly, brx, bry;
 
-        MapControl.projection.CoordinatesToTile(centerPosition.x - 1, centerPosition.y - 1, MapControl.zoom, out tlx, out tly);
-        MapControl.projection.CoordinatesToTile(centerPosition.x + tileCountX + 1, centerPosition.y + tileCountY + 1, MapControl.zoom, out brx, out bry);
+        MapControl.projection.TileToCoordinates(centerPosition.x - 1, centerPosition.y - 1, MapControl.zoom, out tlx, out tly);
+        MapControl.projection.TileToCoordinates(centerPosition.x + tileCountX + 1, centerPosition.y + tileCountY + 1, MapControl.zoom, out brx, out bry);
         pendingOriginX = (float)tlx;
         pendingOriginY = (float)tly;
         pendingMaxX = (float)brx;
