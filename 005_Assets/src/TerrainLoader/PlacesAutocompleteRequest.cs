@@ -1048,10 +1048,10 @@ public class PlacesAutocompleteRequest : LoadOperation
 		public double? Longitude;
 
 		
-		public int Offset;
+		public int Offset = -1;
 
 		
-		public int Radius;
+		public int Radius = -1;
 
 		
 		public string Language;
