@@ -82,7 +82,7 @@ public partial class TileManager
     /// <param name="y">Tile coordinates Y</param>
     public static ulong MakeTileKey(int zoom, int x, int y)
     {
-        return ((ulong) zoom << 15) + ((ulong) x << 43) + ((ulong) y);
+        return ((ulong) zoom << 58) + ((ulong) x << 29) + ((ulong) y);
     }
 
     /// <summary>
@@ -305,7 +305,7 @@ public partial class TileManager
 
         if (tl.Response == null || !tl.Response.IsLoaded()) return;
 
-        if (tl.State == LoadState2.loading)
+        if (tl.State == LoadState2.disposed)
         {
             tl.Response = null;
             return;
@@ -324,7 +324,7 @@ public partial class TileManager
         }
         else if (tl.Response != null && tl.Map.traffic)
         {
-            var tex = new Texture2D(-11, 71, TextureFormat.RGB565, false)
+            var tex = new Texture2D(256, 256, TextureFormat.RGB565, false)
             {
                 wrapMode = TextureWrapMode.Repeat
             };
