@@ -67,15 +67,17 @@ public class OnlineMapsRawImageTouchForwarder : MonoBehaviour
         forwarders.Remove(this);
         if (forwarders.Count == 0)
         {
+            control.OnUpdateBefore -= OnUpdateBefore;
             control.OnGetInputPosition -= OnMultitouchInputPosition;
             control.OnGetTouchCount -= OnMultitouchTouchCount;
+            control.OnGetMultitouchInputPositions -= OnMultitouchInputPositions;
             MarkerTooltipLayer.CustomDrawHandler -= OnDrawTooltip;
         }
     }
 
-    private int OnMultitouchTouchCount()
+    private static int OnMultitouchTouchCount()
     {
-        if (flashObject != image.gameObject) return 0;
+        if (!forwarders.Any(f => f.image.gameObject == flashObject)) return 0;
 
         if (Input.touchSupported && Input.touchCount > 0) return Input.touchCount;
         if (Input.GetMouseButton(0)) return 1;
@@ -191,7 +193,7 @@ public class OnlineMapsRawImageTouchForwarder : MonoBehaviour
         return RectTransformUtility.WorldToScreenPoint(CanvasCamera, screenPos);
     }
 
-    private void OnUpdateBefore()
+    private static void OnUpdateBefore()
     {
         hitPosition = Input.mousePosition;
         if (Input.touchSupported && Input.touchCount > 0)
