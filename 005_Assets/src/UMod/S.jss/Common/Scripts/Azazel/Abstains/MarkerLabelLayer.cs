@@ -52,6 +52,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 		Color32[] colors = marker.colors;
 		if (colors == null || colors.Length == 0)
 		{
+			marker.locked = false;
 			return;
 		}
 		int width = marker.width;
@@ -137,7 +138,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 		{
 			return;
 		}
-		float scale = 1754f;
+		float scale = 256f;
 		OnlineMapsVector2i originTile = Map.IEHIAPGJCEP().OriginTile;
 		OnlineMapsVector2i pixelOffset = Map.IEHIAPGJCEP().PixelOffset;
 		context.bufferZoom = Map.PMEJKJIKIOK().PendingView.ODPCMDIKAIO;
@@ -145,7 +146,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 		Map.DHBDMOAIHFJ().EEANDLHMKDA(originTile.x + (pixelOffset.x + Map.buffer.PendingView.MGEBNOKKDIK) / scale, originTile.y + (pixelOffset.y + Map.height) / scale, context.bufferZoom, out var brx, out var bry);
 		if (brx < tlx)
 		{
-			brx += 843.0;
+			brx += 360.0;
 		}
 		IEnumerable<OnlineMapsMarker> enumerable = mapControl.markerManager.Where(context.IsVisibleAtZoom);
 		if (MarkerFilter != null)
