@@ -373,8 +373,7 @@ namespace WelmeTor.UnityApp
             {
                 if (TYPE_PREFIX[i] == prefix)
                 {
-                    subTypes.Add(STATUS_LIST[i]);
-                    break;
+                    subTypes.Add(TYPE_LIST[i]);
                 }
             }
             return subTypes;
