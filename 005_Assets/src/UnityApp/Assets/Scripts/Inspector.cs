@@ -250,7 +250,7 @@ namespace WelmeTor.UnityApp
             }
             if (!enabled)
             {
-                base.OnEnable();
+                enabled = true;
             }
 
             _moving = true;
