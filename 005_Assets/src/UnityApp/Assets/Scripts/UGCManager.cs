@@ -462,6 +462,15 @@ namespace WelmeTor.UnityApp
                 {
                     return;
                 }
+                if (CheckRequireOffset(content.Value.props))
+                {
+                    content.Value.x += GetOffset.x;
+                    content.Value.y += GetOffset.y;
+                    content.Value.z += GetOffset.z;
+                }
+                content.Value.x -= BIMManager.SceneOffSet.x;
+                content.Value.y -= BIMManager.SceneOffSet.y;
+                content.Value.z -= BIMManager.SceneOffSet.z;
                 // change issue id
                 content.Value.ID = content.Key._id;
                 // update issue pin
@@ -481,12 +490,13 @@ namespace WelmeTor.UnityApp
                     List<float> newCoord = new List<float>();
                     for (int i = 0; i < coords.Count / 3; i++)
                     {
-                        newCoord.Add(coords[i * 3] + BIMManager.SceneOffSet.x + (requireOffset? GetOffset.x :0));
-                        newCoord.Add(coords[i * 3 + 1] + BIMManager.SceneOffSet.y + (requireOffset ? GetOffset.y : 0));
-                        newCoord.Add(coords[i * 3 + 2] + BIMManager.SceneOffSet.z + (requireOffset ? GetOffset.z : 0));
+                        newCoord.Add(coords[i * 3] + (requireOffset? GetOffset.x :0));
+                        newCoord.Add(coords[i * 3 + 1] + (requireOffset ? GetOffset.y : 0));
+                        newCoord.Add(coords[i * 3 + 2] + (requireOffset ? GetOffset.z : 0));
                     }
+                    newCoordLists.Add(newCoord);
                 }
-                freeHandGo.GetComponent<FreeHandAnnotatorController>().InitLocal(value.Value.CoordLists);
+                freeHandGo.GetComponent<FreeHandAnnotatorController>().InitLocal(newCoordLists);
                 gos.Add(freeHandGo);
             });
 
