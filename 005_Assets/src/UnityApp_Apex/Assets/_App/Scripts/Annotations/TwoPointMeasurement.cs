@@ -105,7 +105,7 @@ namespace WelmeTor.UnityApp
                     }
 
                 }
-                if ((_toolManager.GetToolOption<bool>("SnapToEdges")  || _toolManager.GetToolOption<bool>("SnapToCorners")) && WelmeTor.Integration.Unity.EdgeGen.SnapToEdge(_rayHit.collider.GetComponent<MeshFilter>().sharedMesh, _rayHit.collider.transform, _currentHoverPoint, float.MaxValue, out edgePoint, out corner))
+                if ((_toolManager.GetToolOption<bool>("SnapToEdges")  || _toolManager.GetToolOption<bool>("SnapToCorners")) && _rayHit.collider.GetComponent<MeshFilter>() != null && WelmeTor.Integration.Unity.EdgeGen.SnapToEdge(_rayHit.collider.GetComponent<MeshFilter>().sharedMesh, _rayHit.collider.transform, _currentHoverPoint, float.MaxValue, out edgePoint, out corner))
                 {
                     Debug.DrawLine(_currentHoverPoint, edgePoint, Color.red, 0.1f);
                     Camera cam = _isXR ? _user.XRCam : GlobalData.Settings.caveSettings.IsActive ? CaveCameraController.CaveCams.GetCameraFromWorldPoint(_currentHoverPoint) : _user.KBCam;
