@@ -7,7 +7,7 @@ public static class DayFractionConverter
         var hours = (int)(dayFraction * 24 * 3600) / 3600;
         var minutes = ((int)(dayFraction * 24 * 3600) - hours * 3600) / 60;
         var seconds = (int)(dayFraction * 24 * 3600) - hours * 3600 - minutes * 60;
-        return new DateTime(2022, 1, 1, hours, minutes, seconds);
+        return new DateTime(2022, 1, 1).AddSeconds(hours * 3600 + minutes * 60 + seconds);
     }
 
     public static float ToDayFraction(DateTime time)
