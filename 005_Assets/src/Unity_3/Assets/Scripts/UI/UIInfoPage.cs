@@ -1147,24 +1147,24 @@ namespace WelmeTor.UnityApp.UI
                 if (!ReactiveStruct.GetGlobalValue<bool>("Settings", "MetricSystem"))
                 {
                     var diX = globalStartPoint.x.ToString();
-                    var diY = globalStartPoint.y.ToString();
-                    var diZ = globalStartPoint.z.ToString();
+                    var diY = globalStartPoint.z.ToString();
+                    var diZ = globalStartPoint.y.ToString();
                     FractionConverter.ReformatForFeetAndInches(ref diX);
                     FractionConverter.ReformatForFeetAndInches(ref diY);
                     FractionConverter.ReformatForFeetAndInches(ref diZ);
                     xyzStartPoint = $"X: {diX}, Y: {diY}, Z: {diZ}";
 
                     diX = globalEndPoint.x.ToString();
-                    diY = globalEndPoint.y.ToString();
-                    diZ = globalEndPoint.z.ToString();
+                    diY = globalEndPoint.z.ToString();
+                    diZ = globalEndPoint.y.ToString();
                     FractionConverter.ReformatForFeetAndInches(ref diX);
                     FractionConverter.ReformatForFeetAndInches(ref diY);
                     FractionConverter.ReformatForFeetAndInches(ref diZ);
                     xyzEndPoint = $"X: {diX}, Y: {diY}, Z: {diZ}";
 
                     diX = differences.x.ToString();
-                    diY = differences.y.ToString();
-                    diZ = differences.z.ToString();
+                    diY = differences.z.ToString();
+                    diZ = differences.y.ToString();
                     FractionConverter.ReformatForFeetAndInches(ref diX);
                     FractionConverter.ReformatForFeetAndInches(ref diY);
                     FractionConverter.ReformatForFeetAndInches(ref diZ);
@@ -1185,6 +1185,9 @@ namespace WelmeTor.UnityApp.UI
                 if (BIMManager.Instance.HasValidSiteInfo())
                 {
                     var projectNorth = BIMManager.Instance.GetSiteProjectNorth();
+                    globalStartPoint = Quaternion.AngleAxis(-projectNorth, Vector3.up) * globalStartPoint;
+                    globalEndPoint = Quaternion.AngleAxis(-projectNorth, Vector3.up) * globalEndPoint;
+                    differences = globalEndPoint - globalStartPoint;
 
                     //Section for the site information
                     CreateTitle("Site Information".Localize());
@@ -1201,24 +1204,24 @@ namespace WelmeTor.UnityApp.UI
                         FractionConverter.ReformatForFeetAndInches(ref siteAltitude);
 
                         var sX = globalStartPoint.x.ToString();
-                        var sY = globalStartPoint.y.ToString();
-                        var sZ = globalStartPoint.z.ToString();
+                        var sY = globalStartPoint.z.ToString();
+                        var sZ = globalStartPoint.y.ToString();
                         FractionConverter.ReformatForFeetAndInches(ref sX);
                         FractionConverter.ReformatForFeetAndInches(ref sY);
                         FractionConverter.ReformatForFeetAndInches(ref sZ);
                         siteLocalStartPoint = $"X: {sX}, Y: {sY}, Z: {sZ}";
 
                         sX = globalEndPoint.x.ToString();
-                        sY = globalEndPoint.y.ToString();
-                        sZ = globalEndPoint.z.ToString();
+                        sY = globalEndPoint.z.ToString();
+                        sZ = globalEndPoint.y.ToString();
                         FractionConverter.ReformatForFeetAndInches(ref sX);
                         FractionConverter.ReformatForFeetAndInches(ref sY);
                         FractionConverter.ReformatForFeetAndInches(ref sZ);
                         siteLocalEndPoint = $"X: {sX}, Y: {sY}, Z: {sZ}";
 
                         sX = differences.x.ToString();
-                        sY = differences.y.ToString();
-                        sZ = differences.z.ToString();
+                        sY = differences.z.ToString();
+                        sZ = differences.y.ToString();
                         FractionConverter.ReformatForFeetAndInches(ref sX);
                         FractionConverter.ReformatForFeetAndInches(ref sY);
                         FractionConverter.ReformatForFeetAndInches(ref sZ);
@@ -1231,9 +1234,6 @@ namespace WelmeTor.UnityApp.UI
 
                     //Section for the aligned to project north section
                     CreateTitle("Project North Aligned Measurement".Localize());
-                    globalStartPoint = Quaternion.AngleAxis(-projectNorth, Vector3.up) * globalStartPoint;
-                    globalEndPoint = Quaternion.AngleAxis(-projectNorth, Vector3.up) * globalEndPoint;
-                    differences = globalEndPoint - globalStartPoint;
 
                     CreateProp(_verticalPrefab, "Start Point".Localize(), siteLocalStartPoint);
                     CreateProp(_verticalPrefab, "End Point".Localize(), siteLocalEndPoint);
