@@ -578,6 +578,7 @@ public class GIRenderer : MonoBehaviour
                 {
                     p.Dist = 1e10f;
                 }
+                p.GIMapUVPos.Clear();
                 p.GIMapUVPos.Add(OctohedronMapXYToGIMap(ds % _probeStride, ds / _probeStride));
             }
             _averageDist = avgDist = avgDist / (actualPix + 1e-5f);
@@ -770,6 +771,7 @@ public class GIRenderer : MonoBehaviour
         _cameraLayoutMap.Render();
         _cameraLayoutMap.targetTexture = null;
         Debug.Log("GenerateFinalProbesByInterpolation 3");
+        RenderTexture.ReleaseTemporary(probeInterMap);
     }
 
     void RenderCubeMap(Vector3 pos, float GIAmt, RenderTexture dest, int faceMask = (1 << 6) - 1)
