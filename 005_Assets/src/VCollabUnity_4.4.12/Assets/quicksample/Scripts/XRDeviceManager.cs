@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.XR;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using VR = UnityEngine.XR;
@@ -158,6 +159,12 @@ public class XRDeviceManager : MonoBehaviour
         }
     }
 
+    private IEnumerator EnableXRNextFrame()
+    {
+        yield return null;
+        Start();
+    }
+
     private static void LoadXR()
     {
         if (!GlobalData.Options.IsStandalone && !GlobalData.Settings.caveSettings.IsActive)
@@ -170,6 +177,7 @@ public class XRDeviceManager : MonoBehaviour
             {
                 Debug.Log("[XR Device Manager] Loading xr sdk...");
                 XRSettings.LoadDeviceByName(deviceList.ToArray());
+                Instance.StartCoroutine(Instance.EnableXRNextFrame());
             }
 
         }
