@@ -31,7 +31,6 @@ public class UIMaterialApplier : MonoBehaviour {
     {
         foreach (Transform child in trans)
         {
-            if (child.childCount > 0)
             {
                 if (child.GetComponent<Image>() != null)
                 {
@@ -41,7 +40,10 @@ public class UIMaterialApplier : MonoBehaviour {
                 {
                     child.GetComponent<TextMeshPro>().material = OnTopAlwaysMat;
                 }
-                ReplaceMatInChildrenLooped(child);
+                if (child.childCount > 0)
+                {
+                    ReplaceMatInChildrenLooped(child);
+                }
             }
         }
     }
