@@ -115,7 +115,7 @@ public class PolylineLayer : DrawingElement
         set
         {
             _color = value;
-            Map.MapInstance.Redraw();
+            if (Map != null) Map.MapInstance.Redraw();
         }
     }
     /// <summary>
