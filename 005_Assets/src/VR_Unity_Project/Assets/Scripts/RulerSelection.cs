@@ -18,6 +18,8 @@ namespace WelmeTor.UnityApp
         private UserToolManager _toolManagerKB;
         private UserToolManager _toolManagerVR;
 
+        private readonly CompositeDisposable _enableDisposables = new CompositeDisposable();
+
         public static RulerSelection Instance;
         
         private void Awake()
@@ -40,7 +42,7 @@ namespace WelmeTor.UnityApp
             _toolManagerKB = _user.KBToolManager;
             _toolManagerVR = _user.XRToolManager;
             _user.RxSelectedElementId.DistinctUntilChanged().Where(a => a == -1)
-                .Where(_ => !GlobalData.Options.IsStandalone).Subscribe(_ => { DisableRuler(); }).AddTo(this);
+                .Where(_ => !GlobalData.Options.IsStandalone).Subscribe(_ => { DisableRuler(); }).AddTo(_enableDisposables);
             _user.RxSelectedElementId.DistinctUntilChanged().Where(_ => !GlobalData.Options.IsStandalone)
                 .Where(_ =>
                     (_toolManagerKB.CurrentTool == UserToolType.Inspector ||
@@ -57,7 +59,7 @@ namespace WelmeTor.UnityApp
                     {
                         _user.GenerateMeasuringBox(a, true);
                     }
-                }).AddTo(this);
+                }).AddTo(_enableDisposables);
 
             Observable.EveryUpdate().Select(_ => ReactiveStruct.GetGlobalValue<bool>("Settings", "MeasureBox")).DistinctUntilChanged().Subscribe(a =>
             {
@@ -72,7 +74,17 @@ namespace WelmeTor.UnityApp
                 {
                     DisableRuler();
                 }
-            }).AddTo(this);
+            }).AddTo(_enableDisposables);
+        }
+
+        private void OnDisable()
+        {
+            _enableDisposables.Clear();
+        }
+
+        private void OnDestroy()
+        {
+            _enableDisposables.Dispose();
         }
 
         public void UpdateRuler(int num, Measurement info, bool isXR = false)
