@@ -120,7 +120,7 @@ namespace WelmeTor.UnityApp
                         continue;
                     }
 
-                    string[] columns = lines[i].Split(',');
+                    string[] columns = SplitCsvLine(lines[i]);
                     int targetColumnIndex = valueColumn == 0 ? 2 : valueColumn + 1;
                     if (columns.Length < targetColumnIndex)
                     {
@@ -137,6 +137,41 @@ namespace WelmeTor.UnityApp
             {
                 Debug.LogWarning($"Failed To load csv: {ex.Message}");
             }
+        }
+
+        private static string[] SplitCsvLine(string line)
+        {
+            var fields = new List<string>();
+            var sb = new System.Text.StringBuilder();
+            bool inQuotes = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                char c = line[i];
+                if (c == '"')
+                {
+                    if (inQuotes && i + 1 < line.Length && line[i + 1] == '"')
+                    {
+                        sb.Append('"');
+                        i++;
+                    }
+                    else
+                    {
+                        inQuotes = !inQuotes;
+                    }
+                }
+                else if (c == ',' && !inQuotes)
+                {
+                    fields.Add(sb.ToString());
+                    sb.Clear();
+                }
+                else
+                {
+                    sb.Append(c);
+                }
+            }
+
+            fields.Add(sb.ToString());
+            return fields.ToArray();
         }
 
         [System.Serializable]
