@@ -101,7 +101,7 @@ namespace WelmeTor.UnityApp.Simulation
             if (parent.aimLongExpected < parent.DefaultAimLong)
             {
                 Debug.LogWarning($"aimLongExpected<{parent.aimLongExpected}> min than MinaimLong<{parent.DefaultAimLong}> , Set to minAimLong");
-                parent.aimLongActual = parent.DefaultAimLong;
+                parent.aimLongExpected = parent.DefaultAimLong;
             }
 
 
