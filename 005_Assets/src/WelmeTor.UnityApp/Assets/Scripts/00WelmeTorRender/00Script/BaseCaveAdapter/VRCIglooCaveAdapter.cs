@@ -45,7 +45,7 @@ namespace WelmeTor.UnityApp.Cave
 
             if (Mathf.Abs(_state.gyroY) > 2)
             {
-                _camTransform.localEulerAngles += new Vector3(_state.gyroX, -_state.gyroY, _state.gyroZ) / JSL.JslGetPollRate(deviceHandles[0]);
+                _camTransform.localEulerAngles += new Vector3(_state.gyroX, -_state.gyroY, _state.gyroZ) * Time.deltaTime;
             }
 
             _sticks = JoyconManager.Instance.j[0].GetStick();
