@@ -115,14 +115,18 @@ namespace WelmeTor.UnityApp.LiveLink
             }).ToList();
 
 
+            var removeSnapshot = _removeBag.ToArray();
             Task remoteCollidersTask = Task
-                .WhenAll(_removeBag
+                .WhenAll(removeSnapshot
                     .Select(x => Task.Factory.StartNew(() =>
                         {
                             BIMManager.TryDeleteMeta<MeshInstanceMeta>(x.Key);
                         }, CancellationToken.None, TaskCreationOptions.None,
                         Dispatcher.MainQueueTaskScheduler())).ToList())
-                .ContinueWith(t => { _removeBag.Clear(); });
+                .ContinueWith(t =>
+                {
+                    foreach (var x in removeSnapshot) _removeBag.TryRemove(x.Key, out _);
+                });
             tasks.Add(remoteCollidersTask);
 
 
