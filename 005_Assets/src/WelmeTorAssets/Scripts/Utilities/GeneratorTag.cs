@@ -130,7 +130,7 @@ namespace WelmeTor.UnityApp
             }
 
             // Set camera variables
-            newIssue.props["CameraProjection"] = taker.RenderringCamera.orthographic ? "persp" : "ortho";
+            newIssue.props["CameraProjection"] = taker.RenderringCamera.orthographic ? "ortho" : "persp";
             newIssue.props["CameraNear"] = taker.RenderringCamera.nearClipPlane;
             newIssue.props["CameraFar"] = taker.RenderringCamera.farClipPlane;
             newIssue.props["CameraAspect"] = taker.RenderringCamera.aspect;
@@ -419,7 +419,17 @@ namespace WelmeTor.UnityApp
             {
                 string panoImageName = uri.Split('\\').Last().Split('/').Last().Replace("thumbnail.jpg", "panorama");
 
-                panoURL = await UploadPanoromaScreenshotAndGetURL(taker, panoImageName, issueID);
+                try
+                {
+                    panoURL = await UploadPanoromaScreenshotAndGetURL(taker, panoImageName, issueID);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError($"[HubClient] Panorama upload failed. Error: {e}");
+                    listOfSendingStill[sendingRXint].Value = false;
+                    FailedIssue(_tempIssue, ssTexture);
+                    return;
+                }
             }
 
             try
