@@ -27,9 +27,9 @@ namespace WelmeTor.UnityApp
         public Tuple<int, int, int> GetKey(Vector3 pos)
         {
             return new Tuple<int, int, int>(
-                       Mathf.FloorToInt(pos.x) / CellSize.x * CellSize.x,
-                       Mathf.FloorToInt(pos.y) / CellSize.y * CellSize.y,
-                       Mathf.FloorToInt(pos.z) / CellSize.z * CellSize.z);
+                       Mathf.FloorToInt(pos.x / CellSize.x) * CellSize.x,
+                       Mathf.FloorToInt(pos.y / CellSize.y) * CellSize.y,
+                       Mathf.FloorToInt(pos.z / CellSize.z) * CellSize.z);
         }
         
         public bool TryGetInstances(Vector3 pos , out HashSet<Guid> meshInstances)
