@@ -206,7 +206,7 @@ public class RenderTools
             Output.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
             Output.Apply();
             RenderTexture.active = null;
-            rt.Release();
+            RenderTexture.ReleaseTemporary(rt);
             return Output.GetPixels();
         }
         
@@ -539,7 +539,7 @@ public class RenderTools
                 return;
             }
             else if (Vector3.Angle(_planesInfo[i].hit.normal, rayhit.normal) < 3
-                && Mathf.Abs(_planesInfo[i].hit.distance - rayhit.distance) >
+                && Mathf.Abs(_planesInfo[i].hit.distance - rayhit.distance) <
                     autoJoinPlaneDistance)
             {
                 _planesInfo[i].count++;
@@ -642,7 +642,7 @@ public class RenderTools
     }
     static public string Vector3ToString(Vector3 v)
     {
-        return "" + v.x + " " + v.y + " " + v.z;
+        return "" + v.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + v.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + v.z.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
     static public Vector3 StringToVector3(string text)
     {
