@@ -19,7 +19,7 @@ namespace WelmeTor.UnityApp.Simulation
         {
             GetComponentsInChildren<TextMeshProUGUI>().FirstOrDefault(t => t.name == "MainIcon").color = c;
             GetComponentsInChildren<TextMeshProUGUI>().FirstOrDefault(t => t.name == "MainLabel").color = c;
-            GetComponentInChildren<TMP_Dropdown>().interactable = false;
+            GetComponentInChildren<TMP_Dropdown>().interactable = interactable;
         }
     }
 }
