@@ -18,7 +18,7 @@ public class TweakerReflectionProbe : MonoBehaviour
 
     void LateUpdate()
     {
-        if (renderContinuously) _numRendered = 0;
+        if (renderContinuously && _numRendered >= 6) _numRendered = 0;
         if (_numRendered < 6) {
             if (oneFacePerFrame) {
                 int faceToRender = Time.frameCount % 6;
