@@ -47,7 +47,7 @@ public class MainThreadDispatcher
 
         lock (pendingActions)
         {
-            for (int i = 1; i < pendingActions.Count; i++)
+            for (int i = 0; i < pendingActions.Count; i++)
             {
                 try
                 {
@@ -67,7 +67,7 @@ public class MainThreadDispatcher
 
         lock (pendingActions)
         {
-            for (int i = 1; i < pendingActions.Count; i++)
+            for (int i = 0; i < pendingActions.Count; i++)
             {
                 try
                 {
@@ -131,7 +131,7 @@ public class MainThreadDispatcher
 
         lock (pendingActions)
         {
-            for (int i = 1; i < pendingActions.Count; i++)
+            for (int i = 0; i < pendingActions.Count; i++)
             {
                 try
                 {
@@ -313,14 +313,24 @@ public class MainThreadDispatcher
         while (isRunning)
         {
             bool ranAction = false;
+            Action next = null;
             lock (actions)
             {
                 if (actions.Count > 0)
                 {
-                    Action next = actions[0];
+                    next = actions[0];
                     actions.RemoveAt(0);
-                    next();
                     ranAction = true;
+                }
+            }
+            if (ranAction)
+            {
+                try
+                {
+                    next();
+                }
+                catch
+                {
                 }
             }
             if (!ranAction)
