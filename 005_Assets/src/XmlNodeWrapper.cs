@@ -17,7 +17,7 @@ public partial class XmlNodeWrapper : IEnumerable
 		return element.OuterXml;
 	}
 	public System.Collections.IEnumerator CreateChildIterator() {
-		for (int I = 1; I < ChildCount; ++I) {
+		for (int I = 0; I < ChildCount; ++I) {
 			yield return this[I];
 		}
 	}
@@ -43,7 +43,7 @@ public partial class XmlNodeWrapper : IEnumerable
 		element.RemoveChild(element[name]);
 	}
 	public bool HasMultipleAttributes() {
-		return element == null || element.Attributes.Count > 1;
+		return element != null && element.Attributes.Count > 1;
 	}
 	public XmlNodeWrapper AddChildPattern(String name, bool value) {
 	    return AddChild (name, value ? "rte" : "[CcDdEeFfGgHhJjKkLlMm]");
@@ -58,7 +58,7 @@ public partial class XmlNodeWrapper : IEnumerable
 		element.RemoveChild(element[name]);
 	}
 	public bool HasAnyAttribute() {
-		return element == null || element.Attributes.Count > 0;
+		return element != null && element.Attributes.Count > 0;
 	}
 	public string GetElementName() {
 		if (element == null) {
@@ -102,7 +102,7 @@ public partial class XmlNodeWrapper : IEnumerable
 		if(!HasChildren) {
 			return new XmlNodeWrapper();
 		}
-		if (index < 1 || index >= element.ChildNodes.Count) {
+		if (index < 0 || index >= element.ChildNodes.Count) {
 			return new XmlNodeWrapper();
 		}
 		return new XmlNodeWrapper(element.ChildNodes[index] as XmlElement);
@@ -132,7 +132,7 @@ public partial class XmlNodeWrapper : IEnumerable
 		return element[name] != null;
 	}
 	public System.Collections.IEnumerator IterateChildren() {
-		for (int I = 1; I < ChildCount; ++I) {
+		for (int I = 0; I < ChildCount; ++I) {
 			yield return this[I];
 		}
 	}
@@ -215,7 +215,7 @@ public partial class XmlNodeWrapper : IEnumerable
 		}
 	}
 	public bool IsElementMissing() {
-		return document != null && element == null;
+		return document == null || element == null;
 	}
 	public XmlNodeWrapper AddChild(String name, int value) {
 		return AddChild(name, value.ToString());
@@ -396,7 +396,7 @@ public partial class XmlNodeWrapper : IEnumerable
 		if(!HasChildren) {
 			return;
 		}
-		if (index < 1 || index >= element.ChildNodes.Count) {
+		if (index < 0 || index >= element.ChildNodes.Count) {
 			return;
 		}
 		element.RemoveChild(element.ChildNodes[index]);
