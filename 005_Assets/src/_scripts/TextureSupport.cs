@@ -247,7 +247,7 @@ namespace WelmeTor.UnityApp
                 for (int ix = 0; ix < width; ++ix)
                 {
                     int ndx = ix + iy * width;
-                    Color c = (originPixel == null) ? Color.white : originPixel[ix + iy * width];
+                    Color c = (originPixel == null) ? inCutoutPixel[ndx] : originPixel[ix + iy * width];
                     if (invertAlpha)
                     {
                         c.a = 1 - inCutoutPixel[ndx].g;
@@ -309,7 +309,8 @@ namespace WelmeTor.UnityApp
                     var bumpSource = internalTextureCache[key];
                     internalTextureCache[key] = CreateNormalMapFromBumpMap(bumpSource, false);
                 }
-                internalTextureCache[key].name = "Internal_" + key;
+                if (internalTextureCache[key] != null)
+                    internalTextureCache[key].name = "Internal_" + key;
             }
 
             return internalTextureCache[key];
