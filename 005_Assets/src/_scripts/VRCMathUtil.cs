@@ -56,12 +56,14 @@ namespace WelmeTor.UnityApp
         {
             string[] _authorVersion = _version.Split('.');
             string[] _compareVersion = _target.Split('.');
-            int _length = _compareVersion.Length > _authorVersion.Length ? _authorVersion.Length : _compareVersion.Length;
+            int _length = _compareVersion.Length > _authorVersion.Length ? _compareVersion.Length : _authorVersion.Length;
             for (int i = 0; i < _length; i++)
             {
-                if (int.Parse(_authorVersion[i]) < int.Parse(_compareVersion[i]))
+                int _a = i < _authorVersion.Length ? int.Parse(_authorVersion[i]) : 0;
+                int _b = i < _compareVersion.Length ? int.Parse(_compareVersion[i]) : 0;
+                if (_a < _b)
                     return -1;
-                else if (int.Parse(_authorVersion[i]) > int.Parse(_compareVersion[i]))
+                else if (_a > _b)
                     return 1;
             }
             return 0;
