@@ -81,7 +81,7 @@ namespace WelmeTor.UnityApp
                         DevicesRp.Remove(device);
                 }
 
-                if (!DevicesRp.Contains(CurrentDeviceRp.Value))
+                if (!Devices.Contains(CurrentDeviceRp.Value))
                 {
                     CurrentDeviceRp.Value = "Default";
                 }
