@@ -17,7 +17,7 @@ public partial class DirectionsApi : LoadOperation
             base.AppendAuthParams(builder);
             if (!string.IsNullOrEmpty(address))
             {
-                builder.Append("&query=").Append(address);
+                builder.Append("&query=").Append(System.Uri.EscapeDataString(address));
             }
             if (location.HasValue)
             {
