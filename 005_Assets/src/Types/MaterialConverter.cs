@@ -1087,7 +1087,7 @@ namespace WelmeTor.FileStream.MaterialConverter
             {
                 // assume 2.2 gamma correction
                 Color col = GetColor(m, "DiffuseColor", Color.white, 1f / 255f);
-                Color emissive = GetColor(m, "EmissionColor", Color.white, 1f / 255f);
+                Color emissive = GetColor(m, "EmissionColor", Color.black, 1f / 255f);
                 float reflectivity = GetFloat(m, "Reflectivity", 0f);
                 float transparency = GetFloat(m, "Transparency", 0f);
                 float opacity = 1f - transparency;

@@ -1479,7 +1479,7 @@ namespace WelmeTor.Common.IMF
                 // full disclosure: This was never updated to work with IMF version 7+
 
                 Color diffuseColor = GetColor(m, "DiffuseColor", Color.White, 1.0f/255f);
-                Color emissionColor = GetColor(m, "EmissionColor", Color.White, 1.0f/255f);
+                Color emissionColor = GetColor(m, "EmissionColor", Color.Black, 1.0f/255f);
                 float reflectivity = GetFloat(m, "Reflectivity", 0);
                 float transparency = GetFloat(m, "Transparency", 0);
                 float alphaValue = 1.0f - transparency;

@@ -1258,7 +1258,7 @@ namespace WelmeTor.FileStream.MaterialConverter
             try
             {
                 Color diffuseColor = GetColor(m, "DiffuseColor", Color.white, 1.0f / 255.0f, 2.2f);
-                Color emissionColor = GetColor(m, "EmissionColor", Color.white, 1.0f / 255.0f, 2.2f);
+                Color emissionColor = GetColor(m, "EmissionColor", Color.black, 1.0f / 255.0f, 2.2f);
                 float reflectivity = GetFloat(m, "Reflectivity", 0.0f);
                 float transparency = GetFloat(m, "Transparency", 0.0f);
                 float opacity = 1.0f - transparency;

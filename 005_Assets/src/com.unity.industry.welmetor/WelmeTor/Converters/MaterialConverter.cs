@@ -675,6 +675,7 @@ public class MaterialConverter
             float opacity = 1 - GetFloat(m, "Transparency", 0);
             outMaterial.ReflectAmount = 0.6f * RenderTools.Linstep(60f, 100f, shininess);
             outMaterial.Mode = BlendModeFromTransparent(opacity != 1f);
+            isTransparent = opacity != 1f;
             outMaterial.Color = diffuseColor;
             outMaterial.ConceptualColor = diffuseColor;
             outMaterial.EmissionColor = emissiveColor;
@@ -724,7 +725,7 @@ public class MaterialConverter
         isTransparent = false;
         try {
             Color diffuseColor = GetColor(m, "DiffuseColor", Color.white, 1/255.0f);
-            Color emissiveColor = GetColor(m, "EmissionColor", Color.white, 1/255.0f);
+            Color emissiveColor = GetColor(m, "EmissionColor", Color.black, 1/255.0f);
             float reflectivity = GetFloat(m, "Reflectivity", 0f);
             float transparency = GetFloat(m, "Transparency", 0f);
             float opacity = 1 - transparency;
@@ -762,6 +763,7 @@ public class MaterialConverter
             }
             outMaterial.ReflectAmount = reflectivity;
             outMaterial.Mode = BlendModeFromTransparent(opacity != 1f);
+            isTransparent = opacity != 1f;
             outMaterial.Color = diffuseColor;
             outMaterial.ConceptualColor = diffuseColor;
             outMaterial.EmissionColor = emissiveColor;
@@ -832,6 +834,7 @@ public class MaterialConverter
             }
             outMaterial.ReflectAmount = clamp01(specularColor.grayscale) * 0.3f;
             outMaterial.Mode = BlendModeFromTransparent(opacity != 1f);
+            isTransparent = opacity != 1f;
             outMaterial.Color = diffuseColor;
             outMaterial.ConceptualColor = diffuseColor;
             outMaterial.Opacity = opacity;
@@ -881,6 +884,7 @@ public class MaterialConverter
             outMaterial.Mode = (outMaterial.Opacity != 1) ?
                 BlendModePortable.Fade :
                 (transparentMapFile == "") ? BlendModePortable.Opaque : BlendModePortable.CutoutWithAlpha;
+            isTransparent = outMaterial.Opacity != 1;
             outMaterial.ConceptualColor = outMaterial.Color;
         }
         catch (Exception e) {

@@ -1070,7 +1070,7 @@ namespace WelmeTor.Format.Resources
 			try
 			{
 				Color diff = MaterialConverterDebug.GetColor(m, "DiffuseColor", Color.white, 1f / 255.0f, 2.2f);
-				Color emi = MaterialConverterDebug.GetColor(m, "EmissionColor", Color.white, 1f / 255.0f, 2.2f);
+				Color emi = MaterialConverterDebug.GetColor(m, "EmissionColor", Color.black, 1f / 255.0f, 2.2f);
 				float refl = MaterialConverterDebug.GetFloat(m, "Reflectivity", 0);
 				float tran = MaterialConverterDebug.GetFloat(m, "Transparency", 0);
 				float opac = 1f - tran;

@@ -1169,7 +1169,7 @@ namespace WelmeTor.LiveLink.MaterialConverter
             try
             {
                 var diffuse = GetColor(m, "DiffuseColor", Color.white, 1.0f / 255.0f);
-                var emissive = GetColor(m, "EmissionColor", Color.white, 1.0f / 255.0f);
+                var emissive = GetColor(m, "EmissionColor", Color.black, 1.0f / 255.0f);
                 var reflectivity = GetFloat(m, "Reflectivity", 0);
                 var transparency = GetFloat(m, "Transparency", 0);
                 var opacity = 1 - transparency;
