@@ -337,7 +337,7 @@ namespace WelmeTor.UnityApp
         private void ReadFileAndBuildEdgeColliders()
         {
             var materialIds = new Dictionary<int, Guid>();
-            var textureData = new Dictionary<string, TextureData>();
+            var textureData = new ConcurrentDictionary<string, TextureData>();
             var layerLookUp = new Dictionary<Tuple<int, int>, List<Collection>>();
             _loadedBimData = new Dictionary<Type, Dictionary<Guid, BaseData>>();
             var groupIdToElementMap = new Dictionary<int, Element>();
