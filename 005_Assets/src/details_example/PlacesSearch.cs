@@ -206,7 +206,7 @@ public partial class PlacesSearch : LoadOperation
 			}
 			if (string.IsNullOrEmpty(PrimaryText) == false)
 			{
-				url.Append("\n").Append(PrimaryText);
+				url.Append("\n").Append(DownloadRequest.EscapeQueryValue(PrimaryText));
 			}
 			if (string.IsNullOrEmpty(Language) == false)
 			{
