@@ -357,7 +357,7 @@ public abstract class OnlineMapsTiledElevationManager<T> : OnlineMapsElevationMa
 
                 t = new ElevationTile()
                 {
-                    TileX = x,
+                    TileX = tx,
                     TileY = y,
                     Zoom = z,
                     Width = TileWidth,
