@@ -243,6 +243,10 @@ public class VectorStyle
             {
                 return (float)(double)value;
             }
+            if (value is long)
+            {
+                return (long)value;
+            }
             if (value is IDictionary)
             {
                 ZoomStop<float> from, to;
