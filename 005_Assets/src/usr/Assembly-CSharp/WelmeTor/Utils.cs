@@ -127,7 +127,7 @@ namespace WelmeTor
             
             public static DirectoryInfo LocalLowDirectoryInfo
             {
-                get { return new DirectoryInfo(Path.Combine(Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)).FullName, "LocalLow", "WelmeTor")); }
+                get { return new DirectoryInfo(Path.Combine(Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "LocalLow", "WelmeTor")); }
             }
 
             public static DirectoryInfo DocumentDirectoryInfo
