@@ -75,7 +75,8 @@ namespace ArchiCAD
                             String fileName = path + Guid.NewGuid().ToString() + ".3ds";
                             
                             ViewPicker viewPicker = new ViewPicker(fileName);
-                            viewPicker.ShowDialog(new WinWrapper(ArchiCAD.Registry.GetApplication().MainWindow.Hwnd));
+                            if (viewPicker.ShowDialog(new WinWrapper(ArchiCAD.Registry.GetApplication().MainWindow.Hwnd)) != DialogResult.OK)
+                                return;
 
                             CollaborationFileExportService.CreateFile(mode, fileName);
                         }
@@ -99,7 +100,8 @@ namespace ArchiCAD
                 }
 
                 ViewPicker vp = new ViewPicker(GetFileName(mode));
-                vp.ShowDialog(new WinWrapper(ArchiCAD.Registry.GetApplication().MainWindow.Hwnd));
+                if (vp.ShowDialog(new WinWrapper(ArchiCAD.Registry.GetApplication().MainWindow.Hwnd)) != DialogResult.OK)
+                    return;
                 CollaborationFileExportService.CreateFile(mode, GetFileName(mode));
             }
         }
