@@ -218,7 +218,7 @@ namespace BrisaFen.Memory
                 ArrayExtensions.Copy(group, offset, _data, newStartIndex, length);
                 
                 Count += length;
-                FragmentedCount += length;
+                FragmentedCount = IsFragmented ? Math.Max(FragmentedCount, newStartIndex + length) : Count;
                 GroupCount++;
 
                 return newGroupIndex;
