@@ -40,10 +40,13 @@ namespace BrisaFen.Memory
         
         public void ReleaseUnused(bool runGarbageCollector)
         {
-            _pool.Clear();
-            _pool2.Clear();
-            ArraysInPool = 0;
-            MemoryReserved = 0;
+            using (new Lock(this))
+            {
+                _pool.Clear();
+                _pool2.Clear();
+                ArraysInPool = 0;
+                MemoryReserved = 0;
+            }
 
             if (runGarbageCollector) GC.Collect(2);
         }
@@ -78,7 +81,7 @@ namespace BrisaFen.Memory
 
                 if (arraysOfType.Count > 0)
                 {
-                    if (arraysOfType.TryGetValue(actualSize, out Stack<PooledArray> sameArrays) && sameArrays != null && sameArrays.Count > 0)
+                    if (arraysOfType.TryGetValue(actualSize, out Stack<PooledArray> sameArrays) && sameArrays != null && sameArrays.Count > 0 && ((T[,])sameArrays.Peek().Array).GetLength(0) == sizeX)
                     {
                         var recycled = (T[,])sameArrays.Pop().Array;
                         if (clear) Array.Clear(recycled, 0, actualSize);
