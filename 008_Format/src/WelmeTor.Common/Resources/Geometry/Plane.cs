@@ -35,7 +35,7 @@ namespace WelmeTor.Format.Resources.Geometry
             var normUnit = new Vector3(Normal.X / Normal.Magnitude,
                                 Normal.Y / Normal.Magnitude,
                                 Normal.Z / Normal.Magnitude);
-            return dist / normUnit.Magnitude;
+            return dist / Normal.Magnitude;
         }
 
         public Plane() { }
