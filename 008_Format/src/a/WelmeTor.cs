@@ -240,7 +240,7 @@ namespace WelmeTor.Format {
         }
 
         public Error AddGeometry(Format.Resources.Geometry.Document document) {
-            var error = ResolveAndEnsurePath(out var filePath, "geometry.vrc");
+            var error = PathChunksCombine(out var filePath, VersionSubDirectory.FullName, "geometry.vrc");
             if (error != null)
                 return error;
 
@@ -268,6 +268,7 @@ namespace WelmeTor.Format {
                     var stopWatch = Stopwatch.StartNew();
                     foreach (var item in list) {
                         try {
+                            memoryStream.Position = 0;
                             write.Write((int) type);
                             switch (type) {
                                 case StreamType.Mesh:
