@@ -51,6 +51,12 @@ namespace WelmeTor.Format.Cli
                 return 1;
             }
 
+            if (manifest.GUID.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || manifest.GUID.Trim('.').Length == 0)
+            {
+                Console.Error.WriteLine($"The manifest of [{Input}] holds an invalid GUID.");
+                return 1;
+            }
+
             var target = Path.Combine(WelmeTor.ImportLibraryDirectoryInfo.FullName, manifest.GUID);
             if (isProject)
             {
