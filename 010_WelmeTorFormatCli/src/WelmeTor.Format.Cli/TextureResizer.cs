@@ -68,8 +68,6 @@ namespace WelmeTor.Format.Cli
                         return 0;
                     }
 
-                    File.Delete(filePath);
-
                     double scale = limit * 1.0 / Math.Max(image.Height, image.Width);
                     
                     int newWidth = (int)(image.Width * scale);
@@ -82,7 +80,12 @@ namespace WelmeTor.Format.Cli
                     graphics.DrawImage(image, 0, 0, newWidth, newHeight);
                     graphics.Dispose();
                     
-                    newImage.Save(filePath, image.RawFormat);
+                    using (var output = new MemoryStream())
+                    {
+                        newImage.Save(output, image.RawFormat);
+                        File.Delete(filePath);
+                        File.WriteAllBytes(filePath, output.ToArray());
+                    }
 
                     return 0;
                 }
