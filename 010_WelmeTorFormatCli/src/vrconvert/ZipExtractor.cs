@@ -168,15 +168,15 @@ namespace WelmeTor.Format.Cli
 
                     if (Directory.Exists(Path.Combine(InputProject, "assets")))
                     {
-                        z.AddDirectory(Path.Combine(vrcPath, "assets"), $"assets");
+                        z.AddDirectory(Path.Combine(InputProject, "assets"), $"assets");
                     }
 
-                    if(File.Exists(Path.Combine(InputProject, "sequence.csv")))
+                    if(File.Exists(Path.Combine(vrcPath, "sequence.csv")))
                     {
                         z.AddFiles(new string[] { Path.Combine(vrcPath, "sequence.csv") }, "");
                     }
 
-                    if (File.Exists(Path.Combine(InputProject, "backend.dat")))
+                    if (File.Exists(Path.Combine(vrcPath, "backend.dat")))
                     {
                         z.AddFiles(new string[] { Path.Combine(vrcPath, "backend.dat") }, "");
                     }
@@ -239,6 +239,7 @@ namespace WelmeTor.Format.Cli
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.ToString());
+                return 1;
             }
 
             return 0;
