@@ -462,6 +462,11 @@ namespace WelmeTor.Integration.Revit.Exporter
         public RenderNodeAction OnElementBegin(ElementId elementId)
         {
             var element = DocumentUtility.FindElement(_documentStack.Peek(), null, elementId);
+            if (element == null)
+            {
+                _elementStack.Push(new ElementExportInfo(ProjectGuid, elementId));
+                return RenderNodeAction.Skip;
+            }
                 
             LogWriter(1, new[] {"Element's local Id [", element.Id.ToString(), "]"});
             
