@@ -98,8 +98,31 @@ namespace WelmeTor.Integration.Revit.Exporter
 
         private static int DuplicateVertexIfNormalExists(Mesh mesh, int vertexIndex, XYZ normal)
         {
-            mesh.Vertices[vertexIndex].Normal = normal.ToVector3();
-            return vertexIndex;
+            var vertex = mesh.Vertices[vertexIndex];
+            var newNormal = normal.ToVector3();
+            if (IsDefault(vertex.Normal) || AreEqual(vertex.Normal, newNormal))
+            {
+                vertex.Normal = newNormal;
+                return vertexIndex;
+            }
+            var newVertex = new Vertex
+            {
+                Position = vertex.Position,
+                Normal = newNormal,
+                UV = vertex.UV
+            };
+            mesh.Vertices.Add(newVertex);
+            return mesh.Vertices.Count - 1;
+        }
+
+        private static bool IsDefault<T>(T value)
+        {
+            return EqualityComparer<T>.Default.Equals(value, default(T));
+        }
+
+        private static bool AreEqual<T>(T a, T b)
+        {
+            return EqualityComparer<T>.Default.Equals(a, b);
         }
     }
 
