@@ -124,7 +124,7 @@ namespace WelmeTor.Integration.Revit.Exporter
                 if (!_symbolMaterialTable.ContainsKey(identifier)) { _symbolMaterialTable[identifier] = new List<SymbolInstanceMaterials>(); }
                 _symbolMaterialTable[identifier].Add(MaterialIndexes[0]);
 
-                symbolCreationInfo.Definition.MaterialIds.AddRange(materialIds);
+                if (symbolCreationInfo.Definition.MaterialIds.Count == 0) { symbolCreationInfo.Definition.MaterialIds.AddRange(materialIds); }
 
                 if(symbolCreationInfo.Mesh.FacesByMaterial.Count > 0)
                 {
