@@ -22,7 +22,7 @@ namespace WelmeTor.Common
                     string entryFileName = entry.Name;                    
 
                     // Manipulate the output filename here as desired.
-                    string fullZipToPath = Path.GetFullPath(Path.Combine(outputDirectory, entryFileName));
+                    string fullZipToPath = Path.GetFullPath(Path.Combine(outputDirectory ?? string.Empty, entryFileName));
                     if (!fullZipToPath.StartsWith(baseDirectory, StringComparison.Ordinal))
                     {
                         continue;

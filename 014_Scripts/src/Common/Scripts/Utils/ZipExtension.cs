@@ -25,7 +25,7 @@ namespace WelmeTor.Common
                 var zipStream = zipFile.GetInputStream(zipEntry);
 
                 // Manipulate the output filename here as desired.
-                var fullZipToPath = Path.Combine(outputDirectory, entryFileName);
+                var fullZipToPath = Path.Combine(outputDirectory ?? string.Empty, entryFileName);
                 if (!Path.GetFullPath(fullZipToPath).StartsWith(rootPath, StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
