@@ -670,7 +670,9 @@ namespace WelmeTor.Common.Hub
         public string GetRefreshTokenID() {
             try {
                 var refreshTokenBits = RefreshToken.Split('.');
-                var payloadJson = Encoding.UTF8.GetString(Convert.FromBase64String(refreshTokenBits[1]));
+                var payload = refreshTokenBits[1].Replace('-', '+').Replace('_', '/');
+                payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
+                var payloadJson = Encoding.UTF8.GetString(Convert.FromBase64String(payload));
                 return JsonConvert.DeserializeObject<Dictionary<string, string>>(payloadJson)["jti"];
             } catch { return null; }
         }
