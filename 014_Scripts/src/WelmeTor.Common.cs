@@ -15,8 +15,9 @@ namespace WelmeTor.Common.Hub.BIM360 {
 public class Extension {
 	[Newtonsoft.Json.JsonIgnore]
 	public Backend BackendType;
+	[Newtonsoft.Json.JsonProperty]
 	protected string Backend {
-		get => this.BackendType.ToString();
+		get => this.BackendType.ToString().ToLowerInvariant();
 		set => this.BackendType = Extension.GetBackend(value);
 	}
 	public string ContainerID;
