@@ -98,6 +98,7 @@ namespace WelmeTor.Common.Options
             {
                 ClearDirectoryContents();
                 Logger.LogError(e.ToString());
+                return -1;
             }
 
             return 1;
