@@ -131,8 +131,8 @@ namespace UMod
         /// </summary>
         public static class AsyncHandler
         {
-            public static ModAsyncOperation Create()                                     { return new ModAsyncOperation(); }
-            public static ModAsyncOperation<T> Create<T>()                               { return new ModAsyncOperation<T>(); }
+            public static ModAsyncOperation Create()                                     { ModAsyncOperation op = new ModAsyncOperation(); op.allocateAssembly = GetCallerAssembly(); return op; }
+            public static ModAsyncOperation<T> Create<T>()                               { ModAsyncOperation<T> op = new ModAsyncOperation<T>(); ((ModAsyncOperation)op).allocateAssembly = GetCallerAssembly(); return op; }
 
             public static void UpdateResult(ModAsyncOperation async, UnityEngine.Object result) 
             {
@@ -178,8 +178,23 @@ namespace UMod
 
             private static void CheckAsyncOperationAccess(ModAsyncOperation async) 
             {
-                if(async.allocateAssembly != Assembly.GetExecutingAssembly())
+                if(async.allocateAssembly != GetCallerAssembly())
                     throw new UnauthorizedAccessException("A mod async operation cannot be modified outside the context of the allocating assembly");
+            }
+
+            private static Assembly GetCallerAssembly()
+            {
+                System.Diagnostics.StackFrame[] frames = new System.Diagnostics.StackTrace(1, false).GetFrames();
+                if (frames != null)
+                {
+                    foreach (System.Diagnostics.StackFrame frame in frames)
+                    {
+                        MethodBase method = frame.GetMethod();
+                        if (method != null && method.DeclaringType != typeof(AsyncHandler))
+                            return method.Module.Assembly;
+                    }
+                }
+                return Assembly.GetExecutingAssembly();
             }
         }
         #endregion
