@@ -123,6 +123,7 @@ namespace UMod.Shared
             threadException = null;
 
             bool copyComplete = false;
+            Exception copyException = null;
             StreamThreadCopyContext context = new StreamThreadCopyContext()
             {
                 // the stream to read data from
@@ -132,6 +133,11 @@ namespace UMod.Shared
 
                 // notify progress callback
                 updateCallback = onProgress,
+                // store the exception of this copy operation
+                exceptionCallback = (ex) =>
+                {
+                    copyException = ex;
+                },
                 // mark the copy complete
                 completeCallback = () =>
                 {
@@ -146,8 +152,8 @@ namespace UMod.Shared
                 yield return null;
 
             // pass any thread exceptions to the upper level exception handler
-            if (threadException != null && onException != null)
-                onException(threadException);
+            if (copyException != null && onException != null)
+                onException(copyException);
         }
 
         private static void CopyStreamThread(object state)
@@ -161,6 +167,7 @@ namespace UMod.Shared
             {
                 // pass the thread exception to the upper level handler
                 threadException = ex;
+                context.exceptionCallback(ex);
             }
             context.completeCallback();
         }
@@ -173,6 +180,7 @@ namespace UMod.Shared
             public Stream toStream;
             public Action<long> updateCallback;
             public Action completeCallback;
+            public Action<Exception> exceptionCallback;
         }
     }
 }
