@@ -187,6 +187,11 @@ namespace UMod.Shared.Linker
                 for (int i = 0; i < reflectObjectFields.Length; i++)
                 {
                     FieldInfo fieldInfo = reflectObjectFields[i];
+
+                    // Do not serialize members with [NonSerialized] attribute
+                    if (fieldInfo.IsNotSerialized)
+                        continue;
+
                     if (fieldInfo.IsPrivate || fieldInfo.IsAssembly)
                     {
                         // Only serialize if serialize attributes are defined
