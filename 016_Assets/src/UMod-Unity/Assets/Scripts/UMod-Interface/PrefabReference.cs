@@ -16,6 +16,7 @@ namespace UMod.Interface
     public class PrefabReference<T> : ModScript where T : UnityEngine.Object
     {
         #region Editor
+        [SerializeField]
         string linkName = "undefined";
 
         [SerializeField]
