@@ -31,6 +31,7 @@ namespace WelmeTor.UnityApp.Bridge
 
         public void OnBeforeSerialize()
         {
+            text = ToString();
         }
         
         public static implicit operator DateTime(SerializableDateTime time)
