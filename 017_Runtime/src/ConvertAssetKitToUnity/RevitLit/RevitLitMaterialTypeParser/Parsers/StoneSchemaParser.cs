@@ -28,7 +28,7 @@ namespace WelmeTor.UnityApp.Bridge.RevitLit
             isSmoothness = true;
             texture      = null;
 
-            var ceramic_application = appearance.GetValue(0f, "ceramic_application", "Value");
+            var ceramic_application = appearance.GetValue(0f, "stone_application", "Value");
             strength = ceramic_application == 0f ? 1f : ceramic_application == 1f ? 0.5f : ceramic_application == 2f ? 0.1f : ceramic_application == 3f ? 0f : 0f;
             return true;
         }
