@@ -106,6 +106,7 @@ namespace WelmeTor.UnityApp.Bridge
 				if( vertices.Count == 0 ) continue;
 				var singleMaterialMesh = new BridgeSingleMaterialMesh
 				{
+					MeshId			= MeshId,
 					MaterialId		= SubMeshMaterialIds[ i ],
 					Vertices		= vertices,
 					Normals			= normals,
