@@ -50,7 +50,8 @@ namespace WelmeTor.UnityApp.Bridge
                 return RenderPipeline.HDRP;
             }
 
-            if (pipelineName.Contains("urp"))
+            if (pipelineName.Contains("urp")
+                || GraphicsSettings.currentRenderPipeline.GetType().Name.Contains("Universal"))
             {
                 return RenderPipeline.URP;
             }
