@@ -123,7 +123,7 @@ namespace WelmeTor.UnityApp.Bridge
             private void AssignToBatch(SubMeshInstance meshInstance, CombinationBatch batch)
             {
                 meshInstance.batch = batch;
-                batch.totalVertexCount += meshInstance.mesh.vertexCount;
+                batch.totalVertexCount += meshInstance.mesh.GetSubMesh(meshInstance.subMeshId).vertexCount;
                 batch.instances.Add(meshInstance.clientRef, meshInstance);
                 SetDirty(batch);
             }
@@ -167,7 +167,7 @@ namespace WelmeTor.UnityApp.Bridge
                         foreach (var keyValuePair in batch.instances)
                         {
                             var inst = keyValuePair.Value;
-                            var newBatch = i.GetBatchWithSpaceLeft(inst.mesh.vertexCount, maxVertexCountPerBatch);
+                            var newBatch = i.GetBatchWithSpaceLeft(inst.mesh.GetSubMesh(inst.subMeshId).vertexCount, maxVertexCountPerBatch);
                             AssignToBatch(inst, newBatch);
                         }
 
@@ -220,6 +220,7 @@ namespace WelmeTor.UnityApp.Bridge
                             i2++;
                         }
 
+                        Object.DestroyImmediate(batch.combinedMesh);
                         batch.combinedMesh = CombineMeshBurst(combine);
                         batch.combinedMeshGameObject.GetComponent<MeshFilter>().sharedMesh = batch.combinedMesh;
                     }
@@ -271,7 +272,7 @@ namespace WelmeTor.UnityApp.Bridge
                     {
                         var inst = subMeshes[i];
                         inst.batch.instances.Remove(instance);
-                        inst.batch.totalVertexCount -= inst.mesh.GetSubMesh(i).vertexCount;
+                        inst.batch.totalVertexCount -= inst.mesh.GetSubMesh(inst.subMeshId).vertexCount;
                         SetDirty(inst.batch);
                     }
 
@@ -347,7 +348,7 @@ namespace WelmeTor.UnityApp.Bridge
                         _tempVertices.Dispose();
                     }
 
-                    _tempVertices = new NativeArray<float3>(vertexCount, Allocator.Persistent);
+                    _tempVertices = new NativeArray<float3>(vertexCount, Allocator.Temp);
                 }
 
                 if (!_tempNormals.IsCreated || _tempNormals.Length < vertexCount)
@@ -357,7 +358,7 @@ namespace WelmeTor.UnityApp.Bridge
                         _tempNormals.Dispose();
                     }
 
-                    _tempNormals = new NativeArray<float3>(vertexCount, Allocator.Persistent);
+                    _tempNormals = new NativeArray<float3>(vertexCount, Allocator.Temp);
                 }
 
                 if (!_tempUVs.IsCreated || _tempUVs.Length < vertexCount)
@@ -367,7 +368,7 @@ namespace WelmeTor.UnityApp.Bridge
                         _tempUVs.Dispose();
                     }
 
-                    _tempUVs = new NativeArray<float2>(vertexCount, Allocator.Persistent);
+                    _tempUVs = new NativeArray<float2>(vertexCount, Allocator.Temp);
                 }
 
                 if (!_tempAnimationUVs.IsCreated || _tempAnimationUVs.Length < vertexCount)
@@ -377,7 +378,7 @@ namespace WelmeTor.UnityApp.Bridge
                         _tempAnimationUVs.Dispose();
                     }
 
-                    _tempAnimationUVs = new NativeArray<float2>(vertexCount, Allocator.Persistent);
+                    _tempAnimationUVs = new NativeArray<float2>(vertexCount, Allocator.Temp);
                 }
 
                 mesh.GetVertices(_tempVertices.Reinterpret<Vector3>());
