@@ -199,6 +199,18 @@ namespace BrisaFen.Rendering.Nature
                 ProfilerSampleScope.Begin("Move Instances");
                 for (var i = 0; i < InstanceCount; i++)
                     _instances[i] = translation * _instances[i];
+                for (int x = 0; x < TileCount; x++)
+                {
+                    for (int z = 0; z < TileCount; z++)
+                    {
+                        ref var tile = ref _tiles[x, z];
+                        if (!tile.IsCreated)
+                            continue;
+                        for (var i = 0; i < tile.InstanceCount; i++)
+                            tile.Instances[i] = translation * tile.Instances[i];
+                        tile.WorldBounds = new Bounds(tile.WorldBounds.center + offset, tile.WorldBounds.size);
+                    }
+                }
                 ProfilerSampleScope.End();
             }
             
@@ -258,6 +270,7 @@ namespace BrisaFen.Rendering.Nature
 
             var startIndex = InstanceCount;
             InstanceCount += count;
+            AddInstancesToTiles(instances, compressedInstances, colors, count, startIndex, terrainMatrix);
         }
         
         internal void AddInstances(NativeArray<Matrix4x4> instances, NativeArray<Vector4> colors, int count, 
