@@ -73,6 +73,7 @@ namespace BrisaFen.Rendering.Nature.Spawning
                         SetRotation(ref instance, in random, terrainData);
                         instance.Position += instance.Rotation * Settings.Offset;
 
+                        result.Bounds.Encapsulate(instance.Position);
                         result.Instances[result.Count++] = Matrix4x4.TRS(instance.Position, instance.Rotation, instance.Scale);
                     }
                 }
