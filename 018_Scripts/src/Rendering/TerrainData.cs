@@ -225,6 +225,7 @@ namespace BrisaFen.Rendering.Nature
 		private TerrainDetail.Settings _settings;
 		private int[] _allLayers;
 		private readonly object _heightsLock = new object();
+		private int _heightsResolution;
 		private readonly object _detailTexturesLock = new object();
 		
 		//Values as of last refresh
@@ -432,10 +433,13 @@ namespace BrisaFen.Rendering.Nature
 				HeightmapVersion += 1;
 				PreviousHeights?.Dispose();
 				PreviousHeights = Heights;
+				var previousResolution = _heightsResolution;
 				Heights = new UnmanagedArray<float>(HeightmapResolution, HeightmapResolution, false);
+				_heightsResolution = HeightmapResolution;
 				//Copy the old memory, as much of the heightmap is probably the same
+				var copyResolution = Mathf.Min(previousResolution, HeightmapResolution);
 				if ((object) PreviousHeights != null)
-					PreviousHeights.Copy(Heights, HeightmapResolution * HeightmapResolution);
+					PreviousHeights.Copy(Heights, copyResolution * copyResolution);
 				else PreviousHeights = new UnmanagedArray<float>(HeightmapResolution, HeightmapResolution, false);
 			}
 			Streamer.ReloadHeightmap(Terrain, new HeightmapRect(rect, this), _onReceivedHeightmap);
