@@ -808,6 +808,7 @@ namespace BrisaFen.Rendering.Nature
             if (_delayedRefreshCounter == 0)
             {
                 Refresh( _delayedRefreshFlags);
+                _delayedRefreshFlags = RefreshFlags.None;
             }
 
             ProfilerSampleScope.Begin( "Stream Terrain Details");
