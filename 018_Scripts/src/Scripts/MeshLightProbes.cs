@@ -31,7 +31,7 @@ namespace BrisaFen.Rendering.Nature
         public override void Refresh(TerrainDetail terrainDetail, UnityEngine.MeshRenderer meshRenderer, TerrainDetail.Settings settings)
         {
             IsDirty = false;
-            SampleLightProbes = meshRenderer.lightProbeUsage == LightProbeUsage.CustomProvided;
+            SampleLightProbes = meshRenderer.lightProbeUsage != LightProbeUsage.Off;
         }
     }
 }
