@@ -224,7 +224,7 @@ namespace BrisaFen.Rendering
             using (new Lock(_lock, ref _lockOwner, LockIDs.Remove, LockIDs.NameLookup))
             {
                 for (int i = _deferredActions.Count - 1; i > -1; i--)
-                    if (_deferredActions[i].DetailLayer == detailLayer)
+                    if (_deferredActions[i].DetailLayer == detailLayer && _deferredActions[i].X == x && _deferredActions[i].Z == z)
                         _deferredActions.RemoveAt(i);
 
                 int hashCode = detailLayer.GetHashCode(x, z);
