@@ -56,7 +56,7 @@ namespace BrisaFen.Rendering
             {
                 for (int i = buffer.Offset; i < buffer.Offset + buffer.Count; i+= DynamicBatch.BatchSize)
                 {
-                    var countToAdd = Mathf.Min(DynamicBatch.BatchSize, buffer.Count - i);
+                    var countToAdd = Mathf.Min(DynamicBatch.BatchSize, buffer.Offset + buffer.Count - i);
                     var slice = buffer.Slice(i, countToAdd, true);
                     Add(slice);
                     using (var _ = new Lock(this))
