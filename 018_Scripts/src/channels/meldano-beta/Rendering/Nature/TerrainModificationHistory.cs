@@ -53,7 +53,7 @@ namespace BrisaFen.Rendering.Nature
 				}
 			}
 
-			return changed ? new HeightmapRect(minX,minZ,Mathf.Max(maxX-minX,1),Mathf.Max(maxZ-minZ,1)) : new HeightmapRect(-1,-1,0,0);
+			return changed ? new HeightmapRect(minX,minZ,Mathf.Max(maxX-minX+1,1),Mathf.Max(maxZ-minZ+1,1)) : new HeightmapRect(-1,-1,0,0);
 		}
 
 		internal DetailmapRect GetModifiedDetailmapRect( DetailmapRect bounds, bool exact = false )
@@ -66,7 +66,7 @@ namespace BrisaFen.Rendering.Nature
 
 			ProfilerSampleScope.Begin("Compare");
 
-			for (int layer = 0; layer < _terrain.Detailmaps.Length; layer++)
+			for (int layer = 0; _terrain.Detailmaps != null && layer < _terrain.Detailmaps.Length; layer++)
 			{
 				DetailmapRect rect = GetModifiedDetailmapRect(layer, bounds);
 				if (rect.Width == 0) continue;
@@ -120,7 +120,7 @@ namespace BrisaFen.Rendering.Nature
 				}
 			}
 
-			return !changed ? new DetailmapRect() : new DetailmapRect(minX, minZ, Mathf.Max(maxX - minX,1), Mathf.Max(maxZ - minZ,1));
+			return !changed ? new DetailmapRect() : new DetailmapRect(minX, minZ, Mathf.Max(maxX - minX + 1,1), Mathf.Max(maxZ - minZ + 1,1));
 		}
 	}
 }
