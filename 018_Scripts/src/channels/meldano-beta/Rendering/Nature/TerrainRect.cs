@@ -28,10 +28,12 @@ namespace BrisaFen.Rendering.Nature
 
 		public void Clamp(TerrainData terrainData)
 		{
+			float xMax = Mathf.Clamp(XMax, 0, terrainData.Size.x);
+			float yMax = Mathf.Clamp(YMax, 0, terrainData.Size.z);
 			X = Mathf.Clamp(X, 0, terrainData.Size.x);
 			Y = Mathf.Clamp(Y, 0, terrainData.Size.z);
-			XMax = Mathf.Clamp(XMax, 0, terrainData.Size.x);
-			YMax = Mathf.Clamp(YMax, 0, terrainData.Size.z);
+			XMax = xMax;
+			YMax = yMax;
 		}
 
 		public bool Contains( float x, float y )
