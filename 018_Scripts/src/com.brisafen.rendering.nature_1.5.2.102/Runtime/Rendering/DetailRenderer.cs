@@ -145,6 +145,8 @@ namespace BrisaFen.Rendering.Nature
                 return;
             using (new Lock(_cellRenderDataLock, ref _cellRenderDataLockOwner, LockIDs.CellBuilt, LockIDs.NameLookup))
             {
+                if (_isDisposed)
+                    return;
                 if (_cellRenderData == null || _cellRenderData.Length != _grid.Cells.Length)
                     CreateRenderData();
                 var cellIndex = CellIndex(cell);
@@ -229,7 +231,6 @@ namespace BrisaFen.Rendering.Nature
                     continue;
                 renderer.Dispose();
             }
-            _cellRenderData.Dispose();
             _cancellationTokenSource.Cancel();
 
             if (_renderThreads != null)
@@ -244,6 +245,9 @@ namespace BrisaFen.Rendering.Nature
                     thread.Stop();
                 }
             }
+
+            using (new Lock(_cellRenderDataLock, ref _cellRenderDataLockOwner, LockIDs.CreateRenderData, LockIDs.NameLookup))
+                _cellRenderData.Dispose();
 
             _renderThreads = null;
             _cellReferences = null;
