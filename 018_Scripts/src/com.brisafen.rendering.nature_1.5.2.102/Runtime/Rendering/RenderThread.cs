@@ -141,7 +141,7 @@ namespace BrisaFen.Rendering.Nature
                     if (threadInfo.CancellationToken.IsCancellationRequested)
                         return;
 
-                    Render(false);
+                    Render(true);
 
                     if (threadInfo.CancellationToken.IsCancellationRequested)
                         return;
