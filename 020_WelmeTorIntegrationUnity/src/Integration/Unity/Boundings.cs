@@ -7,10 +7,11 @@ namespace WelmeTor.Integration.Unity
     {
         public static Vector3 GetCenter(GameObject go)
         {
-            if (go.transform.childCount != 0)
+            var kids = go.transform.Cast<Transform>().Where(t => t.GetComponentInChildren<MeshRenderer>(true) != null).ToList();
+            if (kids.Count != 0)
             {
-                return go.transform.Cast<Transform>().Aggregate(Vector3.zero,
-                           (current, go2) => current + GetCenter(go2.gameObject)) / go.transform.childCount;
+                return kids.Aggregate(Vector3.zero,
+                           (current, go2) => current + GetCenter(go2.gameObject)) / kids.Count;
             }
             var mr = go.GetComponent<MeshRenderer>();
             return mr != null ? mr.bounds.center : Vector3.zero;
@@ -31,6 +32,8 @@ namespace WelmeTor.Integration.Unity
                 bounds.Encapsulate(mr.bounds);
                 return bounds;
             }
+            var own = go.GetComponent<MeshRenderer>();
+            if (own != null) bounds.Encapsulate(own.bounds);
             foreach (Transform child in go.transform)
             {
                 bounds.Encapsulate(GetBounds(child.gameObject, bounds));
