@@ -303,7 +303,7 @@ namespace WelmeTor.Integration.Unity
                             }
                             else if (name.StartsWith("cubemap_bottom"))
                             {
-                                cubemap.Back = file.FullName;
+                                cubemap.Bottom = file.FullName;
                                 continue;
                             }
                             else
