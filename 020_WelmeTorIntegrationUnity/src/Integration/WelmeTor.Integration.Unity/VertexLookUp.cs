@@ -69,8 +69,16 @@ namespace WelmeTor.Integration.Unity
     
         public static Tuple2<int, int> GetDecompositeKeys(ulong key)
         {
-            var first = (int)(key/1000000000);
-            var second=(int)(key%1000000000);
+            var signedKey = (long)key;
+            var firstPart = signedKey / 1000000000;
+            var secondPart = signedKey % 1000000000;
+            if (secondPart < 0)
+            {
+                secondPart += 1000000000;
+                firstPart -= 1;
+            }
+            var first = (int)firstPart;
+            var second = (int)secondPart;
             return new Tuple2<int, int>(first, second);
         }
     
@@ -111,7 +119,10 @@ namespace WelmeTor.Integration.Unity
                 var keys = GetDecompositeKeys(ulongKey);
                 var sortedIndex= _vertexIndexes[keys.Item1];
                 
-                sortedIndex.TryGet(keys.Item2, out var range, out _);
+                if (!sortedIndex.TryGet(keys.Item2, out var range, out _))
+                {
+                    continue;
+                }
                 var toVertex = range.Item2;
                 ranges.Add(new Tuple3<int,int,int>(keys.Item1, keys.Item2, toVertex));
             }

@@ -65,8 +65,8 @@ namespace WelmeTor.Format.Optimizer.Meta
 
         public static Tuple<int, int> GetDecompositeKeys(ulong key)
         {
-            var first = (int)(key / 1000000000);
-            var second = (int)(key % 1000000000);
+            var second = (int)(((long)key % 1000000000 + 1000000000) % 1000000000);
+            var first = (int)(((long)key - second) / 1000000000);
             return new Tuple<int, int>(first, second);
         }
 
@@ -94,7 +94,8 @@ namespace WelmeTor.Format.Optimizer.Meta
                 var fineIndices = GetDecompositeKeys(cIndex);
                 var unityMeshId = fineIndices.Item1;
                 var vertexIndex = fineIndices.Item2;
-                _vertexIndexes[unityMeshId].TryGet(vertexIndex, out var range, out var _);
+                if (!_vertexIndexes[unityMeshId].TryGet(vertexIndex, out var range, out var _))
+                    continue;
                 var endIndex = range.Item2;
                 ranges.Add(new Tuple<int, int, int>(unityMeshId, vertexIndex, endIndex));
             }
