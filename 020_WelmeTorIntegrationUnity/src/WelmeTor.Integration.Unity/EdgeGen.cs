@@ -382,6 +382,18 @@ namespace WelmeTor.Integration.Unity
 				else
 				{
 					Edges = mesh.GetIndices(mesh.subMeshCount-1);
+
+					if (Edges.Length == 0)
+					{
+						foreach (var entry in edgeIndices)
+						{
+							if (entry.Key != null && entry.Key.sharedMesh == mesh)
+							{
+								Edges = entry.Value;
+								break;
+							}
+						}
+					}
 				}
 			}
 
