@@ -129,7 +129,11 @@ namespace WelmeTor.Integration.Unity
 			if(!Active)
 				return layerGuidName;
 
-			return GetLayer(GetLayerGuidFromLayerName(layerGuidName)).Name;
+			var layer = GetLayer(GetLayerGuidFromLayerName(layerGuidName));
+			if (layer == null)
+				return layerGuidName;
+
+			return layer.Name;
 		}
 
 		public static void Read(System.IO.BinaryReader reader)
