@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Resources;
 using WelmeTor.Format.Optimizer.Meta;
@@ -41,7 +42,7 @@ namespace WelmeTor.Format.Optimizer.Cache
             UnityMeshCacheWriter.CachePrefab(document, _binaryWriter);
             _binaryWriter.Flush();
             Console.WriteLine("Writing offsets to database");
-            var str = CacheMeta.OptimizationOffset.X.ToString() + "," + CacheMeta.OptimizationOffset.Y.ToString()  + "," + CacheMeta.OptimizationOffset.Z.ToString();
+            var str = CacheMeta.OptimizationOffset.X.ToString(CultureInfo.InvariantCulture) + "," + CacheMeta.OptimizationOffset.Y.ToString(CultureInfo.InvariantCulture)  + "," + CacheMeta.OptimizationOffset.Z.ToString(CultureInfo.InvariantCulture);
             _welmetor.AddMeta(
                 "OptimizeOffset",
                 str);
