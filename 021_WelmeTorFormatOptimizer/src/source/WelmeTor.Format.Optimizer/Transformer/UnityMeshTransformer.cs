@@ -273,7 +273,11 @@ namespace WelmeTor.Format.Optimizer.Transformer
                 {
                     Console.WriteLine(e.ToString());
                     Console.WriteLine(String.Format("Unable to add Vertex at offset [{0}] and current count of mesh.Vertices is [{1}].", offset, holderMesh.Vertices.Count));
-                    break;
+                    while (holderMesh.Vertices.Count > offset)
+                    {
+                        holderMesh.Vertices.RemoveAt(holderMesh.Vertices.Count - 1);
+                    }
+                    continue;
                 }
             }
 
