@@ -18,9 +18,10 @@ namespace WelmeTor.Common.Hub.BIM360
         public List<Item> Items;
         public string ScreenshotFolderID;
 
+        [JsonProperty]
         protected string Backend
         {
-            get { return BackendType.ToString(); }
+            get { return BackendType.ToString().ToLowerInvariant(); }
             set { BackendType = HubUtils.GetBackend(value); }
         }
     }
@@ -113,8 +114,8 @@ namespace WelmeTor.Common.Hub.BIM360
                 ParentID = extensions.CurrentFolderData.ParentID;
 
                 ContentType = extensions.CurrentFolderData.ContentType;
-                Folders.AddRange(extensions.Folders);
-                Items.AddRange(extensions.Items);
+                if (extensions.Folders != null) Folders.AddRange(extensions.Folders);
+                if (extensions.Items != null) Items.AddRange(extensions.Items);
             }
             catch
             {
