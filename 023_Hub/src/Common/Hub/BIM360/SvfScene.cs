@@ -108,7 +108,7 @@ namespace WelmeTor.Common.Hub.BIM360
                 Category = svfProperties.FirstOrDefault(v => v.Category == "__category__")?.PropValue
             };
 
-            foreach (var svfProp in svfProperties.Where(v => !v.Category.StartsWith("__") && !v.Category.EndsWith("__")))
+            foreach (var svfProp in svfProperties.Where(v => v.Category != null && !v.Category.StartsWith("__") && !v.Category.EndsWith("__")))
             {
                 if (string.IsNullOrEmpty(svfProp.Category))
                     continue;
