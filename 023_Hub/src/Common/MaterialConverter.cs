@@ -573,7 +573,7 @@ namespace WelmeTor.Common.IMF
                 // "*" steps into the only child of a single-entry object
                 if (name == "*" && cur.Count == 1)
                 {
-                    cur = (JObject)cur.First;
+                    cur = (JObject)((JProperty)cur.First).Value;
                 }
                 else if (cur[name] != null)
                 {
