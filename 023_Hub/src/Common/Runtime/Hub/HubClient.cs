@@ -194,7 +194,9 @@ namespace WelmeTor.Common.Hub
             try
             {
                 var split = RefreshToken.Split('.');
-                var decoded = Convert.FromBase64String(split[1]);
+                var payloadPart = split[1].Replace('-', '+').Replace('_', '/');
+                payloadPart = payloadPart.PadRight(payloadPart.Length + (4 - payloadPart.Length % 4) % 4, '=');
+                var decoded = Convert.FromBase64String(payloadPart);
                 var json = System.Text.Encoding.UTF8.GetString(decoded);
                 var payload = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
                 return payload["jti"];
@@ -354,7 +356,7 @@ namespace WelmeTor.Common.Hub
                 }
             }
 
-            return _issueTypeMapCache[keyName];
+            return _issueTypeMapCache.TryGetValue(keyName, out var typeMap) ? typeMap : new Dictionary<string, IssueType>();
         }
 
         public virtual async UniTask<Dictionary<string, IssueStatus>> GetIssueStatusMap(string accountName,
@@ -383,7 +385,7 @@ namespace WelmeTor.Common.Hub
                 }
             }
 
-            return _issueStatusMapCache[keyName];
+            return _issueStatusMapCache.TryGetValue(keyName, out var statusMap) ? statusMap : new Dictionary<string, IssueStatus>();
         }
 
         public virtual Dictionary<string, string> GetCopyOfSupplementaryData()
