@@ -210,9 +210,10 @@ namespace WelmeTor.Common.Hub.Fulcrum
                 var refreshSuccess = refreshResult == null? false: refreshResult.Results;
                 if (refreshSuccess)
                 {
-                    sessionInfoResp = await GetSessionInfo();
+                    sessionInfoResp = await GetSessionInfo(false, true);
+                    sessionInfo = sessionInfoResp.Results;
                 }
-                if (!refreshSuccess || sessionInfo.user == null || sessionInfo.tenant == null)
+                if (!refreshSuccess || sessionInfo?.user == null || sessionInfo.tenant == null)
                 {
                     await Logout();
                     return HttpClient.Response<User>.NewErrorResponse("[GetUser] Unauthorized", HttpStatusCode.BadRequest);
@@ -1369,7 +1370,7 @@ namespace WelmeTor.Common.Hub.Fulcrum
             {
                 return false;
             }
-            Logger.Log($"[ProcessFulcrumLogin] Query: {JsonConvert.SerializeObject(query)}");
+            Logger.Log($"[ProcessFulcrumLogin] Query keys: {JsonConvert.SerializeObject(query.Keys)}");
             string jwtToken;
             string state;
             var hasToken = query.TryGetValue("id_token", out jwtToken);
@@ -1388,8 +1389,7 @@ namespace WelmeTor.Common.Hub.Fulcrum
                 var unescapedData = Uri.UnescapeDataString(state);
                 Logger.Log($"[ProcessFulcrumLogin] State: {unescapedData}");
                 var providerData = JsonConvert.DeserializeObject<ExternalAuthenticationProvider>(Encoding.UTF8.GetString(Convert.FromBase64String(unescapedData))); 
-                await LoginViaExternalAuthenticate(providerData, jwtToken);
-                return true;
+                return await LoginViaExternalAuthenticate(providerData, jwtToken);
             }
             catch (Exception e)
             {
@@ -1481,7 +1481,12 @@ namespace WelmeTor.Common.Hub.Fulcrum
                 returnUrl = $"{appUrlScheme}://{UrlScheme}"
             };
             Logger.LogWarning(payload.returnUrl);
-            await GetFulcrumPlusExternalAuthenticate(payload);
+            var authResp = await GetFulcrumPlusExternalAuthenticate(payload);
+            if (authResp == null || authResp.Results == null || string.IsNullOrEmpty(authResp.Results.accessToken))
+            {
+                Logger.LogWarning($"[GetFulcrumPlusExternalAuthenticate] Login with [{provider.name}] was not successful");
+                return false;
+            }
             Logger.Log($"Logged into Fulcrum with [{provider.name}]");
             return true;
         }
