@@ -42,10 +42,18 @@ namespace WelmeTor.Common
             return (T) GetCache(key);
         }
 
-        public virtual async void SetCachedResponse(string key, HttpResponseMessage resp)
+        public virtual void SetCachedResponse(string key, HttpResponseMessage resp)
         {
-            _statusCache[key] = resp.StatusCode;
-            _cache[key] = await resp.Content.ReadAsStringAsync();
+            try
+            {
+                string content = resp.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                _cache[key] = content;
+                _statusCache[key] = resp.StatusCode;
+            }
+            catch (System.Exception e)
+            {
+                Logger.LogError($"[SetCachedResponse] Error: {e}");
+            }
         }
 
         public virtual HttpResponseMessage GetCachedResponse(string key)
