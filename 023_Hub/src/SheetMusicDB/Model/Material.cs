@@ -104,7 +104,7 @@ namespace WelmeTor.Common.IMF
 
         public void Init(BlendModePortable mode = BlendModePortable.Opaque)
         {
-            Random rand = new Random();
+            Random rand = new Random(Guid.NewGuid().GetHashCode());
             Id = rand.Next();
             Name = DefaultName;
             MaterialSource = SourceType.Generic;
