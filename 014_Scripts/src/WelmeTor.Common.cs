@@ -268,7 +268,7 @@ public class HttpClient {
 		}
 
 		public string ToQueryString() {
-			List<string> parts = this._params.SelectMany(param => param.Value, (param, arg) => param.Key + "=" + Uri.EscapeUriString(arg)).ToList();
+			List<string> parts = this._params.SelectMany(param => param.Value, (param, arg) => Uri.EscapeDataString(param.Key) + "=" + Uri.EscapeDataString(arg)).ToList();
 			return string.Join("&", parts);
 		}
 	}

@@ -99,7 +99,7 @@ namespace WelmeTor.Common.HTTP
             public string ToQueryString()
             {
                 var array = _params.SelectMany(param => param.Value,
-                    (param, arg) => param.Key + "=" + Uri.EscapeUriString(string.IsNullOrEmpty(arg) ? "" : arg)).ToList();
+                    (param, arg) => Uri.EscapeDataString(param.Key) + "=" + Uri.EscapeDataString(string.IsNullOrEmpty(arg) ? "" : arg)).ToList();
 
                 return string.Join("&", array);
             }
