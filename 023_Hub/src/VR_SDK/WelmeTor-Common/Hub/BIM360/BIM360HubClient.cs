@@ -111,10 +111,12 @@ namespace WelmeTor.Common.Hub.BIM360
                 {
                     Logger.Log("[GetMetadata] Getting data by parts");
                     var buffer = await GetBIM360APIByParts(url, resp.Headers);
+                    if (buffer == null)
+                        return new HttpClient.Response<JObject>(resp, "{\"Error\":\"Unable to get data by parts\"}");
                     rawContent = Encoding.UTF8.GetString(buffer);
                     resp = new HttpResponseMessage(HttpStatusCode.OK);
 
-                    return new HttpClient.Response<JObject>(resp, "{\"Error\":\"Need to get by parts\"}");
+                    return new HttpClient.Response<JObject>(resp, rawContent);
                 }
 
                 if (resp.IsSuccessStatusCode)
