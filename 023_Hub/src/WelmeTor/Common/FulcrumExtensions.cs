@@ -209,7 +209,7 @@ namespace WelmeTor.Common.Hub.Fulcrum
             viewport.Backend = "fulcrum";
             viewport.IssueID = issueID;
             viewport.Name = viewpoint.displayName;
-            viewport.Screenshot = $"{FulcrumHubClient.FulcrumBaseURL}/bcf/2.1/projects/{projectID}/topics/{viewpoint.extensions.topicGuid}/viewpoints/{viewpoint.guid}/snapshot";
+            viewport.Screenshot = $"{FulcrumHubClient.FulcrumBaseURL}/bcf/2.1/projects/{projectID}/topics/{viewpoint.extensions?.topicGuid ?? issueID}/viewpoints/{viewpoint.guid}/snapshot";
             viewport.CreationDate = viewpoint.creationTime.ToLocalTime().ToString();
             viewport.PerspectiveCamera = viewpoint.perspective_camera.ToWelmeTor();
             viewport.ClippingPlanes = viewpoint.clipping_planes.ToWelmeTor();
@@ -328,7 +328,7 @@ namespace WelmeTor.Common.Hub.Fulcrum
                     markers = new List<Marker>()
                 { new Marker()
                   {
-                            point = issue.PinPosition.ToFulcrum(ifcGuid: guid).ProcessPinPosition(false),
+                            point = issue.PinPosition.ToFulcrum(ifcGuid: guid)?.ProcessPinPosition(false),
                             type = "pin",
                             guid = Guid.NewGuid().ToString()
                   }
