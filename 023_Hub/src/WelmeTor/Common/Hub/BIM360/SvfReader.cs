@@ -161,11 +161,11 @@ namespace WelmeTor.Common.Hub.BIM360
                     progress.Report(finishedTasks.Value / totalTasks);
 
                     var textureUris = materials
-                        .Where(x => x.MainTex != null && !string.IsNullOrEmpty(x.MainTex.TextureName))
+                        .Where(x => x != null && x.MainTex != null && !string.IsNullOrEmpty(x.MainTex.TextureName))
                         .Select(x => x.MainTex.TextureName)
                         .ToList();
                     textureUris.AddRange(materials
-                        .Where(x => x.BumpMap != null && !string.IsNullOrEmpty(x.BumpMap.TextureName))
+                        .Where(x => x != null && x.BumpMap != null && !string.IsNullOrEmpty(x.BumpMap.TextureName))
                         .Select(x => x.BumpMap.TextureName)
                         .ToList());
 
@@ -408,6 +408,11 @@ namespace WelmeTor.Common.Hub.BIM360
             }
 
             var bits = await GetAsset(asset.Uri);
+            if (bits == null || bits.Length == 0)
+            {
+                Logger.LogWarning($"[SvfReader] Geometry pack {packNumber} data is null or data.length is 0");
+                return;
+            }
 
             Logger.Log($"[SvfReader] Downloading geometry pack {packNumber}/{GeometryPackCount - 1} done");
             File.WriteAllBytes(filePath, bits);
@@ -752,18 +757,21 @@ namespace WelmeTor.Common.Hub.BIM360
                 var sw = new Stopwatch();
                 sw.Start();
 
-                await UniTask.Run(() =>
+                var (isTimeout, result) = await UniTask.Run(() =>
                 {
+                    var local = new Dictionary<string, int>();
                     using (var database = new SQLiteConnection(dbPath))
                     {
                         var objectIdList = database.Table<_objects_id>().ToList();
 
                         foreach (var objectIdRecord in objectIdList)
                         {
-                            map[objectIdRecord.external_id] = objectIdRecord.id;
+                            local[objectIdRecord.external_id] = objectIdRecord.id;
                         }
                     }
+                    return local;
                 }).TimeoutWithoutException(TimeSpan.FromMinutes(1));
+                if (!isTimeout) { map = result; }
 
 
                 sw.Stop();
@@ -1005,7 +1013,7 @@ namespace WelmeTor.Common.Hub.BIM360
                     var currentObjId = current.value["objectid"].ToObject<int>();
 
                     int currentDBId = -1;
-                    idMap?.TryGetValue(currentObjId, out currentDBId);
+                    if (idMap != null && idMap.TryGetValue(currentObjId, out var foundDBId)) { currentDBId = foundDBId; }
 
                     var currentNode = new Node(current.parent, currentObjId, current.value?["name"]?.ToObject<string>() ?? "unnamed", currentDBId);
                     var objects = (JArray)current.value?["objects"];
@@ -1270,7 +1278,7 @@ namespace WelmeTor.Common.Hub.BIM360
             point.Vertices.AddRange(vertices);
             point.Colors.AddRange(colors);
             point.Size = size;
-            return null;
+            return point;
         }
 
         private IEnumerable<GeometryMetadata> ParseGeometryMetadata(byte[] buffer)
