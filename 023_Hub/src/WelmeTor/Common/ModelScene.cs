@@ -36,7 +36,7 @@ namespace WelmeTor.Common.Hub.WelmeTor {
     }
     
     public override UniTask<Properties> GetProperties(int databaseId) {
-      return UniTask.FromResult(Properties?[databaseId]);
+      return UniTask.FromResult(Properties.TryGetValue(databaseId, out var props) ? props : null);
     }
 
     public override UniTask<Geometry> GetGeometry(GeometryMetadata geometryMetadata) {
