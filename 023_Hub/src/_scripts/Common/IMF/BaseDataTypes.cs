@@ -72,10 +72,10 @@ namespace WelmeTor.Common.IMF
             float m20 = this[2, 0], m21 = this[2, 1], m22 = this[2, 2], m23 = this[2, 3];
             float m30 = this[3, 0], m31 = this[3, 1], m32 = this[3, 2], m33 = this[3, 3];
 
-            return m30 * (m03 * m11 * m22 - m02 * m13 * m22 - m03 * m12 * m21 + m01 * m13 * m21 + m02 * m12 * m23 - m01 * m11 * m23) +
-                   m31 * (m00 * m11 * m23 - m00 * m13 * m21 + m03 * m10 * m21 - m02 * m10 * m23 + m02 * m13 * m20 - m03 * m11 * m20) +
-                   m32 * (m00 * m13 * m22 - m00 * m12 * m23 - m03 * m10 * m22 + m01 * m10 * m23 + m03 * m12 * m20 - m01 * m13 * m20) +
-                   m33 * (-m02 * m12 * m20 - m00 * m11 * m22 + m00 * m12 * m21 + m02 * m10 * m21 - m01 * m10 * m22 + m01 * m11 * m20);
+            return m30 * (m03 * m12 * m21 - m02 * m13 * m21 - m03 * m11 * m22 + m01 * m13 * m22 + m02 * m11 * m23 - m01 * m12 * m23) +
+                   m31 * (m00 * m12 * m23 - m00 * m13 * m22 + m03 * m10 * m22 - m02 * m10 * m23 + m02 * m13 * m20 - m03 * m12 * m20) +
+                   m32 * (m00 * m13 * m21 - m00 * m11 * m23 - m03 * m10 * m21 + m01 * m10 * m23 + m03 * m11 * m20 - m01 * m13 * m20) +
+                   m33 * (-m02 * m11 * m20 - m00 * m12 * m21 + m00 * m11 * m22 + m02 * m10 * m21 - m01 * m10 * m22 + m01 * m12 * m20);
         }
 
         public Matrix4 Compose(Vec3 pos, Quaternion quat, Vec3 scale)
