@@ -36,6 +36,7 @@ namespace RevitHost
         public static int Bridge(Assembly addIn, UIApplication uiApplication, string save)
         {
             if (Program.Run(addIn, "Bridge", uiApplication) != Result.Succeeded) return 1;
+            if (save == null) return 0;
             using (var zip = ZipFile.Read(save))
                 foreach (var entry in zip.Entries.Where(e => !e.IsDirectory))
                     Console.WriteLine($"[host] {save}: {entry.FileName} ({entry.UncompressedSize} bytes)");
