@@ -1104,7 +1104,7 @@ namespace WelmeTor
                 if (l.RenderMaterialIndex >= 0 && l.RenderMaterialIndex < doc.Materials.Count)
                 {
                     matIndex = l.RenderMaterialIndex;
-                    _layerMatToColorMap.Add(l.RenderMaterialIndex, l.Color);
+                    _layerMatToColorMap[l.RenderMaterialIndex] = l.Color;
                 }
                 _layerMatIndexMap.Add(index, matIndex);
                 _layerList.Add(new Format.Resources.Layer(layerName, l.IsVisible));
