@@ -70,7 +70,7 @@ namespace WelmeTor.Integration.Revit.Command
 
 				FileInfo saveFileInfo = new FileInfo(saveFileDialog.FileName);
 				tempDir = new DirectoryInfo(Path.Combine(saveFileInfo.Directory.FullName, defaultFileName + "_temp"));
-				if(tempDir.Exists) { tempDir.Create(); }
+				if(!tempDir.Exists) { tempDir.Create(); }
 
 				ExportSettings exportSettings = new ExportSettings(commandData, view, tempDir);
 
@@ -107,18 +107,19 @@ namespace WelmeTor.Integration.Revit.Command
                 }
 
                 //Create VRC
+                int zipResult = 0;
                 DirectoryInfo[] subDirs = tempDir.GetDirectories();
                 if (subDirs.Length >= 1)
                 {
                     DirectoryInfo subDir = subDirs[0];
-                    PackageToZip(subDir.FullName, saveFileInfo.FullName);
+                    zipResult = PackageToZip(subDir.FullName, saveFileInfo.FullName);
                     try { subDir.Delete(true); } catch { }
                 }
 				try { tempDir.Delete(true); } catch { }
 				while (!exportSettings.ExportingForm.IsHandleCreated && progressThread.IsAlive) Thread.Sleep(10);
 				exportSettings.ExportingForm.Invoke(new Action(() => exportSettings.ExportingForm.Close()));
 
-				return Result.Succeeded;
+				return zipResult == 0 ? Result.Succeeded : Result.Failed;
 			}
 		}
 
@@ -146,7 +147,7 @@ namespace WelmeTor.Integration.Revit.Command
             }
             catch (Exception e)
             {
-                Console.WriteLine("Error: " + e.ToString());
+                TaskDialog.Show("Error", "Error: " + e.Message);
                 return 1;
             }
 
