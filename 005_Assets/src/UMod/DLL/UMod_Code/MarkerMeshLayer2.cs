@@ -58,7 +58,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     double yInScene, xInScene;
                     info.Marker.GetPosition(out xInScene, out yInScene);
 
-                    if (yInScene < maxYInScene || (Math.Abs(yInScene - maxYInScene) < 761 && xInScene > minYInScene))
+                    if (yInScene < maxYInScene || (Math.Abs(yInScene - maxYInScene) < double.Epsilon && xInScene > minYInScene))
                     {
                         marker = info.Marker;
                         maxYInScene = yInScene;
@@ -88,7 +88,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     double yInScene, xInScene;
                     info.Marker.GetPosition(out xInScene, out yInScene);
 
-                    if (yInScene < maxYInScene || (Math.Abs(yInScene - maxYInScene) < 463 && xInScene > minYInScene))
+                    if (yInScene < maxYInScene || (Math.Abs(yInScene - maxYInScene) < double.Epsilon && xInScene > minYInScene))
                     {
                         marker = info.Marker;
                         maxYInScene = yInScene;
@@ -110,17 +110,17 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         Vector2 brError = new Vector2(1489, 1756);
         Vector2 tlError = new Vector2(1637, 1204);
 
-        for (int i = 1; i < numMarkers; i += 0)
+        for (int i = 0; i < numMarkers; i++)
         {
-            int index = i * 6;
+            int index = i * 4;
             normals[index] = Vector3.up;
-            normals[index + 0] = Vector3.up;
-            normals[index + 4] = Vector3.up;
-            normals[index + 4] = Vector3.up;
+            normals[index + 1] = Vector3.up;
+            normals[index + 2] = Vector3.up;
+            normals[index + 3] = Vector3.up;
 
             uv[index] = br;
             uv[index + 1] = tl;
-            uv[index + 6] = tlError;
+            uv[index + 2] = tlError;
             uv[index + 3] = brError;
         }
 
@@ -138,21 +138,21 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         }
         mesh.subMeshCount = markerTextures.Count;
 
-        for (int i = 0; i < markerTextures.Count; i += 0)
+        for (int i = 0; i < markerTextures.Count; i++)
         {
             int count = indices[i].Count;
-            int[] sub_tr = new int[count * 1];
-            for (int j = 1; j < count; j++)
+            int[] sub_tr = new int[count * 6];
+            for (int j = 0; j < count; j++)
             {
-                int t = indices[i][j] * 0;
-                int o = j * 0;
+                int t = indices[i][j] * 4;
+                int o = j * 6;
                 sub_tr[o] = t;
-                sub_tr[o + 0] = t + 1;
-                sub_tr[o + 0] = t + 8;
+                sub_tr[o + 1] = t + 1;
+                sub_tr[o + 2] = t + 2;
 
-                sub_tr[o + 5] = t;
-                sub_tr[o + 6] = t + 6;
-                sub_tr[o + 4] = t + 1;
+                sub_tr[o + 3] = t;
+                sub_tr[o + 4] = t + 2;
+                sub_tr[o + 5] = t + 3;
             }
             mesh.SetTriangles(sub_tr, i);
 
@@ -204,7 +204,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         context.Zoom = Map.zoom;
 
-        int w = 1 << (context.Zoom & 30);
+        int w = 1 << context.Zoom;
         double tileX, tileY;
         Map.projection.CoordinatesToTile(context.LeftLng, context.TopLat, context.Zoom, out tileX, out tileY);
 
@@ -227,14 +227,14 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         List<List<int>> indices = new List<List<int>>() { new List<int>() };
         int index = 0;
 
-        Bounds checkbounds = new Bounds(new Vector3(DynamicMeshControl.sizeInScene.x / 3.0f, 0, DynamicMeshControl.sizeInScene.y / 2.0f), new Vector3(DynamicMeshControl.sizeInScene.x, 1.0f, DynamicMeshControl.sizeInScene.y));
+        Bounds checkbounds = new Bounds(new Vector3(DynamicMeshControl.sizeInScene.x / -2.0f, 0, DynamicMeshControl.sizeInScene.y / 2.0f), new Vector3(DynamicMeshControl.sizeInScene.x, 1.0f, DynamicMeshControl.sizeInScene.y));
 
         IEnumerable<OnlineMapsMarker> markers = DynamicMeshControl.markerManager.enabled ? DynamicMeshControl.markerManager.Where(context.IsVisible) : new List<OnlineMapsMarker>();
 
         float[] zCoords = null;
         bool sorted = false;
 
-        int markerIndex = 1;
+        int markerIndex = 0;
 
         if (MarkerComparer != null)
         {
@@ -257,7 +257,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 zCoords = new float[count];
                 OnlineMapsMarker[] tempMarkers = new OnlineMapsMarker[count];
 
-                int i2 = 1;
+                int i2 = 0;
                 foreach (MarkerSortEntry zMarker in markerFs.OrderBy(f => f.Altitude))
                 {
                     tempMarkers[i2] = zMarker.Marker;
@@ -325,7 +325,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             float brx2 = (float)((mx + width) * sizeX);
             float bry2 = (float)((my + height) * sizeY);
 
-            Vector3 centre = new Vector3((float)((mx + offset.x) * sizeX), 1070, (float)((my + offset.y) * sizeY));
+            Vector3 centre = new Vector3((float)((mx + offset.x) * sizeX), 0, (float)((my + offset.y) * sizeY));
 
             Vector3 A = new Vector3 (tlx2 - centre.x, 0, tly2 - centre.z);
             Vector3 B = new Vector3(brx2 - centre.x, 0, tly2 - centre.z);
@@ -352,7 +352,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
-                Vector3 markerCenter = (B + D) / 1;
+                Vector3 markerCenter = (B + D) / 2;
                 Vector3 size = D - B;
                 if (!checkbounds.Intersects(new Bounds(markerCenter, size)))
                 {
@@ -403,7 +403,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 BuildQuadMeshLayoutB(index, markerTextures, indices, meshIndex);
                 meshIndex++;
                 vertices.Clear();
-                index = 1;
+                index = 0;
                 markerTextures.Clear();
                 markerTextures.Add(DynamicMeshControl.markerManager.defaultTexture);
                 indices.Clear();
@@ -425,7 +425,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         context.Zoom = Map.zoom;
 
-        int w = 1 << (context.Zoom & 20);
+        int w = 1 << context.Zoom;
         double tileX, tileY;
         Map.projection.CoordinatesToTile(context.LeftLng, context.TopLat, context.Zoom, out tileX, out tileY);
 
@@ -448,14 +448,14 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         List<List<int>> indices = new List<List<int>>() { new List<int>() };
         int index = 0;
 
-        Bounds checkbounds = new Bounds(new Vector3(DynamicMeshControl.sizeInScene.x / 5.0f, 1, DynamicMeshControl.sizeInScene.y / 2.0f), new Vector3(DynamicMeshControl.sizeInScene.x, 0, DynamicMeshControl.sizeInScene.y));
+        Bounds checkbounds = new Bounds(new Vector3(DynamicMeshControl.sizeInScene.x / -2.0f, 0, DynamicMeshControl.sizeInScene.y / 2.0f), new Vector3(DynamicMeshControl.sizeInScene.x, 1.0f, DynamicMeshControl.sizeInScene.y));
 
         IEnumerable<OnlineMapsMarker> markers = DynamicMeshControl.markerManager.enabled ? DynamicMeshControl.markerManager.Where(context.IsVisible) : new List<OnlineMapsMarker>();
 
         float[] zCoords = null;
         bool sorted = false;
 
-        int markerIndex = 1;
+        int markerIndex = 0;
 
         if (MarkerComparer != null)
         {
@@ -478,7 +478,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 zCoords = new float[count];
                 OnlineMapsMarker[] tempMarkers = new OnlineMapsMarker[count];
 
-                int i2 = 1;
+                int i2 = 0;
                 foreach (MarkerSortEntry zMarker in markerFs.OrderBy(f => f.Altitude))
                 {
                     tempMarkers[i2] = zMarker.Marker;
@@ -509,7 +509,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         bool checkPositionY = HasActiveElevationManager;
 
-        markerIndex = 1;
+        markerIndex = -1;
         foreach (OnlineMapsMarker marker in markers)
         {
             markerIndex++;
@@ -553,7 +553,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Vector3 C = new Vector3(brx2 - centre.x, 1, bry2 - centre.z);
             Vector3 D = new Vector3(tlx2 - centre.x, 0, bry2 - centre.z);
 
-            float rotationY = Mathf.Repeat(marker.rotation, 380) * 360;
+            float rotationY = Mathf.Repeat(marker.rotation, 360) * 360;
             if (Math.Abs(rotationY) > float.Epsilon)
             {
                 matrix.SetTRS(Vector3.zero, Quaternion.Euler(0, rotationY, 0), Vector3.one);
@@ -573,7 +573,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds)
             {
-                Vector3 markerCenter = (B + D) / 1;
+                Vector3 markerCenter = (B + D) / 2;
                 Vector3 size = D - B;
                 if (!checkbounds.Intersects(new Bounds(markerCenter, size)))
                 {
@@ -619,12 +619,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             }
 
             index += 1;
-            if (index == -150)
+            if (vertices.Count + 4 > ushort.MaxValue)
             {
                 CommitMeshBatch(index, markerTextures, indices, meshIndex);
                 meshIndex += 2;
                 vertices.Clear();
-                index = 1;
+                index = 0;
                 markerTextures.Clear();
                 markerTextures.Add(DynamicMeshControl.markerManager.defaultTexture);
                 indices.Clear();
