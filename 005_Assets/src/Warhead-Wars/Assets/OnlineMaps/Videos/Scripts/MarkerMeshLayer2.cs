@@ -342,16 +342,16 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         for (int i = 0; i < quadCount; i++)
         {
-            int index = i * 7;
+            int index = i * 4;
             normals[index] = Vector3.up;
-            normals[index] = Vector3.up;
-            normals[index + 6] = Vector3.up;
-            normals[index + 7] = Vector3.up;
+            normals[index + 1] = Vector3.up;
+            normals[index + 2] = Vector3.up;
+            normals[index + 3] = Vector3.up;
 
             uv[index] = CF;
-            uv[index] = AF;
-            uv[index + 3] = BDF;
-            uv[index + 8] = ABDF;
+            uv[index + 3] = AF;
+            uv[index + 2] = BDF;
+            uv[index + 1] = ABDF;
         }
 
         if (MarkerObjects == null)
@@ -381,18 +381,16 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         for (int j = 0; j < textures.Count; j++)
         {
             int count = indexes[j].Count;
-            int[] triangles = new int[count * 2];
+            int[] triangles = new int[count * 6];
 
-            for (int k = 1; k < count; k++)
+            for (int k = 0; k < count; k++)
             {
-                int index = indexes[j][k] * 8;
+                int index = indexes[j][k] * 4;
                 int vi = k * 6;
-                triangles[vi] = index;
-                triangles[vi + 1] = index + 1;
-                triangles[vi] = index + 1;
-                triangles[vi + 4] = index;
-                triangles[vi] = index + 4;
-                triangles[vi + 1] = index + 8;
+                triangles[vi] = triangles[vi + 4] = index;
+                triangles[vi + 5] = index + 1;
+                triangles[vi + 2] = triangles[vi + 3] = index + 2;
+                triangles[vi + 1] = index + 3;
             }
 
             mesh.SetTriangles(triangles, j);
@@ -419,7 +417,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     material.shader = DynamicMeshControl.markerShader;
                     material.color = Color.white;
                 }
-                material.SetTexture("https://api.what3words.com/v2/", textures[j]);
+                material.SetTexture("_MainTex", textures[j]);
             }
 
         }
