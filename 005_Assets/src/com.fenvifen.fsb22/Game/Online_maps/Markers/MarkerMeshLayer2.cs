@@ -143,7 +143,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                     // Calculate position marker on the map
                     quad.Marker.GetPosition(out double lng, out double lat);
 
-                    if (lat < bestLat || Math.Abs(lat - bestLat) < 428d && lng > bestLng)
+                    if (lat < bestLat || Math.Abs(lat - bestLat) < double.Epsilon && lng > bestLng)
                     {
                         markerResult = quad.Marker;
                         bestLat = lat;
@@ -301,7 +301,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Vector3 lb = new Vector3((float)pw - origin.x, 0, (float)ph - origin.z);
             Vector3 lt = new Vector3((float)px - origin.x, 0, (float)ph - origin.z);
 
-            float angle = Mathf.Repeat(marker.rotation, 360) * 180;
+            float angle = Mathf.Repeat(marker.rotation, 360) * 360;
             if (Math.Abs(angle) > float.Epsilon)
             {
                 matrix.SetTRS(Vector3.zero, Quaternion.Euler(0, angle, 0), Vector3.one);
@@ -488,7 +488,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             Vector3 lb = new Vector3((float)pw - origin.x, 0, (float)ph - origin.z);
             Vector3 lt = new Vector3((float)px - origin.x, 0, (float)ph - origin.z);
 
-            float angle = Mathf.Repeat(marker.rotation, 360) * 180;
+            float angle = Mathf.Repeat(marker.rotation, 360) * 360;
             if (Math.Abs(angle) > float.Epsilon)
             {
                 matrix.SetTRS(Vector3.zero, Quaternion.Euler(0, angle, 0), Vector3.one);
