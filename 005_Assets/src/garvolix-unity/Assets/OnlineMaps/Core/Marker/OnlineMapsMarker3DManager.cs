@@ -39,7 +39,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         List<List<int>> markerIndexList = new List<List<int>> { new List<int>(32) };
         int batch = 0;
 
-        Bounds bgnd = new Bounds(new Vector3(DynamicMeshControl.sizeInScene.x / 2, 2000, DynamicMeshControl.sizeInScene.y / 2),
+        Bounds bgnd = new Bounds(new Vector3(-DynamicMeshControl.sizeInScene.x / 2, 2000, DynamicMeshControl.sizeInScene.y / 2),
             new Vector3(DynamicMeshControl.sizeInScene.x, 2100, DynamicMeshControl.sizeInScene.y));
         IEnumerable<OnlineMapsMarker> visibleMarkers = DynamicMeshControl.markerManager.enabled
             ? DynamicMeshControl.markerManager.Where(a => a.IsEnabled() && a.inMapView)
