@@ -79,6 +79,11 @@ namespace BrisaFen.Memory.Tests
                 Assert.Equal(0, list.OffsetOfGroup(a));
                 Assert.Equal(2, list.OffsetOfGroup(c));
                 Assert.Equal(new[] { 1, 2, 6 }, Enumerable.Range(0, list.Count).Select(i => list[i]));
+
+                // a group put into a hole leaves the end where it was: the next one follows the last group
+                list.Remove(a);
+                list.Add(Native(7, 8));
+                Assert.Equal(3, list.OffsetOfGroup(list.Add(Native(9))));
             }
         }
 

@@ -117,5 +117,38 @@ namespace BrisaFen.Rendering.Nature.Tests
             Assert.Contains("6144 instances, floating origin offset (0, 0)", lines[2]); // restarted
             Assert.Contains("6144 instances, floating origin offset (256, 256)", lines[3]); // the origin moved
         }
+
+        [Fact]
+        public void EditsAndMovesReachTheDraws()
+        {
+            RunUntilSettled();
+            // two texels side by side, one each side of the cell border at x 32 m: both cells are rebuilt
+            _terrain.terrainData.SetDetailLayer(31, 0, 0, new[,] { { 3, 3 } });
+            _renderer.Refresh(NatureRenderer.RefreshFlags.DetailLayers);
+            var before = Positions(RunUntilSettled(), 0);
+            Assert.Equal(6, before.Count(p => p.z < 1 && p.x >= 31 && p.x < 33));
+
+            // the terrain moved: the instances follow it once the renderers take them again
+            _terrain.transform.position = new Vector3(10, 0, 0);
+            RunUntilSettled();
+            _renderer.Refresh(NatureRenderer.RefreshFlags.Renderers);
+            var after = Positions(RunUntilSettled(), 0);
+            for (var i = 0; i < 10 && after.Min(p => p.x) < 10; i++) after = Positions(RunUntilSettled(), 0); // the render thread takes them in a later frame
+            Assert.Equal(before.Select(p => p.x + 10).OrderBy(x => x), after.Select(p => p.x).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void ADelayedRefreshDoesNotRepeatTheOneBefore()
+        {
+            RunUntilSettled();
+            _renderer.OnTerrainChanged(TerrainChangedFlags.Holes); // a delayed rebuild of all
+            RunUntilSettled();
+            _renderer.OnTerrainChanged(TerrainChangedFlags.RemoveDirtyDetailsImmediately); // nothing changed: nothing to build
+            for (var frame = 0; frame < 30; frame++)
+            {
+                PlayerLoop.RunFrame();
+                Assert.Equal(0, _renderer.GetPendingBuildTaskCount());
+            }
+        }
     }
 }

@@ -134,6 +134,44 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void What3WordsAndAutocompleteRequestsEscapeTheTypedTextAndLeaveUnsetOptionsOut()
+    {
+        Assert.Contains("&addr=index.home.r%26f&", RequestedUrl(() => MapServiceRequest.BuildAutoSuggestRequest("k", "index.home.r&f")));
+        Assert.EndsWith("&addr=index.home.r%26f", RequestedUrl(() => MapServiceRequest.BuildForwardGeocodeRequest("k", "index.home.r&f")));
+        var options = new PlacesAutocompleteRequest.RequestOptions { ApiKey = "k" };
+        Assert.EndsWith("/place/autocomplete/xml?sensor=false&input=cafe&key=k", RequestedUrl(() => PlacesAutocompleteRequest.CreateFromOptions("cafe", options)));
+    }
+
+    [Fact]
+    public void AnArcGisElevationRequestAsksForTheAreaAroundTheView()
+    {
+        PlayerLoop.Initialize();
+        var map = new GameObject("Map");
+        var onlineMaps = map.AddComponent<OnlineMaps>();
+        var elevations = map.AddComponent<OnlineMapsArcGISElevationManager>();
+        elevations.map = onlineMaps;
+        elevations.control = map.AddComponent<OnlineMapsTileSetControl>();
+        onlineMaps.SetPositionAndZoom(151.2093, -33.8688, 15);
+        onlineMaps.GetCorners(out var left, out var top, out var right, out var bottom);
+        double[] area = null;
+        OnlineMapsElevationManagerBase.OnGetElevation = (l, t, r, b) => area = new[] { l, t, r, b };
+        try
+        {
+            elevations.RequestNewElevationData();
+        }
+        finally
+        {
+            OnlineMapsElevationManagerBase.OnGetElevation = null;
+            UnityEngine.Object.DestroyImmediate(map);
+        }
+        // the view and a few tiles around it
+        Assert.InRange(left - area[0], 0, 0.05);
+        Assert.InRange(area[1] - top, 0, 0.05);
+        Assert.InRange(area[2] - right, 0, 0.05);
+        Assert.InRange(bottom - area[3], 0, 0.05);
+    }
+
+    [Fact]
     public void AQqPlaceSearchNamesItsNearbyOrRectangleBoundary()
     {
         var nearby = RequestedUrl(() => PlaceSearch.CreatePlaceSearchOne("k", "museum", new PlaceSearch.SearchArea(116.4, 39.9, 1000)));

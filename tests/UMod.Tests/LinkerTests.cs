@@ -13,6 +13,7 @@ public class Loadout
 {
     public int slots;
     public List<string> items;
+    [NonSerialized] public int cached;
 }
 
 public class LinkedScript : MonoBehaviour
@@ -70,7 +71,7 @@ public class LinkerTests
         script.onUse = new UnityEvent();
         script.onUse.AddPersistentListener(receiver, "Hit");
         script.scores = new[] { 5, 0, 7 };
-        script.loadout = new Loadout { slots = 2, items = new List<string> { "key", "lamp" } };
+        script.loadout = new Loadout { slots = 2, items = new List<string> { "key", "lamp" }, cached = 3 };
         script.Hidden = 1L << 40;
         script.NotSerialized = 9;
 
@@ -98,6 +99,7 @@ public class LinkerTests
         Assert.Equal(new[] { 5, 0, 7 }, restored.scores);
         Assert.Equal(2, restored.loadout.slots);
         Assert.Equal(new[] { "key", "lamp" }, restored.loadout.items);
+        Assert.Equal(0, restored.loadout.cached);
         Assert.Equal(0, restored.zero);
         Assert.Equal(1L << 40, restored.Hidden);
         Assert.Equal(0, restored.NotSerialized);

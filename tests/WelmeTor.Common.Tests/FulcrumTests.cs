@@ -38,7 +38,7 @@ namespace WelmeTor.Common.Tests
             var refused = new FulcrumHubClient(_server.BaseURL, _server.NewFolder("fulcrum"));
             var provider = (await refused.GetExternalAuthenticationProviders()).Single();
             provider.name = "Unknown";
-            await refused.LoginViaExternalAuthenticate(provider, Base64Url("{}") + "." + Base64Url("{\"sub\":\"x\"}") + ".sig");
+            Assert.False(await refused.LoginViaExternalAuthenticate(provider, Base64Url("{}") + "." + Base64Url("{\"sub\":\"x\"}") + ".sig"));
             Assert.False(refused.IsLoggedIn());
 
             var client = await SignedIn();

@@ -56,6 +56,10 @@ namespace WelmeTor.Common.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, (await exchanged.GetTokenExchangeTokens((string)exchange["guid"], (string)exchange["secret"])).StatusCode);
 
             var refreshToken = client.RefreshToken;
+            // A JWT payload in base64url without padding: {"jti":"t-1"}
+            client.SetTokens(client.Token, "e30.eyJqdGkiOiJ0LTEifQ.sig");
+            Assert.Equal("t-1", client.GetRefreshTokenID());
+            client.SetTokens(client.Token, refreshToken);
             await client.Logout();
             Assert.False(client.IsLoggedIn());
             client.SetTokens("", refreshToken);
@@ -89,6 +93,8 @@ namespace WelmeTor.Common.Tests
             var statuses = await client.GetIssueStatusMap(Org, Project);
             Assert.Contains("clash", types.Keys);
             Assert.Contains("open", statuses.Keys);
+            Assert.Empty(await client.GetIssueTypeMap(Org, "nowhere"));
+            Assert.Empty(await client.GetIssueStatusMap(Org, "nowhere"));
 
             var before = (await client.GetIssues(Org, Project, 0, 100)).Results.Count;
             Issue created = null;

@@ -42,10 +42,30 @@ namespace WelmeTor.Common.Tests
             Assert.Equal(File.ReadAllBytes(Path.Combine(_server.DataPath, SvfMaker.Urn, "output", "0", "0.svf")), whole);
             // Too large to be sent whole: the client fetches it by ranges
             _server.Server.DerivativeLimit = 10;
-            try { Assert.Equal(whole, await client.GetDerivative(SvfMaker.Urn, SvfMaker.SvfUrn)); }
+            try
+            {
+                Assert.Equal(whole, await client.GetDerivative(SvfMaker.Urn, SvfMaker.SvfUrn));
+                Assert.Equal("Model", (string)(await client.GetMetadata(SvfMaker.Urn, SvfMaker.ViewGuid)).Results["data"]["objects"][0]["name"]);
+            }
             finally { _server.Server.DerivativeLimit = 26214400; }
 
             Assert.Null(await client.GetDerivative(SvfMaker.Urn, SvfMaker.SvfUrn.Replace("0.svf", "missing.svf")));
+        }
+
+        [Fact]
+        public void Bim360FolderFromTheHubsExtension()
+        {
+            // A folder with items and no subfolders, as the hub sends it, kept and read back
+            var json = "{\"Backend\":\"bim360\",\"CurrentFolderData\":{\"ID\":\"f1\",\"Type\":\"folders\"},\"Items\":[{\"ID\":\"i1\",\"Type\":\"items\"}]}";
+            var extension = JsonConvert.DeserializeObject<Extension>(JsonConvert.SerializeObject(JsonConvert.DeserializeObject<Extension>(json)));
+            Assert.Equal(Hub.Backend.BIM360, extension.BackendType);
+            Assert.Equal("i1", new Folder(extension).Items.Single().ID);
+        }
+
+        [Fact]
+        public void AnUnturnedFragmentKeepsItsScale()
+        {
+            Assert.Equal(1f, new Transform(Matrix4.Identity).Scale.X);
         }
 
         [Fact]
@@ -118,10 +138,20 @@ namespace WelmeTor.Common.Tests
                 var log = process.StandardOutput.ReadToEndAsync();
                 Assert.True(process.WaitForExit(120000), "the download program did not finish");
                 Assert.True(File.Exists(Path.Combine(output, "manifest.json")), await log + process.StandardError.ReadToEnd());
+                Assert.Equal(1, process.ExitCode);
             }
             Assert.True(File.Exists(Path.Combine(home, "LocalLow", "WelmeTor", "bim360_download_log.txt")));
             var scene = await new ModelReader(output).Read();
             Assert.Single(scene.Fragments);
+
+            // A derivative the hub does not have: the program says it failed
+            start.Arguments = $"\"{exe}\" download bim360 -u \"{SvfMaker.SvfUrn}\" -d missing -o \"{output}2\"";
+            using (var process = Process.Start(start))
+            {
+                process.StandardOutput.ReadToEndAsync();
+                Assert.True(process.WaitForExit(120000));
+                Assert.Equal(255, process.ExitCode);
+            }
         }
     }
 }

@@ -106,6 +106,24 @@ namespace WelmeTor.Format.Cli.Tests
         }
 
         [Fact]
+        public void PackageOfAVersionTakesItsDataAndTheRootsAssets()
+        {
+            var dir = Projects.Make("Site");
+            Directory.CreateDirectory(Path.Combine(dir, "v2"));
+            foreach (var file in new[] { "geometry.vrc", "data.vrc" })
+                File.Move(Path.Combine(dir, file), Path.Combine(dir, "v2", file));
+            Directory.CreateDirectory(Path.Combine(dir, "assets"));
+            File.WriteAllText(Path.Combine(dir, "assets", "notes.txt"), "a");
+
+            var zip = Path.Combine(Projects.TempDir(), "v2.welmetor");
+            Assert.Equal(0, Run("package", dir, "-v", "v2", "-o", zip).Code);
+            using (var z = ZipFile.Read(zip))
+                Assert.Contains("assets/notes.txt", z.EntryFileNames);
+            // without the version the root holds no geometry: no package, and the exit code says so
+            Assert.Equal(1, Run("package", dir, "-o", Path.Combine(Projects.TempDir(), "root.welmetor")).Code);
+        }
+
+        [Fact]
         public void MergeRenumbersAndRebasesBothModels()
         {
             var a = Projects.Make("A");

@@ -52,6 +52,21 @@ namespace WelmeTor.Format.Tests
         }
 
         [Fact]
+        public void AVersionedProjectReadsBackTheGeometryItWrote()
+        {
+            var dir = Projects.Make("Tower");
+            Directory.CreateDirectory(Path.Combine(dir, "v2"));
+            File.WriteAllText(Path.Combine(dir, "version.json"), "{\"current\":\"v2\"}");
+            Assert.Null(Project.Open(new DirectoryInfo(dir), out var project));
+            var document = new Document();
+            document.Meshes.Add(Projects.Quad(1, "Roof", Transform.Identity));
+            Assert.Null(project.AddGeometry(document));
+            Assert.Null(project.GetGeometry(out var back));
+            Assert.Equal("Roof", Assert.Single(back.Meshes).Category);
+            project.Close();
+        }
+
+        [Fact]
         public void OpenRefusesAMissingFolderOrManifest()
         {
             var missing = Path.Combine(Projects.TempDir(), "missing");

@@ -57,6 +57,18 @@ namespace WelmeTor.Integration.ArchiCAD.Tests
         }
 
         [Fact]
+        public void ClosingTheViewPickerExportsNothing()
+        {
+            Host.OpenProject(Path.Combine(dir, "House.pln"));
+            using (var user = new DialogUser())
+            {
+                user.Buttons.Remove("ViewPicker");
+                Host.RunCommand(Commands.WelmeTor);
+            }
+            Assert.False(File.Exists(Path.Combine(dir, "House.3ds")));
+        }
+
+        [Fact]
         public void UnsavedProjectAsksFirstAndExportsToATemporaryFile()
         {
             Host.OpenProject(null);

@@ -61,6 +61,16 @@ namespace WelmeTor.Integration.Rhino.Tests
         }
 
         [Fact]
+        public void TwoLayersWithOneRenderMaterialExport()
+        {
+            RhinoDoc.ActiveDoc = Host.OpenHouse(Path.Combine(home, "shared"));
+            RhinoDoc.ActiveDoc.Layers.Add(new global::Rhino.DocObjects.Layer { Name = "Old walls", RenderMaterialIndex = 0 });
+            Host.LoadPlugIn();
+            using (new DialogUser())
+                HostTestSupport.NewProject(() => Assert.Equal(Result.Success, RhinoApp.RunCommand("WelmeTorExport")));
+        }
+
+        [Fact]
         public void AnUnsavedModelIsNamedAfterTheLastFileRead()
         {
             RhinoDoc.ActiveDoc = Host.OpenHouse(Path.Combine(home, "unsaved"));

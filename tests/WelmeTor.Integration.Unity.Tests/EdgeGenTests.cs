@@ -48,4 +48,16 @@ public class EdgeGenTests
         Assert.Single(registered.GetComponent<MeshRenderer>().sharedMaterials);
         EdgeGen.SetEdge(false);
     }
+
+    [Fact]
+    public void ARegisteredMeshSnapsToItsEdgesWhileTheyAreHidden()
+    {
+        Engine.NewScene();
+        var filter = Quad();
+        EdgeGen.SetEdge(false);
+        EdgeGen.RegisterMeshFilter(filter);
+        Assert.True(EdgeGen.SnapToEdge(filter.sharedMesh, filter.transform, new Vector3(0.5f, 0.02f, 0), 0.1f, out var snap, out _));
+        Assert.Equal(new Vector3(0.5f, 0, 0), snap);
+        EdgeGen.UnregisterMeshFilter(filter);
+    }
 }

@@ -42,4 +42,26 @@ public class AutoCombinerTests
         PlayerLoop.RunFrame();
         Assert.Equal(3, combiner.GetComponentsInChildren<MeshFilter>().First(f => f.name == "red").sharedMesh.vertexCount);
     }
+
+    [Fact]
+    public void ABatchTakesSubMeshesUpToItsVertexLimit()
+    {
+        Engine.NewScene();
+        var combiner = new GameObject("AutoCombiner", typeof(AutoCombiner)).GetComponent<AutoCombiner>();
+        combiner.maxVertexCountPerBatch = 6; // room for two sub-meshes of 3 vertices
+        combiner.mergePriority = 1f;
+        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }, subMeshCount = 2 };
+        mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+        mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
+        mesh.RecalculateNormals();
+        var materials = new[] { new Material(Shader.Find("Standard")) { name = "red" }, new Material(Shader.Find("Standard")) { name = "blue" } };
+        var first = Instance(mesh, materials, Vector3.zero);
+        Instance(mesh, materials, Vector3.right);
+        Instance(mesh, materials, Vector3.up);
+        PlayerLoop.RunFrame();
+        Object.DestroyImmediate(first); // the second moves into the third's batch, which has room for it
+        PlayerLoop.RunFrame();
+
+        Assert.Equal(new[] { 6, 6 }, combiner.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh.vertexCount).ToArray());
+    }
 }

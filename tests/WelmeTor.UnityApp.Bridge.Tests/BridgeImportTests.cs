@@ -76,4 +76,12 @@ public class BridgeImportTests
         Assert.Contains("material 'BrickWall_1' shader 'Standard' color RGBA(0.800, 0.200, 0.100, 1.000) texture 'C:/Materials/brick.png' 2x2", output);
         Assert.Contains("material 'Copper_2' shader 'Standard' color RGBA(0.737, 0.314, 0.184, 1.000)", output);
     }
+
+    [Fact]
+    public void AStoneMaterialsFinishGivesItsSmoothness()
+    {
+        var json = Newtonsoft.Json.Linq.JObject.Parse("{Source: {Type: 'Revit'}, Data: {Appearance: {BaseSchema: {Value: 'StoneSchema'}, stone_application: {Value: 2}}}}");
+        var stone = new WelmeTor.UnityApp.Bridge.RevitLit.RevitSchemaParser().Parse(new BridgeMaterialJson { id = 6, name = "Granite", rawJson = json });
+        Assert.Equal(0.1f, stone.SmoothnessStrength); // matte
+    }
 }

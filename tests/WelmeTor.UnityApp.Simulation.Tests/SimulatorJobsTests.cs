@@ -110,6 +110,11 @@ public class SimulatorJobsTests : IDisposable
         Assert.Matches(@"upper part turned to [0-9.]+ deg.*playing True", text);
         Assert.DoesNotMatch(@"upper part turned to 0 deg", text);
         Assert.Contains("Selected: FlatTowerCrane_GPUIRender_7", text);
+        // A jib asked shorter than the least (two elements) is built at the least.
+        var crane = Object.FindObjectOfType<WelmeTor.UnityApp.Simulation.FlatTowerCrane>();
+        crane.aimLongExpected = 4;
+        crane.GenerateOrUpdate();
+        Assert.Equal(2, crane.upperMainComponent.elements.Count);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using WelmeTor.UnityApp;
 using Xunit;
@@ -70,6 +71,20 @@ namespace WelmeTor.UnityApp.Tests
                 converter.GetTexture(name, welmetor, "", "", meta, id, true);
                 Assert.Equal(WelmeTor.Viewer.MaterialConverterV2.TextureMetaData.IsTransparent.Yes, meta.transparent);
             }
+        }
+
+        [Fact]
+        public void ACutoutTextureKeepsItsColoursAndAMissingInternalTextureIsNoError()
+        {
+            // a main texture marked cutout, as BuilderFactory has TextureSupport read it: its green gives the alpha
+            var leaf = new Texture2D(4, 4);
+            leaf.SetPixels(System.Linq.Enumerable.Repeat(new Color(1f, 0.5f, 0f, 1f), 16).ToArray());
+            var texture = new WelmeTor.FileStream.Texture("leaf.png", true, WelmeTor.FileStream.Texture.TextureType.Cutout);
+            var data = new WelmeTor.FileStream.TextureData("leaf.png", WelmeTor.FileStream.TextureData.FileType.PNG, leaf.EncodeToPNG());
+            var pixel = TextureSupport.GetTexture(new WelmeTor.FileStream.Material(), texture, data, out _).GetPixel(1, 1);
+            Assert.Equal(new[] { 1f, 0.5f, 0f, 0.5f }, new[] { pixel.r, pixel.g, pixel.b, pixel.a }.Select(c => (float)Math.Round(c, 1)));
+            // an internal texture that the app's resources lack
+            Assert.Null(TextureSupport.GetInternalTexture("no-such-texture", false));
         }
     }
 }

@@ -55,6 +55,8 @@ namespace WelmeTor.UnityApp.Tests
             Assert.True(exit == 0, output);
             var camera = Regex.Match(output, @"local user in the model: True, camera at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)").Groups;
             Assert.Contains(string.Format("pin of 'Front' at ({0}, {1}, {2})", camera[1], camera[2], camera[3]), output);
+            // the desktop camera is a perspective one
+            Assert.Contains("\"CameraProjection\":\"persp\"", output);
             var uri = Regex.Match(output, @"screenshot (http://\S+\.jpg): ").Groups[1].Value;
             Assert.True(uri != "", output);
         }
@@ -98,6 +100,24 @@ namespace WelmeTor.UnityApp.Tests
             Assert.True(exit == 0, output);
             // no point at the world's origin where the pointer missed the model
             Assert.Matches(@"shown by .*, 1 strokes: \d+ points from \([-\d.]+, [-\d.]+, 4\.0\) to \([-\d.]+, [-\d.]+, 4\.0\)", output);
+        }
+
+        [Fact]
+        public void AStoredFreeHandAnnotationIsShownWhereItWasDrawnAndOneOlderThanTheOffsetGetsTheOptimizersOffset()
+        {
+            // the house (scene and optimizer offsets both (2, 1.5, 2)); a stroke of this version and one of no version
+            var project = ViewerTests.ObjProject();
+            Directory.CreateDirectory(Path.Combine(project, "session"));
+            using (var db = new WelmeTor.SQLite.SQLiteConnection(Path.Combine(project, "session", "ugc.vrc")))
+            {
+                db.Execute("create table ugc (_id varchar primary key, uid varchar, type varchar, parameters varchar, updateTime varchar, disabled integer)");
+                foreach (var (id, props) in new[] { ("new", "{\"version\":\"1.0\"}"), ("old", "{}") })
+                    db.Execute("insert into ugc values (?, 'bob', 'AnnotationFreehand', ?, '2026-01-01 10:00:00', 0)", id, "{\"CoordLists\":[[0,0,0,1,0,0]],\"props\":" + props + "}");
+            }
+            var (exit, output) = ToolsTests.Viewer("--welmetor-standalone", "--factory", "--welmetor-folder-name=" + project, "--tool=Inspector", "--click=960,540");
+            Assert.True(exit == 0, output);
+            Assert.Matches(@"AnnotationFreehand new: .*\n.*1 strokes: 2 points from \(0\.0, 0\.0, 0\.0\) to \(1\.0, 0\.0, 0\.0\)", output);
+            Assert.Matches(@"AnnotationFreehand old: .*\n.*1 strokes: 2 points from \(2\.0, 1\.5, 2\.0\) to \(3\.0, 1\.5, 2\.0\)", output);
         }
 
         [Fact]

@@ -74,6 +74,16 @@ namespace WelmeTor.UnityApp.Tests
         }
 
         [Fact]
+        public void AStringTablesQuotedValueKeepsItsComma()
+        {
+            var table = UnityEngine.ScriptableObject.CreateInstance<StringLocale>();
+            table.language = UnityEngine.SystemLanguage.French;
+            table.csv = new UnityEngine.TextAsset("Save,\"Enregistrer, fermer\"");
+            table.LoadFromCsv();
+            Assert.Equal("Enregistrer, fermer", StringLocale.Localize("Save", UnityEngine.SystemLanguage.French));
+        }
+
+        [Fact]
         public void TheBottomPanelsToolsDropDownSwitchesTheTool()
         {
             // the tools button opens the drop down (UIToolDropDown), whose button switches the tool and closes it
