@@ -34,7 +34,7 @@ namespace UnityPlayer.Parts
                 .FirstOrDefault(t => t.Name == exampleName && typeof(MonoBehaviour).IsAssignableFrom(t))
                 ?? throw new ArgumentException("No example or demo named " + exampleName);
             OnlineMaps.servicesUrl = Program.Arg(args, "--services");
-            lock (UnityWebRequest.Answered) UnityWebRequest.Answered.Clear();
+            lock (UnityWebRequest.Answered) { UnityWebRequest.Answered.Clear(); UnityWebRequest.Pending.Clear(); }
             GUI.labels.Clear();
             _clicks = (Program.Arg(args, "--click") ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var button in args.Where(a => a.StartsWith("--button=")).Select(a => a.Substring(9))) GUI.Press(button);
@@ -159,15 +159,15 @@ namespace UnityPlayer.Parts
                     control.OnMapClick?.Invoke();
                 }
             }
-            int answered;
-            lock (UnityWebRequest.Answered) answered = UnityWebRequest.Answered.Count;
+            int answered, pending;
+            lock (UnityWebRequest.Answered) { answered = UnityWebRequest.Answered.Count; pending = UnityWebRequest.Pending.Count; }
             if (answered != _answered)
             {
                 _answered = answered;
                 _stable.Restart();
             }
-            // Settled: no request answered for two seconds (the web requests run on worker threads).
-            if (frame < 30 || _stable.ElapsedMilliseconds < 2000) return false;
+            // Settled: no request in flight and none answered for two seconds (the web requests run on worker threads).
+            if (frame < 30 || pending > 0 || _stable.ElapsedMilliseconds < 2000) return false;
             PrintMap();
             return true;
         }

@@ -1,10 +1,11 @@
-// Stand-in for UnityEngine.Networking.UnityWebRequest: a real HTTP request (HttpWebRequest) run off the main thread;
+// Stand-in for UnityEngine.Networking.UnityWebRequest: a real HTTP request (HttpWebRequest) run on its own thread, as the
+// engine runs it off the managed thread pool (a host's server in the same process answers from that pool);
 // the AsyncOperation that SendWebRequest returns is done when the answer is in.
 using System;
 using System.IO;
 using System.Net;
 using System.Collections.Generic;
-using System.Threading.Tasks;
+using System.Threading;
 
 namespace UnityEngine.Networking
 {
@@ -41,6 +42,9 @@ namespace UnityEngine.Networking
         /// <summary>The requests that got an answer (or failed), in order: what a host shows of the network.</summary>
         public static readonly List<UnityWebRequest> Answered = new List<UnityWebRequest>();
 
+        /// <summary>The requests sent and not yet answered (kept under the lock of <see cref="Answered"/>).</summary>
+        public static readonly HashSet<UnityWebRequest> Pending = new HashSet<UnityWebRequest>();
+
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         public static UnityWebRequest Get(string url) => new UnityWebRequest(url, "GET");
@@ -56,7 +60,8 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operation = new UnityWebRequestAsyncOperation(this) { isDone = false };
-            Task.Run(() => Send()).ContinueWith(_ => operation.Complete());
+            lock (Answered) Pending.Add(this);
+            new Thread(() => { Send(); operation.Complete(); }) { IsBackground = true }.Start();
             return operation;
         }
 
@@ -88,7 +93,7 @@ namespace UnityEngine.Networking
                 error = e.Message;
                 result = Result.ConnectionError;
             }
-            lock (Answered) Answered.Add(this);
+            lock (Answered) { Answered.Add(this); Pending.Remove(this); }
             isDone = true;
         }
 
