@@ -91,6 +91,20 @@ namespace WelmeTor.UnityApp
 
         private bool retryOnce = false;
 
+        // A stored issue's position in the scene: the optimizer's offset for older versions, less the scene's offset
+        private static void ToScenePosition(Issue issue)
+        {
+            if (CheckRequireOffset(issue.props))
+            {
+                issue.x += GetOffset.x;
+                issue.y += GetOffset.y;
+                issue.z += GetOffset.z;
+            }
+            issue.x -= BIMManager.SceneOffSet.x;
+            issue.y -= BIMManager.SceneOffSet.y;
+            issue.z -= BIMManager.SceneOffSet.z;
+        }
+
         public static bool CheckRequireOffset(Dictionary<string, object> ugcData)
         {
             string offsetVersion = "0.10.23";
@@ -434,15 +448,7 @@ namespace WelmeTor.UnityApp
                     }
 
                     ugc.Type = UserGenerateContent.UGCType.Comment;
-                    if (CheckRequireOffset(value.Value.props))
-                    {
-                        value.Value.x += GetOffset.x;
-                        value.Value.y += GetOffset.y;
-                        value.Value.z += GetOffset.z;
-                    }
-                    value.Value.x -= BIMManager.SceneOffSet.x;
-                    value.Value.y -= BIMManager.SceneOffSet.y;
-                    value.Value.z -= BIMManager.SceneOffSet.z;
+                    ToScenePosition(value.Value);
                     value.Value.ID = value.Key._id;
 
                     gos.AddRange(UIIssuePin.CreateOrUpdatePinForIssue(value.Value.ConvertIssueToHubIssue()));
@@ -462,15 +468,7 @@ namespace WelmeTor.UnityApp
                 {
                     return;
                 }
-                if (CheckRequireOffset(content.Value.props))
-                {
-                    content.Value.x += GetOffset.x;
-                    content.Value.y += GetOffset.y;
-                    content.Value.z += GetOffset.z;
-                }
-                content.Value.x -= BIMManager.SceneOffSet.x;
-                content.Value.y -= BIMManager.SceneOffSet.y;
-                content.Value.z -= BIMManager.SceneOffSet.z;
+                ToScenePosition(content.Value);
                 // change issue id
                 content.Value.ID = content.Key._id;
                 // update issue pin
