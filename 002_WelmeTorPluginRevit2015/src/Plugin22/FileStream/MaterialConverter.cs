@@ -38,32 +38,32 @@ namespace WelmeTor.FileStream.MaterialConverter
             if (m.Type == SourceType.FBX)
             {
                 CreateFBXShader(outMaterial, m.Data, id, out isTransparent);
-                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, "<Unnamed>") ? "" : " " + outMaterial.Name);
+                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, Material.DefaultName) ? "" : " " + outMaterial.Name);
             }
             else if (m.Type == SourceType.Obj)
             {
                 CreateObjShader(outMaterial, m.Data, id, out isTransparent);
-                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, "<Unnamed>") ? "" : " " + outMaterial.Name);
+                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, Material.DefaultName) ? "" : " " + outMaterial.Name);
             }
             else if (m.Type == SourceType.Rhino)
             {
                 CreateRhinoShader(outMaterial, m.Data, id, out isTransparent);
-                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, "<Unnamed>") ? "" : " " + outMaterial.Name);
+                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, Material.DefaultName) ? "" : " " + outMaterial.Name);
             }
             else if (m.Type == SourceType.Navisworks)
             {
                 CreateNavisWorksShader(outMaterial, m.Data, id, out isTransparent);
-                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, "<Unnamed>") ? "" : " " + outMaterial.Name);
+                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, Material.DefaultName) ? "" : " " + outMaterial.Name);
             }
             else if (m.Type == SourceType.ArchiCAD)
             {
                 CreateArchiCADShader(outMaterial, m.Data, id, out isTransparent);
-                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, "<Unnamed>") ? "" : " " + outMaterial.Name);
+                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, Material.DefaultName) ? "" : " " + outMaterial.Name);
             }
             else if (m.Type == SourceType.Revit)
             {
                 CreateRevitShader(outMaterial, m.Data, id, out isTransparent);
-                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, "<Unnamed>") ? "" : " " + outMaterial.Name);
+                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, Material.DefaultName) ? "" : " " + outMaterial.Name);
 
                 // texture names may carry extra data after a '|', keep only the part before it
                 if (outMaterial.BumpMap != null && !String.IsNullOrEmpty(outMaterial.BumpMap.TextureName) && outMaterial.BumpMap.TextureName.Contains('|'))
@@ -80,12 +80,12 @@ namespace WelmeTor.FileStream.MaterialConverter
             else if (m.Type == SourceType.SketchUp)
             {
                 CreateSketchUpShader(outMaterial, m.Data, out isTransparent);
-                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, "<Unnamed>") ? "" : " " + outMaterial.Name);
+                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, Material.DefaultName) ? "" : " " + outMaterial.Name);
             }
             else if (m.Type == SourceType.Generic)
             {
                 CreateGenericShader(outMaterial, m.Data, out isTransparent);
-                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, "<Unnamed>") ? "" : " " + outMaterial.Name);
+                outMaterial.Name = id + " " + m.Name + (String.Equals(outMaterial.Name, Material.DefaultName) ? "" : " " + outMaterial.Name);
             }
         }
 
