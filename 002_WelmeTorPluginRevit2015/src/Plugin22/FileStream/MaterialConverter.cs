@@ -1486,7 +1486,7 @@ namespace WelmeTor.FileStream.MaterialConverter
                     }
                 }
 
-                outMaterial.Mode = (BlendModePortable)(
+                outMaterial.Mode = (
                     outMaterial.Opacity != 1 ?
                     BlendModePortable.Fade :
                     tex_transparent == "" ? BlendModePortable.Opaque : BlendModePortable.CutoutWithAlpha);

@@ -468,7 +468,7 @@ namespace WelmeTor.Plugin.Revit.Exporter
             }
 
             value = new JsonObject();
-            foreach (var a in ((AssetProperty)prop).GetAllConnectedProperties())
+            foreach (var a in prop.GetAllConnectedProperties())
             {
                 value[a.Name] = ToExportingJsonNode(a, textureFinder);
             }

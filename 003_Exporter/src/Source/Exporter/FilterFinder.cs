@@ -81,7 +81,7 @@ namespace WelmeTor.Integration.Revit.Exporter
                             // ---- Parameter section
                             try
                             {
-                                ElementFilter ef = parameterFilter.GetElementFilter() as ElementFilter;
+                                ElementFilter ef = parameterFilter.GetElementFilter();
                                 // For linked files, if there's no update from the last STR file,
                                 // the ExportContext will move the linked file skipping it.
                                 // That'll trigger a NullException
@@ -108,7 +108,7 @@ namespace WelmeTor.Integration.Revit.Exporter
                                 // Explicit filtering by category. ElementId is derived by an element's root class, e.g. Opening, FamilyInstance, Group, System, Profile, etc...
                                 // The ElementId is identified when creating the filter as well as when putting it into the ParameterFilterElement;
                                     LogWriter("Multi-category", 2);
-                                ElementMulticategoryFilter categoryFilter = new ElementMulticategoryFilter(parameterFilter.GetCategories() as ICollection<ElementId>);
+                                ElementMulticategoryFilter categoryFilter = new ElementMulticategoryFilter(parameterFilter.GetCategories());
                                 foreach (FilteredElementCollector filteredElementCollector in filteredElementCollectorList)
                                 {
                                     FilteredElementCollector collector = filteredElementCollector.WherePasses(categoryFilter);

@@ -127,7 +127,7 @@ namespace WelmeTor.Integration.Revit.UI
                     $"{Resources.UI_TAB_NAME}.{panel.Name}.DropdownComboBoxMember.{i}",
                     "dummy"
                 );
-                ((ComboBoxMember)dropdown.AddItem(member)).Visible = false;
+                dropdown.AddItem(member).Visible = false;
             }
 
             return dropdown;
@@ -150,7 +150,7 @@ namespace WelmeTor.Integration.Revit.UI
                     $"{Resources.UI_TAB_NAME}.{panel.Name}.DropdownComboBoxMember.{i}",
                     "dummy"
                 );
-                ((ComboBoxMember)dropdown.AddItem(member)).Visible = false;
+                dropdown.AddItem(member).Visible = false;
             }
 
             // Set dropdown text using provided list of texts

@@ -341,7 +341,7 @@ namespace WelmeTor.FileStream
             Id = mesh.Id,
             NVertices = mesh.NVertices,
             NIndices = mesh.NIndices,
-            DataLength = (int)mesh.GetBinarySize(),
+            DataLength = mesh.GetBinarySize(),
             DataPos = dataPos,
           });
         }
