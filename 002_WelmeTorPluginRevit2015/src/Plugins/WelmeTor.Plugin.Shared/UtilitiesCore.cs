@@ -210,8 +210,7 @@ namespace WelmeTor
 
     public static Type GetTypeFromString(string typeStr)
     {
-      var type = Type.GetType("WelmeTor.FileStream." + typeStr);
-      return type;
+      return Type.GetType("WelmeTor.FileStream." + typeStr);
     }
 
     public static class DefaultData

@@ -56,12 +56,11 @@ namespace WelmeTor.Plugin.Revit.Exporter
                 data["Generic"] = generic;
             }
             data["Appearance"] = ToExportingJsonNode(materialAppearanceAsset, _assetFinder)["Value"];
-            var rawData = data;
 
             var newMaterialId = material.Id.IntegerValue;
             var materialName = material.Name;
             var materialVersion = "2015";
-            var rawJson = WelmeTor.FileStream.MaterialConverter.MaterialConverter.GenerateRawJson(SourceType.Revit, newMaterialId, materialName, materialVersion, rawData);
+            var rawJson = WelmeTor.FileStream.MaterialConverter.MaterialConverter.GenerateRawJson(SourceType.Revit, newMaterialId, materialName, materialVersion, data);
 
             try
             {
@@ -157,12 +156,11 @@ namespace WelmeTor.Plugin.Revit.Exporter
             }
 
             data["Appearance"] = ToExportingJsonNode(materialAppearanceAsset, _assetFinder)["Value"];
-            var rawData = data;
 
             var newMaterialId = node.MaterialId.IntegerValue;
             var materialName = material != null ? material.Name : node.NodeName;
             var materialVersion = "2015";
-            var rawJson = WelmeTor.FileStream.MaterialConverter.MaterialConverter.GenerateRawJson(SourceType.Revit, newMaterialId, materialName, materialVersion, rawData);
+            var rawJson = WelmeTor.FileStream.MaterialConverter.MaterialConverter.GenerateRawJson(SourceType.Revit, newMaterialId, materialName, materialVersion, data);
 
             try
             {
