@@ -118,9 +118,9 @@ namespace WelmeTor.Common.IMF
             float m21 = dir.Y;
             float m22 = dir.Z;
             float sum = 1f + m00 + m11 + m22;
-            float crt = 2f * (float)Math.Sqrt((double)sum);
+            float crt = 2f * (float)Math.Sqrt(sum);
             Quaternion result = new Quaternion();
-            if (((double)sum) > 0)
+            if (sum > 0)
             {
                 result.W = .25f * crt;
                 result.X = -(m21 - m12) / crt;
