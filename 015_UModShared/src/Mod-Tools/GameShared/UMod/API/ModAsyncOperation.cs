@@ -132,7 +132,7 @@ namespace UMod
         public static class AsyncHandler
         {
             public static ModAsyncOperation Create()                                     { ModAsyncOperation op = new ModAsyncOperation(); op.allocateAssembly = GetCallerAssembly(); return op; }
-            public static ModAsyncOperation<T> Create<T>()                               { ModAsyncOperation<T> op = new ModAsyncOperation<T>(); ((ModAsyncOperation)op).allocateAssembly = GetCallerAssembly(); return op; }
+            public static ModAsyncOperation<T> Create<T>()                               { ModAsyncOperation<T> op = new ModAsyncOperation<T>(); op.allocateAssembly = GetCallerAssembly(); return op; }
 
             public static void UpdateResult(ModAsyncOperation async, UnityEngine.Object result) 
             {
