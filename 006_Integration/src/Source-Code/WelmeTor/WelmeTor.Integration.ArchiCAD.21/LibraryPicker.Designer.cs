@@ -55,9 +55,9 @@ namespace ArchiCADUI
             }
         }
 
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {
@@ -70,7 +70,7 @@ namespace ArchiCADUI
             }
             else
             {
-                base.Dispose(A_0);
+                base.Dispose(disposing);
             }
         }
 
