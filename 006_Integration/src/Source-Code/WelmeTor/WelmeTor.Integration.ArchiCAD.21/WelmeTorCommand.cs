@@ -24,7 +24,7 @@ namespace ArchiCAD
             Registry.RegisterAddOnCommand((int)OnlyVisibleGeometryTo3DS.MenuCommands.WelmeTor, new AddOnCommandInfo("WelmeTor", WelmeTorCommandHandler));
             Registry.RegisterAddOnCommand((int)OnlyVisibleGeometryTo3DS.MenuCommands.License, new AddOnCommandInfo("License Information", LicenseCommandHandler));
 
-            Registry.RegisterAddOnMenu(17001, new AddOnMenuInfoItem("WelmeTor", "WelmeTor Information", false));
+            Registry.RegisterAddOnMenu((int)OnlyVisibleGeometryTo3DS.MenuCommands.Root, new AddOnMenuInfoItem("WelmeTor", "WelmeTor Information", false));
         
         }
 
