@@ -74,7 +74,7 @@ namespace ArchiCADUI
 			System.ComponentModel.Container container = components;
 			if (container != null)
 			{
-				((IDisposable)container).Dispose();
+				container.Dispose();
 			}
 		}
 

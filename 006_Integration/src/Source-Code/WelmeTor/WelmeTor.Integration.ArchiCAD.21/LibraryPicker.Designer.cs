@@ -51,7 +51,7 @@ namespace ArchiCADUI
             Container container = components;
             if (container != null)
             {
-                ((IDisposable)container).Dispose();
+                container.Dispose();
             }
         }
 

@@ -39,7 +39,7 @@ namespace ArchiCADUI
             Container container = components;
             if (container != null)
             {
-                ((IDisposable)container).Dispose();
+                container.Dispose();
             }
         }
 
