@@ -22,7 +22,7 @@ namespace ArchiCADUI
                 return;
             }
 
-            int now = Module1.clock();
+            int now = CRuntime.clock();
 
             float interval = ( now - _lastUpdateTime ) / 1000f;
             if ( interval < 0.5f )
