@@ -1209,7 +1209,7 @@ namespace WelmeTor
 
                     // % estimate report
                     total++;
-                    ExportForm.UpdatePercentage((int)(98.0f * (float)total / (float)max) + 2);
+                    ExportForm.UpdatePercentage((int)(98.0f * total / max) + 2);
 
                     InstanceReferenceGeometry irg = rhinoObject.Geometry as InstanceReferenceGeometry;
                     if (irg != null && irg.IsValid)
@@ -1228,7 +1228,7 @@ namespace WelmeTor
                     json.Meshes.Add(meshJson);
                     ExportForm.AddMesh();
                     ExportForm.AddInstance();
-                    _layerList[(int)rhinoObject.Attributes.LayerIndex].AddMeshInstance(meshLoop, 0);
+                    _layerList[rhinoObject.Attributes.LayerIndex].AddMeshInstance(meshLoop, 0);
 
                     Format.Resources.Property property = CreatePropertyFromRhinoObject(rhinoObject.Attributes, objLoop, rhinoGroupNames);
                     welmetor.AddProperty(property);
@@ -1249,7 +1249,7 @@ namespace WelmeTor
 
                         // % estimate report
                         total++;
-                        ExportForm.UpdatePercentage((int)(98.0f * (float)total / (float)max) + 2);
+                        ExportForm.UpdatePercentage((int)(98.0f * total / max) + 2);
 
                         RhinoObject[] idefObjs = idef.GetObjects();
                         InstanceObject[] instObjs = idef.GetReferences(1);
@@ -1282,7 +1282,7 @@ namespace WelmeTor
                         }
                     }
                 }
-                LogWriter("Viewport count = " + (int)doc.NamedViews.Count);
+                LogWriter("Viewport count = " + doc.NamedViews.Count);
                 total = 0;
                 max = doc.NamedViews.Count;
                 if (max == 0)
@@ -1292,7 +1292,7 @@ namespace WelmeTor
                 foreach (ViewInfo NamedView in doc.NamedViews)
                 {
                     total++;
-                    ExportForm.UpdatePercentage(2.5f * (float)total / (float)max + 95f);
+                    ExportForm.UpdatePercentage(2.5f * total / max + 95f);
                     welmetor.AddViewport(new Format.Resources.Viewport()
                     {
                         Name = NamedView.Name,
@@ -1312,7 +1312,7 @@ namespace WelmeTor
                 for (int i = 0; i < _layerList.Count; i++)
                 {
                     if(IsCancelled) { break; }
-                    ExportForm.UpdatePercentage(2.5f * (float)i / (float)max + 97.5f);
+                    ExportForm.UpdatePercentage(2.5f * i / max + 97.5f);
 
                     // Layers that have been deleted in the document are not exported.
                     if (!doc.Layers[i].IsDeleted)
