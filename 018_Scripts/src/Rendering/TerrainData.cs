@@ -438,7 +438,7 @@ namespace BrisaFen.Rendering.Nature
 				_heightsResolution = HeightmapResolution;
 				//Copy the old memory, as much of the heightmap is probably the same
 				var copyResolution = Mathf.Min(previousResolution, HeightmapResolution);
-				if ((object) PreviousHeights != null)
+				if (PreviousHeights != null)
 					PreviousHeights.Copy(Heights, copyResolution * copyResolution);
 				else PreviousHeights = new UnmanagedArray<float>(HeightmapResolution, HeightmapResolution, false);
 			}
