@@ -143,8 +143,7 @@ namespace BrisaFen.Rendering.Nature
 			try
 			{
 				ValidateDetailLayers(this.Cell, this.TerrainData.Detailmaps);
-				var result = Build(cancellationToken, this.Cell, this.DirtyLayers, this.TerrainData.Density);
-				return result;
+				return Build(cancellationToken, this.Cell, this.DirtyLayers, this.TerrainData.Density);
 			}
 			catch (NullReferenceException)
 			{
