@@ -22,7 +22,7 @@ public static class CameraMaterialHelper
     public static Vector3 CameraPosition => cameraPosition;
 
     /// <summary>Whether lights were added for the frame (the post-process has something to draw).</summary>
-    public static bool JKCDFLOIEDC => lights.Count > 0;
+    public static bool HasLights => lights.Count > 0;
 
     /// <summary>The lights added this frame.</summary>
     public static int LightCount => lights.Count;

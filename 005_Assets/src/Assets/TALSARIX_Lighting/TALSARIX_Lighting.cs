@@ -17,7 +17,7 @@ public sealed class TALSARIX_Lighting : CustomPostProcessVolumeComponent, IPostP
 	{
 		if ((bool)_material)
 		{
-			return intensity.value > 0f && CameraMaterialHelper.JKCDFLOIEDC;
+			return intensity.value > 0f && CameraMaterialHelper.HasLights;
 		}
 		return false;
 	}
