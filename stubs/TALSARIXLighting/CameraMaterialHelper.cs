@@ -51,7 +51,7 @@ public static class CameraMaterialHelper
     }
 
     /// <summary>Hands the frame's lights to the material (_LightCount, _LightPositions: xyz and range, _LightColors) and starts the next frame's list.</summary>
-    public static void KOPMCCGKNGC(Camera camera, Material material)
+    public static void ApplyLights(Camera camera, Material material)
     {
         material.SetInt("_LightCount", lights.Count);
         material.SetVectorArray("_LightPositions", lights.Select(l => new Vector4(l.position.x, l.position.y, l.position.z, l.range)).ToArray());

@@ -28,7 +28,7 @@ public sealed class TALSARIX_Lighting : CustomPostProcessVolumeComponent, IPostP
 		{
 			_material.SetTexture("_InputTexture", source);
 			_material.SetFloat("_Intensity", intensity.value);
-			CameraMaterialHelper.KOPMCCGKNGC(camera.camera, _material);
+			CameraMaterialHelper.ApplyLights(camera.camera, _material);
 			HDUtils.DrawFullScreen(cmd, _material, destination, null, 0);
 		}
 	}
