@@ -35,7 +35,7 @@ public sealed class CTAA_HDRP : CustomPostProcessVolumeComponent, IPostProcessCo
 			return CustomPostProcessInjectionPoint.BeforePostProcess;
 		}
 	}
-	public override void Render (CommandBuffer PAPIIELBLIA, HDCamera IFHNPIFBIKE, RTHandle ABLAGPDNKBM, RTHandle NNFLKFJJILH) {
+	public override void Render (CommandBuffer cmd, HDCamera camera, RTHandle source, RTHandle destination) {
 		if (m_Material == null) {
 			return;
 		}
@@ -57,22 +57,22 @@ public sealed class CTAA_HDRP : CustomPostProcessVolumeComponent, IPostProcessCo
 			txaaOut = RTHandles.Alloc (Vector2.one, TextureXR.slices, DepthBits.None, UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_SFloat, FilterMode.Point, TextureWrapMode.Repeat, TextureXR.dimension, false, false, true, false, 1, 0f, MSAASamples.None, false, true, RenderTextureMemoryless.None, "Color Copy2");
 		}
 		if (firstFrame) {
-			HDUtils.BlitCameraTexture (PAPIIELBLIA, ABLAGPDNKBM, rtAccum0);
+			HDUtils.BlitCameraTexture (cmd, source, rtAccum0);
 			firstFrame = false;
 		}
 		if (swap) {
-			m_Material.SetTexture ("_InputTexture", ABLAGPDNKBM);
+			m_Material.SetTexture ("_InputTexture", source);
 			m_Material.SetTexture ("_Accum", rtAccum0);
-			HDUtils.DrawFullScreen (PAPIIELBLIA, m_Material, rtAccum1);
-			HDUtils.BlitCameraTexture (PAPIIELBLIA, rtAccum1, txaaOut);
+			HDUtils.DrawFullScreen (cmd, m_Material, rtAccum1);
+			HDUtils.BlitCameraTexture (cmd, rtAccum1, txaaOut);
 		} else {
-			m_Material.SetTexture ("_InputTexture", ABLAGPDNKBM);
+			m_Material.SetTexture ("_InputTexture", source);
 			m_Material.SetTexture ("_Accum", rtAccum1);
-			HDUtils.DrawFullScreen (PAPIIELBLIA, m_Material, rtAccum0);
-			HDUtils.BlitCameraTexture (PAPIIELBLIA, rtAccum0, txaaOut);
+			HDUtils.DrawFullScreen (cmd, m_Material, rtAccum0);
+			HDUtils.BlitCameraTexture (cmd, rtAccum0, txaaOut);
 		}
 		Enhance_Material.SetTexture ("_InputTexture", txaaOut);
-		HDUtils.DrawFullScreen (PAPIIELBLIA, Enhance_Material, NNFLKFJJILH);
+		HDUtils.DrawFullScreen (cmd, Enhance_Material, destination);
 		swap = !swap;
 	}
 	public override void Setup () {
