@@ -19,13 +19,11 @@ namespace WelmeTor.UnityApp.Simulation
 
         private void Update()
         {
-            bool keyUp = Input.GetKeyUp(KeyCode.F2);
-            if (keyUp)
+            if (Input.GetKeyUp(KeyCode.F2))
             {
                 this.ToggleInfo();
             }
-            bool keyUp2 = Input.GetKeyUp(KeyCode.F3);
-            if (keyUp2)
+            if (Input.GetKeyUp(KeyCode.F3))
             {
                 ((Behaviour)this.prefabManager).enabled = !((Behaviour)this.prefabManager).enabled;
                 Debug.Log(((Behaviour)this.prefabManager).enabled);
@@ -97,14 +95,12 @@ namespace WelmeTor.UnityApp.Simulation
         public static SceneGameObjectInstancer MakeSureSceneGameObject(GameObject prefab, GameObject sceneObject, SourceApplication sourceApplication)
         {
             long instanceID = prefab.GetInstanceID();
-            bool flag = !allAssets.ContainsKey(instanceID);
-            if (flag)
+            if (!allAssets.ContainsKey(instanceID))
             {
                 allAssets[instanceID] = new SceneObjectRecord(prefab);
             }
             SceneGameObjectInstancer sceneGameObjectInstancer;
-            bool flag2 = !sceneObject.TryGetComponent<SceneGameObjectInstancer>(out sceneGameObjectInstancer);
-            if (flag2)
+            if (!sceneObject.TryGetComponent<SceneGameObjectInstancer>(out sceneGameObjectInstancer))
             {
                 sceneGameObjectInstancer = sceneObject.AddComponent<SceneGameObjectInstancer>();
                 sceneGameObjectInstancer.templateInstanceID = instanceID;
@@ -117,11 +113,9 @@ namespace WelmeTor.UnityApp.Simulation
         public void AddInstancerIfNeed(SceneGameObjectInstancer instancer, ModelTemplate template)
         {
             long instanceID = instancer.templateInstanceID;
-            bool flag = instanceID == long.MaxValue;
-            if (!flag)
+            if (!(instanceID == long.MaxValue))
             {
-                bool flag2 = allAssets[instanceID].Children.Count <= this.userInstancerNum;
-                if (flag2)
+                if (allAssets[instanceID].Children.Count <= this.userInstancerNum)
                 {
                     instancer.SetName(allAssets[instanceID].SceneObject.name + "_UnityMeshRender_" + allAssets[instanceID].Children.Count.ToString(), false);
                 }
@@ -129,8 +123,7 @@ namespace WelmeTor.UnityApp.Simulation
                 {
                     instancer.SetName(allAssets[instanceID].SceneObject.name + "_GPUIRender_" + allAssets[instanceID].Children.Count.ToString(), false);
                     List<GameObject> list = new List<GameObject>();
-                    bool flag3 = allAssets[instanceID].Prototype == null;
-                    if (flag3)
+                    if (allAssets[instanceID].Prototype == null)
                     {
                         GPUInstancerPrefabPrototype gpuinstancerPrefabPrototype = GPUInstancerAPI.DefineGameObjectAsPrefabPrototypeAtRuntime(this.prefabManager, allAssets[instanceID].SceneObject, false);
                         gpuinstancerPrefabPrototype.enableRuntimeModifications = true;
@@ -162,18 +155,15 @@ namespace WelmeTor.UnityApp.Simulation
         public void RemoveInstancerIfNeed(SceneGameObjectInstancer instancer)
         {
             long key = instancer.templateInstanceID;
-            bool flag = key == long.MaxValue;
-            if (!flag)
+            if (!(key == long.MaxValue))
             {
                 allAssets[key].Children.Remove(instancer);
                 GPUInstancerPrefab component = instancer.GetComponent<GPUInstancerPrefab>();
-                bool flag2 = component != null;
-                if (flag2)
+                if (component != null)
                 {
                     GPUInstancerAPI.RemovePrefabInstance(this.prefabManager, component, true);
                     Object.Destroy(component.GetComponent<GPUInstancerPrefab>());
-                    bool flag3 = allAssets[key].Children.Count <= this.userInstancerNum && allAssets[key].Prototype != null;
-                    if (flag3)
+                    if (allAssets[key].Children.Count <= this.userInstancerNum && allAssets[key].Prototype != null)
                     {
                         foreach (SceneGameObject sceneGameObject in allAssets[key].Children)
                         {
@@ -184,8 +174,7 @@ namespace WelmeTor.UnityApp.Simulation
                         GPUInstancerAPI.RemovePrototypeAtRuntime(this.prefabManager, allAssets[key].Prototype);
                         allAssets[key].Prototype = null;
                     }
-                    bool flag4 = allAssets[key].Children.Count == 0;
-                    if (flag4)
+                    if (allAssets[key].Children.Count == 0)
                     {
                         allAssets[key].Prototype = null;
                     }
