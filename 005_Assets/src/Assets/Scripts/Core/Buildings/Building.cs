@@ -24,34 +24,29 @@ namespace WelmeTor.UnityApp.Simulation
 
 		private void Update()
 		{
-			bool keyUp = Input.GetKeyUp(KeyCode.C);
-			if (keyUp)
+			if (Input.GetKeyUp(KeyCode.C))
 			{
 				this.SetLayerNum(UnityEngine.Random.Range(1, 20));
 			}
-			bool keyUp2 = Input.GetKeyUp(KeyCode.V);
-			if (keyUp2)
+			if (Input.GetKeyUp(KeyCode.V))
 			{
 				this.Stage = BuildingStage.OnlyColumns;
 			}
 			else
 			{
-				bool keyUp3 = Input.GetKeyUp(KeyCode.B);
-				if (keyUp3)
+				if (Input.GetKeyUp(KeyCode.B))
 				{
 					this.Stage = BuildingStage.ColumnsAndCrossbars;
 				}
 				else
 				{
-					bool keyUp4 = Input.GetKeyUp(KeyCode.N);
-					if (keyUp4)
+					if (Input.GetKeyUp(KeyCode.N))
 					{
 						this.Stage = BuildingStage.ColumnsAndCrossbarsAndCeilings;
 					}
 					else
 					{
-						bool keyUp5 = Input.GetKeyUp(KeyCode.M);
-						if (keyUp5)
+						if (Input.GetKeyUp(KeyCode.M))
 						{
 							this.Stage = BuildingStage.ColumnsAndCrossbarsAndCeilingsAndWalls;
 						}
@@ -62,8 +57,7 @@ namespace WelmeTor.UnityApp.Simulation
 
 		public void SetLayerNum(int count)
 		{
-			bool flag = count > this.layerNum;
-			if (flag)
+			if (count > this.layerNum)
 			{
 				int num = count - this.layerNum;
 				int i = 1;
@@ -87,8 +81,7 @@ namespace WelmeTor.UnityApp.Simulation
 				}
 				return;
 			}
-			bool flag2 = count < this.layerNum;
-			if (flag2)
+			if (count < this.layerNum)
 			{
 				int num2 = this.layerNum - count;
 				for (int j = 0; j < num2; j++)
@@ -104,12 +97,10 @@ namespace WelmeTor.UnityApp.Simulation
 
 		private static void EncapsulateRendererBounds(Renderer renderer, Building.BoundsAccumulator accumulator)
 		{
-			bool flag = renderer is ParticleSystemRenderer;
-			if (!flag)
+			if (!(renderer is ParticleSystemRenderer))
 			{
 				Bounds bounds = renderer.bounds;
-				bool flag2 = bounds.size == Vector3.zero && bounds.center != renderer.transform.position;
-				if (flag2)
+				if (bounds.size == Vector3.zero && bounds.center != renderer.transform.position)
 				{
 					bounds = Building.TransformBounds(renderer.transform.localToWorldMatrix, bounds);
 				}
