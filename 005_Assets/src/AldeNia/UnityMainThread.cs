@@ -49,19 +49,16 @@ public static class LightSampler
 			bool wasBounced = this.IsBounced;
 			this.IsBounced = false;
 			RaycastHit raycastHit;
-			bool flag = !Physics.Raycast(position, direction, out raycastHit, maxDistance * 0.9f, layerMask);
-			if (!flag)
+			if (Physics.Raycast(position, direction, out raycastHit, maxDistance * 0.9f, layerMask))
 			{
 				Vector3 point = raycastHit.point;
 				Vector3 normal = raycastHit.normal;
 				Vector3 origin = point + normal * 0.001f;
 				float distance = raycastHit.distance;
-				bool flag2 = distance < 0.1f;
-				if (!flag2)
+				if (!(distance < 0.1f))
 				{
 					RaycastHit offsetHit;
-					bool flag3 = Physics.Raycast(origin, normal, out offsetHit, 2f, layerMask);
-					if (flag3)
+					if (Physics.Raycast(origin, normal, out offsetHit, 2f, layerMask))
 					{
 						this.SamplePosition = point + offsetHit.distance * 0.5f * normal;
 					}
@@ -72,8 +69,7 @@ public static class LightSampler
 					bool flag4 = Physics.CheckSphere(this.SamplePosition, 0.2f, layerMask);
 					if (flag4)
 					{
-						bool flag5 = Physics.Raycast(origin, -direction, out offsetHit, 2f, layerMask);
-						if (flag5)
+						if (Physics.Raycast(origin, -direction, out offsetHit, 2f, layerMask))
 						{
 							this.SamplePosition = point - 0.5f * offsetHit.distance * direction;
 						}
@@ -95,8 +91,7 @@ public static class LightSampler
 					this.SampleColor.g = this.SampleColor.g * this.SampleColor.g * this.SampleColor.g * lightColor.g * num;
 					this.SampleColor.b = this.SampleColor.b * this.SampleColor.b * this.SampleColor.b * lightColor.b * num;
 					this.IsBounced = true;
-					bool flag6 = !wasBounced;
-					if (flag6)
+					if (!wasBounced)
 					{
 						this.ResultColor = this.SampleColor;
 						this.ResultPosition = this.SamplePosition;
