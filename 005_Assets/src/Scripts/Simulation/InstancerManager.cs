@@ -25,14 +25,14 @@ namespace WelmeTor.UnityApp.Simulation
             }
             if (Input.GetKeyUp(KeyCode.F3))
             {
-                ((Behaviour)this.prefabManager).enabled = !((Behaviour)this.prefabManager).enabled;
-                Debug.Log(((Behaviour)this.prefabManager).enabled);
+                this.prefabManager.enabled = !this.prefabManager.enabled;
+                Debug.Log(this.prefabManager.enabled);
             }
         }
 
         private void ToggleInfo()
         {
-            ((Behaviour)this.info).enabled = !((Behaviour)this.info).enabled;
+            this.info.enabled = !this.info.enabled;
         }
 
         public void OnDestroying(ExposeToEditor exposeToEditor)
