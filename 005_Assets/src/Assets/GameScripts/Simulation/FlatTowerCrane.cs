@@ -74,7 +74,7 @@ namespace WelmeTor.UnityApp.Simulation
                 {
                     if (material.GetFloat("_USECOLORMASK") > 0f)
                     {
-                        if (((UnityEngine.Object)material).name.Contains("Driver"))
+                        if (material.name.Contains("Driver"))
                         {
                             material.SetColor("_AlbedoColor", driverColor);
                         }
