@@ -58,24 +58,24 @@ public static class LightSampler
 				if (!(distance < 0.1f))
 				{
 					RaycastHit offsetHit;
-					if (Physics.Raycast(origin, normal, out offsetHit, 2f, layerMask))
+					if (Physics.Raycast(origin, normal, out offsetHit, ProbeDistance, layerMask))
 					{
 						this.SamplePosition = point + offsetHit.distance * 0.5f * normal;
 					}
 					else
 					{
-						this.SamplePosition = point + 1f * normal;
+						this.SamplePosition = point + SurfaceOffset * normal;
 					}
 					bool flag4 = Physics.CheckSphere(this.SamplePosition, 0.2f, layerMask);
 					if (flag4)
 					{
-						if (Physics.Raycast(origin, -direction, out offsetHit, 2f, layerMask))
+						if (Physics.Raycast(origin, -direction, out offsetHit, ProbeDistance, layerMask))
 						{
 							this.SamplePosition = point - 0.5f * offsetHit.distance * direction;
 						}
 						else
 						{
-							this.SamplePosition = point - 1f * direction;
+							this.SamplePosition = point - SurfaceOffset * direction;
 						}
 						flag4 = Physics.CheckSphere(this.SamplePosition, 0.1f, layerMask);
 						if (flag4)
