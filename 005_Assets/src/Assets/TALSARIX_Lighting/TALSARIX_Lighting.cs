@@ -35,7 +35,7 @@ public sealed class TALSARIX_Lighting : CustomPostProcessVolumeComponent, IPostP
 
 	public override void Setup()
 	{
-		_material = new Material(Shader.Find("Hidden/Shader/TALSARIX_Lighting"));
+		_material = new Material(Shader.Find(SHADER));
 	}
 
 	public override CustomPostProcessInjectionPoint injectionPoint => CustomPostProcessInjectionPoint.AfterOpaqueAndSky;
