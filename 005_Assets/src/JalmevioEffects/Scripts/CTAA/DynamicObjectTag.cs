@@ -15,7 +15,7 @@ public class DynamicObjectTag : MonoBehaviour
     SkinnedMeshRenderer skinnedMeshRenderer;
     public bool useSkinnedMesh = false;
 
-    private int framesNotRendered = 60;
+    private int framesNotRendered = framesNotRenderedThreshold;
     private bool ownsMesh = false;
     public const int framesNotRenderedThreshold = 60;
     [System.NonSerialized]
