@@ -44,7 +44,7 @@ public static class LightSampler
 			ColorCache.Clear();
 		}
 
-		public void TraceSample11(Vector3 position, Vector3 direction, float maxDistance, Color lightColor, int layerMask)
+		public void TraceSample(Vector3 position, Vector3 direction, float maxDistance, Color lightColor, int layerMask)
 		{
 			bool wasBounced = this.IsBounced;
 			this.IsBounced = false;

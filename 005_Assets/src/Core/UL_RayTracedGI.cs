@@ -211,7 +211,7 @@ public sealed class UL_RayTracedGI : MonoBehaviour
                     for (var i = raysDirections.Length - 1; i >= 0; --i)
                     {
                         var data = allRaysData[i];
-                        data.TraceSample11(
+                        data.TraceSample(
                             position, 
                             (targetPos * range + targetRot * raysDirections[i] * halfcone).normalized,
                             range, lightIntensity, layerMask);
@@ -219,7 +219,7 @@ public sealed class UL_RayTracedGI : MonoBehaviour
                     break;
                 case LightType.Point:
                     for (var i = raysDirections3D.Length - 1; i >= 0; --i)
-                        allRaysData[i].TraceSample11(position, raysDirections3D[i], range, lightIntensity, layerMask);
+                        allRaysData[i].TraceSample(position, raysDirections3D[i], range, lightIntensity, layerMask);
                     break;
             }
 
