@@ -32,7 +32,7 @@ public static class LightSampler
 		private static readonly int MainTexPropertyId = Shader.PropertyToID("_MainTex");
 		private static readonly Dictionary<Renderer, Color> ColorCache = new Dictionary<Renderer, Color>();
 
-		public void ResetSample1(Vector3 position, Vector3 direction)
+		public void ResetSample(Vector3 position, Vector3 direction)
 		{
 			this.IsBounced = false;
 			this.SamplePosition = position + direction;
