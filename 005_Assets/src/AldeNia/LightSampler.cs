@@ -39,7 +39,7 @@ public static class LightSampler
 			this.SampleColor = Color.white;
 		}
 
-		public static void ClearColorCache1()
+		public static void ClearColorCache()
 		{
 			ColorCache.Clear();
 		}
