@@ -15,7 +15,7 @@ namespace WelmeTor.UnityApp.Simulation
 
 		public float postExposure;
 
-		public void ApplyColorVariant06()
+		public void ApplyColorVariant()
 		{
 			VolumeManager.Instance.Temperature = temperature;
 			VolumeManager.Instance.Saturation = saturate;

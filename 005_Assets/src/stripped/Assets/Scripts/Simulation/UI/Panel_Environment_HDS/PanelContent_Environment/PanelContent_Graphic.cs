@@ -363,7 +363,7 @@ namespace WelmeTor.UnityApp.Simulation
         void ApplyAGraphicData(int index)
         {
             currentGraphicDataPresetIndex = index;
-            graphicDatas[currentGraphicDataPresetIndex].ApplyColorVariant06();
+            graphicDatas[currentGraphicDataPresetIndex].ApplyColorVariant();
         }
 
         private void GetGraphicData(GraphicData graphicData)
