@@ -19,7 +19,7 @@ namespace WelmeTor.UnityApp.Simulation
 
 		public float shadowDistance;
 
-		public void ApplyPresetVariant10()
+		public void ApplyPresetVariant()
 		{
 			VolumeManager.Instance.GlobalIlluminationEnabled = GiEnabled;
 			VolumeManager.Instance.ScreenSpaceReflectionEnabled = SsrEnabled;

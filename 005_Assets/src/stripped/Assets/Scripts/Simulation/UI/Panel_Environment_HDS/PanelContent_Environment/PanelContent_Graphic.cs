@@ -357,7 +357,7 @@ namespace WelmeTor.UnityApp.Simulation
         void ApplyAGraphicQuality(int index)
         {
             currentGraphicQualityPresetIndex = index;
-            graphicQualities[currentGraphicQualityPresetIndex].ApplyPresetVariant10();
+            graphicQualities[currentGraphicQualityPresetIndex].ApplyPresetVariant();
         }
 
         void ApplyAGraphicData(int index)
