@@ -20,10 +20,10 @@ namespace WelmeTor.UnityApp.Simulation {
         public override void Operate() {
 
             ClearColumnsAtHeight0();
-            BuildColumnsLayout32();
+            BuildColumnsLayout();
         }
 
-        public void BuildColumnsLayout32() {
+        public void BuildColumnsLayout() {
 
             float size_x = useCustomSize ? customSize.x / columnWidth : 1f;
             float size_y = useCustomSize ? customSize.y / columnHeight : 1f;

@@ -46,7 +46,7 @@ namespace WelmeTor.UnityApp.Simulation
         {
             columnsComponent.ClearColumnsAtHeight0();
             heightExpected = DefaultHeight;
-            columnsComponent.BuildColumnsLayout32();
+            columnsComponent.BuildColumnsLayout();
             upperMainComponent.ClearAimElements2();
             aimLongExpected = DefaultAimLong;
             upperMainComponent.BuildAimPath24();
