@@ -19,7 +19,7 @@ namespace WelmeTor.UnityApp.Simulation {
 
         public override void Operate() {
 
-            ClearColumnsAtHeight0();
+            ClearColumns();
             BuildColumnsLayout();
         }
 
@@ -54,7 +54,7 @@ namespace WelmeTor.UnityApp.Simulation {
             }
         }
 
-        public void ClearColumnsAtHeight0() {
+        public void ClearColumns() {
 
             foreach (GameObject obj in columns)
                 GameObject.DestroyImmediate(obj);

@@ -44,7 +44,7 @@ namespace WelmeTor.UnityApp.Simulation
 
         public void ResetToDefault()
         {
-            columnsComponent.ClearColumnsAtHeight0();
+            columnsComponent.ClearColumns();
             heightExpected = DefaultHeight;
             columnsComponent.BuildColumnsLayout();
             upperMainComponent.ClearAimElements2();
@@ -91,7 +91,7 @@ namespace WelmeTor.UnityApp.Simulation
 
         public void Clear()
         {
-            columnsComponent.ClearColumnsAtHeight0();
+            columnsComponent.ClearColumns();
             upperMainComponent.ClearAimElements2();
         }
     }
