@@ -21,7 +21,7 @@ public class UL_Manager : MonoBehaviour
     private void LateUpdate()
     {
         foreach (var light in UL_RayTracedGI.all.ToArray()) light.UpdateSpotAndPointRays();
-        foreach (var light in UL_FastGI.all.ToArray()) light.ApplyCulling20();
+        foreach (var light in UL_FastGI.all.ToArray()) light.ApplyCulling();
         foreach (var light in UL_FastLight.all.ToArray()) light.ShadeLight12();
     }
 }

@@ -38,7 +38,7 @@ public sealed class UL_FastGI : MonoBehaviour
     }
 
 
-    internal void ApplyCulling20()
+    internal void ApplyCulling()
     {
         if (_light == null)
         {
