@@ -52,7 +52,7 @@ public sealed class UL_FastLight : MonoBehaviour
     }
     #endregion
     #region Shading
-    internal void ShadeLight12()
+    internal void ShadeLight()
     {
         Vector3 position = transform.position;
         Color lightColor = Math.Abs(colorTemperature - 6570f) > 5f

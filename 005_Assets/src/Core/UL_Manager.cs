@@ -22,6 +22,6 @@ public class UL_Manager : MonoBehaviour
     {
         foreach (var light in UL_RayTracedGI.all.ToArray()) light.UpdateSpotAndPointRays();
         foreach (var light in UL_FastGI.all.ToArray()) light.ApplyCulling();
-        foreach (var light in UL_FastLight.all.ToArray()) light.ShadeLight12();
+        foreach (var light in UL_FastLight.all.ToArray()) light.ShadeLight();
     }
 }
