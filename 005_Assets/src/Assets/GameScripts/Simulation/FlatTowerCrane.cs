@@ -47,7 +47,7 @@ namespace WelmeTor.UnityApp.Simulation
             columnsComponent.ClearColumns();
             heightExpected = DefaultHeight;
             columnsComponent.BuildColumnsLayout();
-            upperMainComponent.ClearAimElements2();
+            upperMainComponent.ClearAimElements();
             aimLongExpected = DefaultAimLong;
             upperMainComponent.BuildAimPath24();
         }
@@ -92,7 +92,7 @@ namespace WelmeTor.UnityApp.Simulation
         public void Clear()
         {
             columnsComponent.ClearColumns();
-            upperMainComponent.ClearAimElements2();
+            upperMainComponent.ClearAimElements();
         }
     }
 }

@@ -64,13 +64,13 @@ namespace WelmeTor.UnityApp.Simulation
 
         public override void Operate()
         {
-            ClearAimElements2();
+            ClearAimElements();
 
             BuildAimPath24();
 
         }
 
-        public  void ClearAimElements2()
+        public  void ClearAimElements()
         {
             foreach (var item in elements)
             {
