@@ -49,7 +49,7 @@ namespace WelmeTor.UnityApp.Simulation
             columnsComponent.BuildColumnsLayout();
             upperMainComponent.ClearAimElements();
             aimLongExpected = DefaultAimLong;
-            upperMainComponent.BuildAimPath24();
+            upperMainComponent.BuildAimPath();
         }
 
         private void LateUpdate()

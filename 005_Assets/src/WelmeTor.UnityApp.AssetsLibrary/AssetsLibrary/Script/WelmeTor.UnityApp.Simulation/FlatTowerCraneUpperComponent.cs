@@ -66,7 +66,7 @@ namespace WelmeTor.UnityApp.Simulation
         {
             ClearAimElements();
 
-            BuildAimPath24();
+            BuildAimPath();
 
         }
 
@@ -96,7 +96,7 @@ namespace WelmeTor.UnityApp.Simulation
 
 
 
-        public void BuildAimPath24()
+        public void BuildAimPath()
         {
             if (parent.aimLongExpected < parent.DefaultAimLong)
             {
