@@ -368,7 +368,7 @@ namespace WelmeTor.UnityApp.Simulation
                 sliderProgress = progress;
                 playbackProgress = progress;
                 VideoNodeData data = CurrentData.Nodes.First.Value;
-                VideoNodeData.RestoreCameraPose03(sceneInput.SceneComponent, data.cameraTransformValues, data, data, progress);
+                VideoNodeData.RestoreCameraPose(sceneInput.SceneComponent, data.cameraTransformValues, data, data, progress);
                 return;
             }
 

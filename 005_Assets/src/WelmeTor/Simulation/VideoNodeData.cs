@@ -45,7 +45,7 @@ namespace WelmeTor.UnityApp.Simulation
 			File.WriteAllBytes(Path.Combine(PanelContent_Video.ProjectVideosDir, name + ".jpg"), screenshot.EncodeToPNG());
 		}
 
-		public static void RestoreCameraPose03(Sim_SceneComponent sceneComponent, TransformValue transformValue, VideoNodeData fromNode, VideoNodeData toNode, float t)
+		public static void RestoreCameraPose(Sim_SceneComponent sceneComponent, TransformValue transformValue, VideoNodeData fromNode, VideoNodeData toNode, float t)
 		{
 			sceneComponent.ForceSetPositionAndRotation(transformValue.position, transformValue.rotation);
 		}
