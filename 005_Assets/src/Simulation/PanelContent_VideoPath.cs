@@ -386,7 +386,7 @@ namespace WelmeTor.UnityApp.Simulation
 
             Vector3 camPos = CurrentData.CameraPath.Interpolate(tf, Space.Self);
             Vector3 targPos = CurrentData.TargetPath.Interpolate(tf, Space.Self);
-            VideoNodeData.BlendTargetEnvironment17(sceneInput.SceneComponent, camPos, targPos, fromNode, toNode, localF);
+            VideoNodeData.BlendTargetEnvironment(sceneInput.SceneComponent, camPos, targPos, fromNode, toNode, localF);
 
         }
 

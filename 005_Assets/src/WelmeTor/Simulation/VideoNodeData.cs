@@ -50,7 +50,7 @@ namespace WelmeTor.UnityApp.Simulation
 			sceneComponent.ForceSetPositionAndRotation(transformValue.position, transformValue.rotation);
 		}
 
-		public static void BlendTargetEnvironment17(Sim_SceneComponent sceneComponent, Vector3 position, Vector3 target, VideoNodeData fromNode, VideoNodeData toNode, float t)
+		public static void BlendTargetEnvironment(Sim_SceneComponent sceneComponent, Vector3 position, Vector3 target, VideoNodeData fromNode, VideoNodeData toNode, float t)
 		{
 			sceneComponent.ForceSetPositionAndTarget(position, target);
 			EnviorSettings.Instance.SnowIntensity = Mathf.Lerp(fromNode.snow, toNode.snow, t);
