@@ -190,15 +190,15 @@ namespace WelmeTor.UnityApp.Simulation
                 collider = sourceObject.AddComponent<MeshCollider>();
             }
             Bounds bounds = collider.bounds;
-            Vector2 min = new Vector2((float)Mathf.FloorToInt(bounds.min.x), (float)Mathf.FloorToInt(bounds.min.z));
-            Vector2 max = new Vector2((float)Mathf.CeilToInt(bounds.max.x), (float)Mathf.CeilToInt(bounds.max.z));
+            Vector2 min = new Vector2(Mathf.FloorToInt(bounds.min.x), Mathf.FloorToInt(bounds.min.z));
+            Vector2 max = new Vector2(Mathf.CeilToInt(bounds.max.x), Mathf.CeilToInt(bounds.max.z));
             int num = Mathf.CeilToInt(bounds.max.y);
             List<Matrix4x4> particleGenList = new List<Matrix4x4>();
             for (float num2 = min.x; num2 <= max.x; num2 += spacing)
             {
                 for (float num3 = min.y; num3 <= max.y; num3 += spacing)
                 {
-                    IEnumerable<RaycastHit> hits = Physics.RaycastAll(new Ray(new Vector3(num2, (float)num, num3), Vector3.down), 10000f, this.LayerMask).Where(c => c.collider == collider);
+                    IEnumerable<RaycastHit> hits = Physics.RaycastAll(new Ray(new Vector3(num2, num, num3), Vector3.down), 10000f, this.LayerMask).Where(c => c.collider == collider);
                     if (hits != null && hits.Any())
                     {
                         RaycastHit rch = hits.FirstOrDefault();
