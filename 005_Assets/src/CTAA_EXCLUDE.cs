@@ -19,7 +19,7 @@ public class CTAA_EXCLUDE : MonoBehaviour
             }
             if (AllCanvasRendererMaterial != null)
             {
-                AllCanvasRendererMaterial.SetFloat("rtmask", ((float)1));
+                AllCanvasRendererMaterial.SetFloat("rtmask", 1f);
                 AllCanvasRendererMaterial.SetInt("_useAlpha", (useAlpha ? 1 : 0));
             }
         }
@@ -36,7 +36,7 @@ public class CTAA_EXCLUDE : MonoBehaviour
             {
                 foreach (Material mat in rendererMaterials)
                 {
-                    mat.SetFloat("rtmask", ((float)1));
+                    mat.SetFloat("rtmask", 1f);
                     mat.SetInt("_useAlpha", (useAlpha ? 1 : 0));
                 }
             }
@@ -52,7 +52,7 @@ public class CTAA_EXCLUDE : MonoBehaviour
         }
         if (BeforeAllMaterial != null)
         {
-            BeforeAllMaterial.SetFloat("rtmask", ((float)1));
+            BeforeAllMaterial.SetFloat("rtmask", 1f);
             BeforeAllMaterial.SetInt("_useAlpha", (useAlpha ? 1 : 0));
         }
         if (m_IncludeChildren == true)
@@ -68,7 +68,7 @@ public class CTAA_EXCLUDE : MonoBehaviour
                     {
                         foreach (Material mat in rendererMaterials)
                         {
-                            mat.SetFloat("rtmask", ((float)1));
+                            mat.SetFloat("rtmask", 1f);
                             mat.SetInt("_useAlpha", (useAlpha ? 1 : 0));
                         }
                     }
@@ -85,7 +85,7 @@ public class CTAA_EXCLUDE : MonoBehaviour
 
                     if (childAllMaterial != null)
                     {
-                        childAllMaterial.SetFloat("rtmask", ((float)1));
+                        childAllMaterial.SetFloat("rtmask", 1f);
                         childAllMaterial.SetInt("_useAlpha", (useAlpha ? 1 : 0));
                     }
                 }
