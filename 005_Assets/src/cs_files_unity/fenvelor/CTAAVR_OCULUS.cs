@@ -182,7 +182,7 @@ private void OnRenderImage(RenderTexture src, RenderTexture dst) {
 
 			mat_reproject.SetTexture("_Motion0", _velocity.velocityBuffer);
 			mat_reproject.SetFloat("_AdaptiveResolve", AdaptiveBoost);
-			float calc_time = (float)_temporalStability;
+			float calc_time = _temporalStability;
 			mat_reproject.SetVector("_ControlParams", new Vector4(0f, calc_time, 0f, 0f));
 			if ((bool)UsePingPong)
 			{
