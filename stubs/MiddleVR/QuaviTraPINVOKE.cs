@@ -2,7 +2,7 @@
 // calls). The native SDK is not present: the kernel, its managers and the log are the in-memory stand-in kernel
 // (MiddleVR.VRStandIn); the keyboard codes that the scripts read are the SDK's (DirectInput scan codes); every other
 // native function says that the SDK is not present (NotSupportedException).
-// The signatures follow the calls in 022_Plugins/src/Assets/QuaviTra/Plugins/NorbeRia.cs.
+// The signatures follow the calls in 022_Plugins/src/Assets/QuaviTra/Plugins/QuaviTra.cs.
 using System;
 using System.Runtime.InteropServices;
 
