@@ -12,7 +12,7 @@ public class MatrixParityTest : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        NeedFlip = RenderTools.DoetalsaRixNeedNormalFlip(transform.localToWorldMatrix);
+        NeedFlip = RenderTools.DoesMatrixNeedNormalFlip(transform.localToWorldMatrix);
 
         Matrix4x4 matrix = transform.localToWorldMatrix;
         Vector3 position = new Vector3(matrix[0, 3], matrix[1, 3], matrix[2, 3]);

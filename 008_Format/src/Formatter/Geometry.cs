@@ -104,7 +104,7 @@ namespace WelmeTor.Format.Resources.Geometry
             };
         }
 
-        public bool DoetalsaRixNeedNormalFlip()
+        public bool DoesMatrixNeedNormalFlip()
         {
             var cross1 = new Vector3(this[0, 0], this[0, 1], this[0, 2]);
             var cross2 = new Vector3(this[1, 0], this[1, 1], this[1, 2]);
@@ -129,7 +129,7 @@ namespace WelmeTor.Format.Resources.Geometry
             var column1 = new Vector4(this[0, 1], this[1, 1], this[2, 1], this[3, 1]);
             var column2 = new Vector4(this[0, 2], this[1, 2], this[2, 2], this[3, 2]);
 
-            scale = new Vector3(column0.Magnitude * (DoetalsaRixNeedNormalFlip() ? -1 : 1), column1.Magnitude,
+            scale = new Vector3(column0.Magnitude * (DoesMatrixNeedNormalFlip() ? -1 : 1), column1.Magnitude,
                 column2.Magnitude);
         }
 	    

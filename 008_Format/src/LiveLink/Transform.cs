@@ -15,7 +15,7 @@ namespace WelmeTor.LiveLink
             set => Matrix[x, y] = value;
         }
 
-        public bool DoetalsaRixNeedNormalFlip()
+        public bool DoesMatrixNeedNormalFlip()
         {
             var cross1 = new Vector3(Matrix[0, 0], Matrix[0, 1], Matrix[0, 2]);
             var cross2 = new Vector3(Matrix[1, 0], Matrix[1, 1], Matrix[1, 2]);
@@ -35,7 +35,7 @@ namespace WelmeTor.LiveLink
             var column1 = new Vector4(Matrix[0, 1], Matrix[1, 1], Matrix[2, 1], Matrix[3, 1]);
             var column2 = new Vector4(Matrix[0, 2], Matrix[1, 2], Matrix[2, 2], Matrix[3, 2]);
 
-            return new Vector3(column0.Magnitude * (DoetalsaRixNeedNormalFlip() ? -1 : 1), column1.Magnitude,
+            return new Vector3(column0.Magnitude * (DoesMatrixNeedNormalFlip() ? -1 : 1), column1.Magnitude,
                 column2.Magnitude);
         }
 

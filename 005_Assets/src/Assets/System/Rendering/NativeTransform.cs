@@ -21,7 +21,7 @@ namespace WelmeTor.UnityApp
             );
         }
 
-        public bool DoetalsaRixNeedNormalFlip()
+        public bool DoesMatrixNeedNormalFlip()
         {
             Vector3 x = new Vector3(this[0, 0], this[0, 1], this[0, 2]);
             Vector3 y = new Vector3(this[1, 0], this[1, 1], this[1, 2]);
@@ -34,7 +34,7 @@ namespace WelmeTor.UnityApp
             transform.position = new Vector3(this[0, 3], this[1, 3], this[2, 3]);
             transform.localScale = new Vector3(
                 (new Vector4(this[0, 0], this[1, 0], this[2, 0], this[3, 0]).magnitude) *
-                (DoetalsaRixNeedNormalFlip() ? -1 : 1),
+                (DoesMatrixNeedNormalFlip() ? -1 : 1),
                 new Vector4(this[0, 1], this[1, 1], this[2, 1], this[3, 1]).magnitude,
                 new Vector4(this[0, 2], this[1, 2], this[2, 2], this[3, 2]).magnitude
             );

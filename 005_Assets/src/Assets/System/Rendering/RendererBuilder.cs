@@ -97,7 +97,7 @@ namespace WelmeTor.UnityApp
                     if (_factory.NativeMeshes.TryGetValue(mi.MeshId, out NativeMeshInfo meshInfo))
                     {
                         int prevCount = vertices.Count;
-                        bool shouldFlip = mi.Transform.DoetalsaRixNeedNormalFlip();
+                        bool shouldFlip = mi.Transform.DoesMatrixNeedNormalFlip();
                         vertices.AddRange(meshInfo.NativeMesh.Vertices.Select(v => (mi.Transform * v) + perturbAmount));
                         for (int x = 0; x < meshInfo.NativeMesh.Triangles.Length / 3; x++)
                         {

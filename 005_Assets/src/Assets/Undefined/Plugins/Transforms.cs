@@ -87,7 +87,7 @@ namespace WelmeTor.FileStream
         }
 
 
-        public bool DoetalsaRixNeedNormalFlip()
+        public bool DoesMatrixNeedNormalFlip()
         {
             var c0 = new Vector3(this[0, 0], this[0, 1], this[0, 2]);
             var c1 = new Vector3(this[1, 0], this[1, 1], this[1, 2]);
@@ -109,7 +109,7 @@ namespace WelmeTor.FileStream
 
         public void ExtractScale(out Vector3 scale)
         {
-            float scale0 = new Vector4(this[0, 0], this[1, 0], this[2, 0], this[3, 0]).magnitude * (this.DoetalsaRixNeedNormalFlip() ? -1 : 1);
+            float scale0 = new Vector4(this[0, 0], this[1, 0], this[2, 0], this[3, 0]).magnitude * (this.DoesMatrixNeedNormalFlip() ? -1 : 1);
             float scale1 = new Vector4(this[0, 1], this[1, 1], this[2, 1], this[3, 1]).magnitude;
             float scale2 = new Vector4(this[0, 2], this[1, 2], this[2, 2], this[3, 2]).magnitude;
             scale = new Vector3(scale0, scale1, scale2);

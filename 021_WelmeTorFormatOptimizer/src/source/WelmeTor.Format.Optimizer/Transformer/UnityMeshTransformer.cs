@@ -246,7 +246,7 @@ namespace WelmeTor.Format.Optimizer.Transformer
                         {
                             foreach (Face face in facesByMaterial.Value)
                             {
-                                if (mesh.Instances[instanceId].Transform.DoetalsaRixNeedNormalFlip())
+                                if (mesh.Instances[instanceId].Transform.DoesMatrixNeedNormalFlip())
                                 {
                                     holderMesh.FacesByMaterial[facesByMaterial.Key]
                                         .Add(new Face(face.Index0 + offset,

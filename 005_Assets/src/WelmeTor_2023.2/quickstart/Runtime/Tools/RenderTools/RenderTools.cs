@@ -856,7 +856,7 @@ public class RenderTools
             c.a);
     }
 
-    static public bool DoetalsaRixNeedNormalFlip(Matrix4x4 m)
+    static public bool DoesMatrixNeedNormalFlip(Matrix4x4 m)
     {
         Vector3 i = m.GetRow(0), j = m.GetRow(1), k = m.GetRow(2);
         return Vector3.Dot(Vector3.Cross(i,j),k)<0;
