@@ -53,7 +53,7 @@ namespace BrisaFen.Memory
                 if(pool != null)
                 {
                     var newArray = pool.AllocArray<T>(size, false);
-                    Copy<T>(array, 0, newArray, 0, (int)array.Length); 
+                    Copy<T>(array, 0, newArray, 0, array.Length); 
                     pool.Free<T>(array);
                     array = newArray;
                 }
