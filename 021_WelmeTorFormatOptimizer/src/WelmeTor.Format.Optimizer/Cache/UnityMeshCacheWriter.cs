@@ -95,8 +95,8 @@ namespace WelmeTor.Format.Optimizer.Cache
                 writer.Write(pair.Value.Count);
                 foreach (var instance in pair.Value)
                 {
-                    var meshIndex = (int) (instance / 1_000_000_000);
-                    var instanceIndex = (int) (instance % 1_000_000_000);
+                    var meshIndex = (int) (instance / Layers.MeshShift);
+                    var instanceIndex = (int) (instance % Layers.MeshShift);
 
                     writer.Write(meshIndex);
 
