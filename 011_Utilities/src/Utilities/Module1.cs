@@ -378,7 +378,7 @@ internal unsafe class Module1
    internal static unsafe int GenerateProperty(int* vrcguid, WelmeTor.Format.WelmeTor welmetor, WelmeTor.Format.Resources.Geometry.Mesh mesh, ref WelmeTor.Format.Resources.Property property, string name, string guid)
 
    {
-	   WelmeTor.Format.Resources.Material seattle = null;
+	   WelmeTor.Format.Resources.Material material = null;
 
 	   property.Id = *vrcguid;
 	   property.ResourceId = guid;
@@ -391,24 +391,24 @@ internal unsafe class Module1
 		foreach (var faces in mesh.FacesByMaterial)
 	   {
 			count = count + 1;
-			seattle = new WelmeTor.Format.Resources.Material();
+			material = new WelmeTor.Format.Resources.Material();
 			string appearance = string.Format("Appearance {0}", count);
 		   if (count == 1)
 		   {
 			   appearance = "Appearance";
 		   }
-		   welmetor.GetMaterial(ref seattle, faces.Key);
-		   property.AddParameter(appearance, "Material Name", seattle.Name);
+		   welmetor.GetMaterial(ref material, faces.Key);
+		   property.AddParameter(appearance, "Material Name", material.Name);
 		   if (faces.Key != 0)
 		   {
-			   property.AddParameter(appearance, "Material Type", seattle.Data["Type"].AsStringValue);
-			   if (seattle.Data.ContainsKey("Texture"))
+			   property.AddParameter(appearance, "Material Type", material.Data["Type"].AsStringValue);
+			   if (material.Data.ContainsKey("Texture"))
 			   {
-				   property.AddParameter(appearance, "Material Texture", seattle.Data["Texture"].AsStringValue);
+				   property.AddParameter(appearance, "Material Texture", material.Data["Texture"].AsStringValue);
 			   }
-			   string temp = string.Format("{0}, {1}, {2}, {3}", seattle.Data["Color"].AsObject["red"].AsFloatValue, seattle.Data["Color"].AsObject["green"].AsFloatValue, seattle.Data["Color"].AsObject["blue"].AsFloatValue, seattle.Data["Color"].AsObject["alpha"].AsFloatValue);
+			   string temp = string.Format("{0}, {1}, {2}, {3}", material.Data["Color"].AsObject["red"].AsFloatValue, material.Data["Color"].AsObject["green"].AsFloatValue, material.Data["Color"].AsObject["blue"].AsFloatValue, material.Data["Color"].AsObject["alpha"].AsFloatValue);
 			   property.AddParameter(appearance, "Material Color (RGBA) ", temp);
-			   property.AddParameter(appearance, "Material Opacity", seattle.Data["Opacity"].AsFloatValue.ToString());
+			   property.AddParameter(appearance, "Material Opacity", material.Data["Opacity"].AsFloatValue.ToString());
 		   }
 	   }
 
