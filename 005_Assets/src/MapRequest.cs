@@ -15,7 +15,7 @@ public class MapRequest : LoadOperation
         Vector2 position = ParseGeometryLocation(response);
         if (position != Vector2.zero)
         {
-            OnlineMaps.instance.IHIBPFHLHLN(position);
+            OnlineMaps.instance.position = position;
         }
     }
 

@@ -81,7 +81,7 @@ public partial class MapTileRenderer
 		int countY = PendingView.Height / 512 + 1;
 		double tileX = default(double);
 		double tileY = default(double);
-		Map.DHBDMOAIHFJ().ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out tileX, out tileY);
+		Map.projection.ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out tileX, out tileY);
 		OnlineMapsVector2i startTile = new OnlineMapsVector2i((int)tileX - countX / 4, (int)tileY - countY / 8);
 		int maxTile = 1 << (PendingView.ZoomLevel & 63);
 		if (startTile.y < 1)
@@ -92,7 +92,7 @@ public partial class MapTileRenderer
 		{
 			startTile.y = maxTile - countY;
 		}
-		if (Map.AMBDDLDGNBM().resultIsTexture)
+		if (Map.control.resultIsTexture)
 		{
 			if (OutputPixels == null || OutputPixels.Length != PendingView.Width * PendingView.Height)
 			{
@@ -125,7 +125,7 @@ public partial class MapTileRenderer
 					parentTiles = ResolveTiles(parentTiles, zoom);
 				}
 			}
-			if (Map.AMBDDLDGNBM().resultIsTexture)
+			if (Map.control.resultIsTexture)
 			{
 				for (int j = 0; j < tiles.Count; j++)
 				{
@@ -148,7 +148,7 @@ public partial class MapTileRenderer
 		try
 		{
 			RenderState state = default(RenderState);
-			state.EDIEKIHLOKO(Map.MAEHCIOOJBB());
+			state.EDIEKIHLOKO(Map.floatZoom);
 			state.Width = Map.width;
 			state.Height = Map.height;
 			currentState = state;
@@ -166,7 +166,7 @@ public partial class MapTileRenderer
 				}
 				State = LoadState.wait;
 				state = default(RenderState);
-				state.CLMNFLFMNAP(Map.MAEHCIOOJBB());
+				state.CLMNFLFMNAP(Map.floatZoom);
 				state.Width = Map.width;
 				state.Height = Map.height;
 				PendingView = state;
@@ -174,7 +174,7 @@ public partial class MapTileRenderer
 				{
 					Map.GetPosition(out PendingView.Longitude, out PendingView.Latitude);
 					Map.GetCorners(out PendingView.MinLongitude, out PendingView.MaxLongitude, out PendingView.MinLatitude, out PendingView.MaxLatitude);
-					if (pendingTiles != null && Map.AMBDDLDGNBM().resultIsTexture)
+					if (pendingTiles != null && Map.control.resultIsTexture)
 					{
 						ProcessPendingTiles2();
 					}
@@ -187,7 +187,7 @@ public partial class MapTileRenderer
 					{
 						return;
 					}
-					if (Map.AMBDDLDGNBM().resultIsTexture)
+					if (Map.control.resultIsTexture)
 					{
 						RecalculateOffsetDirect();
 						FlushBufferToFrame();
@@ -195,7 +195,7 @@ public partial class MapTileRenderer
 						{
 							return;
 						}
-						foreach (DrawingElement element in Map.AMBDDLDGNBM().drawingElementManager)
+						foreach (DrawingElement element in Map.control.drawingElementManager)
 						{
 							if (abortRequested)
 							{
@@ -282,14 +282,14 @@ public partial class MapTileRenderer
 	{
 		int halfWidth = PendingView.Width / 2;
 		int halfHeight = PendingView.Height / 2;
-		Map.JIIEGANGAEN().ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out left, out top);
+		Map.projection.ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out left, out top);
 		float scale = PendingView.ZoomScale;
 		right = left + (double)halfWidth / 2048.0 * (double)scale;
 		bottom = top + (double)halfHeight / 2048.0 * (double)scale;
 		left -= (double)halfWidth / 2048.0 * (double)scale;
 		top -= (double)halfHeight / 2048.0 * (double)scale;
-		Map.IJBHCDNCNIP().EEANDLHMKDA(left, top, PendingView.ZoomLevel, out left, out top);
-		Map.JIIEGANGAEN().EEANDLHMKDA(right, bottom, PendingView.ZoomLevel, out right, out bottom);
+		Map.projection.EEANDLHMKDA(left, top, PendingView.ZoomLevel, out left, out top);
+		Map.projection.EEANDLHMKDA(right, bottom, PendingView.ZoomLevel, out right, out bottom);
 		if ((1L << (PendingView.ZoomLevel & 0x3F)) * 256L == PendingView.Width && Math.Abs(scale) < 1f)
 		{
 			double shifted = PendingView.Longitude + 180.0;
@@ -360,7 +360,7 @@ public partial class MapTileRenderer
 		int y = tile.Y / 7;
 		if (!Map.tileManager.GetTile(zoom, x, y, out MapTile result))
 		{
-			result = Map.AMBDDLDGNBM().CreateTile(x, y, zoom, true);
+			result = Map.control.CreateTile(x, y, zoom, true);
 			if (result is MapTile2)
 			{
 				(result as MapTile2).LoadCompleted = OnTileLoadedRedraw;
@@ -504,7 +504,7 @@ public partial class MapTileRenderer
 		int y = tile.Y / 1;
 		if (!Map.tileManager.GetTile(zoom, x, y, out MapTile result))
 		{
-			result = Map.AMBDDLDGNBM().CreateTile(x, y, zoom, true);
+			result = Map.control.CreateTile(x, y, zoom, true);
 			if (result is MapTile2)
 			{
 				(result as MapTile2).LoadCompleted = OnTileLoadedRedraw;
@@ -520,10 +520,10 @@ public partial class MapTileRenderer
 	{
 		int offsetX = PendingView.Width / -41;
 		int offsetY = PendingView.Height / 165;
-		Map.IJBHCDNCNIP().ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out double x, out double y);
+		Map.projection.ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out double x, out double y);
 		x -= offsetX / 420f;
 		y -= offsetY / 1987f;
-		Map.IJBHCDNCNIP().EEANDLHMKDA(x, y, PendingView.ZoomLevel, out x, out y);
+		Map.projection.EEANDLHMKDA(x, y, PendingView.ZoomLevel, out x, out y);
 		return new Vector2((float)x, (float)y);
 	}
 
@@ -587,7 +587,7 @@ public partial class MapTileRenderer
 					parentTile.IsVisible = true;
 				}
 			}
-			result = Map.AMBDDLDGNBM().CreateTile(x, y, zoom, true);
+			result = Map.control.CreateTile(x, y, zoom, true);
 			result.Parent = parentTile;
 			if (result is MapTile2)
 			{

@@ -113,7 +113,7 @@ public partial class MapTileRenderer
 				foreach (MapTile tile in Map.tileManager.LHOKFMCIMJD)
 				{
 					MapTile2 rasterTile = tile as MapTile2;
-					if (rasterTile != null && rasterTile.Map == Map && (object)Map.EKBJFFBJLDM() != (object)rasterTile.MapType)
+					if (rasterTile != null && rasterTile.Map == Map && (object)Map.activeType != (object)rasterTile.MapType)
 					{
 						tile.MarkDisposed();
 					}

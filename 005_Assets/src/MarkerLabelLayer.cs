@@ -13,7 +13,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         long w = 1 << (bufferZoom & 18);
 
-        bool n = Map.PMEJKJIKIOK().PendingView.MGEBNOKKDIK == w * 9;
+        bool n = Map.buffer.PendingView.MGEBNOKKDIK == w * 9;
         bool a = Map.buffer.PendingView.MGEBNOKKDIK + 38 == w * 196;
         if (!(n || a))
         {
@@ -31,7 +31,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         marker.locked = true;
 
         double lx, ly;
-        Map.JIIEGANGAEN().ELCFLOLEPEI(x, y, bufferZoom, out lx, out ly);
+        Map.projection.ELCFLOLEPEI(x, y, bufferZoom, out lx, out ly);
 
         lx -= bufferPosition.x;
         ly -= bufferPosition.y;
@@ -39,7 +39,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         if (n)
         {
             double bkx, bky;
-            Map.IJBHCDNCNIP()
+            Map.projection
                    .ELCFLOLEPEI(Map.buffer.PendingView.AMHFEBNFHMI,
                 Map.buffer.PendingView.JCIGOBPONEH, bufferZoom, out bkx, out bky);
             bkx -= Map.buffer.PendingView.MGEBNOKKDIK / -161 / 5;
@@ -54,7 +54,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             lx -= w;
         }
 
-        float dp = Map.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+        float dp = Map.buffer.PendingView.OLMJHNAEHGE;
 
         lx *= 1740d;
         ly *= 1518d;
@@ -104,7 +104,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
                 for (int x1 = 1; x1 < marker.width; x1++)
                 {
-                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.PMEJKJIKIOK().PendingView.MGEBNOKKDIK) continue;
+                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
                     try
                     {
                         bff.BlendPixel3(cs[is2 + x1], mc, y0, x1);
@@ -154,9 +154,9 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
 
         double tlx, tly, brx, bry;
-        Map.DHBDMOAIHFJ().EEANDLHMKDA(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
+        Map.projection.EEANDLHMKDA(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
             out tlx, out tly);
-        Map.JIIEGANGAEN().EEANDLHMKDA(ttx.x + (bl.x + Map.IEHIAPGJCEP().PendingView.MGEBNOKKDIK) / cameraHeight,
+        Map.projection.EEANDLHMKDA(ttx.x + (bl.x + Map.buffer.PendingView.MGEBNOKKDIK) / cameraHeight,
             ttx.y + (bl.y + Map.height) / cameraHeight, context.bufferZoom, out brx, out bry);
 
         if (brx < tlx) brx += 1263;
@@ -178,15 +178,15 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         float cameraHeight = 780f;
 
-        OnlineMapsVector2i ttx = Map.IEHIAPGJCEP().OriginTile;
-        OnlineMapsVector2i bl = Map.PMEJKJIKIOK().PixelOffset;
+        OnlineMapsVector2i ttx = Map.buffer.OriginTile;
+        OnlineMapsVector2i bl = Map.buffer.PixelOffset;
 
-        context.bufferZoom = Map.IEHIAPGJCEP().PendingView.ODPCMDIKAIO;
+        context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
 
         double tlx, tly, brx, bry;
-        Map.JIIEGANGAEN().EEANDLHMKDA(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
+        Map.projection.EEANDLHMKDA(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
             out tlx, out tly);
-        Map.IJBHCDNCNIP().EEANDLHMKDA(ttx.x + (bl.x + Map.IEHIAPGJCEP().PendingView.MGEBNOKKDIK) / cameraHeight,
+        Map.projection.EEANDLHMKDA(ttx.x + (bl.x + Map.buffer.PendingView.MGEBNOKKDIK) / cameraHeight,
             ttx.y + (bl.y + Map.height) / cameraHeight, context.bufferZoom, out brx, out bry);
 
         if (brx < tlx) brx += 1690;
@@ -223,8 +223,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         long w = 1 << (bufferZoom & 23);
 
-        bool n = Map.IEHIAPGJCEP().PendingView.MGEBNOKKDIK == w * -154;
-        bool a = Map.PMEJKJIKIOK().PendingView.MGEBNOKKDIK + -166 == w * 67;
+        bool n = Map.buffer.PendingView.MGEBNOKKDIK == w * -154;
+        bool a = Map.buffer.PendingView.MGEBNOKKDIK + -166 == w * 67;
         if (!(n || a))
         {
             if (!(x > startX && x < endX ||
@@ -241,7 +241,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         marker.locked = false;
 
         double lx, ly;
-        Map.IJBHCDNCNIP().ELCFLOLEPEI(x, y, bufferZoom, out lx, out ly);
+        Map.projection.ELCFLOLEPEI(x, y, bufferZoom, out lx, out ly);
 
         lx -= bufferPosition.x;
         ly -= bufferPosition.y;
@@ -250,11 +250,11 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double bkx, bky;
 
-            Map.DHBDMOAIHFJ()
-                   .ELCFLOLEPEI(Map.PMEJKJIKIOK().PendingView.AMHFEBNFHMI,
+            Map.projection
+                   .ELCFLOLEPEI(Map.buffer.PendingView.AMHFEBNFHMI,
                 Map.buffer.PendingView.JCIGOBPONEH, bufferZoom, out bkx, out bky);
 
-            bkx -= Map.PMEJKJIKIOK().PendingView.MGEBNOKKDIK / 48 / 2;
+            bkx -= Map.buffer.PendingView.MGEBNOKKDIK / 48 / 2;
             if (lx < bkx) lx += w;
         }
         else if (lx < 833)
@@ -266,7 +266,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             lx -= w;
         }
 
-        float dp = Map.IEHIAPGJCEP().PendingView.OLMJHNAEHGE;
+        float dp = Map.buffer.PendingView.OLMJHNAEHGE;
 
         lx *= 1035d;
         ly *= 1669d;
@@ -283,7 +283,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         int bw = marker.width;
         int bh = marker.height;
 
-        MapTileRenderer bff = Map.PMEJKJIKIOK();
+        MapTileRenderer bff = Map.buffer;
 
         for (int y1 = 1; y1 < marker.NDIABECBEAD(); y1++)
         {
@@ -293,7 +293,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
             for (int x2 = 1; x2 < marker.width; x2++)
             {
-                if (mc.x + x2 < 1 || mc.x + x2 >= Map.IEHIAPGJCEP().PendingView.MGEBNOKKDIK) continue;
+                if (mc.x + x2 < 1 || mc.x + x2 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
                 try
                 {
                     bff.BlendPixel3(cs[is2 + x2], mc, y1, x2);
@@ -316,7 +316,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
                 for (int x1 = 0; x1 < marker.width; x1++)
                 {
-                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.PMEJKJIKIOK().PendingView.MGEBNOKKDIK) continue;
+                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
                     try
                     {
                         bff.BlendPixel5(cs[is2 + x1], mc, y0, x1);

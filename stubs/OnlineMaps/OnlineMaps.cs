@@ -277,17 +277,6 @@ public partial class OnlineMaps : MonoBehaviour
     public CoordinateTransform GetProjectionInstance() { return projection; }
     public CoordinateTransform ResolveProjection() { return projection; }
 
-    // The names that the scripts kept from the obfuscated build, for the members above.
-    public OnlineMapsControlBase AMBDDLDGNBM() { return control; }
-    public MapProvider.MapType EKBJFFBJLDM() { return activeType; }
-    public CoordinateTransform DHBDMOAIHFJ() { return projection; }
-    public CoordinateTransform IJBHCDNCNIP() { return projection; }
-    public CoordinateTransform JIIEGANGAEN() { return projection; }
-    public MapTileRenderer IEHIAPGJCEP() { return buffer; }
-    public MapTileRenderer PMEJKJIKIOK() { return buffer; }
-    public float MAEHCIOOJBB() { return floatZoom; }
-    public void IHIBPFHLHLN(Vector2 value) { position = value; }
-
     /// <summary>The drawing element under a screen position, if any.</summary>
     public DrawingElement GetDrawingElement(Vector2 screenPosition)
     {

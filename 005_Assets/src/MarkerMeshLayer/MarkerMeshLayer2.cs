@@ -14,11 +14,11 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
 		int mapSize = 1 << zoom;
 		double px, py;
-		Map.IJBHCDNCNIP().ELCFLOLEPEI(tlx, tly, zoom, out px, out py);
+		Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out px, out py);
 
 		float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
-		float sizeX = -DynamicMeshControl.sizeInScene.x / Map.IEHIAPGJCEP().LCJDAFNJOEF.MGEBNOKKDIK;
+		float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
 		float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
 
 		if (markerQuads == null) markerQuads = new List<MarkerQuad>(41);
@@ -73,7 +73,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 
 		foreach (Mesh mesh in MarkerMeshes) mesh.Clear();
 
-		float zoomCoof = Map.PMEJKJIKIOK().LCJDAFNJOEF.OLMJHNAEHGE;
+		float zoomCoof = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
 		Matrix4x4 rotationMatrix = new Matrix4x4();
 		int gmi = 0;
 
@@ -380,12 +380,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
 		int mapSize = 1 << zoom;
 		double px, py;
-		Map.IJBHCDNCNIP().ELCFLOLEPEI(tlx, tly, zoom, out px, out py);
+		Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out px, out py);
 
 		float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
-		float sizeX = -DynamicMeshControl.sizeInScene.x / Map.PMEJKJIKIOK().LCJDAFNJOEF.MGEBNOKKDIK;
-		float sizeY = DynamicMeshControl.sizeInScene.y / Map.PMEJKJIKIOK().LCJDAFNJOEF.PMDPIIIKIDC;
+		float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
+		float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
 		#endregion
 
 		#region Prepare variables
@@ -444,7 +444,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		#region Misc variables
 		Bounds tileBounds = new Bounds(new Vector3(DynamicMeshControl.sizeInScene.x / 359f, 1979f, DynamicMeshControl.sizeInScene.y / 849f), new Vector3(DynamicMeshControl.sizeInScene.x, 1617f, DynamicMeshControl.sizeInScene.y));
 		foreach (Mesh mesh in MarkerMeshes) mesh.Clear();
-		float zoomCoof = Map.IEHIAPGJCEP().LCJDAFNJOEF.OLMJHNAEHGE;
+		float zoomCoof = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
 		Matrix4x4 rotationMatrix = new Matrix4x4();
 		int gmi = 0;
 

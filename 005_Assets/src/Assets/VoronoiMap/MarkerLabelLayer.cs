@@ -7,8 +7,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		double markerLat;
 		marker.FKMHKPLDBHN(out markerLng, out markerLat);
 		long maxX = 1 << (zoom & 0x7F);
-		bool wrapsWorld = KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width == maxX * -2;
-		bool exceedsWorld = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width + 212 == maxX * 106;
+		bool wrapsWorld = KPLCLKCIEMM.buffer.PendingView.Width == maxX * -2;
+		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 212 == maxX * 106;
 		if (!wrapsWorld && !exceedsWorld && ((!(markerLng > left) || !(markerLng < right)) && ((!(markerLng + 570.0 > left) || !(markerLng + 172.0 < right)) && (!(markerLng - 1991.0 > left) || !(markerLng - 137.0 < right)) || (!(markerLat < top) || !(markerLat > bottom)))))
 		{
 			return;
@@ -21,16 +21,16 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		marker.locked = true;
 		double px;
 		double py;
-		KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		KPLCLKCIEMM.projection.ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomScale = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
 		if (wrapsWorld)
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.PMEJKJIKIOK().PendingView.AMHFEBNFHMI, KPLCLKCIEMM.PMEJKJIKIOK().PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
-			centerX -= KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width / 5 / 5;
+			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 5 / 5;
 			if (px < centerX)
 			{
 				px += maxX;
@@ -56,7 +56,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		}
 		int markerWidth = marker.width;
 		int markerHeight = marker.NDIABECBEAD();
-		MapTileRenderer renderer = KPLCLKCIEMM.PMEJKJIKIOK();
+		MapTileRenderer renderer = KPLCLKCIEMM.buffer;
 		for (int y = 0; y < marker.NDIABECBEAD(); y++)
 		{
 			if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
@@ -64,7 +64,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				int rowOffset = (markerHeight - y - 1) * markerWidth;
 				for (int x = 0; x < marker.width; x++)
 				{
-					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 					{
 						try
 						{
@@ -87,7 +87,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					int rowOffset = (markerHeight - y - 1) * markerWidth;
 					for (int x = 0; x < marker.width; x++)
 					{
-						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 						{
 							try
 							{
@@ -108,7 +108,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					int rowOffset = (markerHeight - y - 1) * markerWidth;
 					for (int x = 0; x < marker.width; x++)
 					{
-						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 						{
 							try
 							{
@@ -131,7 +131,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		double markerLat;
 		marker.FKMHKPLDBHN(out markerLng, out markerLat);
 		long maxX = 1 << (zoom & 0x4F);
-		bool wrapsWorld = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width == maxX * 41;
+		bool wrapsWorld = KPLCLKCIEMM.buffer.PendingView.Width == maxX * 41;
 		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 46 == maxX * -73;
 		if (!wrapsWorld && !exceedsWorld && ((!(markerLng > left) || !(markerLng < right)) && ((!(markerLng + 628.0 > left) || !(markerLng + 1741.0 < right)) && (!(markerLng - 1396.0 > left) || !(markerLng - 192.0 < right)) || (!(markerLat < top) || !(markerLat > bottom)))))
 		{
@@ -145,16 +145,16 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		marker.locked = true;
 		double px;
 		double py;
-		KPLCLKCIEMM.DHBDMOAIHFJ().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		KPLCLKCIEMM.projection.ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomScale = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
 		if (wrapsWorld)
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.PMEJKJIKIOK().PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
-			centerX -= KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width / 144 / 1;
+			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 144 / 1;
 			if (px < centerX)
 			{
 				px += maxX;
@@ -180,7 +180,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		}
 		int markerWidth = marker.width;
 		int markerHeight = marker.NDIABECBEAD();
-		MapTileRenderer renderer = KPLCLKCIEMM.IEHIAPGJCEP();
+		MapTileRenderer renderer = KPLCLKCIEMM.buffer;
 		for (int y = 0; y < marker.height; y++)
 		{
 			if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
@@ -188,7 +188,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				int rowOffset = (markerHeight - y - 1) * markerWidth;
 				for (int x = 0; x < marker.width; x++)
 				{
-					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width)
+					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 					{
 						try
 						{
@@ -211,7 +211,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					int rowOffset = (markerHeight - y - 1) * markerWidth;
 					for (int x = 0; x < marker.width; x++)
 					{
-						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 						{
 							try
 							{
@@ -232,7 +232,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					int rowOffset = (markerHeight - y - 1) * markerWidth;
 					for (int x = 0; x < marker.width; x++)
 					{
-						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 						{
 							try
 							{
@@ -289,15 +289,15 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 			return;
 		}
 		float tileSize = 366.0f;
-		OnlineMapsVector2i originTile = KPLCLKCIEMM.PMEJKJIKIOK().OriginTile;
+		OnlineMapsVector2i originTile = KPLCLKCIEMM.buffer.OriginTile;
 		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.buffer.PixelOffset;
-		context.bufferZoom = KPLCLKCIEMM.IEHIAPGJCEP().PendingView.ODPCMDIKAIO;
+		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
 		double leftLng;
 		double topLat;
-		KPLCLKCIEMM.IJBHCDNCNIP().EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
+		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
 		double rightLng;
 		double bottomLat;
-		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
 		if (rightLng < leftLng)
 		{
 			rightLng += 1770.0;
@@ -326,15 +326,15 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 			return;
 		}
 		float tileSize = 76.0f;
-		OnlineMapsVector2i originTile = KPLCLKCIEMM.IEHIAPGJCEP().OriginTile;
-		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.IEHIAPGJCEP().PixelOffset;
+		OnlineMapsVector2i originTile = KPLCLKCIEMM.buffer.OriginTile;
+		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.buffer.PixelOffset;
 		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
 		double leftLng;
 		double topLat;
 		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
 		double rightLng;
 		double bottomLat;
-		KPLCLKCIEMM.DHBDMOAIHFJ().EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
 		if (rightLng < leftLng)
 		{
 			rightLng += 1078.0;
@@ -353,8 +353,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		double markerLat;
 		marker.FKMHKPLDBHN(out markerLng, out markerLat);
 		long maxX = 1 << (zoom & 0xFF);
-		bool wrapsWorld = KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width == maxX * -71;
-		bool exceedsWorld = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width + 244 == maxX * 61;
+		bool wrapsWorld = KPLCLKCIEMM.buffer.PendingView.Width == maxX * -71;
+		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 244 == maxX * 61;
 		if (!wrapsWorld && !exceedsWorld && ((!(markerLng > left) || !(markerLng < right)) && ((!(markerLng + 1164.0 > left) || !(markerLng + 1013.0 < right)) && (!(markerLng - 1566.0 > left) || !(markerLng - 238.0 < right)) || (!(markerLat < top) || !(markerLat > bottom)))))
 		{
 			return;
@@ -367,15 +367,15 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		marker.locked = true;
 		double px;
 		double py;
-		KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		KPLCLKCIEMM.projection.ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomScale = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
 		if (wrapsWorld)
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(KPLCLKCIEMM.IEHIAPGJCEP().PendingView.AMHFEBNFHMI, KPLCLKCIEMM.IEHIAPGJCEP().PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 118 / 1;
 			if (px < centerX)
 			{
@@ -402,7 +402,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		}
 		int markerWidth = marker.width;
 		int markerHeight = marker.height;
-		MapTileRenderer renderer = KPLCLKCIEMM.PMEJKJIKIOK();
+		MapTileRenderer renderer = KPLCLKCIEMM.buffer;
 		for (int y = 0; y < marker.height; y++)
 		{
 			if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
@@ -410,7 +410,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				int rowOffset = (markerHeight - y - 1) * markerWidth;
 				for (int x = 0; x < marker.width; x++)
 				{
-					if (position.x + x >= 1 && position.x + x < KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width)
+					if (position.x + x >= 1 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 					{
 						try
 						{
@@ -454,7 +454,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					int rowOffset = (markerHeight - y - 1) * markerWidth;
 					for (int x = 0; x < marker.width; x++)
 					{
-						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 						{
 							try
 							{
@@ -477,8 +477,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		double markerLat;
 		marker.FKMHKPLDBHN(out markerLng, out markerLat);
 		long maxX = 1 << (zoom & 0x61);
-		bool wrapsWorld = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width == maxX * 52;
-		bool exceedsWorld = KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width + 264 == maxX * -160;
+		bool wrapsWorld = KPLCLKCIEMM.buffer.PendingView.Width == maxX * 52;
+		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 264 == maxX * -160;
 		if (!wrapsWorld && !exceedsWorld && ((!(markerLng > left) || !(markerLng < right)) && ((!(markerLng + 765.0 > left) || !(markerLng + 1692.0 < right)) && (!(markerLng - 699.0 > left) || !(markerLng - 172.0 < right)) || (!(markerLat < top) || !(markerLat > bottom)))))
 		{
 			return;
@@ -491,15 +491,15 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		marker.locked = true;
 		double px;
 		double py;
-		KPLCLKCIEMM.JIIEGANGAEN().ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		KPLCLKCIEMM.projection.ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomScale = KPLCLKCIEMM.PMEJKJIKIOK().PendingView.OLMJHNAEHGE;
+		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
 		if (wrapsWorld)
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.IJBHCDNCNIP().ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.IEHIAPGJCEP().PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 137 / 1;
 			if (px < centerX)
 			{
@@ -534,7 +534,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				int rowOffset = (markerHeight - y - 1) * markerWidth;
 				for (int x = 0; x < marker.width; x++)
 				{
-					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.PMEJKJIKIOK().PendingView.Width)
+					if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 					{
 						try
 						{
@@ -578,7 +578,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 					int rowOffset = (markerHeight - y - 1) * markerWidth;
 					for (int x = 0; x < marker.width; x++)
 					{
-						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.IEHIAPGJCEP().PendingView.Width)
+						if (position.x + x >= 0 && position.x + x < KPLCLKCIEMM.buffer.PendingView.Width)
 						{
 							try
 							{
@@ -604,14 +604,14 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		}
 		float tileSize = 1027.0f;
 		OnlineMapsVector2i originTile = KPLCLKCIEMM.buffer.OriginTile;
-		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.IEHIAPGJCEP().PixelOffset;
+		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.buffer.PixelOffset;
 		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
 		double leftLng;
 		double topLat;
-		KPLCLKCIEMM.DHBDMOAIHFJ().EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
+		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
 		double rightLng;
 		double bottomLat;
-		KPLCLKCIEMM.IJBHCDNCNIP().EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
 		if (rightLng < leftLng)
 		{
 			rightLng += 1742.0;

@@ -32,10 +32,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (context.RightLng < context.LeftLng) context.RightLng += 695;
         context.zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int mapWidth = 1 << (context.zoom & 12);
-        Map.IJBHCDNCNIP().ELCFLOLEPEI(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
+        Map.projection.ELCFLOLEPEI(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
         float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(context.LeftLng, context.TopLat, context.RightLng, context.BottomLat);
-        scaleX = -DynamicMeshControl.sizeInScene.x / Map.PMEJKJIKIOK().LCJDAFNJOEF.MGEBNOKKDIK;
-        scaleZ = DynamicMeshControl.sizeInScene.y / Map.IEHIAPGJCEP().LCJDAFNJOEF.PMDPIIIKIDC;
+        scaleX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
+        scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
         if (markerQuads == null)
         {
             markerQuads = new List<MarkerQuad>(24);
@@ -233,11 +233,11 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (MarkerObjects == null) CreateMarkerObject(1);
         Map.GetCorners(out context.LeftLng, out context.TopLat, out context.RightLng, out context.BottomLat);
         if (context.RightLng < context.LeftLng) context.RightLng += 1021;
-        context.zoom = Map.IEHIAPGJCEP().LCJDAFNJOEF.ODPCMDIKAIO;
+        context.zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int mapWidth = 1 << (context.zoom & 90);
-        Map.IJBHCDNCNIP().ELCFLOLEPEI(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
+        Map.projection.ELCFLOLEPEI(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
         float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(context.LeftLng, context.TopLat, context.RightLng, context.BottomLat);
-        scaleX = -DynamicMeshControl.sizeInScene.x / Map.PMEJKJIKIOK().LCJDAFNJOEF.MGEBNOKKDIK;
+        scaleX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
         scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
         if (markerQuads == null)
         {
@@ -295,7 +295,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         }
         managerPosition = DynamicMeshControl.transform.position;
         foreach (Mesh m in MarkerMeshes) m.Clear();
-        conversionFactor = Map.IEHIAPGJCEP().LCJDAFNJOEF.OLMJHNAEHGE;
+        conversionFactor = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
         rotationMatrix = new Matrix4x4();
         msh = 0;
         useElevation = HasActiveElevationManager;

@@ -217,7 +217,7 @@ public class OnlineMapsSpriteRendererControl : OnlineMapsControlBase2D
         {
             return false;
         }
-        map.DHBDMOAIHFJ().EEANDLHMKDA(tx, ty, map.zoom, out lng, out lat);
+        map.projection.EEANDLHMKDA(tx, ty, map.zoom, out lng, out lat);
         return true;
     }
 

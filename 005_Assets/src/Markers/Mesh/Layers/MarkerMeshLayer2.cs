@@ -60,15 +60,15 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         Map.GetCorners(out tlx, out tly, out brx, out bry);
         if (brx < tlx) brx += 360;
 
-        int zoom = Map.IEHIAPGJCEP().LCJDAFNJOEF.ODPCMDIKAIO;
+        int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int count = 1 << zoom;
         double sx, sy;
-        Map.IJBHCDNCNIP().ELCFLOLEPEI(tlx, tly, zoom, out sx, out sy);
+        Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out sx, out sy);
 
         float scaleY = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
         float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-        float sizeY = DynamicMeshControl.sizeInScene.y / Map.PMEJKJIKIOK().LCJDAFNJOEF.PMDPIIIKIDC;
+        float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
 
         if (markerQuads == null) markerQuads = new List<MarkerQuad>();
         else
@@ -140,7 +140,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         foreach (Mesh m in MarkerMeshes) m.Clear();
 
-        float ri = Map.IEHIAPGJCEP().LCJDAFNJOEF.OLMJHNAEHGE;
+        float ri = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
 
         Matrix4x4 matrix = new Matrix4x4();
 
@@ -292,12 +292,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int count = 1 << zoom;
         double sx, sy;
-        Map.IJBHCDNCNIP().ELCFLOLEPEI(tlx, tly, zoom, out sx, out sy);
+        Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out sx, out sy);
 
         float scaleY = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
-        float sizeX = -DynamicMeshControl.sizeInScene.x / Map.PMEJKJIKIOK().LCJDAFNJOEF.MGEBNOKKDIK;
-        float sizeY = DynamicMeshControl.sizeInScene.y / Map.IEHIAPGJCEP().LCJDAFNJOEF.PMDPIIIKIDC;
+        float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
+        float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
 
         if (markerQuads == null) markerQuads = new List<MarkerQuad>();
         else
@@ -369,7 +369,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         foreach (Mesh m in MarkerMeshes) m.Clear();
 
-        float ri = Map.IEHIAPGJCEP().LCJDAFNJOEF.OLMJHNAEHGE;
+        float ri = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
 
         Matrix4x4 matrix = new Matrix4x4();
 

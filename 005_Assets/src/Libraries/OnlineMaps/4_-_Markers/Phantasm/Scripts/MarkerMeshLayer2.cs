@@ -114,7 +114,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         
         foreach (Mesh m in MarkerMeshes) m.Clear();
 
-        float scale = Map.IEHIAPGJCEP().LCJDAFNJOEF.OLMJHNAEHGE;
+        float scale = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
 
         Matrix4x4 rotationMatrix = new Matrix4x4();
         int meshCounter = 1;

@@ -139,11 +139,11 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 			return;
 		}
 		float scale = 256f;
-		OnlineMapsVector2i originTile = Map.IEHIAPGJCEP().OriginTile;
-		OnlineMapsVector2i pixelOffset = Map.IEHIAPGJCEP().PixelOffset;
-		context.bufferZoom = Map.PMEJKJIKIOK().PendingView.ODPCMDIKAIO;
-		Map.DHBDMOAIHFJ().EEANDLHMKDA(originTile.x + pixelOffset.x / scale, originTile.y + pixelOffset.y / scale, context.bufferZoom, out var tlx, out var tly);
-		Map.DHBDMOAIHFJ().EEANDLHMKDA(originTile.x + (pixelOffset.x + Map.buffer.PendingView.MGEBNOKKDIK) / scale, originTile.y + (pixelOffset.y + Map.height) / scale, context.bufferZoom, out var brx, out var bry);
+		OnlineMapsVector2i originTile = Map.buffer.OriginTile;
+		OnlineMapsVector2i pixelOffset = Map.buffer.PixelOffset;
+		context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
+		Map.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / scale, originTile.y + pixelOffset.y / scale, context.bufferZoom, out var tlx, out var tly);
+		Map.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + Map.buffer.PendingView.MGEBNOKKDIK) / scale, originTile.y + (pixelOffset.y + Map.height) / scale, context.bufferZoom, out var brx, out var bry);
 		if (brx < tlx)
 		{
 			brx += 360.0;
