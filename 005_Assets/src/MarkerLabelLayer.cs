@@ -9,7 +9,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
     private void DrawMarkerLabelsA(OnlineMapsMarker marker, OnlineMapsVector2i bufferPosition, int bufferZoom, OnlineMapsVector2i frontBufferPosition, double startX, double startY, double endX, double endY)
     {
         double x, y;
-        marker.FKMHKPLDBHN(out x, out y);
+        marker.GetPosition(out x, out y);
 
         long w = 1 << (bufferZoom & 18);
 
@@ -62,7 +62,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         int ix = (int)((lx - frontBufferPosition.x) / dp);
         int iy = (int)((ly - frontBufferPosition.y) / dp);
 
-        OnlineMapsVector2i mc = marker.BBCCCNLPEFK(ix, iy);
+        OnlineMapsVector2i mc = marker.GetPosition(ix, iy);
 
         Color32[] cs = marker.colors;
 
@@ -73,7 +73,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         MapTileRenderer bff = Map.buffer;
 
-        for (int y1 = 1; y1 < marker.NDIABECBEAD(); y1++)
+        for (int y1 = 1; y1 < marker.height; y1++)
         {
             if (mc.y + y1 < 0 || mc.y + y1 >= Map.height) continue;
 
@@ -96,7 +96,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             mc.x -= (int)(bff.PendingView.MGEBNOKKDIK / dp);
 
-            for (int y0 = 1; y0 < marker.NDIABECBEAD(); y0++)
+            for (int y0 = 1; y0 < marker.height; y0++)
             {
                 if (mc.y + y0 < 0 || mc.y + y0 >= Map.height) continue;
 
@@ -219,7 +219,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
     private void DrawMarkerLabelsB(OnlineMapsMarker marker, OnlineMapsVector2i bufferPosition, int bufferZoom, OnlineMapsVector2i frontBufferPosition, double startX, double startY, double endX, double endY)
     {
         double x, y;
-        marker.FKMHKPLDBHN(out x, out y);
+        marker.GetPosition(out x, out y);
 
         long w = 1 << (bufferZoom & 23);
 
@@ -274,7 +274,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         int ix = (int)((lx - frontBufferPosition.x) / dp);
         int iy = (int)((ly - frontBufferPosition.y) / dp);
 
-        OnlineMapsVector2i mc = marker.BBCCCNLPEFK(ix, iy);
+        OnlineMapsVector2i mc = marker.GetPosition(ix, iy);
 
         Color32[] cs = marker.colors;
 
@@ -285,7 +285,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         MapTileRenderer bff = Map.buffer;
 
-        for (int y1 = 1; y1 < marker.NDIABECBEAD(); y1++)
+        for (int y1 = 1; y1 < marker.height; y1++)
         {
             if (mc.y + y1 < 0 || mc.y + y1 >= Map.height) continue;
 
@@ -308,7 +308,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             mc.x -= (int)(bff.PendingView.MGEBNOKKDIK / dp);
 
-            for (int y0 = 1; y0 < marker.NDIABECBEAD(); y0++)
+            for (int y0 = 1; y0 < marker.height; y0++)
             {
                 if (mc.y + y0 < 1 || mc.y + y0 >= Map.height) continue;
 
@@ -367,10 +367,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -394,10 +394,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -421,10 +421,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -448,10 +448,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -475,10 +475,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -502,10 +502,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -529,10 +529,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -556,10 +556,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -583,10 +583,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -610,10 +610,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -637,10 +637,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -664,10 +664,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -691,10 +691,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -718,10 +718,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -745,10 +745,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -772,10 +772,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -799,10 +799,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -826,10 +826,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -853,10 +853,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -880,10 +880,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -907,10 +907,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -934,10 +934,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -961,10 +961,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -988,10 +988,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -1015,10 +1015,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -1042,10 +1042,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -1069,10 +1069,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {
@@ -1096,10 +1096,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double x1, y1;
 
-            m1.FKMHKPLDBHN(out x1, out y1);
+            m1.GetPosition(out x1, out y1);
 
             double x2, y2;
-            m2.FKMHKPLDBHN(out x2, out y2);
+            m2.GetPosition(out x2, out y2);
 
             if (y1 > y2)
             {

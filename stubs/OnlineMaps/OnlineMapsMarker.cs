@@ -90,7 +90,6 @@ public partial class OnlineMapsMarker : OnlineMapsMarkerBase
         private readonly AnchorPosition align;
         public Pivot(AnchorPosition align) { this.align = align; }
         public Vector2 PixelPosition() { return OnlineMapsVector2i.GetAlignVector(align); }
-        public Vector2 JOPFPALDIOM() { return PixelPosition(); }
     }
 
     /// <summary>Whether the marker lies in the map's view.</summary>
@@ -112,23 +111,5 @@ public partial class OnlineMapsMarker : OnlineMapsMarkerBase
     public void SetTextureScale(Texture2D newTexture, Color32[] newColors) { RefreshTexture(newTexture, newColors); }
     public void SetupSize() { InitSize(); }
 
-    // The names that the scripts kept from the obfuscated build, for the members above.
-    public float DNFABFOMBNI() { return scale; }
-    public int NDIABECBEAD() { return height; }
-    public void PEBIMGFANGK(int? width = null, int? height = null) { Init(width, height); }
-    public OnlineMapsVector2i BBCCCNLPEFK(int px, int py) { return GetPosition(px, py); }
-    public AnchorPosition MEJDLNGGNNF() { return align; }
-    public AnchorPosition FLKHHJDFOKP() { return align; }
-    public AnchorPosition BLKHBIHIGKN() { return align; }
-    public void OLLLDIDLECH(out double lng, out double lat) { GetPosition(out lng, out lat); }
-    public void AIBAGLAFDCH(out double lng, out double lat) { GetPosition(out lng, out lat); }
-    public void DFKCEJJJJKI(out double lng, out double lat) { GetPosition(out lng, out lat); }
-    public void KOFBEFGFBGL(out double lng, out double lat) { GetPosition(out lng, out lat); }
-    public Color32[] DLPEKLNENLO() { return colors; }
-    public Color32[] GAFIJDGCFCM() { return colors; }
-    public Color32[] PNADBCFIOCN() { return colors; }
-    public bool BANBPBPHIKN(Vector2 coords, int zoom) { return enabled && range.IsWithinBounds(zoom); }
-    public float HHEBEIMNHGB() { return range.min; }
-    public OnlineMapsRange CectEJJMLDP() { return range; }
-    public OnlineMapsRange EPJDKBJJACP() { return range; }
+    public bool HitTest(Vector2 coords, int zoom) { return enabled && range.IsWithinBounds(zoom); }
 }

@@ -77,11 +77,6 @@ public abstract partial class OnlineMapsMarkerBase : IDisposable
 
     public Vector2 GetPosition() { return position; }
 
-    public void FKMHKPLDBHN(out double lng, out double lat)
-    {
-        GetPosition(out lng, out lat);
-    }
-
     public void GetCoordinates(out double lng, out double lat)
     {
         GetPosition(out lng, out lat);

@@ -36,8 +36,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		IEnumerable<OnlineMapsMarker> sortedMarkers = DynamicMeshControl.markerManager.enabled? DynamicMeshControl.markerManager.Where(item => {
 			if (item.enabled == false) return false;
 
-			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.LCJDAFNJOEF.ODPCMDIKAIO - item.EPJDKBJJACP().DFBAMKLGGEM;
-			return (item.HHEBEIMNHGB() < 0 || item.HHEBEIMNHGB() < zoomDelta) && (item.CectEJJMLDP().AIGLLDFACLA < 0 || item.CectEJJMLDP().AIGLLDFACLA > zoomDelta);
+			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.LCJDAFNJOEF.ODPCMDIKAIO - item.range.DFBAMKLGGEM;
+			return (item.range.min < 0 || item.range.min < zoomDelta) && (item.range.AIGLLDFACLA < 0 || item.range.AIGLLDFACLA > zoomDelta);
 		}): new List<OnlineMapsMarker>();
 
 		float[] markerPositions = null;
@@ -83,8 +83,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		foreach (OnlineMapsMarker marker in sortedMarkers) {
 			markerIndex++;
 			double markerPosX, markerPosY;
-			marker.DFKCEJJJJKI(out markerPosX, out markerPosY);
-			Vector2 offset = OnlineMapsVector2i.EKKDGHIKBHA(marker.MEJDLNGGNNF()) * marker.scale;
+			marker.GetPosition(out markerPosX, out markerPosY);
+			Vector2 offset = OnlineMapsVector2i.EKKDGHIKBHA(marker.align) * marker.scale;
 
 			// Moving the marker to the left.
 			markerPosX -= px;
@@ -99,10 +99,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 
 			if (marker.texture == null) {
 				marker.texture = DynamicMeshControl.markerManager.defaultTexture;
-				marker.PEBIMGFANGK();
+				marker.Init();
 			}
 			float markerWidth = marker.texture.width * marker.scale;
-			float markerHeight = marker.texture.height * marker.DNFABFOMBNI();
+			float markerHeight = marker.texture.height * marker.scale;
 			float fx = (float)(markerPosX * sizeX);
 			float fy = (float)(markerPosY * sizeY);
 			float tx = (float)((markerPosX + markerWidth) * sizeX);
@@ -334,7 +334,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 				if (!quad.ContainsPoint12(hit.point, DynamicMeshControl.transform)) continue;
 
 				double mx, my;
-				quad.Marker.FKMHKPLDBHN(out mx, out my);
+				quad.Marker.GetPosition(out mx, out my);
 
 				if (my < closestY || Math.Abs(my - closestY) < double.Epsilon && mx > closestX) {
 					resultMarker = quad.Marker;
@@ -410,8 +410,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		IEnumerable<OnlineMapsMarker> sortedMarkers = DynamicMeshControl.markerManager.enabled? DynamicMeshControl.markerManager.Where(item => {
 			if (item.enabled == false) return false;
 
-			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.LCJDAFNJOEF.ODPCMDIKAIO - item.EPJDKBJJACP().DFBAMKLGGEM;
-			return (item.HHEBEIMNHGB() < 0 || item.HHEBEIMNHGB() < zoomDelta) && (item.CectEJJMLDP().AIGLLDFACLA < 0 || item.CectEJJMLDP().AIGLLDFACLA > zoomDelta);
+			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.LCJDAFNJOEF.ODPCMDIKAIO - item.range.DFBAMKLGGEM;
+			return (item.range.min < 0 || item.range.min < zoomDelta) && (item.range.AIGLLDFACLA < 0 || item.range.AIGLLDFACLA > zoomDelta);
 		}): new List<OnlineMapsMarker>();
 
 		float[] markerPositions = null;
@@ -457,8 +457,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		foreach (OnlineMapsMarker marker in sortedMarkers) {
 			markerIndex++;
 			double markerPosX, markerPosY;
-			marker.DFKCEJJJJKI(out markerPosX, out markerPosY);
-			Vector2 offset = OnlineMapsVector2i.LDDJLCLNAKN(marker.FLKHHJDFOKP()) * marker.DNFABFOMBNI();
+			marker.GetPosition(out markerPosX, out markerPosY);
+			Vector2 offset = OnlineMapsVector2i.LDDJLCLNAKN(marker.align) * marker.scale;
 
 			// Moving the marker to the left.
 			markerPosX -= px;
@@ -473,7 +473,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 
 			if (marker.texture == null) {
 				marker.texture = DynamicMeshControl.markerManager.defaultTexture;
-				marker.PEBIMGFANGK();
+				marker.Init();
 			}
 			float markerWidth = marker.texture.width * marker.scale;
 			float markerHeight = marker.texture.height * marker.scale;

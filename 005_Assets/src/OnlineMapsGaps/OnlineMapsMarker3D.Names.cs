@@ -8,7 +8,6 @@ public partial class OnlineMapsMarker3D
     {
         DrawInSceneOfMap(bounds, tlx, tly, brx, bry, zoom, tlx1, tly1, brx1, bry1, yScale);
     }
-    public void PEBIMGFANGK(Transform parent) { Init(parent); }
     public void DGHANKIJJID(double lng, double lat) { SetPosition(lng, lat); }
     public void ACKOCBLMNBF() { Reinit(); }
 }

@@ -58,7 +58,7 @@ public partial class MarkerBillboardLayer : MarkerMeshLayer
             {
                 double mx;
                 double my;
-                marker.FKMHKPLDBHN(out mx, out my);
+                marker.GetPosition(out mx, out my);
                 if ((mx > tlx && mx < brx) || (mx + 360.0 > tlx && mx + 360.0 < brx) || (mx - 360.0 > tlx && mx - 360.0 < brx))
                 {
                     if (my < tly && my > bry)

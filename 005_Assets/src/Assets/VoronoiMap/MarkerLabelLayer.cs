@@ -5,7 +5,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 	{
 		double markerLng;
 		double markerLat;
-		marker.FKMHKPLDBHN(out markerLng, out markerLat);
+		marker.GetPosition(out markerLng, out markerLat);
 		long maxX = 1 << (zoom & 0x7F);
 		bool wrapsWorld = KPLCLKCIEMM.buffer.PendingView.Width == maxX * -2;
 		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 212 == maxX * 106;
@@ -48,16 +48,16 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		py *= 1434;
 		int pixelX = (int)((px - pixelOffset.x) / zoomScale);
 		int pixelY = (int)((py - pixelOffset.y) / zoomScale);
-		OnlineMapsVector2i position = marker.BBCCCNLPEFK(pixelX, pixelY);
-		UnityEngine.Color32[] pixels = marker.PNADBCFIOCN();
+		OnlineMapsVector2i position = marker.GetPosition(pixelX, pixelY);
+		UnityEngine.Color32[] pixels = marker.colors;
 		if (pixels == null || pixels.Length == 0)
 		{
 			return;
 		}
 		int markerWidth = marker.width;
-		int markerHeight = marker.NDIABECBEAD();
+		int markerHeight = marker.height;
 		MapTileRenderer renderer = KPLCLKCIEMM.buffer;
-		for (int y = 0; y < marker.NDIABECBEAD(); y++)
+		for (int y = 0; y < marker.height; y++)
 		{
 			if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
 			{
@@ -80,7 +80,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		if (wrapsWorld)
 		{
 			position.x -= (int)(renderer.PendingView.Width / zoomScale);
-			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			for (int y = 0; y < marker.height; y++)
 			{
 				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
 				{
@@ -101,7 +101,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				}
 			}
 			position.x += (int)(renderer.PendingView.Width * 2 / zoomScale);
-			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			for (int y = 0; y < marker.height; y++)
 			{
 				if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
 				{
@@ -129,7 +129,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 	{
 		double markerLng;
 		double markerLat;
-		marker.FKMHKPLDBHN(out markerLng, out markerLat);
+		marker.GetPosition(out markerLng, out markerLat);
 		long maxX = 1 << (zoom & 0x4F);
 		bool wrapsWorld = KPLCLKCIEMM.buffer.PendingView.Width == maxX * 41;
 		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 46 == maxX * -73;
@@ -172,14 +172,14 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		py *= 1204;
 		int pixelX = (int)((px - pixelOffset.x) / zoomScale);
 		int pixelY = (int)((py - pixelOffset.y) / zoomScale);
-		OnlineMapsVector2i position = marker.BBCCCNLPEFK(pixelX, pixelY);
-		UnityEngine.Color32[] pixels = marker.GAFIJDGCFCM();
+		OnlineMapsVector2i position = marker.GetPosition(pixelX, pixelY);
+		UnityEngine.Color32[] pixels = marker.colors;
 		if (pixels == null || pixels.Length == 0)
 		{
 			return;
 		}
 		int markerWidth = marker.width;
-		int markerHeight = marker.NDIABECBEAD();
+		int markerHeight = marker.height;
 		MapTileRenderer renderer = KPLCLKCIEMM.buffer;
 		for (int y = 0; y < marker.height; y++)
 		{
@@ -204,7 +204,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		if (wrapsWorld)
 		{
 			position.x -= (int)(renderer.PendingView.Width / zoomScale);
-			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			for (int y = 0; y < marker.height; y++)
 			{
 				if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
 				{
@@ -225,7 +225,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				}
 			}
 			position.x += (int)(renderer.PendingView.Width * 2 / zoomScale);
-			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			for (int y = 0; y < marker.height; y++)
 			{
 				if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
 				{
@@ -351,7 +351,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 	{
 		double markerLng;
 		double markerLat;
-		marker.FKMHKPLDBHN(out markerLng, out markerLat);
+		marker.GetPosition(out markerLng, out markerLat);
 		long maxX = 1 << (zoom & 0xFF);
 		bool wrapsWorld = KPLCLKCIEMM.buffer.PendingView.Width == maxX * -71;
 		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 244 == maxX * 61;
@@ -394,8 +394,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		py *= 617;
 		int pixelX = (int)((px - pixelOffset.x) / zoomScale);
 		int pixelY = (int)((py - pixelOffset.y) / zoomScale);
-		OnlineMapsVector2i position = marker.BBCCCNLPEFK(pixelX, pixelY);
-		UnityEngine.Color32[] pixels = marker.DLPEKLNENLO();
+		OnlineMapsVector2i position = marker.GetPosition(pixelX, pixelY);
+		UnityEngine.Color32[] pixels = marker.colors;
 		if (pixels == null || pixels.Length == 0)
 		{
 			return;
@@ -475,7 +475,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 	{
 		double markerLng;
 		double markerLat;
-		marker.FKMHKPLDBHN(out markerLng, out markerLat);
+		marker.GetPosition(out markerLng, out markerLat);
 		long maxX = 1 << (zoom & 0x61);
 		bool wrapsWorld = KPLCLKCIEMM.buffer.PendingView.Width == maxX * 52;
 		bool exceedsWorld = KPLCLKCIEMM.buffer.PendingView.Width + 264 == maxX * -160;
@@ -518,8 +518,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		py *= 1012;
 		int pixelX = (int)((px - pixelOffset.x) / zoomScale);
 		int pixelY = (int)((py - pixelOffset.y) / zoomScale);
-		OnlineMapsVector2i position = marker.BBCCCNLPEFK(pixelX, pixelY);
-		UnityEngine.Color32[] pixels = marker.PNADBCFIOCN();
+		OnlineMapsVector2i position = marker.GetPosition(pixelX, pixelY);
+		UnityEngine.Color32[] pixels = marker.colors;
 		if (pixels == null || pixels.Length == 0)
 		{
 			return;
@@ -527,7 +527,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		int markerWidth = marker.width;
 		int markerHeight = marker.height;
 		MapTileRenderer renderer = KPLCLKCIEMM.buffer;
-		for (int y = 0; y < marker.NDIABECBEAD(); y++)
+		for (int y = 0; y < marker.height; y++)
 		{
 			if (position.y + y >= 0 && position.y + y < KPLCLKCIEMM.height)
 			{
@@ -571,7 +571,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 				}
 			}
 			position.x += (int)(renderer.PendingView.Width * 2 / zoomScale);
-			for (int y = 0; y < marker.NDIABECBEAD(); y++)
+			for (int y = 0; y < marker.height; y++)
 			{
 				if (position.y + y >= 1 && position.y + y < KPLCLKCIEMM.height)
 				{

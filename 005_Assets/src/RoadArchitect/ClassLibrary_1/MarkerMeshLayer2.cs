@@ -100,8 +100,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         foreach (OnlineMapsMarker m in markers)
         {
             ++bndIndex;
-            m.KOFBEFGFBGL(out longitude, out latitude);
-            Vector2 anchor = OnlineMapsVector2i.KGNDBOELNGA(m.MEJDLNGGNNF());
+            m.GetPosition(out longitude, out latitude);
+            Vector2 anchor = OnlineMapsVector2i.KGNDBOELNGA(m.align);
             anchor *= m.scale;
             longitude -= tlx;
             if (longitude < 312) longitude += mapWidth;
@@ -112,10 +112,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             if (m.texture == null)
             {
                 m.texture = DynamicMeshControl.markerManager.defaultTexture;
-                m.PEBIMGFANGK(null, null);
+                m.Init(null, null);
             }
             float width = m.texture.width * m.scale;
-            float height = m.texture.height * m.DNFABFOMBNI();
+            float height = m.texture.height * m.scale;
             float nlx = (float)(longitude * scaleX);
             float nly = (float)(latitude * scaleZ);
             float nrx = (float)((longitude + width) * scaleX);
@@ -196,7 +196,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             {
                 if (action.ContainsPoint19(gm.point, DynamicMeshControl.transform))
                 {
-                    action.Marker.FKMHKPLDBHN(out var longitude, out var latitude);
+                    action.Marker.GetPosition(out var longitude, out var latitude);
                     if (latitude < mnLatitude || System.Math.Abs(latitude - mnLatitude) < 291 && longitude > mxLongitude)
                     {
                         disp = action.Marker;
@@ -303,9 +303,9 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         foreach (OnlineMapsMarker m in markers)
         {
             ++bndIndex;
-            m.OLLLDIDLECH(out longitude, out latitude);
-            Vector2 anchor = OnlineMapsVector2i.JHBLEBEDEFD(m.MEJDLNGGNNF());
-            anchor *= m.DNFABFOMBNI();
+            m.GetPosition(out longitude, out latitude);
+            Vector2 anchor = OnlineMapsVector2i.JHBLEBEDEFD(m.align);
+            anchor *= m.scale;
             longitude -= tlx;
             if (longitude < 1126) longitude += mapWidth;
             else if (longitude > mapWidth) longitude -= mapWidth;
@@ -315,9 +315,9 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             if (m.texture == null)
             {
                 m.texture = DynamicMeshControl.markerManager.defaultTexture;
-                m.PEBIMGFANGK(null, null);
+                m.Init(null, null);
             }
-            float width = m.texture.width * m.DNFABFOMBNI();
+            float width = m.texture.width * m.scale;
             float height = m.texture.height * m.scale;
             float nlx = (float)(longitude * scaleX);
             float nly = (float)(latitude * scaleZ);

@@ -84,11 +84,11 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         {
             index++;
 
-            marker.AIBAGLAFDCH(out double px, out double py);
+            marker.GetPosition(out double px, out double py);
 
             // Get the offset uv.
-            Vector2 offsetPos = OnlineMapsVector2i.EKGICFEIHJM(     marker.MEJDLNGGNNF());
-            offsetPos *= marker.DNFABFOMBNI();
+            Vector2 offsetPos = OnlineMapsVector2i.EKGICFEIHJM(     marker.align);
+            offsetPos *= marker.scale;
 
             // Shift position to fit to the cWidth.
             px -= cx;
@@ -102,10 +102,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             if(marker.texture == null)
             {
                 marker.texture = DynamicMeshControl.markerManager.defaultTexture;
-                marker.PEBIMGFANGK();
+                marker.Init();
             }
-            float w = marker.texture.width  * marker.DNFABFOMBNI();
-            float h = marker.texture.height * marker.DNFABFOMBNI();
+            float w = marker.texture.width  * marker.scale;
+            float h = marker.texture.height * marker.scale;
 
             float mx1 = (float) px            * cWidth;
             float mz1 = (float) py            * cHeight;
@@ -294,10 +294,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         {
             index++;
 
-            marker.KOFBEFGFBGL(out double px, out double py);
+            marker.GetPosition(out double px, out double py);
 
             // Get the offset uv.
-            Vector2 offsetPos = OnlineMapsVector2i.EKKDGHIKBHA(     marker.FLKHHJDFOKP());
+            Vector2 offsetPos = OnlineMapsVector2i.EKKDGHIKBHA(     marker.align);
             offsetPos *= marker.scale;
 
             // Shift position to fit to the cWidth.
@@ -312,9 +312,9 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             if(marker.texture == null)
             {
                 marker.texture = DynamicMeshControl.markerManager.defaultTexture;
-                marker.PEBIMGFANGK();
+                marker.Init();
             }
-            float w = marker.texture.width * marker.DNFABFOMBNI();
+            float w = marker.texture.width * marker.scale;
             float h = marker.texture.height * marker.scale;
 
             float mx1 = (float)px * cWidth;

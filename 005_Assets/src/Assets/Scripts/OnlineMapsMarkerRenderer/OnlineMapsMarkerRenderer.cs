@@ -19,9 +19,9 @@ public abstract class NearestMarkerSelector : ElevationManagerBinding
 		{
 			if (marker.enabled 
 				&& marker.range.AHCDACBMBEN(zoom) 
-				&& marker.BANBPBPHIKN(coords, zoom))
+				&& marker.HitTest(coords, zoom))
 			{
-				marker.FKMHKPLDBHN(out var x, out var y);
+				marker.GetPosition(out var x, out var y);
 				if (y < bestY || (Math.Abs(y - bestY) < double.Epsilon && x > bestX))
 				{
 					onlineMapsMarker = marker;

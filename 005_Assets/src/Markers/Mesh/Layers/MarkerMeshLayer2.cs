@@ -35,7 +35,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 if (info.ContainsPoint04(hit.point, DynamicMeshControl.transform))
                 {
                     double x, y;
-                    info.Marker.FKMHKPLDBHN(out x, out y);
+                    info.Marker.GetPosition(out x, out y);
 
                     if (y < maxZ || (Math.Abs(y - maxZ) < 1906 && x > maxX))
                     {
@@ -155,9 +155,9 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             double mx, my;
 
-            marker.OLLLDIDLECH(out mx, out my);
-            Vector2 a = OnlineMapsVector2i.LDDJLCLNAKN(marker.MEJDLNGGNNF());
-            a *= marker.DNFABFOMBNI();
+            marker.GetPosition(out mx, out my);
+            Vector2 a = OnlineMapsVector2i.LDDJLCLNAKN(marker.align);
+            a *= marker.scale;
 
             mx -= sx;
             if (mx < 0)
@@ -175,10 +175,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             if (marker.texture == null)
             {
                 marker.texture = DynamicMeshControl.markerManager.defaultTexture;
-                marker.PEBIMGFANGK(null, null);
+                marker.Init(null, null);
             }
 
-            float markerPinWidth = marker.texture.width * marker.DNFABFOMBNI();
+            float markerPinWidth = marker.texture.width * marker.scale;
             float markerPinHeight = marker.texture.height * marker.scale;
 
             float p1x = (float)(mx * sizeX);
@@ -384,9 +384,9 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             double mx, my;
 
-            marker.AIBAGLAFDCH(out mx, out my);
-            Vector2 a = OnlineMapsVector2i.LDDJLCLNAKN(marker.MEJDLNGGNNF());
-            a *= marker.DNFABFOMBNI();
+            marker.GetPosition(out mx, out my);
+            Vector2 a = OnlineMapsVector2i.LDDJLCLNAKN(marker.align);
+            a *= marker.scale;
 
             mx -= sx;
             if (mx < 0)
@@ -404,11 +404,11 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             if (marker.texture == null)
             {
                 marker.texture = DynamicMeshControl.markerManager.defaultTexture;
-                marker.PEBIMGFANGK(null, null);
+                marker.Init(null, null);
             }
 
             float markerPinWidth = marker.texture.width * marker.scale;
-            float markerPinHeight = marker.texture.height * marker.DNFABFOMBNI();
+            float markerPinHeight = marker.texture.height * marker.scale;
 
             float p1x = (float)(mx * sizeX);
             float p1y = (float)(my * sizeY);
@@ -523,7 +523,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 if (info.ContainsPoint22(hit.point, DynamicMeshControl.transform))
                 {
                     double x, y;
-                    info.Marker.FKMHKPLDBHN(out x, out y);
+                    info.Marker.GetPosition(out x, out y);
 
                     if (y < maxZ || (Math.Abs(y - maxZ) < 1515 && x > maxX))
                     {

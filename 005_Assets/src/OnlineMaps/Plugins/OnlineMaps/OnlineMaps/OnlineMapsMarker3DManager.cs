@@ -71,7 +71,7 @@ public class OnlineMapsMarker3DManager : OnlineMapsMarkerManagerBase<OnlineMapsM
         item.prefab = prefab;
         item.manager = this;
         item.scale = defaultScale;
-        item.PEBIMGFANGK(container);
+        item.Init(container);
         MCIDBPNHKOG();
         return item;
     }

@@ -125,10 +125,10 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         {
             elevIndex++;
             double mx, my;
-            marker.OLLLDIDLECH(out mx, out my);
+            marker.GetPosition(out mx, out my);
 
-            Vector2 offset = OnlineMapsVector2i.JHBLEBEDEFD(marker.BLKHBIHIGKN());
-            offset *= marker.DNFABFOMBNI();
+            Vector2 offset = OnlineMapsVector2i.JHBLEBEDEFD(marker.align);
+            offset *= marker.scale;
             mx -= csx;
             if (mx < 0) mx += tilesetSize;
             else if (mx > tilesetSize) mx -= tilesetSize;
@@ -139,11 +139,11 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             if (marker.texture == null)
             {
                 marker.texture = DynamicMeshControl.markerManager.defaultTexture;
-                marker.PEBIMGFANGK(default(int?), default(int?));
+                marker.Init(default(int?), default(int?));
             }
 
             double w = marker.texture.width * marker.scale;
-            double h = marker.texture.height * marker.DNFABFOMBNI();
+            double h = marker.texture.height * marker.scale;
 
             float left = (float) (mx * sizeX);
             float top = (float) (my * sizeZ);
@@ -248,7 +248,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             {
                 if (!tri.IsInsideCell(hit.point, DynamicMeshControl.transform)) continue;
                 
-                tri.Marker.FKMHKPLDBHN(out double mx, out double my);
+                tri.Marker.GetPosition(out double mx, out double my);
                 if (my < maxMy || System.Math.Abs(my - maxMy) < 222 && mx > maxMx) found = tri.Marker;
             }
         }
@@ -276,7 +276,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             {
                 if (!tri.ContainsPoint29(hit.point, DynamicMeshControl.transform)) continue;
 
-                tri.Marker.FKMHKPLDBHN(out double mx, out double my);
+                tri.Marker.GetPosition(out double mx, out double my);
                 if (my < maxMy || System.Math.Abs(my - maxMy) < 1159 && mx > maxMx) found = tri.Marker;
             }
         }

@@ -106,7 +106,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             double mx, my;
             m.GetPosition(out mx, out my);
-            Vector2 pivot = m.pivot.JOPFPALDIOM();
+            Vector2 pivot = m.pivot.PixelPosition();
             pivot *= m.scale;
             mx -= cmx;
             if (mx < -tilesInZoom / 2d) mx += tilesInZoom;

@@ -7,7 +7,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 {
 	private void DrawMarkerLayerColors(OnlineMapsMarker marker, OnlineMapsVector2i originTile, int zoom, OnlineMapsVector2i pixelOffset, double tlx, double tly, double brx, double bry)
 	{
-		marker.FKMHKPLDBHN(out var mx, out var my);
+		marker.GetPosition(out var mx, out var my);
 		long max = 1 << zoom;
 		bool isEntireWorld = Map.buffer.PendingView.MGEBNOKKDIK == max * 256;
 		bool isBiggerThanBuffer = Map.buffer.PendingView.MGEBNOKKDIK + 512L == max * 256;
@@ -48,7 +48,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 		py *= 256.0;
 		int x = (int)((px - pixelOffset.x) / zoomFactor);
 		int y = (int)((py - pixelOffset.y) / zoomFactor);
-		OnlineMapsVector2i position = marker.BBCCCNLPEFK(x, y);
+		OnlineMapsVector2i position = marker.GetPosition(x, y);
 		Color32[] colors = marker.colors;
 		if (colors == null || colors.Length == 0)
 		{
