@@ -9,7 +9,4 @@ public static class ImageDecoder
         Texture2D texture = new Texture2D(1, 1);
         return texture.LoadImage(bytes) ? texture.GetPixels32() : null;
     }
-
-    /// <summary>Decode, under the name the raster tile kept from the obfuscated build.</summary>
-    public static Color32[] FAFJPCNJOFP(byte[] bytes) { return Decode(bytes); }
 }

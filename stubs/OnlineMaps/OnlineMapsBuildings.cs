@@ -25,11 +25,6 @@ public partial class OnlineMapsBuildings : MonoBehaviour
     public Action<Way, List<GeoNode>> OnPrepareBuildingCreation;
     public Func<Way, float> OnGenerateBuildingHeight;
 
-    public static OnlineMapsBuildings GNKBLNFOIMN() { return _instance; }
-    public static OnlineMapsBuildings LCMCJNMMEOB() { return _instance; }
-    public static OnlineMapsBuildings PCPKBEAGPAC() { return _instance; }
-    public static OnlineMapsBuildings PNBGOAKPLAI() { return _instance; }
-
     protected virtual void Awake()
     {
         _instance = this;

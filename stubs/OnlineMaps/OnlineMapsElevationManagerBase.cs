@@ -47,13 +47,10 @@ public abstract partial class OnlineMapsElevationManagerBase : MonoBehaviour
 
     protected OnlineMapsVector2i centerPosition { get { return tilePosition; } }
 
-    // The names that the elevation managers use for the members above (several kept from the obfuscated build).
+    // The names that the elevation managers use for the members above.
     protected OnlineMaps MapControl { get { return map; } }
     protected OnlineMapsControlBaseDynamicMesh ControlUpdater { get { return control; } }
     protected Vector2 sizeInScene { get { return control.sizeInScene; } }
-    protected Vector2 IPDHIECNDCO { get { return control.sizeInScene; } }
-    protected OnlineMapsVector2i IGNKJOKMPOL { get { return lastTilePosition; } }
-    protected OnlineMapsVector2i IDICAGOFLEM { get { return tilePosition; } }
 
     /// <summary>Takes the loaded elevations: their range, then the map redraws.</summary>
     protected void UpdateData()

@@ -24,8 +24,5 @@ public abstract partial class OnlineMapsMarkerManagerBase<T, U> : OnlineMapsInte
         return marker;
     }
 
-    protected U LCNJEJPNFGK(double longitude, double latitude) { return CreateNew(longitude, latitude); }
-    protected void MCIDBPNHKOG() { Redraw(); }
-
     protected override void SetManager(U item) { item.manager = this; }
 }

@@ -29,10 +29,4 @@ public abstract partial class RequestBase : DownloadTask
         else if (OnSuccess != null) OnSuccess(this);
         if (OnFinished != null) OnFinished(this);
     }
-
-    /// <summary>The completion handler under the name one request kept from the obfuscated build.</summary>
-    protected void FNIPKONDGGG(WebResourceLoader loader)
-    {
-        OnRequestComplete(loader);
-    }
 }

@@ -156,7 +156,7 @@ public partial class NodeSet : JsonNode2
 
 			if (nodes[0] is JsonObject)
 			{
-				IEnumerable<MemberInfo> members = EnumHelper.FDGFGHHAIOE(elType, BindingFlags.Public | BindingFlags.Instance);
+				IEnumerable<MemberInfo> members = EnumHelper.GetMembers(elType, BindingFlags.Public | BindingFlags.Instance);
 
 				for (int i = 0; i < count; i++)
 				{
@@ -177,14 +177,14 @@ public partial class NodeSet : JsonNode2
 
 			return arr;
 		}
-		else if (EnumHelper.OIDCGNFFDMF(type))
+		else if (EnumHelper.IsGenericType(type))
 		{
-			Type elType = EnumHelper.ILHJNKMIECJ(type)[0];
+			Type elType = EnumHelper.GetGenericArguments(type)[0];
 			object coll = Activator.CreateInstance(type);
 
 			if (nodes[0] is JsonObject)
 			{
-				IEnumerable<MemberInfo> members = EnumHelper.FDGFGHHAIOE(elType, BindingFlags.Public | BindingFlags.Instance);
+				IEnumerable<MemberInfo> members = EnumHelper.GetMembers(elType, BindingFlags.Public | BindingFlags.Instance);
 
 				for (int i = 0; i < count; i++)
 				{
@@ -192,7 +192,7 @@ public partial class NodeSet : JsonNode2
 
 					try
 					{
-						MethodInfo addMethod = EnumHelper.IJAMIMHLKGB(type, "Add");
+						MethodInfo addMethod = EnumHelper.GetMethod(type, "Add");
 						if (addMethod != null)
 						{
 							addMethod.Invoke(coll, new object[] { o });
@@ -209,7 +209,7 @@ public partial class NodeSet : JsonNode2
 
 					try
 					{
-						MethodInfo addMethod = EnumHelper.IJAMIMHLKGB(type, "Add");
+						MethodInfo addMethod = EnumHelper.GetMethod(type, "Add");
 						if (addMethod != null)
 						{
 							addMethod.Invoke(coll, new object[] { o });
@@ -260,7 +260,7 @@ public partial class NodeSet : JsonNode2
 
 	public override object GetValue(Type type)
 	{
-		if (EnumHelper.ELBKPOPMAHF(type))
+		if (EnumHelper.IsValueType(type))
 		{
 			return Activator.CreateInstance(type);
 		}

@@ -161,8 +161,8 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
         if (elevationData == null) return 0;
         if (columnCount == 0 || rowCount == 0) return 0;
 
-        relativeX /= -IPDHIECNDCO.x;
-        relativeZ /= IPDHIECNDCO.y;
+        relativeX /= -sizeInScene.x;
+        relativeZ /= sizeInScene.y;
 
         int maxIndex = columnCount - 1;
         int maxY = rowCount - 1;
@@ -295,7 +295,7 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
         }
 
         if (!zoomRange.AHCDACBMBEN(MapControl.buffer.NJEHPPKBDLD.HLOBANEMCJA)) return;
-        if (OnlineMapsVector2i.ALHHFLBNLDC(IGNKJOKMPOL, IDICAGOFLEM)) return;
+        if (OnlineMapsVector2i.ALHHFLBNLDC(lastTilePosition, tilePosition)) return;
         RequestNewElevationData();
     }
 

@@ -174,7 +174,7 @@ public partial class MapTile2 : MapTile
 	{
 		if (bytes[0] == 255)
 		{
-			Color32[] pixels = ImageDecoder.FAFJPCNJOFP(bytes);
+			Color32[] pixels = ImageDecoder.Decode(bytes);
 			texture.SetPixels32(pixels);
 			texture.Apply();
 			return;

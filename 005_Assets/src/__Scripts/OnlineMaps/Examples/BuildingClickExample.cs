@@ -22,7 +22,7 @@ namespace SylaRa.OnlineMapsExamples
         }
 
         private void RegisterOverlayHandlers() {
-            OnlineMapsBuildings.PNBGOAKPLAI().OnBuildingCreated += AttachOverlayHandlers;
+            OnlineMapsBuildings.instance.OnBuildingCreated += AttachOverlayHandlers;
         }
 
         private void LogNumber(OnlineMapsBuildingBase building) {
@@ -38,7 +38,7 @@ namespace SylaRa.OnlineMapsExamples
         }
 
         private void RegisterElevationHandlers() {
-            OnlineMapsBuildings.PCPKBEAGPAC().OnBuildingCreated += AttachElevationHandlers;
+            OnlineMapsBuildings.instance.OnBuildingCreated += AttachElevationHandlers;
         }
 
         private void OnBuildingClick(OnlineMapsBuildingBase building) {
@@ -186,7 +186,7 @@ namespace SylaRa.OnlineMapsExamples
         }
 
         private void RegisterNumberHandlers() {
-            OnlineMapsBuildings.PCPKBEAGPAC().OnBuildingCreated += AttachNumberHandlers;
+            OnlineMapsBuildings.instance.OnBuildingCreated += AttachNumberHandlers;
         }
 
         private void LogGeometry(OnlineMapsBuildingBase building) {
@@ -198,7 +198,7 @@ namespace SylaRa.OnlineMapsExamples
         }
 
         private void RegisterCatalogHandlers() {
-            OnlineMapsBuildings.LCMCJNMMEOB().OnBuildingCreated += AttachCatalogHandlers;
+            OnlineMapsBuildings.instance.OnBuildingCreated += AttachCatalogHandlers;
         }
 
         private void LogWaypointLimit(OnlineMapsBuildingBase building) {
@@ -218,7 +218,7 @@ namespace SylaRa.OnlineMapsExamples
         }
 
         private void RegisterGeoidHandlers() {
-            OnlineMapsBuildings.GNKBLNFOIMN().OnBuildingCreated += AttachGeoidHandlers;
+            OnlineMapsBuildings.instance.OnBuildingCreated += AttachGeoidHandlers;
         }
 
         private void AttachLongitudeHandlers(OnlineMapsBuildingBase building) {
@@ -230,7 +230,7 @@ namespace SylaRa.OnlineMapsExamples
         }
 
         private void RegisterGeoidHandlersAgain() {
-            OnlineMapsBuildings.GNKBLNFOIMN().OnBuildingCreated += AttachGeoidHandlers;
+            OnlineMapsBuildings.instance.OnBuildingCreated += AttachGeoidHandlers;
         }
 
         private void LogCatalogLoaded(OnlineMapsBuildingBase building) {
@@ -242,7 +242,7 @@ namespace SylaRa.OnlineMapsExamples
         }
 
         private void RegisterAngleHandlers() {
-            OnlineMapsBuildings.LCMCJNMMEOB().OnBuildingCreated += AttachAngleHandlers;
+            OnlineMapsBuildings.instance.OnBuildingCreated += AttachAngleHandlers;
         }
 
         private void LogId(OnlineMapsBuildingBase building) {
@@ -258,7 +258,7 @@ namespace SylaRa.OnlineMapsExamples
         }
 
         private void RegisterLongitudeHandlers() {
-            OnlineMapsBuildings.PNBGOAKPLAI().OnBuildingCreated += AttachLongitudeHandlers;
+            OnlineMapsBuildings.instance.OnBuildingCreated += AttachLongitudeHandlers;
         }
 
         private void LogIdAlt(OnlineMapsBuildingBase building) {

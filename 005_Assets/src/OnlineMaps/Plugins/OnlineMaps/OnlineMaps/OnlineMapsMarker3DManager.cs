@@ -67,12 +67,12 @@ public class OnlineMapsMarker3DManager : OnlineMapsMarkerManagerBase<OnlineMapsM
     /// <returns></returns>
     public OnlineMapsMarker3D Create(double longitude, double latitude, GameObject prefab)
     {
-        OnlineMapsMarker3D item = LCNJEJPNFGK(longitude, latitude);
+        OnlineMapsMarker3D item = CreateNew(longitude, latitude);
         item.prefab = prefab;
         item.manager = this;
         item.scale = defaultScale;
         item.Init(container);
-        MCIDBPNHKOG();
+        Redraw();
         return item;
     }
 
@@ -85,7 +85,7 @@ public class OnlineMapsMarker3DManager : OnlineMapsMarkerManagerBase<OnlineMapsM
     /// <returns></returns>
     public OnlineMapsMarker3D CreateFromExistGameObject(double longitude, double latitude, GameObject gameObject)
     {
-        OnlineMapsMarker3D item = LCNJEJPNFGK(longitude, latitude);
+        OnlineMapsMarker3D item = CreateNew(longitude, latitude);
         item.prefab = item.instance = gameObject;
         item.control = map.control as OnlineMapsControlBase3D;
         item.manager = this;
@@ -94,7 +94,7 @@ public class OnlineMapsMarker3DManager : OnlineMapsMarkerManagerBase<OnlineMapsM
         item.inited = true;
         Update();
         if (item.OnInitComplete != null) item.OnInitComplete(item);
-        MCIDBPNHKOG();
+        Redraw();
         return item;
     }
 

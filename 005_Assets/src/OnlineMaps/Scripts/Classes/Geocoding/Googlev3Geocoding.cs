@@ -148,7 +148,7 @@ public class GeocodingRequest : RequestBase
         StringBuilder url = new StringBuilder("https://maps.googleapis.com/maps/api/geocode/xml?sensor=false");
         options.AppendCommonParameters(url);
         context = new WebResourceLoader(url.ToString());
-        context.OnComplete += FNIPKONDGGG;
+        context.OnComplete += OnRequestComplete;
     }
 
 

@@ -22,7 +22,7 @@ public partial class MapUrlBuilder : LoadOperation
 						builder.Append(",");
 					}
 
-					var attributes = EnumHelper.MBLACJMILHD(enumType, Enum.GetName(enumType, value)).GetCustomAttributes(typeof(MapUrlBuilder.LabelAttribute), false).ToArray();
+					var attributes = EnumHelper.GetField(enumType, Enum.GetName(enumType, value)).GetCustomAttributes(typeof(MapUrlBuilder.LabelAttribute), false).ToArray();
 					builder.Append(((MapUrlBuilder.LabelAttribute)attributes[0]).ShortName);
 
 					separator = true;
