@@ -1,6 +1,6 @@
 // Stand-in for the Online Maps core's building base (absent from the repository): a building made from an OSM way,
 // with its id, centre and bounds, its pointer events, and the shared lists and materials that the builders fill
-// (the scripts call them by the names kept from the obfuscated build).
+// (the scripts call some of its fields by the names kept from the obfuscated build).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,16 +10,16 @@ public abstract partial class OnlineMapsBuildingBase : MonoBehaviour
     public enum RoofShape { Flat, Dome }
 
     /// <summary>Shared vertices, uvs, triangles and roof indices of the building being built.</summary>
-    public static List<Vector3> PJGBPBDPDIN = new List<Vector3>();
-    public static List<Vector3> GIPJJMFNNIH = new List<Vector3>();
-    public static List<Vector2> CDGJEEHIMIF = new List<Vector2>();
-    public static List<int> HAPGGNDPKKF = new List<int>();
-    public static List<int> MEPNLAALCJE;
+    public static List<Vector3> meshVertices = new List<Vector3>();
+    public static List<Vector3> roofVertices = new List<Vector3>();
+    public static List<Vector2> meshUVs = new List<Vector2>();
+    public static List<int> roofTriangles = new List<int>();
+    public static List<int> wallTriangles;
     public static List<int> roofIndices;
     /// <summary>The default shader and the default wall and roof materials.</summary>
-    public static Shader MGFLEGLFPKG;
-    public static Material AFHPBOGLMKH;
-    public static Material FHDLOGJOEDK;
+    public static Shader defaultShader;
+    public static Material defaultWallMaterial;
+    public static Material defaultRoofMaterial;
 
     public string id;
     public Vector2 centerCoordinates;
@@ -42,14 +42,14 @@ public abstract partial class OnlineMapsBuildingBase : MonoBehaviour
     public virtual void Dispose() { }
 
     /// <summary>Whether the way is not a building to make (no building tag, or building=no).</summary>
-    protected static bool FOPAFNKNMDG(Way way)
+    protected static bool IsNotBuilding(Way way)
     {
         string building = way.GetTagValue("building");
         return string.IsNullOrEmpty(building) && !way.HasAnyKey("building:part") || building == "no";
     }
 
     /// <summary>The nodes as points over the map's mesh, relative to the control.</summary>
-    protected static List<Vector3> JKJJMIKFLOD(List<GeoNode> nodes, OnlineMapsBuildings container)
+    protected static List<Vector3> GetLocalPoints(List<GeoNode> nodes, OnlineMapsBuildings container)
     {
         List<Vector3> points = new List<Vector3>(nodes.Count);
         OnlineMapsControlBaseDynamicMesh control = container.control;
@@ -58,7 +58,7 @@ public abstract partial class OnlineMapsBuildingBase : MonoBehaviour
     }
 
     /// <summary>The game object of a new building under the buildings' container.</summary>
-    public static GameObject HADKIKLBFIJ(OnlineMapsBuildings container, string id)
+    public static GameObject CreateGameObject(OnlineMapsBuildings container, string id)
     {
         GameObject go = new GameObject(id);
         go.transform.parent = container.transform;
@@ -66,7 +66,7 @@ public abstract partial class OnlineMapsBuildingBase : MonoBehaviour
     }
 
     /// <summary>Reads a height ("12", "12 m", "40'") into height; false if the tag holds none.</summary>
-    public static bool JODJGNLEFNC(string tag, ref float height)
+    public static bool GetHeightFromString(string tag, ref float height)
     {
         if (string.IsNullOrEmpty(tag)) return false;
         string t = tag.Trim().Replace(",", ".");

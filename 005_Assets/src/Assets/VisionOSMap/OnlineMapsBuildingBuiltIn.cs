@@ -39,21 +39,21 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
         {
             if ((tag2 == "dome" || tag2 == "pyramidal") && !string.IsNullOrEmpty(tag1))
             {
-                OnlineMapsBuildingBase.JODJGNLEFNC(tag1, ref roofHeight);
+                OnlineMapsBuildingBase.GetHeightFromString(tag1, ref roofHeight);
                 height = height - roofHeight;
                 roofShape = OnlineMapsBuildingBase.RoofShape.Dome;
             }
         }
         else if (!string.IsNullOrEmpty(tag1))
         {
-            OnlineMapsBuildingBase.JODJGNLEFNC(tag1, ref roofHeight);
+            OnlineMapsBuildingBase.GetHeightFromString(tag1, ref roofHeight);
             height = height - roofHeight;
             roofShape = OnlineMapsBuildingBase.RoofShape.Dome;
         }
         else if (!string.IsNullOrEmpty(tag3))
         {
             float oldh = height;
-            OnlineMapsBuildingBase.JODJGNLEFNC(tag3, ref height);
+            OnlineMapsBuildingBase.GetHeightFromString(tag3, ref height);
             roofHeight = oldh - height;
             roofShape = OnlineMapsBuildingBase.RoofShape.Dome;
         }
@@ -63,31 +63,31 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
     {
         float[] roofPoints = new float[baseVertices.Count * 2];
 
-        if (GIPJJMFNNIH == null) GIPJJMFNNIH = new List<Vector3>(baseVertices.Count);
-        else GIPJJMFNNIH.Clear();
+        if (roofVertices == null) roofVertices = new List<Vector3>(baseVertices.Count);
+        else roofVertices.Clear();
 
-        int points = CollectRoofVertices(baseVertices, GIPJJMFNNIH, roofPoints, height);
+        int points = CollectRoofVertices(baseVertices, roofVertices, roofPoints, height);
 
         try
         {
-            CreateHouseRoofTriangles(points, GIPJJMFNNIH, roofShape, roofPoints, height, roofHeight, ref HAPGGNDPKKF);
-            if (HAPGGNDPKKF.Count == 0)
+            CreateHouseRoofTriangles(points, roofVertices, roofShape, roofPoints, height, roofHeight, ref roofTriangles);
+            if (roofTriangles.Count == 0)
             {
                 BFIBACJPGII = true;
                 return;
             }
 
-            Vector3 normal = GIPJJMFNNIH[HAPGGNDPKKF[1]] - GIPJJMFNNIH[HAPGGNDPKKF[0]];
-            Vector3 cross = GIPJJMFNNIH[HAPGGNDPKKF[2]] - GIPJJMFNNIH[HAPGGNDPKKF[0]];
+            Vector3 normal = roofVertices[roofTriangles[1]] - roofVertices[roofTriangles[0]];
+            Vector3 cross = roofVertices[roofTriangles[2]] - roofVertices[roofTriangles[0]];
             Vector3 up = Vector3.Cross(normal, cross);
-            if (up.y < 0) HAPGGNDPKKF.Reverse();
+            if (up.y < 0) roofTriangles.Reverse();
 
             float minx = float.MaxValue, minz = float.MaxValue, maxx = float.MinValue, maxz = float.MinValue;
             int ectr;
             Vector3 ve;
-            for (ectr = 0; ectr < GIPJJMFNNIH.Count; ectr += 1)
+            for (ectr = 0; ectr < roofVertices.Count; ectr += 1)
             {
-                ve = GIPJJMFNNIH[ectr];
+                ve = roofVertices[ectr];
                 if (ve.x < minx) minx = ve.x;
                 if (ve.z < minz) minz = ve.z;
                 if (ve.x > maxx) maxx = ve.x;
@@ -97,23 +97,23 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
             float wh = maxx - minx;
             float lh = maxz - minz;
 
-            for (ectr = 0; ectr < GIPJJMFNNIH.Count; ectr += 1)
+            for (ectr = 0; ectr < roofVertices.Count; ectr += 1)
             {
-                Vector3 ve2 = GIPJJMFNNIH[ectr];
-                OnlineMapsBuildingBase.CDGJEEHIMIF.Add(new Vector2((ve2.x - minx) / wh, (ve2.z - minz) / lh));
+                Vector3 ve2 = roofVertices[ectr];
+                OnlineMapsBuildingBase.meshUVs.Add(new Vector2((ve2.x - minx) / wh, (ve2.z - minz) / lh));
             }
 
-            int cnt = OnlineMapsBuildingBase.PJGBPBDPDIN.Count;
-            for (ectr = 0; ectr < OnlineMapsBuildingBase.HAPGGNDPKKF.Count; ectr += 1)
+            int cnt = OnlineMapsBuildingBase.meshVertices.Count;
+            for (ectr = 0; ectr < OnlineMapsBuildingBase.roofTriangles.Count; ectr += 1)
             {
-                OnlineMapsBuildingBase.HAPGGNDPKKF[ectr] += cnt;
+                OnlineMapsBuildingBase.roofTriangles[ectr] += cnt;
             }
 
-            OnlineMapsBuildingBase.PJGBPBDPDIN.AddRange(GIPJJMFNNIH);
+            OnlineMapsBuildingBase.meshVertices.AddRange(roofVertices);
         }
         catch (Exception)
         {
-            Debug.Log(OnlineMapsBuildingBase.HAPGGNDPKKF.Count + "   " + OnlineMapsBuildingBase.GIPJJMFNNIH.Count);
+            Debug.Log(OnlineMapsBuildingBase.roofTriangles.Count + "   " + OnlineMapsBuildingBase.roofVertices.Count);
             BFIBACJPGII = true;
             throw;
         }
@@ -212,9 +212,9 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
 
     private void CreateHouseWallMesh(List<Vector3> baseVertices, float height, bool inverted)
     {
-        bool retidx = CreateHouseWallVertices(height, baseVertices, OnlineMapsBuildingBase.PJGBPBDPDIN, OnlineMapsBuildingBase.CDGJEEHIMIF);
+        bool retidx = CreateHouseWallVertices(height, baseVertices, OnlineMapsBuildingBase.meshVertices, OnlineMapsBuildingBase.meshUVs);
         if (inverted) retidx = !retidx;
-        SwitchIndices(OnlineMapsBuildingBase.PJGBPBDPDIN, retidx);
+        SwitchIndices(OnlineMapsBuildingBase.meshVertices, retidx);
     }
 
     private static void CreateHouseRoofDome(float height, List<Vector3> vertices, List<int> triangles)
@@ -247,7 +247,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
     /// <returns>Building GameObject</returns>
     public static OnlineMapsBuildingBase Create(OnlineMapsBuildings instance, Way way, Dictionary<string, GeoNode> nodes)
     {
-        if (FOPAFNKNMDG(way)) return null;
+        if (IsNotBuilding(way)) return null;
 
         if (usedNodes == null) usedNodes = new List<GeoNode>(32);
         else usedNodes.Clear();
@@ -255,7 +255,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
         way.FillNodesFromDict(nodes, usedNodes);
 
         if (instance.OnPrepareBuildingCreation != null) instance.OnPrepareBuildingCreation(way, usedNodes);
-        List<Vector3> nodeVectors = JKJJMIKFLOD(usedNodes, instance);
+        List<Vector3> nodeVectors = GetLocalPoints(usedNodes, instance);
 
         if (nodeVectors.Count < 3) return null;
         if (nodeVectors[0] == nodeVectors[nodeVectors.Count - 1]) nodeVectors.RemoveAt(nodeVectors.Count - 1);
@@ -310,8 +310,8 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
         OnlineMapsBuildingMaterial material = GetRandomMaterial(instance);
         Vector2 scale = Vector2.one;
 
-        if (OnlineMapsBuildingBase.MGFLEGLFPKG == null) OnlineMapsBuildingBase.MGFLEGLFPKG = Shader.Find("Diffuse");
-        GameObject buildingGO = OnlineMapsBuildingBase.HADKIKLBFIJ(instance, way.Id);
+        if (OnlineMapsBuildingBase.defaultShader == null) OnlineMapsBuildingBase.defaultShader = Shader.Find("Diffuse");
+        GameObject buildingGO = OnlineMapsBuildingBase.CreateGameObject(instance, way.Id);
         MeshRenderer renderer = buildingGO.AddComponent<MeshRenderer>();
         MeshFilter filter = buildingGO.AddComponent<MeshFilter>();
         OnlineMapsBuildingBuiltIn building = buildingGO.AddComponent<OnlineMapsBuildingBuiltIn>();
@@ -325,17 +325,17 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
         if (material != null)
         {
             if (material.wall != null) building.wallMaterial = Instantiate(material.wall);
-            else building.wallMaterial = new Material(OnlineMapsBuildingBase.MGFLEGLFPKG);
+            else building.wallMaterial = new Material(OnlineMapsBuildingBase.defaultShader);
             if (material.roof != null) building.roofMaterial = Instantiate(material.roof);
-            else building.roofMaterial = new Material(OnlineMapsBuildingBase.MGFLEGLFPKG);
+            else building.roofMaterial = new Material(OnlineMapsBuildingBase.defaultShader);
             scale = material.scale;
         }
         else
         {
-            if (OnlineMapsBuildingBase.AFHPBOGLMKH == null) OnlineMapsBuildingBase.AFHPBOGLMKH = new Material(OnlineMapsBuildingBase.MGFLEGLFPKG);
-            if (OnlineMapsBuildingBase.FHDLOGJOEDK == null) OnlineMapsBuildingBase.FHDLOGJOEDK = new Material(OnlineMapsBuildingBase.MGFLEGLFPKG);
-            building.wallMaterial = Instantiate(OnlineMapsBuildingBase.AFHPBOGLMKH);
-            building.roofMaterial = Instantiate(OnlineMapsBuildingBase.FHDLOGJOEDK);
+            if (OnlineMapsBuildingBase.defaultWallMaterial == null) OnlineMapsBuildingBase.defaultWallMaterial = new Material(OnlineMapsBuildingBase.defaultShader);
+            if (OnlineMapsBuildingBase.defaultRoofMaterial == null) OnlineMapsBuildingBase.defaultRoofMaterial = new Material(OnlineMapsBuildingBase.defaultShader);
+            building.wallMaterial = Instantiate(OnlineMapsBuildingBase.defaultWallMaterial);
+            building.roofMaterial = Instantiate(OnlineMapsBuildingBase.defaultRoofMaterial);
         }
 
         OnlineMapsBuildingBase.RoofShape roofShape = OnlineMapsBuildingBase.RoofShape.Flat;
@@ -373,14 +373,14 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
         int verticesLength = num + cnum;
         num = num * 3;
 
-        if (OnlineMapsBuildingBase.PJGBPBDPDIN == null) OnlineMapsBuildingBase.PJGBPBDPDIN = new List<Vector3>(verticesLength);
-        else OnlineMapsBuildingBase.PJGBPBDPDIN.Clear();
-        if (OnlineMapsBuildingBase.CDGJEEHIMIF == null) OnlineMapsBuildingBase.CDGJEEHIMIF = new List<Vector2>(verticesLength);
-        else OnlineMapsBuildingBase.CDGJEEHIMIF.Clear();
-        if (OnlineMapsBuildingBase.MEPNLAALCJE == null) OnlineMapsBuildingBase.MEPNLAALCJE = new List<int>(num);
-        else OnlineMapsBuildingBase.MEPNLAALCJE.Clear();
-        if (OnlineMapsBuildingBase.HAPGGNDPKKF == null) OnlineMapsBuildingBase.HAPGGNDPKKF = new List<int>();
-        else OnlineMapsBuildingBase.HAPGGNDPKKF.Clear();
+        if (OnlineMapsBuildingBase.meshVertices == null) OnlineMapsBuildingBase.meshVertices = new List<Vector3>(verticesLength);
+        else OnlineMapsBuildingBase.meshVertices.Clear();
+        if (OnlineMapsBuildingBase.meshUVs == null) OnlineMapsBuildingBase.meshUVs = new List<Vector2>(verticesLength);
+        else OnlineMapsBuildingBase.meshUVs.Clear();
+        if (OnlineMapsBuildingBase.wallTriangles == null) OnlineMapsBuildingBase.wallTriangles = new List<int>(num);
+        else OnlineMapsBuildingBase.wallTriangles.Clear();
+        if (OnlineMapsBuildingBase.roofTriangles == null) OnlineMapsBuildingBase.roofTriangles = new List<int>();
+        else OnlineMapsBuildingBase.roofTriangles.Clear();
 
         double tlx, tly, brx, bry;
         instance.map.buffer.HICEHNGIDLB(out tlx, out tly, out brx, out bry);
@@ -396,11 +396,11 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
             return null;
         }
 
-        building.buildingMesh.vertices = OnlineMapsBuildingBase.PJGBPBDPDIN.ToArray();
-        building.buildingMesh.uv = OnlineMapsBuildingBase.CDGJEEHIMIF.ToArray();
+        building.buildingMesh.vertices = OnlineMapsBuildingBase.meshVertices.ToArray();
+        building.buildingMesh.uv = OnlineMapsBuildingBase.meshUVs.ToArray();
         building.buildingMesh.subMeshCount = 2;
-        building.buildingMesh.SetTriangles(OnlineMapsBuildingBase.MEPNLAALCJE.ToArray(), 0);
-        building.buildingMesh.SetTriangles(OnlineMapsBuildingBase.HAPGGNDPKKF.ToArray(), 1);
+        building.buildingMesh.SetTriangles(OnlineMapsBuildingBase.wallTriangles.ToArray(), 0);
+        building.buildingMesh.SetTriangles(OnlineMapsBuildingBase.roofTriangles.ToArray(), 1);
         building.buildingMesh.RecalculateBounds();
         building.buildingMesh.RecalculateNormals();
 
@@ -420,7 +420,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
 
         if (!string.IsNullOrEmpty(tag))
         {
-            fallback = OnlineMapsBuildingBase.JODJGNLEFNC(tag, ref height);
+            fallback = OnlineMapsBuildingBase.GetHeightFromString(tag, ref height);
         }
         if (!fallback && instance.useHeightTag)
         {
@@ -439,7 +439,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
                 string tag2 = instance.useHeightTag ? way.NPEMPIGGFNK("min_height") : null;
                 if (!string.IsNullOrEmpty(tag2))
                 {
-                    OnlineMapsBuildingBase.JODJGNLEFNC(tag2, ref height);
+                    OnlineMapsBuildingBase.GetHeightFromString(tag2, ref height);
                 }
                 else height = UnityEngine.Random.Range(OnlineMapsBuildings.instance.levelsRange.min, OnlineMapsBuildings.instance.levelsRange.max) * OnlineMapsBuildings.instance.levelHeight;
             }
@@ -573,21 +573,21 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
 
             if (reversed)
             {
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p1);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p4);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p3);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p1);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p3);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p2);
+                OnlineMapsBuildingBase.wallTriangles.Add(p1);
+                OnlineMapsBuildingBase.wallTriangles.Add(p4);
+                OnlineMapsBuildingBase.wallTriangles.Add(p3);
+                OnlineMapsBuildingBase.wallTriangles.Add(p1);
+                OnlineMapsBuildingBase.wallTriangles.Add(p3);
+                OnlineMapsBuildingBase.wallTriangles.Add(p2);
             }
             else
             {
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p2);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p3);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p1);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p3);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p4);
-                OnlineMapsBuildingBase.MEPNLAALCJE.Add(p1);
+                OnlineMapsBuildingBase.wallTriangles.Add(p2);
+                OnlineMapsBuildingBase.wallTriangles.Add(p3);
+                OnlineMapsBuildingBase.wallTriangles.Add(p1);
+                OnlineMapsBuildingBase.wallTriangles.Add(p3);
+                OnlineMapsBuildingBase.wallTriangles.Add(p4);
+                OnlineMapsBuildingBase.wallTriangles.Add(p1);
             }
         }
     }
