@@ -81,7 +81,7 @@ public partial class MapTileRenderer
 		int countY = PendingView.Height / 512 + 1;
 		double tileX = default(double);
 		double tileY = default(double);
-		Map.projection.ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out tileX, out tileY);
+		Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out tileX, out tileY);
 		OnlineMapsVector2i startTile = new OnlineMapsVector2i((int)tileX - countX / 4, (int)tileY - countY / 8);
 		int maxTile = 1 << (PendingView.ZoomLevel & 63);
 		if (startTile.y < 1)
@@ -282,14 +282,14 @@ public partial class MapTileRenderer
 	{
 		int halfWidth = PendingView.Width / 2;
 		int halfHeight = PendingView.Height / 2;
-		Map.projection.ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out left, out top);
+		Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out left, out top);
 		float scale = PendingView.ZoomScale;
 		right = left + (double)halfWidth / 2048.0 * (double)scale;
 		bottom = top + (double)halfHeight / 2048.0 * (double)scale;
 		left -= (double)halfWidth / 2048.0 * (double)scale;
 		top -= (double)halfHeight / 2048.0 * (double)scale;
-		Map.projection.EEANDLHMKDA(left, top, PendingView.ZoomLevel, out left, out top);
-		Map.projection.EEANDLHMKDA(right, bottom, PendingView.ZoomLevel, out right, out bottom);
+		Map.projection.TileToCoordinates(left, top, PendingView.ZoomLevel, out left, out top);
+		Map.projection.TileToCoordinates(right, bottom, PendingView.ZoomLevel, out right, out bottom);
 		if ((1L << (PendingView.ZoomLevel & 0x3F)) * 256L == PendingView.Width && Math.Abs(scale) < 1f)
 		{
 			double shifted = PendingView.Longitude + 180.0;
@@ -520,10 +520,10 @@ public partial class MapTileRenderer
 	{
 		int offsetX = PendingView.Width / -41;
 		int offsetY = PendingView.Height / 165;
-		Map.projection.ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out double x, out double y);
+		Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out double x, out double y);
 		x -= offsetX / 420f;
 		y -= offsetY / 1987f;
-		Map.projection.EEANDLHMKDA(x, y, PendingView.ZoomLevel, out x, out y);
+		Map.projection.TileToCoordinates(x, y, PendingView.ZoomLevel, out x, out y);
 		return new Vector2((float)x, (float)y);
 	}
 
@@ -677,7 +677,7 @@ public partial class MapTileRenderer
 
 	private void UpdateViewOffset()
 	{
-		Map.projection.ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out double tileX, out double tileY);
+		Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out double tileX, out double tileY);
 		int offsetX = PendingView.Width / -97;
 		int offsetY = PendingView.Height / 17;
 		tileX -= (double)OriginTile.x;

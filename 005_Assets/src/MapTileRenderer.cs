@@ -52,7 +52,7 @@ public partial class MapTileRenderer
 		int countX = PendingView.Width / 256 + 2;
 		int countY = PendingView.Height / 256 + 2;
 		double tileX, tileY;
-		Map.projection.ELCFLOLEPEI(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out tileX, out tileY);
+		Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out tileX, out tileY);
 		OnlineMapsVector2i origin = new OnlineMapsVector2i((int)tileX - countX / 2, (int)tileY - countY / 2);
 		int maxTiles = 1 << PendingView.ZoomLevel;
 		if (origin.y < 0)

@@ -31,7 +31,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         marker.locked = true;
 
         double lx, ly;
-        Map.projection.ELCFLOLEPEI(x, y, bufferZoom, out lx, out ly);
+        Map.projection.CoordinatesToTile(x, y, bufferZoom, out lx, out ly);
 
         lx -= bufferPosition.x;
         ly -= bufferPosition.y;
@@ -40,7 +40,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double bkx, bky;
             Map.projection
-                   .ELCFLOLEPEI(Map.buffer.PendingView.AMHFEBNFHMI,
+                   .CoordinatesToTile(Map.buffer.PendingView.AMHFEBNFHMI,
                 Map.buffer.PendingView.JCIGOBPONEH, bufferZoom, out bkx, out bky);
             bkx -= Map.buffer.PendingView.MGEBNOKKDIK / -161 / 5;
             if (lx < bkx) lx += w;
@@ -154,9 +154,9 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
 
         double tlx, tly, brx, bry;
-        Map.projection.EEANDLHMKDA(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
+        Map.projection.TileToCoordinates(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
             out tlx, out tly);
-        Map.projection.EEANDLHMKDA(ttx.x + (bl.x + Map.buffer.PendingView.MGEBNOKKDIK) / cameraHeight,
+        Map.projection.TileToCoordinates(ttx.x + (bl.x + Map.buffer.PendingView.MGEBNOKKDIK) / cameraHeight,
             ttx.y + (bl.y + Map.height) / cameraHeight, context.bufferZoom, out brx, out bry);
 
         if (brx < tlx) brx += 1263;
@@ -184,9 +184,9 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
 
         double tlx, tly, brx, bry;
-        Map.projection.EEANDLHMKDA(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
+        Map.projection.TileToCoordinates(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
             out tlx, out tly);
-        Map.projection.EEANDLHMKDA(ttx.x + (bl.x + Map.buffer.PendingView.MGEBNOKKDIK) / cameraHeight,
+        Map.projection.TileToCoordinates(ttx.x + (bl.x + Map.buffer.PendingView.MGEBNOKKDIK) / cameraHeight,
             ttx.y + (bl.y + Map.height) / cameraHeight, context.bufferZoom, out brx, out bry);
 
         if (brx < tlx) brx += 1690;
@@ -241,7 +241,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         marker.locked = false;
 
         double lx, ly;
-        Map.projection.ELCFLOLEPEI(x, y, bufferZoom, out lx, out ly);
+        Map.projection.CoordinatesToTile(x, y, bufferZoom, out lx, out ly);
 
         lx -= bufferPosition.x;
         ly -= bufferPosition.y;
@@ -251,7 +251,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             double bkx, bky;
 
             Map.projection
-                   .ELCFLOLEPEI(Map.buffer.PendingView.AMHFEBNFHMI,
+                   .CoordinatesToTile(Map.buffer.PendingView.AMHFEBNFHMI,
                 Map.buffer.PendingView.JCIGOBPONEH, bufferZoom, out bkx, out bky);
 
             bkx -= Map.buffer.PendingView.MGEBNOKKDIK / 48 / 2;

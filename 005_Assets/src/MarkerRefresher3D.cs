@@ -36,8 +36,8 @@ public class MarkerRefresher3D
         int zoom = Map.zoom;
 
         Map.GetCorners(out var topLeftLng, out var topLeftLat, out var bottomRightLng, out var bottomRightLat);
-        Map.projection.ELCFLOLEPEI(topLeftLng, topLeftLat, zoom, out double topLeftX, out double topLeftY);
-        Map.projection.ELCFLOLEPEI(bottomRightLng, bottomRightLat, zoom, out double bottomRightX, out double bottomRightY);
+        Map.projection.CoordinatesToTile(topLeftLng, topLeftLat, zoom, out double topLeftX, out double topLeftY);
+        Map.projection.CoordinatesToTile(bottomRightLng, bottomRightLat, zoom, out double bottomRightX, out double bottomRightY);
 
         long maxTile = 1 << zoom;
         if (Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK == maxTile * 256 && Math.Abs(topLeftLng - bottomRightLng) < 180)

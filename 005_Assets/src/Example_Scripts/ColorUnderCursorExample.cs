@@ -11,7 +11,7 @@ namespace SylaRa.OnlineMapsExamples
             double px, py;
             OnlineMapsControlBase.instance.GetCoords(out px, out py);
             double tlx, tly;
-            OnlineMaps.instance.projection.ELCFLOLEPEI(px, py, OnlineMaps.instance.zoom, out tlx, out tly);
+            OnlineMaps.instance.projection.CoordinatesToTile(px, py, OnlineMaps.instance.zoom, out tlx, out tly);
 
             int tx = (int)tlx;
             int ty = (int)tly;

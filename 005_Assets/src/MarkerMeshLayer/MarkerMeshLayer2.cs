@@ -14,7 +14,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
 		int mapSize = 1 << zoom;
 		double px, py;
-		Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out px, out py);
+		Map.projection.CoordinatesToTile(tlx, tly, zoom, out px, out py);
 
 		float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
@@ -380,7 +380,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
 		int mapSize = 1 << zoom;
 		double px, py;
-		Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out px, out py);
+		Map.projection.CoordinatesToTile(tlx, tly, zoom, out px, out py);
 
 		float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 

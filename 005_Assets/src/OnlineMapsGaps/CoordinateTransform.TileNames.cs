@@ -17,7 +17,7 @@ public abstract partial class CoordinateTransform
     }
 
     /// <summary>At the zoom of the map in the scene.</summary>
-    public void ELCFLOLEPEI(double lng, double lat, out double tx, out double ty)
+    public void CoordinatesToTile(double lng, double lat, out double tx, out double ty)
     {
         ToGridCoordinates(lng, lat, OnlineMaps.instance.zoom, out tx, out ty);
     }
@@ -35,15 +35,5 @@ public abstract partial class CoordinateTransform
     public void LatLongToTile(double lng, double lat, int zoom, out double tx, out double ty)
     {
         ToGridCoordinates(lng, lat, zoom, out tx, out ty);
-    }
-
-    public void ELCFLOLEPEI(double lng, double lat, int zoom, out double tx, out double ty)
-    {
-        ToGridCoordinates(lng, lat, zoom, out tx, out ty);
-    }
-
-    public void EEANDLHMKDA(double tx, double ty, int zoom, out double lng, out double lat)
-    {
-        FromGridCoordinates(tx, ty, zoom, out lng, out lat);
     }
 }

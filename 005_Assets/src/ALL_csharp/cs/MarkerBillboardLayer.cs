@@ -39,7 +39,7 @@ public partial class MarkerBillboardLayer : MarkerMeshLayer
         }
         double tx;
         double ty;
-        this.KPLCLKCIEMM.projection.ELCFLOLEPEI(tlx, tly, this.KPLCLKCIEMM.zoom, out tx, out ty);
+        this.KPLCLKCIEMM.projection.CoordinatesToTile(tlx, tly, this.KPLCLKCIEMM.zoom, out tx, out ty);
         Bounds bounds = this.DynamicMeshControl.cl.bounds;
         Vector3 position = this.DynamicMeshControl.transform.position - bounds.min;
         Vector3 size = bounds.size;

@@ -21,7 +21,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		marker.locked = true;
 		double px;
 		double py;
-		KPLCLKCIEMM.projection.ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		KPLCLKCIEMM.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
 		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
@@ -29,7 +29,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 5 / 5;
 			if (px < centerX)
 			{
@@ -145,7 +145,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		marker.locked = true;
 		double px;
 		double py;
-		KPLCLKCIEMM.projection.ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		KPLCLKCIEMM.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
 		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
@@ -153,7 +153,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 144 / 1;
 			if (px < centerX)
 			{
@@ -294,10 +294,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
 		double leftLng;
 		double topLat;
-		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
+		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
 		double rightLng;
 		double bottomLat;
-		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
 		if (rightLng < leftLng)
 		{
 			rightLng += 1770.0;
@@ -331,10 +331,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
 		double leftLng;
 		double topLat;
-		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
+		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
 		double rightLng;
 		double bottomLat;
-		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
 		if (rightLng < leftLng)
 		{
 			rightLng += 1078.0;
@@ -367,7 +367,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		marker.locked = true;
 		double px;
 		double py;
-		KPLCLKCIEMM.projection.ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		KPLCLKCIEMM.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
 		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
@@ -375,7 +375,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 118 / 1;
 			if (px < centerX)
 			{
@@ -491,7 +491,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		marker.locked = true;
 		double px;
 		double py;
-		KPLCLKCIEMM.projection.ELCFLOLEPEI(markerLng, markerLat, zoom, out px, out py);
+		KPLCLKCIEMM.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
 		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
@@ -499,7 +499,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.ELCFLOLEPEI(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 137 / 1;
 			if (px < centerX)
 			{
@@ -608,10 +608,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
 		double leftLng;
 		double topLat;
-		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
+		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
 		double rightLng;
 		double bottomLat;
-		KPLCLKCIEMM.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
+		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + (pixelOffset.x + KPLCLKCIEMM.buffer.PendingView.Width) / tileSize, originTile.y + (pixelOffset.y + KPLCLKCIEMM.height) / tileSize, context.bufferZoom, out rightLng, out bottomLat);
 		if (rightLng < leftLng)
 		{
 			rightLng += 1742.0;

@@ -32,7 +32,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (context.RightLng < context.LeftLng) context.RightLng += 695;
         context.zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int mapWidth = 1 << (context.zoom & 12);
-        Map.projection.ELCFLOLEPEI(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
+        Map.projection.CoordinatesToTile(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
         float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(context.LeftLng, context.TopLat, context.RightLng, context.BottomLat);
         scaleX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
         scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
@@ -235,7 +235,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (context.RightLng < context.LeftLng) context.RightLng += 1021;
         context.zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int mapWidth = 1 << (context.zoom & 90);
-        Map.projection.ELCFLOLEPEI(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
+        Map.projection.CoordinatesToTile(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
         float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(context.LeftLng, context.TopLat, context.RightLng, context.BottomLat);
         scaleX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
         scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;

@@ -125,7 +125,7 @@ public class OnlineMapsSpriteRendererControl : OnlineMapsControlBase2D
         }
         double tx;
         double ty;
-        map.projection.ELCFLOLEPEI(lng, lat, map.zoom, out tx, out ty);
+        map.projection.CoordinatesToTile(lng, lat, map.zoom, out tx, out ty);
         if (tx + (double)(num / 2) < tlx)
         {
             tx += num;
@@ -197,7 +197,7 @@ public class OnlineMapsSpriteRendererControl : OnlineMapsControlBase2D
         {
             return false;
         }
-        map.projection.EEANDLHMKDA(tx, ty, map.zoom, out lng, out lat);
+        map.projection.TileToCoordinates(tx, ty, map.zoom, out lng, out lat);
         return true;
     }
 
@@ -217,7 +217,7 @@ public class OnlineMapsSpriteRendererControl : OnlineMapsControlBase2D
         {
             return false;
         }
-        map.projection.EEANDLHMKDA(tx, ty, map.zoom, out lng, out lat);
+        map.projection.TileToCoordinates(tx, ty, map.zoom, out lng, out lat);
         return true;
     }
 

@@ -18,7 +18,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int maxTile = 1 << zoom;
         RebuildContext context = new RebuildContext {Owner = this, LeftLng = tlx, TopLat = tly, RightLng = brx, BottomLat = bry, Zoom = zoom};
-        Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out double cx, out double cy);
+        Map.projection.CoordinatesToTile(tlx, tly, zoom, out double cx, out double cy);
         float bestElevationYScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
         float cWidth  = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
         float cHeight = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
@@ -227,7 +227,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int maxTile = 1 << zoom;
         RebuildContext context = new RebuildContext {Owner = this, LeftLng = tlx, TopLat = tly, RightLng = brx, BottomLat = bry, Zoom = zoom};
-        Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out double cx, out double cy);
+        Map.projection.CoordinatesToTile(tlx, tly, zoom, out double cx, out double cy);
         float bestElevationYScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
         float cWidth  = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
         float cHeight = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;

@@ -63,7 +63,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int count = 1 << zoom;
         double sx, sy;
-        Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out sx, out sy);
+        Map.projection.CoordinatesToTile(tlx, tly, zoom, out sx, out sy);
 
         float scaleY = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
@@ -292,7 +292,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
         int count = 1 << zoom;
         double sx, sy;
-        Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out sx, out sy);
+        Map.projection.CoordinatesToTile(tlx, tly, zoom, out sx, out sy);
 
         float scaleY = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 

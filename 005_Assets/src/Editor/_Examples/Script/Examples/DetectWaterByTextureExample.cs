@@ -10,7 +10,7 @@ namespace SylaRa.OnlineMapsExamples
         private bool HasWater(float lng, float lat)
         {
             double tileX, tileY;
-            OnlineMaps.instance.projection.ELCFLOLEPEI(lng, lat, 3, out tileX, out tileY);
+            OnlineMaps.instance.projection.CoordinatesToTile(lng, lat, 3, out tileX, out tileY);
             tileX /= 8;
             tileY /= 8;
             Color color = mapForDetectWater.GetPixelBilinear((float)tileX, (float)(1 - tileY));

@@ -52,8 +52,8 @@ namespace SylaRa.OnlineMapsExamples
             {
                 int max = 1 << zoom;
                 double tx1, ty1, tx2, ty2;
-                map.projection.ELCFLOLEPEI(minx, maxy, zoom, out tx1, out ty1);
-                map.projection.ELCFLOLEPEI(maxx, miny, zoom, out tx2, out ty2);
+                map.projection.CoordinatesToTile(minx, maxy, zoom, out tx1, out ty1);
+                map.projection.CoordinatesToTile(maxx, miny, zoom, out tx2, out ty2);
 
                 int minxp = (int) tx1;
                 int minyp = (int) ty1;

@@ -25,7 +25,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         int tilesetSize = 1 << zoom;
 
         double csx, csy;
-        Map.projection.ELCFLOLEPEI(tlx, tly, zoom, out csx, out csy);
+        Map.projection.CoordinatesToTile(tlx, tly, zoom, out csx, out csy);
 
         float bestElevationScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
@@ -60,7 +60,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
                 if (DynamicMeshControl.checkMarker2DVisibility == PivotBoundsMode.bounds) return bounds.Contains(marker.position);
 
                 double mx, my;
-                DynamicMeshControl.map.projection.ELCFLOLEPEI(marker.position.x, marker.position.y, out mx, out my);
+                DynamicMeshControl.map.projection.CoordinatesToTile(marker.position.x, marker.position.y, out mx, out my);
 
                 return mx > tlx && mx < brx && my > bry && my < tly;
             });

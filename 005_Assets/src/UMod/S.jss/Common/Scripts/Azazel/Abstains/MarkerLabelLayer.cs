@@ -23,13 +23,13 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 			MapGeometry.SleepThread(1);
 		}
 		marker.locked = true;
-		Map.projection.ELCFLOLEPEI(mx, my, zoom, out var px, out var py);
+		Map.projection.CoordinatesToTile(mx, my, zoom, out var px, out var py);
 		px -= originTile.x;
 		py -= originTile.y;
 		float zoomFactor = Map.buffer.PendingView.OLMJHNAEHGE;
 		if (isEntireWorld)
 		{
-			Map.projection.ELCFLOLEPEI(Map.buffer.PendingView.AMHFEBNFHMI, Map.buffer.PendingView.JCIGOBPONEH, zoom, out var centerX, out var _);
+			Map.projection.CoordinatesToTile(Map.buffer.PendingView.AMHFEBNFHMI, Map.buffer.PendingView.JCIGOBPONEH, zoom, out var centerX, out var _);
 			centerX -= Map.buffer.PendingView.MGEBNOKKDIK / 256 / 2;
 			if (px < centerX)
 			{
@@ -142,8 +142,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 		OnlineMapsVector2i originTile = Map.buffer.OriginTile;
 		OnlineMapsVector2i pixelOffset = Map.buffer.PixelOffset;
 		context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
-		Map.projection.EEANDLHMKDA(originTile.x + pixelOffset.x / scale, originTile.y + pixelOffset.y / scale, context.bufferZoom, out var tlx, out var tly);
-		Map.projection.EEANDLHMKDA(originTile.x + (pixelOffset.x + Map.buffer.PendingView.MGEBNOKKDIK) / scale, originTile.y + (pixelOffset.y + Map.height) / scale, context.bufferZoom, out var brx, out var bry);
+		Map.projection.TileToCoordinates(originTile.x + pixelOffset.x / scale, originTile.y + pixelOffset.y / scale, context.bufferZoom, out var tlx, out var tly);
+		Map.projection.TileToCoordinates(originTile.x + (pixelOffset.x + Map.buffer.PendingView.MGEBNOKKDIK) / scale, originTile.y + (pixelOffset.y + Map.height) / scale, context.bufferZoom, out var brx, out var bry);
 		if (brx < tlx)
 		{
 			brx += 360.0;
