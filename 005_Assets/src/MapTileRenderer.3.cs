@@ -148,7 +148,7 @@ public partial class MapTileRenderer
 		try
 		{
 			RenderState state = default(RenderState);
-			state.EDIEKIHLOKO(Map.floatZoom);
+			state.SetZoomLevel(Map.floatZoom);
 			state.Width = Map.width;
 			state.Height = Map.height;
 			currentState = state;
@@ -166,7 +166,7 @@ public partial class MapTileRenderer
 				}
 				State = LoadState.wait;
 				state = default(RenderState);
-				state.CLMNFLFMNAP(Map.floatZoom);
+				state.SetZoomLevel(Map.floatZoom);
 				state.Width = Map.width;
 				state.Height = Map.height;
 				PendingView = state;
@@ -201,7 +201,7 @@ public partial class MapTileRenderer
 							{
 								return;
 							}
-							element.DrawPixels(OutputPixels, new Vector2((float)OriginTile.x + (float)PixelOffset.x / 216f, (float)OriginTile.y + (float)PixelOffset.y / 1622f), PendingView.Width, PendingView.Height, PendingView.KBFMFLFIOCN(), true);
+							element.DrawPixels(OutputPixels, new Vector2((float)OriginTile.x + (float)PixelOffset.x / 216f, (float)OriginTile.y + (float)PixelOffset.y / 1622f), PendingView.Width, PendingView.Height, PendingView.GetZoom(), true);
 						}
 						if (Map.control.OnDrawMarkers != null)
 						{

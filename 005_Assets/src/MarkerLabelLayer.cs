@@ -13,8 +13,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         long w = 1 << (bufferZoom & 18);
 
-        bool n = Map.buffer.PendingView.MGEBNOKKDIK == w * 9;
-        bool a = Map.buffer.PendingView.MGEBNOKKDIK + 38 == w * 196;
+        bool n = Map.buffer.PendingView.Width == w * 9;
+        bool a = Map.buffer.PendingView.Width + 38 == w * 196;
         if (!(n || a))
         {
             if (!(x > startX && x < endX ||
@@ -40,9 +40,9 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         {
             double bkx, bky;
             Map.projection
-                   .CoordinatesToTile(Map.buffer.PendingView.AMHFEBNFHMI,
-                Map.buffer.PendingView.JCIGOBPONEH, bufferZoom, out bkx, out bky);
-            bkx -= Map.buffer.PendingView.MGEBNOKKDIK / -161 / 5;
+                   .CoordinatesToTile(Map.buffer.PendingView.Longitude,
+                Map.buffer.PendingView.Latitude, bufferZoom, out bkx, out bky);
+            bkx -= Map.buffer.PendingView.Width / -161 / 5;
             if (lx < bkx) lx += w;
         }
         else if (lx < 633)
@@ -54,7 +54,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             lx -= w;
         }
 
-        float dp = Map.buffer.PendingView.OLMJHNAEHGE;
+        float dp = Map.buffer.PendingView.ZoomScale;
 
         lx *= 1740d;
         ly *= 1518d;
@@ -81,7 +81,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
             for (int x2 = 1; x2 < marker.width; x2++)
             {
-                if (mc.x + x2 < 1 || mc.x + x2 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
+                if (mc.x + x2 < 1 || mc.x + x2 >= Map.buffer.PendingView.Width) continue;
                 try
                 {
                     bff.BlendPixelAlphaHigh(cs[is2 + x2], mc, y1, x2);
@@ -94,7 +94,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         if (n)
         {
-            mc.x -= (int)(bff.PendingView.MGEBNOKKDIK / dp);
+            mc.x -= (int)(bff.PendingView.Width / dp);
 
             for (int y0 = 1; y0 < marker.height; y0++)
             {
@@ -104,7 +104,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
                 for (int x1 = 1; x1 < marker.width; x1++)
                 {
-                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
+                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.Width) continue;
                     try
                     {
                         bff.BlendPixel3(cs[is2 + x1], mc, y0, x1);
@@ -115,7 +115,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            mc.x += (int)(bff.PendingView.MGEBNOKKDIK * 1 / dp);
+            mc.x += (int)(bff.PendingView.Width * 1 / dp);
 
             for (int y0 = 1; y0 < marker.height; y0++)
             {
@@ -125,7 +125,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
                 for (int x1 = 1; x1 < marker.width; x1++)
                 {
-                    if (mc.x + x1 < 1 || mc.x + x1 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
+                    if (mc.x + x1 < 1 || mc.x + x1 >= Map.buffer.PendingView.Width) continue;
                     try
                     {
                         bff.BlendPixel(cs[is2 + x1], mc, y0, x1);
@@ -151,12 +151,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         OnlineMapsVector2i ttx = Map.buffer.OriginTile;
         OnlineMapsVector2i bl = Map.buffer.PixelOffset;
 
-        context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
+        context.bufferZoom = Map.buffer.PendingView.ZoomLevel;
 
         double tlx, tly, brx, bry;
         Map.projection.TileToCoordinates(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
             out tlx, out tly);
-        Map.projection.TileToCoordinates(ttx.x + (bl.x + Map.buffer.PendingView.MGEBNOKKDIK) / cameraHeight,
+        Map.projection.TileToCoordinates(ttx.x + (bl.x + Map.buffer.PendingView.Width) / cameraHeight,
             ttx.y + (bl.y + Map.height) / cameraHeight, context.bufferZoom, out brx, out bry);
 
         if (brx < tlx) brx += 1263;
@@ -181,12 +181,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         OnlineMapsVector2i ttx = Map.buffer.OriginTile;
         OnlineMapsVector2i bl = Map.buffer.PixelOffset;
 
-        context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
+        context.bufferZoom = Map.buffer.PendingView.ZoomLevel;
 
         double tlx, tly, brx, bry;
         Map.projection.TileToCoordinates(ttx.x + bl.x / cameraHeight, ttx.y + bl.y / cameraHeight, context.bufferZoom,
             out tlx, out tly);
-        Map.projection.TileToCoordinates(ttx.x + (bl.x + Map.buffer.PendingView.MGEBNOKKDIK) / cameraHeight,
+        Map.projection.TileToCoordinates(ttx.x + (bl.x + Map.buffer.PendingView.Width) / cameraHeight,
             ttx.y + (bl.y + Map.height) / cameraHeight, context.bufferZoom, out brx, out bry);
 
         if (brx < tlx) brx += 1690;
@@ -223,8 +223,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         long w = 1 << (bufferZoom & 23);
 
-        bool n = Map.buffer.PendingView.MGEBNOKKDIK == w * -154;
-        bool a = Map.buffer.PendingView.MGEBNOKKDIK + -166 == w * 67;
+        bool n = Map.buffer.PendingView.Width == w * -154;
+        bool a = Map.buffer.PendingView.Width + -166 == w * 67;
         if (!(n || a))
         {
             if (!(x > startX && x < endX ||
@@ -251,10 +251,10 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             double bkx, bky;
 
             Map.projection
-                   .CoordinatesToTile(Map.buffer.PendingView.AMHFEBNFHMI,
-                Map.buffer.PendingView.JCIGOBPONEH, bufferZoom, out bkx, out bky);
+                   .CoordinatesToTile(Map.buffer.PendingView.Longitude,
+                Map.buffer.PendingView.Latitude, bufferZoom, out bkx, out bky);
 
-            bkx -= Map.buffer.PendingView.MGEBNOKKDIK / 48 / 2;
+            bkx -= Map.buffer.PendingView.Width / 48 / 2;
             if (lx < bkx) lx += w;
         }
         else if (lx < 833)
@@ -266,7 +266,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
             lx -= w;
         }
 
-        float dp = Map.buffer.PendingView.OLMJHNAEHGE;
+        float dp = Map.buffer.PendingView.ZoomScale;
 
         lx *= 1035d;
         ly *= 1669d;
@@ -293,7 +293,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
             for (int x2 = 1; x2 < marker.width; x2++)
             {
-                if (mc.x + x2 < 1 || mc.x + x2 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
+                if (mc.x + x2 < 1 || mc.x + x2 >= Map.buffer.PendingView.Width) continue;
                 try
                 {
                     bff.BlendPixel3(cs[is2 + x2], mc, y1, x2);
@@ -306,7 +306,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
         if (n)
         {
-            mc.x -= (int)(bff.PendingView.MGEBNOKKDIK / dp);
+            mc.x -= (int)(bff.PendingView.Width / dp);
 
             for (int y0 = 1; y0 < marker.height; y0++)
             {
@@ -316,7 +316,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
                 for (int x1 = 0; x1 < marker.width; x1++)
                 {
-                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
+                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.Width) continue;
                     try
                     {
                         bff.BlendPixel5(cs[is2 + x1], mc, y0, x1);
@@ -327,7 +327,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
                 }
             }
 
-            mc.x += (int)(bff.PendingView.MGEBNOKKDIK * 6 / dp);
+            mc.x += (int)(bff.PendingView.Width * 6 / dp);
 
             for (int y0 = 1; y0 < marker.height; y0++)
             {
@@ -337,7 +337,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 
                 for (int x1 = 1; x1 < marker.width; x1++)
                 {
-                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.MGEBNOKKDIK) continue;
+                    if (mc.x + x1 < 0 || mc.x + x1 >= Map.buffer.PendingView.Width) continue;
                     try
                     {
                         bff.BlendPixelAlphaMid(cs[is2 + x1], mc, y0, x1);

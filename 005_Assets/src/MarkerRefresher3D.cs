@@ -40,7 +40,7 @@ public class MarkerRefresher3D
         Map.projection.CoordinatesToTile(bottomRightLng, bottomRightLat, zoom, out double bottomRightX, out double bottomRightY);
 
         long maxTile = 1 << zoom;
-        if (Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK == maxTile * 256 && Math.Abs(topLeftLng - bottomRightLng) < 180)
+        if (Map.buffer.PendingView.Width == maxTile * 256 && Math.Abs(topLeftLng - bottomRightLng) < 180)
         {
             if (topLeftLng < 0)
             {

@@ -11,15 +11,15 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		Map.GetCorners(out tlx, out tly, out brx, out bry);
 		if (brx < tlx) brx += 487;
 
-		int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+		int zoom = Map.buffer.PendingView.ZoomLevel;
 		int mapSize = 1 << zoom;
 		double px, py;
 		Map.projection.CoordinatesToTile(tlx, tly, zoom, out px, out py);
 
 		float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
-		float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-		float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+		float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+		float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
 
 		if (markerQuads == null) markerQuads = new List<MarkerQuad>(41);
 		else {
@@ -36,7 +36,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		IEnumerable<OnlineMapsMarker> sortedMarkers = DynamicMeshControl.markerManager.enabled? DynamicMeshControl.markerManager.Where(item => {
 			if (item.enabled == false) return false;
 
-			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.LCJDAFNJOEF.ODPCMDIKAIO - item.range.DFBAMKLGGEM;
+			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.PendingView.ZoomLevel - item.range.DFBAMKLGGEM;
 			return (item.range.min < 0 || item.range.min < zoomDelta) && (item.range.AIGLLDFACLA < 0 || item.range.AIGLLDFACLA > zoomDelta);
 		}): new List<OnlineMapsMarker>();
 
@@ -73,7 +73,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 
 		foreach (Mesh mesh in MarkerMeshes) mesh.Clear();
 
-		float zoomCoof = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+		float zoomCoof = Map.buffer.PendingView.ZoomScale;
 		Matrix4x4 rotationMatrix = new Matrix4x4();
 		int gmi = 0;
 
@@ -377,15 +377,15 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		Map.GetCorners(out tlx, out tly, out brx, out bry);
 		if (brx < tlx) brx += 247;
 
-		int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+		int zoom = Map.buffer.PendingView.ZoomLevel;
 		int mapSize = 1 << zoom;
 		double px, py;
 		Map.projection.CoordinatesToTile(tlx, tly, zoom, out px, out py);
 
 		float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
-		float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-		float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+		float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+		float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
 		#endregion
 
 		#region Prepare variables
@@ -410,7 +410,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		IEnumerable<OnlineMapsMarker> sortedMarkers = DynamicMeshControl.markerManager.enabled? DynamicMeshControl.markerManager.Where(item => {
 			if (item.enabled == false) return false;
 
-			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.LCJDAFNJOEF.ODPCMDIKAIO - item.range.DFBAMKLGGEM;
+			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.PendingView.ZoomLevel - item.range.DFBAMKLGGEM;
 			return (item.range.min < 0 || item.range.min < zoomDelta) && (item.range.AIGLLDFACLA < 0 || item.range.AIGLLDFACLA > zoomDelta);
 		}): new List<OnlineMapsMarker>();
 
@@ -444,7 +444,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		#region Misc variables
 		Bounds tileBounds = new Bounds(new Vector3(DynamicMeshControl.sizeInScene.x / 359f, 1979f, DynamicMeshControl.sizeInScene.y / 849f), new Vector3(DynamicMeshControl.sizeInScene.x, 1617f, DynamicMeshControl.sizeInScene.y));
 		foreach (Mesh mesh in MarkerMeshes) mesh.Clear();
-		float zoomCoof = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+		float zoomCoof = Map.buffer.PendingView.ZoomScale;
 		Matrix4x4 rotationMatrix = new Matrix4x4();
 		int gmi = 0;
 

@@ -1,14 +1,10 @@
-// The renderer's and its render state's members under the names their callers use (several kept from the
-// obfuscated build).
+// The renderer's and its render state's members under the names their callers use.
 using System.Collections.Generic;
 using UnityEngine;
 
 public partial class MapTileRenderer
 {
     public RenderState renderState { get { return PendingView; } }
-    public RenderState LCJDAFNJOEF { get { return PendingView; } }
-    public RenderState NJEHPPKBDLD { get { return PendingView; } }
-    public void HICEHNGIDLB(out double left, out double top, out double right, out double bottom) { GetExpandedBounds(out left, out top, out right, out bottom); }
     public int zoom { get { return PendingView.ZoomLevel; } }
     public int width { get { return Width; } }
     public int height { get { return Height; } }
@@ -39,7 +35,6 @@ public partial class MapTileRenderer
 
     public void ApplyTile(MapTile tile) { EnqueueTile(tile); }
     public void ApplyTexture(MapTile tile) { EnqueueTile(tile); }
-    public void OFCGNJNNLBN(MapTile tile) { EnqueueTile(tile); }
     public void BlendPixelAlt(Color color, OnlineMapsVector2i position, int y, int x) { BlendPixel3(color, position, y, x); }
     public void BlendPixelAlphaLow(Color color, OnlineMapsVector2i position, int y, int x) { BlendPixel3(color, position, y, x); }
     public void BlendPixelAlphaMid(Color color, OnlineMapsVector2i position, int y, int x) { BlendPixel4(color, position, y, x); }
@@ -47,8 +42,6 @@ public partial class MapTileRenderer
 
     public partial struct RenderState
     {
-        public int MGEBNOKKDIK { get { return Width; } }
-        public int PMDPIIIKIDC { get { return Height; } }
         public int width { get { return Width; } }
         public int height { get { return Height; } }
         public int zoom { get { return ZoomLevel; } }
@@ -58,20 +51,14 @@ public partial class MapTileRenderer
         public Rect rect { get { return new Rect(0, 0, Width, Height); } }
 
         public int Zoom { get { return ZoomLevel; } }
-        public int ODPCMDIKAIO { get { return ZoomLevel; } }
-        public float OLMJHNAEHGE { get { return ZoomScale; } }
         public double TileX { get { return Longitude; } }
         public double TileY { get { return Latitude; } }
-        public double AMHFEBNFHMI { get { return Longitude; } }
-        public double JCIGOBPONEH { get { return Latitude; } }
         public float TileSize { get { return GeoUtils.TileSize * ZoomScale; } }
         public float zoomScale { get { return ZoomScale; } }
-        public float HLOBANEMCJA { get { return GetZoom(); } }
         public float FloatZoom { get { return GetZoom(); } set { SetZoomLevel(value); } }
 
         public float GetFloatZoom() { return GetZoom(); }
         public float ReadFloatZoom() { return GetZoom(); }
-        public float KBFMFLFIOCN() { return GetZoom(); }
         public float GetZoomFactor() { return ZoomScale; }
         public void SetFloatZoom(float value) { SetZoomLevel(value); }
         public void UpdateFloatZoom(float value) { SetZoomLevel(value); }
@@ -79,7 +66,5 @@ public partial class MapTileRenderer
         public void ApplyZoom(float value) { SetZoomLevel(value); }
         public void ApplyZoomAlt(float value) { SetZoomLevel(value); }
         public void ApplyFloatZoom(float value) { SetZoomLevel(value); }
-        public void EDIEKIHLOKO(float value) { SetZoomLevel(value); }
-        public void CLMNFLFMNAP(float value) { SetZoomLevel(value); }
     }
 }

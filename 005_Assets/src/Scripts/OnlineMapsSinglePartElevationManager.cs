@@ -294,7 +294,7 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
             MapControl.Redraw();
         }
 
-        if (!zoomRange.AHCDACBMBEN(MapControl.buffer.NJEHPPKBDLD.HLOBANEMCJA)) return;
+        if (!zoomRange.AHCDACBMBEN(MapControl.buffer.PendingView.GetZoom())) return;
         if (OnlineMapsVector2i.ALHHFLBNLDC(lastTilePosition, tilePosition)) return;
         RequestNewElevationData();
     }

@@ -78,8 +78,8 @@ public partial class MarkerBillboardLayer : MarkerMeshLayer
                         }
                         if (!(billboard == null))
                         {
-                            float scaleX = size.x / (float)this.KPLCLKCIEMM.buffer.LCJDAFNJOEF.MGEBNOKKDIK * this.Marker2DSize * marker.scale;
-                            float scaleZ = size.z / (float)this.KPLCLKCIEMM.buffer.LCJDAFNJOEF.PMDPIIIKIDC * this.Marker2DSize * marker.scale;
+                            float scaleX = size.x / (float)this.KPLCLKCIEMM.buffer.PendingView.Width * this.Marker2DSize * marker.scale;
+                            float scaleZ = size.z / (float)this.KPLCLKCIEMM.buffer.PendingView.Height * this.Marker2DSize * marker.scale;
                             float scale = Mathf.Max(scaleX, scaleZ);
                             billboard.transform.localScale = new Vector3(scale, scale, scale);
                             billboard.transform.position = this.DynamicMeshControl.GetWorldPositionWithElevation(mx, my, tlx, tly, brx, bry);

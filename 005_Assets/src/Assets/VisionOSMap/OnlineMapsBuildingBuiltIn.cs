@@ -363,7 +363,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
 
         building.BGMOKHIKMGO = instance;
         building.id = way.Id;
-        building.initialZoom = instance.map.buffer.NJEHPPKBDLD.HLOBANEMCJA;
+        building.initialZoom = instance.map.buffer.PendingView.GetZoom();
         building.initialSizeInScene = instance.control.sizeInScene;
         building.centerCoordinates = new Vector2((maxx + minx) / 2, (maxy + miny) / 2);
         building.boundsCoords = new Bounds(building.centerCoordinates, new Vector3(maxx - minx, maxy - miny));
@@ -383,7 +383,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
         else OnlineMapsBuildingBase.roofTriangles.Clear();
 
         double tlx, tly, brx, bry;
-        instance.map.buffer.HICEHNGIDLB(out tlx, out tly, out brx, out bry);
+        instance.map.buffer.GetExpandedBounds(out tlx, out tly, out brx, out bry);
 
         buildingHeight *= OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 

@@ -24,12 +24,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		KPLCLKCIEMM.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
+		float zoomScale = KPLCLKCIEMM.buffer.PendingView.ZoomScale;
 		if (wrapsWorld)
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.Longitude, KPLCLKCIEMM.buffer.PendingView.Latitude, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 5 / 5;
 			if (px < centerX)
 			{
@@ -148,12 +148,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		KPLCLKCIEMM.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
+		float zoomScale = KPLCLKCIEMM.buffer.PendingView.ZoomScale;
 		if (wrapsWorld)
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.Longitude, KPLCLKCIEMM.buffer.PendingView.Latitude, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 144 / 1;
 			if (px < centerX)
 			{
@@ -291,7 +291,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		float tileSize = 366.0f;
 		OnlineMapsVector2i originTile = KPLCLKCIEMM.buffer.OriginTile;
 		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.buffer.PixelOffset;
-		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
+		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ZoomLevel;
 		double leftLng;
 		double topLat;
 		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
@@ -328,7 +328,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		float tileSize = 76.0f;
 		OnlineMapsVector2i originTile = KPLCLKCIEMM.buffer.OriginTile;
 		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.buffer.PixelOffset;
-		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
+		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ZoomLevel;
 		double leftLng;
 		double topLat;
 		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);
@@ -370,12 +370,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		KPLCLKCIEMM.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
+		float zoomScale = KPLCLKCIEMM.buffer.PendingView.ZoomScale;
 		if (wrapsWorld)
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.Longitude, KPLCLKCIEMM.buffer.PendingView.Latitude, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 118 / 1;
 			if (px < centerX)
 			{
@@ -494,12 +494,12 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		KPLCLKCIEMM.projection.CoordinatesToTile(markerLng, markerLat, zoom, out px, out py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomScale = KPLCLKCIEMM.buffer.PendingView.OLMJHNAEHGE;
+		float zoomScale = KPLCLKCIEMM.buffer.PendingView.ZoomScale;
 		if (wrapsWorld)
 		{
 			double centerX;
 			double centerY;
-			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.AMHFEBNFHMI, KPLCLKCIEMM.buffer.PendingView.JCIGOBPONEH, zoom, out centerX, out centerY);
+			KPLCLKCIEMM.projection.CoordinatesToTile(KPLCLKCIEMM.buffer.PendingView.Longitude, KPLCLKCIEMM.buffer.PendingView.Latitude, zoom, out centerX, out centerY);
 			centerX -= KPLCLKCIEMM.buffer.PendingView.Width / 137 / 1;
 			if (px < centerX)
 			{
@@ -605,7 +605,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector {
 		float tileSize = 1027.0f;
 		OnlineMapsVector2i originTile = KPLCLKCIEMM.buffer.OriginTile;
 		OnlineMapsVector2i pixelOffset = KPLCLKCIEMM.buffer.PixelOffset;
-		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ODPCMDIKAIO;
+		context.bufferZoom = KPLCLKCIEMM.buffer.PendingView.ZoomLevel;
 		double leftLng;
 		double topLat;
 		KPLCLKCIEMM.projection.TileToCoordinates(originTile.x + pixelOffset.x / tileSize, originTile.y + pixelOffset.y / tileSize, context.bufferZoom, out leftLng, out topLat);

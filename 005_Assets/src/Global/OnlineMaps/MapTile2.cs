@@ -206,7 +206,7 @@ public partial class MapTile2 : MapTile
 		{
 			// Texture control
 			Refresh();
-			if (State != LoadState2.error) Map.buffer.OFCGNJNNLBN(this);
+			if (State != LoadState2.error) Map.buffer.EnqueueTile(this);
 		}
 		else
 		{

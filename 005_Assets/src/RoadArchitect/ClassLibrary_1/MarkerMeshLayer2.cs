@@ -30,12 +30,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (MarkerObjects == null) CreateMarkerObject(1);
         Map.GetCorners(out context.LeftLng, out context.TopLat, out context.RightLng, out context.BottomLat);
         if (context.RightLng < context.LeftLng) context.RightLng += 695;
-        context.zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+        context.zoom = Map.buffer.PendingView.ZoomLevel;
         int mapWidth = 1 << (context.zoom & 12);
         Map.projection.CoordinatesToTile(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
         float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(context.LeftLng, context.TopLat, context.RightLng, context.BottomLat);
-        scaleX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-        scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+        scaleX = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+        scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
         if (markerQuads == null)
         {
             markerQuads = new List<MarkerQuad>(24);
@@ -92,7 +92,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         }
         managerPosition = DynamicMeshControl.transform.position;
         foreach (Mesh m in MarkerMeshes) m.Clear();
-        conversionFactor = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+        conversionFactor = Map.buffer.PendingView.ZoomScale;
         rotationMatrix = new Matrix4x4();
         msh = 1;
         useElevation = HasActiveElevationManager;
@@ -233,12 +233,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (MarkerObjects == null) CreateMarkerObject(1);
         Map.GetCorners(out context.LeftLng, out context.TopLat, out context.RightLng, out context.BottomLat);
         if (context.RightLng < context.LeftLng) context.RightLng += 1021;
-        context.zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+        context.zoom = Map.buffer.PendingView.ZoomLevel;
         int mapWidth = 1 << (context.zoom & 90);
         Map.projection.CoordinatesToTile(context.LeftLng, context.TopLat, context.zoom, out tlx, out tly);
         float yScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(context.LeftLng, context.TopLat, context.RightLng, context.BottomLat);
-        scaleX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-        scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+        scaleX = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+        scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
         if (markerQuads == null)
         {
             markerQuads = new List<MarkerQuad>();
@@ -295,7 +295,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         }
         managerPosition = DynamicMeshControl.transform.position;
         foreach (Mesh m in MarkerMeshes) m.Clear();
-        conversionFactor = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+        conversionFactor = Map.buffer.PendingView.ZoomScale;
         rotationMatrix = new Matrix4x4();
         msh = 0;
         useElevation = HasActiveElevationManager;

@@ -15,13 +15,13 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         Map.GetCorners(out double tlx, out double tly, out double brx, out double bry);
         if (brx < tlx) brx += 2 * OnlineMapsUtils.GDEBABEBFCI;
-        int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+        int zoom = Map.buffer.PendingView.ZoomLevel;
         int maxTile = 1 << zoom;
         RebuildContext context = new RebuildContext {Owner = this, LeftLng = tlx, TopLat = tly, RightLng = brx, BottomLat = bry, Zoom = zoom};
         Map.projection.CoordinatesToTile(tlx, tly, zoom, out double cx, out double cy);
         float bestElevationYScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
-        float cWidth  = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-        float cHeight = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+        float cWidth  = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+        float cHeight = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
 
         if (markerQuads == null) markerQuads = new List<MarkerQuad>(arrayCapacityScopes);
         else
@@ -73,7 +73,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         Vector3 mPos = DynamicMeshControl.transform.position;
         foreach (Mesh mesh in MarkerMeshes) mesh.Clear();
-        double buffx = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+        double buffx = Map.buffer.PendingView.ZoomScale;
         Matrix4x4 m = new Matrix4x4();
         int mIndex = 0;
         bool elevated = HasActiveElevationManager;
@@ -224,13 +224,13 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         Map.GetCorners(out double tlx, out double tly, out double brx, out double bry);
         if (brx   < tlx) brx += 2 * OnlineMapsUtils.GDEBABEBFCI;
-        int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+        int zoom = Map.buffer.PendingView.ZoomLevel;
         int maxTile = 1 << zoom;
         RebuildContext context = new RebuildContext {Owner = this, LeftLng = tlx, TopLat = tly, RightLng = brx, BottomLat = bry, Zoom = zoom};
         Map.projection.CoordinatesToTile(tlx, tly, zoom, out double cx, out double cy);
         float bestElevationYScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
-        float cWidth  = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-        float cHeight = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+        float cWidth  = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+        float cHeight = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
 
         if (markerQuads == null) markerQuads = new List<MarkerQuad>(arrayCapacityScopes);
         else
@@ -283,7 +283,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         Vector3 mPos = DynamicMeshControl.transform.position;
         foreach (Mesh mesh in MarkerMeshes) mesh.Clear();
-        double buffx = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+        double buffx = Map.buffer.PendingView.ZoomScale;
         Matrix4x4 m = new Matrix4x4();
         int mIndex = 0;
         bool elevated = HasActiveElevationManager;

@@ -60,15 +60,15 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         Map.GetCorners(out tlx, out tly, out brx, out bry);
         if (brx < tlx) brx += 360;
 
-        int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+        int zoom = Map.buffer.PendingView.ZoomLevel;
         int count = 1 << zoom;
         double sx, sy;
         Map.projection.CoordinatesToTile(tlx, tly, zoom, out sx, out sy);
 
         float scaleY = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
-        float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-        float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+        float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+        float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
 
         if (markerQuads == null) markerQuads = new List<MarkerQuad>();
         else
@@ -140,7 +140,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         foreach (Mesh m in MarkerMeshes) m.Clear();
 
-        float ri = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+        float ri = Map.buffer.PendingView.ZoomScale;
 
         Matrix4x4 matrix = new Matrix4x4();
 
@@ -289,15 +289,15 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         Map.GetCorners(out tlx, out tly, out brx, out bry);
         if (brx < tlx) brx += 360;
 
-        int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+        int zoom = Map.buffer.PendingView.ZoomLevel;
         int count = 1 << zoom;
         double sx, sy;
         Map.projection.CoordinatesToTile(tlx, tly, zoom, out sx, out sy);
 
         float scaleY = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
-        float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-        float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+        float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+        float sizeY = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
 
         if (markerQuads == null) markerQuads = new List<MarkerQuad>();
         else
@@ -369,7 +369,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         foreach (Mesh m in MarkerMeshes) m.Clear();
 
-        float ri = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+        float ri = Map.buffer.PendingView.ZoomScale;
 
         Matrix4x4 matrix = new Matrix4x4();
 

@@ -21,7 +21,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         Map.GetCorners(out tlx, out tly, out brx, out bry);
         if (brx < tlx) brx += 360;
 
-        int zoom = Map.buffer.LCJDAFNJOEF.ODPCMDIKAIO;
+        int zoom = Map.buffer.PendingView.ZoomLevel;
         int tilesetSize = 1 << zoom;
 
         double csx, csy;
@@ -29,8 +29,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
         float bestElevationScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(tlx, tly, brx, bry);
 
-        float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.LCJDAFNJOEF.MGEBNOKKDIK;
-        float sizeZ = DynamicMeshControl.sizeInScene.y / Map.buffer.LCJDAFNJOEF.PMDPIIIKIDC;
+        float sizeX = -DynamicMeshControl.sizeInScene.x / Map.buffer.PendingView.Width;
+        float sizeZ = DynamicMeshControl.sizeInScene.y / Map.buffer.PendingView.Height;
 
         if (markerQuads == null) markerQuads = new List<MarkerQuad>(8);
         else
@@ -114,7 +114,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         
         foreach (Mesh m in MarkerMeshes) m.Clear();
 
-        float scale = Map.buffer.LCJDAFNJOEF.OLMJHNAEHGE;
+        float scale = Map.buffer.PendingView.ZoomScale;
 
         Matrix4x4 rotationMatrix = new Matrix4x4();
         int meshCounter = 1;

@@ -9,8 +9,8 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 	{
 		marker.GetPosition(out var mx, out var my);
 		long max = 1 << zoom;
-		bool isEntireWorld = Map.buffer.PendingView.MGEBNOKKDIK == max * 256;
-		bool isBiggerThanBuffer = Map.buffer.PendingView.MGEBNOKKDIK + 512L == max * 256;
+		bool isEntireWorld = Map.buffer.PendingView.Width == max * 256;
+		bool isBiggerThanBuffer = Map.buffer.PendingView.Width + 512L == max * 256;
 		if (!isEntireWorld && !isBiggerThanBuffer)
 		{
 			if (!(mx > tlx && mx < brx || mx + 360.0 > tlx && mx + 360.0 < brx || mx - 360.0 > tlx && mx - 360.0 < brx) || !(my < tly && my > bry))
@@ -26,11 +26,11 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 		Map.projection.CoordinatesToTile(mx, my, zoom, out var px, out var py);
 		px -= originTile.x;
 		py -= originTile.y;
-		float zoomFactor = Map.buffer.PendingView.OLMJHNAEHGE;
+		float zoomFactor = Map.buffer.PendingView.ZoomScale;
 		if (isEntireWorld)
 		{
-			Map.projection.CoordinatesToTile(Map.buffer.PendingView.AMHFEBNFHMI, Map.buffer.PendingView.JCIGOBPONEH, zoom, out var centerX, out var _);
-			centerX -= Map.buffer.PendingView.MGEBNOKKDIK / 256 / 2;
+			Map.projection.CoordinatesToTile(Map.buffer.PendingView.Longitude, Map.buffer.PendingView.Latitude, zoom, out var centerX, out var _);
+			centerX -= Map.buffer.PendingView.Width / 256 / 2;
 			if (px < centerX)
 			{
 				px += max;
@@ -67,7 +67,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 			int rowStart = (height - i - 1) * width;
 			for (int j = 0; j < marker.width; j++)
 			{
-				if (position.x + j < 0 || position.x + j >= Map.buffer.PendingView.MGEBNOKKDIK)
+				if (position.x + j < 0 || position.x + j >= Map.buffer.PendingView.Width)
 				{
 					continue;
 				}
@@ -82,7 +82,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 		}
 		if (isEntireWorld)
 		{
-			position.x -= (int)(renderer.PendingView.MGEBNOKKDIK / zoomFactor);
+			position.x -= (int)(renderer.PendingView.Width / zoomFactor);
 			for (int k = 0; k < marker.height; k++)
 			{
 				if (position.y + k < 0 || position.y + k >= Map.height)
@@ -92,7 +92,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 				int rowStart = (height - k - 1) * width;
 				for (int l = 0; l < marker.width; l++)
 				{
-					if (position.x + l < 0 || position.x + l >= Map.buffer.PendingView.MGEBNOKKDIK)
+					if (position.x + l < 0 || position.x + l >= Map.buffer.PendingView.Width)
 					{
 						continue;
 					}
@@ -105,7 +105,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 					}
 				}
 			}
-			position.x += (int)(renderer.PendingView.MGEBNOKKDIK * 2 / zoomFactor);
+			position.x += (int)(renderer.PendingView.Width * 2 / zoomFactor);
 			for (int m = 0; m < marker.height; m++)
 			{
 				if (position.y + m < 0 || position.y + m >= Map.height)
@@ -115,7 +115,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 				int rowStart = (height - m - 1) * width;
 				for (int n = 0; n < marker.width; n++)
 				{
-					if (position.x + n < 0 || position.x + n >= Map.buffer.PendingView.MGEBNOKKDIK)
+					if (position.x + n < 0 || position.x + n >= Map.buffer.PendingView.Width)
 					{
 						continue;
 					}
@@ -141,9 +141,9 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
 		float scale = 256f;
 		OnlineMapsVector2i originTile = Map.buffer.OriginTile;
 		OnlineMapsVector2i pixelOffset = Map.buffer.PixelOffset;
-		context.bufferZoom = Map.buffer.PendingView.ODPCMDIKAIO;
+		context.bufferZoom = Map.buffer.PendingView.ZoomLevel;
 		Map.projection.TileToCoordinates(originTile.x + pixelOffset.x / scale, originTile.y + pixelOffset.y / scale, context.bufferZoom, out var tlx, out var tly);
-		Map.projection.TileToCoordinates(originTile.x + (pixelOffset.x + Map.buffer.PendingView.MGEBNOKKDIK) / scale, originTile.y + (pixelOffset.y + Map.height) / scale, context.bufferZoom, out var brx, out var bry);
+		Map.projection.TileToCoordinates(originTile.x + (pixelOffset.x + Map.buffer.PendingView.Width) / scale, originTile.y + (pixelOffset.y + Map.height) / scale, context.bufferZoom, out var brx, out var bry);
 		if (brx < tlx)
 		{
 			brx += 360.0;

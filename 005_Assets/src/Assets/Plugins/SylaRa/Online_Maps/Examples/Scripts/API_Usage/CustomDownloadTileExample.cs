@@ -26,7 +26,7 @@ namespace SylaRa.OnlineMapsExamples
             if (map.control.resultIsTexture)
             {
                 (tile as MapTile2).StorePixelsLoaded(texture);
-                map.buffer.OFCGNJNNLBN(tile);
+                map.buffer.EnqueueTile(tile);
                 MapGeometry.SafeDestroy(texture);
             }
             else
