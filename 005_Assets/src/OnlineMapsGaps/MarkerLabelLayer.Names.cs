@@ -1,12 +1,9 @@
-// The marker buffer drawer's members under the names its fragments use: its map under the obfuscated build's name,
-// the cache of its sort key selector (the compiler's lambda cache, which the fragments name MarkerSortHelper), and its
-// drawing steps.
+// The marker buffer drawer's members under the names its fragments use: the cache of its sort key selector (the
+// compiler's lambda cache, which the fragments name MarkerSortHelper), and its drawing steps.
 using System;
 
 public partial class MarkerLabelLayer
 {
-    private OnlineMaps KPLCLKCIEMM { get { return Map; } }
-
     private sealed partial class MarkerSortHelper
     {
         public static readonly MarkerSortHelper SharedInstance = new MarkerSortHelper();

@@ -6,7 +6,7 @@ public partial class MarkerBillboardLayer : MarkerMeshLayer
     public MarkerBillboardLayer(OnlineMapsControlBaseDynamicMesh control)
     {
         this.DynamicMeshControl = control;
-        this.KPLCLKCIEMM = control.map;
+        this.Map = control.map;
         control.OnDrawMarkers += this.DrawMarkers;
     }
 
@@ -32,14 +32,14 @@ public partial class MarkerBillboardLayer : MarkerMeshLayer
         double tly;
         double brx;
         double bry;
-        this.KPLCLKCIEMM.GetCorners(out tlx, out tly, out brx, out bry);
+        this.Map.GetCorners(out tlx, out tly, out brx, out bry);
         if (brx < tlx)
         {
             brx += 360.0;
         }
         double tx;
         double ty;
-        this.KPLCLKCIEMM.projection.CoordinatesToTile(tlx, tly, this.KPLCLKCIEMM.zoom, out tx, out ty);
+        this.Map.projection.CoordinatesToTile(tlx, tly, this.Map.zoom, out tx, out ty);
         Bounds bounds = this.DynamicMeshControl.cl.bounds;
         Vector3 position = this.DynamicMeshControl.transform.position - bounds.min;
         Vector3 size = bounds.size;
@@ -54,7 +54,7 @@ public partial class MarkerBillboardLayer : MarkerMeshLayer
         }
         foreach (OnlineMapsMarker marker in this.DynamicMeshControl.markerManager)
         {
-            if (marker.enabled && marker.range.AHCDACBMBEN(this.KPLCLKCIEMM.zoom))
+            if (marker.enabled && marker.range.AHCDACBMBEN(this.Map.zoom))
             {
                 double mx;
                 double my;
@@ -78,8 +78,8 @@ public partial class MarkerBillboardLayer : MarkerMeshLayer
                         }
                         if (!(billboard == null))
                         {
-                            float scaleX = size.x / (float)this.KPLCLKCIEMM.buffer.PendingView.Width * this.Marker2DSize * marker.scale;
-                            float scaleZ = size.z / (float)this.KPLCLKCIEMM.buffer.PendingView.Height * this.Marker2DSize * marker.scale;
+                            float scaleX = size.x / (float)this.Map.buffer.PendingView.Width * this.Marker2DSize * marker.scale;
+                            float scaleZ = size.z / (float)this.Map.buffer.PendingView.Height * this.Marker2DSize * marker.scale;
                             float scale = Mathf.Max(scaleX, scaleZ);
                             billboard.transform.localScale = new Vector3(scale, scale, scale);
                             billboard.transform.position = this.DynamicMeshControl.GetWorldPositionWithElevation(mx, my, tlx, tly, brx, bry);
