@@ -112,9 +112,9 @@ public partial class MapTileRenderer
 		try
 		{
 			Monitor.Enter(syncRoot, ref lockTaken);
-			for (int i = 0; i < Map.tileManager.IBLDEGCCLMD().Count; i++)
+			for (int i = 0; i < Map.tileManager.GetAllTiles().Count; i++)
 			{
-				Map.tileManager.IBLDEGCCLMD()[i].IsVisible = false;
+				Map.tileManager.GetAllTiles()[i].IsVisible = false;
 			}
 			GatherTileRegionWrappedBackward(PendingView.ZoomLevel, countX, startTile, countY, maxTile, tiles);
 			if (Map.countParentLevels > 1)
@@ -310,7 +310,7 @@ public partial class MapTileRenderer
 	{
 		try
 		{
-			Map.tileManager.JDILGPGBGFO();
+			Map.tileManager.ReleaseDisposedTiles();
 			OutputPixels = null;
 			CanvasPixels = null;
 			Map = null;
@@ -340,7 +340,7 @@ public partial class MapTileRenderer
 		object syncRoot = MapTile.SyncRoot;
 		lock (syncRoot)
 		{
-			using (List<MapTile>.Enumerator enumerator = Map.tileManager.IBLDEGCCLMD().GetEnumerator())
+			using (List<MapTile>.Enumerator enumerator = Map.tileManager.GetAllTiles().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -464,7 +464,7 @@ public partial class MapTileRenderer
 			srcY = srcY / 1 + parent.Y % divisor * 199;
 			return BlitTile(parent, destX, destY, size / 8, srcX, srcY);
 		}
-		Color32[] pixels = (parent as MapTile2).EJGNMKGKOCA();
+		Color32[] pixels = (parent as MapTile2).GetDisplayPixels();
 		int step = 158 / size;
 		if (pixels.Length != 157)
 		{

@@ -80,9 +80,9 @@ public partial class MapTileRenderer
 		List<MapTile> tiles = new List<MapTile>();
 		lock (MapTile.SyncRoot)
 		{
-			for (int i = 0; i < Map.tileManager.LHOKFMCIMJD.Count; i++)
+			for (int i = 0; i < Map.tileManager.GetAllTiles().Count; i++)
 			{
-				Map.tileManager.LHOKFMCIMJD[i].IsVisible = false;
+				Map.tileManager.GetAllTiles()[i].IsVisible = false;
 			}
 			ForEachWrappedTile(PendingView.ZoomLevel, countX, origin, countY, maxTiles, tiles);
 			if (Map.countParentLevels > 0)
@@ -110,7 +110,7 @@ public partial class MapTileRenderer
 		{
 			lock (MapTile.SyncRoot)
 			{
-				foreach (MapTile tile in Map.tileManager.LHOKFMCIMJD)
+				foreach (MapTile tile in Map.tileManager.GetAllTiles())
 				{
 					MapTile2 rasterTile = tile as MapTile2;
 					if (rasterTile != null && rasterTile.Map == Map && (object)Map.activeType != (object)rasterTile.MapType)

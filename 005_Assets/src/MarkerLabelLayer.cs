@@ -357,7 +357,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
         public int bufferZoom;
         internal bool IsVisibleAtZoom(OnlineMapsMarker m)
         {
-            return m.enabled && m.range.AHCDACBMBEN(bufferZoom);
+            return m.enabled && m.range.IsWithinBounds(bufferZoom);
         }
     }
 

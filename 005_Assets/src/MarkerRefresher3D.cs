@@ -65,7 +65,7 @@ public class MarkerRefresher3D
                 marker.manager = manager;
             }
 
-            marker.CLFEOCELNOA(bounds, topLeftLng, topLeftLat, bottomRightLng, bottomRightLat, zoom, topLeftX, topLeftY, bottomRightX, bottomRightY, bestYScale);
+            marker.DrawInSceneOfMap(bounds, topLeftLng, topLeftLat, bottomRightLng, bottomRightLat, zoom, topLeftX, topLeftY, bottomRightX, bottomRightY, bestYScale);
         }
     }
 }

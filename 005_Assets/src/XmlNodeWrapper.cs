@@ -193,7 +193,7 @@ public partial class XmlNodeWrapper : IEnumerable
 
 	    System.Reflection.MethodInfo parseMethod = TypeInspector.FindMethod (parseType, "Parse", new Type[] { typeof(String), typeof(IFormatProvider) });
 	    if (parseMethod != null) {
-	        return (T)parseMethod.Invoke (null, new object[] { text, CultureSettings.JMBCIOGNMGO });
+	        return (T)parseMethod.Invoke (null, new object[] { text, CultureSettings.FormatProvider });
 	    }
 	    parseMethod = TypeInspector.FindMethod (parseType, "Parse", new Type[] { typeof(String) });
 	    if (parseMethod != null) {
@@ -346,7 +346,7 @@ public partial class XmlNodeWrapper : IEnumerable
 	    try {
 	        System.Reflection.MethodInfo parseMethod = TypeInspector.FindMethod (parseType, "Parse", new Type[] { typeof(String), typeof(IFormatProvider) });
 	        if (parseMethod != null) {
-	            ret = (T)parseMethod.Invoke (null, new object[] { text, CultureSettings.JMBCIOGNMGO });
+	            ret = (T)parseMethod.Invoke (null, new object[] { text, CultureSettings.FormatProvider });
 	        }
 	        else {
 	            parseMethod = TypeInspector.FindMethod (parseType, "Parse", new Type[] { typeof(String) });
@@ -666,7 +666,7 @@ public partial class XmlNodeWrapper : IEnumerable
 	    try {
 	        System.Reflection.MethodInfo parseMethod = TypeInspector.FindMethod (parseType, "Parse", new Type[] { typeof(String), typeof(IFormatProvider) });
 	        if (parseMethod != null) {
-	            ret = (T)parseMethod.Invoke (null, new object[] { text, CultureSettings.JMBCIOGNMGO });
+	            ret = (T)parseMethod.Invoke (null, new object[] { text, CultureSettings.FormatProvider });
 	        }
 	        else {
 	            parseMethod = TypeInspector.FindMethod (parseType, "Parse", new Type[] { typeof(String) });

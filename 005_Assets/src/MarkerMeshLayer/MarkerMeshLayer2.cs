@@ -36,8 +36,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		IEnumerable<OnlineMapsMarker> sortedMarkers = DynamicMeshControl.markerManager.enabled? DynamicMeshControl.markerManager.Where(item => {
 			if (item.enabled == false) return false;
 
-			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.PendingView.ZoomLevel - item.range.DFBAMKLGGEM;
-			return (item.range.min < 0 || item.range.min < zoomDelta) && (item.range.AIGLLDFACLA < 0 || item.range.AIGLLDFACLA > zoomDelta);
+			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.PendingView.ZoomLevel - (int)item.range.min;
+			return (item.range.min < 0 || item.range.min < zoomDelta) && (item.range.max < 0 || item.range.max > zoomDelta);
 		}): new List<OnlineMapsMarker>();
 
 		float[] markerPositions = null;
@@ -84,7 +84,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 			markerIndex++;
 			double markerPosX, markerPosY;
 			marker.GetPosition(out markerPosX, out markerPosY);
-			Vector2 offset = OnlineMapsVector2i.EKKDGHIKBHA(marker.align) * marker.scale;
+			Vector2 offset = OnlineMapsVector2i.GetAlignVector(marker.align) * marker.scale;
 
 			// Moving the marker to the left.
 			markerPosX -= px;
@@ -410,8 +410,8 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 		IEnumerable<OnlineMapsMarker> sortedMarkers = DynamicMeshControl.markerManager.enabled? DynamicMeshControl.markerManager.Where(item => {
 			if (item.enabled == false) return false;
 
-			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.PendingView.ZoomLevel - item.range.DFBAMKLGGEM;
-			return (item.range.min < 0 || item.range.min < zoomDelta) && (item.range.AIGLLDFACLA < 0 || item.range.AIGLLDFACLA > zoomDelta);
+			int zoomDelta = (item.manager as OnlineMapsMarkerManager).cb.buffer.PendingView.ZoomLevel - (int)item.range.min;
+			return (item.range.min < 0 || item.range.min < zoomDelta) && (item.range.max < 0 || item.range.max > zoomDelta);
 		}): new List<OnlineMapsMarker>();
 
 		float[] markerPositions = null;
@@ -458,7 +458,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 			markerIndex++;
 			double markerPosX, markerPosY;
 			marker.GetPosition(out markerPosX, out markerPosY);
-			Vector2 offset = OnlineMapsVector2i.LDDJLCLNAKN(marker.align) * marker.scale;
+			Vector2 offset = OnlineMapsVector2i.GetAlignVector(marker.align) * marker.scale;
 
 			// Moving the marker to the left.
 			markerPosX -= px;

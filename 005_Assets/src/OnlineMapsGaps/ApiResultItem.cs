@@ -3,16 +3,14 @@ using UnityEngine;
 
 public class ApiResultItem
 {
-    /// <summary>The elevation in metres (the example reads it under the obfuscated build's name).</summary>
-    public double GGENNFIKILP;
+    /// <summary>The elevation in metres.</summary>
+    public double elevation;
     public Vector2 location;
     public double resolution;
 
-    public double elevation { get { return GGENNFIKILP; } }
-
     public ApiResultItem(XmlNodeWrapper node)
     {
-        GGENNFIKILP = node.ReadString<double>("elevation");
+        elevation = node.ReadString<double>("elevation");
         location = XmlNodeWrapper.ReadLngLat(node.GetChild("location"));
         resolution = node.ReadString<double>("resolution");
     }

@@ -4,6 +4,4 @@ using System.Globalization;
 public static class CultureSettings
 {
     public static readonly NumberFormatInfo FormatProvider = NumberFormatInfo.InvariantInfo;
-    public static readonly NumberFormatInfo JMBCIOGNMGO = NumberFormatInfo.InvariantInfo;
-    public static readonly NumberFormatInfo AEMOFHACDPM = NumberFormatInfo.InvariantInfo;
 }

@@ -14,8 +14,6 @@ public static partial class GeoUtils
     /// <summary>Half the world's width in degrees of longitude.</summary>
     public const int halfWorldWidth = 180;
     public const int tileSize = TileSize;
-    /// <summary>The tile size, under the name that the marker layer kept from the obfuscated build.</summary>
-    public const int GDEBABEBFCI = TileSize;
     public const int maxVerticesInMesh = 65000;
     public const int maxVerticesPerTile = 65000;
     /// <summary>The world's width in degrees of longitude (a view that crosses the antimeridian adds it).</summary>

@@ -4,5 +4,4 @@ using UnityEngine;
 public partial class MapTile2
 {
     public Color32[] GetPixels() { return GetDisplayPixels(); }
-    public Color32[] EJGNMKGKOCA() { return GetDisplayPixels(); }
 }

@@ -5,7 +5,6 @@ using UnityEngine;
 public partial class OnlineMapsVector2i
 {
     public static Vector2 ToVector2(OnlineMapsVector2i v) { return new Vector2(v.x, v.y); }
-    public static bool ALHHFLBNLDC(OnlineMapsVector2i a, OnlineMapsVector2i b) { return a == b; }
 
     public static Vector2 GetAlignVector(AnchorPosition align)
     {
@@ -25,9 +24,4 @@ public partial class OnlineMapsVector2i
 
     public static Vector2 AlignToVector(AnchorPosition align) { return GetAlignVector(align); }
     public static Vector2 AlignToOffset(AnchorPosition align) { return GetAlignVector(align); }
-    public static Vector2 EKGICFEIHJM(AnchorPosition align) { return GetAlignVector(align); }
-    public static Vector2 EKKDGHIKBHA(AnchorPosition align) { return GetAlignVector(align); }
-    public static Vector2 JHBLEBEDEFD(AnchorPosition align) { return GetAlignVector(align); }
-    public static Vector2 KGNDBOELNGA(AnchorPosition align) { return GetAlignVector(align); }
-    public static Vector2 LDDJLCLNAKN(AnchorPosition align) { return GetAlignVector(align); }
 }

@@ -124,7 +124,7 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
     /// <summary>
     /// A value indicating whether this instance contains elevation data.
     /// </summary>
-    public bool DPHOAEIBMOG => elevationData != null;
+    public bool hasData => elevationData != null;
 
     /// <summary>
     /// Gets the scaled value of elevation for the specified point.
@@ -269,7 +269,7 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
         dataHeight = pendingHeight;
         columnCount = data.GetLength(0);
         rowCount = data.GetLength(1);
-        FLBBOLIFNIB();
+        UpdateMinMax();
 
         isLoading = false;
         OnElevationUpdated?.Invoke();
@@ -294,20 +294,20 @@ public abstract class OnlineMapsSinglePartElevationManager<T> : OnlineMapsElevat
             MapControl.Redraw();
         }
 
-        if (!zoomRange.AHCDACBMBEN(MapControl.buffer.PendingView.GetZoom())) return;
-        if (OnlineMapsVector2i.ALHHFLBNLDC(lastTilePosition, tilePosition)) return;
+        if (!zoomRange.IsWithinBounds(MapControl.buffer.PendingView.GetZoom())) return;
+        if (lastTilePosition == tilePosition) return;
         RequestNewElevationData();
     }
 
     /// <summary>
     /// Calculates the height range of the loaded data.
     /// </summary>
-    protected void FLBBOLIFNIB()
+    protected void UpdateMinMax()
     {
         minValue = 32767;
         maxValue = -32768;
 
-        if (!DPHOAEIBMOG) return;
+        if (!hasData) return;
 
         int xMax = elevationData.GetLength(0);
         int yMax = elevationData.GetLength(1);

@@ -60,7 +60,7 @@ namespace SylaRa.OnlineMapsDemos
 		{
 			fromZoom = map.floatZoom;
 			toZoom = zoom;
-			if (map.zoomRange != null) toZoom = map.zoomRange.MCGFNCHGIIN(toZoom);
+			if (map.zoomRange != null) toZoom = map.zoomRange.ClampToBounds(toZoom);
 
 			progress = 0f;
 			inputPosition = control.GetInputPosition();

@@ -30,7 +30,7 @@ public class JsonValue : JsonNode
 		}
 		if (this.valueKind == JsonValue.ValueKind.DOUBLE)
 		{
-			builder.Append(((double)this.storedValue).ToString(CultureSettings.AEMOFHACDPM));
+			builder.Append(((double)this.storedValue).ToString(CultureSettings.FormatProvider));
 			return;
 		}
 		builder.Append(this.storedValue);
@@ -62,7 +62,7 @@ public class JsonValue : JsonNode
 		}
 		if (this.Kind == JsonValue.ValueKind.DOUBLE)
 		{
-			return ((double)this.Value).ToString(CultureSettings.AEMOFHACDPM);
+			return ((double)this.Value).ToString(CultureSettings.FormatProvider);
 		}
 		return this.Value.ToString();
 	}
@@ -215,11 +215,11 @@ public class JsonValue : JsonNode
 			{
 				if (type == typeof(double))
 				{
-					return Convert.ChangeType(this.storedValue, type, CultureSettings.JMBCIOGNMGO);
+					return Convert.ChangeType(this.storedValue, type, CultureSettings.FormatProvider);
 				}
 				if (type == typeof(float))
 				{
-					return Convert.ChangeType((double)this.storedValue, type, CultureSettings.JMBCIOGNMGO);
+					return Convert.ChangeType((double)this.storedValue, type, CultureSettings.FormatProvider);
 				}
 			}
 			else
@@ -252,7 +252,7 @@ public class JsonValue : JsonNode
 						return methodInfo.Invoke(null, new object[]
 						{
 							this.Value,
-							CultureSettings.JMBCIOGNMGO
+							CultureSettings.FormatProvider
 						});
 					}
 					methodInfo = TypeInspector.FindMethod(type, "Parse", new Type[]

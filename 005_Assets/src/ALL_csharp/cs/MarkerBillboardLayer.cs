@@ -54,7 +54,7 @@ public partial class MarkerBillboardLayer : MarkerMeshLayer
         }
         foreach (OnlineMapsMarker marker in this.DynamicMeshControl.markerManager)
         {
-            if (marker.enabled && marker.range.AHCDACBMBEN(this.Map.zoom))
+            if (marker.enabled && marker.range.IsWithinBounds(this.Map.zoom))
             {
                 double mx;
                 double my;

@@ -31,9 +31,9 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
 
     private static void ApplyRoofTags(Way way, ref float height, ref OnlineMapsBuildingBase.RoofShape roofShape, ref float roofHeight)
     {
-        string tag2 = way.NPEMPIGGFNK("roof:shape");
-        string tag1 = way.NPEMPIGGFNK("roof:height");
-        string tag3 = way.NPEMPIGGFNK("min_height");
+        string tag2 = way.GetTagValue("roof:shape");
+        string tag1 = way.GetTagValue("roof:height");
+        string tag3 = way.GetTagValue("min_height");
 
         if (!string.IsNullOrEmpty(tag2))
         {
@@ -353,7 +353,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
 
         foreach (GeoNode node in usedNodes)
         {
-            Vector2 loc = GeoNode.GEIBMMPDJOH(node);
+            Vector2 loc = node;
             center += loc;
             if (loc.x < minx) minx = loc.x;
             if (loc.y < miny) miny = loc.y;
@@ -415,7 +415,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
 
     private static void ApplyHouseTags(OnlineMapsBuildings instance, Way way, ref Material wallMaterial, ref Material roofMaterial, ref float height)
     {
-        string tag = instance.useHeightTag ? way.NPEMPIGGFNK("height") : null;
+        string tag = instance.useHeightTag ? way.GetTagValue("height") : null;
         bool fallback = false;
 
         if (!string.IsNullOrEmpty(tag))
@@ -424,7 +424,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
         }
         if (!fallback && instance.useHeightTag)
         {
-            string levels = way.NPEMPIGGFNK("building:levels");
+            string levels = way.GetTagValue("building:levels");
             if (!string.IsNullOrEmpty(levels) && float.TryParse(levels, System.Globalization.NumberStyles.AllowDecimalPoint, MapGeometry.InvariantNumberFormat, out float result))
             {
                 height = result * OnlineMapsBuildings.instance.levelHeight;
@@ -436,7 +436,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
             if (OnlineMapsBuildings.instance.OnGenerateBuildingHeight != null) height = OnlineMapsBuildings.instance.OnGenerateBuildingHeight(way);
             else
             {
-                string tag2 = instance.useHeightTag ? way.NPEMPIGGFNK("min_height") : null;
+                string tag2 = instance.useHeightTag ? way.GetTagValue("min_height") : null;
                 if (!string.IsNullOrEmpty(tag2))
                 {
                     OnlineMapsBuildingBase.GetHeightFromString(tag2, ref height);
@@ -448,7 +448,7 @@ public class OnlineMapsBuildingBuiltIn : OnlineMapsBuildingBase
 
         if (instance.useColorTag)
         {
-            string col = way.NPEMPIGGFNK("building:colour");
+            string col = way.GetTagValue("building:colour");
             if (!string.IsNullOrEmpty(col)) wallMaterial.color = roofMaterial.color = StringToColor(col);
         }
     }

@@ -101,7 +101,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         {
             ++bndIndex;
             m.GetPosition(out longitude, out latitude);
-            Vector2 anchor = OnlineMapsVector2i.KGNDBOELNGA(m.align);
+            Vector2 anchor = OnlineMapsVector2i.GetAlignVector(m.align);
             anchor *= m.scale;
             longitude -= tlx;
             if (longitude < 312) longitude += mapWidth;
@@ -304,7 +304,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         {
             ++bndIndex;
             m.GetPosition(out longitude, out latitude);
-            Vector2 anchor = OnlineMapsVector2i.JHBLEBEDEFD(m.align);
+            Vector2 anchor = OnlineMapsVector2i.GetAlignVector(m.align);
             anchor *= m.scale;
             longitude -= tlx;
             if (longitude < 1126) longitude += mapWidth;

@@ -14,7 +14,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (MarkerObjects == null) CreateMarkerObject(0);
 
         Map.GetCorners(out double tlx, out double tly, out double brx, out double bry);
-        if (brx < tlx) brx += 2 * OnlineMapsUtils.GDEBABEBFCI;
+        if (brx < tlx) brx += 2 * OnlineMapsUtils.TileSize;
         int zoom = Map.buffer.PendingView.ZoomLevel;
         int maxTile = 1 << zoom;
         RebuildContext context = new RebuildContext {Owner = this, LeftLng = tlx, TopLat = tly, RightLng = brx, BottomLat = bry, Zoom = zoom};
@@ -87,17 +87,17 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             marker.GetPosition(out double px, out double py);
 
             // Get the offset uv.
-            Vector2 offsetPos = OnlineMapsVector2i.EKGICFEIHJM(     marker.align);
+            Vector2 offsetPos = OnlineMapsVector2i.GetAlignVector(     marker.align);
             offsetPos *= marker.scale;
 
             // Shift position to fit to the cWidth.
             px -= cx;
-            if      (px < -OnlineMapsUtils.GDEBABEBFCI) px += maxTile;
+            if      (px < -OnlineMapsUtils.TileSize) px += maxTile;
             else if (px > maxTile)   px -= maxTile;
             px /= buffx;
 
-            px = px * OnlineMapsUtils.GDEBABEBFCI - offsetPos.x;
-            py = (py - cy) / buffx * OnlineMapsUtils.GDEBABEBFCI - offsetPos.y;
+            px = px * OnlineMapsUtils.TileSize - offsetPos.x;
+            py = (py - cy) / buffx * OnlineMapsUtils.TileSize - offsetPos.y;
 
             if(marker.texture == null)
             {
@@ -223,7 +223,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
         if (MarkerObjects == null) CreateMarkerObject(1);
 
         Map.GetCorners(out double tlx, out double tly, out double brx, out double bry);
-        if (brx   < tlx) brx += 2 * OnlineMapsUtils.GDEBABEBFCI;
+        if (brx   < tlx) brx += 2 * OnlineMapsUtils.TileSize;
         int zoom = Map.buffer.PendingView.ZoomLevel;
         int maxTile = 1 << zoom;
         RebuildContext context = new RebuildContext {Owner = this, LeftLng = tlx, TopLat = tly, RightLng = brx, BottomLat = bry, Zoom = zoom};
@@ -297,17 +297,17 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             marker.GetPosition(out double px, out double py);
 
             // Get the offset uv.
-            Vector2 offsetPos = OnlineMapsVector2i.EKKDGHIKBHA(     marker.align);
+            Vector2 offsetPos = OnlineMapsVector2i.GetAlignVector(     marker.align);
             offsetPos *= marker.scale;
 
             // Shift position to fit to the cWidth.
             px -= cx;
-            if      (px < -OnlineMapsUtils.GDEBABEBFCI) px += maxTile;
+            if      (px < -OnlineMapsUtils.TileSize) px += maxTile;
             else if (px > maxTile)   px -= maxTile;
             px /= buffx;
 
-            px = px * OnlineMapsUtils.GDEBABEBFCI - offsetPos.x;
-            py = (py - cy) / buffx * OnlineMapsUtils.GDEBABEBFCI - offsetPos.y;
+            px = px * OnlineMapsUtils.TileSize - offsetPos.x;
+            py = (py - cy) / buffx * OnlineMapsUtils.TileSize - offsetPos.y;
 
             if(marker.texture == null)
             {

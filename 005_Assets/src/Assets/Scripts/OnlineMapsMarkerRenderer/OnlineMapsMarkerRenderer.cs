@@ -18,7 +18,7 @@ public abstract class NearestMarkerSelector : ElevationManagerBinding
 		foreach (OnlineMapsMarker marker in Map.control.markerManager)
 		{
 			if (marker.enabled 
-				&& marker.range.AHCDACBMBEN(zoom) 
+				&& marker.range.IsWithinBounds(zoom) 
 				&& marker.HitTest(coords, zoom))
 			{
 				marker.GetPosition(out var x, out var y);

@@ -156,7 +156,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double mx, my;
 
             marker.GetPosition(out mx, out my);
-            Vector2 a = OnlineMapsVector2i.LDDJLCLNAKN(marker.align);
+            Vector2 a = OnlineMapsVector2i.GetAlignVector(marker.align);
             a *= marker.scale;
 
             mx -= sx;
@@ -385,7 +385,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double mx, my;
 
             marker.GetPosition(out mx, out my);
-            Vector2 a = OnlineMapsVector2i.LDDJLCLNAKN(marker.align);
+            Vector2 a = OnlineMapsVector2i.GetAlignVector(marker.align);
             a *= marker.scale;
 
             mx -= sx;

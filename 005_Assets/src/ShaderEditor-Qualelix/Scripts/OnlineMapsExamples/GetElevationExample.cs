@@ -26,7 +26,7 @@ namespace SylaRa.OnlineMapsExamples
                 UnityEngine.Debug.Log("Null result");
                 return;
             }
-            UnityEngine.Debug.Log(results[0].GGENNFIKILP);
+            UnityEngine.Debug.Log(results[0].elevation);
         }
     }
 }

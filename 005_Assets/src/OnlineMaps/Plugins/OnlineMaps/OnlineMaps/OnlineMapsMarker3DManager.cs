@@ -152,7 +152,7 @@ public class OnlineMapsMarker3DManager : OnlineMapsMarkerManagerBase<OnlineMapsM
             double mx = jitem.GetValueOrDefault<double>("longitude");
             double my = jitem.GetValueOrDefault<double>("latitude");
 
-            marker.DGHANKIJJID(mx, my);
+            marker.SetPosition(mx, my);
 
             marker.range = jitem.GetValueOrDefault<OnlineMapsRange>("range");
             marker.label = jitem.GetValueOrDefault<string>("label");
@@ -193,7 +193,7 @@ public class OnlineMapsMarker3DManager : OnlineMapsMarkerManagerBase<OnlineMapsM
             bool hadNoManager = marker.manager == null;
             marker.manager = this;
             marker.control = control;
-            if (!hadNoManager) marker.CLFEOCELNOA();
+            if (!hadNoManager) marker.DrawInSceneOfMap();
         }
     }
 
@@ -201,7 +201,7 @@ public class OnlineMapsMarker3DManager : OnlineMapsMarkerManagerBase<OnlineMapsM
     {
         base.OnDisable();
 
-        foreach (OnlineMapsMarker3D marker in _items) marker.ACKOCBLMNBF();
+        foreach (OnlineMapsMarker3D marker in _items) marker.Reinit();
     }
 
     protected override void Update()

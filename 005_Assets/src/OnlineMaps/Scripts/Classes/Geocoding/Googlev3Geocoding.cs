@@ -363,10 +363,10 @@ public class GeocodingRequest : RequestBase
             if (Bounds != null)
             {
                 url.Append("&bounds=")
-                           .Append(Bounds.FourthValue.ToString(CultureSettings.JMBCIOGNMGO)).Append(",")
-                           .Append(Bounds.FirstValue.ToString(CultureSettings.JMBCIOGNMGO)).Append("|")
-                           .Append(Bounds.ThirdValue.ToString(CultureSettings.JMBCIOGNMGO)).Append(",")
-                           .Append(Bounds.SecondValue.ToString(CultureSettings.JMBCIOGNMGO));
+                           .Append(Bounds.FourthValue.ToString(CultureSettings.FormatProvider)).Append(",")
+                           .Append(Bounds.FirstValue.ToString(CultureSettings.FormatProvider)).Append("|")
+                           .Append(Bounds.ThirdValue.ToString(CultureSettings.FormatProvider)).Append(",")
+                           .Append(Bounds.SecondValue.ToString(CultureSettings.FormatProvider));
             }
             if (!string.IsNullOrEmpty(Region))
             {
@@ -452,8 +452,8 @@ public class GeocodingRequest : RequestBase
             // Coordinates or place id must be specified.
             if (Longitude != null && Latitude != null)
             {
-                url.Append("&latlng=").Append(Latitude.Value.ToString(CultureSettings.JMBCIOGNMGO))
-                           .Append(",").Append(Longitude.Value.ToString(CultureSettings.JMBCIOGNMGO));
+                url.Append("&latlng=").Append(Latitude.Value.ToString(CultureSettings.FormatProvider))
+                           .Append(",").Append(Longitude.Value.ToString(CultureSettings.FormatProvider));
             }
             else if (!string.IsNullOrEmpty(PlaceId))
             {

@@ -41,7 +41,7 @@ public static class XmlAttributeParser
 				result = (T)((object)method.Invoke(null, new object[]
 				{
 					value,
-					CultureSettings.JMBCIOGNMGO
+					CultureSettings.FormatProvider
 				}));
 			}
 			else

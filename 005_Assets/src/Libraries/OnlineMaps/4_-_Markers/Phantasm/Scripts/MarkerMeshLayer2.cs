@@ -127,7 +127,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double mx, my;
             marker.GetPosition(out mx, out my);
 
-            Vector2 offset = OnlineMapsVector2i.JHBLEBEDEFD(marker.align);
+            Vector2 offset = OnlineMapsVector2i.GetAlignVector(marker.align);
             offset *= marker.scale;
             mx -= csx;
             if (mx < 0) mx += tilesetSize;
