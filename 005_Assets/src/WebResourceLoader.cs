@@ -226,20 +226,20 @@ public class WebResourceLoader
     /// LoadImageIntoTexture - utility method for users that call the www.loadImageIntoTexture method.
     /// This improves the usability of this framework since it mimics the regular UnityEngine.WWW method.
     /// </summary>
-    /// <param name="IKCIPCJJOHE">texture into which the image is going to be loaded.</param>
-    public void FillTextureFromWww(Texture2D IKCIPCJJOHE)
+    /// <param name="tex">texture into which the image is going to be loaded.</param>
+    public void FillTextureFromWww(Texture2D tex)
     {
         //check for tex != null
-        if (IKCIPCJJOHE == null) throw new Exception("Texture is null");
+        if (tex == null) throw new Exception("Texture is null");
 
         if (type == DownloadMode.WebRequest)
         {
             // load image into texture
-            IKCIPCJJOHE.LoadImage(request.downloadHandler.data);
+            tex.LoadImage(request.downloadHandler.data);
             return;
         }
         // load image into texture
-        IKCIPCJJOHE.LoadImage(bytes);
+        tex.LoadImage(bytes);
     }
 
     /// <summary>
