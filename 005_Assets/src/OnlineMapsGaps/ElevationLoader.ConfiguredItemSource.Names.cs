@@ -1,4 +1,4 @@
-// The elevation request's URL parts: the names that ElevationLoader.2.cs overrides and calls on its base stand for
+// The elevation request's URL parts: the names that ElevationLoader.Sources.cs overrides and calls on its base stand for
 // the base's one URL builder (AppendParameters), its optional text and its point encoding; and the start of the values
 // in an XML elevation response, which its reader looks for.
 using System.Text;
