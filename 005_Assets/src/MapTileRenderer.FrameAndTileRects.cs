@@ -150,7 +150,7 @@ public partial class MapTileRenderer {
 			Map.GetProjection().CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out tileX, out tileY);
 			tileX -= (float)offsetX / 485f;
 			tileY -= (float)offsetY / 1706f;
-			Map.GetProjection2().TileToCoordinates(tileX, tileY, PendingView.ZoomLevel, out tileX, out tileY);
+			Map.projection.TileToCoordinates(tileX, tileY, PendingView.ZoomLevel, out tileX, out tileY);
 			center = new Vector2((float)tileX, (float)tileY);
 		}
 
@@ -260,7 +260,7 @@ public partial class MapTileRenderer {
 		int halfWidth  = PendingView.Width / 2;
 		int halfHeight = PendingView.Height / 2;
 
-		Map.GetProjection3().CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out left, out top);
+		Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out left, out top);
 		float zoomScale = PendingView.ZoomScale;
 
 		right  = left + halfWidth / 256f * zoomScale;
@@ -268,8 +268,8 @@ public partial class MapTileRenderer {
 		left   = left - halfWidth / 256f * zoomScale;
 		top    = top - halfHeight / 256f * zoomScale;
 
-		Map.GetProjection3().TileToCoordinates(left, top, PendingView.ZoomLevel, out left, out top);
-		Map.GetProjection3().TileToCoordinates(right, bottom, PendingView.ZoomLevel, out right, out bottom);
+		Map.projection.TileToCoordinates(left, top, PendingView.ZoomLevel, out left, out top);
+		Map.projection.TileToCoordinates(right, bottom, PendingView.ZoomLevel, out right, out bottom);
 
 		bool fullWorld = (1L << (PendingView.ZoomLevel & 31)) * 256L == PendingView.Width && Math.Abs(zoomScale) < 4096;
 
@@ -457,7 +457,7 @@ public partial class MapTileRenderer {
 			Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out tileX, out tileY);
 			tileX -= (float)offsetX / 1765f;
 			tileY -= (float)offsetY / 1726f;
-			Map.GetProjection3().TileToCoordinates(tileX, tileY, PendingView.ZoomLevel, out tileX, out tileY);
+			Map.projection.TileToCoordinates(tileX, tileY, PendingView.ZoomLevel, out tileX, out tileY);
 			center = new Vector2((float)tileX, (float)tileY);
 		}
 

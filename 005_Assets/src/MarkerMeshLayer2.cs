@@ -208,7 +208,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
         if (map.RightLng < map.LeftLng) map.RightLng += 360;
         map.zoom = Map.buffer.renderState.zoom;
         int maxTileCountX = 1 << (map.zoom - 1);
-        Map.ResolveProjection().LatLongToTile(map.LeftLng, map.TopLat, map.zoom, out double tlxd, out double tlyd);
+        Map.projection.LatLongToTile(map.LeftLng, map.TopLat, map.zoom, out double tlxd, out double tlyd);
         float mpsElevationYScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(map.LeftLng, map.TopLat, map.RightLng, map.BottomLat);
         float scaleX = -DynamicMeshControl.sizeInScene.x / Map.GetBuffer().renderState.width;
         float scaleZ = DynamicMeshControl.sizeInScene.y / Map.buffer.renderState.height;

@@ -265,18 +265,6 @@ public partial class OnlineMaps : MonoBehaviour
         request.OnCompleted += r => callback(!r.HasFailure);
     }
 
-    public void GetPositionAlt(out double lng, out double lat) { GetPosition(out lng, out lat); }
-    public MapTileRenderer GetBufferCopy() { return buffer; }
-    public OnlineMaps GetInteractiveView() { return this; }
-    public OnlineMaps GetBufferedView() { return this; }
-    public OnlineMaps GetBufferedInteractiveView() { return this; }
-    public CoordinateTransform GetProjection2() { return projection; }
-    public CoordinateTransform GetProjection3() { return projection; }
-    public CoordinateTransform GetProjectionAlt() { return projection; }
-    public CoordinateTransform GetProjectionCopy() { return projection; }
-    public CoordinateTransform GetProjectionInstance() { return projection; }
-    public CoordinateTransform ResolveProjection() { return projection; }
-
     /// <summary>The drawing element under a screen position, if any.</summary>
     public DrawingElement GetDrawingElement(Vector2 screenPosition)
     {

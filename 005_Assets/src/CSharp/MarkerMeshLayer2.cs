@@ -20,14 +20,14 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             c.RightLng += 360.0;
         }
 
-        c.zoom = Map.GetBufferedInteractiveView().zoom;
+        c.zoom = Map.zoom;
 
         int tiles = 1 << c.zoom;
 
         Map.projection.CoordinatesToTile(c.LeftLng, c.TopLat, c.zoom, out double mapX, out double mapY);
 
         float bestYScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(c.LeftLng, c.TopLat, c.RightLng, c.BottomLat);
-        float lngF       = -DynamicMeshControl.sizeInScene.x / Map.GetInteractiveView().width;
+        float lngF       = -DynamicMeshControl.sizeInScene.x / Map.width;
         float latF       = DynamicMeshControl.sizeInScene.y / Map.buffer.rect.height;
 
         if (markerQuads == null)
@@ -115,7 +115,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             mesh.Clear();
         }
 
-        float zoomDiv = Map.GetBufferedInteractiveView().zoomDiv;
+        float zoomDiv = Map.zoomDiv;
         Matrix4x4 matrix = new();
         int i = 0;
 
@@ -316,14 +316,14 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             c.RightLng += 360.0;
         }
 
-        c.zoom = Map.GetBufferedView().zoom;
+        c.zoom = Map.zoom;
 
         int tiles = 1 << c.zoom;
 
         Map.projection.CoordinatesToTile(c.LeftLng, c.TopLat, c.zoom, out double mapX, out double mapY);
 
         float bestYScale = OnlineMapsElevationManagerBase.GetBestElevationYScale(c.LeftLng, c.TopLat, c.RightLng, c.BottomLat);
-        float lngF       = -DynamicMeshControl.sizeInScene.x / Map.GetInteractiveView().width;
+        float lngF       = -DynamicMeshControl.sizeInScene.x / Map.width;
         float latF       = DynamicMeshControl.sizeInScene.y / Map.buffer.rect.height;
 
         if (markerQuads == null)
@@ -411,7 +411,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             mesh.Clear();
         }
 
-        float zoomDiv = Map.GetBufferedInteractiveView().zoomDiv;
+        float zoomDiv = Map.zoomDiv;
         Matrix4x4 matrix = new();
         int i = 0;
 

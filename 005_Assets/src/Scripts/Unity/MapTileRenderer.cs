@@ -220,7 +220,7 @@ public partial class MapTileRenderer {
         int countX = PendingView.Width / 256;
         int countY = PendingView.Height / 256;
 
-        Map.GetProjectionInstance().CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out _nw_lng, out _nw_lat);
+        Map.projection.CoordinatesToTile(PendingView.Longitude, PendingView.Latitude, PendingView.ZoomLevel, out _nw_lng, out _nw_lat);
         float scale = PendingView.ZoomScale;
 
         _se_lng = _nw_lng + countX / 2f * scale;
@@ -230,7 +230,7 @@ public partial class MapTileRenderer {
         _nw_lat = _nw_lat - countY / 2f * scale;
 
         Map.GetProjection().TileToCoordinates(_nw_lng, _nw_lat, PendingView.ZoomLevel, out _nw_lng, out _nw_lat);
-        Map.GetProjectionInstance().TileToCoordinates(_se_lng, _se_lat, PendingView.ZoomLevel, out _se_lng, out _se_lat);
+        Map.projection.TileToCoordinates(_se_lng, _se_lat, PendingView.ZoomLevel, out _se_lng, out _se_lat);
 
         if ((1L << PendingView.ZoomLevel) * 256L == PendingView.Width && Math.Abs(scale - 1) < float.Epsilon) {
             double centerLng = PendingView.Longitude + 180;

@@ -207,7 +207,7 @@ public partial class MapTileRenderer {
 				state.Height = Map.height;
 				PendingView = state;
 				try {
-					Map.GetPositionAlt(out PendingView.Longitude, out PendingView.Latitude);
+					Map.GetPosition(out PendingView.Longitude, out PendingView.Latitude);
 					Map.GetCorners(out PendingView.MinLongitude, out PendingView.MaxLongitude, out PendingView.MinLatitude, out PendingView.MaxLatitude);
 					if (pendingTiles != null && Map.control.resultIsTexture) ProcessPendingTiles2();
 					if (abortRequested) {
