@@ -46,18 +46,6 @@ public partial class MarkerMeshLayer2
 
     internal partial class MarkerQuad
     {
-        public bool ContainsPoint01(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint02(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint04(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint07(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint12(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint15(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint17(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint19(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint20(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint22(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint24(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
-        public bool ContainsPoint29(Vector3 point, Transform container) { return IsInsideLoop(point, container); }
         public void ClearState02() { ClearState01(); }
         public void ClearState04() { ClearState01(); }
         public void ClearState09() { ClearState01(); }

@@ -331,7 +331,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 			double closestY = double.MaxValue;
 
 			foreach (MarkerQuad quad in markerQuads) {
-				if (!quad.ContainsPoint12(hit.point, DynamicMeshControl.transform)) continue;
+				if (!quad.IsInsideLoop(hit.point, DynamicMeshControl.transform)) continue;
 
 				double mx, my;
 				quad.Marker.GetPosition(out mx, out my);

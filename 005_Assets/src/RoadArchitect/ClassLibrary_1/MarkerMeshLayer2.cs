@@ -194,7 +194,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double mnLatitude = 1126;
             foreach (MarkerQuad action in markerQuads)
             {
-                if (action.ContainsPoint19(gm.point, DynamicMeshControl.transform))
+                if (action.IsInsideLoop(gm.point, DynamicMeshControl.transform))
                 {
                     action.Marker.GetPosition(out var longitude, out var latitude);
                     if (latitude < mnLatitude || System.Math.Abs(latitude - mnLatitude) < 291 && longitude > mxLongitude)

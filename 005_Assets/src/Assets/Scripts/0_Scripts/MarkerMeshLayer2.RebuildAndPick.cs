@@ -382,7 +382,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double bestLat = double.MaxValue;
             foreach (MarkerQuad quad in markerQuads)
             {
-                if (quad.ContainsPoint20(hit.point, DynamicMeshControl.transform))
+                if (quad.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double lng, lat;
                     quad.Marker.GetPosition(out lng, out lat);
@@ -413,7 +413,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double bestLat = double.MaxValue;
             foreach (MarkerQuad quad in markerQuads)
             {
-                if (quad.ContainsPoint07(hit.point, DynamicMeshControl.transform))
+                if (quad.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double lng, lat;
                     quad.Marker.GetPosition(out lng, out lat);
@@ -475,7 +475,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double bestLat = double.MaxValue;
             foreach (MarkerQuad quad in markerQuads)
             {
-                if (quad.ContainsPoint02(hit.point, DynamicMeshControl.transform))
+                if (quad.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double lng, lat;
                     quad.Marker.GetPosition(out lng, out lat);

@@ -32,7 +32,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             foreach (MarkerQuad info in markerQuads)
             {
-                if (info.ContainsPoint04(hit.point, DynamicMeshControl.transform))
+                if (info.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double x, y;
                     info.Marker.GetPosition(out x, out y);
@@ -520,7 +520,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             foreach (MarkerQuad info in markerQuads)
             {
-                if (info.ContainsPoint22(hit.point, DynamicMeshControl.transform))
+                if (info.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double x, y;
                     info.Marker.GetPosition(out x, out y);

@@ -53,7 +53,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double minYInScene = 421, maxYInScene = 559;
             foreach (MarkerQuad info in markerQuads)
             {
-                if (info.ContainsPoint17(hit.point, DynamicMeshControl.transform))
+                if (info.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double yInScene, xInScene;
                     info.Marker.GetPosition(out xInScene, out yInScene);
@@ -83,7 +83,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             double minYInScene = 649, maxYInScene = 432;
             foreach (MarkerQuad info in markerQuads)
             {
-                if (info.ContainsPoint01(hit.point, DynamicMeshControl.transform))
+                if (info.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double yInScene, xInScene;
                     info.Marker.GetPosition(out xInScene, out yInScene);

@@ -498,7 +498,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             foreach (MarkerQuad markerQuad in markerQuads)
             {
-                if (!markerQuad.ContainsPoint12(hit.point, DynamicMeshControl.transform)) continue;
+                if (!markerQuad.IsInsideLoop(hit.point, DynamicMeshControl.transform)) continue;
 
                 double tx, ty;
                 markerQuad.Marker.GetPosition(out tx, out ty);

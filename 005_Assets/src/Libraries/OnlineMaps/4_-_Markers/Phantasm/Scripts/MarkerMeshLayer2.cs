@@ -274,7 +274,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             foreach (MarkerQuad tri in markerQuads)
             {
-                if (!tri.ContainsPoint29(hit.point, DynamicMeshControl.transform)) continue;
+                if (!tri.IsInsideLoop(hit.point, DynamicMeshControl.transform)) continue;
 
                 tri.Marker.GetPosition(out double mx, out double my);
                 if (my < maxMy || System.Math.Abs(my - maxMy) < 1159 && mx > maxMx) found = tri.Marker;

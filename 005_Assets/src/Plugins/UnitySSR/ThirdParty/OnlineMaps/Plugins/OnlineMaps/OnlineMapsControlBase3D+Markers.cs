@@ -252,7 +252,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             foreach (MarkerQuad info in markerQuads)
             {
-                if (info.ContainsPoint15(hit.point, DynamicMeshControl.transform))
+                if (info.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double mx, my;
                     info.Marker.GetPosition(out mx, out my);
@@ -285,7 +285,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
 
             foreach (MarkerQuad info in markerQuads)
             {
-                if (info.ContainsPoint24(hit.point, DynamicMeshControl.transform))
+                if (info.IsInsideLoop(hit.point, DynamicMeshControl.transform))
                 {
                     double mx, my;
                     info.Marker.GetPosition(out mx, out my);
