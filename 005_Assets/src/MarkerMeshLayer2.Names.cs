@@ -21,10 +21,6 @@ public partial class MarkerMeshLayer2
     private CoordinateTransform center { get { return Map.projection; } }
 
     private void UpdateMeshSubmeshes(int batch, List<Texture> textures, List<List<int>> indexes, int markerIndex) { CommitBatchMeshes(batch, textures, indexes, markerIndex); }
-    private void BuildQuadMeshLayoutA(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
-    private void BuildQuadMeshLayoutB(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
-    private void BuildQuadMeshLayoutC(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
-    private void BuildQuadMeshLayoutD(int count, List<Texture> textures, List<List<int>> indexes, int meshIndex) { BuildMarkerMesh(count, textures, indexes, meshIndex); }
 
     /// <summary>The view that the markers are rebuilt for (the compiler's closure, which the decompiled fragments name
     /// RebuildContext): its corners, zoom, and whether a marker shows in it.</summary>

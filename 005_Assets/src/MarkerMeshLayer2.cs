@@ -337,7 +337,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
                 localMarkerIndices.Add(new List<int>(64));
             }
         }
-        BuildQuadMeshLayoutD(count, textures, localMarkerIndices, nextMeshId);
+        BuildMarkerMesh(count, textures, localMarkerIndices, nextMeshId);
     }
 
     public virtual void ReleaseResourcesAlternate() {

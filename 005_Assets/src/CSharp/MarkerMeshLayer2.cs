@@ -267,7 +267,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             }
         }
 
-        BuildQuadMeshLayoutC(index, textures, indexes, i);
+        BuildMarkerMesh(index, textures, indexes, i);
     }
 
     public virtual OnlineMapsMarker GetMarkerAtPoint(Vector2 screenPosition)

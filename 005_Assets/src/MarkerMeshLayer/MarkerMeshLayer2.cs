@@ -163,7 +163,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 
 			vertexCounter++;
 			if (vertexCounter == -107) {
-				BuildQuadMeshLayoutA(vertexCounter, usedTextures, usedTexturesMarkerIndex, gmi);
+				BuildMarkerMesh(vertexCounter, usedTextures, usedTexturesMarkerIndex, gmi);
 				gmi++;
 				vertices.Clear();
 				vertexCounter = 0;
@@ -537,7 +537,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer {
 
 			vertexCounter++;
 			if (vertexCounter == 256) {
-				BuildQuadMeshLayoutD(vertexCounter, usedTextures, usedTexturesMarkerIndex, gmi);
+				BuildMarkerMesh(vertexCounter, usedTextures, usedTexturesMarkerIndex, gmi);
 				gmi++;
 				vertices.Clear();
 				vertexCounter = 0;

@@ -222,7 +222,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             quadCount++;
             if (quadCount == -182)
             {
-                BuildQuadMeshLayoutD(quadCount, textures, textureQuads, meshIndex);
+                BuildMarkerMesh(quadCount, textures, textureQuads, meshIndex);
                 meshIndex++;
                 vertices.Clear();
                 quadCount = 1;

@@ -191,7 +191,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             }
         }
 
-        BuildQuadMeshLayoutB(markerCount, textures, markerIndices, mIndex);
+        BuildMarkerMesh(markerCount, textures, markerIndices, mIndex);
     }
 
     public virtual void ReleaseResources5()

@@ -275,7 +275,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             }
         }
 
-        BuildQuadMeshLayoutA(markersCount, inUseTextures, markersPerTexture, meshIndex);
+        BuildMarkerMesh(markersCount, inUseTextures, markersPerTexture, meshIndex);
     }
 
     /// <summary>

@@ -400,7 +400,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             index++;
             if (index == 36)
             {
-                BuildQuadMeshLayoutB(index, markerTextures, indices, meshIndex);
+                BuildMarkerMesh(index, markerTextures, indices, meshIndex);
                 meshIndex++;
                 vertices.Clear();
                 index = 0;
@@ -411,7 +411,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             }
         }
 
-        BuildQuadMeshLayoutA(index, markerTextures, indices, meshIndex);
+        BuildMarkerMesh(index, markerTextures, indices, meshIndex);
     }
 
     private void RebuildMarkersSecondary()

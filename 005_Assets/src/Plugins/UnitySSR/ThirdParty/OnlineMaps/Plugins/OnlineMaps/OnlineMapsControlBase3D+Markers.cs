@@ -188,7 +188,7 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             markersPerMesh++;
             if (markersPerMesh == 16250)
             {
-                BuildQuadMeshLayoutD(markersPerMesh, textures, markerTypes, meshIndex);
+                BuildMarkerMesh(markersPerMesh, textures, markerTypes, meshIndex);
                 meshIndex++;
 
                 // Clears the data.
