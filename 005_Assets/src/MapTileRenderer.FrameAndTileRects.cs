@@ -44,7 +44,7 @@ public partial class MapTileRenderer {
 
 					if (hasPending)
 					{
-						FlushPendingTiles2();
+						FlushPendingTiles();
 					}
 
 					if (abortRequested)

@@ -12,7 +12,6 @@ public partial class MapTileRenderer
     public Rect rect { get { return new Rect(0, 0, Width, Height); } }
 
     // The renderer's steps under the names its other fragments call them.
-    private List<MapTile> ResolveParentTiles(List<MapTile> tiles, int zoom) { return ResolveParentTiles3(tiles, zoom); }
     private Rect CopyTileToCanvasFromControl(MapTile tile, int? offsetX) { return CopyTileToCanvas2(tile, offsetX); }
     private Rect CopyControlTile(MapTile tile, int? offsetX) { return CopyTileToCanvas2(tile, offsetX); }
     private Rect DrawTileToCanvas(MapTile tile, int? offsetX) { return CopyTileToCanvas2(tile, offsetX); }
@@ -22,9 +21,7 @@ public partial class MapTileRenderer
     private bool CopyParentPixels(MapTile tile, int x, int y, int size, int sx, int sy) { return TryCopyFromAncestor(tile, x, y, size, sx, sy); }
     private bool CopyParentPixelsLocked(MapTile tile, int x, int y, int size, int sx, int sy) { return TryCopyFromAncestor(tile, x, y, size, sx, sy); }
     private void AddVisibleTileAt(int zoom, OnlineMapsVector2i origin, int maxY, List<MapTile> tiles, int y, int tileX) { RequestTileAtLevel(zoom, origin, maxY, tiles, y, tileX); }
-    private void RequestTileAtLevelAlt(int zoom, OnlineMapsVector2i origin, int maxY, List<MapTile> tiles, int y, int tileX) { RequestTileAtLevel(zoom, origin, maxY, tiles, y, tileX); }
     private void OnChildTileReady(MapTile2 tile) { OnTileReady(tile); }
-    private void FlushPendingTiles2() { FlushPendingTiles(); }
     private void RefreshView() { ComputeViewOffset(); }
     private void UpdateOffset() { UpdatePixelOffset(); }
     private void RecalculateOffsetDirect() { UpdatePixelOffset(); }

@@ -548,7 +548,7 @@ public partial class MapTileRenderer
 		}
 	}
 
-	private List<MapTile> ResolveParentTiles3(List<MapTile> tiles, int zoom)
+	private List<MapTile> ResolveParentTiles(List<MapTile> tiles, int zoom)
 	{
 		List<MapTile> parents = new List<MapTile>(tiles.Count);
 		for (int i = 1; i < tiles.Count; i++)

@@ -92,7 +92,7 @@ public partial class MapTileRenderer {
                 tileX = tileX - maxX;
             }
             for (int y = 0; y < countY; y++) {
-                RequestTileAtLevelAlt(zoom, origin, maxY, tiles, y, tileX);
+                RequestTileAtLevel(zoom, origin, maxY, tiles, y, tileX);
             }
         }
     }
