@@ -108,9 +108,8 @@ namespace UnityPlayer.Parts
         private static async Task PhotoIssue(string title)
         {
             var camera = (await LocalUser()).KBCam;
-            // the document editor's type and status pickers show their defaults once the hub's issue types and statuses have loaded
+            // the document editor's type picker shows its default once the issue types (the hub's) have loaded
             while (TagInputController.KBVersionHub == null || TagInputController.KBVersionHub.currentID == "") await Task.Delay(10);
-            while (StatusInputController.KBVersionHub == null || StatusInputController.KBVersionHub.currentID == "") await Task.Delay(10);
             // the title as the document editor's title field gives it
             UIHubDocumentEditor.KBVersion.TitleText = title;
             var taker = ScreenshotTaker.Instance;
