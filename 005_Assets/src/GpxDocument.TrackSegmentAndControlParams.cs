@@ -51,7 +51,7 @@ public partial class GpxDocument {
 
         public void WriteSegmentPoints(XmlNodeWrapper node) {
             foreach (GpxDocument.ControlParams e in Points) {
-                e.WriteTrackPoint(node.AddChild(""));
+                e.WriteTrackPoint(node.AddChild("trkpt"));
             }
             if (Extensions != null) {
                 node.AppendWrapperChild(Extensions);

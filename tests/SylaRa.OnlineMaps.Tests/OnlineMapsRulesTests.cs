@@ -32,6 +32,13 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void TheTerrainsGpxDocumentWritesItsTrackPointsAsTrkpt()
+    {
+        var written = GpxDocument.ParseGpx(SampleGpx).ToString();
+        Assert.Equal(3, GpxDocument.ParseGpx(written).DepthTestList.Single().Segments.Single().Points.Count);
+    }
+
+    [Fact]
     public void GpxClampsCoordinatesAndReadsNothingFromWhatIsNotGpx()
     {
         var point = new GpxData.Waypoint(190, 95);
