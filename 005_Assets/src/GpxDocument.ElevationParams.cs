@@ -38,11 +38,11 @@ public partial class GpxDocument : System.Object {
             if (!string.IsNullOrEmpty(Kind)) {
                 node.AddChild("type", Kind);
             }
-            foreach (GpxDocument.ControlParams point in Items) {
-                point.Write(node.AddChild("rtept"));
-            }
             if (Extensions != null) {
                 node.AppendWrapperChild(Extensions);
+            }
+            foreach (GpxDocument.ControlParams point in Items) {
+                point.Write(node.AddChild("rtept"));
             }
         }
 

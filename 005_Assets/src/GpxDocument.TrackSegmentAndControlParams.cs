@@ -32,11 +32,11 @@ public partial class GpxDocument {
             if (!String.IsNullOrEmpty(Kind)) {
                 node.AddChild("type", Kind);
             }
-            foreach (GpxDocument.GpxTrackSegment e in Segments) {
-                e.WriteSegmentPoints(node.AddChild("trkseg"));
-            }
             if (Extensions != null) {
                 node.AppendWrapperChild(Extensions);
+            }
+            foreach (GpxDocument.GpxTrackSegment e in Segments) {
+                e.WriteSegmentPoints(node.AddChild("trkseg"));
             }
         }
     }

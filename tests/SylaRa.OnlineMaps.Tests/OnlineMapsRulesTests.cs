@@ -39,6 +39,18 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void GpxWritesARoutesAndATracksExtensionsBeforeTheirPoints()
+    {
+        const string gpx = "<gpx version=\"1.1\" creator=\"t\"><rte><rtept lat=\"1\" lon=\"2\"/><extensions><r/></extensions></rte>"
+            + "<trk><trkseg><trkpt lat=\"1\" lon=\"2\"/></trkseg><extensions><t/></extensions></trk></gpx>";
+        foreach (var written in new[] { GpxDocument.ParseGpx(gpx).ToString(), GpxData.LoadGpx(gpx).ToString() })
+        {
+            Assert.Contains("<extensions><r /></extensions><rtept", written);
+            Assert.Contains("<extensions><t /></extensions><trkseg", written);
+        }
+    }
+
+    [Fact]
     public void GpxClampsCoordinatesAndReadsNothingFromWhatIsNotGpx()
     {
         var point = new GpxData.Waypoint(190, 95);

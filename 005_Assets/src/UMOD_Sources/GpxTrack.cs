@@ -70,11 +70,11 @@ public class GpxTrack {
 			if (!string.IsNullOrEmpty(Type)) {
 				element.AddTextChild("type", Type);
 			}
-			foreach (GpxTrackSegment segment in Segments) {
-				segment.ApplyText(element.AddEmptyChild("trkseg"));
-			}
 			if (Extensions != default(XmlElementWrapper)) {
 				element.AppendWrapperDeep(Extensions);
+			}
+			foreach (GpxTrackSegment segment in Segments) {
+				segment.ApplyText(element.AddEmptyChild("trkseg"));
 			}
 		}
 }

@@ -151,14 +151,14 @@ public partial class GpxData
                 element.AddTextChild("type", Type);
             }
 
-            foreach (var point in Parameters)
-            {
-                point.WriteWaypointElement(element.AddEmptyChild("rtept"));
-            }
-
             if (Extensions != null)
             {
                 element.AppendWrapperDeep(Extensions);
+            }
+
+            foreach (var point in Parameters)
+            {
+                point.WriteWaypointElement(element.AddEmptyChild("rtept"));
             }
         }
     }
