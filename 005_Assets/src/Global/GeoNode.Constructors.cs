@@ -27,5 +27,13 @@ public partial class GeoNode : TaggedElement2
 		this.Id = node.FindAttribute("id");
 		this.Latitude = (float)TaggedElement2.ParseDouble(node.FindAttribute("lat"));
 		this.Longitude = (float)TaggedElement2.ParseDouble(node.FindAttribute("lon"));
+		this.Tags = new List<Tag>();
+		if (node.Children != null)
+		{
+			foreach (ConfigDocument.ConfigNode child in node.Children)
+			{
+				this.Tags.Add(new Tag(child));
+			}
+		}
 	}
 }

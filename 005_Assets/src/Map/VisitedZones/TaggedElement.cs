@@ -5,6 +5,14 @@ public class TaggedElement : TaggedElement2
     public TaggedElement(ConfigDocument.ConfigNode node)
     {
         Id = node.FindAttribute("id");
+        Tags = new List<Tag>();
+        if (node.Children != null)
+        {
+            foreach (ConfigDocument.ConfigNode child in node.Children)
+            {
+                Tags.Add(new Tag(child));
+            }
+        }
     }
 
     public TaggedElement(XmlElementWrapper node)
