@@ -189,11 +189,11 @@ public class MapRequest2 : LoadOperation {
         if (!string.IsNullOrEmpty(options.Region)) {
             url.Append("&region=").Append(options.Region);
         }
-        if (options.Payload != null) {
-            url.Append("&departure_time=").Append(options.Payload);
+        if (options.DepartureTime != null) {
+            url.Append("&departure_time=").Append(options.DepartureTime);
         }
-        if (options.DepartureTime.HasValue && options.DepartureTime.Value > 0L) {
-            url.Append("&arrival_time=").Append(options.DepartureTime.Value);
+        if (options.ArrivalTime.HasValue && options.ArrivalTime.Value > 0L) {
+            url.Append("&arrival_time=").Append(options.ArrivalTime.Value);
         }
         if (!string.IsNullOrEmpty(options.Language)) {
             url.Append("&language=").Append(options.Language);
@@ -234,7 +234,7 @@ public class MapRequest2 : LoadOperation {
         public System.Nullable<MapRequest2.RouteAvoid> Avoid;
         public System.Nullable<MapRequest2.UnitSystem> Units;
         public string Region;
-        public System.Nullable<long> DepartureTime;
+        public System.Nullable<long> ArrivalTime;
         public string Language;
         public string ApiKey;
         public System.Nullable<MapRequest2.TrafficModel> TrafficModel;
@@ -269,7 +269,7 @@ public class MapRequest2 : LoadOperation {
         public object GetBackingValue() {
             return payload;
         }
-        public object Payload {
+        public object DepartureTime {
             get {
                 return payload;
             }

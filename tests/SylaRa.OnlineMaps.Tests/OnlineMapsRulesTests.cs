@@ -153,6 +153,14 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void ADirectionsRequestSendsItsDepartureTimeAsTheDepartureTime()
+    {
+        var url = RequestedUrl(() => MapRequest2.CreateXml(new MapRequest2.RequestOptions("Los Angeles", "Hollywood") { DepartureTime = 1700000000L }));
+        Assert.Contains("&departure_time=1700000000", url);
+        Assert.DoesNotContain("arrival_time", url);
+    }
+
+    [Fact]
     public void What3WordsAndAutocompleteRequestsEscapeTheTypedTextAndLeaveUnsetOptionsOut()
     {
         Assert.Contains("&addr=index.home.r%26f&", RequestedUrl(() => MapServiceRequest.BuildAutoSuggestRequest("k", "index.home.r&f")));
