@@ -25,9 +25,11 @@ public abstract partial class DrawingElement
     public Action<DrawingElement> OnHidden;
     public Action<DrawingElement> OnClicked;
     public Action<DrawingElement> OnUpdated;
+    /// <summary>Draws the element's tooltip in place of the tooltip layer.</summary>
+    public Action<DrawingElement> OnDrawTooltip;
     /// <summary>The text of the element's tooltip.</summary>
     public string Description;
-    /// <summary>Called for every element that the tooltip layer releases.</summary>
+    /// <summary>Draws the tooltip of a hovered element that has no OnDrawTooltip of its own.</summary>
     public static Action<DrawingElement> AnyElementAction;
 
     /// <summary>The view's corners (longitude and latitude) when the mesh was last made.</summary>

@@ -199,6 +199,35 @@ public class OnlineMapsRulesTests : IClassFixture<MapServicesFixture>
     }
 
     [Fact]
+    public void TheTooltipOfAHoveredDrawingElementIsDrawnAndTheElementIsNotDestroyed()
+    {
+        PlayerLoop.Initialize();
+        var map = new GameObject("Map");
+        var onlineMaps = map.AddComponent<OnlineMaps>();
+        onlineMaps.control = map.AddComponent<OnlineMapsTileSetControl>();
+        new MarkerTooltipLayer(onlineMaps);
+        var destroyed = false;
+        string drawn = null;
+        var element = new PolylineLayer { Description = "Route 66", OnDestroyed = e => destroyed = true };
+        MapMarkerHoverHandler.HoveredLabel = element.Description;
+        MapMarkerHoverHandler.HoveredElement = element;
+        MarkerTooltipLayer.CustomDrawHandler = (style, text, position) => drawn = text;
+        try
+        {
+            onlineMaps.OnGUIAfter();
+        }
+        finally
+        {
+            MarkerTooltipLayer.CustomDrawHandler = null;
+            MapMarkerHoverHandler.HoveredLabel = null;
+            MapMarkerHoverHandler.HoveredElement = null;
+            UnityEngine.Object.DestroyImmediate(map);
+        }
+        Assert.Equal("Route 66", drawn);
+        Assert.False(destroyed);
+    }
+
+    [Fact]
     public void AQqPlaceSearchNamesItsNearbyOrRectangleBoundary()
     {
         var nearby = RequestedUrl(() => PlaceSearch.CreatePlaceSearchOne("k", "museum", new PlaceSearch.SearchArea(116.4, 39.9, 1000)));

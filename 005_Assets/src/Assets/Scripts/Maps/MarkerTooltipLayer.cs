@@ -156,9 +156,9 @@ public class MarkerTooltipLayer : MapMarkerHoverHandler {
 
         if (MapMarkerHoverHandler.HoveredElement != null)
         {
-            if (MapMarkerHoverHandler.HoveredElement.OnDestroyed != null)
+            if (MapMarkerHoverHandler.HoveredElement.OnDrawTooltip != null)
             {
-                MapMarkerHoverHandler.HoveredElement.OnDestroyed(MapMarkerHoverHandler.HoveredElement);
+                MapMarkerHoverHandler.HoveredElement.OnDrawTooltip(MapMarkerHoverHandler.HoveredElement);
                 return;
             }
 
