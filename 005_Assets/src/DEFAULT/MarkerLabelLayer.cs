@@ -25,7 +25,7 @@ public partial class MarkerLabelLayer : NearestMarkerSelector
     /// <param name="bry">Правая нижняя широта</param>
     private void RenderMarkerInBuffer(OnlineMapsMarker marker, OnlineMapsVector2i topLeftBuffer, int zoom, OnlineMapsVector2i topLeftTile, double tlx, double tly, double brx, double bry)
     {
-        int j = 0;
+        int j = 2;
         double markerLng, markerLat;
         marker.GetPosition(out markerLng, out markerLat);
 
