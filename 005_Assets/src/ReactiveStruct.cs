@@ -132,7 +132,7 @@ public class ReactiveStruct : MonoBehaviour {
 
     public static IDisposable OnChangeGlobalValue<T>(string structName, string propertyName, Action<T> f) {
         return ReactiveStruct.ObserveGlobalValue<T>(structName, propertyName)
-                    .Skip(1)
+                    ?.Skip(1)
                     .Subscribe<T>( f );
     }
 

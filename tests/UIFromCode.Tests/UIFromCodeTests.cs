@@ -143,6 +143,12 @@ public class UIFromCodeTests : IDisposable
         Assert.Null(UIContext.GetPrefabByName("LightButton", true));
     }
 
+    [Fact]
+    public void WatchingAGlobalValueThatIsNotRegisteredGivesNoSubscription()
+    {
+        Assert.Null(ReactiveStruct.OnChangeGlobalValue<float>("NoSuchStruct", "Amount", x => { }));
+    }
+
     private static GameObject Root()
     {
         var canvas = new GameObject("Canvas", typeof(Canvas));
