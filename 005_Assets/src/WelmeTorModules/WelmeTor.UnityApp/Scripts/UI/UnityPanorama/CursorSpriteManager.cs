@@ -60,9 +60,9 @@ public class CursorSpriteManager : MonoBehaviour {
                         System.Windows.Forms.Cursor.Position = new System.Drawing.Point(Mathf.RoundToInt(_cursorCoord.x), Mathf.RoundToInt(_cursorCoord.y));
                     break;
                 case CURSORSPRITE.EMPTY:
+                    _cursorCoord = new Vector2(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y);
                     Cursor.lockState = CursorLockMode.Locked;
                     Cursor.visible = false;
-                    _cursorCoord = new Vector2(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y);
                     break;
                 case CURSORSPRITE.TELEPORT:
                     Cursor.visible =false;
