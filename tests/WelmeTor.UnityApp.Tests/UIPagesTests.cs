@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using WelmeTor.BIM;
 using WelmeTor.FileStream;
 using Xunit;
@@ -81,6 +83,20 @@ namespace WelmeTor.UnityApp.Tests
             table.csv = new UnityEngine.TextAsset("Save,\"Enregistrer, fermer\"");
             table.LoadFromCsv();
             Assert.Equal("Enregistrer, fermer", StringLocale.Localize("Save", UnityEngine.SystemLanguage.French));
+        }
+
+        [Fact]
+        public void TheIssuesCommentPageShowsEachRepliesAuthorAndText()
+        {
+            // the page's reply box, as its start sets it up, then a reply as the hub's comments add it
+            UnityPlayer.Parts.UIFromCodePart.RegisterPlaceholders();
+            var box = new UnityEngine.GameObject("Chat", typeof(UnityEngine.RectTransform));
+            var header = new UnityEngine.GameObject("Comments").AddComponent<UI.UIIssueHubCommentsHeader>();
+            typeof(UI.UIIssueHubCommentsHeader).GetField("_ChatVerticalBox", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(header, box);
+            typeof(UI.UIIssueHubCommentsHeader).GetMethod("SetUpReplyBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(header, null);
+            header.replyList.Add(new CommentType { CommentAuthor = "ada@example.com", Comment = "Moved the duct" });
+            var texts = box.GetComponentsInChildren<UIFromCode.VRUITextBinding>(true).Select(t => t.TextComponent.text).ToArray();
+            Assert.Equal(new[] { "ada@example.com:", "Moved the duct" }, texts);
         }
 
         [Fact]

@@ -97,6 +97,8 @@ namespace WelmeTor.UnityApp.UI
 			context.ListScrollable(replyList, (itemUI, val) =>
 			{
 				itemUI.Space(15);
+				itemUI.TextLabelFaded(val.CommentAuthor + ":");
+				itemUI.TextMultiLine().Set("Text", val.Comment);
 			});
 
 
