@@ -141,7 +141,9 @@ namespace WelmeTor.UnityApp.LiveLink
 
         private void CreateUnityColliders(Vector3[] vertices, Int32[] indices, TriangleMeshInstance[] meshInstances)
         {
-            UnityEngine.Mesh unityMesh = GetUnityMesh(vertices, indices);
+            Guid meshId = meshInstances[0].MeshId;
+            if (!_meshCache.TryGetValue(meshId, out UnityEngine.Mesh unityMesh))
+                _meshCache[meshId] = unityMesh = GetUnityMesh(vertices, indices);
             foreach (TriangleMeshInstance instance in meshInstances)
             {
                 CreateUnityCollider(unityMesh, instance);
