@@ -68,7 +68,7 @@ namespace WelmeTor.UnityApp.Simulation
             VideoFormat[] videoCaptureExtensionValues = (VideoFormat[])Enum.GetValues(typeof(VideoFormat));
             extensionEditor.Options = videoCaptureExtensionValues.Select(item => new RangeOptions.Option(VideoFormatExtensions.ToLabel(item), null)).ToArray();
             extensionEditor.Init(this, this, Strong.PropertyInfo((PanelContent_ExportVideo p) => p.ExtensionIndex, null), label: LocalizationExtensions.Localize("Format", null));
-            FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), videoPath.CurrentData.Name + VideoFormatExtensions.ToFileExtension(videoCaptureExtension));
+            FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), videoPath.CurrentData.Name + "." + VideoFormatExtensions.ToFileExtension(videoCaptureExtension));
         }
 
         protected override string GetExportPath()
