@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityPlayer.Parts;
@@ -56,5 +57,20 @@ public class SceneTests
             Assert.Equal(roofVertices, roofMesh.vertices);
         }
         Assert.False(scene.TryHideObject(-5));
+    }
+
+    [Fact]
+    public void AGroupInSeveralInspectionMeshesGetsTheMaterialIdsOfEach()
+    {
+        Engine.NewScene();
+        var scene = new GameObject("Scene").AddComponent<Scene>();
+        scene.GroupIdMeshDictionary[7] = new[] { 3, 4 }.Select(materialId =>
+        {
+            var mesh = new MeshContainer();
+            mesh.MeshContainers.Add(new SubMeshContainer(0) { MaterialIds = { materialId } });
+            return new KeyValuePair<LayerController, InspectionGameObjectContainer>(null, new InspectionGameObjectContainer { GroupId = 7, MeshContainer = mesh });
+        }).ToList();
+        Assert.True(scene.TryGetMaterialIds(7, out var materialIds));
+        Assert.Equal(new[] { 3, 4 }, materialIds.Select(ids => ids.Single()));
     }
 }

@@ -198,9 +198,9 @@ namespace WelmeTor.Integration.Unity
 			if (!findInspectionMesh)
 				return false;
 
+			var matIds = new List<List<int>>();
 			foreach (var kv in meshes)
 			{
-				var matIds = new List<List<int>>();
 				foreach (var matId in kv.Value.MeshContainer.GetMaterials())
 				{
 					matIds.Add(matId);
