@@ -1,4 +1,5 @@
 using System.IO;
+using Newtonsoft.Json;
 using WelmeTor.Integration.Unity;
 using WelmeTor.Integration.Unity.CommandLine;
 using Xunit;
@@ -35,5 +36,16 @@ public class OptionsTests
         Assert.Null(Settings.GetCompanyLogo(project));
         File.WriteAllText(Path.Combine(customization, "company_logo.PNG"), "png");
         Assert.Equal(Path.Combine(customization, "company_logo.PNG"), Settings.GetCompanyLogo(project));
+    }
+
+    [Fact]
+    public void AFulcrumBackendReadFromAJsonObjectKeepsItsIdsAndExtensions()
+    {
+        var data = new BackendData();
+        data.ReadFromJson(JsonConvert.DeserializeObject<WelmeTor.Json.JsonObject>("{\"Backend\":\"Fulcrum\",\"Fulcrum\":{\"ProjectID\":\"12\",\"ItemID\":\"7\"," +
+            "\"CorrespondenceID\":\"9\",\"ParentID\":\"3\",\"RootParentID\":\"1\",\"Extensions\":{\"Url\":\"files/tower.welmetor\",\"FileRefId\":\"f1\"}}}"));
+        Assert.Equal(new[] { "9", "3", "1" }, new[] { data.FulcrumCorrespondenceID, data.FulcrumParentID, data.FulcrumRootParentID });
+        Assert.Equal("f1", (string)data.Extensions["FileRefId"]);
+        Assert.Equal("files/tower.welmetor", data.FulcrumData.Url);
     }
 }

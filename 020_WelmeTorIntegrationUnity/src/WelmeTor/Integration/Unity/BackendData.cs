@@ -260,6 +260,21 @@ namespace WelmeTor.Integration.Unity
 						BackendItemID = backendSpecObj["ItemID"].AsStringValue;
 					}
 
+					if (backendSpecObj.ContainsKey("CorrespondenceID"))
+					{
+						FulcrumCorrespondenceID = backendSpecObj["CorrespondenceID"].AsStringValue;
+					}
+
+					if (backendSpecObj.ContainsKey("ParentID"))
+					{
+						FulcrumParentID = backendSpecObj["ParentID"].AsStringValue;
+					}
+
+					if (backendSpecObj.ContainsKey("RootParentID"))
+					{
+						FulcrumRootParentID = backendSpecObj["RootParentID"].AsStringValue;
+					}
+
 					if (!backendSpecObj.ContainsKey("Extensions") || backendSpecObj["Extensions"] == null)
 					{
 						throw new Exception("[BackendData][ReadFromJson] Unable to get Extensions");
@@ -268,6 +283,8 @@ namespace WelmeTor.Integration.Unity
 					var extensionsObj = backendSpecObj["Extensions"].AsObject;
 					if (extensionsObj != null)
 					{
+						Extensions = JObject.Parse(extensionsObj.Serialize());
+
 						if (extensionsObj.ContainsKey("ContainerID"))
 						{
 							BIM360ContainerID = extensionsObj["ContainerID"].AsStringValue;
@@ -281,6 +298,12 @@ namespace WelmeTor.Integration.Unity
 						if (extensionsObj.ContainsKey("ScreenshotFolderID"))
 						{
 							BIM360ScreenshotFolderID = extensionsObj["ScreenshotFolderID"].AsStringValue;
+						}
+
+						if (Backend == BackendType.Fulcrum)
+						{
+							FulcrumData = JsonConvert.DeserializeObject<FulcrumData>(JsonConvert.SerializeObject(Extensions), new JsonSerializerSettings
+							{ NullValueHandling = NullValueHandling.Ignore });
 						}
 					}
 				}
