@@ -96,6 +96,8 @@ public class RenderingTests
         Assert.Equal(new[] { -1f, 1f }, new[] { draws[0].Mesh.vertices.Min(v => v.x), draws[0].Mesh.vertices.Max(v => v.x) });
         Assert.Equal(new Vector4(0.75f, 0.5f, 0, 0), material.GetVector("_DMOffset"));
         Assert.Equal(Matrix4x4.identity, material.GetMatrix("_TimeWarpEnd"));
+        // each eye draws with its own offset: the values are set before its pass is applied
+        Assert.Equal(new[] { 0.25f, 0.75f }, draws.Select(d => d.PassValues.GetVector("_DMOffset").x));
         var driver = QuaviTra.VRKernel.GetObject(VRRiftDK2Configuration.DriverName);
         Assert.False(driver.GetProperty("EndOfFrame").GetBool());
 

@@ -13,6 +13,8 @@ namespace UnityEngine
             public Mesh Mesh;
             public int SubMeshIndex;
             public Material Material;
+            /// <summary>An immediate draw's material values as its SetPass applied them.</summary>
+            public Material PassValues;
             public Matrix4x4[] Matrices;
             public ComputeBuffer ArgsBuffer;
             public int ArgsOffset;
@@ -65,7 +67,7 @@ namespace UnityEngine
         public static void DrawTexture(Rect screenRect, Texture texture, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
 
         /// <summary>Draws a mesh at once with the material pass set last (Material.SetPass); recorded like the other draws.</summary>
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) => Record(new DrawCall { Mesh = mesh, Material = Material.s_ActivePass, Matrices = new[] { matrix } });
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) => Record(new DrawCall { Mesh = mesh, Material = Material.s_ActivePass, PassValues = Material.s_ActivePassValues, Matrices = new[] { matrix } });
 
         private static void Record(DrawCall draw)
         {

@@ -65,13 +65,15 @@ namespace UnityEngine
         public void SetMatrix(int nameID, Matrix4x4 value) => m_Values[nameID] = value;
         public Matrix4x4 GetMatrix(string name) => m_Values.TryGetValue(Shader.PropertyToID(name), out var v) && v is Matrix4x4 m ? m : Matrix4x4.identity;
 
-        /// <summary>A stand-in shader has one pass; SetPass makes this material the one the next immediate draw (Graphics.DrawMeshNow) uses.</summary>
+        /// <summary>A stand-in shader has one pass; SetPass makes this material the one the next immediate draw (Graphics.DrawMeshNow) uses,
+        /// with the values it holds at SetPass (s_ActivePassValues, a copy): values set after it reach only the next SetPass.</summary>
         public int passCount => 1;
-        internal static Material s_ActivePass;
+        internal static Material s_ActivePass, s_ActivePassValues;
         public bool SetPass(int pass)
         {
             if (pass < 0 || pass >= passCount) return false;
             s_ActivePass = this;
+            s_ActivePassValues = new Material(this);
             return true;
         }
 

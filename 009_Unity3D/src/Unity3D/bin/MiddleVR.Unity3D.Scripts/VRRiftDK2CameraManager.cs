@@ -168,17 +168,17 @@ public class VRRiftDK2CameraManager : MonoBehaviour
         }
         Matrix4x4 lStartTimeWarpTrans = MVRTools.RawToUnity(m_OculusDK2Driver.GetProperty(lProcStrPrefix + "EyeRotationStart").GetMatrix());
         Matrix4x4 lEndTimeWarpTrans = MVRTools.RawToUnity(m_OculusDK2Driver.GetProperty(lProcStrPrefix + "EyeRotationEnd").GetMatrix());
+
+        m_DistortionMaterial.SetVector("_ViewportOffset", m_ViewportOffset);
+        m_DistortionMaterial.SetVector("_DMScale", m_EyesUVScaleOffset[eyeID][0]);
+        m_DistortionMaterial.SetVector("_DMOffset", m_EyesUVScaleOffset[eyeID][1]);
+        m_DistortionMaterial.SetMatrix("_TimeWarpStart", lStartTimeWarpTrans);
+        m_DistortionMaterial.SetMatrix("_TimeWarpEnd", lEndTimeWarpTrans);
         
         for (int lPass = 0; lPass < m_DistortionMaterial.passCount; ++lPass)
         {
             if (m_DistortionMaterial.SetPass(lPass))
             {
-                m_DistortionMaterial.SetVector("_ViewportOffset", m_ViewportOffset);
-                m_DistortionMaterial.SetVector("_DMScale", m_EyesUVScaleOffset[eyeID][0]);
-                m_DistortionMaterial.SetVector("_DMOffset", m_EyesUVScaleOffset[eyeID][1]);
-                m_DistortionMaterial.SetMatrix("_TimeWarpStart", lStartTimeWarpTrans);
-                m_DistortionMaterial.SetMatrix("_TimeWarpEnd", lEndTimeWarpTrans);
-
                 m_cameras[eyeID].DrawDistortionMesh();
             }
             else
