@@ -44,6 +44,25 @@ public class AutoCombinerTests
     }
 
     [Fact]
+    public void SubMeshesOfOneMeshWithOneMaterialShareItsBatch()
+    {
+        Engine.NewScene();
+        var combiner = new GameObject("AutoCombiner", typeof(AutoCombiner));
+        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }, subMeshCount = 2 };
+        mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+        mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
+        mesh.RecalculateNormals();
+        var red = new Material(Shader.Find("Standard")) { name = "red" };
+        var a = Instance(mesh, new[] { red, red }, Vector3.zero);
+        PlayerLoop.RunFrame();
+        Assert.Equal(6, combiner.GetComponentsInChildren<MeshFilter>().Single().sharedMesh.vertexCount);
+
+        Object.DestroyImmediate(a);
+        PlayerLoop.RunFrame();
+        Assert.Empty(combiner.GetComponentsInChildren<MeshFilter>());
+    }
+
+    [Fact]
     public void ABatchTakesSubMeshesUpToItsVertexLimit()
     {
         Engine.NewScene();

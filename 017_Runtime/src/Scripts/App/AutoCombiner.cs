@@ -64,7 +64,7 @@ namespace WelmeTor.UnityApp.Bridge
 
             public class CombinationBatch
             {
-                public readonly Dictionary<T, SubMeshInstance> instances = new Dictionary<T, SubMeshInstance>();
+                public readonly Dictionary<(T, int), SubMeshInstance> instances = new Dictionary<(T, int), SubMeshInstance>();
                 public readonly PerMaterial owner;
                 public Mesh combinedMesh;
                 public GameObject combinedMeshGameObject;
@@ -124,7 +124,7 @@ namespace WelmeTor.UnityApp.Bridge
             {
                 meshInstance.batch = batch;
                 batch.totalVertexCount += meshInstance.mesh.GetSubMesh(meshInstance.subMeshId).vertexCount;
-                batch.instances.Add(meshInstance.clientRef, meshInstance);
+                batch.instances.Add((meshInstance.clientRef, meshInstance.subMeshId), meshInstance);
                 SetDirty(batch);
             }
 
@@ -271,7 +271,7 @@ namespace WelmeTor.UnityApp.Bridge
                     for (var i = 0; i < subMeshes.Count; i++)
                     {
                         var inst = subMeshes[i];
-                        inst.batch.instances.Remove(instance);
+                        inst.batch.instances.Remove((instance, inst.subMeshId));
                         inst.batch.totalVertexCount -= inst.mesh.GetSubMesh(inst.subMeshId).vertexCount;
                         SetDirty(inst.batch);
                     }
