@@ -138,6 +138,23 @@ namespace BrisaFen.Rendering.Nature.Tests
         }
 
         [Fact]
+        public void ANewNoiseSpreadRebuildsTheCells()
+        {
+            RunUntilSettled();
+            var prototypes = _terrain.terrainData.detailPrototypes;
+            prototypes[0].noiseSpread *= 2; // the instances' colours change: the cells are built again
+            _terrain.terrainData.detailPrototypes = prototypes;
+            _renderer.Refresh(NatureRenderer.RefreshFlags.Prototypes);
+            var pending = 0;
+            for (var frame = 0; frame < 30 && pending == 0; frame++)
+            {
+                PlayerLoop.RunFrame();
+                pending = _renderer.GetPendingBuildTaskCount();
+            }
+            Assert.NotEqual(0, pending);
+        }
+
+        [Fact]
         public void ADelayedRefreshDoesNotRepeatTheOneBefore()
         {
             RunUntilSettled();

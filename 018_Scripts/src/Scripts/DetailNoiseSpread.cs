@@ -30,7 +30,7 @@ namespace BrisaFen.Rendering.Nature
         {
             IsDirty = false;
 
-            _noiseSpread = prototype.noiseSpread;
+            NoiseSpread = prototype.noiseSpread;
         }
     }
 }
