@@ -15,15 +15,21 @@ public class AutoCombinerTests
         return go;
     }
 
+    private static Mesh TwoSubMeshes()
+    {
+        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }, subMeshCount = 2 };
+        mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+        mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
+        mesh.RecalculateNormals();
+        return mesh;
+    }
+
     [Fact]
     public void RenderersOfOneMaterialAreDrawnAsOneCombinedMeshUntilTheyGoAway()
     {
         Engine.NewScene();
         var combiner = new GameObject("AutoCombiner", typeof(AutoCombiner));
-        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }, subMeshCount = 2 };
-        mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
-        mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
-        mesh.RecalculateNormals();
+        var mesh = TwoSubMeshes();
         var red = new Material(Shader.Find("Standard")) { name = "red" };
         var blue = new Material(Shader.Find("Standard")) { name = "blue" };
         var a = Instance(mesh, new[] { red, blue }, Vector3.zero);
@@ -48,10 +54,7 @@ public class AutoCombinerTests
     {
         Engine.NewScene();
         var combiner = new GameObject("AutoCombiner", typeof(AutoCombiner));
-        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }, subMeshCount = 2 };
-        mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
-        mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
-        mesh.RecalculateNormals();
+        var mesh = TwoSubMeshes();
         var red = new Material(Shader.Find("Standard")) { name = "red" };
         var a = Instance(mesh, new[] { red, red }, Vector3.zero);
         PlayerLoop.RunFrame();
@@ -69,10 +72,7 @@ public class AutoCombinerTests
         var combiner = new GameObject("AutoCombiner", typeof(AutoCombiner)).GetComponent<AutoCombiner>();
         combiner.maxVertexCountPerBatch = 6; // room for two sub-meshes of 3 vertices
         combiner.mergePriority = 1f;
-        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }, subMeshCount = 2 };
-        mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
-        mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
-        mesh.RecalculateNormals();
+        var mesh = TwoSubMeshes();
         var materials = new[] { new Material(Shader.Find("Standard")) { name = "red" }, new Material(Shader.Find("Standard")) { name = "blue" } };
         var first = Instance(mesh, materials, Vector3.zero);
         Instance(mesh, materials, Vector3.right);
