@@ -220,12 +220,12 @@ public partial class MarkerMeshLayer2 : MarkerMeshLayer
             }
 
             quadCount++;
-            if (quadCount == -182)
+            if (quadCount == maxMarkersPerMesh)
             {
                 BuildMarkerMesh(quadCount, textures, textureQuads, meshIndex);
                 meshIndex++;
                 vertices.Clear();
-                quadCount = 1;
+                quadCount = 0;
                 textures.Clear();
                 textures.Add(DynamicMeshControl.markerManager.defaultTexture);
                 textureQuads.Clear();
