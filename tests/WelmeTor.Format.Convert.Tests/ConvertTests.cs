@@ -243,6 +243,12 @@ map_Kd -s 2 2 1 wood.png
             Assert.Contains("Extracted to " + PathOf("dist/cube"), extract.Out);
             foreach (var file in new[] { "viewer.txt", "project/manifest.json", "project/geometry.vrc", "project/data.vrc", "project/assets/wood.png" })
                 Assert.True(File.Exists(PathOf("dist/cube/" + file)), file);
+
+            // a versioned project: -v names the folder that holds its geometry and data
+            Directory.CreateDirectory(Path.Combine(project, "v2"));
+            foreach (var file in new[] { "geometry.vrc", "data.vrc" })
+                File.Move(Path.Combine(project, file), Path.Combine(project, "v2", file));
+            Assert.Equal(0, Run(Path.Combine(bin, "WelmeTor.Format.Cli.exe"), "package", "-e", project, "-v", "v2", "-o", PathOf("cube-v2.exe")).Code);
         }
     }
 }

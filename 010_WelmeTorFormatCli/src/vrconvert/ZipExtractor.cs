@@ -328,10 +328,11 @@ namespace WelmeTor.Format.Cli
 
                     z.AddDirectoryByName(projectFolderName);
 
+                    string vrcPath = string.IsNullOrEmpty(VersionSelected) ? InputProject : Path.Combine(InputProject, VersionSelected);
                     z.AddFiles(
                         new string[] {
-                            Path.Combine(InputProject, "geometry.vrc"),
-                            Path.Combine(InputProject, "data.vrc"),
+                            Path.Combine(vrcPath, "geometry.vrc"),
+                            Path.Combine(vrcPath, "data.vrc"),
                             Path.Combine(InputProject, "manifest.json")
                         },
                         projectFolderName
